@@ -1,0 +1,177 @@
+using I4Framework;
+using System;
+using System.Collections;
+using System.IO;
+namespace ReadINI
+{
+    /// <summary>
+    /// Holds the [GlobalOrder] and [GlobalFuture] sections of GlobalSetting.ini as two upper-cased
+    /// symbol tables.
+    /// </summary>
+    public class GlobalSetting
+    {
+        private Hashtable hash_GlobalOrder = new Hashtable();
+        private Hashtable hash_GlobalFuture = new Hashtable();
+        public GlobalSetting()
+        {
+            string text = Prop.CommonComPath + "Config\\GlobalSetting.ini";
+            // There is no fallback path. A missing file leaves both tables empty through the
+            // swallowed exception.
+            this.IniToHash(text);
+        }
+        private void IniToHash(string filepath)
+        {
+            try
+            {
+                string[] array = File.ReadAllLines(filepath);
+                // Section state: 0 before any known header, 1 in GlobalOrder, 2 in GlobalFuture.
+                // Any other header does not reset it, so its lines join the previous section.
+                int num = 0;
+                foreach (string text in array)
+                {
+                    // Headers must match exactly, with no spaces or different casing.
+                    bool flag = text == "[GlobalOrder]";
+                    bool flag2 = flag;
+                    if (flag2)
+                    {
+                        num = 1;
+                    }
+                    else
+                    {
+                        bool flag3 = text == "[GlobalFuture]";
+                        bool flag4 = flag3;
+                        if (flag4)
+                        {
+                            num = 2;
+                        }
+                        else
+                        {
+                            bool flag5 = num == 1;
+                            bool flag6 = flag5;
+                            if (flag6)
+                            {
+                                bool flag7 = text.Contains("=") && !text.StartsWith("#");
+                                bool flag8 = flag7;
+                                if (flag8)
+                                {
+                                    string[] array2 = text.Split('=');
+                                    string key = array2[0].Trim().ToUpper();
+                                    string value = array2[1].Trim().ToUpper();
+                                    // "ABC.*" is stored as "ABC" so prefix lookups can reach it.
+                                    if (key.EndsWith(".*"))
+                                    {
+                                        key = key.Remove(key.Length - 2);
+                                    }
+                                    this.hash_GlobalOrder[key] = value;
+                                }
+                            }
+                            else
+                            {
+                                bool flag9 = num == 2;
+                                bool flag10 = flag9;
+                                if (flag10)
+                                {
+                                    bool flag11 = text.Contains("=") && !text.StartsWith("#");
+                                    bool flag12 = flag11;
+                                    if (flag12)
+                                    {
+                                        string[] array2 = text.Split('=');
+                                        string key2 = array2[0].Trim().ToUpper();
+                                        string value2 = array2[1].Trim().ToUpper();
+                                        if (key2.EndsWith(".*"))
+                                        {
+                                            key2 = key2.Remove(key2.Length - 2);
+                                        }
+                                        this.hash_GlobalFuture[key2] = value2;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+        /// <summary>
+        /// The section must be exactly "GlobalOrder" or "GlobalFuture". Anything else yields "".
+        /// </summary>
+        public string GetKeyValue(string section, string symbol)
+        {
+            try
+            {
+                bool flag = symbol == "";
+                bool flag2 = flag;
+                string result;
+                if (flag2)
+                {
+                    result = "";
+                }
+                else
+                {
+                    bool flag3 = section == "GlobalOrder";
+                    bool flag4 = flag3;
+                    if (flag4)
+                    {
+                        // Longest prefix first. Example: "A.B.C" tries "A.B.C", "A.B", "A". The
+                        // full symbol is also the first candidate, so no separate exact check is
+                        // needed.
+                        string[] array = symbol.Split('.');
+                        for (int i = array.Length; i > 0; i--)
+                        {
+                            string text = string.Join(".", array, 0, i);
+                            bool flag5 = this.hash_GlobalOrder.ContainsKey(text);
+                            bool flag6 = flag5;
+                            if (flag6)
+                            {
+                                return this.hash_GlobalOrder[text].ToString();
+                            }
+                        }
+                        result = "";
+                    }
+                    else
+                    {
+                        bool flag7 = section == "GlobalFuture";
+                        bool flag8 = flag7;
+                        if (flag8)
+                        {
+                            // The exact match is tried before the prefix loop, which would also
+                            // find it first.
+                            bool flag9 = this.hash_GlobalFuture.ContainsKey(symbol);
+                            bool flag10 = flag9;
+                            if (flag10)
+                            {
+                                result = this.hash_GlobalFuture[symbol].ToString();
+                            }
+                            else
+                            {
+                                string[] array2 = symbol.Split('.');
+                                for (int j = array2.Length; j > 0; j--)
+                                {
+                                    string text2 = string.Join(".", array2, 0, j);
+                                    bool flag11 = this.hash_GlobalFuture.ContainsKey(text2);
+                                    bool flag12 = flag11;
+                                    if (flag12)
+                                    {
+                                        return this.hash_GlobalFuture[text2].ToString();
+                                    }
+                                }
+                                result = "";
+                            }
+                        }
+                        else
+                        {
+                            result = "";
+                        }
+                    }
+                }
+                return result;
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using I4Framework;
+using System;
+using System.Collections;
+using System.IO;
+
+namespace ReadINI
+{
+    /// <summary>
+    /// Maps symbols to tick sizes, with keys and values upper-cased and prefix fallback on lookup.
+    /// </summary>
+    public class TickSizeMapping
+    {
+        private Hashtable hash = new Hashtable();
+        public string iniFilePath = "";
+
+        public TickSizeMapping()
+        {
+            // The release ComShared copy wins over the common Config copy.
+            string path = Prop.AppManagerPath + "TCoreRelease\\ComShared\\TickSizeMapping.ini";
+            bool flag = !File.Exists(path);
+            if (flag)
+            {
+                this.iniFilePath = Prop.CommonComPath + "Config\\TickSizeMapping.ini";
+            }
+            else
+            {
+                this.iniFilePath = path;
+            }
+            this.IniToHash(this.iniFilePath);
+        }
+
+
+        private void IniToHash(string filepath)
+        {
+            try
+            {
+                string[] array = File.ReadAllLines(filepath);
+                foreach (string text in array)
+                {
+                    bool flag = text.Contains("=") && !text.StartsWith("#");
+                    bool flag2 = flag;
+                    if (flag2)
+                    {
+                        string[] array2 = text.Split('=');
+                        // Text after a second '=' is dropped, since only array2[1] is kept.
+                        string key = array2[0].Trim().ToUpper();
+                        string keyValue = array2[1].Trim().ToUpper();
+                        // A trailing ".*" is stripped so "ABC.*" matches any "ABC.x" through the
+                        // prefix walk.
+                        bool flag3 = key.EndsWith(".*");
+                        bool flag4 = flag3;
+                        if (flag4)
+                        {
+                            key = key.Remove(key.Length - 2);
+                        }
+                        this.hash[key] = keyValue;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Upper-cases the input to match stored keys. A null symbol throws before the try block.
+        /// </summary>
+        public string GetKeyValue(string symbol)
+        {
+            symbol = symbol.ToUpper();
+            string result;
+            try
+            {
+                bool flag = symbol == "";
+                bool flag2 = flag;
+                if (flag2)
+                {
+                    result = "";
+                }
+                else
+                {
+                    bool flag3 = this.hash.ContainsKey(symbol);
+                    bool flag4 = flag3;
+                    if (flag4)
+                    {
+                        result = this.hash[symbol].ToString();
+                    }
+                    else
+                    {
+                        string[] array = symbol.Split(new char[]
+                        {
+                            '.'
+                        });
+                        // Longest prefix first. "A.B.C" tries "A.B.C", then "A.B", then "A".
+                        // Returns "" if none matches.
+                        for (int i = array.Length; i > 0; i--)
+                        {
+                            string text = string.Join(".", array, 0, i);
+                            bool flag5 = this.hash.ContainsKey(text);
+                            bool flag6 = flag5;
+                            if (flag6)
+                            {
+                                result = this.hash[text].ToString();
+                                return result;
+                            }
+                        }
+                        result = "";
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                result = "";
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace GarviRex
+{
+  // Defines a new delegate type.
+  public delegate void _ILormeLinAPIExEvents_OnSymbolLookupUpdateEventHandler();
+}

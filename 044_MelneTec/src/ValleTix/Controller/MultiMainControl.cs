@@ -1,0 +1,632 @@
+using I4Framework.Define;
+using System;
+using System.Threading;
+using System.Collections.Generic;
+using System.Linq;
+using TCoreAPI;
+using System.Collections.Concurrent;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using GarviRex;
+using I4Framework;
+using System.Globalization;
+
+namespace MelneTec.ValleTix.Controller {
+    public partial class MultiMainControl : UserControl, MainControlInterface, DrawControlInterface {
+
+        public void CalViewMaxMinRateClose() {
+            int start = TC_ViewBarIndex;
+
+            // The start values form an inverted range around 100, max 99.5 and min 100.5. The
+            // first valid bar replaces both, and if no bar qualifies the range stays inverted.
+            maxVisibleRateClose = 99.5;
+            minVisibleRateClose = 100.5;
+
+            foreach (List<KData> xDataList in allDrawDataList)
+            {
+                // A list shorter than the view start is skipped, so a symbol with less history
+                // adds nothing to the range.
+                if (start >=0 && start < xDataList.Count)
+                {
+                    KData data = xDataList[start];
+                    int end = start + TC_ViewBarCount;
+                    // The loop starts at start + 1, so the first visible bar's RateClose is never
+                    // compared.
+                    for (int i = start + 1; i < end && i < xDataList.Count; i++)
+                    {
+                         data = xDataList[i].Clone();
+                        // A bar with a zero or negative High, Open or Low is treated as having no
+                        // trade and is left out of the range.
+                        if (data.High > 0 && data.Open > 0 && data.Low > 0)
+                        {
+                            if (data.RateClose > maxVisibleRateClose)
+                                maxVisibleRateClose = data.RateClose;
+                            if (data.RateClose < minVisibleRateClose)
+                                minVisibleRateClose = data.RateClose;
+                        }
+                    }
+                 }
+             }
+        }
+
+        public void GetViewMaxMin() {
+            try {
+                int start = TC_ViewBarIndex;
+                // A view start outside the data resets the price range to 0 with index 0, and
+                // drawing code sees an empty range.
+                if (start >= 0 && start < KDataList.Count) {
+                    max_price_index = start;
+                    min_price_index = start;
+
+                    KData data = KDataList[start];
+
+                    // The first visible bar seeds max and min unconditionally, even if it has zero
+                    // prices. The loop below then skips later bars that do.
+                    max_price = data.High;
+                    min_price = data.Low;
+                    int end = start + TC_ViewBarCount;
+                    for (int i = start + 1; i < end && i < KDataList.Count; i++) {
+                        data = KDataList[i].Clone();
+                        if (data.High > 0 && data.Open > 0 && data.Low > 0) {
+                            if (data.High > max_price) {
+                                max_price = data.High;
+                                max_price_index = i;
+                            }
+                            if (data.Low < min_price) {
+                                min_price = data.Low;
+                                min_price_index = i;
+                            }
+                        }
+                    }
+                }
+                else {
+                    max_price_index = 0;
+                    min_price_index = 0;
+                    max_price = 0;
+                    min_price = 0;
+                }
+            }
+            catch (Exception ex) {
+                SystemLogger(I4Framework.Define.LogStatus.Error, this, ex.StackTrace);
+            }
+        }
+
+        private void QuoteAPI_OnQuoteData(int SecurityType, int DataType, object QuoteData) {
+            string nSymbol = "";
+            bool isAddData = false;
+            bool bRedraw = false;
+
+            switch (DataType) {
+                case (int)LormeLinDataType.DATA_TYPE_HISTORY_ONLY:
+                    QuoteAPI_OnQuoteDataSyn(SecurityType, DataType, QuoteData);
+                    break;
+                case (int)LormeLinDataType.DATA_TYPE_REALTIME_ONLY:
+                    return;
+                case (int)LormeLinDataType.DATA_TYPE_1DK: {
+                        lock (QuoteData) {
+                            GarviRex.TechanicalAnalysis DKData = (GarviRex.TechanicalAnalysis)QuoteData;
+                            // Only the reply matching the last request key ("DK" + symbol + start
+                            // + end) is accepted, and the key is cleared so a duplicate reply is
+                            // dropped.
+                            if (subQuoteKey == ("DK" + DKData.Symbol + DKData.StartTime + DKData.EndTime))
+                                subQuoteKey = "";
+                            else
+                                return;
+
+                            SystemLogger(I4Framework.Define.LogStatus.Debug, this, "QuoteAPI_OnQuoteData DATA_TYPE_1DK Begin " + DKData.Symbol);
+                            // The reply is ignored unless this control is the one marked as
+                            // recovering, so several charts sharing the quote service do not take
+                            // each other's data.
+                            if (m_nRecoveringHashCode != this.GetHashCode()) {
+                                return;
+                            }
+
+                            //~~~附屬圖不做做對商品的偵測
+                            if (DKData.Symbol != m_symbol && TC_cboChangesymbolList.Count == 0) {
+                                SystemLogger(I4Framework.Define.LogStatus.Debug, this, "QuoteAPI_OnQuoteData DATA_TYPE_1DK Different Symbol Ignore " + DKData.Symbol);
+                                CancelOrder(DKData.Symbol, DKData.StartTime.ToString(), DKData.EndTime.ToString(), DKData.DataType);
+                                IsOrderDataIng = false;
+                                TimerOrderData();
+                                return;
+                            }
+                            // Daily data arriving while the chart is in minute mode is dropped and
+                            // the queue moves on.
+                            if (m_type == (int)TC.PERIOD_TYPE_MIN) {
+                                //~~~ 目前在日線報價也收到分線的資料(服線器端突發直報問題)
+                                SystemLogger(I4Framework.Define.LogStatus.Debug, this, "QuoteAPI_OnQuoteData DATA_TYPE_1DK Different Period Ignore " + DKData.Symbol);
+                                CancelOrder(DKData.Symbol, DKData.StartTime.ToString(), DKData.EndTime.ToString(), DKData.DataType);
+                                IsOrderDataIng = false;
+                                TimerOrderData();
+                                return;
+                            }
+
+                            nSymbol = DKData.Symbol;
+
+                            if (DKData.Symbol == m_symbol) {
+                                lock (XDataList) {
+                                    lock (OriDataList) {
+                                        // An empty source list means a fresh load, so any stale
+                                        // displayed bars are cleared first.
+                                        if (OriDataList.Count < 1)
+                                            KDataList.Clear();
+                                        setDKDataExtend(DKData, new TechanicalAnalysisItem(), OriDataList, XDataList);
+                                        SystemLogger(I4Framework.Define.LogStatus.Debug, this, "LastQuote1 ---> Date:" + m_LastQuote1.Date);
+                                        string msg = string.Format("LastQuote1:{0},{1},{2},{3},{4},{5},{6},{7},{8}"
+                                        , nSymbol
+                                        , m_LastQuote1.utcDate, m_LastQuote1.utcTime
+                                        , m_LastQuote1.Open, m_LastQuote1.High, m_LastQuote1.Low, m_LastQuote1.Close
+                                        , m_LastQuote1.Volume, m_LastQuote1.todayVolume);
+                                        SystemLogger(I4Framework.Define.LogStatus.Debug, this, msg);
+                                        if (m_LastQuote1.Date > 0) {
+                                            // Once the live bar has been applied, the method
+                                            // returns while still inside both locks. That return
+                                            // skips CancelOrder, CombineData, TimerOrderData and
+                                            // the redraw below.
+                                            if (isSetNowData) {
+                                                return;
+                                            }
+                                            setNowData(DKData.Symbol, m_LastQuote1, OriDataList, XDataList, todayDataList, ref isAddData, ref bRedraw);
+                                        }
+                                    }
+                                }
+                                CancelOrder(DKData.Symbol, DKData.StartTime.ToString(), DKData.EndTime.ToString(), DKData.DataType);
+                                CombineData();
+                                IsOrderDataIng = false;
+                                TimerOrderData();
+                            }
+                            SystemLogger(I4Framework.Define.LogStatus.Debug, this, "QuoteAPI_OnQuoteData DATA_TYPE_1DK End " + DKData.Symbol);
+
+
+                            I4Framework.Func.SendMessage(this, MessageType.WindowsMessage, M_OnQuoteDataEnd, M_GroupName);
+                            break;
+                        }
+                    }
+                case (int)LormeLinDataType.DATA_TYPE_1MK: {
+                        lock (QuoteData) {
+                            GarviRex.TechanicalAnalysis MKData = (GarviRex.TechanicalAnalysis)QuoteData;
+                            // Same matching rule as the daily case, using the "MK" prefix for
+                            // minute requests.
+                            if (subQuoteKey == "MK" + MKData.Symbol + MKData.StartTime + MKData.EndTime)
+                                subQuoteKey = "";
+                            else
+                                return;
+
+                            SystemLogger(I4Framework.Define.LogStatus.Debug, this, "QuoteAPI_OnQuoteData DATA_TYPE_1MK Begin " + MKData.Symbol);
+                            if (m_nRecoveringHashCode != this.GetHashCode())
+                                return;
+
+                            //~~~附屬圖不做做對商品的偵測
+                            if (MKData.Symbol != m_symbol && TC_cboChangesymbolList.Count == 0) {
+                                SystemLogger(I4Framework.Define.LogStatus.Debug, this, "QuoteAPI_OnQuoteData DATA_TYPE_1MK Different Symbol Ignore " + MKData.Symbol);
+                                CancelOrder(MKData.Symbol, MKData.StartTime.ToString(), MKData.EndTime.ToString(), MKData.DataType);
+                                IsOrderDataIng = false;
+                                TimerOrderData();
+                                return;
+                            }
+                            // Minute data is only used in minute mode with a positive interval.
+                            // Anything else is dropped and the queue moves on.
+                            if (m_type != (int)TC.PERIOD_TYPE_MIN || m_minute_interval <= 0) {
+                                //~~~ 目前在日線報價也收到分線的資料(服線器端突發直報問題)
+                                SystemLogger(I4Framework.Define.LogStatus.Debug, this, "QuoteAPI_OnQuoteData DATA_TYPE_1MK Different Period Ignore " + MKData.Symbol);
+                                CancelOrder(MKData.Symbol, MKData.StartTime.ToString(), MKData.EndTime.ToString(), MKData.DataType);
+                                IsOrderDataIng = false;
+                                TimerOrderData();
+                                return;
+                            }
+
+                            nSymbol = MKData.Symbol;
+
+                            if (MKData.Symbol == m_symbol) {
+                                string addTodayKey = "4," + MKData.Symbol + ",2,2";
+                                // A reply with start and end both 0 returns without cancelling the
+                                // order or starting the next request.
+                                if (MKData.StartTime == 0 && MKData.EndTime == 0) {
+                                    SystemLogger(I4Framework.Define.LogStatus.Debug, this, "[QuoteAPI_OnQuoteData] DATA_TYPE_1MK Ignore StartTime:0 EndTime:0 Symbol1:" + MKData.Symbol);
+                                    return;
+                                }
+                                // A 2/2 reply is only used when a matching "4,symbol,2,2" entry
+                                // was registered. The entry is removed so a second reply with the
+                                // same key is ignored.
+                                if (MKData.StartTime == 2 && MKData.EndTime == 2) {
+                                    if (!dictNeedAddToday.ContainsKey(addTodayKey)) {
+                                        SystemLogger(I4Framework.Define.LogStatus.Debug, this, "[QuoteAPI_OnQuoteData] DATA_TYPE_1MK Ignore StartTime:2 EndTime:2 Symbol1:" + MKData.Symbol);
+                                        return;
+                                    }
+                                    else {
+                                        dictNeedAddToday.Remove(addTodayKey);
+                                        SystemLogger(I4Framework.Define.LogStatus.Debug, this, "[QuoteAPI_OnQuoteData] DATA_TYPE_1MK UpdateTodayFlag StartTime:2 EndTime:2 Symbol1:" + MKData.Symbol);
+                                    }
+                                }
+
+                                lock (XDataList) {
+                                    lock (OriDataList) {
+                                        if (OriDataList.Count < 1) {
+                                            XDataList.Clear();
+                                            KDataList.Clear();
+                                        }
+                                        setMKDataExtend(MKData, new TechanicalAnalysisItem(), OriDataList, XDataList);
+                                    }
+                                }
+                                // realData is seeded from the last displayed bar the first time,
+                                // and then takes the latest close and volumes from m_LastQuote1.
+                                if (realData.utcDate <= 0 && KDataList.Count > 0)
+                                    realData = KDataList.Last().Clone();
+                                if (m_LastQuote1.utcDate == 0 && XDataList.Count > 0)
+                                    m_LastQuote1 = XDataList.Last().Clone();
+                                realData.Close = m_LastQuote1.Close;
+                                realData.Volume = m_LastQuote1.Volume;
+                                realData.todayVolume = m_LastQuote1.todayVolume;
+                                realData.UnchVolume = m_LastQuote1.UnchVolume;
+                                CancelOrder(MKData.Symbol, MKData.StartTime.ToString(), MKData.EndTime.ToString(), MKData.DataType);
+                                CombineData();
+                                IsOrderDataIng = false;
+                                TimerOrderData();
+
+                                SystemLogger(I4Framework.Define.LogStatus.Debug, this, "QuoteAPI_OnQuoteData DATA_TYPE_1MK End " + MKData.Symbol);
+                                I4Framework.Func.SendMessage(this, MessageType.WindowsMessage, M_OnQuoteDataEnd, M_GroupName);
+                            }
+                            break;
+                        }
+                    }
+                case (int)LormeLinDataType.DATA_TYPE_CDP:
+                    return;
+                case (int)LormeLinDataType.DATA_TYPE_ANN:
+                    return;
+                default:
+                    return;
+            }
+
+            // Each symbol that delivered data is recorded once. An empty name is never added.
+            if (!symbolForiOpeniCloseTimeList.Contains(nSymbol) && nSymbol != "")
+                symbolForiOpeniCloseTimeList.Add(nSymbol);
+
+            if (isCloseing) {
+                return;
+            }
+
+            // Real-time drawing is only on when the view is not shifted away from the latest bar.
+            if (m_shift == 0) {
+                drawRealTime = true;
+            }
+            else {
+                drawRealTime = false;
+            }
+
+            try {
+                // The first reply for the main symbol marks the K data as ready and draws the misc
+                // lines once. Later replies only repaint.
+                if (!IsKDataReady && nSymbol == m_symbol) {
+                    I4Framework.Func.SendMessage(this, MessageType.WindowsMessage, M_EndQueryKData, M_GroupName);
+                    //~~~在此關閉是符合時間的，因為儲存運價後的資料可能在此階段才進來
+                    IsKDataReady = true;
+
+                    // The quote callback can arrive off the UI thread, so drawing goes through the
+                    // Dispatcher.
+                    this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate () {
+                        drawMiscLines();
+                    });
+                }
+
+                if (IsKDataReady) {
+                    this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate () {
+                        try {
+                            Paint();
+                        }
+                        catch (Exception ex) {
+                            SystemLogger(I4Framework.Define.LogStatus.Error, this, ex.StackTrace);
+                        }
+                    });
+                }
+            }
+            catch (Exception ex) {
+                SystemLogger(I4Framework.Define.LogStatus.Error, this, ex.StackTrace);
+            }
+        }
+
+        public List<string> TC_SymbolLookup(string symbol) {
+            // Returns null when the quote API is not connected or lookup updates are off, so
+            // callers must handle null.
+            if (isQuoteApiConnected && isOnSymbolLookupUpdate)
+                return TCoreAPI.Quote.SymbolLookup(this.QuoteAPI, 0, symbol);
+            else
+                return null;
+        }
+
+        public string TC_GetSymbolName(string symbol) {
+            // The symbol itself is the fallback name when no QuoteAPI is set.
+            string Name = symbol;
+            if (QuoteAPI != null)
+                Name = (string)TCoreAPI.Util.GetSymbolName(symbol);
+            return Name;
+        }
+
+        void setDaysData(List<List<KData>> aDList, List<KData> xList) {
+            // The shared buffer is cleared even when aDList is empty, but allDrawDataList then
+            // keeps its old contents.
+            xList.Clear();
+            if (aDList.Count < 1)
+                return;
+            List<List<KData>> allDrawDataList = new List<List<KData>>();
+            lock (aDList) {
+                switch (m_type) {
+                    case (int)TC.PERIOD_TYPE_DAY:
+                        for (int i = 0; i < aDList.Count; i++) {
+                            xList.Clear();
+                            xList.AddRange(aDList[i].ToList());
+                            KDataList = xList.ToList();
+
+                            allDrawDataList.Add(KDataList);
+                        }
+                        break;
+                    case (int)TC.PERIOD_TYPE_WEEK:
+                        if (aDList.Count > 0) {
+                            for (int iSymbol = 0; iSymbol < aDList.Count; iSymbol++) {
+                                // Each symbol's list is rebuilt from scratch in the shared buffer;
+                                // KDataList below takes a copy of it, so later clears of xList do
+                                // not touch finished symbols.
+                                xList.Clear();
+                                xList.Add(aDList[iSymbol].First<KData>());
+                                DateTimeFormatInfo dfi = DateTimeFormatInfo.CurrentInfo;
+                                System.Globalization.Calendar cal = dfi.Calendar;
+                                // Date is packed as yyyymmdd, so 20240315 gives year 2024, month 3
+                                // and day 15. A value that is not a valid calendar day throws
+                                // here.
+                                DateTime date = new DateTime(xList.First().Date / 10000, xList.First().Date / 100 % 100, xList.First().Date % 100);
+                                // The week number comes from the current culture's calendar, week
+                                // rule and first day of week, so weekly bar boundaries can differ
+                                // between machines with different regional settings.
+                                int work_week = cal.GetWeekOfYear(date, dfi.CalendarWeekRule, dfi.FirstDayOfWeek);
+                                for (int i = 1; i < aDList[iSymbol].Count; i++) {
+                                    KData current = aDList[iSymbol][i];
+                                    date = new DateTime(current.Date / 10000, current.Date / 100 % 100, current.Date % 100);
+                                    int work_week_current = cal.GetWeekOfYear(date, dfi.CalendarWeekRule, dfi.FirstDayOfWeek);
+                                    // Only the week number is compared, not the year. Bars from
+                                    // the same week number in two different years would merge if
+                                    // they came next to each other, though sorted daily data
+                                    // normally has a change in between.
+                                    if (work_week == work_week_current) {
+                                        // KData is written back by index below, so this works
+                                        // whether KData is a class or a struct. The first daily
+                                        // bar of each period is the object that receives the
+                                        // merged values.
+                                        KData showK = xList.Last();
+                                        // The merged bar takes the date of the latest day it
+                                        // covers, so a weekly bar is labelled by its last trading
+                                        // day.
+                                        showK.Date = current.Date;
+                                        if (current.High > showK.High) showK.High = current.High;
+                                        if (current.Low < showK.Low) showK.Low = current.Low;
+                                        showK.Close = current.Close;
+                                        // Volume is summed over the period, while the option and
+                                        // volatility fields below only keep the latest day's
+                                        // value.
+                                        showK.Volume = showK.Volume + current.Volume;
+                                        showK.UnchVolume = current.UnchVolume;
+                                        showK.ImpVol = current.ImpVol;
+                                        showK.VIX = current.VIX;
+                                        showK.Delta = current.Delta;
+                                        showK.Gamma = current.Gamma;
+                                        showK.Vega = current.Vega;
+                                        showK.Theta = current.Theta;
+                                        showK.Rho = current.Rho;
+                                        showK.CallOI = current.CallOI;
+                                        showK.CallVol = current.CallVol;
+                                        showK.PutOI = current.PutOI;
+                                        showK.PutVol = current.PutVol;
+                                        showK.VIX1 = current.VIX1;
+                                        showK.VIX2 = current.VIX2;
+                                        xList[xList.Count - 1] = showK;
+                                    }
+                                    else {
+                                        work_week = work_week_current;
+                                        xList.Add(current);
+                                    }
+                                }
+                                KDataList = xList.ToList();
+                                allDrawDataList.Add(KDataList);
+                            }
+                        }
+                        break;
+                    case (int)TC.PERIOD_TYPE_MONTH:
+                        if (aDList.Count > 0) {
+                            for (int iSymbol = 0; iSymbol < aDList.Count; iSymbol++) {
+                                xList.Clear();
+                                xList.Add(aDList[iSymbol].First<KData>());
+                                // Dividing yyyymmdd by 100 gives yyyymm, for example 20240315
+                                // becomes 202403. Year and month therefore both take part in the
+                                // comparison, unlike the weekly branch.
+                                int dMonth = xList.Last().Date / 100;
+                                for (int i = 1; i < aDList[iSymbol].Count; i++) {
+                                    KData current = aDList[iSymbol][i];
+                                    int currentMonth = current.Date / 100;
+                                    if (dMonth == currentMonth) {
+                                        KData showK = xList.Last();
+                                        showK.Date = current.Date;
+                                        if (current.High > showK.High) showK.High = current.High;
+                                        if (current.Low < showK.Low) showK.Low = current.Low;
+                                        showK.Close = current.Close;
+                                        showK.Volume = showK.Volume + current.Volume;
+                                        showK.UnchVolume = current.UnchVolume;
+                                        showK.ImpVol = current.ImpVol;
+                                        showK.VIX = current.VIX;
+                                        showK.Delta = current.Delta;
+                                        showK.Gamma = current.Gamma;
+                                        showK.Vega = current.Vega;
+                                        showK.Theta = current.Theta;
+                                        showK.Rho = current.Rho;
+                                        showK.CallOI = current.CallOI;
+                                        showK.CallVol = current.CallVol;
+                                        showK.PutOI = current.PutOI;
+                                        showK.PutVol = current.PutVol;
+                                        showK.VIX1 = current.VIX1;
+                                        showK.VIX2 = current.VIX2;
+                                        xList[xList.Count - 1] = showK;
+                                    }
+                                    else {
+                                        dMonth = currentMonth;
+                                        xList.Add(current);
+                                    }
+                                }
+                                KDataList = xList.ToList();
+                                allDrawDataList.Add(KDataList);
+                            }
+                        }
+                        break;
+                    case (int)TC.PERIOD_TYPE_YEAR:
+                        if (aDList.Count > 0) {
+                            for (int iSymbol = 0; iSymbol < aDList.Count; iSymbol++) {
+                                xList.Clear();
+                                xList.Add(aDList[iSymbol].First<KData>());
+                                // Dividing yyyymmdd by 10000 gives the year, for example 20240315
+                                // becomes 2024.
+                                int dYear = xList.Last().Date / 10000;
+                                for (int i = 1; i < aDList[iSymbol].Count; i++) {
+                                    KData current = aDList[iSymbol][i];
+                                    int currentYear = current.Date / 10000;
+                                    if (dYear == currentYear) {
+                                        // Unlike the weekly and monthly branches, Date is not
+                                        // moved forward here, so a yearly bar keeps the date of
+                                        // its first day.
+                                        KData showK = xList.Last();
+                                        if (current.High > showK.High) showK.High = current.High;
+                                        if (current.Low < showK.Low) showK.Low = current.Low;
+                                        showK.Close = current.Close;
+                                        showK.Volume = showK.Volume + current.Volume;
+                                        showK.UnchVolume = current.UnchVolume;
+                                        showK.ImpVol = current.ImpVol;
+                                        showK.VIX = current.VIX;
+                                        showK.Delta = current.Delta;
+                                        showK.Gamma = current.Gamma;
+                                        showK.Vega = current.Vega;
+                                        showK.Theta = current.Theta;
+                                        showK.Rho = current.Rho;
+                                        showK.CallOI = current.CallOI;
+                                        showK.CallVol = current.CallVol;
+                                        showK.PutOI = current.PutOI;
+                                        showK.PutVol = current.PutVol;
+                                        showK.VIX1 = current.VIX1;
+                                        showK.VIX2 = current.VIX2;
+                                        xList[xList.Count - 1] = showK;
+                                    }
+                                    else {
+                                        dYear = currentYear;
+                                        xList.Add(current);
+                                    }
+                                }
+                                KDataList = xList.ToList();
+                                allDrawDataList.Add(KDataList);
+                            }
+                        }
+                        break;
+                }
+                // Max throws on an empty sequence. aDList.Count is at least 1 here, and every
+                // branch above adds one list per symbol, so allDrawDataList is not empty for those
+                // period types. For any other m_type it stays empty and this line throws.
+                oneSymbolDataCount = allDrawDataList.Max(a=>a.Count());
+                // The shared allDrawDataList is only replaced when something was built. KDataList
+                // is left holding the last symbol processed.
+                if (allDrawDataList.Count > 0) {
+                    this.allDrawDataList = allDrawDataList.ToList();
+                }
+            }
+        }
+
+        void setMinsData(List<List<KData>> aDList, List<KData> xList) {
+            // A minute interval below 1 or an empty input leaves allDrawDataList unchanged, so the
+            // previous bars stay on screen.
+            if (m_minute_interval < 1 || aDList.Count == 0)
+                return;
+
+            List<List<KData>> allDrawDataList = new List<List<KData>>();
+            // With a one-minute interval the bars are copied unchanged. Clone keeps later edits to
+            // the chart bars from reaching the source lists.
+            if (m_minute_interval == 1) {
+                for (int iSymbol = 0; iSymbol < aDList.Count; iSymbol++) {
+                    xList.Clear();
+                    KData current = aDList[iSymbol].First<KData>().Clone();
+                    xList.Add(current);
+                    for (int i = 1; i < aDList[iSymbol].Count; i++) {
+                        current = aDList[iSymbol][i].Clone();
+
+                        xList.Add(current);
+                    }
+                    KDataList = xList.ToList();
+                    allDrawDataList.Add(KDataList);
+                }
+            }
+            else if (m_minute_interval >= 2) {
+                for (int iSymbol = 0; iSymbol < aDList.Count; iSymbol++) {
+                    xList.Clear();
+                    KData current = aDList[iSymbol].First<KData>().Clone();
+                    xList.Add(current);
+                    // The lock on this symbol's open-time list relies on m_iOpenTimeList having at
+                    // least as many entries as aDList. A shorter list throws
+                    // ArgumentOutOfRangeException.
+                    lock (m_iOpenTimeList[iSymbol]) {
+                        //符合原始資訊，並按照不同週期聚合
+                        for (int i = 1; i < aDList[iSymbol].Count; i++) {
+                            current = aDList[iSymbol][i].Clone();
+
+                            // xList already holds the first bar at this point, so this branch only
+                            // matters if that changes.
+                            if (xList.Count < 1) {
+                                xList.Add(current);
+                            }
+                            else if (current.Date == xList.Last().Date && current.Time == xList.Last().Time) {
+                                // The merged bar is a clone, and it keeps the Date and Time of the
+                                // bar it started from. Only the utc stamp moves to the latest bar
+                                // merged in.
+                                KData showK = xList.Last().Clone();
+                                showK.utcDate = current.utcDate;
+                                showK.utcTime = current.utcTime;
+                                if (current.High > showK.High) showK.High = current.High;
+                                if (current.Low < showK.Low) showK.Low = current.Low;
+                                showK.Close = current.Close;
+                                showK.Volume = showK.Volume + current.Volume;
+                                showK.UnchVolume = current.UnchVolume;
+                                showK.ImpVol = current.ImpVol;
+                                showK.VIX = current.VIX;
+                                showK.Delta = current.Delta;
+                                showK.Gamma = current.Gamma;
+                                showK.Vega = current.Vega;
+                                showK.Theta = current.Theta;
+                                showK.Rho = current.Rho;
+                                showK.CallOI = current.CallOI;
+                                showK.CallVol = current.CallVol;
+                                showK.PutOI = current.PutOI;
+                                showK.PutVol = current.PutVol;
+                                showK.VIX1 = current.VIX1;
+                                showK.VIX2 = current.VIX2;
+                                xList[xList.Count - 1] = showK;
+                            }
+                            else {
+                                xList.Add(current);
+                            }
+                        }
+                    }
+                    KDataList = xList.ToList();
+                    allDrawDataList.Add(KDataList);
+                }
+            }
+
+            oneSymbolDataCount = allDrawDataList.Max(a => a.Count());
+
+            if (allDrawDataList.Count > 0) {
+                this.allDrawDataList = allDrawDataList.ToList();
+            }
+        }
+
+        public void TC_setOprate(string Formula, string stick) {
+            SystemLogger(I4Framework.Define.LogStatus.Debug, this, "TC_setOprate:" + Formula);
+            this.Formula = Formula;
+            // An empty or null tick string keeps the current decimal settings, and only the
+            // formula is replaced.
+            if (!string.IsNullOrEmpty(stick)) {
+                s_decimal = stick;
+                sRealDecimal = stick;
+            }
+            return;
+        }
+    }
+}

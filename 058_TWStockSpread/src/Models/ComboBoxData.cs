@@ -1,0 +1,10 @@
+namespace TWStockSpread.Models
+{
+    /// <summary>
+    /// Holds the text of one combo box item.
+    /// </summary>
+    class ComboBoxData
+    {
+        public string ComboBoxItem;
+    }
+}
