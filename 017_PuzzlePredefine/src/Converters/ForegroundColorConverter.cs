@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Media;
 using System.Windows.Data;
-using Puzzle.NApiAdapter.Common;
 
 using System.Windows;
 namespace Puzzle.Predefine.Converters

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Windows.Data;
 using System.Collections.ObjectModel;
-using Puzzle.NApiAdapter.Common;
 
 
 using System.Windows;

@@ -197,5 +197,22 @@ namespace Puzzle.Predefine.Enum.Menu
         ItemOrder_PositionCoveredConvert = 90059,
         ItemOrder_VolatilityTermStructure = 90060,
         ItemWidget_WatchList = 90061,
+
+        // Names the modules use. CombatFlashView (003) is the same widget as
+        // ItemOrder_CombatFlashView. The others give their ToString() as a region name, so each
+        // keeps a value of its own and ToString() returns exactly that name.
+        CombatFlashView = ItemOrder_CombatFlashView,
+        StocksClassTypeInfoPickerView = 90062,
+        FuturesClassTypeInfoPickerView = 90063,
+        OptionsClassTypeInfoPickerView = 90064,
+        FutOptClassTypeInfoPickerView = 90065,
+        SymbolInfoPickerView = 90066,
+        SymbolPicker = 90067,
+        市場交易 = 90068,
+        金融商品 = 90069,
+        // Order box pages that the global setting (012) chooses between.
+        LayoutManagerPage = 90070,
+        OrderBoxLayoutManagerPage = 90071,
+        FlashOrderBoxPage = 90072,
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Puzzle.IServices.Accouns;
 using Puzzle.Predefine.Domains.Services.Quote;
 
 namespace Puzzle.Predefine.Domains.Services.Order

@@ -7,6 +7,10 @@ namespace Puzzle.Predefine.Enum.Services.Order
     {
         GroupHeader,
         GroupSub,
-        Normal
+        Normal,
+
+        // Spellings the order service (026) uses.
+        Single = Normal,
+        StrategyOrder = GroupHeader
     }
 }

@@ -12,6 +12,13 @@ namespace Puzzle.Predefine.Enum.Services.Order
         ReplacePrice,
         ReplaceQty,          
         ReplacePriceAndQty,
-        CancelOrder
+        CancelOrder,
+
+        // Spellings the order service (026) uses for the members above.
+        Normal = NewOrder,
+        Modify_Price = ReplacePrice,
+        Modify_Qty = ReplaceQty,
+        Modify_Price_And_Qty = ReplacePriceAndQty,
+        Cancel = CancelOrder
     }
 }

@@ -83,6 +83,23 @@ namespace Puzzle.Predefine.Enum.Services.Order
         /// <summary>
         /// 等待出場的隱藏部份
         /// </summary>
-        Block
+        Block,
+
+        // Names the order service (026) and 003 use for the states above.
+        None = Undefined,
+        PendingNew = NotReply,
+        New = Ready,
+        Sent = Ready,
+        Queued = Pending,
+        Completed = Filled,
+        Cancelled = Canceled,
+        PendingCancel = Canceling,
+        Rejected = Failure,
+
+        // States of the trading core that have no match above.
+        PendingAmend,
+        ConSending,
+        UnTouched,
+        Suspended
     }
 }

@@ -39,7 +39,24 @@ namespace Puzzle.Predefine.Enum.Services.Order
         /// This value is pinned to 27, which leaves 26 unassigned.
         /// </summary>
         TMARKET = 27,
-        TLIMIT
+        TLIMIT,
+
+        // Spellings the order service (026) and 003 use for the members above.
+        None = Undefined,
+        Default = Undefined,
+        NoneOrder = Undefined,
+        Unknow = Undefined,
+        Market = MARKET,
+        Limit = LIMIT,
+        Limited = LIMIT,
+        Stop = STOP,
+        STOP_MARKET = STOP,
+        StopLimit = STOPLIMIT,
+        STOP_LIMIT = STOPLIMIT,
+        TrailingStop = TSTOP,
+        TrailingStopLimit = TSTPLMT,
+        HitOffer = HIT,
+        Join = JOIN
 
     }
 }

@@ -21,6 +21,22 @@ namespace Puzzle.Predefine.Enum.Services.Order
         GTD,
         OPG,
         GIS,
-        TFXQ
+        TFXQ,
+
+        // Spellings the order service (026) uses for the members above.
+        Default = None,
+        Day = ROD,
+        GFD = ROD,
+        FAK = IOC,
+        FILLORKILL = FOK,
+
+        // Conditions of the trading core that have no match above.
+        WEEK,
+        GTM,
+        GFN,
+        GFS,
+        IOS,
+        UNKNOW,
+        Unknow = UNKNOW
     }
 }

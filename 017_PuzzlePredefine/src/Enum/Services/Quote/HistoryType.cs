@@ -13,6 +13,13 @@ namespace Puzzle.Predefine.Enum.Services.Quote
         MatchList,
         MinK,
         DayK,
-        VolK
+        VolK,
+
+        // Names the quote service (027) uses.
+        Sec = OneSec,
+        SecGreeks = OneSecGreeks,
+        Snapshot,
+        SnapshotGreeks,
+        SnapshotSymbolList
     }
 }

@@ -1,0 +1,67 @@
+using Puzzle.Predefine.Enum.Menu;
+using System;
+using System.Collections.Generic;
+
+namespace Puzzle.Predefine.Domains.Menu
+{
+    /// <summary>
+    /// What a module registers for one widget in a menu (IMenuManager.UpdateMenuItem): its menu
+    /// place, the view type the host builds (RegionType), and the window the host opens it in.
+    /// </summary>
+    public class MenuContext
+    {
+        public string WindowTitle { get; set; }
+
+        public MenuGroup Group { get; set; }
+
+        public MenuGroupItems WidgetType { get; set; }
+
+        public int MenuGroupItemIndex { get; set; }
+
+        /// <summary>Matched against the first field of the widget_menu.txt entries.</summary>
+        public string ControlName { get; set; }
+
+        public Type RegionType { get; set; }
+
+        public double Width { get; set; }
+
+        public double Height { get; set; }
+
+        public double MinWidth { get; set; }
+
+        public double MinHeight { get; set; }
+
+        public bool SingleInstance { get; set; }
+
+        public bool EnableMaximize { get; set; } = true;
+
+        public bool Topmost { get; set; }
+
+        public bool AutoHideTitle { get; set; }
+
+        /// <summary>Region names of the title and mask content the host adds to the widget's window.</summary>
+        public string MdiChildTitleRegionType { get; set; }
+
+        public string MdiChildMaskRegionType { get; set; }
+    }
+
+    /// <summary>
+    /// One module load as the module manager reported it.
+    /// </summary>
+    public class ModuleLoadedStatus
+    {
+        public string ModuleName { get; set; }
+
+        public string ModuleType { get; set; }
+
+        public string ModuleFile { get; set; }
+
+        public string ModuleStatus { get; set; }
+
+        public List<string> DependsOn { get; set; } = new List<string>();
+
+        public bool IsErrorHandled { get; set; }
+
+        public string ErrorMsg { get; set; }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+
+namespace Puzzle.Interfaces.Infrastructure
+{
+    /// <summary>
+    /// Log of a module. The sender, where given, names the class that writes the line.
+    /// </summary>
+    public interface ICommonLogs
+    {
+        void Debug(string message);
+        void Debug(object sender, string message);
+
+        void Info(string message);
+        void Info(object sender, string message);
+
+        void Warn(string message);
+        void Warn(object sender, string message);
+
+        void Error(string message);
+        void Error(object sender, string message);
+        void Error(Exception exception);
+        void Error(object sender, Exception exception);
+    }
+
+    public enum CommonLogsTypeEnum
+    {
+        FILE = 0,
+    }
+
+    /// <summary>Hands out the program's logs; GetInstance() is the default (file) log.</summary>
+    public interface ICommonLogsFactory
+    {
+        ICommonLogs GetInstance();
+
+        ICommonLogs GetInstance(CommonLogsTypeEnum type);
+    }
+}
