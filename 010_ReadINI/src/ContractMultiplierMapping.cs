@@ -69,14 +69,14 @@ namespace ReadINI
         }
 
         /// <summary>
-        /// Returns "" when nothing matches. The symbol is not upper-cased here, so callers must
-        /// pass upper case to hit the stored keys.
+        /// Returns "" when nothing matches. The symbol is upper-cased like the stored keys.
         /// </summary>
         public string GetKeyValue(string symbol)
         {
             string result;
             try
             {
+                symbol = symbol.ToUpper();
                 bool flag = symbol == "";
                 bool flag2 = flag;
                 if (flag2)

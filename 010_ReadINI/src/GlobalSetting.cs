@@ -101,6 +101,7 @@ namespace ReadINI
         {
             try
             {
+                symbol = symbol.ToUpper();
                 bool flag = symbol == "";
                 bool flag2 = flag;
                 string result;

@@ -39,13 +39,12 @@ namespace ReadINI
 					string[] array4 = array3;
 					foreach (string text2 in array4)
 					{
-						// Entries are not trimmed before storing. " A" and "A" are kept as
-						// different types.
-						bool flag = text2.Trim() != "" && !list_sessionType.Contains(text2);
+						// Entries are trimmed, as BrokerList compares trimmed values.
+						bool flag = text2.Trim() != "" && !list_sessionType.Contains(text2.Trim());
 						bool flag2 = flag;
 						if (flag2)
 						{
-							list_sessionType.Add(text2);
+							list_sessionType.Add(text2.Trim());
 						}
 					}
 				}

@@ -47,10 +47,9 @@ namespace ReadINI
                         try
                         {
                             string[] array2 = text.Split('=');
-                            // Key and value are not trimmed or upper-cased, but GetKeyValue
-                            // upper-cases the symbol, so only upper-case keys in the file can
-                            // match.
-                            string key = array2[0];
+                            // The key is upper-cased like the symbol in GetKeyValue; the value
+                            // is kept as written.
+                            string key = array2[0].Trim().ToUpper();
                             string value = array2[1];
                             bool flag3 = key.EndsWith(".*");
                             bool flag4 = flag3;
@@ -103,8 +102,7 @@ namespace ReadINI
                             '.'
                         });
                         string @string = "";
-                        // The loop does not stop at a match, so the last match assigned, the
-                        // shortest matching prefix, is the one kept.
+                        // Longest prefix first, as in the other mappers: the first match is kept.
                         for (int i = array.Length; i > 0; i--)
                         {
                             string text = string.Join(".", array, 0, i);
@@ -113,6 +111,7 @@ namespace ReadINI
                             if (flag6)
                             {
                                 @string = this.hash[text].ToString();
+                                break;
                             }
                         }
                         list = new List<string>(@string.Split(new char[]
