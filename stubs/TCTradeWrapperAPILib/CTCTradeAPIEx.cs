@@ -1,0 +1,331 @@
+// Stand-in for the trade COM client CTCTradeAPIEx (TCTradeWrapperAPILib): connects to the local
+// core (TCoreSim, host and port from TCoreSim.ini), sends orders, cancels and replaces into its
+// book, and hands back accounts, reports, fills, positions and margin with the same events.
+using System;
+using System.Globalization;
+using System.Linq;
+using TCoreSim;
+
+namespace TCTradeWrapperAPILib
+{
+    public partial class CTCTradeAPIEx
+    {
+        private const decimal PriceUnit = 10000000000m, MoneyUnit = 1000000m;
+        private bool connected;
+        private readonly TopicReceiver topicReceiver;
+
+        public event _ICTCTradeAPIExEvents_OnCommandMsgEventHandler OnCommandMsg;
+        public event _ICTCTradeAPIExEvents_OnAccountUpdateEventHandler OnAccountUpdate;
+        public event _ICTCTradeAPIExEvents_OnExecutionReportEventHandler OnExecutionReport;
+        public event _ICTCTradeAPIExEvents_OnFilledReportEventHandler OnFilledReport;
+        public event _ICTCTradeAPIExEvents_OnReportResetEventHandler OnReportReset;
+        public event _ICTCTradeAPIExEvents_OnPositionTrackerEventHandler OnPositionTracker;
+        public event _ICTCTradeAPIExEvents_OnGeneralQueryReturnEventHandler OnGeneralQueryReturn;
+        public event _ICTCTradeAPIExEvents_OnSetTopicEventHandler OnSetTopic;
+
+        public CTCTradeAPIEx()
+        {
+            topicReceiver = (string topic, int lParam, string strParam, ref object pvParam) => OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+        }
+
+        /// <summary>The core keeps every order it was sent, so its order back-fill is complete.</summary>
+        public int BackOrderStatus => 1;
+
+        /// <summary>
+        /// Connects to the core at the Host/TradePort of TCoreSim.ini (the host the caller names is
+        /// not used); fails with -1 unless that host is this machine. Returns a key above zero.
+        /// </summary>
+        public int Connect(string host, string systemName, string password, int port)
+        {
+            if (!TradeCore.HostIsLocal())
+            {
+                OnCommandMsg?.Invoke((int)enumCommandMsg.COMMAND_MSG_TYPE.Error, -1, "TCore host " + Settings.Get("Host", "") + " is not this machine");
+                return -1;
+            }
+            if (!connected)
+            {
+                connected = true;
+                TradeCore.Changed += Core_Changed;
+            }
+            OnCommandMsg?.Invoke((int)enumCommandMsg.COMMAND_MSG_TYPE.UpdateConnect, (int)enumCommandMsg.COMMAND_MSG_CONNECTION.CONNECT,
+                Settings.Get("Host", "127.0.0.1") + ":" + Settings.Get("TradePort", "0"));
+            RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT, "");
+            return GetHashCode() & 0x7fffffff | 1;
+        }
+
+        public void Disconnect()
+        {
+            if (!connected) return;
+            connected = false;
+            TradeCore.Changed -= Core_Changed;
+            OnCommandMsg?.Invoke((int)enumCommandMsg.COMMAND_MSG_TYPE.UpdateConnect, (int)enumCommandMsg.COMMAND_MSG_CONNECTION.DISCONNECT, "");
+        }
+
+        public void Logout() => Disconnect();
+
+        private void Core_Changed(TradeChange change, string key)
+        {
+            switch (change)
+            {
+                case TradeChange.Accounts: RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT, ""); break;
+                case TradeChange.Order: OnExecutionReport?.Invoke(key); break;
+                case TradeChange.Fill: OnFilledReport?.Invoke(key); break;
+                case TradeChange.Positions:
+                    RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_REALTIME_POSITION, key);
+                    RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_MARGIN, key);
+                    OnPositionTracker?.Invoke();
+                    break;
+            }
+        }
+
+        private void RaiseAccountUpdate(int dataType, string accMask) => OnAccountUpdate?.Invoke(dataType, accMask, Count(dataType, accMask));
+
+        private static int Count(int dataType, string accMask)
+        {
+            switch (dataType)
+            {
+                case 1: return TradeCore.Accounts().Count;
+                case 5: return TradeCore.FindAccount(accMask) == null ? 0 : 1;
+                case 6: case 7: case 10: return TradeCore.Positions(accMask).Count;
+                case 12: return TradeCore.ClosedPositions(accMask).Count;
+                default: return 0;
+            }
+        }
+
+        /// <summary>Asks the core for one kind of account data; the answer comes as OnAccountUpdate.</summary>
+        public int QueryAccountData(int dataType, string brokerID, string account)
+        {
+            if (!connected) return -1;
+            RaiseAccountUpdate(dataType, brokerID + "-" + account);
+            return 1;
+        }
+
+        /// <summary>Re-sends the account list (1) or the account groups (31, none here).</summary>
+        public int UpdateAccount1(int dataType, int param, string text)
+        {
+            if (!connected) return -1;
+            RaiseAccountUpdate(dataType, "");
+            return 1;
+        }
+
+        /// <summary>Re-sends every booked order as an execution report.</summary>
+        public int UpdateOrder1(int kind, int param, string text)
+        {
+            if (!connected) return -1;
+            foreach (var o in TradeCore.Orders()) OnExecutionReport?.Invoke(o.ReportID);
+            return 1;
+        }
+
+        /// <summary>Re-sends the positions of every account.</summary>
+        public int UpdatePosition1(int kind, int param, string text)
+        {
+            if (!connected) return -1;
+            foreach (var a in TradeCore.Accounts()) RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_REALTIME_POSITION, a.Mask);
+            return 1;
+        }
+
+        /// <summary>Fills data with item index of a data kind; 1 when found, else 0.</summary>
+        public int GetAccountData(int dataType, int index, string accMask, object data)
+        {
+            switch (dataType)
+            {
+                case 1:
+                    var accounts = TradeCore.Accounts();
+                    if (index < 0 || index >= accounts.Count || !(data is adiAccountItem item)) return 0;
+                    Fill(item, accounts[index]);
+                    return 1;
+                case 5:
+                    var acc = TradeCore.FindAccount(accMask);
+                    if (acc == null || index > 0 || !(data is ADIMargin margin)) return 0;
+                    Fill(margin, acc);
+                    return 1;
+                case 6: case 7: case 10:
+                    var positions = TradeCore.Positions(accMask);
+                    if (index < 0 || index >= positions.Count || !(data is ADIPosition position)) return 0;
+                    Fill(position, positions[index]);
+                    return 1;
+                case 12:
+                    var closed = TradeCore.ClosedPositions(accMask);
+                    if (index < 0 || index >= closed.Count || !(data is ADIFutureClosedPosition cp)) return 0;
+                    Fill(cp, closed[index]);
+                    return 1;
+                default:
+                    return 0;
+            }
+        }
+
+        /// <summary>
+        /// 0: one order report (RPTExecutionReport) or fill (RptFilledOrder) by id; 3: every report
+        /// id; 4 / 5: the last / all working orders of "BrokerID@Account@Symbol". 1 when found.
+        /// </summary>
+        public int GetReportData(int reportType, string key, object data)
+        {
+            if (reportType == 0)
+            {
+                if (data is RPTExecutionReport report && TradeCore.FindOrder(key) is SimOrder order) { Fill(report, order); return 1; }
+                if (data is RptFilledOrder filled && TradeCore.FindFill(key) is SimFill fill) { Fill(filled, fill); return 1; }
+                return 0;
+            }
+            if (!(data is RPTReports reports)) return 0;
+            reports.IDs.Clear();
+            var orders = TradeCore.Orders();
+            if (reportType == 3)
+                reports.IDs.AddRange(orders.Select(o => o.ReportID));
+            else if (reportType == 4 || reportType == 5)
+            {
+                var working = orders.Where(o => o.LeavesQty > 0 && o.BrokerID + "@" + o.Account + "@" + o.Symbol == key).Select(o => o.ReportID).ToList();
+                reports.IDs.AddRange(reportType == 4 ? working.Skip(Math.Max(0, working.Count - 1)) : working);
+            }
+            else return 0;
+            return 1;
+        }
+
+        /// <summary>Sends a new order (NOPStock or NOPFutOpt); the answer comes as OnExecutionReport. Below zero when not sent.</summary>
+        public int NewOrder2(int orderKind, object order)
+        {
+            if (!connected) return -1;
+            var o = new SimOrder();
+            if (order is NOPFutOpt f)
+            {
+                o.BrokerID = f.BrokerID; o.Account = f.Account; o.Symbol = f.Symbol; o.Side = f.Side; o.OrderType = f.OrderType;
+                o.TimeInForce = f.TimeInForce; o.PositionEffect = f.PositionEffect; o.OrderQty = f.OrderQty; o.DayTrade = f.DayTrade;
+                o.Price = ParsePrice(f.Price); o.StopPrice = ParsePrice(f.StopPrice); o.Strategy = f.Strategy;
+                o.UserKey1 = f.UserKey1; o.UserKey2 = f.UserKey2; o.UserKey3 = f.UserKey3; o.TouchCondition = f.TouchCondition.ToString();
+            }
+            else if (order is NOPStock s)
+            {
+                o.BrokerID = s.BrokerID; o.Account = s.Account; o.Symbol = s.Symbol; o.Side = s.Side; o.OrderType = s.OrderType;
+                o.TimeInForce = s.TimeInForce; o.OrderQty = s.OrderQty; o.Price = ParsePrice(s.Price); o.StopPrice = ParsePrice(s.StopPrice);
+                o.Strategy = s.Strategy; o.UserKey1 = s.UserKey1; o.UserKey2 = s.UserKey2; o.UserKey3 = s.UserKey3; o.TouchCondition = s.TouchCondition.ToString();
+            }
+            else return -2;
+            if (string.IsNullOrEmpty(o.Symbol)) return -3;
+            TradeCore.NewOrder(o);
+            return int.Parse(o.ReportID.Substring(1), CultureInfo.InvariantCulture);
+        }
+
+        public int CancelOrder(string reportID, string param)
+        {
+            if (!connected) return -1;
+            return TradeCore.Cancel(reportID) ? 1 : -4;
+        }
+
+        /// <summary>ReplaceExecType 0 changes the price, 1 takes OrderQty off the order, 2 does both; other kinds are not served (-5).</summary>
+        public int ReplaceOrder(NOPReplaceOrder replace)
+        {
+            if (!connected) return -1;
+            int kind = replace.ReplaceExecType;
+            if (kind < 0 || kind > 2) return -5;
+            decimal? price = kind != 1 && replace.Price != 0 && replace.Price != long.MinValue ? replace.Price / PriceUnit : (decimal?)null;
+            decimal? stop = replace.StopPrice != 0 && replace.StopPrice != long.MinValue ? replace.StopPrice / PriceUnit : (decimal?)null;
+            int? reduce = kind != 0 ? replace.OrderQty : (int?)null;
+            int? tif = replace.TimeInForce >= 1 ? replace.TimeInForce : (int?)null;
+            return TradeCore.Replace(replace.ReportID, price, stop, reduce, tif) ? 1 : -4;
+        }
+
+        /// <summary>The order types the core takes, "TYPE:TIF,TIF;..." (OrderTypeMatrix of TCoreSim.ini).</summary>
+        public string GetOrderTypeMatrix(string brokerID, string account, string symbol, int synthetic) => Settings.Get("OrderTypeMatrix", "");
+
+        public string GetProductCurrency(string symbol) => Settings.Get("Currency", "");
+
+        /// <summary>The core puts no market limits on accounts: no message.</summary>
+        public string GetNoMarketTrans(string accMask, string symbol) => "";
+
+        /// <summary>The core has no trading calendar: the trade date is the date given.</summary>
+        public int GetTradeDate(string symbol, int date, int time, int n) => date;
+
+        public int GetPositionTracker(adiPositionTracker tracker)
+        {
+            tracker.Data = "";
+            return 1;
+        }
+
+        // Back-office queries, strategy, spread and extended orders, order actions and general
+        // services are services of a broker that the simulated core does not have: each one
+        // answers "not served".
+        public int GeneralQuery(int index, string queryName, string param, int encodeType, string accMask) => -5;
+        public string GetGeneralService(string id) => "";
+        public int ChangeOrderAction(string reportID, int action) => -5;
+        public int ExtendOrder(int kind, int action, string data) => -5;
+        public string NewSpreadOrder(string content) => "";
+        public int CancelSpreadOrder(string reportID) => -5;
+        public int NewStrategyOrder(string json) => -5;
+        public void DoSomething(int funcType, int param1, string param2, ref object obj) { }
+
+        public int TopicSub(string topic) { Topics.Subscribe(topic, topicReceiver); return 1; }
+
+        public int TopicPublish(string topic, int lParam, string strParam, ref object pvParam) => Topics.Publish(topic, lParam, strParam, ref pvParam);
+
+        private static decimal ParsePrice(string text) => decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal v) ? v : 0;
+
+        private static long P(decimal v) => (long)(v * PriceUnit);
+
+        private static long M(decimal v) => (long)(v * MoneyUnit);
+
+        private static void Fill(adiAccountItem a, SimAccount s)
+        {
+            a.BrokerID = s.BrokerID; a.Account = s.Account; a.AccountName = s.AccountName; a.AccountType = s.AccountType;
+            a.BrokerName = s.BrokerName; a.LoginID = s.LoginID; a.UserName = s.AccountName; a.Status = s.Status;
+            a.Items["ServerKeyForIceCream"] = s.Mask;
+        }
+
+        private static void Fill(ADIMargin m, SimAccount a)
+        {
+            var s = TradeCore.Margin(a.Mask);
+            m.BrokerID = a.BrokerID; m.Account = a.Account; m.AccountName = a.AccountName; m.BrokerName = a.BrokerName;
+            m.LoginID = a.LoginID; m.UserName = a.AccountName; m.CurrencyToClient = m.CurrencyToSystem = Settings.Get("Currency", "");
+            m.BeginningBalance = M(s.Beginning); m.GrossPL = m.NetPL = M(s.Realized); m.OpenTradeEquity = M(s.Unrealized);
+            m.EndingBalance = M(s.Ending); m.TotalEquity = m.AccountValueAtMarket = m.ConvertedAccountValueAtMkt = M(s.Equity);
+            m.CurrMargin = m.InitialMarginRequirement = m.MaintenanceMarginRequirement = M(s.Margin);
+            m.ExcessEquity = M(s.Excess); m.CurrencyConversionRate = M(1);
+            m.Items["TryExcessEquity"] = M(s.Excess).ToString(CultureInfo.InvariantCulture);
+            var now = DateTime.Now;
+            m.TransactDate = int.Parse(now.ToString("yyyyMMdd")); m.TransactTime = int.Parse(now.ToString("HHmmssfff"));
+        }
+
+        private static void Fill(ADIPosition p, SimPosition s)
+        {
+            var acc = TradeCore.FindAccount(s.BrokerID + "-" + s.Account);
+            p.BrokerID = s.BrokerID; p.Account = s.Account; p.AccountName = acc?.AccountName ?? ""; p.BrokerName = acc?.BrokerName ?? "";
+            p.Symbol = s.Symbol; p.SumLongQty = p.TodayLongQty = p.LongAvailable = s.LongQty; p.SumShortQty = p.TodayShortQty = p.ShortAvailable = s.ShortQty;
+            p.Quantity = s.LongQty - s.ShortQty; p.Side = p.Quantity >= 0 ? 1 : 2;
+            p.TdBuyQty = s.BuyQty; p.TdSellQty = s.SellQty; p.TdTotalQty = s.BuyQty + s.SellQty;
+            p.LongAvgPrice = P(s.LongAvg); p.ShortAvgPrice = P(s.ShortAvg);
+            p.AvgPrice = p.OpenPrice = p.Quantity >= 0 ? p.LongAvgPrice : p.ShortAvgPrice;
+            decimal unrealized = (s.LastPrice - s.LongAvg) * s.LongQty + (s.ShortAvg - s.LastPrice) * s.ShortQty;
+            p.UnrealizedPL = P(unrealized); p.CloseProfitByDate = p.CloseProfitByTrade = P(s.Realized);
+            p.UsedMargin = P((s.LongQty + s.ShortQty) * s.LastPrice * decimal.Parse(Settings.Get("MarginRate", "0.1"), CultureInfo.InvariantCulture));
+            p.Items["FloatProfitByDate"] = p.Items["FloatProfitByTrade"] = P(unrealized).ToString(CultureInfo.InvariantCulture);
+            p.Items["TodayProfit"] = P(unrealized + s.Realized).ToString(CultureInfo.InvariantCulture);
+        }
+
+        private static void Fill(ADIFutureClosedPosition c, SimClosed s)
+        {
+            var acc = TradeCore.FindAccount(s.BrokerID + "-" + s.Account);
+            c.BrokerID = s.BrokerID; c.Account = s.Account; c.AccountName = acc?.AccountName ?? ""; c.BrokerName = acc?.BrokerName ?? "";
+            c.Symbol = s.Symbol; c.OrderID = s.OrderID; c.Side = s.Side; c.CloseQuantity = s.Qty;
+            c.OpenPrice = P(s.OpenPrice); c.ClosePrice = P(s.ClosePrice); c.CloseProfitByDate = c.CloseProfitByTrade = P(s.Profit);
+            c.OpenDate = s.OpenDate; c.TradingDay = c.TransactDate = s.TransactDate; c.TransactTime = s.TransactTime;
+        }
+
+        private static void Fill(RPTExecutionReport r, SimOrder o)
+        {
+            r.ReportID = o.ReportID; r.OrderID = o.OrderID; r.BrokerID = o.BrokerID; r.Account = o.Account; r.Symbol = o.Symbol;
+            r.Side = o.Side; r.OrderType = o.OrderType; r.TimeInForce = o.TimeInForce; r.PositionEffect = o.PositionEffect; r.DayTrade = o.DayTrade;
+            r.Price = o.Price == 0 && o.OrderType == 1 ? long.MinValue : P(o.Price); r.StopPrice = o.StopPrice == 0 ? long.MinValue : P(o.StopPrice);
+            r.AvgPrice = o.CumQty > 0 ? P(o.AvgPrice) : long.MinValue;
+            r.OrderQty = o.OrderQty; r.OriginalQty = o.OriginalQty; r.CumQty = o.CumQty; r.LeavesQty = o.LeavesQty;
+            r.ExecType = o.ExecType; r.ExecTypeText = o.ExecTypeText; r.ErrorCode = o.ErrorCode;
+            r.TransactDate = o.TransactDate; r.TransactTime = o.TransactTime; r.Strategy = o.Strategy; r.Group = o.Group;
+            r.UserKey1 = o.UserKey1; r.UserKey2 = o.UserKey2; r.UserKey3 = o.UserKey3; r.TouchCondition = o.TouchCondition;
+            r.FillIDs.Clear(); r.FillIDs.AddRange(o.FillIDs); r.FilledOrdersCount = o.FillIDs.Count;
+        }
+
+        private static void Fill(RptFilledOrder r, SimFill f)
+        {
+            r.ReportID = f.ReportID; r.OrderID = f.OrderID; r.BrokerID = f.BrokerID; r.Account = f.Account; r.Symbol = f.Symbol;
+            r.Side = f.Side; r.PositionEffect = f.PositionEffect; r.MatchedQty = f.Qty; r.MatchedPrice = P(f.Price);
+            r.TransactDate = f.TransactDate; r.TransactTime = f.TransactTime; r.UserKey1 = f.UserKey1; r.UserKey2 = f.UserKey2;
+        }
+    }
+}
