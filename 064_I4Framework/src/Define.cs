@@ -1,6 +1,6 @@
 // Define is a static class, not a namespace. Callers use it both ways: 149 files write
-// `Define.LogStatus.X` with only `using I4Framework;` (a using-namespace directive never brings a
-// nested namespace into scope, so that needs a type), 14 write `using static I4Framework.Define;`
+// `Define.LogStatus.X` through `using I4Framework;` (a using-namespace directive never brings a
+// nested namespace into scope, so that needs a type), 13 write `using static I4Framework.Define;`
 // (a type too), and 126 write `using I4Framework.Define;` (a namespace). C# allows no namespace and
 // type of one full name, in one assembly or across two (CS0101 / CS0434), so the type form wins;
 // a `using I4Framework.Define;` line reads `using static I4Framework.Define;`, which imports the
