@@ -1,6 +1,6 @@
 using I4Framework;
 using I4Framework.CustomControls;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Serializable;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;

@@ -12,7 +12,7 @@ using Newtonsoft.Json.Linq;
 using System.Net.NetworkInformation;
 using ICSharpCode.AvalonEdit;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace APPManager
 {

@@ -1,7 +1,7 @@
 using CefSharp;
 using ICSharpCode.AvalonEdit.Folding;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ReadINI;

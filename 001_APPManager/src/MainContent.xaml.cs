@@ -3,7 +3,7 @@ using APPManager.Model;
 using CefSharp;
 using CefSharp.Wpf;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Extension;
 using I4Framework.Manager;
 using I4Framework.Model;

@@ -7,7 +7,7 @@ using System.Windows.Media.Animation;
 using System.Threading;
 using System.Diagnostics;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace APPManager
 {

@@ -13,7 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using TCoreAPI;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Linq;
 
 namespace FastOrderBox

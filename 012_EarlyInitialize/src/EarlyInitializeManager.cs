@@ -2,7 +2,7 @@ using Predefine.Interfaces;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces.Services;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Prism.Mvvm;
 using Puzzle.Predefine.Enum.Menu;
 using System;

@@ -1,6 +1,6 @@
 using Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Prism.Ioc;
 using Prism.Modularity;
 

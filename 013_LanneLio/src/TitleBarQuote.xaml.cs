@@ -13,7 +13,7 @@ using System.Windows.Threading;
 using LanneLio.Command;
 using LanneLio.DockSource;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TCoreAPI;

@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Microsoft.Win32;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace NewOrderBox
 {

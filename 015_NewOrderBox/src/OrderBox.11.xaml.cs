@@ -19,7 +19,7 @@ using TCoreAPI.Define;
 using TCoreAPI.Model;
 using System.Security.Cryptography;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 using GarviRex;
 using TCTradeAPICLib;

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using TCoreAPI;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace NewOrderBox
 {

@@ -8,7 +8,7 @@ namespace Order
     using System.Windows;
     using System.Windows.Controls;
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using I4Framework.Utilities;
     #region OrderReport
 

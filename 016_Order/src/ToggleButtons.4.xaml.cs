@@ -7,7 +7,7 @@ using System.Windows.Documents;
 using System.Threading;
 using I4Framework;
 using I4Framework.Data;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCTradeWrapperAPILib;
 using TCoreAPI;
 using Xceed.Wpf.Toolkit;

@@ -18,7 +18,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Xml.Serialization;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using TCoreAPI;
 using System.Windows.Controls.Primitives;

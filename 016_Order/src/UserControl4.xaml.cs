@@ -17,7 +17,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 using TCoreAPI;
 using Newtonsoft.Json;

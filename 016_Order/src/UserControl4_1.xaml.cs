@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.ComponentModel;
 
-using I4Framework.Define;
+using static I4Framework.Define;
 using GarviRex;
 using TCoreAPI;
 using I4Framework;

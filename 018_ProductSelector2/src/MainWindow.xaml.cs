@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.ViewModel;
 using ProductSelector2.ViewModel;
 using System;
@@ -109,6 +109,7 @@ namespace ProductSelector2
                 new System.Threading.Thread(new System.Threading.ThreadStart(() =>
                 {
                     QuoteAPI = new GarviRex.LormeLinAPIEx();
+                    QuoteAPI.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
                     QuoteAPI.LoginFinish();
                     TCoreAPI.Util.ShowProgress("產品選擇", "Loading About 45M data...", 1.0, new DoWork(() =>
                     {
@@ -1037,12 +1038,12 @@ namespace ProductSelector2
                     }
                     arrClassify = strClassify.Split('|');
 
-                    List<TCoreAPI.PriceData> tempPriceDatas = new List<TCoreAPI.PriceData>();
+                    List<PriceData> tempPriceDatas = new List<PriceData>();
                     List<string> tempStrikePrice = new List<string>();
                     this.symbolfistnamedictionary.Clear();
                     // A new collection and a new GridData replace the old ones and are rebound to
                     // all three grids. The grids share one collection, so the rows stay aligned.
-                    priceDatas = new System.Collections.ObjectModel.ObservableCollection<TCoreAPI.PriceData>();
+                    priceDatas = new System.Collections.ObjectModel.ObservableCollection<PriceData>();
 
                     GD = new GridData();
                     GD.SetData(arrClassify);
@@ -1140,7 +1141,7 @@ namespace ProductSelector2
                                 if (!tempStrikePrice.Contains(alternative1))
                                 {
                                     tempStrikePrice.Add(alternative1);
-                                    var priceData = new TCoreAPI.PriceData(alternative1, alternative2, 1);
+                                    var priceData = new PriceData(alternative1, alternative2, 1);
                                     tempPriceDatas.Add(priceData);
                                 }
                             }
@@ -1158,7 +1159,7 @@ namespace ProductSelector2
                     }
                     // Rows are shown in ascending numeric strike order, not in response order.
                     tempPriceDatas = tempPriceDatas.OrderBy(x => x.PriceDecimal).ToList();
-                    foreach (TCoreAPI.PriceData p in tempPriceDatas)
+                    foreach (PriceData p in tempPriceDatas)
                     {
                         priceDatas.Add(p);
                     }
@@ -1839,6 +1840,7 @@ namespace ProductSelector2
         public enum DoSomethingType
         {
             EnableFindSymbol =0,
+            SetDispatcher,
         }
     }
 }

@@ -10,7 +10,7 @@ using System.Windows;
 using System.Threading;
 using TCoreAPI;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Diagnostics;
 
 namespace Quote

@@ -5,7 +5,7 @@ using System.Security.Cryptography;
 using System.Windows;
 using TCoreAPI;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace Quote
 {

@@ -5,7 +5,7 @@ using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Enum;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using GarviRex;
 
 namespace TCoreQuoteService

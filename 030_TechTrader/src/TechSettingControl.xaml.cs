@@ -9,7 +9,7 @@ using ValleTix;
 using ValleTix.Components;
 using ValleTix.Components.Base;
 using ValleTix.Controller;
-using I4Framework.Define;
+using static I4Framework.Define;
 using ColorPicker = Xceed.Wpf.Toolkit.ColorPicker;
 
 namespace TechTrader

@@ -17,7 +17,7 @@ using ValleTix.Components;
 using ValleTix.Controller;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Diagnostics;
 
 namespace TechTrader

@@ -1,6 +1,6 @@
 using Demo;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4WPFUserControl;
 using I4WPFUserControl.MessageBoxExtensions;
 using Microsoft.Win32;

@@ -16,7 +16,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Media.Animation;
 using System.Xml.Serialization;

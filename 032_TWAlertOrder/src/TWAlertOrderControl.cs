@@ -15,7 +15,7 @@ using I4Framework;
 using TCoreAPI.InterOP;
 using TCTradeAdvAPILib;
 using TCTradeWrapperAPILib;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Init;
 using I4Framework.Network;
 

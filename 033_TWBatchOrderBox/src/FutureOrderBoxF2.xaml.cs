@@ -10,7 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Xceed.Wpf.Toolkit;
 using TCoreAPI;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows.Threading;
 
 namespace TWBatchOrderBox

@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using TWConsecutive;
 using I4Framework;
 using I4Framework.Util;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.ComponentModel.Composition.Hosting;
 using System.Net.Http;
 using Microsoft.Practices.Prism.Mef;

@@ -9,7 +9,7 @@ using System.Windows.Media.Animation;
 
 using I4Framework;
 using I4Framework.UserControlClase;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

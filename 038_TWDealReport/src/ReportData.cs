@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.ComponentModel;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Collections.ObjectModel;
 using System.Windows.Resources;
 using System.Windows;

@@ -1,7 +1,7 @@
 using LanneLio.Controls;
 using LanneLio.Utils;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Utilities;
 using System;
 using System.Collections;

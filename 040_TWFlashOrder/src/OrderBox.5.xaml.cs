@@ -11,7 +11,7 @@ using TWTradeControllerLib;
 using TCoreAPI;
 using BraroVan;
 using System.Threading;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Templates;
 using Xceed.Wpf;
 using System.Windows.Media;

@@ -14,7 +14,7 @@ using TWTradeController;
 using I4Framework;
 using System.ComponentModel.Design;
 using System.Windows.Threading;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TWFlashOrder;
 using BraroVan;
 

@@ -1,6 +1,6 @@
 using TWClientAgent;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TouchNumPicker;
 using System.Windows;
 using TCoreAPI;

@@ -12,7 +12,7 @@ using TCoreAPI.Define;
 using TCoreAPI.Data;
 using System.Diagnostics;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Controls.Extension;
 
 namespace TWFlashOrderStop

@@ -11,7 +11,7 @@ using TCoreAPI;
 using TCoreAPI.Define;
 using TCTradeWrapperAPILib;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Threading;
 using BraroVan;
 using System.Xml.Linq;

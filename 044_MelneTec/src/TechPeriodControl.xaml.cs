@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using MelneTec.ValleTix.Components.Define;
 
 namespace MelneTec

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using MelneTec.ValleTix.Controller;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework;
 using Xceed.Wpf.Toolkit;
 using MelneTec.ValleTix.Components.Define;

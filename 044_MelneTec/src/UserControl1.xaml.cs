@@ -16,7 +16,7 @@ using MelneTec.ValleTix.Controller;
 using MelneTec.ValleTix.Components;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Xceed.Wpf.Toolkit;
 using System.Collections.ObjectModel;
 using System.Windows.Threading;

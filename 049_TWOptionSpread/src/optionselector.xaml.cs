@@ -8,7 +8,7 @@ using System.Windows.Documents;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using I4Framework.BaseClassControl;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace TWOptionSpread
 {

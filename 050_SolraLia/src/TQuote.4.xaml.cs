@@ -14,7 +14,7 @@ using System.Diagnostics;
 using BraroVan;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows.Threading;
 using SoftwareArchitects.Windows.Controls.ScrollSynchronizer.Synchronizers;
 

@@ -14,7 +14,7 @@ using System.Windows.Threading;
 using System.Threading;
 using System.Text.RegularExpressions;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Services.Define;
 using I4Framework.Utilities;
 using TCoreAPI;

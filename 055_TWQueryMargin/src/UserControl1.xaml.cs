@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using TCTradeWrapperAPILib;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Threading;
 using System.Windows.Threading;
 using System.ComponentModel;

@@ -5,7 +5,7 @@ using System.Windows.Media;
 using System.Runtime.CompilerServices;
 using BraroVan;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Security.Cryptography;
 
 namespace TWStockQuote

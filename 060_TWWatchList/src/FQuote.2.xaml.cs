@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace TWWatchList
 {

@@ -6,7 +6,7 @@ using System.Security.Permissions;
 using System.Windows.Controls;
 using System.Windows.Input;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCoreAPI;
 
 namespace TWWatchList

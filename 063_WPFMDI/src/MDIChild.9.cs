@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Predefine.Define;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Menu;

@@ -1,7 +1,7 @@
 namespace WPF.MDI
 {
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using Puzzle.Predefine.Domains.Menu;
     using Puzzle.Predefine.Interfaces;
     using System;

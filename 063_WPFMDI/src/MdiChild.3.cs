@@ -6,7 +6,7 @@ using Puzzle.Predefine.Interfaces;           // include 下面所有的 UCluding
 
 
 using I4Framework;                      // include 下面所有的 Function, Variable 資料庫定義
-using I4Framework.Define;               // include 下面所有的 Define, Struct 名稱
+using static I4Framework.Define;               // include 下面所有的 Define, Struct 名稱
 
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Interfaces;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -13,7 +13,7 @@ using I4Framework;
 using System.Threading;
 using System.Windows.Threading;
 using Base.Puzzle;
-using I4Framework.Define;
+using static I4Framework.Define;
 using TCoreAPI;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Infrastructure.Services;

@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Microsoft.Win32;
 using Puzzle.Predefine.Gui;
 using Puzzle.Predefine.Interfaces;

@@ -17,7 +17,7 @@ using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Domains.Menu;
 using System.Runtime;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Predefine.Domains.Services.Order;
 
 

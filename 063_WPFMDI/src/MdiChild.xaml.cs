@@ -11,7 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Command;
 using Puzzle.Predefine.Domains.Services.Order;

@@ -1,7 +1,7 @@
 using System;
 using I4Framework.Serializable;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.IO;
 using System.Threading;
 using System.Windows.Threading;

@@ -14,7 +14,7 @@ using System.Xml;
 using System.Xml.Linq;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Serializable;
 
 using TCoreAPI;

@@ -21,7 +21,7 @@ using TCoreAPI;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
 using Newtonsoft.Json;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Related.InternetMessage;
 using I4Framework.Serializable;
 using System.Collections.Concurrent;

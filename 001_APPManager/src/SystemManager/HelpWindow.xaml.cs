@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace APPManager.SystemManager
 {

@@ -17,7 +17,7 @@ using TradeLink.API;
 using APPManager.TradeTech;
 using TCTradeAccountAPILib;
 
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework;
 using TCTradeAdvAPILib;
 using PBCSharp;

@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using APP_Define;
 
 namespace APPManager.SystemManager

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows.Media.Animation;
 using TCoreAPI;
 using System.IO;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework;
 using System.Windows.Input;
 

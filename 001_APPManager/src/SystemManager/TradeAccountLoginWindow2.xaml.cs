@@ -1,6 +1,6 @@
 using CertificateManager;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Microsoft.Win32;
 using PopupKeyboard;
 using ReadINI;

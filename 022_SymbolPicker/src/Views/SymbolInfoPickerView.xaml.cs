@@ -13,7 +13,7 @@ namespace SymbolPicker.Views
     using System.Windows.Controls;
     using System.Windows.Input;
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using Newtonsoft.Json.Linq;
     using Puzzle.Interfaces.Infrastructure;
     using Puzzle.Predefine.Domains;

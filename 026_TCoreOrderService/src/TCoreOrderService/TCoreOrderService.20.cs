@@ -14,7 +14,7 @@ namespace TCoreOrderService
     using Puzzle.Predefine.Interfaces;
     using System.Threading;
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using TCoreAPI;
     using Puzzle.Predefine.Interfaces.Services.Order;
     using System.Xml.Linq;

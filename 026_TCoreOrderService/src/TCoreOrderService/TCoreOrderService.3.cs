@@ -19,7 +19,7 @@ using System.Diagnostics;
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework;
 using Puzzle.Predefine.Commands.OpenInterest;
 using Puzzle.Predefine.Cores.Order;

@@ -1,6 +1,6 @@
 using CommonServiceLocator;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Util;
 using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;

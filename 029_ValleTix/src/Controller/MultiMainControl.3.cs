@@ -1,4 +1,4 @@
-using I4Framework.Define;
+using static I4Framework.Define;
 using ControlExtensions;
 using Fantasist.BWZoom;
 using I4SQLCommand;

@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 using System.Windows.Threading;
 using GarviRex;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using ValleTix.Components;
 using ValleTix.Components.Base;
 using ValleTix.Container;

@@ -13,7 +13,7 @@ using System.Reflection;
 using ValleTix.Components.Base;
 using System.Windows.Threading;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using ValleTix.Components;
 using ValleTix.Container;
 using ValleTix.Controller.Menu;

@@ -1,9 +1,8 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Library;
 using SciChart.Charting;
 using SciChart.Charting.ChartModifiers;
-using SciChart.Charting.Common.MarkupExtensions;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Themes;
 using SciChart.Charting.Visuals;
@@ -622,6 +621,23 @@ namespace TWBidAskVolDiff
         #endregion
         #region 行情傳送
 
+        private void InitThread()
+        {
+            QuoteAPI = new LormeLinAPIEx();
+            QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            QuoteAPI.OnSymbolLookupUpdate += QuoteAPI_OnSymbolLookupUpdate;
+            QuoteAPI.OnQuoteDataSyn += QuoteAPI_OnQuoteDataSyn;
+            QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+        }
+
+        private void InitUnregThread()
+        {
+            QuoteAPI.OnCommandMsg -= QuoteAPI_OnCommandMsg;
+            QuoteAPI.OnSymbolLookupUpdate -= QuoteAPI_OnSymbolLookupUpdate;
+            QuoteAPI.OnQuoteDataSyn -= QuoteAPI_OnQuoteDataSyn;
+            QuoteAPI.OnQuoteData -= QuoteAPI_OnQuoteData;
+        }
+
         private void QuoteAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
         {
             if (MsgType == (int)ECommandMessageType.emCallBackMessage)
@@ -987,9 +1003,9 @@ namespace TWBidAskVolDiff
                             }
                             // A local point already exists for this position, so its value is
                             // overwritten rather than appended.
-                            if (lineData1.Count > j)
+                            if (lineData1.Count > j - skipTimes)
                             {
-                                lineData1.Update(j - 1 - skipTimes, item.Close / 10000000000);
+                                lineData1.Update(j - skipTimes, item.Close / 10000000000);
                             }
                             else
                             {
@@ -1016,7 +1032,7 @@ namespace TWBidAskVolDiff
                                 // A difference point is appended once both volume series hold that
                                 // minute and the difference series does not yet have it. This
                                 // keeps the difference series from running ahead of either input.
-                                if(lineDataUV.Count > j && lineDataDV.Count > j && columnDataUVDV.Count <= j)
+                                if(lineDataUV.Count > j - skipTimes && lineDataDV.Count > j - skipTimes && columnDataUVDV.Count <= j - skipTimes)
                                 columnDataUVDV.Append(UtcToLocal(item.Date, item.Time), lineDataUV.YValues[j - skipTimes] - lineDataDV.YValues[j - skipTimes]);
                             }
                         }

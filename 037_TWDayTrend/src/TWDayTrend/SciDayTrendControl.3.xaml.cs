@@ -1,5 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using SciChart.Charting;
 using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Model.ChartSeries;

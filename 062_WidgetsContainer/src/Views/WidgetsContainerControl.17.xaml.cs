@@ -1,7 +1,7 @@
 using Apex.CommonLogs.domain;
 using CommonControl;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json.Linq;
 using Prism.Events;
 using Prism.Ioc;

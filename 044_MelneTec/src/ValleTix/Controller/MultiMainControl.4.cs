@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using TCoreAPI;
 using TCoreAPI.Define.TC;
 using TCoreAPI.Module;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Define.Command;
 using I4Framework.Define.Imp;
 using I4Framework.Define.WPF;

@@ -10,7 +10,7 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using GarviRex;
 using MelneTec.ValleTix.Components;
 using MelneTec.ValleTix.Components.Base;

@@ -7,7 +7,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 using MelneTec.ValleTix.Common.ChartModel.Data;
 
