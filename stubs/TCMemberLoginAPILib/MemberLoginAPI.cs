@@ -1,0 +1,57 @@
+// Stand-in for the member sign-in client MemberLoginAPI (TCMemberLoginAPILib). The sign-in
+// service can't be had: this plain stand-in connects to the local core (TCoreSim), shares its
+// topics and adds trade accounts to its book, but signs no one in and grants nothing: every
+// entitlement it is asked about is absent and every permission has expired, unless a test set
+// one through PermissionExpire.
+using System;
+using System.Collections.Generic;
+using TCoreSim;
+
+namespace TCMemberLoginAPILib
+{
+    public delegate void _IMemberLoginAPIEvents_OnMemberStatusEventHandler(string MemberID, int Status);
+    public delegate void _IMemberLoginAPIEvents_OnCommandMsgEventHandler(int MsgType, int MsgCode, string MsgString);
+
+    public class MemberLoginAPI
+    {
+        /// <summary>Expiry dates by permission id; only a test sets entries. Others expired yesterday.</summary>
+        public static readonly Dictionary<int, string> PermissionExpire = new Dictionary<int, string>();
+
+        public event _IMemberLoginAPIEvents_OnMemberStatusEventHandler OnMemberStatus;
+        public event _IMemberLoginAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
+
+        /// <summary>Connects to the core at the Host of TCoreSim.ini; -1 unless that is this machine.</summary>
+        public int Connect(string host, string systemName) => TradeCore.HostIsLocal() ? 1 : -1;
+
+        public void Disconnect() { }
+
+        /// <summary>The core runs in this process: there is no core process to quit.</summary>
+        public void CoreQuit() { }
+
+        public int TopicPublish(string topic, int lParam, string strParam, ref object pvParam) => Topics.Publish(topic, lParam, strParam, ref pvParam);
+
+        public int SetGeneralService(string name, string value) => 1;
+
+        /// <summary>Entitlement queries (2, 3 and the rest) find nothing: result stays as given, "" for a read.</summary>
+        public void DoSomething(int action, int param1, string param2, ref object result)
+        {
+            if (action == 3) result = "";
+        }
+
+        public string GetPermissionExpire(int permissionId)
+        {
+            lock (PermissionExpire)
+                return PermissionExpire.TryGetValue(permissionId, out string expire) ? expire : DateTime.Today.AddDays(-1).ToString("yyyy/MM/dd");
+        }
+
+        /// <summary>Sends one password character to the service as two hex digits.</summary>
+        public string IceEncode(sbyte value) => ((byte)value).ToString("X2");
+
+        /// <summary>Adds a broker's trade account to the core's book (no cash).</summary>
+        public int AddTradeAccount(string brokerID, string account, string password, int type = 0)
+        {
+            TradeCore.AddAccount(brokerID, account, account, "", 0);
+            return 1;
+        }
+    }
+}
