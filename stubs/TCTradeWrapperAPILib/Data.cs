@@ -76,3 +76,14 @@ namespace TCTradeWrapperAPILib
         public enum GroupType { OTO = 3, OTOCO = 4 }
     }
 }
+
+namespace TCTradeWrapperAPILib
+{
+    public partial class NOPFutOpt
+    {
+        internal readonly System.Collections.Generic.Dictionary<string, string> ExtraStr = new System.Collections.Generic.Dictionary<string, string>();
+
+        /// <summary>Extra order strings for the broker; the simulated core books the order without them.</summary>
+        public void SetExtraStr(string key, string value) => ExtraStr[key] = value;
+    }
+}

@@ -176,7 +176,7 @@ namespace TCTradeWrapperAPILib
     }
 
     /// <summary>New-order parameters for futures and options (NewOrder2 9); prices as display strings.</summary>
-    public class NOPFutOpt
+    public partial class NOPFutOpt
     {
         public string Account { get; set; } = "";
         public string BrokerID { get; set; } = "";
