@@ -1,0 +1,75 @@
+using System;
+using System.Diagnostics;
+
+namespace TCoreAPI
+{
+    /// <summary>The library's log: each line names its sender's type.</summary>
+    public static class Logger
+    {
+        static string Name(object sender) { return sender == null ? "" : sender as string ?? sender.GetType().Name; }
+
+        public static void Debug(object sender, string message)
+        {
+            Trace.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " [" + Name(sender) + "] " + message);
+        }
+
+        public static void Exception(object sender, Exception ex)
+        {
+            Trace.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " [" + Name(sender) + "] " + ex);
+        }
+    }
+
+    /// <summary>The member signed in to the trading core; set by the sign-in.</summary>
+    public static class Member
+    {
+        public static string MemberID { get; set; } = "";
+    }
+
+    public static class Globals
+    {
+        /// <summary>The top classification levels the product selector reads.</summary>
+        public const string CLASSIFY_STRING = "FUTURES,OPTIONS,STOCKS";
+    }
+
+    public delegate void DoWork();
+
+    /// <summary>The data of a symbol the parts hand each other (I4_ChangeSymbol and the like).</summary>
+    public class DataObject
+    {
+        public string Symbol { get; set; } = "";
+        public string SecurityName { get; set; } = "";
+        public string SecurityType { get; set; } = "";
+        public string Security { get; set; } = "";
+        public string Exchange { get; set; } = "";
+        public string Month { get; set; } = "";
+        public string CallPut { get; set; } = "";
+        public string StrikePrice { get; set; } = "";
+        public string Side { get; set; } = "";
+        public string Price { get; set; } = "";
+        public string Qty { get; set; } = "";
+        public string TradingPrice { get; set; } = "";
+        public string ReferencePrice { get; set; } = "";
+        public string UpperLimitPrice { get; set; } = "";
+        public string LowerLimitPrice { get; set; } = "";
+        public string BrokerID { get; set; } = "";
+        public string Account { get; set; } = "";
+        public string StrParam { get; set; } = "";
+        public string ObjParam { get; set; } = "";
+    }
+
+    /// <summary>Kinds of SubSymbol.</summary>
+    public enum TCIF_CODE { Price = 1, Chart = 3 }
+
+    public enum BSType { B = 1, S = 2, Buy = 1, Sell = 2, BUY = 1, SELL = 2, BuyValue = 1, SellValue = 2, STRATEGY = 3 }
+
+    public enum DIALOG_STATUS { MARKETORDER_NOT_ENABLE = 1 }
+
+    /// <summary>OnCommandMsg of the quote client: MsgType 2 is the connection status.</summary>
+    public enum eTCCMDMsgType { CMD_MSG_LOGIN_REPLY = 1, CMD_MSG_CONNECT_STATUS = 2 }
+    public enum eTCCMDMsgID { CONNECT_STATUS_DISCONNECTED = 0, CONNECT_STATUS_CONNECTED = 1 }
+}
+
+namespace TCoreAPI.Define
+{
+    public enum PriceColorType { ColorNone = 0, ColorUp = 1, ColorDown = 2, ColorUpper = 3, ColorLower = 4 }
+}

@@ -1,0 +1,338 @@
+// Stand-in for the trading core's quote COM client class GarviRex.LormeLinAPIEx: connects to the
+// in-process stand-in core (QuoteCore), answers the symbol master, classification and lookup calls
+// from its data files, and sends quotes, bars, trades and volume-by-price of subscribed symbols
+// through OnQuoteData. Subscriptions are kept per instance; Greeks are not computed by the
+// stand-in, so a Greeks subscription is kept but sends nothing.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace GarviRex
+{
+    public class LormeLinAPIEx
+    {
+        public event _ILormeLinAPIExEvents_OnCommandMsgEventHandler OnCommandMsg;
+        public event _ILormeLinAPIExEvents_OnQuoteDataEventHandler OnQuoteData;
+        public event _ILormeLinAPIExEvents_OnQuoteDataSynEventHandler OnQuoteDataSyn;
+        public event _ILormeLinAPIExEvents_OnServerTimeDiffEventHandler OnServerTimeDiff;
+        public event _ILormeLinAPIExEvents_OnSymbolLookupUpdateEventHandler OnSymbolLookupUpdate;
+        public event _ILormeLinAPIExEvents_OnSymbolClassificationsUpdateEventHandler OnSymbolClassificationsUpdate;
+        public event _ILormeLinAPIExEvents_OnHotMonthUpdateEventHandler OnHotMonthUpdate;
+        public event _ILormeLinAPIExEvents_OnSetTopicEventHandler OnSetTopic;
+
+        readonly object sync = new object();
+        // data type -> subscribed symbols (with the parameters of the last request)
+        readonly Dictionary<int, Dictionary<string, DataParameters>> subs = new Dictionary<int, Dictionary<string, DataParameters>>();
+        readonly HashSet<string> topics = new HashSet<string>();
+        static readonly Dictionary<string, string> userConfig = new Dictionary<string, string>();
+        bool connected;
+
+        /// <summary>True once connected: the symbol master and the classifications can be read.</summary>
+        public bool IsQuoteReady { get { return connected; } }
+
+
+        /// <summary>Connects to the core; the connection status, classifications and lookup tables follow as events.</summary>
+        public int Login()
+        {
+            QuoteCore.Load();
+            QuoteCore.Attach(this);
+            connected = true;
+            Task.Run(() =>
+            {
+                OnServerTimeDiff?.Invoke(0);
+                OnCommandMsg?.Invoke((int)COMMAND_MSG_TYPE.COMMAND_MSG_TYPE_QUOTE_CONNECT_STATUS, (int)LormeLinConnectionStatus.CONNECT_STATUS_CONNECTED, "");
+                OnSymbolClassificationsUpdate?.Invoke();
+                OnSymbolLookupUpdate?.Invoke();
+                OnHotMonthUpdate?.Invoke();
+            });
+            return 0;
+        }
+
+        public int LoginFinish() { return Login(); }
+
+        public int LoginOut()
+        {
+            QuoteCore.Detach(this);
+            lock (sync)
+            {
+                subs.Clear();
+                foreach (string t in topics) TCoreSim.Topics.Unsubscribe(t, Deliver);
+                topics.Clear();
+            }
+            connected = false;
+            OnCommandMsg?.Invoke((int)COMMAND_MSG_TYPE.COMMAND_MSG_TYPE_QUOTE_CONNECT_STATUS, (int)LormeLinConnectionStatus.CONNECT_STATUS_DISCONNECTED, "");
+            return 0;
+        }
+
+        public void SetSubscriptionLevel(int level) { }
+
+        static DataParameters Params(object param)
+        {
+            var p = param as DataParameters;
+            return p ?? new DataParameters { Symbol = Convert.ToString(param) };
+        }
+
+        /// <summary>Subscribes data of a kind (1 quote, 3 bars, 4 trades, 5 volume by price, 6 Greeks) for a symbol; answers the symbol, or "-1" for a symbol the core does not know.</summary>
+        public string SubQuote(int dataType, object param)
+        {
+            DataParameters p = Params(param);
+            if (!QuoteCore.Instruments.ContainsKey(p.Symbol ?? "")) { QuoteCore.Load(); if (!QuoteCore.Instruments.ContainsKey(p.Symbol ?? "")) return "-1"; }
+            lock (sync)
+            {
+                Dictionary<string, DataParameters> set;
+                if (!subs.TryGetValue(dataType, out set)) subs[dataType] = set = new Dictionary<string, DataParameters>();
+                set[p.Symbol] = new DataParameters { Symbol = p.Symbol, SecurityType = p.SecurityType, StartTime = p.StartTime, EndTime = p.EndTime, GreeksType = p.GreeksType };
+            }
+            if (connected) Task.Run(() => Send(dataType, p.Symbol));
+            return p.Symbol;
+        }
+
+        public string UnsubQuote(int dataType, object param)
+        {
+            DataParameters p = Params(param);
+            lock (sync)
+            {
+                Dictionary<string, DataParameters> set;
+                if (subs.TryGetValue(dataType, out set) && set.Remove(p.Symbol)) return p.Symbol;
+            }
+            return "-1";
+        }
+
+        /// <summary>Unsubscribes a symbol from every kind.</summary>
+        public string UnsubQuoteEx(string symbol, int type)
+        {
+            lock (sync) foreach (var set in subs.Values) set.Remove(symbol);
+            return symbol;
+        }
+
+        public string SubGreeks(object param) { return SubQuote((int)EQuoteType.emGreeks, param); }
+
+        internal bool IsSubscribed(int dataType, string symbol)
+        {
+            lock (sync)
+            {
+                Dictionary<string, DataParameters> set;
+                return subs.TryGetValue(dataType, out set) && set.ContainsKey(symbol);
+            }
+        }
+
+        /// <summary>Called by the core when a symbol has a new tick.</summary>
+        internal void Publish(string symbol)
+        {
+            foreach (int type in new[] { (int)EQuoteType.emQuote, (int)EQuoteType.emTechanicalAnalysis, (int)EQuoteType.emTimeAndSales, (int)EQuoteType.emPriceByVolume })
+                if (IsSubscribed(type, symbol)) Send(type, symbol);
+        }
+
+        void Send(int dataType, string symbol)
+        {
+            DataParameters p;
+            lock (sync)
+            {
+                Dictionary<string, DataParameters> set;
+                if (!subs.TryGetValue(dataType, out set) || !set.TryGetValue(symbol, out p)) return;
+            }
+            QuoteFields q = QuoteCore.Snapshot(symbol);
+            if (q == null) return;
+            switch (dataType)
+            {
+                case (int)EQuoteType.emQuote:
+                    OnQuoteData?.Invoke(q.SecurityType, dataType, q);
+                    OnQuoteDataSyn?.Invoke(q.SecurityType, dataType, q, "");
+                    break;
+                case (int)EQuoteType.emTechanicalAnalysis:
+                    OnQuoteData?.Invoke(q.SecurityType, dataType, QuoteCore.Bars(symbol, dataType, p.StartTime, p.EndTime));
+                    break;
+                case (int)EQuoteType.emTimeAndSales:
+                    OnQuoteData?.Invoke(q.SecurityType, dataType, QuoteCore.Trades(symbol, p.StartTime, p.EndTime));
+                    break;
+                case (int)EQuoteType.emPriceByVolume:
+                    OnQuoteData?.Invoke(q.SecurityType, dataType, QuoteCore.Volumes(symbol, p.StartTime, p.EndTime));
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The classification tree: the five arguments are the path (the fifth may hold two
+        /// levels joined by '.'); answers the children below it as "code,name|code,name".
+        /// </summary>
+        public string GetSymbolClassifications(string level1, string level2, string level3, string level4, string level5)
+        {
+            QuoteCore.Load();
+            QuoteCore.Node node = QuoteCore.Root;
+            var path = new List<string> { level1, level2, level3, level4 };
+            foreach (string code in path)
+            {
+                if (string.IsNullOrEmpty(code)) return Children(node);
+                node = node.Child(code);
+                if (node == null) return "";
+            }
+            if (string.IsNullOrEmpty(level5)) return Children(node);
+            QuoteCore.Node last = node.Child(level5);
+            if (last == null && level5.Contains("."))
+            {
+                string[] two = level5.Split(new[] { '.' }, 2);
+                last = node.Child(two[0]);
+                last = last == null ? null : last.Child(two[1]);
+            }
+            return last == null ? "" : Children(last);
+        }
+
+        static string Children(QuoteCore.Node node)
+        {
+            return string.Join("|", node.Children.Select(c => c.Code + "," + c.Name));
+        }
+
+        /// <summary>
+        /// Finds symbols whose code or name contains the text (type 0), answered as
+        /// "symbol,name|symbol,name", or "(null)" when none; type -3 answers the full symbol of a
+        /// code. The text may be "page||count||text", which answers that page after the total.
+        /// </summary>
+        public string SymbolLookup(int type, string text)
+        {
+            QuoteCore.Load();
+            text = text ?? "";
+            if (type == (int)SymType.STP_Snapshot)
+            {
+                string full = QuoteCore.Instruments.Keys.FirstOrDefault(s => s == text || s.EndsWith("." + text));
+                return full ?? "";
+            }
+            int page = -1, count = 0;
+            string[] parts = text.Split(new[] { "||" }, StringSplitOptions.None);
+            if (parts.Length == 3 && int.TryParse(parts[0], out page) && int.TryParse(parts[1], out count)) text = parts[2];
+            else page = -1;
+            var found = QuoteCore.Instruments.Values
+                .Where(r => r["Symbol"].IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 || r["Name"].IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+                .Select(r => r["Symbol"] + "," + r["Name"]).ToList();
+            if (page >= 0) return string.Join("|", new[] { found.Count.ToString() }.Concat(found.Skip(page * count).Take(count)));
+            return found.Count == 0 ? "(null)" : string.Join("|", found);
+        }
+
+        public string GetSymbolName(string symbol) { return QuoteCore.Field("Name", symbol); }
+
+        public string GetInstrumentInfo(string key, string symbol) { return QuoteCore.Field(key, symbol); }
+
+        public string GetExpirationDate(string symbol) { return QuoteCore.Field("ExpirationDate", symbol); }
+
+        public string GetProductCurrency(string symbol) { return QuoteCore.Field("Currency", symbol); }
+
+        /// <summary>1 stock, 2 future, 3 option; 0 for an unknown symbol.</summary>
+        public int GetSymbolType(string symbol)
+        {
+            int t;
+            return int.TryParse(QuoteCore.Field("SecurityType", symbol), out t) ? t : 0;
+        }
+
+        /// <summary>1 when some option of the master has the symbol as its underlying.</summary>
+        public int isUnderlying(string symbol)
+        {
+            QuoteCore.Load();
+            return QuoteCore.Instruments.Values.Any(r => r["Underlying"] == symbol) ? 1 : 0;
+        }
+
+        /// <summary>1 for a symbol the core trades (one of its master).</summary>
+        public int isTSymbol(string symbol)
+        {
+            QuoteCore.Load();
+            return QuoteCore.Instruments.ContainsKey(symbol ?? "") ? 1 : 0;
+        }
+
+        /// <summary>1 on Saturdays and Sundays (date yyyyMMdd or yyyy/MM/dd); the stand-in keeps no exchange calendar.</summary>
+        public int isHoliday(string date, string symbol)
+        {
+            DateTime d;
+            string s = (date ?? "").Replace("/", "").Replace("-", "");
+            if (!DateTime.TryParseExact(s, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out d)) return 0;
+            return d.DayOfWeek == DayOfWeek.Saturday || d.DayOfWeek == DayOfWeek.Sunday ? 1 : 0;
+        }
+
+        /// <summary>Working days from today (or from "symbol|#|yyyyMMdd") up to the end date yyyyMMdd.</summary>
+        public int GetTradeingDays(string symbol, int endDate)
+        {
+            DateTime from = DateTime.Today, to;
+            string[] p = (symbol ?? "").Split(new[] { "|#|" }, StringSplitOptions.None);
+            if (p.Length > 1) DateTime.TryParseExact(p[1], "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out from);
+            if (!DateTime.TryParseExact(endDate.ToString(), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out to)) return int.MinValue;
+            int days = 0;
+            for (DateTime d = from; d <= to; d = d.AddDays(1))
+                if (isHoliday(d.ToString("yyyyMMdd"), p[0]) == 0) days++;
+            return days;
+        }
+
+        /// <summary>The rate of "FROM/TO" from Currencies.csv; "" for a pair the file lacks.</summary>
+        public string GetCurrencyExchangeRate(string pair)
+        {
+            QuoteCore.Load();
+            string[] ft = (pair ?? "").Split('/');
+            if (ft.Length == 2 && ft[0] == ft[1]) return "1";
+            foreach (string line in QuoteCore.CurrencyLines())
+            {
+                string[] c = line.Split(',');
+                if (c.Length > 1 && c[0] == pair) return c[1];
+            }
+            return "";
+        }
+
+        /// <summary>Option valuations are not computed by the stand-in.</summary>
+        public string GetOpionCalcValue(string symbol, int greeksType) { return ""; }
+
+        /// <summary>Fills the option contracts whose underlying is the symbol ("symbol,name|...") and answers 0, or -1 when there are none.</summary>
+        public int GetOpionContract(string symbol, ref string contracts, int greeksType)
+        {
+            QuoteCore.Load();
+            var list = QuoteCore.Instruments.Values.Where(r => r["Underlying"] == symbol).Select(r => r["Symbol"] + "," + r["Name"]).ToList();
+            contracts = string.Join("|", list);
+            return list.Count > 0 ? 0 : -1;
+        }
+
+        /// <summary>Values the core holds for this session; the stand-in has a general login type of 0.</summary>
+        public string GetGeneralService(string key)
+        {
+            return key == "PERMISSIONS.General.LoginType" ? "0" : "";
+        }
+
+        public int DoSomething(int funcType, int param1, string param2, ref object param3) { return 0; }
+
+        /// <summary>Topics go through the core's topic service, shared with the trade-side clients; a publish reaches subscribers through OnSetTopic.</summary>
+        public void TopicSub(string topic)
+        {
+            lock (sync) topics.Add(topic);
+            TCoreSim.Topics.Subscribe(topic, Deliver);
+        }
+
+        public void TopicUnsub(string topic)
+        {
+            lock (sync) topics.Remove(topic);
+            TCoreSim.Topics.Unsubscribe(topic, Deliver);
+        }
+
+        public int TopicPublish(string topic, int lParam, string strParam, ref object pvParam)
+        {
+            return TCoreSim.Topics.Publish(topic, lParam, strParam, ref pvParam);
+        }
+
+        void Deliver(string topic, int lParam, string strParam, ref object pvParam)
+        {
+            OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+        }
+
+        /// <summary>User settings the core keeps by name and function code; a query or a set is answered through OnSetTopic ("USERCONFIG.name").</summary>
+        public void SetUserConfig(string name, int funcCode, string data)
+        {
+            lock (userConfig) userConfig[name + "|" + funcCode] = data;
+            object none = null;
+            TCoreSim.Topics.Publish("USERCONFIG." + name, funcCode, funcCode + "|" + data, ref none);
+        }
+
+        public void SubUserConfig(string name, int funcCode) { TopicSub("USERCONFIG." + name); }
+
+        public void QueryUserConfig(string name, int funcCode)
+        {
+            string data;
+            lock (userConfig) userConfig.TryGetValue(name + "|" + funcCode, out data);
+            object none = null;
+            if (topics.Contains("USERCONFIG." + name)) Deliver("USERCONFIG." + name, funcCode, funcCode + "|" + (data ?? ""), ref none);
+        }
+    }
+}

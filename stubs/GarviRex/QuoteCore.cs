@@ -1,0 +1,277 @@
+// Stand-in for the local trading core's quote side, which the quote COM client (GarviRex) talks to:
+// the symbol master, the classification tree and the quotes come from the data files in
+// GarviRexData/ beside the assembly (Instruments.csv, Classifications.txt, Ticks.csv); the ticks
+// are played back, one per symbol each second, to the LormeLinAPIEx instances that subscribed.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace GarviRex
+{
+    internal static class QuoteCore
+    {
+        internal const decimal Scale = 10000000000m;
+
+        internal class Tick { public int Time; public long Price, Bid, Ask; public int Qty, BidVolume, AskVolume; }
+
+        internal class Node
+        {
+            public string Code, Name;
+            public readonly List<Node> Children = new List<Node>();
+            public Node Child(string code) { return Children.FirstOrDefault(c => c.Code == code); }
+        }
+
+        static readonly object sync = new object();
+        static bool loaded;
+        static Timer timer;
+        static List<string> columns = new List<string>();
+        internal static readonly Dictionary<string, Dictionary<string, string>> Instruments = new Dictionary<string, Dictionary<string, string>>();
+        internal static readonly Node Root = new Node();
+        static readonly Dictionary<string, List<Tick>> ticks = new Dictionary<string, List<Tick>>();
+        static readonly Dictionary<string, int> tickPos = new Dictionary<string, int>();
+        static readonly Dictionary<string, QuoteFields> quotes = new Dictionary<string, QuoteFields>();
+        static readonly Dictionary<string, List<Tick>> played = new Dictionary<string, List<Tick>>();
+        static readonly List<LormeLinAPIEx> clients = new List<LormeLinAPIEx>();
+
+        /// <summary>The folder of the data files: GARVIREX_DATA if set, else GarviRexData beside the assembly.</summary>
+        internal static string DataDir
+        {
+            get
+            {
+                string d = Environment.GetEnvironmentVariable("GARVIREX_DATA");
+                return string.IsNullOrEmpty(d) ? Path.Combine(AppContext.BaseDirectory, "GarviRexData") : d;
+            }
+        }
+
+        internal static void Load()
+        {
+            lock (sync)
+            {
+                if (loaded) return;
+                loaded = true;
+                string dir = DataDir;
+                string[] lines = ReadLines(Path.Combine(dir, "Instruments.csv"));
+                if (lines.Length > 0)
+                {
+                    columns = lines[0].Split(',').ToList();
+                    foreach (string line in lines.Skip(1))
+                    {
+                        string[] cells = line.Split(',');
+                        var row = new Dictionary<string, string>();
+                        for (int i = 0; i < columns.Count; i++) row[columns[i]] = i < cells.Length ? cells[i] : "";
+                        Instruments[row["Symbol"]] = row;
+                    }
+                }
+                foreach (string line in ReadLines(Path.Combine(dir, "Classifications.txt")))
+                {
+                    Node node = Root;
+                    foreach (string level in line.Split('|'))
+                    {
+                        string[] cn = level.Split(new[] { ',' }, 2);
+                        Node next = node.Child(cn[0]);
+                        if (next == null) { next = new Node { Code = cn[0], Name = cn.Length > 1 ? cn[1] : cn[0] }; node.Children.Add(next); }
+                        node = next;
+                    }
+                }
+                foreach (string line in ReadLines(Path.Combine(dir, "Ticks.csv")).Skip(1))
+                {
+                    string[] c = line.Split(',');
+                    List<Tick> list;
+                    if (!ticks.TryGetValue(c[0], out list)) ticks[c[0]] = list = new List<Tick>();
+                    list.Add(new Tick
+                    {
+                        Time = int.Parse(c[1]), Price = ToLong(c[2]), Qty = int.Parse(c[3]),
+                        Bid = ToLong(c[4]), BidVolume = int.Parse(c[5]), Ask = ToLong(c[6]), AskVolume = int.Parse(c[7])
+                    });
+                }
+                foreach (var kv in Instruments) quotes[kv.Key] = NewQuote(kv.Key, kv.Value);
+            }
+        }
+
+        internal static string[] CurrencyLines() { return ReadLines(Path.Combine(DataDir, "Currencies.csv")); }
+
+        static string[] ReadLines(string path)
+        {
+            return File.Exists(path) ? File.ReadAllLines(path).Where(l => l.Trim().Length > 0 && !l.StartsWith("#")).ToArray() : new string[0];
+        }
+
+        internal static long ToLong(string s)
+        {
+            decimal d;
+            return decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out d) ? (long)(d * Scale) : long.MinValue;
+        }
+
+        static int Today { get { return int.Parse(DateTime.UtcNow.ToString("yyyyMMdd")); } }
+
+        static QuoteFields NewQuote(string symbol, Dictionary<string, string> row)
+        {
+            int type;
+            int.TryParse(row["SecurityType"], out type);
+            QuoteFields q;
+            if (type == (int)ESecurityType.emTOption)
+            {
+                var o = new QuoteDataOption { CallPut = row["CallPut"], StrikePrice = ToLong(row["StrikePrice"]), Underlying = row["Underlying"], Future = row["Underlying"], TradeSymbol = symbol };
+                q = o;
+            }
+            else if (type == (int)ESecurityType.emTStock) q = new QuoteDataStock();
+            else q = new QuoteDataFuture();
+            q.Symbol = symbol;
+            q.SecurityType = type;
+            q.SecurityName = row["Name"];
+            q.Exchange = row["Exchange"];
+            q.Security = row["Security"];
+            q.Month = row["Month"];
+            q.TradeDate = Today;
+            q.ReferencePrice = q.YClosedPrice = ToLong(row["ReferencePrice"]);
+            q.UpperLimitPrice = ToLong(row["UpperLimitPrice"]);
+            q.LowerLimitPrice = ToLong(row["LowerLimitPrice"]);
+            int yv;
+            int.TryParse(row["YTradeVolume"], out yv);
+            q.YTradeVolume = yv;
+            q.Strings["1"] = q.SecurityName;
+            return q;
+        }
+
+        /// <summary>A field of the symbol master: by column name, or by column number ("2" is TickSize).</summary>
+        internal static string Field(string key, string symbol)
+        {
+            Load();
+            Dictionary<string, string> row;
+            if (symbol == null || !Instruments.TryGetValue(symbol, out row)) return "";
+            int index;
+            if (int.TryParse(key, out index)) key = index >= 0 && index < columns.Count ? columns[index] : "";
+            string v;
+            return row.TryGetValue(key, out v) ? v : "";
+        }
+
+        internal static QuoteFields Snapshot(string symbol)
+        {
+            Load();
+            lock (sync)
+            {
+                QuoteFields q;
+                return quotes.TryGetValue(symbol, out q) ? q.Copy() : null;
+            }
+        }
+
+        internal static List<Tick> Played(string symbol)
+        {
+            lock (sync)
+            {
+                List<Tick> l;
+                return played.TryGetValue(symbol, out l) ? l.ToList() : new List<Tick>();
+            }
+        }
+
+        internal static void Attach(LormeLinAPIEx api)
+        {
+            Load();
+            lock (sync)
+            {
+                if (!clients.Contains(api)) clients.Add(api);
+                if (timer == null) timer = new Timer(_ => Step(), null, 1000, 1000);
+            }
+        }
+
+        internal static void Detach(LormeLinAPIEx api)
+        {
+            lock (sync) clients.Remove(api);
+        }
+
+        /// <summary>Plays the next tick of each symbol into its quote and sends it to the subscribers.</summary>
+        static void Step()
+        {
+            var changed = new List<string>();
+            LormeLinAPIEx[] targets;
+            lock (sync)
+            {
+                foreach (var kv in ticks)
+                {
+                    QuoteFields q;
+                    if (!quotes.TryGetValue(kv.Key, out q)) continue;
+                    int pos;
+                    tickPos.TryGetValue(kv.Key, out pos);
+                    if (pos >= kv.Value.Count) continue;
+                    tickPos[kv.Key] = pos + 1;
+                    Tick t = kv.Value[pos];
+                    List<Tick> p;
+                    if (!played.TryGetValue(kv.Key, out p)) played[kv.Key] = p = new List<Tick>();
+                    p.Add(t);
+                    Apply(q, t);
+                    changed.Add(kv.Key);
+                }
+                targets = clients.ToArray();
+            }
+            foreach (string symbol in changed)
+                foreach (LormeLinAPIEx api in targets)
+                    api.Publish(symbol);
+        }
+
+        static void Apply(QuoteFields q, Tick t)
+        {
+            q.FlagOfBuySell = t.Price >= t.Ask ? 1 : t.Price <= t.Bid ? 2 : 0;
+            q.TradingPrice = t.Price;
+            if (q.OpeningPrice == long.MinValue) q.OpeningPrice = t.Price;
+            q.HighPrice = q.HighPrice == long.MinValue ? t.Price : Math.Max(q.HighPrice, t.Price);
+            q.LowPrice = q.LowPrice == long.MinValue ? t.Price : Math.Min(q.LowPrice, t.Price);
+            q.Change = q.ReferencePrice == long.MinValue ? long.MinValue : t.Price - q.ReferencePrice;
+            q.TradeQuantity = t.Qty;
+            q.TradeVolume += t.Qty;
+            q.FilledTime = q.PreciseTime = t.Time;
+            q.Bid = q.Bid1 = q.BestBid = t.Bid;
+            q.Ask = q.Ask1 = q.BestAsk = t.Ask;
+            q.BidVolume = q.BidVolume1 = q.BestBidVolume = t.BidVolume;
+            q.AskVolume = q.AskVolume1 = q.BestAskVolume = t.AskVolume;
+            q.Values[70] = t.Bid; q.Values[71] = t.BidVolume; q.Values[72] = t.Ask; q.Values[73] = t.AskVolume;
+        }
+
+        /// <summary>Minute bars of the ticks played so far.</summary>
+        internal static TechanicalAnalysis Bars(string symbol, int dataType, long start, long end)
+        {
+            var ta = new TechanicalAnalysis { Symbol = symbol, DataType = dataType, StartTime = start, EndTime = end };
+            TechanicalAnalysisItem bar = null;
+            long last = long.MinValue;
+            foreach (Tick t in Played(symbol))
+            {
+                int minute = t.Time / 100 * 100;
+                if (bar == null || bar.Time != minute)
+                {
+                    bar = new TechanicalAnalysisItem { ItemIndex = ta.Items.Count, Date = Today, Time = minute, Open = t.Price, High = t.Price, Low = t.Price };
+                    ta.Items.Add(bar);
+                }
+                bar.High = Math.Max(bar.High, t.Price);
+                bar.Low = Math.Min(bar.Low, t.Price);
+                bar.Close = t.Price;
+                bar.Volume += t.Qty;
+                if (last != long.MinValue && t.Price > last) { bar.UpTick++; bar.UpVolume += t.Qty; }
+                else if (last != long.MinValue && t.Price < last) { bar.DownTick++; bar.DownVolume += t.Qty; }
+                else bar.UnchVolume += t.Qty;
+                last = t.Price;
+            }
+            return ta;
+        }
+
+        internal static TimeAndSales Trades(string symbol, long start, long end)
+        {
+            var ts = new TimeAndSales { Symbol = symbol, StartTime = start, EndTime = end };
+            long volume = 0;
+            foreach (Tick t in Played(symbol))
+            {
+                volume += t.Qty;
+                ts.Items.Add(new TimeAndSalesItem { ItemIndex = ts.Items.Count, Date = Today, FilledTime = t.Time, TradingPrice = t.Price, Bid = t.Bid, Ask = t.Ask, TradeQuantity = t.Qty, TradeVolume = volume });
+            }
+            return ts;
+        }
+
+        internal static PriceByVolume Volumes(string symbol, long start, long end)
+        {
+            var pv = new PriceByVolume { Symbol = symbol, StartTime = start, EndTime = end };
+            foreach (var g in Played(symbol).GroupBy(t => t.Price).OrderByDescending(g => g.Key))
+                pv.Today.Rows.Add(new[] { g.Key, g.Sum(t => (long)t.Qty), g.Where(t => t.Price >= t.Ask).Sum(t => (long)t.Qty), g.Where(t => t.Price <= t.Bid).Sum(t => (long)t.Qty) });
+            return pv;
+        }
+    }
+}
