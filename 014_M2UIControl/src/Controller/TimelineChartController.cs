@@ -4,7 +4,6 @@ using M2UIControl.Utilities;
 using M2UIControl.ViewModels;
 using M2UIControl.Views;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using SciChart.Charting.ViewportManagers;
 using SciChart.Charting.Visuals.PaletteProviders;
 using System;
 using System.Collections.Generic;

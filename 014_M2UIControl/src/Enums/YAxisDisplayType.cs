@@ -19,5 +19,10 @@ namespace M2UIControl.Enums
         /// 顯示價格和漲跌幅
         /// </summary>
         PriceAndPercentage,
+
+        /// <summary>
+        /// 顯示漲跌, without the value annotations
+        /// </summary>
+        Change,
     }
 }

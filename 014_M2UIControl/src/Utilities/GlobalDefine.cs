@@ -24,3 +24,15 @@ namespace M2UIControl.Utilities
         internal static IQuoteService QuoteService;
     }
 }
+
+namespace M2UIControl.Utilities
+{
+    /// <summary>
+    /// The axis ids of GlobalDefine under the names the panes use.
+    /// </summary>
+    public static class IdProvider
+    {
+        public const string PRIMARY_AXIS_ID = GlobalDefine.PrimaryAxisId;
+        public const string SECONDARY_AXIS_ID = GlobalDefine.SecondaryAxisId;
+    }
+}

@@ -1,6 +1,5 @@
 using CommonServiceLocator;
 using M2UIControl.Enums;
-using M2UIControl.Managers;
 using M2UIControl.Models;
 using M2UIControl.Providers;
 using M2UIControl.Utilities;
@@ -468,7 +467,7 @@ namespace M2UIControl.ViewModels
                     }
                     else if (iIndex > m_mapLineStatusByName.Count - 1)
                     {
-                        iIndex = m_mapLineStatusByName.Count;
+                        iIndex = m_mapLineStatusByName.Count - 1;
                     }
                     LineStatusItem.Remove(m_mapLineStatusByName[strName]);
                     LineStatusItem.Insert(iIndex, m_mapLineStatusByName[strName]);

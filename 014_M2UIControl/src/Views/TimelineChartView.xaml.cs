@@ -10,7 +10,6 @@ using Puzzle.Predefine.Command;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using SciChart.Charting.Visuals.Axes;
-using SciChart.Charting.Visuals.Events;
 using SciChart.Charting.Visuals.PaletteProviders;
 using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Charting.Visuals.TradeChart;
