@@ -1,5 +1,7 @@
 using Puzzle.Predefine.Enum;
+using Puzzle.Predefine.Enum.Menu;
 using System;
+using System.Collections.Generic;
 
 namespace Puzzle.Predefine.Domains
 {
@@ -9,6 +11,17 @@ namespace Puzzle.Predefine.Domains
         None = 0,
         Integer,
         Floating,
+    }
+
+    /// <summary>One page of a symbol search (ISymbolInfoService.SymbolLookup).</summary>
+    public class SymbolLookupStruct
+    {
+        public int PageIndex { get; set; }
+
+        /// <summary>Number of symbols that match, over all pages.</summary>
+        public int TotalCount { get; set; }
+
+        public List<SymbolInfoBase> SymbolList { get; } = new List<SymbolInfoBase>();
     }
 
     /// <summary>A week of trading sessions of one instrument (ITradingSessionService).</summary>
@@ -39,6 +52,46 @@ namespace Puzzle.Predefine.Domains
         public EventPlatformChannelEnum EventPlatformChannel { get; set; }
 
         public object Args { get; set; }
+
+        public void SetChannel(EventPlatformChannelEnum channel)
+        {
+            EventPlatformChannel = channel;
+        }
+    }
+
+    /// <summary>Tells the controls of a widget's channel whether the widget follows the common symbol.</summary>
+    public class SetSyncSymbolEventPlatformArgs : EventPlatformArgs
+    {
+        public SetSyncSymbolEventPlatformArgs(object sender, Guid guid) : base(sender, guid)
+        {
+            EventPlatformChannel = EventPlatformChannelEnum.EventPlatformChannel_SetSyncSymbol;
+        }
+
+        public bool IsSync { get; set; }
+    }
+
+    /// <summary>Gives the controls of a widget's channel the window the widget is in.</summary>
+    public class SetMdiWindowEventPlatformArgs : EventPlatformArgs
+    {
+        public SetMdiWindowEventPlatformArgs(object sender, Guid guid) : base(sender, guid)
+        {
+        }
+
+        public Puzzle.Predefine.Interfaces.IMdiWindow MdiWindow { get; set; }
+    }
+
+    /// <summary>Tells the controls of a widget's channel whether, and to which account, the widget is locked.</summary>
+    public class AccountLockEventPlatformArgs : EventPlatformArgs
+    {
+        public AccountLockEventPlatformArgs(object sender, Guid guid) : base(sender, guid)
+        {
+        }
+
+        public bool LockAccount { get; set; }
+
+        public string LockBrokerID { get; set; }
+
+        public string LockAccountID { get; set; }
     }
 
     /// <summary>Asks a widget to add a tab (EventPlatformChannel_AddNewTab).</summary>
@@ -48,6 +101,10 @@ namespace Puzzle.Predefine.Domains
         {
             EventPlatformChannel = EventPlatformChannelEnum.EventPlatformChannel_AddNewTab;
         }
+
+        public int AddType { get; set; }
+
+        public bool IsAddNewTab { get; set; }
     }
 
     /// <summary>Parameters of a widget opened from a product (IMasterOpenWidget.SetOpenParameter).</summary>
@@ -57,10 +114,38 @@ namespace Puzzle.Predefine.Domains
         {
         }
 
+        /// <summary>The widget to open.</summary>
+        public new MenuGroupItems Args { get; set; }
+
         public string Symbol { get; set; }
+
+        public string Month { get; set; }
+
+        public ClassTypeInfo ClassTypeInfo { get; set; }
 
         public decimal Price { get; set; }
 
         public int Lots { get; set; }
+
+        public string BrokerId { get; set; }
+
+        public string AccountId { get; set; }
+
+        /// <summary>The element the request came from.</summary>
+        public object From { get; set; }
+
+        public string SourceGuid { get; set; }
+
+        public string WidgetTitle { get; set; }
+
+        public string Param { get; set; }
+
+        public string StartUpParam { get; set; }
+
+        public bool AddNewWindow { get; set; }
+
+        public bool IsTopmost { get; set; }
+
+        public bool SyncSymbol { get; set; }
     }
 }

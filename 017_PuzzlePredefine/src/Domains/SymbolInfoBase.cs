@@ -1,4 +1,5 @@
 using Puzzle.Predefine.Domains.Services.Quote;
+using Puzzle.Predefine.Interfaces.Services.Quote;
 
 namespace Puzzle.Predefine.Domains
 {
@@ -7,9 +8,25 @@ namespace Puzzle.Predefine.Domains
     /// </summary>
     public class SymbolInfoBase
     {
+        /// <summary>The catalogue the records ask for option adjustments; the quote service sets itself here.</summary>
+        public static ISymbolInfoService SymbolInfoService { get; set; }
+
         public string Symbol { get; set; } = string.Empty;
 
         public SymbolType SymbolType { get; set; }
+
+        /// <summary>Symbol code as sent to trading.</summary>
+        public string TradeSymbol { get; set; } = string.Empty;
+
+        public string Name { get; set; } = string.Empty;
+
+        public string SymbolName { get; set; } = string.Empty;
+
+        public string ShortName { get; set; } = string.Empty;
+
+        public ExchangeInfo ExchangeInfo { get; set; }
+
+        public ClassTypeInfo ClassTypeInfo { get; set; }
 
         /// <summary>Shown name; falls back to the symbol code while no name is set.</summary>
         public virtual string DisplayContract
@@ -49,5 +66,26 @@ namespace Puzzle.Predefine.Domains
     public class SettlementSymbolInfo : SymbolInfoBase
     {
         public string Month { get; set; } = string.Empty;
+
+        /// <summary>
+        /// The virtual twin of this contract for a virtual class such as "HOT": its symbol is this
+        /// symbol's first four parts and the virtual string, e.g. "TC.F.TWF.FITX.202401" with "HOT"
+        /// gives "TC.F.TWF.FITX.HOT".
+        /// </summary>
+        public VirtualSettlementSymbolInfo CreateVirtualSettlementSymbolInfo(string virtualString)
+        {
+            string[] parts = Symbol.Split('.');
+            string prefix = parts.Length > 4 ? string.Join(".", parts, 0, 4) : Symbol;
+            return new VirtualSettlementSymbolInfo(this)
+            {
+                Symbol = prefix + "." + virtualString,
+                TradeSymbol = TradeSymbol,
+                Name = Name,
+                SymbolName = SymbolName,
+                ShortName = ShortName,
+                ExchangeInfo = ExchangeInfo,
+                ClassTypeInfo = ClassTypeInfo,
+            };
+        }
     }
 }

@@ -126,5 +126,13 @@ namespace Puzzle.Predefine.Enum
         ProcessMessageServiceSendChannel,
         SetFilterAccount,
         SymbolContext_CommonSymbolChange,
+        // Market and product class search (009).
+        市場頻道,
+        市場頻道群組,
+        市場分類頻道,
+        市場分類頻道群組,
+        市場分類群組,
+        市場分類查詢頻道,
+        商品類型頻道,
     }
 }

@@ -6,7 +6,7 @@ namespace Puzzle.Predefine.Utilities
 {
     public static class Utility
     {
-        public static bool IsNullOrEmpty(string value)
+        public static bool IsNullOrEmpty(this string value)
         {
             return string.IsNullOrEmpty(value);
         }

@@ -1,6 +1,8 @@
 using Puzzle.Predefine.Enum.Menu;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
 
 namespace Puzzle.Predefine.Domains.Menu
 {
@@ -8,8 +10,39 @@ namespace Puzzle.Predefine.Domains.Menu
     /// What a module registers for one widget in a menu (IMenuManager.UpdateMenuItem): its menu
     /// place, the view type the host builds (RegionType), and the window the host opens it in.
     /// </summary>
-    public class MenuContext
+    public class MenuContext : INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>A copy of this context with the same settings.</summary>
+        public MenuContext GetClone()
+        {
+            return (MenuContext)MemberwiseClone();
+        }
+
+        public string RegionName { get; set; }
+
+        /// <summary>Widgets of one group share one window as tabs.</summary>
+        public string RegionTypeGroup { get; set; }
+
+        /// <summary>Builds the views of a window itself (argument: how many); null lets the host build RegionType.</summary>
+        public Func<int, List<FrameworkElement>> ResolveAction { get; set; }
+
+        public bool IsToolWindow { get; set; }
+
+        public int MinTabCount { get; set; }
+
+        public bool EnableFilterAccount { get; set; }
+
+        /// <summary>Symbol picker options the host sends to the picker in the widget's window.</summary>
+        public bool EnableSymbolPickerMerge { get; set; }
+
+        public bool CheckSymbolPickerMerge { get; set; }
+
+        public bool SymbolPickerMergeUsePortfolio { get; set; }
+
+        public bool SymbolPickerFilterByTradableTime { get; set; }
+
         public string WindowTitle { get; set; }
 
         public MenuGroup Group { get; set; }

@@ -1262,6 +1262,11 @@ namespace Puzzle.Predefine.Domains.Services.Order
     /// </summary>
     public class FilledReport : BindableBase, IReportTemplate
     {
+        public FilledReport GetClone()
+        {
+            return (FilledReport)MemberwiseClone();
+        }
+
         public bool IsRecoveredReport { get; set; }
 
         bool _IsLast = true;

@@ -142,5 +142,14 @@ namespace Puzzle.Predefine.Domains.Services.Order
         public string BrokerId { get; set; }
 
         public string AccountId { get; set; }
+
+        public string AccountName { get; set; }
+
+        public string AccountType { get; set; }
+
+        /// <summary>Order quantity, or multiplier, of this member in a group order.</summary>
+        public int QtyOrMultiplier { get; set; }
+
+        public GrpAcctOrdTypeType GrpAcctOrdType { get; set; }
     }
 }

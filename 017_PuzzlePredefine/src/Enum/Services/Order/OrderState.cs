@@ -85,6 +85,12 @@ namespace Puzzle.Predefine.Enum.Services.Order
         /// </summary>
         Block,
 
+        // States of the trading core that have no match above.
+        PendingAmend,
+        ConSending,
+        UnTouched,
+        Suspended,
+
         // Names the order service (026) and 003 use for the states above.
         None = Undefined,
         PendingNew = NotReply,
@@ -94,12 +100,6 @@ namespace Puzzle.Predefine.Enum.Services.Order
         Completed = Filled,
         Cancelled = Canceled,
         PendingCancel = Canceling,
-        Rejected = Failure,
-
-        // States of the trading core that have no match above.
-        PendingAmend,
-        ConSending,
-        UnTouched,
-        Suspended
+        Rejected = Failure
     }
 }

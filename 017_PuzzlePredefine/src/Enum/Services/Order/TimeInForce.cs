@@ -23,13 +23,6 @@ namespace Puzzle.Predefine.Enum.Services.Order
         GIS,
         TFXQ,
 
-        // Spellings the order service (026) uses for the members above.
-        Default = None,
-        Day = ROD,
-        GFD = ROD,
-        FAK = IOC,
-        FILLORKILL = FOK,
-
         // Conditions of the trading core that have no match above.
         WEEK,
         GTM,
@@ -37,6 +30,13 @@ namespace Puzzle.Predefine.Enum.Services.Order
         GFS,
         IOS,
         UNKNOW,
-        Unknow = UNKNOW
+
+        // Spellings the order service (026) uses for the members above.
+        Unknow = UNKNOW,
+        Default = None,
+        Day = ROD,
+        GFD = ROD,
+        FAK = IOC,
+        FILLORKILL = FOK
     }
 }

@@ -14,12 +14,12 @@ namespace Puzzle.Predefine.Enum.Services.Quote
         MinK,
         DayK,
         VolK,
+        Snapshot,
+        SnapshotGreeks,
+        SnapshotSymbolList,
 
         // Names the quote service (027) uses.
         Sec = OneSec,
-        SecGreeks = OneSecGreeks,
-        Snapshot,
-        SnapshotGreeks,
-        SnapshotSymbolList
+        SecGreeks = OneSecGreeks
     }
 }

@@ -20,6 +20,11 @@ namespace Puzzle.Interfaces.Infrastructure
         void Error(object sender, string message);
         void Error(Exception exception);
         void Error(object sender, Exception exception);
+
+        void Fatal(string message);
+
+        /// <summary>Marks where the log is written from (a module name or place).</summary>
+        void RunAt(string place);
     }
 
     public enum CommonLogsTypeEnum

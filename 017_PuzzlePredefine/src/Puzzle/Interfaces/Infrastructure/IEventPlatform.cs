@@ -10,6 +10,9 @@ namespace Puzzle.Interfaces.Infrastructure
     {
         void Publish(object payload);
 
+        /// <summary>Publishes a bare signal (a null payload).</summary>
+        void Publish();
+
         void Subscribe(Action<object> action);
 
         void Unsubscribe(Action<object> action);
