@@ -1,6 +1,5 @@
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Library;
 using SciChart.Charting;
 using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Model.DataSeries;
@@ -21,7 +20,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using TCoreAPI;
-using TCoreAPI.TAPI;
 using GarviRex;
 
 namespace TWBidAskVolDiff
@@ -628,6 +626,7 @@ namespace TWBidAskVolDiff
             QuoteAPI.OnSymbolLookupUpdate += QuoteAPI_OnSymbolLookupUpdate;
             QuoteAPI.OnQuoteDataSyn += QuoteAPI_OnQuoteDataSyn;
             QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+            QuoteAPI.Login();
         }
 
         private void InitUnregThread()
@@ -636,6 +635,7 @@ namespace TWBidAskVolDiff
             QuoteAPI.OnSymbolLookupUpdate -= QuoteAPI_OnSymbolLookupUpdate;
             QuoteAPI.OnQuoteDataSyn -= QuoteAPI_OnQuoteDataSyn;
             QuoteAPI.OnQuoteData -= QuoteAPI_OnQuoteData;
+            QuoteAPI.LoginOut();
         }
 
         private void QuoteAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
