@@ -37,10 +37,12 @@ namespace Puzzle.Predefine.Domains
 
         /// <summary>
         /// Both ends are inclusive, e.g. with Begin 09:00 and End 11:30, 11:30 counts as in
-        /// session; OverDay is not used, so a Begin later than End matches nothing.
+        /// session; an OverDay session runs from Begin past midnight to End of the next day.
         /// </summary>
         public bool InSession(TimeSpan minutes)
         {
+            if (OverDay)
+                return minutes >= Begin || minutes <= End;
             return minutes >= Begin && minutes <= End;
         }
 
