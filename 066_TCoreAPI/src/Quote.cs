@@ -72,9 +72,7 @@ namespace TCoreAPI
         public static string SubGreeks(LormeLinAPIEx api, string symbol, string greeksType = "")
         {
             if (api == null || string.IsNullOrEmpty(symbol)) return "-1";
-            int t;
-            int.TryParse(greeksType, out t);
-            return api.SubGreeks(new DataParameters { Symbol = symbol, GreeksType = t });
+            return api.SubGreeks(new DataParameters { Symbol = symbol, GreeksType = greeksType ?? "" });
         }
 
         public static string SubGreeks(LormeLinAPIEx api, string symbol, int greeksType) { return SubGreeks(api, symbol, greeksType.ToString()); }

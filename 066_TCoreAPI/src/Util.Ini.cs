@@ -92,7 +92,7 @@ namespace TCoreAPI
                     {
                         var e = entries.FirstOrDefault(x => x.Item2.Equals(key, StringComparison.OrdinalIgnoreCase));
                         if (value == null) { if (e != null) lines.RemoveAt(e.Item1); }
-                        else if (e != null) lines[e.Item1] = key + "=" + value;
+                        else if (e != null) lines[e.Item1] = e.Item2 + "=" + value;
                         else if (start < 0) { lines.Add("[" + section + "]"); lines.Add(key + "=" + value); }
                         else lines.Insert(entries.Count > 0 ? entries[entries.Count - 1].Item1 + 1 : start + 1, key + "=" + value);
                     }

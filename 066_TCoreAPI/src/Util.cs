@@ -38,6 +38,13 @@ namespace TCoreAPI
             public string PositionEffect = "";
             public string SetPRIADJ = "";
             public string ExpirationDate = "";
+            /// <summary>Sessions by weekday and the closes of particular days, where the master gives them.</summary>
+            public string NewFormatOCT = "";
+            public string SettlementTime = "";
+            public string TradableTimeInForce = "";
+            public string TradableOrderType = "";
+            public string Underlying_F = "";
+            public string SpecificOCT = "";
             public List<TickSize> TickSizeList = new List<TickSize>();
 
             /// <summary>The denominator of a fractional instrument; 1 for a decimal one.</summary>
@@ -97,8 +104,14 @@ namespace TCoreAPI
                 PositionEffect = api.GetInstrumentInfo("PositionEffect", symbol),
                 SetPRIADJ = api.GetInstrumentInfo("SetPRIADJ", symbol),
                 ExpirationDate = api.GetExpirationDate(symbol),
+                NewFormatOCT = api.GetInstrumentInfo("NewFormatOCT", symbol),
+                SpecificOCT = api.GetInstrumentInfo("SpecificOCT", symbol),
+                SettlementTime = api.GetInstrumentInfo("SettlementTime", symbol),
+                TradableTimeInForce = api.GetInstrumentInfo("TradableTimeInForce", symbol),
+                TradableOrderType = api.GetInstrumentInfo("TradableOrderType", symbol),
             };
             i.TickSizeList = ParseTickSize(i.TickSize);
+            i.Underlying_F = GetUnderlying_F(symbol);
             if (i.TickSizeList.Count > 0)
                 lock (infoCache) infoCache[symbol] = i;
             return i;

@@ -275,15 +275,13 @@ namespace GarviRex
         }
 
         /// <summary>Option valuations are not computed by the stand-in.</summary>
-        public string GetOpionCalcValue(string symbol, int greeksType) { return ""; }
+        public string GetOpionCalcValue(string symbol, string greeksType) { return ""; }
 
-        /// <summary>Fills the option contracts whose underlying is the symbol ("symbol,name|...") and answers 0, or -1 when there are none.</summary>
-        public int GetOpionContract(string symbol, ref string contracts, int greeksType)
+        /// <summary>0 when the master holds option contracts on the symbol, -1 when it holds none.</summary>
+        public int GetOpionContract(string symbol, string request, string greeksType)
         {
             QuoteCore.Load();
-            var list = QuoteCore.Instruments.Values.Where(r => r["Underlying"] == symbol).Select(r => r["Symbol"] + "," + r["Name"]).ToList();
-            contracts = string.Join("|", list);
-            return list.Count > 0 ? 0 : -1;
+            return QuoteCore.Instruments.Values.Any(r => r["Underlying"] == symbol) ? 0 : -1;
         }
 
         /// <summary>Values the core holds for this session; the stand-in has a general login type of 0.</summary>

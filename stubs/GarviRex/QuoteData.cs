@@ -135,7 +135,7 @@ namespace GarviRex
     public class OptionGreeks
     {
         public string Symbol { get; set; } = "";
-        public int GreeksType { get; set; }
+        public string GreeksType { get; set; } = "";
         public long TheoVal { get; set; } = long.MinValue;
         public long IntVal { get; set; } = long.MinValue;
         public long ExtVal { get; set; } = long.MinValue;
@@ -158,6 +158,15 @@ namespace GarviRex
     {
         internal readonly Dictionary<string, long> Values = new Dictionary<string, long>();
         public string Symbol { get; set; } = "";
+        public int TradingDay { get; set; }
+        public int TradingHours { get; set; }
+        public long ImpVol { get { return GetGreeksValue("ImpVol"); } }
+        public long VIX { get { return GetGreeksValue("VIX"); } }
+        public long Delta { get { return GetGreeksValue("Delta"); } }
+        public long Gamma { get { return GetGreeksValue("Gamma"); } }
+        public long Vega { get { return GetGreeksValue("Vega"); } }
+        public long Theta { get { return GetGreeksValue("Theta"); } }
+        public long Rho { get { return GetGreeksValue("Rho"); } }
         public long GetGreeksValue(string name)
         {
             long v;
@@ -180,7 +189,7 @@ namespace GarviRex
         public string StrikePrice2 { get; set; } = "";
         public long StartTime { get; set; }
         public long EndTime { get; set; }
-        public int GreeksType { get; set; }
+        public string GreeksType { get; set; } = "";
         public int IntervalValue { get; set; }
         public int IsUnderlying { get; set; }
         public int OnlyCache { get; set; }
@@ -227,7 +236,25 @@ namespace GarviRex
         public long EndTime { get; set; }
         public int ItemCount { get { return Items.Count; } }
         public void GetItem(int index, TechanicalAnalysisItem item) { Items[index].CopyTo(item); }
-        public TechanicalAnalysisItem GetItemData(int index) { return Items[index]; }
+
+        /// <summary>
+        /// Bars first..last as "\r\n"-separated rows "Date|Time|Volume|Open|High|Low|Close|UnchVolume|"
+        /// followed by ten Greeks fields (long.MinValue: not computed); first -1 asks for the
+        /// reply's header fields, which the stand-in leaves empty.
+        /// </summary>
+        public string GetItemData(int first, int last)
+        {
+            if (first < 0) return "";
+            var rows = new List<string>();
+            for (int i = first; i <= last && i < Items.Count; i++)
+            {
+                var b = Items[i];
+                var f = new List<object> { b.Date, b.Time, b.Volume, b.Open, b.High, b.Low, b.Close, b.UnchVolume };
+                for (int g = 0; g < 10; g++) f.Add(long.MinValue);
+                rows.Add(string.Join("|", f));
+            }
+            return string.Join("\r\n", rows);
+        }
     }
 
     /// <summary>One trade of the tick list.</summary>
@@ -271,7 +298,18 @@ namespace GarviRex
             item.ItemIndex = s.ItemIndex; item.Date = s.Date; item.FilledTime = s.FilledTime; item.TradingPrice = s.TradingPrice;
             item.Bid = s.Bid; item.Ask = s.Ask; item.TradeQuantity = s.TradeQuantity; item.TradeVolume = s.TradeVolume;
         }
-        public TimeAndSalesItem GetItemData(int index) { return Items[index]; }
+        /// <summary>Trades first..last as "\r\n"-separated rows "Date|FilledTime|TradingPrice|TradeQuantity|TradeVolume|Bid|Ask"; first -1 asks for the header fields, left empty.</summary>
+        public string GetItemData(int first, int last)
+        {
+            if (first < 0) return "";
+            var rows = new List<string>();
+            for (int i = first; i <= last && i < Items.Count; i++)
+            {
+                var t = Items[i];
+                rows.Add(string.Join("|", t.Date, t.FilledTime, t.TradingPrice, t.TradeQuantity, t.TradeVolume, t.Bid, t.Ask));
+            }
+            return string.Join("\r\n", rows);
+        }
     }
 
     /// <summary>Volume traded at each price, from the stand-in core's ticks.</summary>
