@@ -171,7 +171,7 @@ namespace System.Windows.Controls
             selector = GetTemplateChild("Selector") as Selector;
             if (textBox != null)
             {
-                textBox.Text = Text ?? string.Empty;
+                ShowText(Text);
                 textBox.TextChanged += TextBox_TextChanged;
                 textBox.PreviewKeyDown += TextBox_PreviewKeyDown;
             }
@@ -191,19 +191,23 @@ namespace System.Windows.Controls
         private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var box = (AutoCompleteBox)d;
-            if (box.textBox != null && box.textBox.Text != (string)e.NewValue)
-            {
-                box.ignoreTextBoxChange = true;
-                try
-                {
-                    box.textBox.Text = (string)e.NewValue ?? string.Empty;
-                }
-                finally
-                {
-                    box.ignoreTextBoxChange = false;
-                }
-            }
+            box.ShowText((string)e.NewValue);
             box.RaiseEvent(new RoutedEventArgs(TextChangedEvent, box));
+        }
+
+        /// <summary>Puts text set in code into the text box without treating it as typing.</summary>
+        private void ShowText(string text)
+        {
+            if (textBox == null || textBox.Text == (text ?? string.Empty)) return;
+            ignoreTextBoxChange = true;
+            try
+            {
+                textBox.Text = text ?? string.Empty;
+            }
+            finally
+            {
+                ignoreTextBoxChange = false;
+            }
         }
 
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -3,7 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Input;
 
 namespace Xceed.Wpf.Toolkit
 {
@@ -28,14 +27,7 @@ namespace Xceed.Wpf.Toolkit
             Direction = direction;
         }
 
-        public SpinEventArgs(SpinDirection direction, bool usingMouseWheel) : this(direction)
-        {
-            UsingMouseWheel = usingMouseWheel;
-        }
-
         public SpinDirection Direction { get; private set; }
-
-        public bool UsingMouseWheel { get; private set; }
     }
 
     /// <summary>Raises Spin for the directions that ValidSpinDirection allows.</summary>
@@ -57,17 +49,17 @@ namespace Xceed.Wpf.Toolkit
         {
         }
 
-        protected void RaiseSpin(SpinDirection direction, bool usingMouseWheel)
+        internal void RaiseSpin(SpinDirection direction)
         {
             ValidSpinDirections needed = direction == SpinDirection.Increase ? ValidSpinDirections.Increase : ValidSpinDirections.Decrease;
             if ((ValidSpinDirection & needed) == needed)
             {
-                Spin?.Invoke(this, new SpinEventArgs(direction, usingMouseWheel));
+                Spin?.Invoke(this, new SpinEventArgs(direction));
             }
         }
     }
 
-    /// <summary>Content with an up and a down button beside it; the buttons, the arrow keys and the mouse wheel spin.</summary>
+    /// <summary>Content with an up and a down button beside it; the buttons spin (keys and wheel are left to the content's owner).</summary>
     [TemplatePart(Name = "PART_IncreaseButton", Type = typeof(ButtonBase))]
     [TemplatePart(Name = "PART_DecreaseButton", Type = typeof(ButtonBase))]
     public class ButtonSpinner : Spinner
@@ -100,38 +92,12 @@ namespace Xceed.Wpf.Toolkit
 
         private void IncreaseButton_Click(object sender, RoutedEventArgs e)
         {
-            RaiseSpin(SpinDirection.Increase, false);
+            RaiseSpin(SpinDirection.Increase);
         }
 
         private void DecreaseButton_Click(object sender, RoutedEventArgs e)
         {
-            RaiseSpin(SpinDirection.Decrease, false);
-        }
-
-        protected override void OnPreviewKeyDown(KeyEventArgs e)
-        {
-            base.OnPreviewKeyDown(e);
-            if (e.Handled) return;
-            if (e.Key == Key.Up)
-            {
-                RaiseSpin(SpinDirection.Increase, false);
-                e.Handled = true;
-            }
-            else if (e.Key == Key.Down)
-            {
-                RaiseSpin(SpinDirection.Decrease, false);
-                e.Handled = true;
-            }
-        }
-
-        protected override void OnMouseWheel(MouseWheelEventArgs e)
-        {
-            base.OnMouseWheel(e);
-            if (!e.Handled && e.Delta != 0 && IsKeyboardFocusWithin)
-            {
-                RaiseSpin(e.Delta > 0 ? SpinDirection.Increase : SpinDirection.Decrease, true);
-                e.Handled = true;
-            }
+            RaiseSpin(SpinDirection.Decrease);
         }
     }
 }

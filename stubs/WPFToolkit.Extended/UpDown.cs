@@ -96,6 +96,7 @@ namespace Xceed.Wpf.Toolkit.Primitives
             {
                 textBox.LostKeyboardFocus -= TextBox_LostKeyboardFocus;
                 textBox.KeyDown -= TextBox_KeyDown;
+                textBox.PreviewKeyDown -= TextBox_PreviewKeyDown;
             }
             if (spinner != null) spinner.Spin -= Spinner_Spin;
             textBox = GetTemplateChild("PART_TextBox") as TextBox;
@@ -104,6 +105,7 @@ namespace Xceed.Wpf.Toolkit.Primitives
             {
                 textBox.LostKeyboardFocus += TextBox_LostKeyboardFocus;
                 textBox.KeyDown += TextBox_KeyDown;
+                textBox.PreviewKeyDown += TextBox_PreviewKeyDown;
             }
             if (spinner != null) spinner.Spin += Spinner_Spin;
             UpdateSpinDirections();
@@ -188,9 +190,17 @@ namespace Xceed.Wpf.Toolkit.Primitives
             SyncTextFromValue();
         }
 
+        /// <summary>Enter commits the text; the arrow keys spin.</summary>
         private void TextBox_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter) SyncTextFromValue();
+        }
+
+        private void TextBox_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (spinner == null || (e.Key != Key.Up && e.Key != Key.Down)) return;
+            spinner.RaiseSpin(e.Key == Key.Up ? SpinDirection.Increase : SpinDirection.Decrease);
+            e.Handled = true;
         }
 
         /// <summary>Steps by Increment from the value (or from 0 when empty); an overflow lands on the bound it passed.</summary>

@@ -113,12 +113,23 @@ namespace Xceed.Wpf.AvalonDock.Controls
 
         internal LayoutFloatingWindow Model { get; private set; }
 
-        internal bool ClosingByManager { get; set; }
+        private bool closingByManager;
+
+        internal bool IsClosed { get; private set; }
+
+        /// <summary>Closes the window without touching the layout.</summary>
+        internal void CloseByManager()
+        {
+            if (IsClosed) return;
+            closingByManager = true;
+            Close();
+        }
 
         protected override void OnClosed(System.EventArgs e)
         {
+            IsClosed = true;
             base.OnClosed(e);
-            if (!ClosingByManager) Model.Root?.FloatingWindows.Remove(Model);
+            if (!closingByManager) Model.Root?.FloatingWindows.Remove(Model);
         }
     }
 }

@@ -77,8 +77,7 @@ namespace Xceed.Wpf.AvalonDock
             foreach (var window in floatingWindows.Where(w => !layout.FloatingWindows.Contains(w.Model)).ToList())
             {
                 floatingWindows.Remove(window);
-                window.ClosingByManager = true;
-                window.Close();
+                window.CloseByManager();
             }
             if (!IsLoaded) return;
             foreach (var model in layout.FloatingWindows)
@@ -121,8 +120,7 @@ namespace Xceed.Wpf.AvalonDock
         {
             foreach (var window in floatingWindows)
             {
-                window.ClosingByManager = true;
-                window.Close();
+                window.CloseByManager();
             }
             floatingWindows.Clear();
         }
