@@ -1,92 +1,32 @@
-// Stand-in for Prism's event aggregator (Prism.Events): one PubSubEvent instance per event type,
-// delivering each published payload to its subscribers on the chosen thread.
+// Stand-in for Prism's publish/subscribe event (Prism.Events.PubSubEvent): every published
+// payload reaches the subscribers of that event instance, on the publisher's thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace Prism.Events
 {
-    public interface IEventAggregator
+    public class PubSubEvent<TPayload>
     {
-        TEventType GetEvent<TEventType>() where TEventType : EventBase, new();
-    }
+        readonly List<Action<TPayload>> _subscribers = new List<Action<TPayload>>();
 
-    public class EventAggregator : IEventAggregator
-    {
-        readonly Dictionary<Type, EventBase> _events = new Dictionary<Type, EventBase>();
-        // Captured where the aggregator is made (the UI thread in the program), for ThreadOption.UIThread.
-        readonly SynchronizationContext _uiContext = SynchronizationContext.Current;
-
-        public TEventType GetEvent<TEventType>() where TEventType : EventBase, new()
+        public void Subscribe(Action<TPayload> action)
         {
-            lock (_events)
-            {
-                if (!_events.TryGetValue(typeof(TEventType), out EventBase ev))
-                    _events[typeof(TEventType)] = ev = new TEventType { SynchronizationContext = _uiContext };
-                return (TEventType)ev;
-            }
-        }
-    }
-
-    public enum ThreadOption
-    {
-        PublisherThread,
-        UIThread,
-        BackgroundThread,
-    }
-
-    public class SubscriptionToken
-    {
-    }
-
-    public abstract class EventBase
-    {
-        public SynchronizationContext SynchronizationContext { get; set; }
-    }
-
-    public class PubSubEvent<TPayload> : EventBase
-    {
-        class Subscription
-        {
-            public SubscriptionToken Token;
-            public Action<TPayload> Action;
-            public ThreadOption Thread;
+            lock (_subscribers) _subscribers.Add(action);
         }
 
-        readonly List<Subscription> _subscriptions = new List<Subscription>();
-
-        public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption = ThreadOption.PublisherThread)
-        {
-            var subscription = new Subscription { Token = new SubscriptionToken(), Action = action, Thread = threadOption };
-            lock (_subscriptions) _subscriptions.Add(subscription);
-            return subscription.Token;
-        }
-
-        public void Unsubscribe(SubscriptionToken token)
-        {
-            lock (_subscriptions) _subscriptions.RemoveAll(s => s.Token == token);
-        }
-
+        /// <summary>Removes every subscription of an equal delegate (same method and target).</summary>
         public void Unsubscribe(Action<TPayload> action)
         {
-            lock (_subscriptions) _subscriptions.RemoveAll(s => s.Action == action);
+            lock (_subscribers) _subscribers.RemoveAll(s => s == action);
         }
 
         public void Publish(TPayload payload)
         {
-            List<Subscription> subscriptions;
-            lock (_subscriptions) subscriptions = _subscriptions.ToList();
-            foreach (Subscription s in subscriptions)
-            {
-                if (s.Thread == ThreadOption.BackgroundThread)
-                    Task.Run(() => s.Action(payload));
-                else if (s.Thread == ThreadOption.UIThread && SynchronizationContext != null)
-                    SynchronizationContext.Post(_ => s.Action(payload), null);
-                else
-                    s.Action(payload);
-            }
+            List<Action<TPayload>> subscribers;
+            lock (_subscribers) subscribers = _subscribers.ToList();
+            foreach (Action<TPayload> s in subscribers)
+                s(payload);
         }
     }
 }
