@@ -14,7 +14,6 @@ namespace Prism.Ioc
         IContainerRegistry RegisterInstance(Type type, object instance);
         IContainerRegistry RegisterSingleton(Type from, Type to);
         IContainerRegistry Register(Type from, Type to);
-        bool IsRegistered(Type type);
     }
 
     public interface IContainerProvider

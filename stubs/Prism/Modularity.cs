@@ -96,8 +96,6 @@ namespace Prism.Modularity
     {
         void Run();
 
-        void LoadModule(string moduleName);
-
         event EventHandler<LoadModuleCompletedEventArgs> LoadModuleCompleted;
 
         /// <summary>Modules here are never downloaded, so this is never raised.</summary>

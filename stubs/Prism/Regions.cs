@@ -43,12 +43,6 @@ namespace Prism.Regions
             return this;
         }
 
-        /// <summary>The view types registered for a region name, in registration order.</summary>
-        public static IReadOnlyList<Type> GetRegisteredViews(string regionName)
-        {
-            lock (_lock) return _views.TryGetValue(regionName, out var list) ? list.ToList() : new List<Type>();
-        }
-
         static void AddHost(string regionName, DependencyObject host)
         {
             if (string.IsNullOrEmpty(regionName)) return;

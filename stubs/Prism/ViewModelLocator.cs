@@ -20,7 +20,7 @@ namespace Prism.Mvvm
         public static void SetAutoWireViewModel(DependencyObject obj, bool? value) => obj.SetValue(AutoWireViewModelProperty, value);
 
         /// <summary>The view model type for a view type by the naming rule, or null when there is none.</summary>
-        public static Type GetViewModelType(Type viewType)
+        static Type GetViewModelType(Type viewType)
         {
             string name = viewType.FullName.Replace(".Views.", ".ViewModels.");
             name += name.EndsWith("View") ? "Model" : "ViewModel";
