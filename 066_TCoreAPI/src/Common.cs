@@ -58,7 +58,7 @@ namespace TCoreAPI
     }
 
     /// <summary>Kinds of SubSymbol.</summary>
-    public enum TCIF_CODE { Price = 1, Chart = 3 }
+    public enum TCIF_CODE { Price = 1, Chart = 4 }
 
     public enum BSType { B = 1, S = 2, Buy = 1, Sell = 2, BUY = 1, SELL = 2, BuyValue = 1, SellValue = 2, STRATEGY = 3 }
 

@@ -95,6 +95,18 @@ namespace TCoreAPI
             }
         }
 
+        /// <summary>Fills the legs of a spread order whose symbol is "legA^legB": buying the spread buys leg A and sells leg B.</summary>
+        public static TCTradeWrapperAPILib.NOPFutOpt FillSpreadOrderSymbolSide(TCTradeWrapperAPILib.NOPFutOpt order)
+        {
+            string[] legs = (order.Symbol ?? "").Split('^');
+            if (legs.Length < 2) return order;
+            order.SymbolA = legs[0];
+            order.SymbolB = legs[1];
+            order.Side1 = order.Side;
+            order.Side2 = order.Side == 1 ? 2 : 1;
+            return order;
+        }
+
         /// <summary>Moves a window that lies outside the screen back into the work area.</summary>
         public static void ShowWindowInCurrentScreen(Window window)
         {

@@ -6,13 +6,13 @@ namespace GarviRex
     public enum SecurityType { SECURITY_TYPE_STOCK = 1, SECURITY_TYPE_FUTURE = 2, SECURITY_TYPE_CALL = 3, SECURITY_TYPE_PUT = 4 }
     public enum TCSecurityType { TC_SecurityStock = 1, TC_SecurityFuture = 2, TC_SecurityOption = 3 }
 
-    /// <summary>Data types of SubQuote / UnsubQuote and of OnQuoteData.</summary>
-    public enum EQuoteType { emQuote = 1, emTechanicalAnalysis = 3, emTimeAndSales = 4, emPriceByVolume = 5, emGreeks = 6 }
-    public enum EQuoteDataType { emQuote = 1, emTechnicalAnalysis = 3, emTimeAndSales = 4, emPriceByVolume = 5, emGreeks = 6 }
+    /// <summary>Data types of SubQuote / UnsubQuote and of OnQuoteData: 1 quote, 2 trades, 3 volume by price, 4 minute bars, 5 daily bars, 6 Greeks.</summary>
+    public enum EQuoteType { emQuote = 1, emTimeAndSales = 2, emPriceByVolume = 3, emTechanicalAnalysis = 4, emDayTechanicalAnalysis = 5, emGreeks = 6 }
+    public enum EQuoteDataType { emQuote = 1, emTimeAndSales = 2, emPriceByVolume = 3, emTechnicalAnalysis = 4, emDayTechanicalAnalysis = 5, emGreeks = 6 }
     public enum QUOTE_DATA_TYPE { QUOTE_DATA_TYPE_INITIAL = 0, QUOTE_DATA_TYPE_QUOTE = 1, QUOTE_DATA_TYPE_GREEK = 6 }
     public enum QuoteDataType { qdtQuote = 1, qdtGreeks = 6, qdtByUnitSec = 7, qdtExtension = 8 }
     public enum emAPIQuoteDataType { DATA_TYPE_QUOTE_RECV = 1, DATA_TYPE_GREEKS_RECV = 6 }
-    public enum LormeLinDataType { CT_Quote = 1, DATA_TYPE_1MK = 3, DATA_TYPE_1DK = 10, DATA_TYPE_ANN = 11, DATA_TYPE_CDP = 12, DATA_TYPE_REALTIME_ONLY = 13, DATA_TYPE_HISTORY_ONLY = 14 }
+    public enum LormeLinDataType { CT_Quote = 1, DATA_TYPE_1MK = 4, DATA_TYPE_1DK = 5, DATA_TYPE_ANN = 11, DATA_TYPE_CDP = 12, DATA_TYPE_REALTIME_ONLY = 13, DATA_TYPE_HISTORY_ONLY = 14 }
     /// <summary>SymbolLookup kinds: 0 = by code or name, -3 and STP_Snapshot = the full symbol of a code.</summary>
     public enum SymType { STP_Lookup = 0, STP_Snapshot = -3 }
 

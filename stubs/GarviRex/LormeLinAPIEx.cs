@@ -1,8 +1,8 @@
 // Stand-in for the trading core's quote COM client class GarviRex.LormeLinAPIEx: connects to the
 // in-process stand-in core (QuoteCore), answers the symbol master, classification and lookup calls
 // from its data files, and sends quotes, bars, trades and volume-by-price of subscribed symbols
-// through OnQuoteData. Subscriptions are kept per instance; Greeks are not computed by the
-// stand-in, so a Greeks subscription is kept but sends nothing.
+// through OnQuoteData, and Black-Scholes Greeks of subscribed options. Subscriptions are kept per
+// instance.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -74,7 +74,7 @@ namespace GarviRex
             return p ?? new DataParameters { Symbol = Convert.ToString(param) };
         }
 
-        /// <summary>Subscribes data of a kind (1 quote, 3 bars, 4 trades, 5 volume by price, 6 Greeks) for a symbol; answers the symbol, or "-1" for a symbol the core does not know.</summary>
+        /// <summary>Subscribes data of a kind (1 quote, 2 trades, 3 volume by price, 4 minute bars, 5 daily bars, 6 Greeks) for a symbol; answers the symbol, or "-1" for a symbol the core does not know.</summary>
         public string SubQuote(int dataType, object param)
         {
             DataParameters p = Params(param);
@@ -121,7 +121,7 @@ namespace GarviRex
         /// <summary>Called by the core when a symbol has a new tick.</summary>
         internal void Publish(string symbol)
         {
-            foreach (int type in new[] { (int)EQuoteType.emQuote, (int)EQuoteType.emTechanicalAnalysis, (int)EQuoteType.emTimeAndSales, (int)EQuoteType.emPriceByVolume })
+            foreach (int type in new[] { (int)EQuoteType.emQuote, (int)EQuoteType.emTimeAndSales, (int)EQuoteType.emPriceByVolume, (int)EQuoteType.emTechanicalAnalysis, (int)EQuoteType.emDayTechanicalAnalysis, (int)EQuoteType.emGreeks })
                 if (IsSubscribed(type, symbol)) Send(type, symbol);
         }
 
@@ -142,10 +142,19 @@ namespace GarviRex
                     OnQuoteDataSyn?.Invoke(q.SecurityType, dataType, q, "");
                     break;
                 case (int)EQuoteType.emTechanicalAnalysis:
+                case (int)EQuoteType.emDayTechanicalAnalysis:
                     OnQuoteData?.Invoke(q.SecurityType, dataType, QuoteCore.Bars(symbol, dataType, p.StartTime, p.EndTime));
                     break;
                 case (int)EQuoteType.emTimeAndSales:
                     OnQuoteData?.Invoke(q.SecurityType, dataType, QuoteCore.Trades(symbol, p.StartTime, p.EndTime));
+                    break;
+                case (int)EQuoteType.emGreeks:
+                    OptionGreeks g = QuoteCore.Greeks(symbol);
+                    if (g != null)
+                    {
+                        g.GreeksType = p.GreeksType;
+                        OnQuoteData?.Invoke(q.SecurityType, dataType, g);
+                    }
                     break;
                 case (int)EQuoteType.emPriceByVolume:
                     OnQuoteData?.Invoke(q.SecurityType, dataType, QuoteCore.Volumes(symbol, p.StartTime, p.EndTime));

@@ -1,7 +1,8 @@
 // Stand-in for the local trading core's quote side, which the quote COM client (GarviRex) talks to:
 // the symbol master, the classification tree and the quotes come from the data files in
 // GarviRexData/ beside the assembly (Instruments.csv, Classifications.txt, Ticks.csv); the ticks
-// are played back, one per symbol each second, to the LormeLinAPIEx instances that subscribed.
+// are played back in a loop, one per symbol each second, to the LormeLinAPIEx instances that
+// subscribed.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -194,7 +195,7 @@ namespace GarviRex
                     if (!quotes.TryGetValue(kv.Key, out q)) continue;
                     int pos;
                     tickPos.TryGetValue(kv.Key, out pos);
-                    if (pos >= kv.Value.Count) continue;
+                    if (pos >= kv.Value.Count) pos = 0; // the day's ticks are played again from the start
                     tickPos[kv.Key] = pos + 1;
                     Tick t = kv.Value[pos];
                     List<Tick> p;
@@ -204,6 +205,8 @@ namespace GarviRex
                     changed.Add(kv.Key);
                 }
                 targets = clients.ToArray();
+                // an option's Greeks follow its underlying too
+                changed.AddRange(Instruments.Values.Where(r => changed.Contains(r["Underlying"]) && !changed.Contains(r["Symbol"])).Select(r => r["Symbol"]).ToList());
             }
             foreach (string symbol in changed)
                 foreach (LormeLinAPIEx api in targets)
@@ -228,7 +231,7 @@ namespace GarviRex
             q.Values[70] = t.Bid; q.Values[71] = t.BidVolume; q.Values[72] = t.Ask; q.Values[73] = t.AskVolume;
         }
 
-        /// <summary>Minute bars of the ticks played so far.</summary>
+        /// <summary>Minute bars (data type 4) or the day's bar (5) of the ticks played so far.</summary>
         internal static TechanicalAnalysis Bars(string symbol, int dataType, long start, long end)
         {
             var ta = new TechanicalAnalysis { Symbol = symbol, DataType = dataType, StartTime = start, EndTime = end };
@@ -236,7 +239,7 @@ namespace GarviRex
             long last = long.MinValue;
             foreach (Tick t in Played(symbol))
             {
-                int minute = t.Time / 100 * 100;
+                int minute = dataType == (int)EQuoteType.emDayTechanicalAnalysis ? 0 : t.Time / 100 * 100;
                 if (bar == null || bar.Time != minute)
                 {
                     bar = new TechanicalAnalysisItem { ItemIndex = ta.Items.Count, Date = Today, Time = minute, Open = t.Price, High = t.Price, Low = t.Price };
@@ -252,6 +255,65 @@ namespace GarviRex
                 last = t.Price;
             }
             return ta;
+        }
+
+        static double Last(QuoteFields q)
+        {
+            long p = q.TradingPrice != long.MinValue ? q.TradingPrice : q.ReferencePrice;
+            return p == long.MinValue ? double.NaN : (double)(p / Scale);
+        }
+
+        static double Cdf(double x) { return 0.5 * (1 + Erf(x / Math.Sqrt(2))); }
+
+        static double Erf(double x)
+        {
+            // Abramowitz-Stegun 7.1.26
+            double t = 1 / (1 + 0.3275911 * Math.Abs(x));
+            double y = 1 - (((((1.061405429 * t - 1.453152027) * t) + 1.421413741) * t - 0.284496736) * t + 0.254829592) * t * Math.Exp(-x * x);
+            return x >= 0 ? y : -y;
+        }
+
+        static double BlackScholes(bool call, double s, double k, double t, double v, out double d1)
+        {
+            d1 = (Math.Log(s / k) + v * v / 2 * t) / (v * Math.Sqrt(t));
+            double d2 = d1 - v * Math.Sqrt(t);
+            return call ? s * Cdf(d1) - k * Cdf(d2) : k * Cdf(-d2) - s * Cdf(-d1);
+        }
+
+        /// <summary>
+        /// Black-Scholes Greeks of an option (rate 0) from its last price and its underlying's, the
+        /// volatility implied by the option's price; null when a price is missing. Scaled by 10^10,
+        /// volatility and delta in percent.
+        /// </summary>
+        internal static OptionGreeks Greeks(string symbol)
+        {
+            Dictionary<string, string> row;
+            QuoteFields q, u;
+            lock (sync)
+            {
+                if (!Instruments.TryGetValue(symbol, out row) || !quotes.TryGetValue(symbol, out q) || !quotes.TryGetValue(row["Underlying"], out u)) return null;
+            }
+            double price = Last(q), s = Last(u), k = (double)(ToLong(row["StrikePrice"]) / Scale);
+            DateTime expiry;
+            if (double.IsNaN(price) || double.IsNaN(s) || !DateTime.TryParseExact(row["ExpirationDate"], "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out expiry)) return null;
+            double t = Math.Max(1, (expiry - DateTime.UtcNow.Date).TotalDays) / 365.0, d1;
+            bool call = row["CallPut"] == "C";
+            double lo = 0.001, hi = 5;
+            for (int i = 0; i < 100; i++)
+            {
+                double mid = (lo + hi) / 2;
+                if (BlackScholes(call, s, k, t, mid, out d1) > price) hi = mid; else lo = mid;
+            }
+            double v = (lo + hi) / 2, theo = BlackScholes(call, s, k, t, v, out d1);
+            double pdf = Math.Exp(-d1 * d1 / 2) / Math.Sqrt(2 * Math.PI), d2 = d1 - v * Math.Sqrt(t);
+            double intrinsic = Math.Max(0, call ? s - k : k - s);
+            Func<double, long> scaled = x => (long)((decimal)x * Scale);
+            return new OptionGreeks
+            {
+                Symbol = symbol, TheoVal = scaled(theo), IntVal = scaled(intrinsic), ExtVal = scaled(price - intrinsic), ImpVol = scaled(v * 100),
+                Delta = scaled((call ? Cdf(d1) : Cdf(d1) - 1) * 100), Gamma = scaled(pdf / (s * v * Math.Sqrt(t))), Vega = scaled(s * pdf * Math.Sqrt(t) / 100),
+                Theta = scaled(-s * pdf * v / (2 * Math.Sqrt(t)) / 365), Rho = scaled((call ? k * t * Cdf(d2) : -k * t * Cdf(-d2)) / 100)
+            };
         }
 
         internal static TimeAndSales Trades(string symbol, long start, long end)

@@ -8,7 +8,7 @@ namespace Tests.TCoreAPI
     /// <summary>TCoreAPI's own logic, run through the quote stand-in and its symbol master (stubs/GarviRex/Data).</summary>
     public class TCoreAPITests
     {
-        const string Bond = "TC.F.CBOT.ZB.202603";     // quoted in 32nds
+        const string Bond = "TC.F.CBOT.ZB.202703";     // quoted in 32nds
         const string Stock = "TC.S.TWSE.2330";          // decimal, tick table by price
 
         [Fact]
@@ -44,7 +44,7 @@ namespace Tests.TCoreAPI
             try
             {
                 Assert.True(global::TCoreAPI.Util.WriteString("Watch", "List1", "TC.S.TWSE.2330", file, "utf-8"));
-                global::TCoreAPI.Util.WriteString("Watch", "List2", "TC.F.TWF.TXF.202601", file, "utf-8");
+                global::TCoreAPI.Util.WriteString("Watch", "List2", "TC.F.TWF.TXF.202703", file, "utf-8");
                 global::TCoreAPI.Util.WriteString("Other", "Size", "3", file, "utf-8");
                 global::TCoreAPI.Util.WriteString("watch", "list1", "TC.S.TWSE.2317", file, "utf-8");
 
@@ -71,12 +71,12 @@ namespace Tests.TCoreAPI
             global::TCoreAPI.Quote.Connect(api);
 
             var found = global::TCoreAPI.Quote.SymbolLookup(api, 0, "TXF");
-            Assert.Equal(new[] { "TC.F.TWF.TXF.202601", "TC.F.TWF.TXF.202602" }, found.Select(s => s.Split(',')[0]));
+            Assert.Equal(new[] { "TC.F.TWF.TXF.202703", "TC.F.TWF.TXF.202706" }, found.Select(s => s.Split(',')[0]));
             Assert.Equal("TSMC", global::TCoreAPI.Util.SymbolLookup(0, "tsmc").Single().Split(',')[1]);
 
             var page = global::TCoreAPI.Quote.SymbolLookup(api, 0, "1||1||TXO");
             Assert.Equal("4", page[0]);
-            Assert.Equal("TC.O.TWF.TXO.202601.P.23000", page[1].Split(',')[0]);
+            Assert.Equal("TC.O.TWF.TXO.202703.P.23000", page[1].Split(',')[0]);
 
             Assert.Equal(new[] { "(null)" }, global::TCoreAPI.Quote.SymbolLookup(api, 0, "NOSUCH"));
         }
