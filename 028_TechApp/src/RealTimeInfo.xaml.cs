@@ -38,18 +38,18 @@ namespace TechApp
             this.mainControl = mainCtrl;
             // The foreground starts from the global colours. Quote updates later rebind the price
             // and change fields to the up, down or default colour.
-            mainControl.TC_SetGlobalBinding(this.txtSymbol, TextBlock.ForegroundProperty, GlobalSettingKey.COLOR_ITEMTITLE);
-            mainControl.TC_SetGlobalBinding(this.txtDate , TextBlock.ForegroundProperty, GlobalSettingKey.COLOR_ITEMTITLE);
-            mainControl.TC_SetGlobalBinding(this.txtTime , TextBlock.ForegroundProperty, GlobalSettingKey.COLOR_ITEMTITLE);
-            mainControl.TC_SetGlobalBinding(this.txtOpen, TextBlock.ForegroundProperty, GlobalSettingKey.TC_DEFAULT_COLOR);
-            mainControl.TC_SetGlobalBinding(this.txtHigh, TextBlock.ForegroundProperty, GlobalSettingKey.TC_DEFAULT_COLOR);
-            mainControl.TC_SetGlobalBinding(this.txtLow, TextBlock.ForegroundProperty, GlobalSettingKey.TC_DEFAULT_COLOR);
-            mainControl.TC_SetGlobalBinding(this.txtClose, TextBlock.ForegroundProperty, GlobalSettingKey.TC_DEFAULT_COLOR);
-            mainControl.TC_SetGlobalBinding(this.txtVolume, TextBlock.ForegroundProperty, GlobalSettingKey.TC_DEFAULT_COLOR);
-            mainControl.TC_SetGlobalBinding(this.txtTitle, TextBlock.ForegroundProperty, GlobalSettingKey.COLOR_HEADERTEXTCOLOR);
-            mainControl.TC_SetGlobalBinding(this.txtChange, TextBlock.ForegroundProperty, GlobalSettingKey.TC_DEFAULT_COLOR);
-            mainControl.TC_SetGlobalBinding(this.txtChangePercent, TextBlock.ForegroundProperty, GlobalSettingKey.TC_DEFAULT_COLOR);
-            mainControl.TC_SetGlobalBinding(this.txtQTY, TextBlock.ForegroundProperty, GlobalSettingKey.TC_DEFAULT_COLOR);
+            mainControl.TC_SetGlobalBinding(this.txtSymbol, TextBlock.ForegroundProperty, GlobalSettingKey.TitleColor);
+            mainControl.TC_SetGlobalBinding(this.txtDate , TextBlock.ForegroundProperty, GlobalSettingKey.TitleColor);
+            mainControl.TC_SetGlobalBinding(this.txtTime , TextBlock.ForegroundProperty, GlobalSettingKey.TitleColor);
+            mainControl.TC_SetGlobalBinding(this.txtOpen, TextBlock.ForegroundProperty, GlobalSettingKey.ChartParColor);
+            mainControl.TC_SetGlobalBinding(this.txtHigh, TextBlock.ForegroundProperty, GlobalSettingKey.ChartParColor);
+            mainControl.TC_SetGlobalBinding(this.txtLow, TextBlock.ForegroundProperty, GlobalSettingKey.ChartParColor);
+            mainControl.TC_SetGlobalBinding(this.txtClose, TextBlock.ForegroundProperty, GlobalSettingKey.ChartParColor);
+            mainControl.TC_SetGlobalBinding(this.txtVolume, TextBlock.ForegroundProperty, GlobalSettingKey.ChartParColor);
+            mainControl.TC_SetGlobalBinding(this.txtTitle, TextBlock.ForegroundProperty, GlobalSettingKey.ChartFontColor);
+            mainControl.TC_SetGlobalBinding(this.txtChange, TextBlock.ForegroundProperty, GlobalSettingKey.ChartParColor);
+            mainControl.TC_SetGlobalBinding(this.txtChangePercent, TextBlock.ForegroundProperty, GlobalSettingKey.ChartParColor);
+            mainControl.TC_SetGlobalBinding(this.txtQTY, TextBlock.ForegroundProperty, GlobalSettingKey.ChartParColor);
 
 
             if (created == false)
@@ -140,15 +140,15 @@ namespace TechApp
         void SetItemColor(TextBlock tb , long refprice , long price){
             if (price > refprice)
             {
-                TextColorBinding(tb, GlobalSettingKey.COLOR_UP.ToString());
+                TextColorBinding(tb, GlobalSettingKey.ChartUpColor.ToString());
             }
             else if (price < refprice)
             {
-                TextColorBinding(tb, GlobalSettingKey.COLOR_DOWN.ToString());
+                TextColorBinding(tb, GlobalSettingKey.ChartDnColor.ToString());
             }
             else
             {
-                TextColorBinding(tb, GlobalSettingKey.TC_DEFAULT_COLOR.ToString());
+                TextColorBinding(tb, GlobalSettingKey.ChartParColor.ToString());
             }
            
         }

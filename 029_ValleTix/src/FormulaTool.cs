@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace MelneTec.ValleTix
+namespace ValleTix
 {
     internal class FormulaTool : System.IDisposable
     {

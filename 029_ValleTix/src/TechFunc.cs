@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using MelneTec.ValleTix.Components.Base;
-using MelneTec.ValleTix.Controller;
+using ValleTix.Components.Base;
+using ValleTix.Controller;
 
-namespace MelneTec.ValleTix
+namespace ValleTix
 {
     /// <summary>
     /// Builds a per-bar table of closing prices and times for one symbol, cut to the shortest

@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Media;
 
-namespace MelneTec.ValleTix
+namespace ValleTix
 {
     /// <summary>
     /// Colour lists for the Extended WPF Toolkit colour pickers. Each name is the label carried

@@ -468,7 +468,7 @@ namespace TechTrader
 
                         rtControl.setMainControl(mainControl);
                         mainControl.TC_AddRTcontrol(rtControl);
-                        mainControl.TC_SetGlobalBinding(this.grid_command, Control.BackgroundProperty, GlobalSettingKey.ValleTixControl_Background);
+                        mainControl.TC_SetGlobalBinding(this.grid_command, Control.BackgroundProperty, GlobalSettingKey.ChartBackground);
                         scrollbar.setMainControl(mainControl);
 
 

@@ -273,8 +273,8 @@ namespace TechTrader
                         if (m_mainCtrl != null)
                         {
                             //listbox的設定
-                            m_mainCtrl.TC_SetGlobalBinding(item, Control.BackgroundProperty, GlobalSettingKey.SwitchControl_Background);
-                            m_mainCtrl.TC_SetGlobalBinding(item, Control.ForegroundProperty, GlobalSettingKey.SwitchControl_Foreground);
+                            m_mainCtrl.TC_SetGlobalBinding(item, Control.BackgroundProperty, GlobalSettingKey.ChartBackground);
+                            m_mainCtrl.TC_SetGlobalBinding(item, Control.ForegroundProperty, GlobalSettingKey.ChartFontColor);
                         }
                         listbox.Items.Add(item);
 

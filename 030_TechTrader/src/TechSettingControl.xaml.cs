@@ -162,7 +162,7 @@ namespace TechTrader
 				// Toggles are stored with prefix 3 and a value of 1 or 0. For example, a checked
 				// box gives "3:1".
 				string value = string.Format("{0}:{1}", 3, chk_LastPrice.IsChecked.Value ? 1 : 0);
-				Func.SetAppCommonProperty(GlobalSettingKey.ShowLastValue.ToString(), value);
+				Func.SetAppCommonProperty(GlobalSettingKey.KbarLastPrice.ToString(), value);
 
 			}
 		}
@@ -178,7 +178,7 @@ namespace TechTrader
 				}
 
 				string value = string.Format("{0}:{1}", 3, chk_MinMax.IsChecked.Value ? 1 : 0);
-				Func.SetAppCommonProperty(GlobalSettingKey.ShowMaxMin.ToString(), value);
+				Func.SetAppCommonProperty(GlobalSettingKey.KbarMinMax.ToString(), value);
 			}
 		}
 
@@ -197,7 +197,7 @@ namespace TechTrader
 				// The candle type is stored as its list index with prefix 1. For example, the
 				// third entry gives "1:2".
 				string value = string.Format("{0}:{1}", 1, cbo_kType.SelectedIndex);
-				Func.SetAppCommonProperty(GlobalSettingKey.KType.ToString(), value);
+				Func.SetAppCommonProperty(GlobalSettingKey.KbarType.ToString(), value);
 			}
 		}
 
@@ -206,7 +206,7 @@ namespace TechTrader
 			if (valletix != null)
 			{
 				string value = string.Format("{0}:{1}", 4, ChartTitleColor.SelectedColorText);
-				Func.SetAppCommonProperty(GlobalSettingKey.ChartTitleColor.ToString(), value);
+				Func.SetAppCommonProperty(GlobalSettingKey.TitleColor.ToString(), value);
 			}
 		}
 
@@ -224,7 +224,7 @@ namespace TechTrader
 			if (valletix != null)
 			{
 				string value = string.Format("{0}:{1}", 4, ChartBorderColor.SelectedColorText);
-				Func.SetAppCommonProperty(GlobalSettingKey.BorderColor.ToString(), value);
+				Func.SetAppCommonProperty(GlobalSettingKey.ChartBorderColor.ToString(), value);
 			}
 		}
 
@@ -242,7 +242,7 @@ namespace TechTrader
 			if (valletix != null)
 			{
 				string value = string.Format("{0}:{1}", 4, ChartBackground.SelectedColorText);
-				Func.SetAppCommonProperty(GlobalSettingKey.ChartBackgroundColor.ToString(), value);
+				Func.SetAppCommonProperty(GlobalSettingKey.ChartBackground.ToString(), value);
 			}
 		}
 
@@ -251,7 +251,7 @@ namespace TechTrader
 			if (valletix != null)
 			{
 				string value = string.Format("{0}:{1}", 4, parColor.SelectedColorText);
-				Func.SetAppCommonProperty(GlobalSettingKey.FlatColor.ToString(), value);
+				Func.SetAppCommonProperty(GlobalSettingKey.ChartParColor.ToString(), value);
 			}
 		}
 
@@ -260,7 +260,7 @@ namespace TechTrader
 			if (valletix != null)
 			{
 				string value = string.Format("{0}:{1}", 4, dnColor.SelectedColorText);
-				Func.SetAppCommonProperty(GlobalSettingKey.DownColor.ToString(), value);
+				Func.SetAppCommonProperty(GlobalSettingKey.ChartDnColor.ToString(), value);
 			}
 		}
 
@@ -269,7 +269,7 @@ namespace TechTrader
 			if (valletix != null)
 			{
 				string value = string.Format("{0}:{1}", 4, upColor.SelectedColorText);
-				Func.SetAppCommonProperty(GlobalSettingKey.UpColor.ToString(), value);
+				Func.SetAppCommonProperty(GlobalSettingKey.ChartUpColor.ToString(), value);
 			}
 		}
 
@@ -293,18 +293,18 @@ namespace TechTrader
 				txt_kbar.Maximum = mainCtrl.TC_defaultViews - 1;
 				// These bindings tie each picker to its global setting key. Once they are in
 				// place, the change handlers also fire for values pushed in from the settings.
-				mainCtrl.TC_SetGlobalBinding(upColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.UpColor, new BrushToColorValueConverter());
-				mainCtrl.TC_SetGlobalBinding(dnColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.DownColor, new BrushToColorValueConverter());
-				mainCtrl.TC_SetGlobalBinding(parColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.FlatColor, new BrushToColorValueConverter());
-				mainCtrl.TC_SetGlobalBinding(ChartBackground, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartBackgroundColor, new BrushToColorValueConverter());
+				mainCtrl.TC_SetGlobalBinding(upColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartUpColor, new BrushToColorValueConverter());
+				mainCtrl.TC_SetGlobalBinding(dnColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartDnColor, new BrushToColorValueConverter());
+				mainCtrl.TC_SetGlobalBinding(parColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartParColor, new BrushToColorValueConverter());
+				mainCtrl.TC_SetGlobalBinding(ChartBackground, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartBackground, new BrushToColorValueConverter());
 				mainCtrl.TC_SetGlobalBinding(ChartFontColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartFontColor, new BrushToColorValueConverter());
-				mainCtrl.TC_SetGlobalBinding(ChartTitleColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartTitleColor, new BrushToColorValueConverter());
-				mainCtrl.TC_SetGlobalBinding(ChartBorderColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.BorderColor, new BrushToColorValueConverter());
+				mainCtrl.TC_SetGlobalBinding(ChartTitleColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.TitleColor, new BrushToColorValueConverter());
+				mainCtrl.TC_SetGlobalBinding(ChartBorderColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.ChartBorderColor, new BrushToColorValueConverter());
 				mainCtrl.TC_SetGlobalBinding(GridLineColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.GridLineColor, new BrushToColorValueConverter());
 				mainCtrl.TC_SetGlobalBinding(CrossLineColor, ColorPicker.SelectedColorProperty, GlobalSettingKey.CrossLineColor, new BrushToColorValueConverter());
-				mainCtrl.TC_SetGlobalBinding(cbo_kType, Selector.SelectedIndexProperty, GlobalSettingKey.KType, null);
-				mainCtrl.TC_SetGlobalBinding(chk_MinMax, ToggleButton.IsCheckedProperty, GlobalSettingKey.ShowMaxMin, null);
-				mainCtrl.TC_SetGlobalBinding(chk_LastPrice, ToggleButton.IsCheckedProperty, GlobalSettingKey.ShowLastValue, null);
+				mainCtrl.TC_SetGlobalBinding(cbo_kType, Selector.SelectedIndexProperty, GlobalSettingKey.KbarType, null);
+				mainCtrl.TC_SetGlobalBinding(chk_MinMax, ToggleButton.IsCheckedProperty, GlobalSettingKey.KbarMinMax, null);
+				mainCtrl.TC_SetGlobalBinding(chk_LastPrice, ToggleButton.IsCheckedProperty, GlobalSettingKey.KbarLastPrice, null);
 			}
 		}
 
@@ -314,10 +314,10 @@ namespace TechTrader
 		public void saveValue()
 		{
 			string value = string.Format("{0}:{1}", 3, chk_MinMax.IsChecked.Value ? 1 : 0);
-			Func.SetAppCommonProperty(GlobalSettingKey.ShowMaxMin.ToString(), value);
+			Func.SetAppCommonProperty(GlobalSettingKey.KbarMinMax.ToString(), value);
 
 			value = string.Format("{0}:{1}", 3, chk_LastPrice.IsChecked.Value ? 1 : 0);
-			Func.SetAppCommonProperty(GlobalSettingKey.ShowLastValue.ToString(), value);
+			Func.SetAppCommonProperty(GlobalSettingKey.KbarLastPrice.ToString(), value);
 
 			Func.SystemLogger(LogStatus.Info, this, "TechSetting-saveValue-End");
 		}
@@ -379,7 +379,7 @@ namespace TechTrader
 				// toggle. Only the part after the colon is read. An empty default has no second
 				// part, so it throws and lands in the catch. Settings applied before the failure
 				// stay applied.
-				string strComp = Func.GetAppCommonDefaultProperty(GlobalSettingKey.ShowMaxMin.ToString(), "").ToString().Split(':')[1];
+				string strComp = Func.GetAppCommonDefaultProperty(GlobalSettingKey.KbarMinMax.ToString(), "").ToString().Split(':')[1];
 				if (strComp == "1")
 				{
 					chk_MinMax.IsChecked = true;
@@ -389,7 +389,7 @@ namespace TechTrader
 					chk_MinMax.IsChecked = false;
 				}
 
-				strComp = Func.GetAppCommonDefaultProperty(GlobalSettingKey.ShowLastValue.ToString(), "").ToString().Split(':')[1];
+				strComp = Func.GetAppCommonDefaultProperty(GlobalSettingKey.KbarLastPrice.ToString(), "").ToString().Split(':')[1];
 				if (strComp == "1")
 				{
 					chk_LastPrice.IsChecked = true;
@@ -399,7 +399,7 @@ namespace TechTrader
 					chk_LastPrice.IsChecked = false;
 				}
 
-				strComp = Func.GetAppCommonDefaultProperty(GlobalSettingKey.KType.ToString(), "").ToString().Split(':')[1];
+				strComp = Func.GetAppCommonDefaultProperty(GlobalSettingKey.KbarType.ToString(), "").ToString().Split(':')[1];
 				cbo_kType.SelectedIndex = int.Parse(strComp);
 				// The toggles and the type index are set in code, which does not raise Click. That
 				// is why this method redraws and notifies here itself.

@@ -179,7 +179,7 @@ namespace TechTrader
 		private string m_symbolKind = "";
 		private string m_exchange = "";
 		private string m_timeType = "";
-		private Class1 formulaTool = null;
+		private FormulaCalculator formulaTool = null;
 		private string s_loadPath = "";
 		private DispatcherTimer m_timerChangeSymbol = null;
 		private string s_reportTitle = "";
@@ -258,7 +258,7 @@ namespace TechTrader
             InitializeComponent();
             if (formulaTool == null)
             {
-            	formulaTool = new Class1();
+            	formulaTool = new FormulaCalculator();
             }
             mainControl = new ValleTix.Controller.MultiMainControl("Chart");
             I4Framework.Func.RegisterMessage(this, "I4_APP_RUN");
@@ -355,7 +355,7 @@ namespace TechTrader
         
         public void SetBrushCustomProperty(string strKey, string strValue)
         {
-        	mainControl.TC_SetGlobalValue(ValleTix.Components.GlobalSettingType.brushs, strKey, strValue);
+        	mainControl.TC_SetGlobalValue(ValleTix.Components.GlobalSettingType.BrushProperty, strKey, strValue);
         }
         
         /// <summary>
@@ -440,9 +440,8 @@ namespace TechTrader
                             		addSymbol(tmpName);
                             	}
                             }
-                            // m_msglist is null unless I4_APP_RUN came earlier, and Length then
-                            // throws; the outer catch logs and swallows that exception.
-                            if (m_msglist.Length > 0 && mainControl.isQuoteApiConnected&& mainControl.isOnSymbolLookupUpdate)
+                            // m_msglist is null unless I4_APP_RUN came earlier.
+                            if (m_msglist != null && m_msglist.Length > 0 && mainControl.isQuoteApiConnected&& mainControl.isOnSymbolLookupUpdate)
                             {
                                 ChangeSymbol(m_msglist);
                             }
@@ -1013,7 +1012,7 @@ namespace TechTrader
                         }
                         else
                         {
-                            cboMinsType.SelectedIndex = minsList.Count;
+                            cboMinsType.SelectedIndex = minsList.Count + m_type;
                         }
                     }
                 }
@@ -1101,7 +1100,7 @@ namespace TechTrader
                         }
                         else
                         {
-                            cboMinsType.SelectedIndex = minsList.Count;
+                            cboMinsType.SelectedIndex = minsList.Count + m_type;
                         }
                         // Count - 2 is the tab just inserted before "+".
                         TechTab.SelectedIndex = TechTab.Items.Count - 2;
@@ -1250,7 +1249,7 @@ namespace TechTrader
 	                        }
 	                        else
 	                        {
-	                            cboMinsType.SelectedIndex = minsList.Count;
+	                            cboMinsType.SelectedIndex = minsList.Count + m_type;
 	                        }
 	                    }
 	                }
@@ -2871,12 +2870,11 @@ namespace TechTrader
         }
 
         /// <summary>
-        /// Polls until load and quote readiness, then runs the deferred I4_APP_RUN once. A null
-        /// m_msglist throws here on every tick.
+        /// Polls until load and quote readiness, then runs the deferred I4_APP_RUN once.
         /// </summary>
         private void TimerChangeSymbol(object sender, EventArgs e)
         {
-            if (!isLoad || !mainControl.isQuoteApiConnected || !mainControl.isOnSymbolLookupUpdate||m_msglist.Length==0)
+            if (!isLoad || !mainControl.isQuoteApiConnected || !mainControl.isOnSymbolLookupUpdate||m_msglist == null || m_msglist.Length==0)
             {
                 return;
             }
@@ -3099,7 +3097,7 @@ namespace TechTrader
                     // a SolidColorBrush.
                     mainControl.TC_DrawLineColor = (SolidColorBrush)mainControl.TC_GlobalSetDB.Rows[0][ValleTix.Components.GlobalSettingKey.DrawLineColor.ToString()];
                     colorPicker.SelectedColor = mainControl.TC_DrawLineColor.Color;
-                    m_visible = mainControl.TC_getGlobalBinding(ValleTix.Components.GlobalSettingType.visible, "Order_Canvas", "true")
+                    m_visible = mainControl.TC_getGlobalBinding(ValleTix.Components.GlobalSettingType.BooleanProperty, "Order_Canvas", "true")
                                     as ValleTix.Components.Base.BaseProperty<bool>;
                     System.Windows.Data.Binding mBinding = new System.Windows.Data.Binding("Value");
                     mBinding.Source = m_visible;

@@ -90,8 +90,8 @@ namespace TechTrader
                 }
             }           
 
-            mainControl.TC_SetGlobalBinding(this, System.Windows.Controls.Control.BackgroundProperty, GlobalSettingKey.ChartPanelBackgroundBrush);
-            mainControl.TC_SetGlobalBinding(myPTCGrid, System.Windows.Controls.Control.BackgroundProperty, GlobalSettingKey.ChartPanelBackgroundBrush);
+            mainControl.TC_SetGlobalBinding(this, System.Windows.Controls.Control.BackgroundProperty, GlobalSettingKey.ChartBackground);
+            mainControl.TC_SetGlobalBinding(myPTCGrid, System.Windows.Controls.Control.BackgroundProperty, GlobalSettingKey.ChartBackground);
             TechListCtrl.setMainControl(mainControl);
         }
 

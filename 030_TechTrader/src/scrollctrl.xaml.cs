@@ -58,9 +58,9 @@ namespace TechTrader
             {
                 m_mainCtrl = mainCtrl as ValleTix.Controller.MultiMainControl;
                 //background color
-                m_mainCtrl.TC_SetGlobalBinding(this, System.Windows.Controls.Control.BackgroundProperty, ValleTix.Components.GlobalSettingKey.MultiAllBackColor, null);
-                m_mainCtrl.TC_SetGlobalBinding(btn_left, System.Windows.Controls.Control.BackgroundProperty, ValleTix.Components.GlobalSettingKey.MultiAllBackColor, null);
-                m_mainCtrl.TC_SetGlobalBinding(scrollbar, System.Windows.Controls.Control.BackgroundProperty, ValleTix.Components.GlobalSettingKey.MultiAllBackColor, null);
+                m_mainCtrl.TC_SetGlobalBinding(this, System.Windows.Controls.Control.BackgroundProperty, ValleTix.Components.GlobalSettingKey.ChartBackground, null);
+                m_mainCtrl.TC_SetGlobalBinding(btn_left, System.Windows.Controls.Control.BackgroundProperty, ValleTix.Components.GlobalSettingKey.ChartBackground, null);
+                m_mainCtrl.TC_SetGlobalBinding(scrollbar, System.Windows.Controls.Control.BackgroundProperty, ValleTix.Components.GlobalSettingKey.ChartBackground, null);
                 // m_views starts from the main control's default and is later overwritten by
                 // setScroll and messages.
                 m_views = m_mainCtrl.TC_defaultViews;

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
-using MelneTec.ValleTix.Controller;
+using ValleTix.Controller;
 using static I4Framework.Define;
 using I4Framework;
 using Xceed.Wpf.Toolkit;
-using MelneTec.ValleTix.Components.Define;
+using ValleTix.Components.Define;
 
 namespace MelneTec
 {

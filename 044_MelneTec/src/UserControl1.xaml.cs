@@ -12,8 +12,8 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Input;
 
-using MelneTec.ValleTix.Controller;
-using MelneTec.ValleTix.Components;
+using ValleTix.Controller;
+using ValleTix.Components;
 
 using I4Framework;
 using static I4Framework.Define;
@@ -22,10 +22,10 @@ using System.Collections.ObjectModel;
 using System.Windows.Threading;
 using System.IO;
 using System.Configuration;
-using MelneTec.ValleTix.Components.Base;
-using MelneTec.ValleTix.DrawLine;
+using ValleTix.Components.Base;
+using ValleTix.DrawLine;
 using TCoreAPI;
-using MelneTec.ValleTix.CustomControl;
+using ValleTix.CustomControl;
 using System.Windows.Media.Imaging;
 
 namespace MelneTec
@@ -1225,12 +1225,12 @@ namespace MelneTec
                 Binding binding = new Binding("Value");
                 binding.Source = m_visible;
 
-                // Line class 7 is created by reflection from this assembly's DrawPath type when
+                // Line class 7 is created by reflection from the engine's (ValleTix) DrawPath type when
                 // MultiMainControl does not already have one. If the type is missing, the rest of
                 // Loaded is skipped.
                 if (mainControl.TC_DrawLineClass(7) == null)
                 {
-                    string[] path = "MelneTec.ValleTix.DrawLine.DrawPath".Split('.');
+                    string[] path = "ValleTix.DrawLine.DrawPath".Split('.');
                     var assembly = System.Reflection.Assembly.Load(path[0]);
                     Type tempType = null;
                     string sPath = path[0];

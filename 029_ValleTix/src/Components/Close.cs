@@ -10,10 +10,10 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Xml.Linq;
 using TCoreAPI;
-using MelneTec.ValleTix.Components.Base;
-using MelneTec.ValleTix.Controller;
+using ValleTix.Components.Base;
+using ValleTix.Controller;
 
-namespace MelneTec.ValleTix.Components
+namespace ValleTix.Components
 {
     public class Close : BaseControl
     {
@@ -134,8 +134,8 @@ namespace MelneTec.ValleTix.Components
         }
 
 
-        List<MelneTec.ValleTix.Components.Base.InfoItem> addinfoItemList = new List<MelneTec.ValleTix.Components.Base.InfoItem>();
-        List<MelneTec.ValleTix.Components.Base.InfoItem> list = new List<MelneTec.ValleTix.Components.Base.InfoItem>();
+        List<ValleTix.Components.Base.InfoItem> addinfoItemList = new List<ValleTix.Components.Base.InfoItem>();
+        List<ValleTix.Components.Base.InfoItem> list = new List<ValleTix.Components.Base.InfoItem>();
         List<string> line_colorStrList = new List<string>();
         List<drawData> drawDataList = new List<drawData>();
         /// <summary>
@@ -167,7 +167,7 @@ namespace MelneTec.ValleTix.Components
             // the ColorList[0] != "" test below sends the first line to the default or random
             // branch.
             List<string> ColorList = Color.Split(',').ToList();
-            MelneTec.ValleTix.Components.Base.InfoItem item = new MelneTec.ValleTix.Components.Base.InfoItem();
+            ValleTix.Components.Base.InfoItem item = new ValleTix.Components.Base.InfoItem();
             if (line_colorStrList.Count == 0)
             {
                 if (ColorList[0] != "")
@@ -304,13 +304,13 @@ namespace MelneTec.ValleTix.Components
 
         }
 
-        public override MelneTec.ValleTix.Components.Base.ParamControl TC_ShowSettingItem(int idx)
+        public override ValleTix.Components.Base.ParamControl TC_ShowSettingItem(int idx)
         {
             if (drawPathList.Count <= idx)
             {
                 return null;
             }
-            return SettingBindingColor(drawPathList[idx], Func.GetResource("MelneTec.ValleTix.Close.k01", "Color").ToString(), 0);
+            return SettingBindingColor(drawPathList[idx], Func.GetResource("ValleTix.Close.k01", "Color").ToString(), 0);
         }
 
 

@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace MelneTec.ValleTix.Components
+namespace ValleTix.Components
 {
     /// <summary>
     /// The numeric values are explicit, so changing them would change the meaning of any stored or

@@ -7,9 +7,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using MelneTec.ValleTix.Controller;
+using ValleTix.Controller;
 
-namespace MelneTec.ValleTix.Components
+namespace ValleTix.Components
 {
     /// <summary>
     /// TimeScale.xaml 的互動邏輯
@@ -31,7 +31,7 @@ namespace MelneTec.ValleTix.Components
         private PathFigure myPathFigure = new PathFigure();
         private PathGeometry myPathGeometry = new PathGeometry();
         private Base.TagItem infoItem = new Base.TagItem(1);
-        private MelneTec.ValleTix.Controller.MultiMainControl mainCtrl = null;
+        private ValleTix.Controller.MultiMainControl mainCtrl = null;
         private bool isIniInfo = false;
         private int m_views = 0;
         private int m_oldViewIndex = 0;

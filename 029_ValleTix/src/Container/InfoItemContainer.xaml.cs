@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MelneTec.ValleTix.Components;
-using MelneTec.ValleTix.Components.Base;
+using ValleTix.Components;
+using ValleTix.Components.Base;
 
-namespace MelneTec.ValleTix.Container
+namespace ValleTix.Container
 {
     /// <summary>
     /// InfoItemContainer.xaml 的互動邏輯

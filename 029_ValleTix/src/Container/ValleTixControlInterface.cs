@@ -1,4 +1,4 @@
-namespace MelneTec.ValleTix.Container
+namespace ValleTix.Container
 {
     /// <summary>
     /// Cursor and crosshair hooks that a chart container calls.

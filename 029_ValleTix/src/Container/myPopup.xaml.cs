@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
-namespace MelneTec.ValleTix.Container
+namespace ValleTix.Container
 {
     /// <summary>
     /// myPopup.xaml에 대한 상호 작용 논리

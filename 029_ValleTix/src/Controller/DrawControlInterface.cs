@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Windows.Media;
-using MelneTec.ValleTix.Components.Base;
-using MelneTec.ValleTix.DrawLine;
+using ValleTix.Components.Base;
+using ValleTix.DrawLine;
 
-namespace MelneTec.ValleTix.Controller {
+namespace ValleTix.Controller {
     /// <summary>
     /// State for the drawn-line tool that is currently active, plus a registry of line classes
     /// keyed by type.

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using MelneTec.ValleTix.Components;
-using MelneTec.ValleTix.Components.Base;
-using MelneTec.ValleTix.Container;
+using ValleTix.Components;
+using ValleTix.Components.Base;
+using ValleTix.Container;
 
-namespace MelneTec.ValleTix.Controller
+namespace ValleTix.Controller
 {
     /// <summary>
     /// Central chart controller that indicators, scales and containers use to share data and send
@@ -174,6 +174,8 @@ namespace MelneTec.ValleTix.Controller
         void TC_ShowInfo(int idx);
 
         void TC_ShowTimeInfo(int idx);
+
+        int TC_GetViewCount();
 
         double TC_GetScaleMax(int irow);
 

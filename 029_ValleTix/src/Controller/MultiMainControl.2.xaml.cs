@@ -1,6 +1,5 @@
 using I4Framework;
 using static I4Framework.Define;
-using IceTech.AlgoStars.ByZifei;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,17 +8,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Effects;
-using TAAPI;
-using AT = TC.COM;
 using static I4Framework.Func;
 using Util = TCoreAPI.Util;
 using Thread = System.Threading.Thread;
 using Microsoft.Win32;
 using System.Windows.Threading;
-using Microsoft.Scripting.Hosting;
-using MagicTools;
-using TCStrategy.Controller;
-using SkyIntegratedCommonDefine;
 
 namespace ValleTix.Controller
 {

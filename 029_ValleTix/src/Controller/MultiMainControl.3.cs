@@ -1,7 +1,4 @@
 using static I4Framework.Define;
-using ControlExtensions;
-using Fantasist.BWZoom;
-using I4SQLCommand;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,9 +8,6 @@ using System.Windows.Controls.Primitives;
 using System.Diagnostics;
 using System.Windows.Threading;
 using ValleTix.Controller;
-using ValleTix.Model;
-using TCommonLib.Control;
-using ValleTix.View;
 
 namespace ValleTix.Controller
 {

@@ -16,7 +16,6 @@ using static I4Framework.Define;
 using ValleTix.Components;
 using ValleTix.Components.Base;
 using ValleTix.Container;
-using ValleTix.Define;
 
 namespace ValleTix.Controller
 {

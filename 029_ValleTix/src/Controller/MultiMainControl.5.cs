@@ -14,9 +14,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using TCoreAPI;
-using ValleTix.LiveClass;
 using ValleTix.Components.Base;
-using ValleTix.Components.Porfolio;
 using GarviRex;
 
 namespace ValleTix.Controller

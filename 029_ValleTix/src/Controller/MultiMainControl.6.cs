@@ -4,28 +4,12 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using TCoreAPI;
-using TCoreAPI.Define.TC;
-using TCoreAPI.Module;
 using static I4Framework.Define;
-using I4Framework.Define.Command;
-using I4Framework.Define.Imp;
-using I4Framework.Define.WPF;
-using I4Framework.Module.WPF;
-using MelneTec.ValleTix.View;
-using MelneTec.ValleTix.Model;
-using MelneTec.ValleTix.Module;
-using MelneTec.ValleTix.TCPackage;
-using TCoreAPI.Component;
-using MelneTec.ValleTix.View.ToolBox;
-using MelneTec.ValleTix.Define;
-using MelneTec.ValleTix.View.Parts;
 using Xceed.Wpf.Toolkit;
-using MelneTec.ValleTix.Model.Definition;
 using System.Diagnostics;
-using TCoreAPI.Module.TC;
 using GarviRex;
 
-namespace MelneTec.ValleTix.Controller
+namespace ValleTix.Controller
 {
     public partial class MultiMainControl : UserControl, MainControlInterface, DrawControlInterface
     {

@@ -7,56 +7,25 @@ using System.Windows;
 using System.Windows.Media;
 using System.Media;
 using System.Threading;
-using KBarLib;
-using ChartEmpty;
-using BackgroundEmpty;
-using ZoomRect;
-using TimeIndicator;
-using TimeLine;
-using DayEndLine;
-using VolumeEndLine;
 using System.Data.SqlClient;
-using Malachite;
-using XAxis;
-using FoundationEmpty;
 using System.Data.OleDb;
 using System.Data.Common;
 using TCoreAPI;
-using TCEDB.CommonCore.Interface;
-using API;
-using TCAPICommon;
-using WorkRelation.Utilitys;
 using System.Xml.Serialization;
-using OsJulia.Models.Framework;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using Microsoft.Windows.Controls;
-using ValleTix.Controller.Draw;
-using ValleTix.Components.ChartInfoBox;
 using System.Windows.Interop;
-using MelneTec.ValleTix.DrawLine;
-using MelneTec.ValleTix.Components.Base;
-using MelneTec.ValleTix.Components.Volume;
-using MelneTec.ValleTix.Defines;
+using ValleTix.DrawLine;
+using ValleTix.Components.Base;
 using System.Windows.Media.Effects;
-using ValleTix.Utils;
-using MelneTec.ValleTix.Utils;
 using System.Runtime.InteropServices.ComTypes;
-using TCEDB.QuoteAPI.Library.Library.DTOs.Session;
-using TCEDB.QuoteAPI.Library.Library.Utils;
 using GarviRex;
-using I4Framework.Extensions;
-using MelneTec.DataAccess;
-using I4Framework.Manager.BellaManager;
-using MelneTec.ValleTix.Controller;
-using MelneTec.ValleTix.Define;
-using MelneTec.ValleTix.Draw;
-using MelneTec.ValleTix.Components;
-using I4Framework.Extensions.ExtensionGeneric;
+using ValleTix.Controller;
+using ValleTix.Components;
 using static I4Framework.Define;
 
 
-namespace MelneTec.ValleTix.Controller
+namespace ValleTix.Controller
 {
     public partial class MultiMainControl : UserControl, MainControlInterface, DrawControlInterface
     {

@@ -220,7 +220,7 @@ namespace ValleTix.Controller
         public long TC_VolumeMin_All { get; set; }
         public int TC_TimeType { get { return this.m_type; } }
         public string TC_GroupName { get { return this.M_GroupName; } }
-        public string TC_MoveByBar { get { return this.M_MoveByBar; } }
+        public string TC_MoveByClose { get { return this.M_MoveByBar; } }
         public string TC_StartQueryKData { get { return this.M_StartQueryKData; } }
         public string TC_EndQueryKData { get { return this.M_EndQueryKData; } }
         public string TC_OrderBox_FindSymbol { get { return this.M_OrderBox_FindSymbol; } }

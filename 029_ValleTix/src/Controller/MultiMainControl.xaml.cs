@@ -16,15 +16,9 @@ using I4Framework;
 using static I4Framework.Define;
 using ValleTix.Components;
 using ValleTix.Container;
-using ValleTix.Controller.Menu;
-using ValleTix.Controller.ToolBar;
-using ValleTix.Properities;
-using ValleTix.Setting;
 using TCoreAPI;
 using DataColumn = System.Data.DataColumn;
-using Line = ValleTix.Components.Line;
 using Point = System.Windows.Point;
-using Rectangle = ValleTix.Components.Rectangle;
 using Size = System.Windows.Size;
 
 namespace ValleTix.Controller

@@ -1,4 +1,4 @@
-namespace MelneTec.ValleTix.Controller {
+namespace ValleTix.Controller {
     /// <summary>
     /// The values start at 3. Do not renumber them, in case anything outside the enum depends on
     /// the numbers.

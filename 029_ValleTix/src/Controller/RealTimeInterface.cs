@@ -1,4 +1,4 @@
-namespace MelneTec.ValleTix.Controller {
+namespace ValleTix.Controller {
     /// <summary>
     /// Receiver for live bar updates. TC_Close is the shutdown hook.
     /// </summary>

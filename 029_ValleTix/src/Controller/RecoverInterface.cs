@@ -1,4 +1,4 @@
-namespace MelneTec.ValleTix.Controller
+namespace ValleTix.Controller
 {
     /// <summary>
     /// The user's chosen bar type, minute interval and day count, kept so they can be restored.

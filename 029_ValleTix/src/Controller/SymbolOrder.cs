@@ -1,4 +1,4 @@
-namespace MelneTec.ValleTix.Controller
+namespace ValleTix.Controller
 {
     /// <summary>
     /// Holds the same fields as the TC_GetKData parameters, so a query can be kept and replayed.

@@ -7,17 +7,14 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using MelneTec.ValleTix.Components;
-using MelneTec.ValleTix.Components.Base;
-using MelneTec.ValleTix.Ctrl;
-using MelneTec.ValleTix.Container;
-using MelneTec.ValleTix.Ctrl.Base;
-using MelneTec.ValleTix.Ctrl.Foundation;
+using ValleTix.Components;
+using ValleTix.Components.Base;
+using ValleTix.Container;
 using I4Framework;
 using System.Windows.Data;
 using System.Data;
 
-namespace MelneTec.ValleTix.Controller
+namespace ValleTix.Controller
 {
     /// <summary>
     /// ValleTixControl.xaml 的互動邏輯
@@ -238,7 +235,7 @@ namespace MelneTec.ValleTix.Controller
             Grid.SetRow(element, grid.RowDefinitions.Count - 1);
             element.rowIndex = grid.RowDefinitions.Count - 1;
 
-            element.Init(mainControl as IMainControl, mainControl, this);
+            element.Init(mainControl as MainControlInterface, mainControl, this);
 
             grid.Children.Add(element);
             return element;

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 
-namespace MelneTec.ValleTix.DrawLine
+namespace ValleTix.DrawLine
 {
     /// <summary>
     /// Base for every drawing-tool shape. Each subclass returns its figures from a start point and

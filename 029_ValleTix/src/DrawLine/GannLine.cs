@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 
-namespace MelneTec.ValleTix.DrawLine
+namespace ValleTix.DrawLine
 {
     /// <summary>
     /// Gann fan: rays from the start point, inside a square whose side is width.

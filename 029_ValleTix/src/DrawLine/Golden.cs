@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 
-namespace MelneTec.ValleTix.DrawLine
+namespace ValleTix.DrawLine
 {
     /// <summary>
     /// Golden-ratio lines. Only the base level is placed here.

@@ -1,4 +1,4 @@
-namespace MelneTec.ValleTix.DrawLine
+namespace ValleTix.DrawLine
 {
     /// <summary>
     /// A line tied to an order. m_unicode identifies it.

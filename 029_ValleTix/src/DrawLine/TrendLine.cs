@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 
-namespace MelneTec.ValleTix.DrawLine
+namespace ValleTix.DrawLine
 {
     /// <summary>
     /// A horizontal segment through the start point.

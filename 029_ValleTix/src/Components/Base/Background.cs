@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using MelneTec.ValleTix.Controller;
+using ValleTix.Controller;
 
-namespace MelneTec.ValleTix.Components.Base
+namespace ValleTix.Components.Base
 {
     /// <summary>
     /// Dotted grid behind the chart: horizontal lines at each scale step and vertical lines at the

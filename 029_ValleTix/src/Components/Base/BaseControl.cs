@@ -10,11 +10,10 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.IO;
 using System.Threading;
-using MelneTec.ValleTix.Controller;
-using MelneTec.ValleTix.DrawLine;
-using MelneTec.ValleTix.Message;
+using ValleTix.Controller;
+using ValleTix.DrawLine;
 
-namespace MelneTec.ValleTix.Components.Base
+namespace ValleTix.Components.Base
 {
     public abstract class BaseControl : Canvas, TechInterface
     {

@@ -10,8 +10,6 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using ValleTix.Controller;
 using TCoreAPI;
-using AlveVan.Define;
-using AlveVan;
 
 namespace ValleTix.Components.Base
 {

@@ -6,7 +6,6 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using ValleTix.Components.Behavior;
 
 
 namespace ValleTix.Components.Base

@@ -9,9 +9,8 @@ using System.Windows.Shapes;
 using I4Framework;
 using static I4Framework.Define;
 
-using MelneTec.ValleTix.Common.ChartModel.Data;
 
-namespace MelneTec.ValleTix.Components.Base
+namespace ValleTix.Components.Base
 {
     public class Foundation : BaseControl
     {

@@ -7,9 +7,9 @@ using System.Windows.Shapes;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-using MelneTec.ValleTix.Controller;
+using ValleTix.Controller;
 
-namespace MelneTec.ValleTix.Components.Base
+namespace ValleTix.Components.Base
 {
     /// <summary>
     /// InfoItem.xaml 的互動邏輯

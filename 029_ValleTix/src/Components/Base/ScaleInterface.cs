@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
-using MelneTec.ValleTix.Controller;
+using ValleTix.Controller;
 
-namespace MelneTec.ValleTix.Components.Base {
+namespace ValleTix.Components.Base {
     /// <summary>
     /// Contract for a price or value scale column that sits beside a chart row.
     /// </summary>

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-namespace MelneTec.ValleTix.Components.Base {
+namespace ValleTix.Components.Base {
     public partial class TagItem : UserControl {
         /// <summary>
         /// Not read or written by the shown members of this control.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Controls;
 
-namespace MelneTec.ValleTix.Components.Base
+namespace ValleTix.Components.Base
 {
     /// <summary>
     /// Contract that every technical indicator component plugs into the chart through.
