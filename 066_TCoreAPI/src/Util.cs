@@ -271,25 +271,15 @@ namespace TCoreAPI
 
         public static string GetExpirationDate(string symbol) { return Quote.Core.GetExpirationDate(symbol); }
 
-        public static string GetUnderlying(string symbol) { return Quote.Core.GetInstrumentInfo("Underlying", Resolve(symbol)); }
+        public static string GetUnderlying(string symbol) { return Quote.Core.GetInstrumentInfo("Underlying", symbol); }
 
-        /// <summary>The underlying future of a symbol: its underlying when that is a future, else the symbol's own hot month.</summary>
+        /// <summary>The underlying future of a symbol: its underlying when that is a future, else the contract the symbol stands for (a hot-month alias gives its contract).</summary>
         public static string GetUnderlying_F(string symbol)
         {
             string u = GetUnderlying(symbol);
-            return u.StartsWith("TC.F.") ? u : Resolve(symbol);
-        }
-
-        /// <summary>A hot-month alias ("...HOT") resolved to the contract of the master that names it.</summary>
-        static string Resolve(string symbol)
-        {
-            if (symbol == null || !symbol.EndsWith(".HOT")) return symbol;
-            foreach (string s in SymbolLookup(0, symbol.Substring(0, symbol.Length - 3)))
-            {
-                string code = s.Split(',')[0];
-                if (Quote.Core.GetInstrumentInfo("HotMonth", code) == symbol) return code;
-            }
-            return symbol;
+            if (u.StartsWith("TC.F.")) return u;
+            string contract = Quote.Core.GetInstrumentInfo("Symbol", symbol);
+            return contract == "" ? symbol ?? "" : contract;
         }
 
         public static string GetCurrencyExchangeRate(string pair) { return Quote.Core.GetCurrencyExchangeRate(pair); }

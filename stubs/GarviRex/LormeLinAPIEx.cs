@@ -78,7 +78,7 @@ namespace GarviRex
         public string SubQuote(int dataType, object param)
         {
             DataParameters p = Params(param);
-            if (!QuoteCore.Instruments.ContainsKey(p.Symbol ?? "")) { QuoteCore.Load(); if (!QuoteCore.Instruments.ContainsKey(p.Symbol ?? "")) return "-1"; }
+            if (QuoteCore.Resolve(p.Symbol) == null) return "-1";
             lock (sync)
             {
                 Dictionary<string, DataParameters> set;
@@ -109,20 +109,15 @@ namespace GarviRex
 
         public string SubGreeks(object param) { return SubQuote((int)EQuoteType.emGreeks, param); }
 
-        internal bool IsSubscribed(int dataType, string symbol)
+        /// <summary>Called by the core when a contract has a new tick: sends it to the subscriptions of the contract and of its hot-month alias.</summary>
+        internal void Publish(string contract)
         {
+            var due = new List<Tuple<int, string>>();
             lock (sync)
-            {
-                Dictionary<string, DataParameters> set;
-                return subs.TryGetValue(dataType, out set) && set.ContainsKey(symbol);
-            }
-        }
-
-        /// <summary>Called by the core when a symbol has a new tick.</summary>
-        internal void Publish(string symbol)
-        {
-            foreach (int type in new[] { (int)EQuoteType.emQuote, (int)EQuoteType.emTimeAndSales, (int)EQuoteType.emPriceByVolume, (int)EQuoteType.emTechanicalAnalysis, (int)EQuoteType.emDayTechanicalAnalysis, (int)EQuoteType.emGreeks })
-                if (IsSubscribed(type, symbol)) Send(type, symbol);
+                foreach (var kv in subs)
+                    foreach (string symbol in kv.Value.Keys)
+                        if (QuoteCore.Resolve(symbol) == contract) due.Add(Tuple.Create(kv.Key, symbol));
+            foreach (var d in due) Send(d.Item1, d.Item2);
         }
 
         void Send(int dataType, string symbol)

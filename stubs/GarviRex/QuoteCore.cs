@@ -36,6 +36,8 @@ namespace GarviRex
         static readonly Dictionary<string, QuoteFields> quotes = new Dictionary<string, QuoteFields>();
         static readonly Dictionary<string, List<Tick>> played = new Dictionary<string, List<Tick>>();
         static readonly List<LormeLinAPIEx> clients = new List<LormeLinAPIEx>();
+        // hot-month aliases ("TC.F.TWF.TXF.HOT") -> the first contract of the master that names it
+        static readonly Dictionary<string, string> aliases = new Dictionary<string, string>();
 
         /// <summary>The folder of the data files: GARVIREX_DATA if set, else GarviRexData beside the assembly.</summary>
         internal static string DataDir
@@ -88,7 +90,12 @@ namespace GarviRex
                         Bid = ToLong(c[4]), BidVolume = int.Parse(c[5]), Ask = ToLong(c[6]), AskVolume = int.Parse(c[7])
                     });
                 }
-                foreach (var kv in Instruments) quotes[kv.Key] = NewQuote(kv.Key, kv.Value);
+                foreach (var kv in Instruments)
+                {
+                    quotes[kv.Key] = NewQuote(kv.Key, kv.Value);
+                    string hot = kv.Value["HotMonth"];
+                    if (hot != "" && !Instruments.ContainsKey(hot) && !aliases.ContainsKey(hot)) aliases[hot] = kv.Key;
+                }
             }
         }
 
@@ -136,11 +143,20 @@ namespace GarviRex
             return q;
         }
 
+        /// <summary>The contract a symbol stands for: itself, or the contract of a hot-month alias; null when unknown.</summary>
+        internal static string Resolve(string symbol)
+        {
+            Load();
+            string contract;
+            if (symbol == null) return null;
+            return Instruments.ContainsKey(symbol) ? symbol : aliases.TryGetValue(symbol, out contract) ? contract : null;
+        }
+
         /// <summary>A field of the symbol master: by column name, or by column number ("2" is TickSize).</summary>
         internal static string Field(string key, string symbol)
         {
-            Load();
             Dictionary<string, string> row;
+            symbol = Resolve(symbol);
             if (symbol == null || !Instruments.TryGetValue(symbol, out row)) return "";
             int index;
             if (int.TryParse(key, out index)) key = index >= 0 && index < columns.Count ? columns[index] : "";
@@ -148,13 +164,17 @@ namespace GarviRex
             return row.TryGetValue(key, out v) ? v : "";
         }
 
+        /// <summary>A copy of the symbol's quote, carrying the symbol as asked (a hot-month alias stays the alias).</summary>
         internal static QuoteFields Snapshot(string symbol)
         {
-            Load();
+            string contract = Resolve(symbol);
             lock (sync)
             {
                 QuoteFields q;
-                return quotes.TryGetValue(symbol, out q) ? q.Copy() : null;
+                if (contract == null || !quotes.TryGetValue(contract, out q)) return null;
+                q = q.Copy();
+                q.Symbol = symbol;
+                return q;
             }
         }
 
@@ -234,10 +254,11 @@ namespace GarviRex
         /// <summary>Minute bars (data type 4) or the day's bar (5) of the ticks played so far.</summary>
         internal static TechanicalAnalysis Bars(string symbol, int dataType, long start, long end)
         {
+            string contract = Resolve(symbol) ?? symbol;
             var ta = new TechanicalAnalysis { Symbol = symbol, DataType = dataType, StartTime = start, EndTime = end };
             TechanicalAnalysisItem bar = null;
             long last = long.MinValue;
-            foreach (Tick t in Played(symbol))
+            foreach (Tick t in Played(contract))
             {
                 int minute = dataType == (int)EQuoteType.emDayTechanicalAnalysis ? 0 : t.Time / 100 * 100;
                 if (bar == null || bar.Time != minute)
@@ -289,9 +310,10 @@ namespace GarviRex
         {
             Dictionary<string, string> row;
             QuoteFields q, u;
+            string contract = Resolve(symbol);
             lock (sync)
             {
-                if (!Instruments.TryGetValue(symbol, out row) || !quotes.TryGetValue(symbol, out q) || !quotes.TryGetValue(row["Underlying"], out u)) return null;
+                if (contract == null || !Instruments.TryGetValue(contract, out row) || !quotes.TryGetValue(contract, out q) || !quotes.TryGetValue(row["Underlying"], out u)) return null;
             }
             double price = Last(q), s = Last(u), k = (double)(ToLong(row["StrikePrice"]) / Scale);
             DateTime expiry;
@@ -320,7 +342,7 @@ namespace GarviRex
         {
             var ts = new TimeAndSales { Symbol = symbol, StartTime = start, EndTime = end };
             long volume = 0;
-            foreach (Tick t in Played(symbol))
+            foreach (Tick t in Played(Resolve(symbol) ?? symbol))
             {
                 volume += t.Qty;
                 ts.Items.Add(new TimeAndSalesItem { ItemIndex = ts.Items.Count, Date = Today, FilledTime = t.Time, TradingPrice = t.Price, Bid = t.Bid, Ask = t.Ask, TradeQuantity = t.Qty, TradeVolume = volume });
@@ -331,7 +353,7 @@ namespace GarviRex
         internal static PriceByVolume Volumes(string symbol, long start, long end)
         {
             var pv = new PriceByVolume { Symbol = symbol, StartTime = start, EndTime = end };
-            foreach (var g in Played(symbol).GroupBy(t => t.Price).OrderByDescending(g => g.Key))
+            foreach (var g in Played(Resolve(symbol) ?? symbol).GroupBy(t => t.Price).OrderByDescending(g => g.Key))
                 pv.Today.Rows.Add(new[] { g.Key, g.Sum(t => (long)t.Qty), g.Where(t => t.Price >= t.Ask).Sum(t => (long)t.Qty), g.Where(t => t.Price <= t.Bid).Sum(t => (long)t.Qty) });
             return pv;
         }
