@@ -21,17 +21,26 @@ namespace GarviRex
         public event _ILormeLinAPIExEvents_OnSymbolClassificationsUpdateEventHandler OnSymbolClassificationsUpdate;
         public event _ILormeLinAPIExEvents_OnHotMonthUpdateEventHandler OnHotMonthUpdate;
         public event _ILormeLinAPIExEvents_OnSetTopicEventHandler OnSetTopic;
+        public event _ILormeLinAPIExEvents_OnGeneralServiceUpdateEventHandler OnGeneralServiceUpdate;
+        public event _ILormeLinAPIExEvents_OnUserConfigUpdateEventHandler OnUserConfigUpdate;
 
         readonly object sync = new object();
         // data type -> subscribed symbols (with the parameters of the last request)
         readonly Dictionary<int, Dictionary<string, DataParameters>> subs = new Dictionary<int, Dictionary<string, DataParameters>>();
         readonly HashSet<string> topics = new HashSet<string>();
+        readonly HashSet<string> configs = new HashSet<string>();
+        readonly TCoreSim.TopicReceiver configReceiver;
         static readonly Dictionary<string, string> userConfig = new Dictionary<string, string>();
         bool connected;
 
         /// <summary>True once connected: the symbol master and the classifications can be read.</summary>
         public bool IsQuoteReady { get { return connected; } }
 
+
+        public LormeLinAPIEx()
+        {
+            configReceiver = (string topic, int lParam, string strParam, ref object pvParam) => OnUserConfigUpdate?.Invoke(topic.Substring(ConfigTopic.Length), strParam);
+        }
 
         /// <summary>Connects to the core; the connection status, classifications and lookup tables follow as events.</summary>
         public int Login()
@@ -43,6 +52,8 @@ namespace GarviRex
             {
                 OnServerTimeDiff?.Invoke(0);
                 OnCommandMsg?.Invoke((int)COMMAND_MSG_TYPE.COMMAND_MSG_TYPE_QUOTE_CONNECT_STATUS, (int)LormeLinConnectionStatus.CONNECT_STATUS_CONNECTED, "");
+                OnGeneralServiceUpdate?.Invoke();
+                OnUserConfigUpdate?.Invoke("DCORE.LOGIN.STATUS", "OK");
                 OnSymbolClassificationsUpdate?.Invoke();
                 OnSymbolLookupUpdate?.Invoke();
                 OnHotMonthUpdate?.Invoke();
@@ -59,7 +70,9 @@ namespace GarviRex
             {
                 subs.Clear();
                 foreach (string t in topics) TCoreSim.Topics.Unsubscribe(t, Deliver);
+                foreach (string c in configs) TCoreSim.Topics.Unsubscribe(ConfigTopic + c, configReceiver);
                 topics.Clear();
+                configs.Clear();
             }
             connected = false;
             OnCommandMsg?.Invoke((int)COMMAND_MSG_TYPE.COMMAND_MSG_TYPE_QUOTE_CONNECT_STATUS, (int)LormeLinConnectionStatus.CONNECT_STATUS_DISCONNECTED, "");
@@ -319,22 +332,31 @@ namespace GarviRex
             OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
         }
 
-        /// <summary>User settings the core keeps by name and function code; a query or a set is answered through OnSetTopic ("USERCONFIG.name").</summary>
+        const string ConfigTopic = "USERCONFIG.";
+
+        /// <summary>
+        /// User settings the core keeps by name and function code, for every client of the
+        /// process; a set reaches the clients that subscribed the name, a query this client,
+        /// through OnUserConfigUpdate(name, "code|data").
+        /// </summary>
         public void SetUserConfig(string name, int funcCode, string data)
         {
             lock (userConfig) userConfig[name + "|" + funcCode] = data;
             object none = null;
-            TCoreSim.Topics.Publish("USERCONFIG." + name, funcCode, funcCode + "|" + data, ref none);
+            TCoreSim.Topics.Publish(ConfigTopic + name, funcCode, funcCode + "|" + data, ref none);
         }
 
-        public void SubUserConfig(string name, int funcCode) { TopicSub("USERCONFIG." + name); }
+        public void SubUserConfig(string name, int funcCode)
+        {
+            lock (sync) configs.Add(name);
+            TCoreSim.Topics.Subscribe(ConfigTopic + name, configReceiver);
+        }
 
         public void QueryUserConfig(string name, int funcCode)
         {
             string data;
             lock (userConfig) userConfig.TryGetValue(name + "|" + funcCode, out data);
-            object none = null;
-            if (topics.Contains("USERCONFIG." + name)) Deliver("USERCONFIG." + name, funcCode, funcCode + "|" + (data ?? ""), ref none);
+            OnUserConfigUpdate?.Invoke(name, funcCode + "|" + (data ?? ""));
         }
     }
 }
