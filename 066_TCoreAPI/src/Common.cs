@@ -1,21 +1,19 @@
 using System;
-using System.Diagnostics;
+using I4Framework;
 
 namespace TCoreAPI
 {
-    /// <summary>The library's log: each line names its sender's type.</summary>
+    /// <summary>The library's log, written to the program's log (I4Framework) under the sender's type.</summary>
     public static class Logger
     {
-        static string Name(object sender) { return sender == null ? "" : sender as string ?? sender.GetType().Name; }
-
         public static void Debug(object sender, string message)
         {
-            Trace.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " [" + Name(sender) + "] " + message);
+            Func.SystemLogger(I4Framework.Define.LogStatus.DEBUG, sender, message);
         }
 
         public static void Exception(object sender, Exception ex)
         {
-            Trace.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " [" + Name(sender) + "] " + ex);
+            Func.SystemLogger(ex, sender);
         }
     }
 

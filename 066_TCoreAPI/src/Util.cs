@@ -156,14 +156,15 @@ namespace TCoreAPI
             return dot < 0 ? 0 : s.Length - dot - 1;
         }
 
-        /// <summary>A price in trade form shown as the instrument shows it: "int num/den" for a fractional instrument, else with the decimals of its tick.</summary>
+        /// <summary>A price in trade form shown as the instrument shows it: "int num/den" for a fractional instrument, else with the decimals of its tick (its own, for a symbol without a tick table).</summary>
         public static string ConvertToDisplay(string symbol, long price)
         {
             if (price == long.MinValue) return "";
             decimal d = price / PriceScale;
             InstrumentInfo info = GetInstrumentInfo(symbol);
             if (info.DenominatorValue > 1) return ToFraction(d, info.DenominatorValue);
-            return d.ToString("F" + Decimals(GetPriceTickSize(symbol, Math.Abs(d))), CultureInfo.InvariantCulture);
+            decimal tick = GetPriceTickSize(symbol, Math.Abs(d));
+            return d.ToString("F" + Decimals(tick > 0 ? tick : d), CultureInfo.InvariantCulture);
         }
 
         /// <summary>As <see cref="ConvertToDisplay(string,long)"/>; with useDigit, a decimal instrument shows the given number of decimals.</summary>

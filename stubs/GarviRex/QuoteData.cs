@@ -87,7 +87,7 @@ namespace GarviRex
         public int FlagOfBuySell { get; set; }
 
         /// <summary>Numbered fields; an index the stand-in does not carry answers long.MinValue.</summary>
-        internal readonly Dictionary<int, long> Values = new Dictionary<int, long>();
+        internal Dictionary<int, long> Values = new Dictionary<int, long>();
         internal readonly Dictionary<string, string> Strings = new Dictionary<string, string>();
 
         public long GetValueFromIndex(int index)
@@ -111,7 +111,7 @@ namespace GarviRex
         internal QuoteFields Copy()
         {
             var c = (QuoteFields)MemberwiseClone();
-            typeof(QuoteFields).GetField("Values", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(c, new Dictionary<int, long>(Values));
+            c.Values = new Dictionary<int, long>(Values);
             return c;
         }
     }
