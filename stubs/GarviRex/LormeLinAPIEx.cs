@@ -307,7 +307,21 @@ namespace GarviRex
             return key == "PERMISSIONS.General.LoginType" ? "0" : "";
         }
 
-        public int DoSomething(int funcType, int param1, string param2, ref object param3) { return 0; }
+        /// <summary>
+        /// Function 2 asks the core to prepare a data set (param2 names it) and reports it done
+        /// through OnCommandMsg(4, 0, name); function 3 reads an item of a prepared set into
+        /// param3, "" as the stand-in's sets hold none. Other functions do nothing here.
+        /// </summary>
+        public int DoSomething(int funcType, int param1, string param2, ref object param3)
+        {
+            if (funcType == 2)
+            {
+                string name = param2 ?? "";
+                Task.Run(() => OnCommandMsg?.Invoke(4, 0, name));
+            }
+            else if (funcType == 3) param3 = "";
+            return 0;
+        }
 
         /// <summary>Topics go through the core's topic service, shared with the trade-side clients; a publish reaches subscribers through OnSetTopic.</summary>
         public void TopicSub(string topic)
