@@ -1,14 +1,10 @@
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Quote.Enums;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Utilities;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Puzzle.Predefine.Domains.Services.Quote.Extensions;
-using Puzzle.Predefine.Domains.Services.Quote.Snap;
 using System.IO;
-using edge = Puzzle.Predefine.Domains.Services.Quote.Extensions.TCoreExtension;
 
 namespace TCoreQuoteService
 {

@@ -3,8 +3,6 @@ using Puzzle.Predefine.Utilities;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
-using System.ComponentModel.Composition.Hosting;
 
 namespace TCoreQuoteService
 {

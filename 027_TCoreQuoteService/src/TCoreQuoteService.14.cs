@@ -1,28 +1,16 @@
 using System;
-using Puzzle.DomainConverter;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Enums.Service;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using ConfigurationManager = System.Configuration.ConfigurationManager;
-using Puzzle.Predefine.Enums;
-using Puzzle.Predefine.Exceptions.Service;
 using Puzzle.Predefine.Interfaces.Services;
 using Prism.Ioc;
 using GarviRex;
 using Puzzle.Predefine.Utilities;
 using System.Collections.Concurrent;
-using Puzzle.Predefine.Enums.NewTrader;
 using System.Diagnostics;
 using Prism.Events;
-using Puzzle.Predefine.EventParams;
-using Puzzle.Predefine.Interfaces.Services.Subscribe;
-using Puzzle.Predefine.Interfaces.MultiThreadManager;
-using Puzzle.Predefine.Domains.Services.Subscribe;
-using Puzzle.Predefine.Enums.MultiThreadManager;
-using Puzzle.Presenters.DialogSvc;
 using System.Windows;
-using Puzzle.Predefine.Models;
 
 namespace TCoreQuoteService
 {

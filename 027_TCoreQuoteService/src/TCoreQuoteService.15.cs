@@ -13,9 +13,7 @@ using static I4Framework.Define;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Localize;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Predefine.Views;
 using Prism.Mvvm;
 using GarviRex;
 using TCoreAPI;
@@ -318,6 +316,7 @@ namespace TCoreQuoteService
                         case (int)EnumTCoreQuoteUpdateDataType.SecVol:
                         case 700:
                         case 900: // Trade Notify
+                        case (int)eTinkDataType.Sanp:
                             dataParam.SecurityType = (int)EnumQuoteDataSecurityType.Info;
                             dataParam.Symbol = queueObject.Symbol;
                             dataParam.StartTime = queueObject.StartTime;

@@ -5,23 +5,18 @@ using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine2;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using TCoreAPI;
 using GarviRex;
 using static I4Framework.Define;
-using Puzzle.Predefine.Domains.Misc;
 using System.Threading;
 using System.IO;
 using System.Reflection;
 using I4Framework;
-using Puzzle.Predefine.Interfaces.Services.Transaction;
 using Ioc = Prism.Ioc;
-using Puzzle.Predefine.Domains.Act.Quote;
 
-using I4Framework.Misc;
 using System.Collections.Concurrent;
 using Newtonsoft.Json;
 using static I4Framework.Func;
@@ -253,6 +248,7 @@ namespace TCoreQuoteService
 
         #endregion
 
+#if SYMBOLLOOKUP_COUNT_FIRST // left out: SymbolLookup(pageIndex, getCount, filterString) in .2.cs is built; its caller (024) passes the page first
         /// <summary>
         /// Returns one page of symbols matching the filter. Symbols not seen before are built from
         /// the engine's reply and added to allSymbolMap for later lookups.
@@ -388,6 +384,7 @@ namespace TCoreQuoteService
 
             return res;
         }
+#endif
     }
 
     /// <summary>

@@ -2,14 +2,10 @@ namespace TCoreQuoteService
 {
     using CommonServiceLocator;
     using Puzzle.Interfaces.Infrastructure;
-    using Puzzle.Interfaces.Services;
     using Puzzle.Predefine.Domains;
     using Puzzle.Predefine.Domains.Services.Quote;
     using Puzzle.Predefine.Interfaces;
-    using Puzzle.Predefine.Interfaces.Services.Logging;
     using Puzzle.Predefine.Interfaces.Services.Quote;
-    using Puzzle.Predefine.Interfaces.Services.Trading;
-    using Puzzle.Predefine.Resources;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -161,9 +157,9 @@ namespace TCoreQuoteService
                     {
                         // The underlying real symbol is stored, so IsHot answers true for the real
                         // contract a HOT virtual points to.
-                        if (classInfo.VirtualString.Contains("HOT") && !this.hotMonthHashSet.Contains(virtualSettlementSymbolInfo.SymbolInfo.Symbol))
+                        if (classInfo.VirtualString.Contains("HOT") && !hotMonthHashSet.Contains(virtualSettlementSymbolInfo.SymbolInfo.Symbol))
                         {
-                            this.hotMonthHashSet.Add(virtualSettlementSymbolInfo.SymbolInfo.Symbol);
+                            hotMonthHashSet.Add(virtualSettlementSymbolInfo.SymbolInfo.Symbol);
                         }
                     }
                     // Index and virtual classes keep their own code. Other classes take the class
@@ -176,7 +172,7 @@ namespace TCoreQuoteService
                     // copy carries the symbol's own exchange code. Changing the shared
                     // exchangeInfo would rename every symbol under it. The copy is shallow, so the
                     // class dictionary and set hold the same ClassTypeInfo objects.
-                    if (exchangeInfo.Code.Contains("_SPREAD") || (exchangeInfo.ClissifyName == this.Stock_Symbol_Source &&
+                    if (exchangeInfo.Code.Contains("_SPREAD") || (exchangeInfo.ClissifyName == Stock_Symbol_Source &&
                         ((exchangeInfo.Code == "SSE" && exchangeCode == "SZSE") 
                         || (exchangeInfo.Code == "SZSE" && exchangeCode == "SSE"))))
                     {
@@ -326,7 +322,7 @@ namespace TCoreQuoteService
         {
             if (response.Contains(TCORE_ROWS_SPLIT_CHAR))
             {
-                return response.Split(this.TCoreRowsSplitCharArray, StringSplitOptions.None);
+                return response.Split(TCoreRowsSplitCharArray, StringSplitOptions.None);
             }
             else
             {
@@ -345,7 +341,7 @@ namespace TCoreQuoteService
                 string row = rows[i];
                 if (row.Contains(TCORE_COLUMNS_SPLIT_CHAR))
                 {
-                    string[] columns = row.Split(this.TCoreColumnsSplitCharArray, StringSplitOptions.None);
+                    string[] columns = row.Split(TCoreColumnsSplitCharArray, StringSplitOptions.None);
 
                     yield return Tuple.Create(columns[0], columns[1]);
                 }
@@ -361,7 +357,7 @@ namespace TCoreQuoteService
         {
             exchange = string.Empty;
             classType = string.Empty;
-            string[] arr = symbolCode.Split(this.TCoreSymbolSplitCharArray, StringSplitOptions.None);
+            string[] arr = symbolCode.Split(TCoreSymbolSplitCharArray, StringSplitOptions.None);
 
             SymbolInfoBase obj = null;
             switch (arr[1])
@@ -492,7 +488,7 @@ namespace TCoreQuoteService
                     return symbolInfo;
                 }
 
-                var symbolName = this._quoteApi.GetSymbolName(symbol);
+                var symbolName = _quoteApi.GetSymbolName(symbol);
                 if (string.IsNullOrEmpty(symbolName))
                 {
                     return null;
@@ -569,7 +565,7 @@ namespace TCoreQuoteService
                             SymbolInfoBase symbolInfo = null;
                             VirtualSettlementSymbolInfo virtualSymbolInfo = null;
                             var symbolName = string.Empty;
-                            foreach (string tempString in this.virtualKeywords)
+                            foreach (string tempString in virtualKeywords)
                             {
                                 if (symbol.Contains(tempString))
                                 {
@@ -588,7 +584,7 @@ namespace TCoreQuoteService
                             {
                                 // Virtual symbols take their name from the quote API rather than
                                 // from the row.
-                                symbolName = virtualFlag ? this._quoteApi.GetSymbolName(symbol) : splitArr[1];
+                                symbolName = virtualFlag ? _quoteApi.GetSymbolName(symbol) : splitArr[1];
 
                                 string exchangeCode, classTypeInfoCode;
                                 symbolInfo = this.MakeSymbolInfo(symbol, "", out exchangeCode, out classTypeInfoCode);
@@ -619,13 +615,13 @@ namespace TCoreQuoteService
                                 try
                                 {
                                     // 1.離開Lock狀態
-                                    if (this.readerWriterLockSlim.IsReadLockHeld)
+                                    if (readerWriterLockSlim.IsReadLockHeld)
                                     {
-                                        this.readerWriterLockSlim.ExitReadLock();
+                                        readerWriterLockSlim.ExitReadLock();
                                     }
 
                                     // 2.進入寫鎖定狀態
-                                    this.readerWriterLockSlim.EnterWriteLock();
+                                    readerWriterLockSlim.EnterWriteLock();
 
                                     // If another thread adds the same symbol between leaving the
                                     // read lock and entering the write lock, Add throws. The catch
@@ -644,7 +640,7 @@ namespace TCoreQuoteService
                                 finally
                                 {
                                     // 3.離開寫鎖定狀態
-                                    this.readerWriterLockSlim.ExitWriteLock();
+                                    readerWriterLockSlim.ExitWriteLock();
                                 }
                             }
                         }
@@ -739,9 +735,9 @@ namespace TCoreQuoteService
             try
             {
                 // 1.產生Lock狀態
-                if (!this.readerWriterLockSlim.IsReadLockHeld)
+                if (!readerWriterLockSlim.IsReadLockHeld)
                 {
-                    this.readerWriterLockSlim.EnterReadLock();
+                    readerWriterLockSlim.EnterReadLock();
                 }
 
                 return func.Invoke();
@@ -754,9 +750,9 @@ namespace TCoreQuoteService
             finally
             {
                 // 2.離開Lock狀態
-                if (this.readerWriterLockSlim.IsReadLockHeld)
+                if (readerWriterLockSlim.IsReadLockHeld)
                 {
-                    this.readerWriterLockSlim.ExitReadLock();
+                    readerWriterLockSlim.ExitReadLock();
                 }
             }
         }
@@ -810,7 +806,7 @@ namespace TCoreQuoteService
         {
             return this.UseReadLock<bool>(() =>
             {
-                return this.hotMonthHashSet.Contains(symbolInfoBase.Symbol);
+                return hotMonthHashSet.Contains(symbolInfoBase.Symbol);
             });
         }
 
@@ -822,7 +818,7 @@ namespace TCoreQuoteService
         public DateTime GetExpirationDateByDateTime(string symbol)
         {
             int time;
-            if (int.TryParse(this._quoteApi.GetExpirationDate(symbol), out time))
+            if (int.TryParse(_quoteApi.GetExpirationDate(symbol), out time))
             {
                 int expirationYear, expirationMonth, expirationDay;
                 expirationYear = time / 10000;
@@ -887,14 +883,14 @@ namespace TCoreQuoteService
             if (symbols.Length >= 4)
             {
                 var key = symbols[0] + "." + symbols[1] + "." + symbols[2] + "." + symbols[3];
-                if(this.adjDictionary.ContainsKey(key))
+                if(adjDictionary.ContainsKey(key))
                 {
-                    return this.adjDictionary[key];
+                    return adjDictionary[key];
                 }
                 else
                 {
                     rValue = TCoreAPI.Util.GetSingleInstrumentInfo("SetPRIADJ", symbol);
-                    this.adjDictionary[key] = rValue;
+                    adjDictionary[key] = rValue;
                 }
             }
 

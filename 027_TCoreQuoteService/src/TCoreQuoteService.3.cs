@@ -3,7 +3,6 @@ using I4Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Events;
-using Puzzle.Interfaces.BasicQuote;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
@@ -22,10 +21,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Puzzle.Predefine.Domains.Services;
-using Puzzle.Predefine.Domains.Services.AdvancedQuote;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Enum.Services;
-using TCCompoAPILib;
 using TCoreAPI;
 
 namespace TCoreQuoteService

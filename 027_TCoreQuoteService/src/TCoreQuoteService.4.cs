@@ -1,15 +1,8 @@
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Attributes;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Enums.Services.Quote;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Libraries.MassivEvent;
-using Puzzle.Predefine.Managers;
-using Puzzle.Predefine.Models;
-using Puzzle.Predefine.Utilities.Libraries;
-using Puzzle.Predefine.Utilities.Managers;
 using System;
 using System.Collections;
 using System.Collections.Generic;

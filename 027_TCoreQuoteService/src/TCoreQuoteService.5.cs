@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Predefine.Core;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Quote;

@@ -4,9 +4,6 @@ using System.Linq;
 using System.IO;
 
 using TCoreAPI;
-using TCoreAPI.QuoteAPI;
-using TCoreAPI.QuoteAPI.Limit;
-using TCoreAPI.QuoteAPI.NonLimit;
 using GarviRex;
 
 using Puzzle.Predefine.Common;
@@ -14,18 +11,11 @@ using Puzzle.Predefine.Utilities;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 
-using i4.Framework.Container;
-using i4.Framework.Presentation;
-using i4.Framework.WorkSet;
-using i4.Framework.WorkSet.CommonWorkSet;
-using i4.Framework.WorkSet.WorkSetUtil;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 
-using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Prism.PubSubEvents;
 
 namespace TCoreQuoteService
 {

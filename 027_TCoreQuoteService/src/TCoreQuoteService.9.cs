@@ -3,17 +3,12 @@ using System.Linq;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Interfaces.Services.Symbol;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System.Collections.Concurrent;
 
 using GarviRex;
 using I4Framework;
-using Puzzle.Infrastructure.Domain;
-using Puzzle.Predefine.Interfaces.Extensions;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Symbol;
-using Puzzle.Predefine.Providers.Services.Quote;
 
 namespace TCoreQuoteService
 {

@@ -7,7 +7,6 @@ namespace TCoreQuoteService
     using System.Threading;
     using Puzzle.Predefine.Domains.Services.Quote;
     using Puzzle.Predefine.Utilities;
-    using TCoreQuoteService.Containers;
 
     using Puzzle.Predefine.Interfaces.Services.Quote;
 
@@ -107,10 +106,8 @@ namespace TCoreQuoteService
                     bool bExistSecuritySnapshot = false;
                     bool bExistGreeksSnapshot = false;
 
-                    // This key is not passed through the "U_" removal that SubSnapshotGreeks
-                    // applies. A symbol whose parts carry that prefix looks up a different key
-                    // here.
-                    string symbolua = string.Format("{0}.{1}", sym[2], sym[3]);
+                    // The key drops "U_" as the snapshot caches are stored (see SubSnapshotGreeks).
+                    string symbolua = string.Format("{0}.{1}", sym[2], sym[3]).Replace("U_", "");
                     if (snap_dict_date_symbol_snap_quote.ContainsKey(symbolua+","+ strCurDate))
                     {
                         bExistSecuritySnapshot = true;

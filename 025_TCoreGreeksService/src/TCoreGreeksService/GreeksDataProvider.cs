@@ -107,9 +107,8 @@ namespace TCoreGreeksService
                     }
 
                     long lValue = objQuote.GetValueFromIndex(iStartIndex + i);
-                    // This reads iNPos + i without adding iStartIndex, so every block takes its
-                    // second-order measures from the same slots.
-                    long lValue3K = objQuote.GetValueFromIndex(iNPos + i);
+                    // The block's second-order measures sit iNPos slots after its own.
+                    long lValue3K = objQuote.GetValueFromIndex(iStartIndex + iNPos + i);
 
                     switch (i)
                     {

@@ -1,11 +1,8 @@
 using Prism.Ioc;
 using Prism.Modularity;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Enums;
-using Puzzle.Predefine.GoF;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Schemes;
 using Puzzle.Predefine.Utilities;
 using System;
 using System.Collections.Concurrent;
@@ -418,6 +415,35 @@ namespace TCoreGreeksService
                             _spToEdit.InsideQuote = obj.InsideQuote;
                             _spToEdit.QuoteLimit = obj.QuoteLimit;
                             _spToEdit.HedgeRound = obj.HedgeRound;
+                            if (obj.TimeInForceA > 0)
+                            {
+                                _spToEdit.TimeInForceA = obj.TimeInForceA;
+                            }
+
+                            if (obj.TimeInForceB > 0)
+                            {
+                                _spToEdit.TimeInForceB = obj.TimeInForceB;
+                            }
+
+                            if (obj.TimeInForceC > 0)
+                            {
+                                _spToEdit.TimeInForceC = obj.TimeInForceC;
+                            }
+
+                            if (obj.TimeInForceD > 0)
+                            {
+                                _spToEdit.TimeInForceD = obj.TimeInForceD;
+                            }
+
+                            if (obj.TimeInForceE > 0)
+                            {
+                                _spToEdit.TimeInForceE = obj.TimeInForceE;
+                            }
+                            _spToEdit.SideA = obj.SideA;
+                            _spToEdit.SideB = obj.SideB;
+                            _spToEdit.SideC = obj.SideC;
+                            _spToEdit.SideD = obj.SideD;
+                            _spToEdit.SideE = obj.SideE;
 
                             GS_quoteAdvAPI.EditSpread(_spToEdit.Symbol, _spToEdit.SymbolName, _spToEdit);
                         }

@@ -2,13 +2,8 @@ using System.Windows;
 using Puzzle.Interfaces.Infrastructure;
 using Prism.Ioc;
 using Prism.Modularity;
-using Puzzle.Interfaces.Services;
-using Puzzle.Interfaces.Services.Constant;
-using Puzzle.Predefine.Enums;
-using Puzzle.Predefine.GoF;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Schemes;
 using Puzzle.Predefine.Utilities;
 
 namespace TCoreGreeksService

@@ -1,0 +1,76 @@
+using System.Threading;
+
+namespace TCoreQuoteService
+{
+    /// <summary>
+    /// Sends the queued subscribe and unsubscribe requests: each Resume lets one pass of
+    /// DequeueSubUnsub drain SubUnsubQueue on the worker's own thread.
+    /// </summary>
+    class Worker
+    {
+        private readonly TCoreQuoteService service;
+        private Thread _thread;
+        private readonly AutoResetEvent _pauseEvent = new AutoResetEvent(false);
+
+        public Worker(TCoreQuoteService service)
+        {
+            this.service = service;
+        }
+
+        private void Job()
+        {
+            while (true)
+            {
+                _pauseEvent.WaitOne(Timeout.Infinite);
+                service.DequeueSubUnsub(service);
+            }
+        }
+
+        public void Start()
+        {
+            (_thread = new Thread(Job) { IsBackground = true }).Start();
+        }
+
+        public void Resume()
+        {
+            _pauseEvent.Set();
+        }
+    }
+
+    /// <summary>
+    /// Publishes the coalesced quote (or, with bGreeks, Greeks) updates: each Resume lets one
+    /// pass of DoQuoteUpdate run on the worker's own thread.
+    /// </summary>
+    class QuoteUpdateWorker
+    {
+        private readonly TCoreQuoteService service;
+        private readonly bool bGreeks;
+        private Thread _thread;
+        private readonly AutoResetEvent _pauseEvent = new AutoResetEvent(false);
+
+        public QuoteUpdateWorker(TCoreQuoteService service, bool bGreeks)
+        {
+            this.service = service;
+            this.bGreeks = bGreeks;
+        }
+
+        private void Job()
+        {
+            while (true)
+            {
+                _pauseEvent.WaitOne(Timeout.Infinite);
+                service.DoQuoteUpdate(service, bGreeks);
+            }
+        }
+
+        public void Start()
+        {
+            (_thread = new Thread(Job) { IsBackground = true }).Start();
+        }
+
+        public void Resume()
+        {
+            _pauseEvent.Set();
+        }
+    }
+}
