@@ -3,40 +3,13 @@
 using System;
 using System.Collections.Generic;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.NewFix.Extension;
-using Puzzle.Predefine.Domains.Dtos.Account;
-using Puzzle.Predefine.Domains.Dtos.Markets;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces.Infrastructure;
-using Puzzle.Predefine.Interfaces.Services.Criterias;
-using Puzzle.Predefine.Interfaces.Services.Markets;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using PuzzleCommon.CoreService.Commands;
-using PuzzleCommon.PredefineService;
-using PuzzleCommon.PredefineService.Command;
-using PuzzleCommon.PredefineService.IO;
-using PuzzleCommon.PredefineService.MessageObject;
-using TCoreAPI.Log;
-using TradeCore.BaseType.TImpl;
-using PuzzleCommon.PredefineService.Commands;
 using TCoreAPI;
 using TCoreOrderService.Command;
 using TCoreOrderService.Context;
-using PuzzleCommon.PredefineService.Helpers;
-using Puzzle.Predefine.Domains.Commands.Account;
-using PuzzleCommon.CoreService.Commands.Hack;
-using Puzzle.Predefine.Interfaces.Domain.Storages;
-using Puzzle.Predefine.Domains.Stores.Order;
-using PuzzleCommon.PredefineService.Command.Order;
-using Puzzle.Predefine.Domains.Stores.Settlement;
-using Puzzle.Predefine.Interfaces.Domain.Services.Settlement;
-using Puzzle.Predefine.Interfaces.Domain.Stores.Settlement;
-using PuzzleCommon.PredefineService.Commands.Order;
-using PuzzleCommon.PredefineService.Messages;
-using PuzzleCommon.PredefineService.Messages.Order;
-using PuzzleCommon.Entities;
 
-using Puzzle.Predefine.Domains.Services.Settlement;
 
 #endregion
 

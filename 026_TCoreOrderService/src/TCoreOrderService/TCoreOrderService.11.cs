@@ -13,13 +13,13 @@ namespace TCoreOrderService
     using Puzzle.Predefine.Interfaces.Infrastructure;
     using Puzzle.Predefine.Interfaces.Services.Order;
     using Puzzle.Predefine.Utilities;
-    using TCoreService.Utility;
 
     using I4Framework;
 
 
     using TCTradeWrapperAPILib;
     using TCoreAPI;
+    using BSType = Puzzle.Predefine.Domains.Services.Order.BSType;
     using Puzzle.Predefine;
     using Puzzle.Predefine.Interfaces;
 
@@ -144,22 +144,22 @@ namespace TCoreOrderService
                             account.Month2 = item.Month2;
                             account.CallPut = item.CallPut;
                             account.CallPut2 = item.CallPut2;
-                            // The priceLeg argument picks the display style: -1 for strikes, -2
+                            // The digit argument picks the display style: -1 for strikes, -2
                             // for average prices, -3 for profit and loss figures.
-                            account.StrikeString = TCoreConvertToDisplay(item.Symbol, item.StrikePrice, priceLeg: -1);
-                            account.Strike2String = TCoreConvertToDisplay(item.Symbol, item.StrikePrice2, priceLeg: -1);
+                            account.StrikeString = TCoreConvertToDisplay(item.Symbol, item.StrikePrice, -1);
+                            account.Strike2String = TCoreConvertToDisplay(item.Symbol, item.StrikePrice2, -1);
                             account.PnL = TCoreConvertToDecimal(item.Symbol, item.GetItemData(@"PnL"));
                             account.TdBSPnL = TCoreConvertToDecimal(item.Symbol, item.GetItemData(@"TdBSPnL"));
                             account.FloatProfitByDate = TCoreConvertToDecimal(item.Symbol, item.GetItemData(@"FloatProfitByDate"));
                             account.LongAvgPrice = TCoreConvertToDecimal(item.Symbol, item.LongAvgPrice);
                             account.ShortAvgPrice = TCoreConvertToDecimal(item.Symbol, item.ShortAvgPrice);
-                            account.PnLString = TCoreConvertToDisplay(item.Symbol, item.GetItemData(@"PnL"), priceLeg: -3);
-                            account.TdBSPnLString = TCoreConvertToDisplay(item.Symbol, item.GetItemData(@"TdBSPnL"), priceLeg: -3);
-                            account.FloatProfitByDateString = TCoreConvertToDisplay(item.Symbol, item.GetItemData(@"FloatProfitByDate"), priceLeg: -3);
-                            account.LongAvgPriceString = TCoreConvertToDisplay(item.Symbol, item.LongAvgPrice, priceLeg: -2);
-                            account.ShortAvgPriceString = TCoreConvertToDisplay(item.Symbol, item.ShortAvgPrice, priceLeg: -2);
+                            account.PnLString = TCoreConvertToDisplay(item.Symbol, item.GetItemData(@"PnL"), -3);
+                            account.TdBSPnLString = TCoreConvertToDisplay(item.Symbol, item.GetItemData(@"TdBSPnL"), -3);
+                            account.FloatProfitByDateString = TCoreConvertToDisplay(item.Symbol, item.GetItemData(@"FloatProfitByDate"), -3);
+                            account.LongAvgPriceString = TCoreConvertToDisplay(item.Symbol, item.LongAvgPrice, -2);
+                            account.ShortAvgPriceString = TCoreConvertToDisplay(item.Symbol, item.ShortAvgPrice, -2);
                             account.TodayProfit = TCoreConvertToDecimal(item.Symbol, item.GetItemData(@"TodayProfit"));
-                            account.TodayProfitString = TCoreConvertToDisplay(account.Symbol, item.GetItemVal(@"TodayProfit"), priceLeg: -3);
+                            account.TodayProfitString = TCoreConvertToDisplay(account.Symbol, item.GetItemVal(@"TodayProfit"), -3);
                             long lPosDelta = 0;
                             // PosDelta arrives as an integer scaled by 10^10. For example,
                             // 12345678901 becomes 1.2345678901 and then 1.2346 after rounding to 4
@@ -460,20 +460,20 @@ namespace TCoreOrderService
 
                                 pos.Month = position.Month;
                                 pos.CallPut = position.CallPut;
-                                pos.StrikeString = TCoreConvertToDisplay(pos.Symbol, position.StrikePrice, priceLeg: -1);
+                                pos.StrikeString = TCoreConvertToDisplay(pos.Symbol, position.StrikePrice, -1);
 
                                 // Average price goes through the per-symbol conversion, both as a
                                 // value and as price-style text (-2).
                                 long avgPrice = position.AvgPrice;
                                 pos.AveragePrice = TCoreConvertToDecimal(pos.Symbol, avgPrice);
-                                pos.AveragePriceString = TCoreConvertToDisplay(pos.Symbol, avgPrice, priceLeg: -2);
+                                pos.AveragePriceString = TCoreConvertToDisplay(pos.Symbol, avgPrice, -2);
 
                                 pos.PnL = TCoreConvertToDecimal(position.Symbol, pnl1);
-                                pos.PnLString = TCoreConvertToDisplay(position.Symbol, pnl1, priceLeg: -3);
+                                pos.PnLString = TCoreConvertToDisplay(position.Symbol, pnl1, -3);
                                 pos.FloatProfitByDate = TCoreConvertToDecimal(position.Symbol, pnl2);
-                                pos.FloatProfitByDateString = TCoreConvertToDisplay(position.Symbol, pnl2, priceLeg: -3);
+                                pos.FloatProfitByDateString = TCoreConvertToDisplay(position.Symbol, pnl2, -3);
                                 pos.TheoMktVal = TCoreConvertToDecimal(position.Symbol, theoMV);
-                                pos.TheoMktValString = TCoreConvertToDisplay(position.Symbol, theoMV, priceLeg: -3);
+                                pos.TheoMktValString = TCoreConvertToDisplay(position.Symbol, theoMV, -3);
 
                                 // Same 10^10 scale and 4-place rounding as the account handler.
                                 // For example, 5000000000 gives 0.5.
@@ -531,7 +531,7 @@ namespace TCoreOrderService
 
                                 pos.DSpeedString = ConvertToDollarGreeksString(sDollarSpeed);
                                 pos.DZommaString = ConvertToDollarGreeksString(sDollarZomma);
-                                pos.TheoPnLString = TCoreConvertToDisplay(position.Symbol, theoPnl, priceLeg: -3);
+                                pos.TheoPnLString = TCoreConvertToDisplay(position.Symbol, theoPnl, -3);
                                 pos.TimeValueString = ConvertToDollarGreeksString(timeValue);
                             }
 
@@ -660,11 +660,11 @@ namespace TCoreOrderService
                             {
                                 pos.SymbolType = GetSymbolType(position.SecurityType);
                                 pos.TheoPnL = TCoreConvertToDecimal(position.Symbol, theoPnl);
-                                pos.TheoPnLString = TCoreConvertToDisplay(position.Symbol, theoPnl, priceLeg: -3);
+                                pos.TheoPnLString = TCoreConvertToDisplay(position.Symbol, theoPnl, -3);
                                 pos.FloatProfitByDate = TCoreConvertToDecimal(position.Symbol, pnl);
-                                pos.FloatProfitByDateString = TCoreConvertToDisplay(position.Symbol, pnl, priceLeg: -3);
+                                pos.FloatProfitByDateString = TCoreConvertToDisplay(position.Symbol, pnl, -3);
                                 pos.FloatProfitByTrade = TCoreConvertToDecimal(position.Symbol, pnlByTrade);
-                                pos.FloatProfitByTradeString = TCoreConvertToDisplay(position.Symbol, pnlByTrade, priceLeg: -3);
+                                pos.FloatProfitByTradeString = TCoreConvertToDisplay(position.Symbol, pnlByTrade, -3);
                             }
 
                             pos.BSType = GetBSType(position.Side);

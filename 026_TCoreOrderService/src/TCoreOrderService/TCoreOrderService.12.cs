@@ -3,37 +3,22 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Collections.Concurrent;
-using Puzzle.Predefine.Interfaces.Performance;
 using Puzzle.Predefine.Enum;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Interfaces.Services.AlertCenter;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Domains.Infras;
 using Puzzle.Predefine.Domains.Services;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Strategy;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Quote.Result;
-using Puzzle.Predefine.Domains.Services.AlertCenter;
-using Puzzle.Predefine.Domains.Services.AlertCenter.Args;
-using Puzzle.Predefine.Domains.Services.Chart.Args;
-using Puzzle.Predefine.Domains.Views;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Predefine.Utilities.Enum;
 using Predefine.Utilities;
 using CommonServiceLocator;
 using Prism;
-using Puzzle.Predefine.Exceptions;
 using I4Framework;
 using System.Diagnostics;
 using Puzzle.Predefine.Enum.Services.Order;
-using Puzzle.Predefine.Domains.Platform;
 using System.IO.Compression;
-using Puzzle.Predefine.Domains.Infras.Global;
-using Puzzle.Predefine.Domains.Services.Global;
-using Puzzle.Interfaces.Channel;
 
 namespace TCoreOrderService
 {
@@ -230,7 +215,7 @@ namespace TCoreOrderService
                     {
                         // The margin arrives as fixed-point scaled by 10^10; for example
                         // "25000000000000" becomes 2500.
-                        Margin = Convert.ToDecimal(tmpMargin) / 10000000000;
+                        Margin = System.Convert.ToDecimal(tmpMargin) / 10000000000;
                     }
                     // 比對這一個Topic，是否為CanOpenVolume，如果有，就作為判斷式
 

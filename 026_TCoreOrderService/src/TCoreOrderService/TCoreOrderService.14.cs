@@ -4,45 +4,24 @@ using System.Collections.Concurrent;
 
 using TCoreOrderService.Context;
 using TCoreOrderService.Command;
-using TCoreOrderService.Views;
-using TCoreOrderService.ViewModels;
 
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Services.Account;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.MarketQuote;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Product;
-using Puzzle.Predefine.Domains.Events.MarketQuote;
-using Puzzle.Predefine.Domains.Events.HfineSocketDataService;
-using Puzzle.Predefine.Domains.Events.OrderService;
-using Puzzle.Predefine.Domains.Events.SocketClientApp;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Predefine.Enum.Event;
 using Puzzle.Predefine.Constants;
 using Puzzle.Predefine.Enum.Services.Quote;
 
 using TCTradeWrapperAPILib;
-using Puzzle.Predefine.Interfaces.Services.FmClient;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Domains.Services.System;
-using Puzzle.Predefine.Domains.Services.Socket.Request.SocketClientService;
-using Puzzle.Predefine.Domains.Services.Socket.Request;
-using Puzzle.Predefine.Domains.Events.TraderPortfolio;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Interfaces.Application;
 using System.Windows;
-using Puzzle.Predefine.Enum.Event.SocketClientApp;
-using Puzzle.Predefine.Domains.Services.Socket;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Common;
-using Puzzle.Predefine.Domains.Collections.Order;
-using Puzzle.Predefine.Events.OrderService;
+using Puzzle.Predefine.Interfaces;
 using Puzzle.Interfaces.Infrastructure;
-using I4.Services.TCoreService.AccountMapping.Components.AccountMapping;
-using I4.Services.TCoreService.AccountMapping.Entities.Requests;
 
 namespace TCoreOrderService
 {

@@ -1,12 +1,8 @@
 using Newtonsoft.Json.Linq;
 using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Attributes;
-using Puzzle.Predefine.Domains.Services.Agent;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Product;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Reports;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
@@ -17,11 +13,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Security.Cryptography;
 using TCoreAPI;
-using TCoreAPI.AppFramework;
-using TCoreAPI.TCoreHistory;
-using TCoreAPI.TCoreOrderReports;
-using TCoreAPI.TCoreTrader;
-using TCoreAPI.TCoreUsers;
+using BSType = Puzzle.Predefine.Domains.Services.Order.BSType;
 using TCTradeWrapperAPILib;
 
 namespace TCoreOrderService

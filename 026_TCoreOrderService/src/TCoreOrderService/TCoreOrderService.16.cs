@@ -10,6 +10,7 @@ using System.Windows;
 using TCTradeWrapperAPILib;
 using System.Threading;
 using TCoreAPI;
+using BSType = Puzzle.Predefine.Domains.Services.Order.BSType;
 using System.Collections;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Utilities;
@@ -26,31 +27,8 @@ namespace TCoreOrderService
     /// <summary>
     ///     交易服務對象
     /// </summary>
-    public class TCoreOrderService : IAccountService, IProcessMessageService, IOrderService
+    public partial class TCoreOrderService : IAccountService, IProcessMessageService, IOrderService
     {
-        // 記錄管理器
-        private static ICommonLogs _logManager;
-
-        // 全域設定
-        private static IGobalSetting _gobalSetting;
-
-        // 已認證賬戶類別
-        private Dictionary<string, TradingAccount> _accounts;
-
-        // AccountLock thread-safe lock
-        private ReaderWriterLock _AccountLock;
-
-        /// <summary>
-        /// Prefix written at the start of this service's log lines.
-        /// </summary>
-        private string _shortID;
-
-        // 帳戶保護資訊
-        private ConcurrentDictionary<string, string> _accountsName;
-        // 帳戶保護資訊
-        private ConcurrentDictionary<string, string> _accountsShowName;
-        
-
         /// <summary>
         /// 轉譯交易回報為強價差回報
         /// </summary>
@@ -75,7 +53,7 @@ namespace TCoreOrderService
                 }else{
                     // Prices are fixed point scaled by 10^10, so 12345000000000 is shown as
                     // "1234.5".
-                    report.PriceString = (Convert.ToDecimal(report.Price) / 10000000000m).ToString();
+                    report.PriceString = (System.Convert.ToDecimal(report.Price) / 10000000000m).ToString();
                 }
                     
 
@@ -458,7 +436,7 @@ namespace TCoreOrderService
                 if (report.AvgPrice == long.MinValue){
                     report.AvgPriceString = "-";
                 }else{
-                    report.AvgPriceString = (Convert.ToDecimal(report.AvgPrice) / 10000000000m).ToString();
+                    report.AvgPriceString = (System.Convert.ToDecimal(report.AvgPrice) / 10000000000m).ToString();
                 }
                    
 
@@ -467,7 +445,7 @@ namespace TCoreOrderService
                 if(report.Slippage == long.MinValue){
                     report.SlippageString = "-";
                 }else{
-                    report.SlippageString = (Convert.ToDecimal(report.Slippage) / 10000000000m).ToString();
+                    report.SlippageString = (System.Convert.ToDecimal(report.Slippage) / 10000000000m).ToString();
                 }
 
                 report.Warning = warning;

@@ -1,4 +1,3 @@
-using I4.Predefine.Interfaces;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
@@ -480,7 +479,7 @@ namespace TCoreOrderService
         }
 
         // 查詢組合式部位未平倉損益資料
-        public void QueryCombReportData(string brokerId, string accountId, string txid, bool bFromServer)
+        public void QueryCombReportData(string brokerId, string accountId, string txid = "", bool bFromServer = false)
         {
             // Server path. It only runs while reloadTimer_queryCombReport is null, so calls made
             // while a timer exists do nothing.

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using TCoreAPI;
+using BSType = Puzzle.Predefine.Domains.Services.Order.BSType;
 
 namespace TCoreOrderService
 {

@@ -17,6 +17,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using TCoreAPI;
+using BSType = Puzzle.Predefine.Domains.Services.Order.BSType;
 using TCTradeWrapperAPILib;
 
 namespace TCoreOrderService

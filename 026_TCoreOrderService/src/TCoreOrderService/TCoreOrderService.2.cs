@@ -7,15 +7,12 @@ using Debug = System.Diagnostics.Debug;
 using System.Threading;
 using I4Framework;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Commons;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Commons;
 using System.Collections;
-using Puzzle.Predefine.Helpers;
 using Puzzle.Predefine.Interfaces;
 #if ADVANCED
 using Puzzle.Predefine.Interfaces.Services.Quote;

@@ -20,8 +20,6 @@ namespace TCoreOrderService
     using System.Xml.Linq;
     using System.Linq;
     using System.Collections.Concurrent;
-    using Puzzle.Interface.Presentation.System;
-    using Puzzle.Interface.Infrastructure;
 
     public partial class TCoreOrderService : IAccountService, IProcessMessageService, IOrderService
     {

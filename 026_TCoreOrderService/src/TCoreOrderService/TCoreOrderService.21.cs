@@ -10,29 +10,15 @@ using I4Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using Puzzle.Interfaces.Container;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Interfaces.Services;
-using Puzzle.Interfaces.Services.Event;
 
 using Puzzle.Predefine;
-using Puzzle.Predefine.Domains.Services.MarketData;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Infrastructure;
-using Puzzle.Predefine.Enum.Services.MarketData;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Constants;
-using Puzzle.Predefine.Events;
-using Puzzle.Predefine.Events.MarketData;
-using Puzzle.Predefine.Events.Order;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Interfaces.Services.MarketData;
-using Puzzle.Predefine.Repository.Services.Order;
-using Puzzle.Predefine.Repository.Services.MarketData;
-using Puzzle.Predefine.Attributes;
-using Puzzle.ServiceLoader;
-using Puzzle.Predefine.Repository.MarketData;
 using System.Windows;
 using System.Windows.Threading;
 

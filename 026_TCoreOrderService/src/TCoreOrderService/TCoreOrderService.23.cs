@@ -18,6 +18,7 @@ using System.Threading;
 using System.Timers;
 using System.Windows;
 using TCoreAPI;
+using BSType = Puzzle.Predefine.Domains.Services.Order.BSType;
 
 namespace TCoreOrderService
 {

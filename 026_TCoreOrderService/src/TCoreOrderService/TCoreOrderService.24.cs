@@ -4,7 +4,6 @@ using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Service.Order;
 using Puzzle.Interfaces.Infrastructure;
 using System;
 using System.Collections.Generic;
@@ -12,25 +11,11 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 using TCoreAPI;
-using TCoreAPI.ReplyHandler;
-using TCoreAPI.ReplyHandler.Object;
-using TCoreAPI.SendOrder;
 using TCTradeWrapperAPILib;
-using _TCTradeWrapperAPILib;
-using Puzzle.Interfaces.Common;
-using Puzzle.Predefine.Domains.Global;
-using Puzzle.Setting;
 using System.Xml.Linq;
-using I4Framework.Common.Global;
-using Puzzle.Predefine.Domains.Enum.Services.Order;
-using TCoreAPI.ReportHandler;
-using Puzzle.Service;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Enum.Services.SelfOptions;
-using I4Framework.Common.Domains.Global;
 using Prism.Events;
-using Puzzle.Predefine.Interfaces.Services.Setting;
 
 namespace TCoreOrderService
 {

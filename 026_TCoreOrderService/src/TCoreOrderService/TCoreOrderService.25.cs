@@ -7,18 +7,13 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Collections.Concurrent;
 using System;
-using TCoreAPI.PZSerialization;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum.Services.Order;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Puzzle.Predefine.Domains.Core;
-using Puzzle.Interfaces.Core;
 using Puzzle.Predefine.Enum;
-using I4Framework.DataTransitObjectEvent.Domain;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Puzzle.Predefine.Constants.Service;
 
 namespace TCoreOrderService
 {

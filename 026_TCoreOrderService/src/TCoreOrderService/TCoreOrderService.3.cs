@@ -8,10 +8,6 @@ using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Predefine.Commands.Quote;
-using TCTradeAPILib;
-using Puzzle.Predefine.Commands.Order;
-using Puzzle.Predefine.Models;
 using System.Threading;
 using System.Threading.Tasks;
 using Puzzle.Predefine;
@@ -21,13 +17,9 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using static I4Framework.Define;
 using I4Framework;
-using Puzzle.Predefine.Commands.OpenInterest;
-using Puzzle.Predefine.Cores.Order;
 using Prism;
 using Prism.Modularity;
-using Puzzle.Predefine.Commands;
 using TCTradeWrapperAPILib;
-using Puzzle.Predefine.Cores;
 using System.Windows.Threading;
 
 namespace TCoreOrderService

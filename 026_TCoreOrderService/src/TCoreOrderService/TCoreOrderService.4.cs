@@ -3,7 +3,6 @@ namespace TCoreOrderService
     using global::TCoreOrderService.Command;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
-    using Puzzle.Predefine.Configurations;
     using Puzzle.Predefine.Constants;
     using Puzzle.Predefine.Domains;
     using Puzzle.Predefine.Domains.Services;
@@ -75,7 +74,7 @@ namespace TCoreOrderService
                             }
                             catch (System.Exception ex)
                             {
-                                this._logManager.Error(this, ex);
+                                _logManager.Error(this, ex);
                             }
                         }
                         else if (this._positions.ContainsKey(tmpkey))
@@ -108,13 +107,13 @@ namespace TCoreOrderService
                             }
                             catch (System.Exception ex)
                             {
-                                this._logManager.Error(this, ex);
+                                _logManager.Error(this, ex);
                             }
                         }
                     }
                     catch (System.Exception ex)
                     {
-                        this._logManager.Error(this, ex);
+                        _logManager.Error(this, ex);
                     }
                     // The lock is released before the callbacks run, so handlers get live cached
                     // Position objects that writers may change after this point.
@@ -174,7 +173,7 @@ namespace TCoreOrderService
             }
             catch (System.Exception ex)
             {
-                this._logManager.Error($"[{_shortID}] TCoreOrderService ReplyPosition :{ex.Message}");
+                _logManager.Error($"[{_shortID}] TCoreOrderService ReplyPosition :{ex.Message}");
             }
         }
 
@@ -287,7 +286,7 @@ namespace TCoreOrderService
                         }
                         catch (System.Exception ex)
                         {
-                            this._logManager.Error(this, ex);
+                            _logManager.Error(this, ex);
                         }
                         this._PositionLock.ReleaseReaderLock();
                     }
@@ -312,7 +311,7 @@ namespace TCoreOrderService
                         }
                         catch (System.Exception ex)
                         {
-                            this._logManager.Error(this, ex);
+                            _logManager.Error(this, ex);
                         }
                         this._PositionLock.ReleaseReaderLock();
                     }
@@ -343,7 +342,7 @@ namespace TCoreOrderService
             }
             catch (System.Exception ex)
             {
-                this._logManager.Error($"[{_shortID}] TCoreOrderService ReplyGrpAcctPosition :{ex.Message}");
+                _logManager.Error($"[{_shortID}] TCoreOrderService ReplyGrpAcctPosition :{ex.Message}");
             }
         }
 
@@ -382,7 +381,7 @@ namespace TCoreOrderService
                         }
                         catch (System.Exception ex)
                         {
-                            this._logManager.Error(this, ex);
+                            _logManager.Error(this, ex);
                         }
                         this._PositionLock.ReleaseReaderLock();
                     }
@@ -407,7 +406,7 @@ namespace TCoreOrderService
                         }
                         catch (System.Exception ex)
                         {
-                            this._logManager.Error(this, ex);
+                            _logManager.Error(this, ex);
                         }
                         this._PositionLock.ReleaseReaderLock();
                     }
@@ -434,7 +433,7 @@ namespace TCoreOrderService
             }
             catch (System.Exception ex)
             {
-                this._logManager.Error($"[{_shortID}] TCoreOrderService ReplyStrategyPosition :{ex.Message}");
+                _logManager.Error($"[{_shortID}] TCoreOrderService ReplyStrategyPosition :{ex.Message}");
             }
         }
 
@@ -470,7 +469,7 @@ namespace TCoreOrderService
                         }
                         catch (System.Exception ex)
                         {
-                            this._logManager.Error(this, ex);
+                            _logManager.Error(this, ex);
                         }
                         this._SpreadPositionLock.ReleaseReaderLock();
                     }
@@ -497,7 +496,7 @@ namespace TCoreOrderService
             }
             catch (System.Exception ex)
             {
-                this._logManager.Error($"[{_shortID}] TCoreOrderService ReplySpreadPosition :{ex.Message}");
+                _logManager.Error($"[{_shortID}] TCoreOrderService ReplySpreadPosition :{ex.Message}");
             }
         }
 
@@ -529,7 +528,7 @@ namespace TCoreOrderService
                         }
                         catch (System.Exception ex)
                         {
-                            this._logManager.Error(this, ex);
+                            _logManager.Error(this, ex);
                         }
                         this._MarginLock.ReleaseReaderLock();
                     }
@@ -550,7 +549,7 @@ namespace TCoreOrderService
                         }
                         catch (System.Exception ex)
                         {
-                            this._logManager.Error(this, ex);
+                            _logManager.Error(this, ex);
                         }
                         this._MarginLock.ReleaseReaderLock();
                     }
@@ -574,7 +573,7 @@ namespace TCoreOrderService
             }
             catch (System.Exception ex)
             {
-                this._logManager.Error(this, ex);
+                _logManager.Error(this, ex);
             }
         }
 
@@ -614,7 +613,7 @@ namespace TCoreOrderService
                         }
                         catch (System.Exception ex)
                         {
-                            this._logManager.Error(this, ex);
+                            _logManager.Error(this, ex);
                         }
                         this._ExecReportLock.ReleaseReaderLock();
                     }
@@ -657,7 +656,7 @@ namespace TCoreOrderService
                                     }
                                     catch (System.Exception ex)
                                     {
-                                        this._logManager.Error(this, ex);
+                                        _logManager.Error(this, ex);
                                     }
                                 }
                                 this._ExecReportLock.ReleaseReaderLock();
@@ -680,7 +679,7 @@ namespace TCoreOrderService
                                 }
                                 catch (System.Exception ex)
                                 {
-                                    this._logManager.Error(this, ex);
+                                    _logManager.Error(this, ex);
                                 }
                             }
                             this._ExecReportLock.ReleaseReaderLock();
@@ -705,7 +704,7 @@ namespace TCoreOrderService
             }
             catch (System.Exception ex)
             {
-                this._logManager.Error(this, ex);
+                _logManager.Error(this, ex);
             }
         }
 
@@ -760,7 +759,7 @@ namespace TCoreOrderService
                             }
                             catch (System.Exception ex)
                             {
-                                this._logManager.Error(this, ex);
+                                _logManager.Error(this, ex);
                             }
                             this._FillReportLock.ReleaseReaderLock();
                         }
@@ -793,7 +792,7 @@ namespace TCoreOrderService
                         }
                         catch (System.Exception ex)
                         {
-                            this._logManager.Error(this, ex);
+                            _logManager.Error(this, ex);
                         }
                         this._FillReportLock.ReleaseReaderLock();
                     }
@@ -926,7 +925,7 @@ namespace TCoreOrderService
                         }
                         catch (System.Exception ex)
                         {
-                            this._logManager.Error(this, ex);
+                            _logManager.Error(this, ex);
                         }
                         this._ExecReportLock.ReleaseReaderLock();
                     }
@@ -985,7 +984,7 @@ namespace TCoreOrderService
                                     }
                                     catch (System.Exception ex)
                                     {
-                                        this._logManager.Error(this, ex);
+                                        _logManager.Error(this, ex);
                                     }
                                 }
                                 this._ExecReportLock.ReleaseReaderLock();

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using I4Framework;
-using Puzzle.Predefine.Domains.Model;
 using Puzzle.Predefine.Domains.Services;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;

@@ -1,39 +1,23 @@
 using CommonServiceLocator;
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Util;
 using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.NSApi.WCF;
-using Puzzle.NSQCore.Function;
-using Puzzle.PZFunction.Service.WCF;
-using Puzzle.Predefine.Define.NameSpace;
-using Puzzle.Predefine.Define.Service;
-using Puzzle.Predefine.Define.Service.Order;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Init;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Interfaces.Services.Setting;
-using Puzzle.Service.Aq.Basic;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using PostDomain = Puzzle.Predefine.Domains.Base.PostDomain;
-using PostService = Puzzle.Predefine.Domains.Base.PostService;
 using TCoreAPI;
-using TCoreAPI.Decoder;
-using TPZEnum = TCoreAPI.Define.TPZEnum;
 using System.Linq;
 using TCTradeWrapperAPILib;
-using TKBrokerAPILib;
 
 namespace TCoreOrderService
 {

@@ -8,20 +8,16 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using TCoreAPI;
-using TCoreAPI.Log;
-using TCoreAPI.Util;
+using static TCoreAPI.Util;
 using TCTradeWrapperAPILib;
 using System.Threading;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Interfaces.Infrastructure;
-using Puzzle.Predefine.Interfaces.Services.Common;
 using CommonServiceLocator;
-using Puzzle.Network.HSF.Core.Infrastructures.Common;
 using Puzzle.Predefine.Domains.Services;
 
-using Prism.I18N;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces.Services;
 using I4Framework;
@@ -29,8 +25,6 @@ using System.Reflection;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Network.HSF.Core.Infrastructures.Ack.Core;
-using Puzzle.Services.Common;
 
 #endregion
 

@@ -1,0 +1,107 @@
+using System.Threading;
+
+namespace TCoreOrderService
+{
+    /// <summary>
+    /// A background thread that runs one job per Resume. The pause event starts signalled, so the
+    /// first pass runs at once; Resumes raised while a pass runs fold into one more pass.
+    /// </summary>
+    public abstract class ServiceWorker
+    {
+        private readonly ManualResetEvent _shutdownEvent = new ManualResetEvent(false);
+        private readonly AutoResetEvent _pauseEvent = new AutoResetEvent(true);
+        private Thread _thread;
+        protected readonly TCoreOrderService service;
+
+        protected ServiceWorker(TCoreOrderService service)
+        {
+            this.service = service;
+        }
+
+        protected abstract void DoWork();
+
+        public void Job()
+        {
+            do
+            {
+                _pauseEvent.WaitOne(Timeout.Infinite);
+                if (_shutdownEvent.WaitOne(0))
+                    break;
+                DoWork();
+            }
+            while (!_shutdownEvent.WaitOne(0));
+        }
+
+        public void Start()
+        {
+            _thread = new Thread(Job) { IsBackground = true, Name = GetType().Name };
+            _thread.Start();
+        }
+
+        public void Resume()
+        {
+            _pauseEvent.Set();
+        }
+
+        public void Stop()
+        {
+            _shutdownEvent.Set();
+            _pauseEvent.Set();
+            _thread?.Join();
+        }
+    }
+
+    /// <summary>Announces the working (leaves) quantities of the orders: FireLeavesQty.</summary>
+    public class LeavesQtyWorker : ServiceWorker
+    {
+        public LeavesQtyWorker(TCoreOrderService service) : base(service) { }
+
+        protected override void DoWork()
+        {
+            TCoreOrderService.FireLeavesQty(service);
+        }
+    }
+
+    /// <summary>Reads the queued position updates of the trade API (the group ones when bGroup).</summary>
+    public class PositionUpdateWorker : ServiceWorker
+    {
+        private readonly bool bGroup;
+
+        public PositionUpdateWorker(TCoreOrderService service, bool bGroup) : base(service)
+        {
+            this.bGroup = bGroup;
+        }
+
+        protected override void DoWork()
+        {
+            TCoreOrderService.DoPositionUpdate(service, bGroup, false);
+        }
+    }
+
+    /// <summary>Reads the queued combination position updates of the trade API.</summary>
+    public class CombPositionUpdateWorker : ServiceWorker
+    {
+        private readonly bool bGroup;
+
+        public CombPositionUpdateWorker(TCoreOrderService service, bool bGroup) : base(service)
+        {
+            this.bGroup = bGroup;
+        }
+
+        protected override void DoWork()
+        {
+            TCoreOrderService.DoPositionUpdate(service, bGroup, true);
+        }
+    }
+
+    /// <summary>Turns the queued strategy order reports into strategy reports: FetchStrategyReport.</summary>
+    public class StrategyReportWorker : ServiceWorker
+    {
+        public StrategyReportWorker(TCoreOrderService service) : base(service) { }
+
+        protected override void DoWork()
+        {
+            service.FetchStrategyReport();
+        }
+    }
+}
