@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using System.Windows;
 using I4Framework;
 
@@ -117,21 +116,27 @@ namespace TCoreAPI
             if (window.Top < area.Top) window.Top = area.Top;
         }
 
-        /// <summary>Runs the work on a worker thread while a small window shows the title and message; returns when the work is done.</summary>
+        /// <summary>
+        /// Shows a small window with the title and message on the program's UI thread and runs the
+        /// work there once the window is drawn (the work may touch the caller's windows); returns
+        /// when the work is done. Callable from any thread (018 calls it from a worker thread).
+        /// </summary>
         public static void ShowProgress(string title, string message, double opacity, DoWork work)
         {
-            var w = new Window
+            Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                Title = title, Width = 320, Height = 100, Opacity = opacity, WindowStyle = WindowStyle.ToolWindow,
-                WindowStartupLocation = WindowStartupLocation.CenterScreen, Content = new System.Windows.Controls.TextBlock { Text = message, Margin = new Thickness(12) }
-            };
-            var t = new Thread(() =>
-            {
-                try { work(); }
-                finally { w.Dispatcher.BeginInvoke(new Action(w.Close)); }
-            }) { IsBackground = true };
-            w.Loaded += (s, e) => t.Start();
-            w.ShowDialog();
+                var w = new Window
+                {
+                    Title = title, Width = 320, Height = 100, Opacity = opacity, WindowStyle = WindowStyle.ToolWindow,
+                    WindowStartupLocation = WindowStartupLocation.CenterScreen, Content = new System.Windows.Controls.TextBlock { Text = message, Margin = new Thickness(12) }
+                };
+                w.ContentRendered += (s, e) => w.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
+                {
+                    try { work(); }
+                    finally { w.Close(); }
+                }));
+                w.ShowDialog();
+            }));
         }
     }
 
