@@ -86,10 +86,9 @@ namespace ProductSelector2
 			{
 				for(int i = 0;i < strlist.Length;i++)
 				{
-					// Keeps the last n characters, where n is the position of the first comma.
-					// "ABCDEF,202405" has its comma at 6, so "202405" remains. With no comma the
-					// start index is Length + 1, and Substring throws.
-					string str2 = strlist[i].Substring(strlist[i].Length - strlist[i].IndexOf(','));
+					// Keeps the text after the first comma: "TXO,202405" gives "202405". With no
+					// comma the whole text is kept.
+					string str2 = strlist[i].Substring(strlist[i].IndexOf(',') + 1);
 					int tmpcheck;
 					// A six-digit numeric value is cut to four digits, so "202405" becomes "2405".
 					// PriceData.GetChooseSymbol puts "20" back in front when it builds symbols.

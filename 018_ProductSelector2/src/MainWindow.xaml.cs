@@ -120,7 +120,7 @@ namespace ProductSelector2
 
                         }
                         TCoreAPI.Quote.ClassificationInit(QuoteAPI, TCoreAPI.Globals.CLASSIFY_STRING);
-                        TCoreAPI.Fut jj = TCoreAPI.Util.GetInstrumentInfo("JJ");
+                        TCoreAPI.Util.InstrumentInfo jj = TCoreAPI.Util.GetInstrumentInfo("JJ");
 
                         maxLength = 0;
 
