@@ -48,6 +48,12 @@ namespace SciChart.Data.Model
         public IndexRange(int min, int max) : base(min, max) { }
     }
 
+    public class DateRange : Range<DateTime>
+    {
+        public DateRange() { }
+        public DateRange(DateTime min, DateTime max) : base(min, max) { }
+    }
+
     public class TimeSpanRange : Range<TimeSpan>
     {
         public TimeSpanRange() { }
