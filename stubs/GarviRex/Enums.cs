@@ -10,7 +10,8 @@ namespace GarviRex
     public enum EQuoteType { emQuote = 1, emTimeAndSales = 2, emPriceByVolume = 3, emTechanicalAnalysis = 4, emDayTechanicalAnalysis = 5, emGreeks = 6 }
     public enum EQuoteDataType { emQuote = 1, emTimeAndSales = 2, emPriceByVolume = 3, emTechnicalAnalysis = 4, emDayTechanicalAnalysis = 5, emGreeks = 6 }
     public enum QUOTE_DATA_TYPE { QUOTE_DATA_TYPE_INITIAL = 0, QUOTE_DATA_TYPE_QUOTE = 1, QUOTE_DATA_TYPE_GREEK = 6 }
-    public enum QuoteDataType { qdtQuote = 1, qdtGreeks = 6, qdtByUnitSec = 7, qdtExtension = 8 }
+    /// <summary>OnQuoteDataSyn's data type: a subscribed quote comes as qdtQuote, its by-unit-second update.</summary>
+    public enum QuoteDataType { qdtQuote = 1, qdtByUnitSec = qdtQuote, qdtGreeks = 6, qdtExtension = 8 }
     public enum emAPIQuoteDataType { DATA_TYPE_QUOTE_RECV = 1, DATA_TYPE_GREEKS_RECV = 6 }
     public enum LormeLinDataType { CT_Quote = 1, DATA_TYPE_1MK = 4, DATA_TYPE_1DK = 5, DATA_TYPE_ANN = 11, DATA_TYPE_CDP = 12, DATA_TYPE_REALTIME_ONLY = 13, DATA_TYPE_HISTORY_ONLY = 14 }
     /// <summary>SymbolLookup kinds: 0 = by code or name, -3 and STP_Snapshot = the full symbol of a code.</summary>

@@ -162,6 +162,7 @@ namespace GarviRex
                     {
                         g.GreeksType = p.GreeksType;
                         OnQuoteData?.Invoke(q.SecurityType, dataType, g);
+                        OnQuoteDataSyn?.Invoke(q.SecurityType, dataType, g, "");
                     }
                     break;
                 case (int)EQuoteType.emPriceByVolume:

@@ -255,7 +255,7 @@ namespace GarviRex
         internal static TechanicalAnalysis Bars(string symbol, int dataType, long start, long end)
         {
             string contract = Resolve(symbol) ?? symbol;
-            var ta = new TechanicalAnalysis { Symbol = symbol, DataType = dataType, StartTime = start, EndTime = end };
+            var ta = new TechanicalAnalysis { Symbol = symbol, DataType = dataType, StartTime = (int)start, EndTime = (int)end };
             TechanicalAnalysisItem bar = null;
             long last = long.MinValue;
             foreach (Tick t in Played(contract))
@@ -340,7 +340,7 @@ namespace GarviRex
 
         internal static TimeAndSales Trades(string symbol, long start, long end)
         {
-            var ts = new TimeAndSales { Symbol = symbol, StartTime = start, EndTime = end };
+            var ts = new TimeAndSales { Symbol = symbol, StartTime = (int)start, EndTime = (int)end };
             long volume = 0;
             foreach (Tick t in Played(Resolve(symbol) ?? symbol))
             {
@@ -352,7 +352,7 @@ namespace GarviRex
 
         internal static PriceByVolume Volumes(string symbol, long start, long end)
         {
-            var pv = new PriceByVolume { Symbol = symbol, StartTime = start, EndTime = end };
+            var pv = new PriceByVolume { Symbol = symbol, StartTime = (int)start, EndTime = (int)end };
             foreach (var g in Played(Resolve(symbol) ?? symbol).GroupBy(t => t.Price).OrderByDescending(g => g.Key))
                 pv.Today.Rows.Add(new[] { g.Key, g.Sum(t => (long)t.Qty), g.Where(t => t.Price >= t.Ask).Sum(t => (long)t.Qty), g.Where(t => t.Price <= t.Bid).Sum(t => (long)t.Qty) });
             return pv;

@@ -120,6 +120,9 @@ namespace GarviRex
 
     public class QuoteDataFuture : QuoteFields { }
 
+    /// <summary>A user-defined symbol's figures, by field index (text at 1 and 2, values after).</summary>
+    public class UsedefQuote : QuoteFields { }
+
     public class QuoteDataOption : QuoteFields
     {
         public string CallPut { get; set; } = "";
@@ -183,10 +186,10 @@ namespace GarviRex
         public string Security { get; set; } = "";
         public string Month { get; set; } = "";
         public string CallPut { get; set; } = "";
-        public string StrikePrice { get; set; } = "";
+        public long StrikePrice { get; set; }
         public string Month2 { get; set; } = "";
         public string CallPut2 { get; set; } = "";
-        public string StrikePrice2 { get; set; } = "";
+        public long StrikePrice2 { get; set; }
         public long StartTime { get; set; }
         public long EndTime { get; set; }
         public string GreeksType { get; set; } = "";
@@ -232,8 +235,8 @@ namespace GarviRex
         internal readonly List<TechanicalAnalysisItem> Items = new List<TechanicalAnalysisItem>();
         public string Symbol { get; set; } = "";
         public int DataType { get; set; }
-        public long StartTime { get; set; }
-        public long EndTime { get; set; }
+        public int StartTime { get; set; }
+        public int EndTime { get; set; }
         public int ItemCount { get { return Items.Count; } }
         public void GetItem(int index, TechanicalAnalysisItem item) { Items[index].CopyTo(item); }
 
@@ -289,8 +292,8 @@ namespace GarviRex
     {
         internal readonly List<TimeAndSalesItem> Items = new List<TimeAndSalesItem>();
         public string Symbol { get; set; } = "";
-        public long StartTime { get; set; }
-        public long EndTime { get; set; }
+        public int StartTime { get; set; }
+        public int EndTime { get; set; }
         public int ItemCount { get { return Items.Count; } }
         public void GetItem(int index, TimeAndSalesItem item)
         {
@@ -318,9 +321,9 @@ namespace GarviRex
         internal readonly List<long[]> Rows = new List<long[]>(); // price, quantity, up, down
         public int ItemCount { get { return Rows.Count; } }
         public long GetPrice(int index) { return Rows[index][0]; }
-        public long GetQuantity(int index) { return Rows[index][1]; }
-        public long GetUpQuantity(int index) { return Rows[index][2]; }
-        public long GetDnQuantity(int index) { return Rows[index][3]; }
+        public int GetQuantity(int index) { return (int)Rows[index][1]; }
+        public int GetUpQuantity(int index) { return (int)Rows[index][2]; }
+        public int GetDnQuantity(int index) { return (int)Rows[index][3]; }
     }
 
     public class PriceByVolumeItemClass : PriceByVolumeItem { }
@@ -329,11 +332,12 @@ namespace GarviRex
     {
         internal PriceByVolumeItem Today = new PriceByVolumeItem();
         public string Symbol { get; set; } = "";
-        public long StartTime { get; set; }
-        public long EndTime { get; set; }
-        public void GetItem(PriceByVolumeItem item) { item.Rows.Clear(); item.Rows.AddRange(Today.Rows); }
+        public int StartTime { get; set; }
+        public int EndTime { get; set; }
+        /// <summary>The rows of a day; the stand-in keeps one trading day, item 0.</summary>
+        public void GetItem(int index, PriceByVolumeItem item) { item.Rows.Clear(); item.Rows.AddRange(Today.Rows); }
         /// <summary>The stand-in keeps one trading day: the last day is today's.</summary>
-        public void GetLastDayItem(PriceByVolumeItem item, ref int lastDayFlag) { GetItem(item); lastDayFlag = 1; }
+        public void GetLastDayItem(PriceByVolumeItem item, ref bool lastDayFlag) { GetItem(0, item); lastDayFlag = true; }
     }
 
     /// <summary>A general reply: rows of string cells.</summary>

@@ -64,7 +64,7 @@ namespace LormeLinAdvAPILib
         public int Order { get; set; }
         public double TicksSize { get; set; }
         public int InsideQuote { get; set; }
-        public int QuoteLimit { get; set; }
+        public long QuoteLimit { get; set; }
         public int HedgeRound { get; set; }
     }
 
