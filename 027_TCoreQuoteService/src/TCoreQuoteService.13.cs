@@ -39,7 +39,7 @@ namespace TCoreQuoteService
                 // Creation runs on a new thread and the caller blocks on Join until it ends, so it
                 // is synchronous. A thread made this way defaults to the MTA, whatever apartment
                 // the caller is in. Any exception inside is logged and swallowed, leaving
-                // quoteData null for the CLSID fallback below.
+                // quoteData null for the fallback below.
                 Thread t = new Thread(new ThreadStart(() =>
                 {
 
@@ -108,7 +108,7 @@ namespace TCoreQuoteService
             }
 
             if (quoteData == null)
-                quoteData = (TechanicalAnalysisItem)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("9BF97ED8-6C16-4EEF-AA9B-E98357769308")));
+                quoteData = new TechanicalAnalysisItem();
             return quoteData;
         }
         /// <summary>

@@ -104,8 +104,8 @@ namespace TCoreQuoteService
         }
 
         /// <summary>
-        /// Finds the installed engine and loads its QuoteDataParameters object. It falls back to a
-        /// COM activation by CLSID when that load does not produce one.
+        /// Finds the installed engine and loads its QuoteDataParameters object. It falls back to the
+        /// client library's own object when that load does not produce one.
         /// </summary>
         private DataParameters GetDataParameters()
         {
@@ -176,8 +176,8 @@ namespace TCoreQuoteService
                 }
                 catch (Exception e)
                 {
-                    // Failures are only logged. DataParam stays null and the CLSID fallback below
-                    // is used.
+                    // Failures are only logged. DataParam stays null and the fallback below is
+                    // used.
                     Func.SystemLogger(LogStatus.Info, "Common", e.Message + Environment.NewLine + e.StackTrace);
                 }
             });
@@ -187,13 +187,11 @@ namespace TCoreQuoteService
             // read.
             thread.Join();
 
-            // This fallback runs on the calling thread. Type.GetTypeFromCLSID always returns a
-            // type. Activator.CreateInstance throws when the class is not registered, and that
-            // exception reaches the caller.
+            // This fallback runs on the calling thread and creates the client library's own
+            // QuoteDataParameters.
             if (DataParam == null)
             {
-                Type TCoteQuoteDataParametersType = Type.GetTypeFromCLSID(new Guid("DD6AF848-6BA8-4F05-8570-059A3FDC962A"));
-                DataParam = (DataParameters)Activator.CreateInstance(TCoteQuoteDataParametersType);
+                DataParam = new DataParameters();
             }
 
             return DataParam;
