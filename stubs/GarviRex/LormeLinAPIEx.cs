@@ -98,8 +98,10 @@ namespace GarviRex
                 if (!subs.TryGetValue(dataType, out set)) subs[dataType] = set = new Dictionary<string, DataParameters>();
                 set[p.Symbol] = new DataParameters { Symbol = p.Symbol, SecurityType = p.SecurityType, StartTime = p.StartTime, EndTime = p.EndTime, GreeksType = p.GreeksType };
             }
-            if (connected) Task.Run(() => Send(dataType, p.Symbol));
-            return p.Symbol;
+            // The caller may reuse its parameter object for the next request at once.
+            string symbol = p.Symbol;
+            if (connected) Task.Run(() => Send(dataType, symbol));
+            return symbol;
         }
 
         public string UnsubQuote(int dataType, object param)
