@@ -55,6 +55,19 @@ namespace TCoreAPI
         public string ObjParam { get; set; } = "";
     }
 
+    /// <summary>One symbol lookup answer as the parts' search boxes list it: the symbol's ID and its name.</summary>
+    public class SymbolLookupData
+    {
+        public string ID { get; set; }
+        public string Name { get; set; }
+
+        public SymbolLookupData(string id, string name)
+        {
+            ID = id;
+            Name = name;
+        }
+    }
+
     /// <summary>Kinds of SubSymbol.</summary>
     public enum TCIF_CODE { Price = 1, Chart = 4 }
 
