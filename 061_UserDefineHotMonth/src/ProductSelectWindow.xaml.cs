@@ -393,7 +393,7 @@ namespace UserDefineHotMonth
                                                         string third_key = t2[0].Split(',')[0];
                                                         string third_name = t2[0].Split(',')[1];
 
-                                                        InstrumentInfo i2 = TCoreAPI.Util.GetInstrumentInfo(third_key);
+                                                        Util.InstrumentInfo i2 = TCoreAPI.Util.GetInstrumentInfo(third_key);
 
                                                         string setPRIADJ = i2.SetPRIADJ;
 
