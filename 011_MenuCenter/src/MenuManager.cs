@@ -69,7 +69,7 @@ namespace MenuCenter
                 {
                     IsErrorHandled = e.IsErrorHandled,
                     ErrorMsg = e.Error == null ? string.Empty : e.Error.ToString(),
-                    DependsOn = new List<string>(e.ModuleInfo.DependsOn),
+                    DependsOn = e.ModuleInfo == null ? new List<string>() : new List<string>(e.ModuleInfo.DependsOn),
                     ModuleName = e.ModuleInfo == null ? string.Empty : e.ModuleInfo.ModuleName,
                     ModuleType = e.ModuleInfo == null ? string.Empty : e.ModuleInfo.ModuleType,
                     ModuleFile = e.ModuleInfo == null ? string.Empty : e.ModuleInfo.Ref,
@@ -292,6 +292,17 @@ namespace MenuCenter
                                         mi.DataContext = kvp2.Value;
                                     }
                                 }
+                            }
+                            else
+                            {
+                                // Without a menu file each context is a top-level item of its own,
+                                // titled in the user's language and hidden by the same permission.
+                                MenuItem item = new MenuItem() { Header = text, Tag = kvp2.Value, DataContext = kvp2.Value };
+                                item.Foreground = Func.GetResource("DataGridFG", null) as SolidColorBrush;
+                                if (_gobalSetting.GetWidgetPermission(kvp2.Value.ControlName) == "" || _gobalSetting.GetWidgetPermission(kvp2.Value.ControlName) == "0")
+                                    item.Visibility = Visibility.Collapsed;
+                                item.Click += OnClick;
+                                menuSeq.Add(item);
                             }
                         }
                     }

@@ -494,9 +494,10 @@ namespace EarlyInitialize
                     Readed = true;
                 }
 
-                // The file is read on every get. The cached value only decides whether permanent
-                // data is reloaded, so a value assigned through the setter is replaced on the next
-                // read.
+                // The file is read only while the value is unset (-1, as ClearOrderBoxClickType
+                // leaves it); a value assigned through the setter is returned as it is.
+                if (!Readed)
+                    return orderBoxClickType;
                 string filename = I4Framework.Prop.AppGlobalRootPath + "UserSetting.ini";
                 string OrderBoxClickType = TCoreAPI.Util.ReadString("AppManager", "OrderBoxClickType", null, filename, "utf-8", 1024);
 
@@ -626,8 +627,10 @@ namespace EarlyInitialize
         {
             get
             {
-                // The getter never returns the stored field; it only uses it to choose whether to
-                // reload. An empty setting yields "1".
+                // A value assigned through the setter is returned; while none is, permanent data
+                // is reloaded on each get. An empty setting yields "1".
+                if (_MarginLevelCal != "")
+                    return _MarginLevelCal;
                 bool Readed = false;
                 if (_MarginLevelCal == "")
                 {

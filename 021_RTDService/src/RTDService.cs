@@ -205,9 +205,10 @@ namespace RTDService
                     case "临停上限": RTDColumns.Add("RDUp"); break;
                     case "临停下限": RTDColumns.Add("RDDown"); break;
                     default:
-                        // An unknown caption still yields an entry, an empty field name, so later
-                        // cells do not shift left under the wrong titles.
-                        RTDColumns.Add(""); break;
+                        // A default field name stands for itself. An unknown caption still yields
+                        // an entry, an empty field name, so later cells do not shift left under the
+                        // wrong titles.
+                        RTDColumns.Add(DefaultRTDColumns.Contains(column) ? column : ""); break;
                 }
             }
             return RTDColumns;
@@ -658,7 +659,7 @@ namespace RTDService
             }
             else
             {
-                sb.Append(GetColumns(sbcell));
+                sb.Append(GetColumns(nType == 1 ? sbcell : RTDPositionColumns));
                 sb.Append(Environment.NewLine);
             }
 
@@ -702,11 +703,12 @@ namespace RTDService
                 }
             }
 
-            // Positions get a single title row at the top. Quote rows get a title row whenever the
-            // layout changes between consecutive instruments.
+            // Positions get a single title row at the top, of the position columns their rows hold.
+            // Quote rows get a title row whenever the layout changes between consecutive
+            // instruments.
             if (nType != 1)
             {
-                sb.Append(GetColumns(sbcell));
+                sb.Append(GetColumns(RTDPositionColumns));
                 sb.Append(Environment.NewLine);
             }
 
@@ -796,10 +798,8 @@ namespace RTDService
 
                 sb.Append(this.GetHeader());
                 sb.Append(EXCEL_NEWLINE);
-                // Titles come straight from cells, with no extra caption added. The data row
-                // always has every RTDPositionColumns entry, so the two line up only when cells
-                // lists those columns in that order.
-                sb.Append(this.GetColumns(cells));
+                // The data row has every RTDPositionColumns entry, so the titles are those columns.
+                sb.Append(this.GetColumns(RTDPositionColumns));
                 sb.Append(Environment.NewLine);
                 sb.Append(this.GetRTD(symbol, account));
 
@@ -840,7 +840,7 @@ namespace RTDService
 
                 sb.Append(this.GetHeader());
                 sb.Append(EXCEL_NEWLINE);
-                sb.Append(this.GetColumns(cells));
+                sb.Append(this.GetColumns(RTDPositionColumns));
                 sb.Append(Environment.NewLine);
                 for (int i = 0; i < symbols.Count; i++)
                 {
@@ -881,8 +881,8 @@ namespace RTDService
 
         public void SetRTDToClipboard(SymbolInfoBase symbolInfoBase, int nType)
         {
-            // Passes the default field-name list in place of display captions. Those names go
-            // through the same caption mapping as user-selected columns.
+            // Passes the default field-name list in place of display captions; the caption mapping
+            // keeps each default field name as it is.
             SetRTDToClipboard(symbolInfoBase, this.DefaultRTDColumns, nType);
         }
 
