@@ -90,7 +90,8 @@ namespace I4Framework
         public enum QuoteConnectionStatus { CONNECT_BREAK, CONNECT_READY }
         public enum TradeLoginType { REFRESH_ = 1 }
         public enum QUOTE_DATA_TYPE { QUOTE_DATA, GREEKS_DATA }
-        public enum QuoteDataType { PRICE_, RealTime, MinK }
+        /// <summary>OnQuoteData's data types, the quote client's codes: 1 a quote, 3 minute bars.</summary>
+        public enum QuoteDataType { PRICE_ = 1, RealTime = 1, MinK = 3 }
         public enum FIELD_TYPE { Quote }
         public enum COLOR_TYPE { DOWNCOLOR = 2 }
 
