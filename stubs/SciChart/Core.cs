@@ -1,6 +1,8 @@
 // Stand-in for SciChart's core helpers (SciChart.Core.Extensions, SciChart.Core.Utility.Mouse):
-// the value conversion and the mouse arguments that the parts' chart code uses.
+// the value conversion, element bounds and the mouse arguments that the parts' chart code uses.
 using System;
+using System.Windows;
+using System.Windows.Media;
 
 namespace SciChart.Core.Extensions
 {
@@ -12,6 +14,22 @@ namespace SciChart.Core.Extensions
             if (value is DateTime d) return d;
             if (value is TimeSpan t) return new DateTime(t.Ticks);
             return new DateTime(Convert.ToInt64(value));
+        }
+    }
+
+    public static class FrameworkElementExtensions
+    {
+        /// <summary>The element's bounds in the other element's coordinates; null where they share no visual tree.</summary>
+        public static Rect? GetBoundsRelativeTo(this FrameworkElement element, Visual relativeTo)
+        {
+            try
+            {
+                return element.TransformToVisual(relativeTo).TransformBounds(new Rect(element.RenderSize));
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
         }
     }
 }
