@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using I4Framework;
+using TWConsecutive;
 
 namespace TWDayTrend
 {

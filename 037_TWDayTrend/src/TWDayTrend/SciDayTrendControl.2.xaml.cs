@@ -3,7 +3,6 @@ using static I4Framework.Define;
 using SciChart.Charting;
 using SciChart.Charting.Model.ChartData;
 using SciChart.Charting.Model.DataSeries;
-using SciChart.Charting.Modifiers;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Visuals.Axes;
@@ -21,9 +20,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using TCoreAPI;
 using TWDayTrend.EnumDefinitions;
-using TWDayTrend.Messenger;
-using TWDayTrend.Modifiers;
-using TWDayTrend.SciCharts.Charts;
 using Timer = System.Timers.Timer;
 
 namespace TWDayTrend

@@ -25,8 +25,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using TCoreAPI.Define.TWDefineStruct.QuoteAPIStruct.ChartData;
 using LormeLinAdvAPILib;
+using Xceed.Wpf.Toolkit;
 
 namespace TWDayTrend
 {

@@ -1,16 +1,12 @@
 using I4Framework;
-using I4Framework.BaseControl;
-using I4Framework.BussinessLibrary.EntityModels;
 using SciChart.Charting.Model.ChartData;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Visuals.Axes;
-using SciChart.Charting.Visuals.PointMarkers;
 using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Charting.Visuals.TradeChart;
 using SciChart.Core.Extensions;
 using SciChart.Data.Model;
-using SciChart.Drawing.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;
