@@ -6,7 +6,11 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using TCoreAPI;
+using TCoreAPI.PackData;
+using TCoreAPI.DataTable;
+using TCoreAPI.I420Tools;
 using I4Framework;
+using TWDayTrend.Properties;
 using System.Windows.Markup;
 
 namespace TWDayTrend

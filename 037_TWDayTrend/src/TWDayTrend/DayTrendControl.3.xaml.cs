@@ -13,6 +13,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.Xml.Linq;
+using I4Framework.Define.Enum;
 using static I4Framework.Func;
 
 namespace TWDayTrend

@@ -18,7 +18,11 @@ using SciChart.Charting;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Model.DataSeries;
 
+using T_E;
+using T_Q;
 
+using T_API;
+using T_Define;
 using I4Framework;
 using System.Windows.Automation.Peers;
 using System.Windows.Interop;
