@@ -47,7 +47,7 @@ namespace ValleTix.Components
         /// Right margin kept for the value scale, replaced by the controller's scale width in
         /// setComponet.
         /// </summary>
-        private double m_vScaleWidth = 65 ;
+        internal double m_vScaleWidth = 65 ;
 
         public TimeScale()
         {

@@ -81,8 +81,8 @@ namespace ValleTix.Container
                 List<string> symbols = container.mainControl.TC_symbolList;
                 ctrl.m_valletix = this.m_valletix;
                 ctrl.border.BorderBrush = m_bordBrush.Value;
-                ctrl.CreateItems(ctrlParam, symbols[rowid]);
-                m_Popup.PlacementTarget = (UIElement)container.techcontrol;
+                ctrl.CreateItems(new List<ParamControl> { ctrlParam });
+                m_Popup.PlacementTarget = (UIElement)container.valletixControl;
                 // Placement is reset only when the shared popup was last used in another mode
                 // (m_type other than 1).
                 if (m_Popup.m_type != 1)
@@ -132,7 +132,7 @@ namespace ValleTix.Container
                     // recomputing the row limits.
                     container.foundation.TC_ClearView();
                     container.background.TC_ClearView();
-                    container.close.TC_ClearView();
+                    m_valletix.TC_ClearView();
                 }
                 // The handlers are detached last, so this item stops reacting once it has been
                 // removed.

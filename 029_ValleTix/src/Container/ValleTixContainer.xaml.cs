@@ -146,7 +146,7 @@ namespace ValleTix.Container
             // background must be created before the foundation so the child order in
             // CreateValleTix holds.
             background = CreateValleTix("0:ValleTix.Components.Base.Background", false, false) as Background;
-            mainControl.TC_AddMainScale(background.TC_ScaleInterface);
+            mainControl.TC_AddMainScale((BaseScale)background.TC_ScaleInterface);
             #endregion
             #region "Insert Foundation tech"
             foundation = CreateValleTix("0:ValleTix.Components.Base.Foundation", false, true) as Foundation;
@@ -205,7 +205,7 @@ namespace ValleTix.Container
             }
             // The main scale was added from the background's scale in Init, so it is removed here
             // to match.
-            mainControl.TC_RemoveMainScale(background.TC_ScaleInterface);
+            mainControl.TC_RemoveMainScale((BaseScale)background.TC_ScaleInterface);
 
             Scales_R.Children.Clear();
             Scales_L.Children.Clear();
@@ -833,7 +833,7 @@ namespace ValleTix.Container
                     if (valletixControl.iContainerType != 1)
                     {
                         #region "Add InfoItems"
-                        List<InfoItem> infoitemlist = valletix.TC_GetInfoItemList();
+                        List<InfoItem> infoitemlist = valletix.TC_AddInfoItemList(mainControl.TC_Symbol);
                         if (infoitemlist != null)
                         {
                             InfoItemContainer title = new InfoItemContainer(this, valletix);

@@ -6,6 +6,8 @@ namespace ValleTix.Container
     public interface ValleTixControlInterface
     {
         int itype { get; set; }
+        int iContainerType { get; }
+        double BorderScaleWidth { set; }
         void canvas_MouseEnter();
         void canvas_MouseLeave();
         void canvas_MouseMove();

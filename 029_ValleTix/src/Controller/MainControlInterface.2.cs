@@ -133,6 +133,8 @@ namespace ValleTix.Controller
 
         void TC_AddComponent(BaseControl tech);
 
+        void TC_RemoveComponent(BaseControl tech);
+
         void TC_RemoveSymbol(string symbol);
 
         ValleTixContainer TC_GetTechContainer(int row);

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using I4Framework;
+using static I4Framework.Define;
 using TCoreAPI;
 using GarviRex;
 using System.IO.IsolatedStorage;
@@ -607,7 +608,7 @@ namespace ValleTix.Controller
                                 else
                                 {
                                     long updown = kdata.Close - kdata.Open;
-                                    todayData_db.Rows[0]["UPDOWN"] = TC_TradeFormat(TCoreAPI.Util.ConvertToDisplay2(m_symbol, updown, true, m_DecimalCnt), sign: "");
+                                    todayData_db.Rows[0]["UPDOWN"] = TC_TradeFormat(TCoreAPI.Util.ConvertToDisplay2(m_symbol, updown, true, m_DecimalCnt), "");
                                 }
 
                                 // The reference price is the previous bar's close; with only one

@@ -525,7 +525,7 @@ namespace ValleTix.Controller
                 m_chgLimitList.Add(tech.TC_row);
             }
             // HV on option symbols in the day-trend binding does not affect the scale.
-            if ((this.m_symbol.IndexOf("TC.O.") >= 0) && (this.m_GlogbalBindingName == "lDayTrend") && (tech is ValleTix.Components.HV))
+            if ((this.m_symbol.IndexOf("TC.O.") >= 0) && (this.m_GlogbalBindingName == "lDayTrend") && (tech.GetType().Name == "HV"))
             {
                 return;
             }

@@ -446,7 +446,7 @@ namespace ValleTix.Controller
                         Func.SystemLogger(LogStatus.Info, this, "ExtendRecoverData 1 " + m_symbol + " 分段回補區間:DATA_TYPE_1MK:" + dataParameters_minute.StartTime.ToString() + "~" + dataParameters_minute.EndTime.ToString());
 
                         dataParameters_minute.Symbol = m_symbol;
-                        string rc1 = QuoteAPI.SubQuote((int)DATA_TYPES.DATA_TYPE_1MK, dataParameters_minute);
+                        string rc1 = QuoteAPI.SubQuote((int)LormeLinDataType.DATA_TYPE_1MK, dataParameters_minute);
                         Func.SystemLogger(LogStatus.Info, this, m_Name + ":訂閱結果:" + rc1);
 
                         // ProcessingDataParam records only the main symbol's request.
@@ -457,7 +457,7 @@ namespace ValleTix.Controller
                             Func.SystemLogger(LogStatus.Info, this, "ExtendRecoverData 2 " + m_symbol2 + " 分段回補區間:DATA_TYPE_1MK:" + dataParameters_day.StartTime.ToString() + "~" + dataParameters_day.EndTime.ToString());
 
                             dataParameters_day.Symbol = m_symbol2;
-                            rc1 = QuoteAPI.SubQuote((int)DATA_TYPES.DATA_TYPE_1MK, dataParameters_day);
+                            rc1 = QuoteAPI.SubQuote((int)LormeLinDataType.DATA_TYPE_1MK, dataParameters_day);
                             Func.SystemLogger(LogStatus.Info, this, m_Name + ":訂閱結果:" + rc1);
                         }
                     }
@@ -466,7 +466,7 @@ namespace ValleTix.Controller
                         Func.SystemLogger(LogStatus.Info, this, "ExtendRecoverData 3 " + m_symbol + " 分段回補區間:DATA_TYPE_1DK:" + m_startTimeExt + "~" + m_endTimeExt);
 
                         dataParameters_minute.Symbol = m_symbol;
-                        string rc1 = QuoteAPI.SubQuote((int)DATA_TYPES.DATA_TYPE_1DK, dataParameters_minute);
+                        string rc1 = QuoteAPI.SubQuote((int)LormeLinDataType.DATA_TYPE_1DK, dataParameters_minute);
                         Func.SystemLogger(LogStatus.Info, this, m_Name + ":訂閱結果:" + rc1);
 
                         ProcessingDataParam = dataParameters_minute;
@@ -474,7 +474,7 @@ namespace ValleTix.Controller
                         if (!string.IsNullOrEmpty(m_symbol2))
                         {
                             dataParameters_day.Symbol = m_symbol2;
-                            rc1 = QuoteAPI.SubQuote((int)DATA_TYPES.DATA_TYPE_1DK, dataParameters_day);
+                            rc1 = QuoteAPI.SubQuote((int)LormeLinDataType.DATA_TYPE_1DK, dataParameters_day);
                             Func.SystemLogger(LogStatus.Info, this, m_Name + ":訂閱結果:" + rc1);
                         }
                     }
@@ -501,7 +501,7 @@ namespace ValleTix.Controller
                 return;
             }
 
-            OrderDataParam odp = new OrderDataParam();
+            SymbolOrder odp = new SymbolOrder();
             odp.symbol = symbol;
             odp.start_date_k = start_date_k;
             odp.views = views;
@@ -526,7 +526,7 @@ namespace ValleTix.Controller
             {
                 m_timerOrderData.Stop();
 
-                OrderDataParam order = new OrderDataParam();
+                SymbolOrder order = new SymbolOrder();
                 while (m_OrderDataQueue.Count > 0)
                 {
                     m_OrderDataQueue.TryDequeue(out order);
@@ -565,7 +565,7 @@ namespace ValleTix.Controller
                 return;
             }
 
-            OrderDataParam odp = new OrderDataParam();
+            SymbolOrder odp = new SymbolOrder();
             odp.symbol = symbol;
             odp.start_date_k = start_date_k;
             odp.views = views;

@@ -16,6 +16,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
+using LinePath = System.Windows.Shapes.Path;
 using ValleTix.Components;
 using ValleTix.Components.Base;
 using ValleTix.Container;
@@ -182,7 +183,7 @@ namespace ValleTix.Controller
         private GarviRex.DataParameters ProcessingDataParam;
 
         private DispatcherTimer m_timerOrderData;
-        public ConcurrentQueue<OrderDataParam> m_OrderDataQueue;
+        public ConcurrentQueue<SymbolOrder> m_OrderDataQueue;
         public bool isChangeSymbol;
 
         private List<System.Windows.Shapes.Path> remotepathlist;

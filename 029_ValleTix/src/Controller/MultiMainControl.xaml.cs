@@ -60,7 +60,7 @@ namespace ValleTix.Controller
             IsNeedGreeksUpdate = false;
             foreach (var comp in techList)
             {
-                if (comp is OptGreeks || comp is OptMA || comp is OptVol)
+                if (comp.GetType().Name == "OptGreeks" || comp.GetType().Name == "OptMA" || comp.GetType().Name == "OptVol")
                 {
                     IsNeedGreeksUpdate = true;
                     break;
@@ -78,7 +78,7 @@ namespace ValleTix.Controller
                 IsNeedGreeksUpdate = false;
                 foreach (var comp in techList)
                 {
-                    if (comp is OptGreeks || comp is OptMA || comp is OptVol)
+                    if (comp.GetType().Name == "OptGreeks" || comp.GetType().Name == "OptMA" || comp.GetType().Name == "OptVol")
                     {
                         IsNeedGreeksUpdate = true;
                         break;
@@ -337,7 +337,7 @@ namespace ValleTix.Controller
 
             if (strTopic == Func.GetAppCommonProperty("I3TOPIC", "i3_changesymbol").ToString())
             {
-                DataObject data = new DataObject();
+                TCoreAPI.DataObject data = new TCoreAPI.DataObject();
                 data.Symbol = strParam;
                 // The security name is only looked up while connected. Otherwise the message is
                 // sent with the symbol alone.

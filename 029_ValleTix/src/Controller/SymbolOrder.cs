@@ -15,5 +15,7 @@ namespace ValleTix.Controller
         public int shift;
         public int minute_interval;
         public int day_count_minK;
+        public bool bForce;
+        public string symbol2;
     }
 }

@@ -48,6 +48,17 @@ namespace ValleTix.Controller
 
         // 標頭用
         public int itype { get; set; }
+        public int iContainerType { get { return itype; } }
+        public double BorderScaleWidth
+        {
+            set
+            {
+                if (mainControl != null && mainControl.TC_isLeftScalse)
+                    border_scalse_L.Width = value;
+                else
+                    border_scalse_R.Width = value;
+            }
+        }
         private int symbolCount = 0;
         /// <summary>
         /// Bar index under oldX, counted from the first visible bar. For example, oldX 95 with

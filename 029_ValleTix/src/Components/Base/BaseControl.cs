@@ -524,10 +524,10 @@ namespace ValleTix.Components.Base
         #region virtual function 不需強制實作的函數
         public virtual void TC_SetComponent(string param) { }
         public virtual string TC_GetParameter() { return ""; }
-        public virtual void TC_RedrawLastBar(string symbol) { }
+        public virtual void TC_RedrawLastBar(string symbol = null) { }
         public virtual void TC_SetRealTimeData(bool isAdd = false) { }
 
-        public virtual void TC_ColorChanged(string symbol, string newColor) { }
+        public virtual void TC_ColorChanged(string symbol = null, string newColor = null) { }
 
         public virtual UserControl TC_ShowSettingWindow()
         {

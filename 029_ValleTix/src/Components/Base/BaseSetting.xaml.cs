@@ -89,7 +89,7 @@ namespace ValleTix.Components.Base
                 {
                     // Errors are only logged so a bad parameter value cannot stop the settings
                     // panel.
-                    AlveVan.Func.SystemLogger(AlveVan.Define.LogStatus.Error, this, new string[] { er.StackTrace });
+                    I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Error, this, new string[] { er.StackTrace });
                 }
 
 

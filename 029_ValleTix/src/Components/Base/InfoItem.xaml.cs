@@ -79,6 +79,11 @@ namespace ValleTix.Components.Base
                 null);
         }
 
+        public void SetTitleStyle(string styleKey)
+        {
+            this.text_title.Style = I4Framework.Func.GetResource(styleKey, null) as Style;
+        }
+
         public void SetTitleBinding(MainControlInterface main)
         {
             main.TC_SetGlobalBinding(

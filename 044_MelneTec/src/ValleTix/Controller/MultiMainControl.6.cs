@@ -963,47 +963,5 @@ namespace MelneTec.ValleTix.Controller
             }
             TC_setDecimalCnt(_tick);
         }
-        /// <summary>
-        /// Decimal count is the digits after the point: "0.25" gives 2, "1" gives 0.
-        /// </summary>
-        public void TC_setDecimalCnt(string stick)
-        {
-
-            s_decimal = stick;
-            m_DecimalCnt = 0;
-            if (stick.IndexOf(".") != -1)
-            {
-                m_DecimalCnt = stick.Length - stick.IndexOf(".") - 1;
-            }
-
-            Parallel.ForEach(techList, tech =>
-            {
-                tech.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate ()
-                {
-                    if (tech.ChartType == (int)TechChartType.Background && tech is Background)
-                    {
-
-
-                        try
-                        {
-                            int row = tech.TC_row;
-                            // Only the row 0 background takes the new decimals and rescales.
-                            if (row == 0)
-                            {
-                                tech.DecimalCnt = m_DecimalCnt;
-                                tech.TC_ScaleInterface.TC_Decimal = m_DecimalCnt;
-                                TC_GetScaleMax(row);
-                                TC_GetScaleMin(row);
-                            }
-                        }
-                        catch (Exception ex)
-                        {
-                            SystemLogger(LogStatus.ERROR, this, ex.StackTrace);
-                        }
-                    }
-
-                }));
-            });
-        }
     }
 }

@@ -30,17 +30,9 @@ namespace ValleTix.Controller
     public partial class MultiMainControl : UserControl, MainControlInterface, DrawControlInterface
     {
         private static bool m_isSettingSaved = false;
-        private static Dictionary<string, string> MapCustSetting = new Dictionary<string, string>();
 
-        private static List<string> m_indexList = new List<string>();
-        private static Dictionary<string, string[]> m_mapTechIndex = new Dictionary<string, string[]>();
 
-        public static TimeSpan m_spanServerTimeDiff;
-        private static Dictionary<string, Dictionary<string, object>> mapGlobalBinding = new Dictionary<string, Dictionary<string, object>>();
-        private static Dictionary<string, DataTable> GlobalSetting_db = new Dictionary<string, DataTable>();
-        private static Dictionary<string, int> GlobalKbarOffset = new Dictionary<string, int>();
 
-        private static Dictionary<int, BaseDrawLine> mapLineClass = new Dictionary<int, BaseDrawLine>();
 
         public static int m_nRecoveringHashCode = 0;
         public static List<int> m_listRecoveringHashCode = new List<int>();
@@ -132,28 +124,6 @@ namespace ValleTix.Controller
             }
         }
 
-        public void TC_DockMode(bool isDockModeVisible)
-        {
-            bool bDraw = false;
-            // Redraws when the chart first enters dock mode or is made visible. An already docked
-            // chart being hidden only updates the flags.
-            if (m_bDockMode == false || isDockModeVisible == true)
-            {
-                bDraw = true;
-            }
-            m_bDockMode = true;
-            m_bDockModeVisible = isDockModeVisible;
-            if (bDraw)
-            {
-                SetViewIndex();
-                GetViewMaxMin();
-                SendListCount();
-                SetTechData(true);
-
-                QuoteDataDrawTechs(false, false);
-            }
-           
-        }
         public void TC_RemoveSymbol(string symbol)
         {
             // symbolList and the per-symbol lists below are parallel and share one index. Each

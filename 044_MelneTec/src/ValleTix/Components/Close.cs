@@ -10,10 +10,12 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Xml.Linq;
 using TCoreAPI;
+using ValleTix;
+using ValleTix.Components;
 using ValleTix.Components.Base;
 using ValleTix.Controller;
 
-namespace ValleTix.Components
+namespace MelneTec.ValleTix.Components
 {
     public class Close : BaseControl
     {
