@@ -1,7 +1,8 @@
 // Stand-in for the trading core's quote COM client class GarviRex.LormeLinAPIEx: connects to the
 // in-process stand-in core (QuoteCore), answers the symbol master, classification and lookup calls
 // from its data files, and sends quotes, bars, trades and volume-by-price of subscribed symbols
-// through OnQuoteData, and Black-Scholes Greeks of subscribed options. Subscriptions are kept per
+// through OnQuoteData, and Black-Scholes Greeks of subscribed options (a position analysis for the
+// Greeks type of a custom "Position" request, see QuoteAdvAPI). Subscriptions are kept per
 // instance.
 using System;
 using System.Collections.Generic;
@@ -159,7 +160,7 @@ namespace GarviRex
                     OnQuoteData?.Invoke(q.SecurityType, dataType, QuoteCore.Trades(symbol, p.StartTime, p.EndTime));
                     break;
                 case (int)EQuoteType.emGreeks:
-                    OptionGreeks g = QuoteCore.Greeks(symbol);
+                    OptionGreeks g = QuoteCore.Greeks(symbol, p.GreeksType);
                     if (g != null)
                     {
                         g.GreeksType = p.GreeksType;

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading;
 
 namespace GarviRex
@@ -336,6 +337,106 @@ namespace GarviRex
                 Delta = scaled((call ? Cdf(d1) : Cdf(d1) - 1) * 100), Gamma = scaled(pdf / (s * v * Math.Sqrt(t))), Vega = scaled(s * pdf * Math.Sqrt(t) / 100),
                 Theta = scaled(-s * pdf * v / (2 * Math.Sqrt(t)) / 365), Rho = scaled((call ? k * t * Cdf(d2) : -k * t * Cdf(-d2)) / 100)
             };
+        }
+
+        static readonly Dictionary<string, JsonElement> customGreeks = new Dictionary<string, JsonElement>();
+
+        /// <summary>A custom Greeks request (QuoteAdvAPI.SetCustomGreeksSetting), kept by its GreeksType.</summary>
+        internal static void SetCustomGreeks(string setting)
+        {
+            try
+            {
+                JsonElement e = JsonDocument.Parse(setting).RootElement;
+                lock (sync) customGreeks[e.GetProperty("GreeksType").GetString() ?? ""] = e;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>The Greeks a subscription of the Greeks type gets: a position analysis where the type asks for one.</summary>
+        internal static OptionGreeks Greeks(string symbol, string greeksType)
+        {
+            JsonElement setting;
+            lock (sync)
+                if (!customGreeks.TryGetValue(greeksType ?? "", out setting)) return Greeks(symbol);
+            JsonElement func;
+            return setting.TryGetProperty("RequestFunc", out func) && func.GetString() == "Position" ? Position(symbol, setting) : Greeks(symbol);
+        }
+
+        static double Num(JsonElement e, string name)
+        {
+            JsonElement v;
+            double d;
+            if (!e.TryGetProperty(name, out v)) return 0;
+            return v.ValueKind == JsonValueKind.Number ? v.GetDouble() : double.TryParse(v.GetString(), NumberStyles.Any, CultureInfo.InvariantCulture, out d) ? d : 0;
+        }
+
+        static DateTime Day(JsonElement e, string name, DateTime otherwise)
+        {
+            JsonElement v;
+            DateTime d;
+            return e.TryGetProperty(name, out v) && DateTime.TryParseExact(v.ToString(), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ? d : otherwise;
+        }
+
+        /// <summary>
+        /// A position analysis (RequestFunc "Position"): the underlying at TargetPrice moved by the
+        /// gaps 0, +Interval, -Interval, +2 Interval ... to Count each side (percent), volatility IV
+        /// plus ChgIV (percent; IV 0: the option's own), valued at CurrentDate and EndDate. Block b
+        /// holds at 10b+1..5 delta (x100), gamma, vega, theta and rho, 10b+6 the PnL now against the
+        /// last price, 10b+8 the underlying, 10b+9 the PnL at EndDate, and at 3000+10b+1..5 charm,
+        /// vanna, vomma, speed and zomma; 10b+8 is 0 after the last block. Scaled by 10^10.
+        /// </summary>
+        static OptionGreeks Position(string symbol, JsonElement setting)
+        {
+            Dictionary<string, string> row;
+            QuoteFields q;
+            string contract = Resolve(symbol);
+            lock (sync)
+            {
+                if (contract == null || !Instruments.TryGetValue(contract, out row) || !quotes.TryGetValue(contract, out q)) return null;
+            }
+            double price = Last(q), target = Num(setting, "TargetPrice"), interval = Num(setting, "Interval"), v = (Num(setting, "IV") + Num(setting, "ChgIV")) / 100;
+            int count = (int)Num(setting, "Count");
+            bool option = row["SecurityType"] == "3", call = row["CallPut"] == "C";
+            if (option && Num(setting, "IV") <= 0)
+            {
+                OptionGreeks own = Greeks(symbol);
+                if (own == null) return null;
+                v = (double)(own.ImpVol / Scale) / 100 + Num(setting, "ChgIV") / 100;
+            }
+            double k = option ? (double)(ToLong(row["StrikePrice"]) / Scale) : 0;
+            DateTime expiry;
+            if (!DateTime.TryParseExact(row["ExpirationDate"], "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out expiry)) expiry = DateTime.UtcNow.Date;
+            double tNow = Math.Max(1, (expiry - Day(setting, "CurrentDate", DateTime.UtcNow.Date)).TotalDays) / 365.0;
+            double tEnd = Math.Max(1, (expiry - Day(setting, "EndDate", DateTime.UtcNow.Date)).TotalDays) / 365.0;
+            Func<double, long> scaled = x => (long)((decimal)x * Scale);
+            var g = new OptionGreeks { Symbol = symbol };
+            for (int b = 0; b <= 2 * count; b++)
+            {
+                double gap = (b + 1) / 2 * interval * (b % 2 == 1 ? 1 : -1), s = target * (1 + gap / 100), d1 = 0, d1End;
+                double now = option ? BlackScholes(call, s, k, tNow, v, out d1) : s, later = option ? BlackScholes(call, s, k, tEnd, v, out d1End) : s;
+                int at = 10 * b;
+                g.Values[at + 1] = scaled(option ? (call ? Cdf(d1) : Cdf(d1) - 1) * 100 : 100);
+                if (option)
+                {
+                    double sq = Math.Sqrt(tNow), d2 = d1 - v * sq, pdf = Math.Exp(-d1 * d1 / 2) / Math.Sqrt(2 * Math.PI), gamma = pdf / (s * v * sq);
+                    g.Values[at + 2] = scaled(gamma);
+                    g.Values[at + 3] = scaled(s * pdf * sq / 100);
+                    g.Values[at + 4] = scaled(-s * pdf * v / (2 * sq) / 365);
+                    g.Values[at + 5] = scaled((call ? k * tNow * Cdf(d2) : -k * tNow * Cdf(-d2)) / 100);
+                    g.Values[3000 + at + 1] = scaled(pdf * d2 / (2 * tNow));
+                    g.Values[3000 + at + 2] = scaled(-pdf * d2 / v);
+                    g.Values[3000 + at + 3] = scaled(s * pdf * sq * d1 * d2 / v);
+                    g.Values[3000 + at + 4] = scaled(-gamma / s * (d1 / (v * sq) + 1));
+                    g.Values[3000 + at + 5] = scaled(gamma * (d1 * d2 - 1) / v);
+                }
+                g.Values[at + 6] = scaled(now - price);
+                g.Values[at + 8] = scaled(s);
+                g.Values[at + 9] = scaled(later - price);
+            }
+            g.Values[10 * (2 * count + 1) + 8] = 0;
+            return g;
         }
 
         internal static TimeAndSales Trades(string symbol, long start, long end)

@@ -153,7 +153,9 @@ namespace GarviRex
         public long Theta { get; set; } = long.MinValue;
         public long Rho { get; set; } = long.MinValue;
         public long Margin { get; set; } = long.MinValue;
-        public long GetValueFromIndex(int index) { return long.MinValue; }
+        /// <summary>The numbered fields of a position analysis (QuoteCore.Position); others answer long.MinValue.</summary>
+        internal readonly Dictionary<int, long> Values = new Dictionary<int, long>();
+        public long GetValueFromIndex(int index) { long v; return Values.TryGetValue(index, out v) ? v : long.MinValue; }
     }
 
     /// <summary>Greeks in the name-keyed form; names the stand-in does not compute answer long.MinValue.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for the trading core's advanced quote COM client class LormeLinAdvAPILib.QuoteAdvAPI:
-// keeps the custom spreads and the custom Greeks setting that the program hands the core, in this
-// process, for as long as it runs.
+// keeps the custom spreads in this process, for as long as it runs, and hands the custom Greeks
+// requests to the quote core (GarviRex), which answers a position analysis through the Greeks
+// subscriptions of its Greeks type.
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
@@ -106,10 +107,13 @@ namespace LormeLinAdvAPILib
             lock (spreads) return spreads.Remove(symbol ?? "") ? 0 : -1;
         }
 
+        /// <summary>Hands the core a custom Greeks request (JSON with its GreeksType); 0 when connected.</summary>
         public int SetCustomGreeksSetting(string setting)
         {
             greeksSetting = setting ?? "";
-            return connected ? 0 : -1;
+            if (!connected) return -1;
+            GarviRex.QuoteCore.SetCustomGreeks(greeksSetting);
+            return 0;
         }
     }
 }
