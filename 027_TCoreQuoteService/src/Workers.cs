@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 
 namespace TCoreQuoteService
@@ -22,7 +23,15 @@ namespace TCoreQuoteService
             while (true)
             {
                 _pauseEvent.WaitOne(Timeout.Infinite);
-                service.DequeueSubUnsub(service);
+                try
+                {
+                    service.DequeueSubUnsub(service);
+                }
+                catch (Exception ex)
+                {
+                    // A failed pass is logged; the next Resume runs another.
+                    TCoreAPI.Logger.Exception(this, ex);
+                }
             }
         }
 
@@ -59,7 +68,15 @@ namespace TCoreQuoteService
             while (true)
             {
                 _pauseEvent.WaitOne(Timeout.Infinite);
-                service.DoQuoteUpdate(service, bGreeks);
+                try
+                {
+                    service.DoQuoteUpdate(service, bGreeks);
+                }
+                catch (Exception ex)
+                {
+                    // A failed pass is logged; the next Resume runs another.
+                    TCoreAPI.Logger.Exception(this, ex);
+                }
             }
         }
 
