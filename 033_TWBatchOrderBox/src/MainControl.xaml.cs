@@ -196,6 +196,8 @@ namespace TWBatchOrderBox
             accLockImage.Style = Func.GetResource("UnLockImageStyle", "") as Style;
 
             this.orderData = new OrderBoxData();
+            // No account yet: the dock account messages compare against it before the selector reports one.
+            this.orderData.Account = "";
             this.orderDataFut = new OrderBoxData();
             this.orderDataFut2 = new OrderBoxData();
             this.orderDataFutOB = new OrderBoxData();
@@ -299,6 +301,32 @@ namespace TWBatchOrderBox
             {
                 new Thread(InitializeQuoteAPI).Start();
             }
+        }
+
+        /// <summary>
+        /// 建立交易連線: created on the UI thread, so its events arrive there as a COM client's do.
+        /// </summary>
+        private void InitializeTradeAPI()
+        {
+            Dispatcher.Invoke(() =>
+            {
+                TradeAPI = new TCTradeWrapperAPILib.CTCTradeAPIEx();
+                TradeAPI.OnCommandMsg += TradeAPI_OnCommandMsg;
+                TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                nConnectTradeAPI = TradeAPI.Connect(".", Func.GetAppGlobalPermanentData("TCSystemName", ""), Util.RSADecrypt(Prop.AppServiceKey), 0);
+            });
+        }
+
+        /// <summary>
+        /// 建立報價連線
+        /// </summary>
+        private void InitializeQuoteAPI()
+        {
+            QuoteAPI = new GarviRex.LormeLinAPIEx();
+            QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+            QuoteAPI.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+            nConnectQuoteAPI = Quote.Connect(QuoteAPI);
         }
 
         #region Widget Event

@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Threading;
 using TCoreAPI;
+using TWAlertOrder;
 
 using System.Text.RegularExpressions;
 using System.Windows.Documents;
