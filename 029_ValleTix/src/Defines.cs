@@ -12,10 +12,7 @@ namespace ValleTix.Components
         TICK = 5,
         VOLUME = 6,
     }
-}
 
-namespace ValleTix.Components
-{
     /// <summary>
     /// Chart types (the first field of an indicator line): 0 the price chart the background
     /// takes its scale from, 1 a line chart whose scale starts at zero.
@@ -24,22 +21,6 @@ namespace ValleTix.Components
     {
         Background = 0,
         Line = 1,
-    }
-}
-
-namespace ValleTix.Components.Define
-{
-    /// <summary>
-    /// The bar types as int constants.
-    /// </summary>
-    public static class Global
-    {
-        public const int K_DAY = (int)TimePeriodType.DAY;
-        public const int K_WEEK = (int)TimePeriodType.WEEK;
-        public const int K_MONTH = (int)TimePeriodType.MONTH;
-        public const int K_MIN = (int)TimePeriodType.MINUTE;
-        public const int K_TICK = (int)TimePeriodType.TICK;
-        public const int K_VOLUME = (int)TimePeriodType.VOLUME;
     }
 }
 
@@ -61,6 +42,19 @@ namespace ValleTix.Components.Base
 
 namespace ValleTix.Controller
 {
+    /// <summary>
+    /// The bar types as int constants.
+    /// </summary>
+    public static class Global
+    {
+        public const int K_DAY = (int)ValleTix.Components.TimePeriodType.DAY;
+        public const int K_WEEK = (int)ValleTix.Components.TimePeriodType.WEEK;
+        public const int K_MONTH = (int)ValleTix.Components.TimePeriodType.MONTH;
+        public const int K_MIN = (int)ValleTix.Components.TimePeriodType.MINUTE;
+        public const int K_TICK = (int)ValleTix.Components.TimePeriodType.TICK;
+        public const int K_VOLUME = (int)ValleTix.Components.TimePeriodType.VOLUME;
+    }
+
     public enum TC_TradePeriod
     {
         Min = ValleTix.Components.TimePeriodType.MINUTE,

@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using ValleTix.Components.Define;
 using ValleTix.Components.Base;
 using ValleTix.Controller;
 using System.Collections.Concurrent;

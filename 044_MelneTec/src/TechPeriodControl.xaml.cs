@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using I4Framework;
 using static I4Framework.Define;
-using ValleTix.Components.Define;
+using ValleTix.Controller;
 
 namespace MelneTec
 {

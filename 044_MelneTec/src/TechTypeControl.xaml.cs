@@ -7,7 +7,6 @@ using ValleTix.Controller;
 using static I4Framework.Define;
 using I4Framework;
 using Xceed.Wpf.Toolkit;
-using ValleTix.Components.Define;
 
 namespace MelneTec
 {

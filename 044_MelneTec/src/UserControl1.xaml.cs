@@ -25,7 +25,6 @@ using System.Configuration;
 using ValleTix.Components.Base;
 using ValleTix.DrawLine;
 using TCoreAPI;
-using ValleTix.CustomControl;
 using System.Windows.Media.Imaging;
 
 namespace MelneTec

@@ -140,6 +140,22 @@ namespace ValleTix.Controller
             QuoteAPI = null;
         }
 
+        /// <summary>
+        /// Symbol lookups use the signed-in kind the shell records as the "LoginType" property.
+        /// </summary>
+        public int m_loginType { get { return Convert.ToInt32(Func.GetAppCommonProperty("LoginType", "0").ToString()); } }
+        public int TC_DrawCursorType { get; set; }
+
+        /// <summary>
+        /// Moves the crosshair's horizontal line to the close of the bar under it.
+        /// </summary>
+        public void UpdateCrossH()
+        {
+            BaseScale scale = TC_GetMainScale(0);
+            if (ttH != null && scale != null && ShowIdx >= 0 && ShowIdx < KDataList.Count)
+                ttH.Y = scale.GetPriceYcoordinate(KDataList[ShowIdx].Close);
+        }
+
         public System.Threading.Mutex M_QuoteData { get { return m_quoteData; } }
         public string TC_CloseLoading { get { return "CloseLoading" + TC_HashCode; } }
         public string M_OnQuoteDataEnd { get { return "OnQuoteDataEnd" + TC_HashCode; } }

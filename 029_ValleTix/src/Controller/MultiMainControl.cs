@@ -26,7 +26,7 @@ namespace ValleTix.Controller
     public partial class MultiMainControl : UserControl, MainControlInterface, DrawControlInterface
     {
         #region Private
-        private GarviRex.LormeLinAPIEx QuoteAPI;
+        public GarviRex.LormeLinAPIEx QuoteAPI;
         private System.Collections.Generic.List<KData> KDataList, XDataList, XDataList2, OriDataList, OriDataList2, todayDataList, todayDataList2;
         private System.Data.DataTable todayData_db;
 

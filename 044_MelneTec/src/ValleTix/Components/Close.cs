@@ -10,12 +10,11 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Xml.Linq;
 using TCoreAPI;
-using ValleTix;
-using ValleTix.Components;
+using MelneTec;
 using ValleTix.Components.Base;
 using ValleTix.Controller;
 
-namespace MelneTec.ValleTix.Components
+namespace ValleTix.Components
 {
     public class Close : BaseControl
     {
@@ -431,7 +430,7 @@ namespace MelneTec.ValleTix.Components
                 drawPathList[i].StrokeThickness = line_thickness;
                 TC_ScaleInterface.SetPathColorBinding(drawPathList[i]);
             }
-            if (ChartType == EnumTechChartType.Line)
+            if (ChartType == (int)TechChartType.Line)
             {
                 TC_scaleOldMin = 0;
                 DecimalCnt = 2;
@@ -447,7 +446,7 @@ namespace MelneTec.ValleTix.Components
             double oldX = -1, oldY = -1;
 
             if (!(Tech_Canvas.ActualHeight > 0)) return;
-            if (ChartType == EnumTechChartType.Line)
+            if (ChartType == (int)TechChartType.Line)
             {
                 // Line charts use a scale that starts at zero, so negative view limits mean the
                 // scale is not ready yet.
