@@ -150,8 +150,8 @@ namespace Puzzle.Predefine.Domains.Services.Quote
         public string PIIV3String { get; set; }
     }
 
-    /// <summary>A minute or day row of Greeks, IV or put/call ratio (Get*GreeksData, Get*IvData, Get*PCRatioData).</summary>
-    public class VolData : VolatilityLevels
+    /// <summary>The Greeks figures minute, day and per-second volatility rows share.</summary>
+    public class GreeksLevels : VolatilityLevels
     {
         public long ATV { get; set; }
         public string ATVDollarString { get; set; }
@@ -164,12 +164,7 @@ namespace Puzzle.Predefine.Domains.Services.Quote
         public string CSkewString { get; set; }
         public long CTR { get; set; }
         public string CTRString { get; set; }
-        public decimal CallD { get; set; }
         public string CallDString { get; set; }
-        public long CallOI { get; set; }
-        public long CallVol { get; set; }
-        public long Close { get; set; }
-        public string CloseString { get; set; }
         public long D25CStraddle { get; set; }
         public string D25CStraddleString { get; set; }
         public long D25CTV { get; set; }
@@ -184,11 +179,6 @@ namespace Puzzle.Predefine.Domains.Services.Quote
         public string D25PTVString { get; set; }
         public long FIV { get; set; }
         public string FIVString { get; set; }
-        public decimal IV { get; set; }
-        public string IVString { get; set; }
-        public int ItemIndex { get; set; }
-        public decimal PCOIRatio { get; set; }
-        public decimal PCVolRatio { get; set; }
         public long PIV10D { get; set; }
         public string PIV10DString { get; set; }
         public long PIV25D { get; set; }
@@ -197,10 +187,7 @@ namespace Puzzle.Predefine.Domains.Services.Quote
         public string PSkewString { get; set; }
         public long PTR { get; set; }
         public string PTRString { get; set; }
-        public decimal PutD { get; set; }
         public string PutDString { get; set; }
-        public long PutOI { get; set; }
-        public long PutVol { get; set; }
         public long RCTR { get; set; }
         public string RCTRString { get; set; }
         public long RPTR { get; set; }
@@ -210,55 +197,31 @@ namespace Puzzle.Predefine.Domains.Services.Quote
         public string StraddleString { get; set; }
     }
 
-    /// <summary>A per-second Greeks or IV row (Get1SecGreeksData, Get1SecIvData).</summary>
-    public class SecGreeksData : VolatilityLevels
+    /// <summary>A minute or day row of Greeks, IV or put/call ratio (Get*GreeksData, Get*IvData, Get*PCRatioData).</summary>
+    public class VolData : GreeksLevels
     {
-        public long ATV { get; set; }
-        public string ATVDollarString { get; set; }
-        public string ATVString { get; set; }
-        public long CIV10D { get; set; }
-        public string CIV10DString { get; set; }
-        public long CIV25D { get; set; }
-        public string CIV25DString { get; set; }
-        public long CTR { get; set; }
-        public string CTRString { get; set; }
+        public decimal CallD { get; set; }
+        public long CallOI { get; set; }
+        public long CallVol { get; set; }
+        public long Close { get; set; }
+        public string CloseString { get; set; }
+        public decimal IV { get; set; }
+        public string IVString { get; set; }
+        public int ItemIndex { get; set; }
+        public decimal PCOIRatio { get; set; }
+        public decimal PCVolRatio { get; set; }
+        public decimal PutD { get; set; }
+        public long PutOI { get; set; }
+        public long PutVol { get; set; }
+    }
+
+    /// <summary>A per-second Greeks or IV row (Get1SecGreeksData, Get1SecIvData).</summary>
+    public class SecGreeksData : GreeksLevels
+    {
         public long CallD { get; set; }
-        public string CallDString { get; set; }
-        public long D25CStraddle { get; set; }
-        public string D25CStraddleString { get; set; }
-        public long D25CTV { get; set; }
-        public string D25CTVString { get; set; }
-        public long D25FCIV { get; set; }
-        public string D25FCIVString { get; set; }
-        public long D25FPIV { get; set; }
-        public string D25FPIVString { get; set; }
-        public long D25PStraddle { get; set; }
-        public string D25PStraddleString { get; set; }
-        public long D25PTV { get; set; }
-        public string D25PTVString { get; set; }
-        public long FIV { get; set; }
-        public string FIVString { get; set; }
-        public long PIV10D { get; set; }
-        public string PIV10DString { get; set; }
-        public long PIV25D { get; set; }
-        public string PIV25DString { get; set; }
-        public long PTR { get; set; }
-        public string PTRString { get; set; }
         public long PutD { get; set; }
-        public string PutDString { get; set; }
-        public long RCTR { get; set; }
-        public string RCTRString { get; set; }
-        public long RPTR { get; set; }
-        public string RPTRString { get; set; }
-        public long Straddle { get; set; }
-        public string StraddleDollarString { get; set; }
-        public string StraddleString { get; set; }
         public long Volatility { get; set; }
         public string VolatilityString { get; set; }
-        public long CSkew { get; set; }
-        public string CSkewString { get; set; }
-        public long PSkew { get; set; }
-        public string PSkewString { get; set; }
     }
 
     /// <summary>A history tick with its volatility figures (GetHistoryTickData).</summary>

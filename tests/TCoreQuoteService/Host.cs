@@ -39,6 +39,7 @@ namespace Tests.TCoreQuoteService
         static Host()
         {
             Directory.CreateDirectory(Dir);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(Dir, true); } catch (IOException) { } };
             Container.RegisterInstance(typeof(ICommonLogsFactory), Fake.Of<ICommonLogsFactory>());
             Container.RegisterInstance(typeof(IEventPlatformFactory), new EventPlatformFactory());
             Container.RegisterInstance(typeof(IDedicatedEventServiceFactory), new DedicatedEventServiceFactory());
