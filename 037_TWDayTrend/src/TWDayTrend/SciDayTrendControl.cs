@@ -96,7 +96,7 @@ namespace TWDayTrend
 
                 // A fresh COM item is created per call and refilled by GetItem for every index, so
                 // its fields must be copied out before the next GetItem.
-                var item = (GarviRex.TechanicalAnalysisItem)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("9BF97ED8-6C16-4EEF-AA9B-E98357769308")));
+                var item = new GarviRex.TechanicalAnalysisItem();
                 Techanical.GetItem(Techanical.ItemCount - 1, item);
 
                 // If the newest bar is from a later date than the stored trade date while the
@@ -274,7 +274,7 @@ namespace TWDayTrend
                     return;
                 }
 
-                var item = (GarviRex.TechanicalAnalysisItem)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("9BF97ED8-6C16-4EEF-AA9B-E98357769308")));
+                var item = new GarviRex.TechanicalAnalysisItem();
 
                 Techanical.GetItem(0, item);
                 if (SpotTrendDataList.Count > 0)
@@ -408,7 +408,7 @@ namespace TWDayTrend
                 if (Techanical.ItemCount <= 0)
                     return;
 
-                var item = (GarviRex.TechanicalAnalysisItem)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("9BF97ED8-6C16-4EEF-AA9B-E98357769308")));
+                var item = new GarviRex.TechanicalAnalysisItem();
 
                 var tempDatas = new SortedDictionary<DateTime, long>();
                 for (int i = 0; i < Techanical.ItemCount; i++)
