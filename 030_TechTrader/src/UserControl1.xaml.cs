@@ -15,6 +15,8 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.Runtime.InteropServices;
 using System.IO;
+using MelneTec;
+using ValleTix.Container;
 
 namespace TechTrader
 {

@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 
 using ValleTix;
-using ValleTix.Global;
 using ValleTix.Components;
 using ValleTix.Controller;
 

@@ -19,7 +19,7 @@ namespace MelneTec
         /// to the view as read-only.
         /// </summary>
         private DataTable list_db;
-        public UserControl1 m_parent = null;
+        public UserControl m_parent = null;
         /// <summary>
         /// Bar type whose period choices are listed. m_TechType is the type currently in use; a
         /// selection is only shown when the two match.

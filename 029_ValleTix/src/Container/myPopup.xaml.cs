@@ -13,6 +13,8 @@ namespace ValleTix.Container
         /// Starts at -1 before any content is set.
         /// </summary>
         public int m_type = -1;
+        public UserControl m_parent;
+        public int m_linetype;
         public myPopup()
         {
             InitializeComponent();
@@ -22,7 +24,7 @@ namespace ValleTix.Container
         /// Clears before adding so the grid holds at most one child; the previous control is
         /// detached and can be shown elsewhere.
         /// </summary>
-        public void changeContent(UserControl uc)
+        public void changeContent(UIElement uc)
         {
             this.main_grid.Children.Clear();
             this.main_grid.Children.Add(uc);

@@ -754,7 +754,7 @@ namespace ValleTix.Controller
         /// Requests a deferred draw at a 100 ms timer interval. The refresh and redraw flags are
         /// only ever raised here, never cleared.
         /// </summary>
-        public void QuoteDataDrawTechs(bool refreshData, bool redrawline = false)
+        public void QuoteDataDrawTechs(bool refreshData = false, bool redrawline = false)
         {
             m_timerDrawTechs.Interval = TimeSpan.FromMilliseconds(100);
             if (m_nDrawTechsCount < 1)

@@ -174,7 +174,7 @@ namespace ValleTix.Controller
         private List<List<int>> m_iOpenTimeSpeList { get { return new List<List<int>> { m_iOpenTimeSpe }; } }
         private List<List<int>> m_iCloseTimeSpeList { get { return new List<List<int>> { m_iCloseTimeSpe }; } }
 
-        private static DateTime UtcToLocal(int idate, int itime)
+        public static DateTime UtcToLocal(int idate, int itime)
         {
             try
             {
@@ -469,6 +469,23 @@ namespace ValleTix.Controller
             foreach (System.Windows.Shapes.Path path in lineList)
                 (path.Parent as Panel)?.Children.Remove(path);
             lineList.Clear();
+        }
+
+        /// <summary>
+        /// Takes the newest drawn line off the chart; the Delete key does the same.
+        /// </summary>
+        public void TC_drawLineReverse()
+        {
+            if (lineList.Count == 0)
+                return;
+            System.Windows.Shapes.Path path = lineList[lineList.Count - 1];
+            (path.Parent as Panel)?.Children.Remove(path);
+            lineList.Remove(path);
+        }
+
+        public void Delete_Key()
+        {
+            TC_drawLineReverse();
         }
 
         public void TC_SaveDrawLine()

@@ -48,7 +48,7 @@ namespace ValleTix.Controller
 
         // 標頭用
         public int itype { get; set; }
-        public int iContainerType { get { return itype; } }
+        public int iContainerType { get { return itype; } set { itype = value; } }
         public double BorderScaleWidth
         {
             set
@@ -221,12 +221,71 @@ namespace ValleTix.Controller
             // kept in regMsgList so that TC_Clear can unregister it.
             if (mainControl == null)
                 return;
-            addContainer(true);
+            for (int i = 0; i < rowcount; i++)
+                addRow(true);
             regMessage(mainControl.TC_GroupName);
             regMessage(mainControl.TC_TechDataReady);
             regMessage(mainControl.TC_ZoomIn);
             regMessage(mainControl.TC_StatusChange);
             regMessage(mainControl.TC_MoveByClose);
+        }
+
+        /// <summary>
+        /// Indicator rows the user set for this chart ("row entries" joined by ';'); when empty,
+        /// each row restores its saved file or the default layout.
+        /// </summary>
+        public string strUserValleTixIndexString = "";
+
+        private IEnumerable<ValleTixContainer> Containers { get { return grid.Children.OfType<ValleTixContainer>(); } }
+
+        /// <summary>
+        /// Rows of the grid: containers at even rows, each later one below a splitter row.
+        /// </summary>
+        public int TC_GetRowCount { get { return grid.RowDefinitions.Count; } }
+
+        /// <summary>
+        /// Adds an indicator row below the others and fills it with its indicators.
+        /// </summary>
+        public void addRow(bool isLoad)
+        {
+            if (grid.Children.Count > 0)
+            {
+                grid.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
+                GridSplitter splitter = new GridSplitter() { Height = 3, HorizontalAlignment = HorizontalAlignment.Stretch };
+                Grid.SetRow(splitter, grid.RowDefinitions.Count - 1);
+                grid.Children.Add(splitter);
+                grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
+            }
+            ValleTixContainer element = addContainer(isLoad);
+            if (!string.IsNullOrEmpty(strUserValleTixIndexString))
+                element.RestoreUserValleTixIndex(strUserValleTixIndexString);
+            else
+                element.RestoreStatus(s_loadPath);
+        }
+
+        public void saveTechRow(string spath)
+        {
+            foreach (ValleTixContainer container in Containers)
+                container.SaveStatus(spath);
+            mainControl.TC_ValleTixRowCount = Containers.Count();
+        }
+
+        public string GetDefaultValleTix()
+        {
+            return string.Join(";", Containers.Select(c => c.GetDefaultValleTix()));
+        }
+
+        public string GetUserValleTixIndexString()
+        {
+            return string.Join(";", Containers.Select(c => c.GetUserValleTixIndexString()));
+        }
+
+        /// <summary>
+        /// An indicator of chart type 0 goes onto the main chart, any other onto the last row.
+        /// </summary>
+        public void AddTechIndex(ListBoxItem item)
+        {
+            (item.Tag.ToString().StartsWith("0") ? Containers.First() : Containers.Last()).AddTechIndex(item);
         }
 
         #endregion
