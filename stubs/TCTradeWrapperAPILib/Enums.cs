@@ -21,18 +21,20 @@ namespace TCTradeWrapperAPILib
     public enum AdiSingleOrder { ADI_OneSymbolOrder = 9, ADI_TwoSymbolsOrder = 9 }
     public enum TCTradeServer { TS_FutOptOrder = 9 }
     public enum RETCODE { RET_OK = 0 }
-    public enum TC_OrderType { OT_Market = 1, OT_Limit = 2, OT_StopMarket = 3, OT_StopLimit = 4 }
+    public enum TC_OrderType { OT_Market = 1, OT_Limit = 2, OT_StopMarket = 3, OT_StopLimit = 4, Limit = OT_Limit }
     public enum ORDER_TYPE
     {
         MARKET = 1, LIMIT = 2, ORDER_TYPE_MARKET_IF_TOUCHED = 5, ORDER_TYPE_LIMIT_IF_TOUCHED = 6,
         FIVE_LEVELS_MARKET = 20, BEST_LIMIT = 22, MWP = 25,
     }
     public enum SIDE { SIDE_BUY = 1, SIDE_SELL = 2 }
+    public enum TradeDirection { Buy = 1, Sell = 2 }
     public enum EXEC_TYPE { EXEC_TYPE_REJECTED = 8, EXEC_TYPE_NOTE = 12 }
     // OnCommandMsg: message kind 2 carries the connection state in the code (1 connected, 0 not).
     public enum AdiCMDMsg { ADI_WorkMsg = 2 }
     public enum TCMsgKind { CK_MsgConnection = 2 }
     public enum TCConnection { CC_MSG_DisConnected = 0, CC_MSG_Connected = 1 }
+    public enum CONNECT_STATUS { CONNECTION_CONNECTED = 1 }
     public enum TCTradeConnectionStatus { CONNECT_STATUS_ERROR = 0, CONNECT_STATUS_CONNECTING = 1, CONNECT_STATUS_CONNECTED = 2 }
 
     public partial class CTCTradeAPIEx

@@ -1,5 +1,7 @@
 // Stand-in for the trade controller helper library (TWTradeController): connects a trade client
-// stand-in (CTCTradeAPIEx) with its handlers and sends orders through it.
+// stand-in (CTCTradeAPIEx) or a quote client stand-in (LormeLinAPIEx) with its handlers and sends
+// orders through it.
+using GarviRex;
 using TCTradeWrapperAPILib;
 
 namespace TWTradeController
@@ -31,18 +33,36 @@ namespace TWTradeController
             return api;
         }
 
-        /// <summary>Disconnects the trade client and the quote client (any client with a Disconnect method).</summary>
+        /// <summary>Creates a quote client, wires its quote handler and logs it in to the local core; the error code is the login's answer (0 logged in).</summary>
+        public static LormeLinAPIEx ConnectQuote(out bool login, out int errorCode, out string errorMessage,
+            _ILormeLinAPIExEvents_OnQuoteDataEventHandler onQuoteData)
+        {
+            var api = new LormeLinAPIEx();
+            if (onQuoteData != null) api.OnQuoteData += onQuoteData;
+            errorCode = api.Login();
+            login = errorCode == 0;
+            errorMessage = login ? "" : "quote login failed: " + errorCode;
+            return api;
+        }
+
+        /// <summary>Disconnects the trade client and the quote client (a LormeLinAPIEx logs out; any other client with a Disconnect method disconnects).</summary>
         public static void Disconnect(out bool login, out bool connected, CTCTradeAPIEx tradeAPI, object quoteAPI)
         {
             tradeAPI?.Disconnect();
+            (quoteAPI as LormeLinAPIEx)?.LoginOut();
             quoteAPI?.GetType().GetMethod("Disconnect", System.Type.EmptyTypes)?.Invoke(quoteAPI, null);
             login = connected = false;
         }
     }
 
+    /// <summary>The order kind of NewOrder2: a free-form futures/options order (one or two legs), as the core's new-order kind 9.</summary>
+    public enum SendOrderType { SO_FREE = 9 }
+
     public static class TWTradeController
     {
         /// <summary>Sends a new order through the trade client; the server key is not needed by the local core.</summary>
         public static int NewOrder2(CTCTradeAPIEx tradeAPI, int orderKind, object order, string serverKey) => tradeAPI.NewOrder2(orderKind, order);
+
+        public static int NewOrder2(CTCTradeAPIEx tradeAPI, SendOrderType orderKind, object order, string serverKey) => NewOrder2(tradeAPI, (int)orderKind, order, serverKey);
     }
 }
