@@ -15,6 +15,7 @@ using TCoreAPI;
 using TCoreAPI.Define;
 using TCTradeWrapperAPILib;
 using static TCoreAPI.Trade;
+using AccountData = TWBatchOrderBox.AccountData;
 
 namespace BraroVan
 {
@@ -282,7 +283,7 @@ namespace BraroVan
                     {
                         TCTradeWrapperAPILib.ADIAccount accout = accountMap[Account];
 
-                        TradeAPI.QueryAccountData((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_MARGIN, accout.BrokerID, accout.Account);
+                        TradeAPI.QueryAccountData((int)TCTradeWrapperAPILib.ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_MARGIN, accout.BrokerID, accout.Account);
                     }
                 }
             }
@@ -2667,7 +2668,7 @@ namespace BraroVan
                     var msg = TCoreAPI.Util.GetNewOrderErrorMsg(retCode);
                     I4Framework.Func.SystemLogger(LogStatus.Trace, null, "[New Order] error message = " + msg);
                         
-                    DialogWindow w = new DialogWindow(false)
+                    TCoreAPI.DialogWindow w = new TCoreAPI.DialogWindow(false)
                     {
                         Owner = Application.Current.MainWindow,
                         txtBlock1 = { Text = msg },

@@ -20,6 +20,8 @@ using System.Windows.Threading;
 using System.Threading;
 using Xceed.Wpf.Toolkit.Primitives;
 using LogStatus = I4Framework.Define.LogStatus;
+using AccountData = TWBatchOrderBox.AccountData;
+using OrderBoxData = TWBatchOrderBox.OrderBoxData;
 
 namespace BraroVan
 {
@@ -1682,10 +1684,10 @@ namespace BraroVan
                 if (orderData == null || string.IsNullOrEmpty(orderData.Symbol))
                 {
                     //一開始時
-                    string brokerID = orderData.getBrokerID();
-                    string account = orderData.getAccount();
-                    string accountID = orderData.getAccountID();
-                    string accountName = orderData.getAccountName();
+                    string brokerID = orderData.BrokerID;
+                    string account = orderData.Account;
+                    string accountID = orderData.AccountID;
+                    string accountName = orderData.AccountName;
                     orderData = new OrderBoxData("", "", "", symbol, symbolName, side, qty)
                     {
                         Account = account,
@@ -3718,6 +3720,53 @@ namespace BraroVan
                                 Text_Price.Text = price;
                             }
                         }));
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+        #endregion
+
+        #region Init API
+        /// <summary>
+        /// Creates the box's trade client, wires its handlers and only then connects, so the
+        /// account list the core sends on connecting reaches TradeAPI_OnAccountUpdate.
+        /// </summary>
+        private void InitTradeAPI()
+        {
+            try
+            {
+                TCTradeWrapperAPILib.CTCTradeAPIEx api = new TCTradeWrapperAPILib.CTCTradeAPIEx();
+                api.OnCommandMsg += TradeAPI_OnCommandMsg;
+                api.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                TradeAPI = api;
+                api.Connect(".", "", "", 0);
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Creates the box's quote client, wires its handlers and logs it in; the symbol already in
+        /// the box is subscribed once logged in.
+        /// </summary>
+        private void InitQuoteAPI()
+        {
+            try
+            {
+                GarviRex.LormeLinAPIEx api = new GarviRex.LormeLinAPIEx();
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                api.OnQuoteData += QuoteAPI_OnQuoteData;
+                api.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+                api.OnSetTopic += QuoteAPI_OnSetTopic;
+                QuoteAPI = api;
+                if (TCoreAPI.Quote.Connect(api) == 0 && orderData != null)
+                {
+                    DoSubSymbol(orderData.Symbol);
                 }
             }
             catch (Exception ex)

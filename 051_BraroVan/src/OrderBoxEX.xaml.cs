@@ -15,7 +15,6 @@ using System.Threading;
 using System.Text.RegularExpressions;
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Services.Define;
 using I4Framework.Utilities;
 using TCoreAPI;
 using GarviRex;
@@ -24,6 +23,8 @@ using System.ComponentModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Linq;
+using AccountData = TWBatchOrderBox.AccountData;
+using OrderBoxData = TWBatchOrderBox.OrderBoxData;
 
 namespace BraroVan
 {
@@ -1350,7 +1351,7 @@ namespace BraroVan
                         // bOK = false.
                         if (!Double.TryParse(Text_Price.Text, out _))
                         {
-                            new DialogWindow(false)
+                            new TCoreAPI.DialogWindow(false)
                             {
                                 Owner = Application.Current.MainWindow,
                                 txtBlock1 = { Text = Func.GetResource("BraroVan.OrderBox.m08", "價格錯誤").ToString() },
@@ -1403,7 +1404,7 @@ namespace BraroVan
                         string stopPrice2 = "";
                         if (!Double.TryParse(Text_Price.Text, out _) || !(Double.TryParse(Text_StopPrice.Text, out _)))
                         {
-                            new DialogWindow(false)
+                            new TCoreAPI.DialogWindow(false)
                             {
                                 Owner = Application.Current.MainWindow,
                                 txtBlock1 = { Text = Func.GetResource("BraroVan.OrderBox.m08", "價格錯誤").ToString() },

@@ -18,6 +18,9 @@ using TCoreAPI;
 using BraroVan;
 using TWTradeController;
 using DataObject = TCoreAPI.DataObject;
+using AccountData = TWBatchOrderBox.AccountData;
+using OrderBoxData = TWBatchOrderBox.OrderBoxData;
+using SymbolGroup = TWBatchOrderBox.SymbolGroup;
 
 namespace BraroVan
 {
@@ -1063,7 +1066,7 @@ namespace BraroVan
                                 Func.SystemLogger(LogStatus.Debug, this, "[BraroVanF2][TradeAPI_OnAccountUpdate] itemCount=" + itemCount.ToString());
                                 for (int i = 0; i < itemCount; i++)
                                 {
-                                    TCTradeWrapperAPILib.ADIAccount account = (TCTradeWrapperAPILib.ADIAccount)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("758B63D4-D8C9-492B-AB2B-A1014AAC1FA3")));
+                                    TCTradeWrapperAPILib.ADIAccount account = new TCTradeWrapperAPILib.ADIAccount();
                                     if (this.TradeAPI.GetAccountData(dataType, i, "", account) == 1)
                                     {
                                         string key = account.BrokerID + "-" + account.Account;
@@ -1084,7 +1087,7 @@ namespace BraroVan
                             accountGroupDetail.Clear();
                             for (int i = 0; i < itemCount; i++)
                             {
-                                TCTradeWrapperAPILib.ADIAccount account = (TCTradeWrapperAPILib.ADIAccount)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("758B63D4-D8C9-492B-AB2B-A1014AAC1FA3")));
+                                TCTradeWrapperAPILib.ADIAccount account = new TCTradeWrapperAPILib.ADIAccount();
                                 if (this.TradeAPI.GetAccountData(dataType, i, "", account) > 0)
                                 {
                                     // Only group accounts whose type contains "F" are kept. A
@@ -1123,7 +1126,7 @@ namespace BraroVan
                                 {
                                     continue;
                                 }
-                                TCTradeWrapperAPILib.ADIPosition position = (TCTradeWrapperAPILib.ADIPosition)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("D5F1627F-0150-45C4-86EB-6FAAC952775C")));
+                                TCTradeWrapperAPILib.ADIPosition position = new TCTradeWrapperAPILib.ADIPosition();
                                 if (this.TradeAPI.GetAccountData(dataType, i, AccMask, position) == 1)
                                 {
                                     if (position.Symbol == "")
@@ -2844,7 +2847,7 @@ namespace BraroVan
                         return;
                     }
 
-                    TCTradeWrapperAPILib.NOPFutOpt order = (TCTradeWrapperAPILib.NOPFutOpt)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")));
+                    TCTradeWrapperAPILib.NOPFutOpt order = new TCTradeWrapperAPILib.NOPFutOpt();
                     order.Symbol = orderData.Symbol;
                     order.SymbolA = orderData.Symbol1;
                     order.SymbolB = orderData.Symbol2;
@@ -2877,7 +2880,7 @@ namespace BraroVan
                                 // Fraction text goes straight to ConvertToTrade.
                                 if (!double.TryParse(price, out outp))
                                 {
-                                    DialogWindow dialog = new DialogWindow(false);
+                                    TCoreAPI.DialogWindow dialog = new TCoreAPI.DialogWindow(false);
                                     dialog.Owner = Window.GetWindow(this);
                                     dialog.txtBlock1.Text = Func.GetResource("BraroVan.OrderBox.m08", "價格錯誤").ToString();
                                     dialog.btn_no.Visibility = Visibility.Hidden;
@@ -2918,7 +2921,7 @@ namespace BraroVan
                                 double outputPrice = 0;
                                 if (!double.TryParse(tbPrice.Text, out outputPrice) || !double.TryParse(tbStopPrice.Text, out outputPrice))
                                 {
-                                    DialogWindow dialog = new DialogWindow(false);
+                                    TCoreAPI.DialogWindow dialog = new TCoreAPI.DialogWindow(false);
                                     dialog.Owner = Window.GetWindow(this);
                                     dialog.txtBlock1.Text = Func.GetResource("BraroVan.OrderBox.m08", "價格錯誤").ToString();
                                     dialog.btn_no.Visibility = Visibility.Hidden;
