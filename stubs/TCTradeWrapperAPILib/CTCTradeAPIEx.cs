@@ -22,6 +22,11 @@ namespace TCTradeWrapperAPILib
         public event _ICTCTradeAPIExEvents_OnPositionTrackerEventHandler OnPositionTracker;
         public event _ICTCTradeAPIExEvents_OnGeneralQueryReturnEventHandler OnGeneralQueryReturn;
         public event _ICTCTradeAPIExEvents_OnSetTopicEventHandler OnSetTopic;
+        // Spread orders, extended (hedge pool) reports and user app configs are services the
+        // simulated core does not have: these events are never raised.
+        public event _ICTCTradeAPIExEvents_OnSpreadReportEventHandler OnSpreadReport;
+        public event _ICTCTradeAPIExEvents_OnExtendReportEventHandler OnExtendReport;
+        public event _ICTCTradeAPIExEvents_OnUserAppConfigEventHandler OnUserAppConfig;
 
         public CTCTradeAPIEx()
         {
@@ -256,16 +261,24 @@ namespace TCTradeWrapperAPILib
 
         public int TopicPublish(string topic, int lParam, string strParam, ref object pvParam) => Topics.Publish(topic, lParam, strParam, ref pvParam);
 
-        private static decimal ParsePrice(string text) => decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal v) ? v : 0;
+        /// <summary>An order's price text in the core's trade form (the price × 1e10, as TCoreAPI.Util.ConvertToTrade gives it); 0 when not a number.</summary>
+        private static decimal ParsePrice(string text) => decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal v) && v != long.MinValue ? v / PriceUnit : 0;
 
         private static long P(decimal v) => (long)(v * PriceUnit);
+
+        /// <summary>Part n of a core symbol "TC.F.TWF.FITX.202401": 1 the security type (F), 2 the exchange (TWF).</summary>
+        private static string SymbolPart(string symbol, int n)
+        {
+            string[] parts = (symbol ?? "").Split('.');
+            return parts.Length > n ? parts[n] : "";
+        }
 
         private static long M(decimal v) => (long)(v * MoneyUnit);
 
         private static void Fill(adiAccountItem a, SimAccount s)
         {
             a.BrokerID = s.BrokerID; a.Account = s.Account; a.AccountName = s.AccountName; a.AccountType = s.AccountType;
-            a.BrokerName = s.BrokerName; a.LoginID = s.LoginID; a.UserName = s.AccountName; a.Status = s.Status;
+            a.BrokerName = s.BrokerName; a.LoginID = s.LoginID; a.UserName = s.AccountName; a.Status = s.Status; a.OrderExchange = s.OrderExchange;
             a.Items["ServerKeyForIceCream"] = s.Mask;
         }
 
@@ -287,7 +300,7 @@ namespace TCTradeWrapperAPILib
         {
             var acc = TradeCore.FindAccount(s.BrokerID + "-" + s.Account);
             p.BrokerID = s.BrokerID; p.Account = s.Account; p.AccountName = acc?.AccountName ?? ""; p.BrokerName = acc?.BrokerName ?? "";
-            p.Symbol = s.Symbol; p.SumLongQty = p.TodayLongQty = p.LongAvailable = s.LongQty; p.SumShortQty = p.TodayShortQty = p.ShortAvailable = s.ShortQty;
+            p.Symbol = s.Symbol; p.Exchange = SymbolPart(s.Symbol, 2); p.SecurityType = SymbolPart(s.Symbol, 1); p.SumLongQty = p.TodayLongQty = p.LongAvailable = s.LongQty; p.SumShortQty = p.TodayShortQty = p.ShortAvailable = s.ShortQty;
             p.Quantity = s.LongQty - s.ShortQty; p.Side = p.Quantity >= 0 ? 1 : 2;
             p.TdBuyQty = s.BuyQty; p.TdSellQty = s.SellQty; p.TdTotalQty = s.BuyQty + s.SellQty;
             p.LongAvgPrice = P(s.LongAvg); p.ShortAvgPrice = P(s.ShortAvg);
@@ -297,13 +310,14 @@ namespace TCTradeWrapperAPILib
             p.UsedMargin = P((s.LongQty + s.ShortQty) * s.LastPrice * decimal.Parse(Settings.Get("MarginRate", "0.1"), CultureInfo.InvariantCulture));
             p.Items["FloatProfitByDate"] = p.Items["FloatProfitByTrade"] = P(unrealized).ToString(CultureInfo.InvariantCulture);
             p.Items["TodayProfit"] = P(unrealized + s.Realized).ToString(CultureInfo.InvariantCulture);
+            p.Items["RtUptID"] = p.Items["GreeksUptID"] = s.UpdateID.ToString(CultureInfo.InvariantCulture);
         }
 
         private static void Fill(ADIFutureClosedPosition c, SimClosed s)
         {
             var acc = TradeCore.FindAccount(s.BrokerID + "-" + s.Account);
             c.BrokerID = s.BrokerID; c.Account = s.Account; c.AccountName = acc?.AccountName ?? ""; c.BrokerName = acc?.BrokerName ?? "";
-            c.Symbol = s.Symbol; c.OrderID = s.OrderID; c.Side = s.Side; c.CloseQuantity = s.Qty;
+            c.Symbol = s.Symbol; c.Exchange = SymbolPart(s.Symbol, 2); c.OrderID = s.OrderID; c.Side = s.Side; c.CloseQuantity = s.Qty;
             c.OpenPrice = P(s.OpenPrice); c.ClosePrice = P(s.ClosePrice); c.CloseProfitByDate = c.CloseProfitByTrade = P(s.Profit);
             c.OpenDate = s.OpenDate; c.TradingDay = c.TransactDate = s.TransactDate; c.TransactTime = s.TransactTime;
         }
@@ -311,6 +325,7 @@ namespace TCTradeWrapperAPILib
         private static void Fill(RPTExecutionReport r, SimOrder o)
         {
             r.ReportID = o.ReportID; r.OrderID = o.OrderID; r.BrokerID = o.BrokerID; r.Account = o.Account; r.Symbol = o.Symbol;
+            r.Exchange = SymbolPart(o.Symbol, 2); r.SecurityType = SymbolPart(o.Symbol, 1);
             r.Side = o.Side; r.OrderType = o.OrderType; r.TimeInForce = o.TimeInForce; r.PositionEffect = o.PositionEffect; r.DayTrade = o.DayTrade;
             r.Price = o.Price == 0 && o.OrderType == 1 ? long.MinValue : P(o.Price); r.StopPrice = o.StopPrice == 0 ? long.MinValue : P(o.StopPrice);
             r.AvgPrice = o.CumQty > 0 ? P(o.AvgPrice) : long.MinValue;
@@ -324,6 +339,7 @@ namespace TCTradeWrapperAPILib
         private static void Fill(RptFilledOrder r, SimFill f)
         {
             r.ReportID = f.ReportID; r.OrderID = f.OrderID; r.BrokerID = f.BrokerID; r.Account = f.Account; r.Symbol = f.Symbol;
+            r.Exchange = SymbolPart(f.Symbol, 2); r.SecurityType = SymbolPart(f.Symbol, 1);
             r.Side = f.Side; r.PositionEffect = f.PositionEffect; r.MatchedQty = f.Qty; r.MatchedPrice = P(f.Price);
             r.TransactDate = f.TransactDate; r.TransactTime = f.TransactTime; r.UserKey1 = f.UserKey1; r.UserKey2 = f.UserKey2;
         }

@@ -48,4 +48,7 @@ namespace TCTradeWrapperAPILib
     }
 
     public delegate void _ICTCTradeAPIExEvents_OnSetTopicEventHandler(string strTopic, int lParam, string strParam, ref object pvParam);
+    public delegate void _ICTCTradeAPIExEvents_OnSpreadReportEventHandler(string bstrSpdReportID);
+    public delegate void _ICTCTradeAPIExEvents_OnExtendReportEventHandler(int nType, string strReportData);
+    public delegate void _ICTCTradeAPIExEvents_OnUserAppConfigEventHandler(string queryKey, string appConfig);
 }

@@ -12,6 +12,8 @@ namespace TCoreSim
     public class SimAccount
     {
         public string BrokerID, Account, AccountName, AccountType, BrokerName, LoginID;
+        /// <summary>The exchanges the account may trade on, ':'-joined ("TWF:CBOT").</summary>
+        public string OrderExchange = "";
         public decimal Cash;
         public int Status = 2;
         public string Mask => BrokerID + "-" + Account;
@@ -38,6 +40,8 @@ namespace TCoreSim
         public string BrokerID, Account, Symbol;
         public int LongQty, ShortQty, BuyQty, SellQty;
         public decimal LongAvg, ShortAvg, LastPrice, Realized;
+        /// <summary>Raised on every fill of the position; the clients give it as its update ids (RtUptID, GreeksUptID).</summary>
+        public int UpdateID;
     }
 
     public class SimClosed
@@ -62,7 +66,7 @@ namespace TCoreSim
     /// quantity below one) and work until filled, cancelled or replaced; Fill fills them at the
     /// order's own price. Settings: FillAtOnce=1 fills each accepted order in full at once,
     /// MarginRate is the margin taken on the notional of open positions, Account lines add
-    /// accounts (BrokerID,Account,Name,Type,Cash).
+    /// accounts (BrokerID,Account,Name,Type,Cash[,OrderExchange]).
     /// </summary>
     public static class TradeCore
     {
@@ -236,6 +240,7 @@ namespace TCoreSim
         {
             var p = positions.FirstOrDefault(x => x.BrokerID == f.BrokerID && x.Account == f.Account && x.Symbol == f.Symbol);
             if (p == null) positions.Add(p = new SimPosition { BrokerID = f.BrokerID, Account = f.Account, Symbol = f.Symbol });
+            p.UpdateID++;
             bool buy = f.Side == 1;
             int qty = f.Qty;
             if (buy) p.BuyQty += qty; else p.SellQty += qty;
@@ -281,6 +286,7 @@ namespace TCoreSim
                 {
                     BrokerID = f[0].Trim(), Account = f[1].Trim(), AccountName = f[2].Trim(), AccountType = f[3].Trim(),
                     Cash = decimal.Parse(f[4].Trim(), CultureInfo.InvariantCulture), BrokerName = f[0].Trim(), LoginID = f[1].Trim(),
+                    OrderExchange = f.Length > 5 ? f[5].Trim() : "",
                 });
             }
         }
