@@ -28,8 +28,9 @@ namespace TCoreOrderService
         {
             if (strTopic == "ProcessMessageServiceTopicName")
             {
-                // The parameter is passed on to the process message channel unchanged.
-                var processMessageEventChannel = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ProcessMessageEventChannel);
+                // The parameter is passed on unchanged to the receive channel that
+                // GetReceiveEventPlatform hands to listeners.
+                var processMessageEventChannel = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ProcessMessageServiceReceiveChannel);
                 processMessageEventChannel.Publish(strParam);
             }
             else if (strTopic == "App_AvgPriceShowDigitLength")

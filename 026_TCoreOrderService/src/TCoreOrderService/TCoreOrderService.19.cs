@@ -366,7 +366,7 @@ namespace TCoreOrderService
             try
             {
                 //--更換物件，原來是在不同Thread中，物件被註銷導致它失敗
-                NOPReplaceOrder objectNOPReplaceOrder = (NOPReplaceOrder)System.Activator.CreateInstance(System.Type.GetTypeFromCLSID(new System.Guid("0F9B6537-B2A4-4888-A2CD-70914309773F")));
+                NOPReplaceOrder objectNOPReplaceOrder = new NOPReplaceOrder();
                 objectNOPReplaceOrder.ReplaceExecType = 0;//改價
                 objectNOPReplaceOrder.ReportID = ordData.ReportID;
 
@@ -420,7 +420,7 @@ namespace TCoreOrderService
             try
             {
                 //--更換物件，原來是在不同Thread中，物件被註銷導致它失敗
-                NOPReplaceOrder objectNOPReplaceOrder = (NOPReplaceOrder)System.Activator.CreateInstance(System.Type.GetTypeFromCLSID(new System.Guid("0F9B6537-B2A4-4888-A2CD-70914309773F")));
+                NOPReplaceOrder objectNOPReplaceOrder = new NOPReplaceOrder();
                 objectNOPReplaceOrder.ReplaceExecType = 1;//改量
                 objectNOPReplaceOrder.ReportID = ordData.ReportID;
                 objectNOPReplaceOrder.OrderQty = ordData.OrderQty;
@@ -464,7 +464,7 @@ namespace TCoreOrderService
             try
             {
                 //--更換物件，原來是在不同Thread中，物件被註銷導致它失敗
-                NOPReplaceOrder objectNOPReplaceOrder = (NOPReplaceOrder)System.Activator.CreateInstance(System.Type.GetTypeFromCLSID(new System.Guid("0F9B6537-B2A4-4888-A2CD-70914309773F")));
+                NOPReplaceOrder objectNOPReplaceOrder = new NOPReplaceOrder();
                 objectNOPReplaceOrder.ReplaceExecType = 2;//改價與改量
                 objectNOPReplaceOrder.ReportID = ordData.ReportID;
                 objectNOPReplaceOrder.OrderQty = ordData.OrderQty;

@@ -302,8 +302,8 @@ namespace TCoreOrderService
 
         /// <summary>
         /// Loads the advanced trade API from the terminal's install folder through the ApiLoader.
-        /// If that fails or the loader is not present, it falls back to creating the registered COM
-        /// class by CLSID.
+        /// If that fails or the loader is not present, it falls back to creating the client class
+        /// itself.
         /// </summary>
         private TradeAdvAPI GetTradeAdvAPI()
         {
@@ -360,10 +360,10 @@ namespace TCoreOrderService
             t.Join();
 
             // Any failure above (missing key, file or loader, or an exception) leaves the result
-            // null, and the class is then created through COM by its CLSID.
+            // null, and the client class is then created itself.
             if (TradeAdvAPI == null)
             {
-                TradeAdvAPI = (TradeAdvAPI)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("663DF8FD-9009-406B-8031-D4F295353053")));
+                TradeAdvAPI = new TradeAdvAPI();
                 _logManager.Debug(string.Format("[{0}] GetTradeAdvAPI use new api", this._shortID));
             }
 
@@ -374,7 +374,7 @@ namespace TCoreOrderService
 
         /// <summary>
         /// Same load-or-fallback pattern as GetTradeAdvAPI, but the loader is only tried when
-        /// ApiLoader_is_ready is set; otherwise the COM CLSID is used directly.
+        /// ApiLoader_is_ready is set; otherwise the class is created directly.
         /// </summary>
         static RPTExecutionReport GetReportItem()
         {
@@ -427,14 +427,14 @@ namespace TCoreOrderService
             // The fallback always runs when the loader path did not produce an object, so callers
             // never get null unless the COM creation itself throws.
             if (report == null)
-                report = (RPTExecutionReport)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("C4D0CDB7-8F21-4752-AF97-025ADC7B7FD9")));
+                report = new RPTExecutionReport();
 
             return report;
         }
 
         /// <summary>
         /// Creates a position item the same way: the loader first when ApiLoader_is_ready is set,
-        /// then a COM creation by CLSID.
+        /// then the class itself.
         /// </summary>
         ADIPosition GetPositionItem()
         {
@@ -484,7 +484,7 @@ namespace TCoreOrderService
                 t.Join();
             }
             if (position == null)
-                position = (ADIPosition)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("D5F1627F-0150-45C4-86EB-6FAAC952775C")));
+                position = new ADIPosition();
             return position;
         }
 
@@ -532,7 +532,7 @@ namespace TCoreOrderService
                 }
             }
             if (Margin == null)
-                Margin = (ADIMargin)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000F4D92-9D84-4B59-AFEF-8EBCDE144D36")));
+                Margin = new ADIMargin();
             return Margin;
         }
         /// <summary>
@@ -579,7 +579,7 @@ namespace TCoreOrderService
                 }
             }
             if (Account == null)
-                Account = (ADIAccount)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("758B63D4-D8C9-492B-AB2B-A1014AAC1FA3")));
+                Account = new ADIAccount();
             return Account;
         }
 
@@ -632,7 +632,7 @@ namespace TCoreOrderService
             t.Start();
             t.Join();
             if (positionTracker == null)
-                positionTracker = (adiPositionTracker)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("6E586DA2-9AA7-48DA-83EB-510F61E3CBB9")));
+                positionTracker = new adiPositionTracker();
             return positionTracker;
         }
 
@@ -680,7 +680,7 @@ namespace TCoreOrderService
             }
             if (nOPFutOpt == null)
             {
-                nOPFutOpt = (NOPFutOpt)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("FD1350F3-7D1B-4DAF-840F-B7BF6DE06607")));
+                nOPFutOpt = new NOPFutOpt();
                 _logManager.Debug(string.Format("[{0}] GetNOPFutOptItem use new api", this._shortID));
             }
             return nOPFutOpt;
@@ -729,7 +729,7 @@ namespace TCoreOrderService
             }
             if (nOPStock == null)
             {
-                nOPStock = (NOPStock)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("26A9FCF9-93E2-486F-8139-A3D2772957B9")));
+                nOPStock = new NOPStock();
                 _logManager.Debug(string.Format("[{0}] GetNOPStockItem use new api", this._shortID));
             }
             return nOPStock;

@@ -123,10 +123,8 @@ namespace TCoreOrderService
         {
             try
             {
-                // Creates a fresh report collection from this COM class ID, which GetReportData
-                // then fills.
-                var guid = Guid.Parse("597B9AE7-55D3-48B4-92F0-12840541C8C7");
-                var rpts = (TCTradeWrapperAPILib.RPTReports)Activator.CreateInstance(Marshal.GetTypeFromCLSID(guid));
+                // A fresh report collection, which GetReportData then fills.
+                var rpts = new TCTradeWrapperAPILib.RPTReports();
                 string tmpKey = string.Format("{0}@{1}@{2}", brokerID, account, symbol);
                 // Query type 4 with the key "broker@account@symbol" selects the reports to cancel,
                 // and every report returned is cancelled. The loop does not limit this to one
@@ -150,8 +148,7 @@ namespace TCoreOrderService
         {
             try
             {
-                var guid = Guid.Parse("597B9AE7-55D3-48B4-92F0-12840541C8C7");
-                var rpts = (TCTradeWrapperAPILib.RPTReports)Activator.CreateInstance(Marshal.GetTypeFromCLSID(guid));
+                var rpts = new TCTradeWrapperAPILib.RPTReports();
                 string tmpKey = string.Format("{0}@{1}@{2}", brokerID, account, symbol);
                 // Query type 5 selects all working orders for the key. Each cancel carries a
                 // flow-control command, so that cancels are limited in rate rather than sent in a
