@@ -49,16 +49,16 @@ namespace Tests.TCoreGreeksService
         }
 
         [Fact]
-        public void PositionAnalysisGivesEachGapItsOwnFigures()
+        public async Task PositionAnalysisGivesEachGapItsOwnFigures()
         {
             IGreeksDataProvider provider = Started.Value.GetGreeksDataProvider(23000m, DateTime.UtcNow.ToString("yyyyMMdd"),
                 DateTime.UtcNow.AddDays(7).ToString("yyyyMMdd"), 2, 1m, 0m, 20);
             provider.AddSymbol(Call);
             var analysis = Task.Run(() => provider.GetGreeksAndPnlAsync());
-            Assert.True(analysis.Wait(10000));
+            Assert.Same(analysis, await Task.WhenAny(analysis, Task.Delay(10000)));
             provider.Dispose();
 
-            Dictionary<decimal, PositionAnalyzerData> gaps = analysis.Result[Call];
+            Dictionary<decimal, PositionAnalyzerData> gaps = (await analysis)[Call];
             Assert.Equal(new[] { -2m, -1m, 0m, 1m, 2m }, gaps.Keys.OrderBy(k => k));
             Assert.Equal(23230m, Math.Round(gaps[1m].UnderlyingPrice, 4));
             Assert.Equal(22540m, Math.Round(gaps[-2m].UnderlyingPrice, 4));
