@@ -67,7 +67,7 @@ namespace I4Framework
         public enum Synthetic { Buy = 1 }
         public enum SlicedType { NO_SLICED, DISCLOSED }
         public enum SlicedMatrixType { PRICE_TYPE, OTHER }
-        public enum SecurityType { STOCK, FUTURE, OPTION, Future = FUTURE }
+        public enum SecurityType { STOCK = 1, FUTURE, OPTION, Future = FUTURE }
         public enum SYMBOL_TYPE { STOCK, FUTURE, OPTION }
         public enum SK_SECURITY_TYPE { E_SK_FUTURE, E_SK_OPTION }
         public enum SK_EVENT_DATA_TYPE { E_SK_DATA_QUOTE }
