@@ -255,7 +255,7 @@ namespace MelneTec
                     Func.UnRegisterMessage(this, this.mainControl.TC_OrderMsg);
                     Func.UnRegisterMessage(this, this.mainControl.TC_ChangeSlider);
                     Func.UnRegisterMessage(this, this.mainControl.TC_CloseLoading);
-                    Func.UnRegisterMessage(this, this.mainControl.M_StatusChange);
+                    Func.UnRegisterMessage(this, this.mainControl.TC_StatusChange);
                     Func.UnRegisterMessage(this, "TopicForAddTechIndex");
                     Func.UnRegisterMessage(this, "TopicForKBarSetting");
                     this.mainControl.MainWindow_Closing(null, null);

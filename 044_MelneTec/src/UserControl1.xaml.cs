@@ -107,8 +107,8 @@ namespace MelneTec
         /// <summary>
         /// Single entry point for every host message this control registered for. Status messages
         /// from the chart's own MultiMainControl are handled first and always return. Any other
-        /// group except m_GroupName goes through the switch below; messages on m_GroupName itself
-        /// are not handled in this method.
+        /// group except m_GroupName goes through the switch below; a symbol change on m_GroupName
+        /// opens the symbol unless the Lock button is down.
         /// </summary>
         public void OnFrameworkMessageEx(object sender, MessageType MsgType, object MsgData, object Group)
         {
@@ -144,7 +144,7 @@ namespace MelneTec
                                 {
                                     m_symbol = s_tmpSymbol;
                                     s_tmpSymbol = "";
-                                    addSymbol(sName);
+                                    addSymbol(m_symbol);
                                 }
                             }
 
@@ -426,6 +426,12 @@ namespace MelneTec
                             cboMinsType.IsEnabled = (bool)MsgData;
                     }
                     return;
+                }
+                TCoreAPI.DataObject changed = MsgData as TCoreAPI.DataObject;
+                if (btn_Lock.IsChecked != true && changed != null && !string.IsNullOrWhiteSpace(changed.Symbol) && changed.Symbol != m_symbol)
+                {
+                    m_symbol = changed.Symbol;
+                    addSymbol(m_symbol);
                 }
             }
             catch (Exception ex)
@@ -1025,7 +1031,7 @@ namespace MelneTec
                 {
                     // The setting string is '|'-separated, and field 2 holds the combo index. For
                     // example "2330|x|3" becomes "2330|x|9" when week is chosen. With only two
-                    // fields, the index is appended directly onto field 1.
+                    // fields, the index is added as field 2.
                     String[] wsSetting = this.DataContext.ToString().Split('|');
                     if (wsSetting.Length > 1)
                     {
@@ -1040,7 +1046,7 @@ namespace MelneTec
                         }
                         else//default setting
                         {
-                            strTmp += wsSetting[1] + cboMinsType.SelectedIndex.ToString();
+                            strTmp += "|" + wsSetting[1] + "|" + cboMinsType.SelectedIndex.ToString();
                         }
                         this.DataContext = strTmp;
                         Func.SendMessage(this, MessageType.Fun, strTmp, "DockTrader_WriteUserSetting");

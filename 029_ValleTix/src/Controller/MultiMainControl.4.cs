@@ -932,7 +932,7 @@ namespace ValleTix.Controller
                 {
                     SystemLogger(LogStatus.Detail, this, m_Name + ":CancelOrder Begin : " + symbol + "-" + stime + "~" + etime + "type=" + type);
                     string rc = "";
-                    DataParameters oGreek = (DataParameters)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("DD6AF848-6BA8-4F05-8570-059A3FDC962A")));
+                    DataParameters oGreek = new DataParameters();
                     if (symbol.IndexOf(".O.") >= 0)
                     {
                         oGreek.SecurityType = 3;
@@ -1029,7 +1029,7 @@ namespace ValleTix.Controller
                 {
                     SystemLogger(LogStatus.Detail, this, m_Name + ":RegistOrder Begin :" + symbol + "-" + stime + "~" + etime + ", type:" + type);
                     string rc = "";
-                    DataParameters oGreek = (DataParameters)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("DD6AF848-6BA8-4F05-8570-059A3FDC962A")));
+                    DataParameters oGreek = new DataParameters();
                     if (symbol.IndexOf(".O.") >= 0)
                     {
                         oGreek.SecurityType = 3;

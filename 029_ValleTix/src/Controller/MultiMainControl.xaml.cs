@@ -360,6 +360,9 @@ namespace ValleTix.Controller
             bool oldIsOnSymbolLookupUpdate = isOnSymbolLookupUpdate;
             SystemLogger(LogStatus.HINT, this, "QuoteAPI_OnSymbolLookupUpdate Symbol:" + m_symbol + " pre status:" + isOnSymbolLookupUpdate.ToString());
             isOnSymbolLookupUpdate = true;
+            // The charts load the symbols they hold back once quotes and symbol lookup are ready.
+            if (isQuoteApiConnected)
+                Func.SendMessage(this, MessageType.Notify, "QuoteConnect", M_StatusChange);
 
             // The flag is set before this early return, so a lookup that arrives with no symbol
             // still counts as done.
