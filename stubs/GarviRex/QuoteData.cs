@@ -244,8 +244,9 @@ namespace GarviRex
 
         /// <summary>
         /// Bars first..last as "\r\n"-separated rows "Date|Time|Volume|Open|High|Low|Close|UnchVolume|"
-        /// followed by ten Greeks fields (long.MinValue: not computed); first -1 asks for the
-        /// reply's header fields, which the stand-in leaves empty.
+        /// followed by the option fields 8 to 28 (volatilities, Greeks, open interest and volume;
+        /// long.MinValue: not computed); first -1 asks for the reply's header fields, which the
+        /// stand-in leaves empty.
         /// </summary>
         public string GetItemData(int first, int last)
         {
@@ -255,7 +256,7 @@ namespace GarviRex
             {
                 var b = Items[i];
                 var f = new List<object> { b.Date, b.Time, b.Volume, b.Open, b.High, b.Low, b.Close, b.UnchVolume };
-                for (int g = 0; g < 10; g++) f.Add(long.MinValue);
+                for (int g = 8; g <= 28; g++) f.Add(long.MinValue);
                 rows.Add(string.Join("|", f));
             }
             return string.Join("\r\n", rows);
