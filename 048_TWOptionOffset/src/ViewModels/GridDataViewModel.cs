@@ -1,6 +1,7 @@
 using System;
 using TWOptionOffset.Models;
 using TCoreAPI;
+using ProductSelector2.ViewModel;
 using System.Runtime.CompilerServices;
  
 namespace TWOptionOffset.ViewModels

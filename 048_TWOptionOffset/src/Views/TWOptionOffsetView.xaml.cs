@@ -504,7 +504,7 @@ namespace TWOptionOffset.Views
                     strDialog = Func.GetResource("OptionLottery.ErrorDialog.NoSelectData", "未選取商品。").ToString();
                 }
                 // datagrid選取的帳號和選擇帳號不相符
-                else if (!ViewModel.listOffsetDataGrid[0].Account.Equals(ViewModel.m_NowAccount.Account))
+                else if (!ViewModel.listOffsetDataGrid[0].Account.Equals(strAccountMask))
                 {
                     strDialog = Func.GetResource("OptionLottery.ErrorDialog.AccountNotSame", "帳號與所選商品帳號不一致。").ToString();
                 }
