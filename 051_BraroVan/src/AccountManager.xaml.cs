@@ -132,10 +132,11 @@ namespace BraroVan
             I4Framework.Func.RegisterMessage(this, "KeyTrader_QueryMarginData", false);
             I4Framework.Func.RegisterMessage(this, "KeyTrader_ChangeAccount", false);
 
-            // Shared state is cleared on a worker thread only while no trade API is set yet.
+            // Shared state is cleared on a worker thread only while no trade API is set yet; then
+            // the shared trade client is connected with this panel's handlers.
             if (TradeAPI == null)
             {
-                new Thread(ResetAccountData).Start();
+                new Thread(() => { ResetAccountData(); InitTradeAPI(); }).Start();
             }
             // Connects only if QuoteAPI is set by the time the thread runs. ConnectQuote does
             // nothing while it is still null.
@@ -246,15 +247,15 @@ namespace BraroVan
             }
             else if (Group.ToString() == "KeyTrader_ChangeAccount")
             {
-                // Selects the combo item whose Account equals the message text. An unknown account
-                // leaves the selection unchanged.
+                // Selects the combo item whose "BrokerID-Account" equals the message text. An
+                // unknown account leaves the selection unchanged.
                 if (comboAccount.Items.Count > 0)
                 {
                     int idx = -1;
                     string acc = MsgData as string;
                     for (int i = 0; i < accountDataList.Count; i++)
                     {
-                        if (accountDataList[i].Account == acc)
+                        if (accountDataList[i].BrokerID + "-" + accountDataList[i].Account == acc)
                         {
                             idx = i;
                             break;
@@ -521,7 +522,9 @@ namespace BraroVan
                                 accountDataList.Clear();
                                 foreach (string s in accountMap.Keys)
                                 {
-                                    var status = accountMap[s].Status;
+                                    // Only accounts with Status 2 are listed in the combo box.
+                                    if (accountMap[s].Status == 2)
+                                        accountDataList.Add(new AccountData(accountMap[s].Account, accountMap[s].AccountName, accountMap[s].BrokerID, accountMap[s].AccountType, accountMap[s].GetStringItem("Region"), false));
                                 }
                                 // Restores the earlier selection when it still exists. Otherwise
                                 // it falls back to the first account and reapplies the
@@ -2477,6 +2480,34 @@ namespace BraroVan
         }
         #endregion
 
+
+        #region TradeAPI
+        /// <summary>
+        /// Creates the shared trade client, wires the account, report and reset handlers and only
+        /// then connects, so the account list sent on connecting fills the combo; the working
+        /// orders and positions are asked for once connected.
+        /// </summary>
+        private void InitTradeAPI()
+        {
+            try
+            {
+                TCTradeWrapperAPILib.CTCTradeAPIEx api = new TCTradeWrapperAPILib.CTCTradeAPIEx();
+                api.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                api.OnExecutionReport += TradeAPI_OnExecutionReport;
+                api.OnReportReset += TradeAPI_OnReportReset;
+                TradeAPI = api;
+                if (api.Connect(".", "", "", 0) > 0)
+                {
+                    api.UpdateOrder1(1, 0, "");
+                    api.UpdatePosition1(1, 0, "");
+                }
+            }
+            catch (Exception ex)
+            {
+                I4Framework.Func.SystemLogger(LogStatus.Error, this, new[] { ex.Message + Environment.NewLine + ex.StackTrace });
+            }
+        }
+        #endregion
 
         #region QuoteAPI
         private void ConnectQuote()

@@ -47,7 +47,7 @@ namespace BraroVan
         }
 
         /// <summary>The first visual child of type T under obj, depth first; null when there is none.</summary>
-        public static T FindVisualChild<T>(DependencyObject obj) where T : DependencyObject
+        public static T FindVisualChild<T>(DependencyObject obj) where T : class
         {
             if (obj == null) return null;
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)

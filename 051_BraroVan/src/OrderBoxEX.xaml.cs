@@ -78,10 +78,9 @@ namespace BraroVan
 
             tm_Order = new DispatcherTimer();
             tm_Order.Tick += DoOrder_function;
-            // The repeat timer takes its interval from nInterval when the control is built, so
-            // with the field's initial value of 1000 it ticks every 1000 seconds. The first order
-            // goes out one full interval after the timer starts, not at once.
-            tm_Order.Interval = TimeSpan.FromSeconds(nInterval);
+            // The repeat timer ticks every nInterval milliseconds (the special-setting dialog's
+            // interval). The first order goes out one full interval after the timer starts.
+            tm_Order.Interval = TimeSpan.FromMilliseconds(nInterval);
 
             //字型大小
             double dbFontsize = 13.0f;
@@ -270,7 +269,9 @@ namespace BraroVan
 
             // 連線元件
             if (TradeAPI == null)
-                new Thread(() => TradeAPI = TWTradeController.TradeLib.ConnectEx(out bool bConnected, TradeAPI_OnCommandMsg, TradeAPI_OnAccountUpdate, null, null, null, null, null, null, null)).Start();
+                // The account list sent while connecting comes before TradeAPI is set (the handler
+                // reads it), so it is asked for again once the client is held.
+                new Thread(() => { TradeAPI = TWTradeController.TradeLib.ConnectEx(out bool bConnected, TradeAPI_OnCommandMsg, TradeAPI_OnAccountUpdate, null, null, null, null, null, null, null); TradeAPI.UpdateAccount1(1, 0, ""); }).Start();
 
             if (QuoteAPI == null)
                 new Thread(() => QuoteAPI = TWTradeController.TradeLib.ConnectQuote(out bool bLogin, out Common.AD_ErrorCode, out Common.AD_ErrorMessage, QuoteAPI_OnQuoteData)).Start();
@@ -3066,6 +3067,7 @@ namespace BraroVan
                 nOrderPriceType = conWin.nPriceType;
                 nRepeatCount = conWin.nRepeat;
                 nInterval = conWin.nInterval;
+                tm_Order.Interval = TimeSpan.FromMilliseconds(nInterval);
             }
         }
 
