@@ -81,14 +81,34 @@ namespace Puzzle.Predefine.Domains.Services.Order
         }
     }
 
-    /// <summary>An exercise (or give-up) request of an option position and its state; texts as the core gives them.</summary>
-    public class ExerciseData
+    /// <summary>
+    /// A record the order service keeps per account: its broker, account, the key it is kept under
+    /// and whether it is the last of a batch.
+    /// </summary>
+    public abstract class AccountRecord
     {
+        public string BrokerID { get; set; } = string.Empty;
         public string Account { get; set; } = string.Empty;
+        public bool IsLast { get; set; }
+
+        /// <summary>"BrokerID-Account", the key the order service keeps these records under.</summary>
+        public string ToAccountKey()
+        {
+            return string.Format("{0}-{1}", BrokerID, Account);
+        }
+
+        public string ToChannelKey()
+        {
+            return string.Format("{0}-{1}", BrokerID, Account);
+        }
+    }
+
+    /// <summary>An exercise (or give-up) request of an option position and its state; texts as the core gives them.</summary>
+    public class ExerciseData : AccountRecord
+    {
         public string AccountName { get; set; } = string.Empty;
         public string ActionType { get; set; } = string.Empty;
         public string ActionTypeString { get; set; } = string.Empty;
-        public string BrokerID { get; set; } = string.Empty;
         public string BrokerName { get; set; } = string.Empty;
         public string CancelString { get; set; } = string.Empty;
         public string CancelTime { get; set; } = string.Empty;
@@ -126,25 +146,11 @@ namespace Puzzle.Predefine.Domains.Services.Order
         public string UpdateTime { get; set; } = string.Empty;
         public string UserName { get; set; } = string.Empty;
         public string Volume { get; set; } = string.Empty;
-        public bool IsLast { get; set; }
-
-        /// <summary>"BrokerID-Account", the key the order service keeps these records under.</summary>
-        public string ToAccountKey()
-        {
-            return string.Format("{0}-{1}", BrokerID, Account);
-        }
-
-        public string ToChannelKey()
-        {
-            return string.Format("{0}-{1}", BrokerID, Account);
-        }
     }
 
     /// <summary>A combination (or split) request of option positions and its state.</summary>
-    public class CombReportData
+    public class CombReportData : AccountRecord
     {
-        public string Account { get; set; } = string.Empty;
-        public string BrokerID { get; set; } = string.Empty;
         public string CombSide { get; set; } = string.Empty;
         public string ExecType { get; set; } = string.Empty;
         public string FilledID { get; set; } = string.Empty;
@@ -159,18 +165,6 @@ namespace Puzzle.Predefine.Domains.Services.Order
         public string SpreadTypeString { get; set; } = string.Empty;
         public string StatusMsg { get; set; } = string.Empty;
         public string Symbol { get; set; } = string.Empty;
-        public bool IsLast { get; set; }
-
-        /// <summary>"BrokerID-Account", the key the order service keeps these records under.</summary>
-        public string ToAccountKey()
-        {
-            return string.Format("{0}-{1}", BrokerID, Account);
-        }
-
-        public string ToChannelKey()
-        {
-            return string.Format("{0}-{1}", BrokerID, Account);
-        }
     }
 
     /// <summary>
@@ -178,11 +172,9 @@ namespace Puzzle.Predefine.Domains.Services.Order
     /// details in DetailList. Prices are the core's fixed-point values; profits, fees and taxes
     /// are scaled to money.
     /// </summary>
-    public class ClosedPositionData
+    public class ClosedPositionData : AccountRecord
     {
-        public string Account { get; set; } = string.Empty;
         public string AccountName { get; set; } = string.Empty;
-        public string BrokerID { get; set; } = string.Empty;
         public string BrokerName { get; set; } = string.Empty;
         public long ClosePrice { get; set; }
         public string ClosePriceString { get; set; } = string.Empty;
@@ -213,27 +205,13 @@ namespace Puzzle.Predefine.Domains.Services.Order
         public string TaxString { get; set; } = string.Empty;
         public string TransactDate { get; set; } = string.Empty;
         public List<ClosedPositionData> DetailList { get; set; } = new List<ClosedPositionData>();
-        public bool IsLast { get; set; }
-
-        /// <summary>"BrokerID-Account", the key the order service keeps these records under.</summary>
-        public string ToAccountKey()
-        {
-            return string.Format("{0}-{1}", BrokerID, Account);
-        }
-
-        public string ToChannelKey()
-        {
-            return string.Format("{0}-{1}", BrokerID, Account);
-        }
     }
 
     /// <summary>A lock (or unlock) request of a stock position and its state.</summary>
-    public class LockReportData
+    public class LockReportData : AccountRecord
     {
-        public string Account { get; set; } = string.Empty;
         public string AccountName { get; set; } = string.Empty;
         public string ActionType { get; set; } = string.Empty;
-        public string BrokerID { get; set; } = string.Empty;
         public string BrokerName { get; set; } = string.Empty;
         public string ExchangeID { get; set; } = string.Empty;
         public string ExchangeInstID { get; set; } = string.Empty;
@@ -248,18 +226,6 @@ namespace Puzzle.Predefine.Domains.Services.Order
         public string UpdateTime { get; set; } = string.Empty;
         public string UserName { get; set; } = string.Empty;
         public string Volume { get; set; } = string.Empty;
-        public bool IsLast { get; set; }
-
-        /// <summary>"BrokerID-Account", the key the order service keeps these records under.</summary>
-        public string ToAccountKey()
-        {
-            return string.Format("{0}-{1}", BrokerID, Account);
-        }
-
-        public string ToChannelKey()
-        {
-            return string.Format("{0}-{1}", BrokerID, Account);
-        }
     }
 
     /// <summary>
