@@ -74,7 +74,16 @@ namespace TCoreOrderService
     /// Asks for the stored positions of an account (all accounts when no broker and account are
     /// given). PositionType 0 own positions, 1 group account, 2 strategy, 3 spread.
     /// </summary>
-    class PositionRequestCommand : PositionCommand
+    class PositionRequestCommand : PositionRequest
+    {
+    }
+
+    /// <summary>The same query for the multi-leg (combination) positions.</summary>
+    class CombPositionRequestCommand : PositionRequest
+    {
+    }
+
+    abstract class PositionRequest : PositionCommand
     {
         public PositionCommandType CommandType { get { return PositionCommandType.PositionRequest; } }
         public string Exchange { get; set; } = string.Empty;
@@ -93,11 +102,6 @@ namespace TCoreOrderService
         {
             return string.Format(PuzzleConstant.AccountKeyFormat, Exchange, BrokerID, AccountID);
         }
-    }
-
-    /// <summary>The same query for the multi-leg (combination) positions.</summary>
-    class CombPositionRequestCommand : PositionRequestCommand
-    {
     }
     #endregion
 

@@ -65,33 +65,26 @@ namespace TCoreOrderService
     /// <summary>Reads the queued position updates of the trade API (the group ones when bGroup).</summary>
     public class PositionUpdateWorker : ServiceWorker
     {
-        private readonly bool bGroup;
+        private readonly bool bGroup, bComb;
 
-        public PositionUpdateWorker(TCoreOrderService service, bool bGroup) : base(service)
+        public PositionUpdateWorker(TCoreOrderService service, bool bGroup) : this(service, bGroup, false) { }
+
+        protected PositionUpdateWorker(TCoreOrderService service, bool bGroup, bool bComb) : base(service)
         {
             this.bGroup = bGroup;
+            this.bComb = bComb;
         }
 
         protected override void DoWork()
         {
-            TCoreOrderService.DoPositionUpdate(service, bGroup, false);
+            TCoreOrderService.DoPositionUpdate(service, bGroup, bComb);
         }
     }
 
     /// <summary>Reads the queued combination position updates of the trade API.</summary>
-    public class CombPositionUpdateWorker : ServiceWorker
+    public class CombPositionUpdateWorker : PositionUpdateWorker
     {
-        private readonly bool bGroup;
-
-        public CombPositionUpdateWorker(TCoreOrderService service, bool bGroup) : base(service)
-        {
-            this.bGroup = bGroup;
-        }
-
-        protected override void DoWork()
-        {
-            TCoreOrderService.DoPositionUpdate(service, bGroup, true);
-        }
+        public CombPositionUpdateWorker(TCoreOrderService service, bool bGroup) : base(service, bGroup, true) { }
     }
 
     /// <summary>Turns the queued strategy order reports into strategy reports: FetchStrategyReport.</summary>

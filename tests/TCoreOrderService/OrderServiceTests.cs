@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using Puzzle.Predefine.Constants;
+using Puzzle.Predefine.Domains.Services.Order;
+using Puzzle.Predefine.Domains.Services.Quote;
+using TCoreOrderService;
+using TCoreOrderService.Command;
+using Xunit;
+
+namespace Tests.TCoreOrderService
+{
+    // The service class itself reads application resources (WPF) when its type is initialised,
+    // so these cover the keys, records and codes its jobs rest on.
+    public class OrderServiceTests
+    {
+        [Fact]
+        public void PositionsAreKeptAndLookedUpUnderOneAccountKey()
+        {
+            var position = new Position { Exchange = "TWF", BrokerID = "B", AccountID = "A", Symbol = "TC.F.TWF.TXF.202706" };
+            // Close-all and the stock sell volume look positions up by the symbol's exchange part.
+            Assert.Equal(string.Format(PuzzleConstant.AccountKeyFormat, "TC.F.TWF.TXF.202706".Split('.')[2], "B", "A"), position.ToAccountKey());
+            Assert.Equal("(TWF)B-A", position.ToAccountKey());
+            Assert.Equal("(TWF)B-A", new RemoveHedgePoolCommand { Exchange = "TWF", BrokerID = "B", AccountID = "A" }.ToAccountKey());
+            Assert.Equal("B-A-TC.F.TWF.TXF.202706", position.ToPositionKey());
+            position.IsMultiLegs = true;
+            position.OptCombID = "7";
+            Assert.Equal("B-A-TC.F.TWF.TXF.202706,7", position.ToPositionKey());
+        }
+
+        [Fact]
+        public void AQueryWithoutAnAccountIsAQueryForAllAccounts()
+        {
+            Assert.True(ReportRequest.IsEmptyAccountAccountKey(new ReportRequest().ToAccountKey()));
+            Assert.True(ReportRequest.IsEmptyAccountAccountKey(new Position().ToAccountKey()));
+            Assert.False(ReportRequest.IsEmptyAccountAccountKey(new ReportRequest { BrokerID = "B", Account = "A" }.ToAccountKey()));
+            Assert.True(HedgePoolRequestCommand.IsEmptyAccountAccountKey(new HedgePoolRequestCommand().ToAccountKey()));
+            Assert.True(HedgePoolRequestCommand.IsEmptyAccountAccountKey(null));
+            Assert.False(HedgePoolRequestCommand.IsEmptyAccountAccountKey(new HedgePoolRequestCommand { BrokerID = "B", AccountID = "A" }.ToAccountKey()));
+            Assert.True(ExerciseRequest.IsEmptyAccountAccountKey(new ExerciseRequest().ToAccountKey()));
+            Assert.Equal(new ExerciseData { BrokerID = "B", Account = "A" }.ToAccountKey(), new ExerciseRequest { BrokerID = "B", Account = "A" }.ToAccountKey());
+        }
+
+        [Fact]
+        public void APositionReportUpdatesOnlyThePartsItMarks()
+        {
+            var kept = new Position { Key = "k", SumLongQty = 3, PnL = 5m, DDeltaString = "1.00" };
+            kept.update(new Position { Key = "k", bRtUpdate = true, SumLongQty = 4 });
+            Assert.Equal(4, kept.SumLongQty);
+            Assert.Equal(5m, kept.PnL);
+            kept.update(new Position { Key = "k", bGreeksUpdate = true, PnL = 6m, DDeltaString = "2.00" });
+            Assert.Equal(4, kept.SumLongQty);
+            Assert.Equal(6m, kept.PnL);
+            Assert.Equal("2.00", kept.DDeltaString);
+            // Group, strategy and spread positions mark neither part and are taken whole.
+            kept.update(new Position { Key = "k", SumLongQty = 1, PnL = 0m });
+            Assert.Equal(1, kept.SumLongQty);
+            Assert.Equal(0m, kept.PnL);
+        }
+
+        [Fact]
+        public void SymbolKindsAndSubscribedTopics()
+        {
+            Assert.Equal(SymbolType.Future, new SimpleTCSymbol("TC.F.TWF.TXF.202706").SymbolType);
+            Assert.Equal(SymbolType.Option, new SimpleTCSymbol("TC.O.TWF.TXO.202706.C.23000").SymbolType);
+            Assert.Equal(SymbolType.Stock, new SimpleTCSymbol("TC.S.TWSE.2330").SymbolType);
+            Assert.Equal(SymbolType.None, new SimpleTCSymbol("2330").SymbolType);
+            List<string> topics = TCoreTopicName.Subscirbe.AllSubTopicName;
+            Assert.Equal(7, topics.Count);
+            Assert.Contains(TCoreTopicName.ReturnTopic.C_ReturnUsedMargin, topics);
+            Assert.Contains(TCoreTopicName.Publish_Query.C_ProcessMessageService, topics);
+            Assert.DoesNotContain(TCoreTopicName.Publish_Execute.C_TradeUsedMargin, topics);
+        }
+    }
+}
