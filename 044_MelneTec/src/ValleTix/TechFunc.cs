@@ -5,7 +5,7 @@ using System.Linq;
 using ValleTix.Components.Base;
 using ValleTix.Controller;
 
-namespace ValleTix
+namespace MelneTec
 {
     /// <summary>
     /// Builds a per-bar table of closing prices and times for one symbol, cut to the shortest

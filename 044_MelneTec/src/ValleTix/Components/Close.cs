@@ -10,11 +10,12 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Xml.Linq;
 using TCoreAPI;
-using MelneTec;
+using ValleTix;
+using ValleTix.Components;
 using ValleTix.Components.Base;
 using ValleTix.Controller;
 
-namespace ValleTix.Components
+namespace MelneTec.Components
 {
     public class Close : BaseControl
     {
@@ -135,8 +136,8 @@ namespace ValleTix.Components
         }
 
 
-        List<ValleTix.Components.Base.InfoItem> addinfoItemList = new List<ValleTix.Components.Base.InfoItem>();
-        List<ValleTix.Components.Base.InfoItem> list = new List<ValleTix.Components.Base.InfoItem>();
+        List<InfoItem> addinfoItemList = new List<InfoItem>();
+        List<InfoItem> list = new List<InfoItem>();
         List<string> line_colorStrList = new List<string>();
         List<drawData> drawDataList = new List<drawData>();
         /// <summary>
@@ -149,7 +150,7 @@ namespace ValleTix.Components
         /// 多線線圖首個線段的info
         /// </summary>
         /// <returns></returns>
-        public override List<Base.InfoItem> TC_AddInfoItemList(string strSymbolList)
+        public override List<InfoItem> TC_AddInfoItemList(string strSymbolList)
         {
 
 
@@ -168,7 +169,7 @@ namespace ValleTix.Components
             // the ColorList[0] != "" test below sends the first line to the default or random
             // branch.
             List<string> ColorList = Color.Split(',').ToList();
-            ValleTix.Components.Base.InfoItem item = new ValleTix.Components.Base.InfoItem();
+            InfoItem item = new InfoItem();
             if (line_colorStrList.Count == 0)
             {
                 if (ColorList[0] != "")
@@ -305,7 +306,7 @@ namespace ValleTix.Components
 
         }
 
-        public override ValleTix.Components.Base.ParamControl TC_ShowSettingItem(int idx)
+        public override ParamControl TC_ShowSettingItem(int idx)
         {
             if (drawPathList.Count <= idx)
             {
