@@ -66,14 +66,17 @@ namespace BraroVan
             });
         }
 
-        /// <summary>Forgets a closed window (index 0 "F", 1 "F2", 2 "O2") and disconnects its box's clients.</summary>
+        /// <summary>Forgets a closed window of this manager's (index 0 "F", 1 "F2", 2 "O2") and disconnects its box's clients.</summary>
         public static void RemoveWin(OrderBoxWindow win, int index)
         {
             try
             {
                 if (index < 0 || index >= m_Windows.Length) return;
-                foreach (var pair in m_Windows[index].Where(p => p.Value == win).ToList())
-                    m_Windows[index].Remove(pair.Key);
+                List<string> keys = m_Windows[index].Where(p => p.Value == win).Select(p => p.Key).ToList();
+                // Other parts host their own boxes in an OrderBoxWindow: those are left alone.
+                if (keys.Count == 0) return;
+                foreach (string key in keys)
+                    m_Windows[index].Remove(key);
                 object box = win.Content;
                 win.Content = null;
                 if (box == null) return;
@@ -96,7 +99,8 @@ namespace BraroVan
         {
             string key = layoutName ?? "";
             OrderBoxWindow win;
-            if (m_Windows[index].TryGetValue(key, out win))
+            // A kept window is shown again while it has its native window (it was only hidden).
+            if (m_Windows[index].TryGetValue(key, out win) && PresentationSource.FromVisual(win) != null)
                 return win;
 
             win = new OrderBoxWindow();
@@ -106,7 +110,8 @@ namespace BraroVan
                 // OrderBox connects its own trade and quote clients.
                 OrderBox box = new OrderBox();
                 box.bPopupOrderBox = true;
-                box.IsPopupWindow(true);
+                // The symbol box is read-only in a popup; its text box exists once the box is loaded.
+                box.Loaded += (s, e) => box.IsPopupWindow(true);
                 win.Content = box;
             }
             else if (index == 1)
