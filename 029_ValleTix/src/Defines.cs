@@ -57,7 +57,7 @@ namespace ValleTix.Controller
 
     public enum TC_TradePeriod
     {
-        Min = ValleTix.Components.TimePeriodType.MINUTE,
+        Min = (int)ValleTix.Components.TimePeriodType.MINUTE,
     }
 
     /// <summary>
