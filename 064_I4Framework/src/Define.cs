@@ -69,8 +69,9 @@ namespace I4Framework
         public enum SlicedMatrixType { PRICE_TYPE, OTHER }
         public enum SecurityType { STOCK = 1, FUTURE, OPTION, Future = FUTURE }
         public enum SYMBOL_TYPE { STOCK, FUTURE, OPTION }
-        public enum SK_SECURITY_TYPE { E_SK_FUTURE, E_SK_OPTION }
-        public enum SK_EVENT_DATA_TYPE { E_SK_DATA_QUOTE }
+        // OnQuoteData's codes: security type 2 a future, 3 an option; data type 1 a quote.
+        public enum SK_SECURITY_TYPE { E_SK_FUTURE = 2, E_SK_OPTION = 3 }
+        public enum SK_EVENT_DATA_TYPE { E_SK_DATA_QUOTE = 1 }
         public enum SIDE { SIDE_BUY = 1, SIDE_SELL = 2 }
         public enum TradeCenterSide { BUY = 1, SELL = 2 }
         public enum SecondSide { ForceTrigger }
