@@ -25,5 +25,17 @@ namespace GarviRex
     public enum TCMsgKind { CK_MsgLogin = 1, CK_MsgConnection = 2 }
     public enum TCConnection { CC_MSG_DisConnected = 0, CC_MSG_Connected = 1 }
     public enum AdiCMDMsg { ADI_WorkMsg = 2 }
+    public enum ECommandMsg { CONNECTION_COMMAND_MSG = 2 }
+    public enum EConnectionStatus { CONNECTION_STATUS_EXCHANGE_CLEAR = 4 }
 
+    /// <summary>The price fields a touch condition watches: 1 the trade (close) price, 2 and 3 the two quoted prices; fields above 3 are volumes.</summary>
+    public enum SK_FUT_QUOTE { ClosP = 1, HighP = 2, LowP = 3 }
+
+    /// <summary>
+    /// Numbered quote fields (GetValueFromIndex) of a futures or option quote: the session's trading
+    /// date and its board-price date (the day a night session's prices count for). The stand-in core
+    /// has no night sessions and carries neither (long.MinValue).
+    /// </summary>
+    public static class SinFutQuoteFieldIndex { public const int 本日交易日 = 140, 牌價日期 = 141; }
+    public static class OptQuoteFieldIndex { public const int 本日交易日 = 140, 牌價日期 = 141; }
 }
