@@ -3,6 +3,8 @@
 // simulated positions, kept by the local core (TCoreSim) for every client alike.
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using TCoreSim;
 
 namespace TCTradeAdvAPILib
@@ -38,6 +40,7 @@ namespace TCTradeAdvAPILib
         private static readonly object sync = new object();
         private static readonly Dictionary<string, string> tradeCustom = new Dictionary<string, string>();
         private static readonly List<string> quoteAlerts = new List<string>();
+        private static int alertSeq;
         private static readonly List<OrderSecurityItem> securities = new List<OrderSecurityItem>();
         private static readonly List<KeyValuePair<string, int>> simPositions = new List<KeyValuePair<string, int>>();
         private static MCGORTMonitorSettingItem monitor = new MCGORTMonitorSettingItem();
@@ -67,10 +70,36 @@ namespace TCTradeAdvAPILib
             lock (sync) return tradeCustom.TryGetValue(brokerAccount + "|" + symbol, out string json) ? json : "";
         }
 
+        /// <summary>
+        /// A quote-alert request, a JSON object: Command "Add" books the alert under a new AlertID,
+        /// "Update" sets an AlertID's Status and TouchTime, "Del" sets its Status to "-1". The core
+        /// answers "OK" through OnQuoteAlertUpdate; 0 when the AlertID is unknown, -1 when no request.
+        /// </summary>
         public int SetQuoteAlert(string json)
         {
-            lock (sync) quoteAlerts.Add(json);
-            OnQuoteAlertUpdate?.Invoke(json);
+            JsonObject request;
+            try { request = JsonNode.Parse(json) as JsonObject; } catch (JsonException) { request = null; }
+            if (request == null) return -1;
+            string command = (string)request["Command"] ?? "";
+            lock (sync)
+            {
+                if (command == "Add")
+                {
+                    request.Remove("Command");
+                    request["AlertID"] = (++alertSeq).ToString();
+                    quoteAlerts.Add(request.ToJsonString());
+                }
+                else
+                {
+                    int index = quoteAlerts.FindIndex(a => (string)JsonNode.Parse(a)["AlertID"] == (string)request["AlertID"]);
+                    if (index < 0) return 0;
+                    JsonObject alert = JsonNode.Parse(quoteAlerts[index]).AsObject();
+                    alert["Status"] = command == "Del" ? "-1" : (string)request["Status"];
+                    if (command == "Update") alert["TouchTime"] = (string)request["TouchTime"] ?? "";
+                    quoteAlerts[index] = alert.ToJsonString();
+                }
+            }
+            OnQuoteAlertUpdate?.Invoke("OK");
             return 1;
         }
 

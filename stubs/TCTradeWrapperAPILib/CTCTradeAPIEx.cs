@@ -196,6 +196,7 @@ namespace TCTradeWrapperAPILib
                 o.TimeInForce = f.TimeInForce; o.PositionEffect = f.PositionEffect; o.OrderQty = f.OrderQty; o.DayTrade = f.DayTrade;
                 o.Price = ParsePrice(f.Price); o.StopPrice = ParsePrice(f.StopPrice); o.Strategy = f.Strategy;
                 o.UserKey1 = f.UserKey1; o.UserKey2 = f.UserKey2; o.UserKey3 = f.UserKey3; o.TouchCondition = f.TouchCondition.ToString();
+                o.ContingentSymbol = f.ContingentSymbol ?? ""; o.TouchPrice = f.TouchPrice ?? ""; o.TouchField = f.TouchField; o.ExtCommands = f.ExtCommands ?? "";
             }
             else if (order is NOPStock s)
             {
@@ -333,6 +334,8 @@ namespace TCTradeWrapperAPILib
             r.ExecType = o.ExecType; r.ExecTypeText = o.ExecTypeText; r.ErrorCode = o.ErrorCode;
             r.TransactDate = o.TransactDate; r.TransactTime = o.TransactTime; r.Strategy = o.Strategy; r.Group = o.Group;
             r.UserKey1 = o.UserKey1; r.UserKey2 = o.UserKey2; r.UserKey3 = o.UserKey3; r.TouchCondition = o.TouchCondition;
+            r.Items["ContingentSymbol"] = o.ContingentSymbol; r.Items["TouchPrice"] = o.TouchPrice; r.Items["ExtCommands"] = o.ExtCommands;
+            r.Items["TouchField"] = o.TouchField.ToString(CultureInfo.InvariantCulture);
             r.FillIDs.Clear(); r.FillIDs.AddRange(o.FillIDs); r.FilledOrdersCount = o.FillIDs.Count;
         }
 

@@ -30,6 +30,9 @@ namespace TCTradeWrapperAPILib
     public enum SIDE { SIDE_BUY = 1, SIDE_SELL = 2 }
     public enum TradeDirection { Buy = 1, Sell = 2 }
     public enum EXEC_TYPE { EXEC_TYPE_REJECTED = 8, EXEC_TYPE_NOTE = 12 }
+    public enum TCTradeExecTypeEnum { tcetError = 8 }
+    public enum TCTradeOrderTypeEnum { totMarket = 1, totStop = 3 }
+    public enum TCTradeOrderCategoryEnum { tcocGeneral = 9 }
     // OnCommandMsg: message kind 2 carries the connection state in the code (1 connected, 0 not).
     public enum AdiCMDMsg { ADI_WorkMsg = 2 }
     public enum TCMsgKind { CK_MsgConnection = 2 }

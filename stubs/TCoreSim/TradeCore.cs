@@ -22,6 +22,9 @@ namespace TCoreSim
     public class SimOrder
     {
         public string ReportID, OrderID, BrokerID, Account, Symbol, ExecTypeText = "", UserKey1 = "", UserKey2 = "", UserKey3 = "", Strategy = "", Group = "", TouchCondition = "";
+        /// <summary>A touch order's trigger: the symbol, field and price (trade form) it waits for, and its extra commands.</summary>
+        public string ContingentSymbol = "", TouchPrice = "", ExtCommands = "";
+        public int TouchField;
         public int Side, OrderType, TimeInForce, PositionEffect, DayTrade, OrderQty, OriginalQty, CumQty, LeavesQty, ExecType, ErrorCode, TransactDate, TransactTime;
         public decimal Price, StopPrice, AvgPrice;
         public readonly List<string> FillIDs = new List<string>();
@@ -167,7 +170,8 @@ namespace TCoreSim
                 orders.Add(order);
             }
             Changed?.Invoke(TradeChange.Order, order.ReportID);
-            if (order.ExecType == 0 && Settings.Get("FillAtOnce", "0") == "1") Fill(order.ReportID, order.LeavesQty);
+            // A touch order waits for its trigger, which this core (it has no quotes) never sees: only Fill fills it.
+            if (order.ExecType == 0 && order.ContingentSymbol == "" && Settings.Get("FillAtOnce", "0") == "1") Fill(order.ReportID, order.LeavesQty);
             return order;
         }
 
