@@ -105,6 +105,12 @@ namespace Puzzle.Predefine.Domains
         public int AddType { get; set; }
 
         public bool IsAddNewTab { get; set; }
+
+        /// <summary>The picks go to the widget as one merged tab.</summary>
+        public bool IsMergeTab { get; set; }
+
+        /// <summary>The sending widget's start-up parameter (widget_menu.txt).</summary>
+        public string StartUpParam { get; set; }
     }
 
     /// <summary>Parameters of a widget opened from a product (IMasterOpenWidget.SetOpenParameter).</summary>
@@ -147,5 +153,15 @@ namespace Puzzle.Predefine.Domains
         public bool IsTopmost { get; set; }
 
         public bool SyncSymbol { get; set; }
+    }
+
+    /// <summary>Opens a widget that adds its picks as a new tab or into the current one.</summary>
+    public class OpenAddNewTabWidgetEventPlatformArgs : OpenWidgetEventPlatformArgs
+    {
+        public OpenAddNewTabWidgetEventPlatformArgs(object sender, Guid guid) : base(sender, guid)
+        {
+        }
+
+        public bool IsAddNewTab { get; set; }
     }
 }

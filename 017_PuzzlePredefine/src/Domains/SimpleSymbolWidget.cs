@@ -1,6 +1,7 @@
 using CommonServiceLocator;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces;
+using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;
 using System.Windows.Controls;
@@ -54,6 +55,14 @@ namespace Puzzle.Predefine.Domains
         protected virtual void ApplySymbol(SymbolInfoBase symbolInfoBase)
         {
             symbolInfo = symbolInfoBase;
+        }
+
+        /// <summary>The account last applied.</summary>
+        protected TradingAccount tradingAccount;
+
+        protected virtual void ApplyTradingAccount(TradingAccount tradingAccount)
+        {
+            this.tradingAccount = tradingAccount;
         }
 
         public virtual string GetSettingString()

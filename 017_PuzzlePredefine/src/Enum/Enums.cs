@@ -73,12 +73,11 @@ namespace Puzzle.Predefine.Enum
 
     /// <summary>
     /// Named event platform channels. A channel is found by the member's name, so every member
-    /// keeps a value of its own.
+    /// keeps a value of its own, save the names of one message listed last.
     /// </summary>
     public enum EventPlatformChannelEnum
     {
         Default_EventPlatformContentUpdatedChannel,
-        ChannelByClassTypeInfo,
         ChannelByOptionsClassTypeInfoPicker_PickerClosed_Event,
         ChannelByString_Query_GetClassTypeInfo,
         ChannelBySymbolInfoList_ClearStrategyGridView_Event,
@@ -127,12 +126,17 @@ namespace Puzzle.Predefine.Enum
         SetFilterAccount,
         SymbolContext_CommonSymbolChange,
         // Market and product class search (009).
-        市場頻道,
-        市場頻道群組,
-        市場分類頻道,
         市場分類頻道群組,
-        市場分類群組,
-        市場分類查詢頻道,
         商品類型頻道,
+        // The same messages under the names 009 and 022 give them (a market or class chosen,
+        // asked for, or set), one value each.
+        ChannelByClassTypeInfo = ClassTypeInfoSelected,
+        市場頻道 = ExchangeInfoSelected,
+        市場頻道群組 = ExchangeInfoRequested,
+        市場分類頻道 = ClassTypeInfoSelected,
+        市場分類群組 = ClassTypeInfoRequested,
+        市場分類查詢頻道 = ChannelByString_Query_GetClassTypeInfo,
+        EvtPltChannel_ExchangeInfo = ExchangeInfoSelected,
+        EvtPltChannel_ClassTypList = ClassTypeInfoSelected,
     }
 }
