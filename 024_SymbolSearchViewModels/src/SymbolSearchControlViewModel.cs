@@ -346,7 +346,7 @@ namespace SymbolSearch.ViewModels {
             // Sets the field without the SelectedSymbolInfo setter, so the text and list stay as
             // they are.
             this.selectedSymbolInfo = symbolInfoBase;
-            this.RaisePropertyChanged ( "ApplySymbolInfo" );
+            this.RaisePropertyChanged ( "SelectedSymbolInfo" );
         }
         #endregion
 
