@@ -1,5 +1,4 @@
 using Prism.Mvvm;
-using TCoreAPI.Model;
 using System.Collections.ObjectModel;
 namespace SymbolPicker.ViewModels
 {

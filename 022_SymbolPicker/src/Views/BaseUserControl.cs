@@ -9,18 +9,11 @@ using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Predefine.Utilities;
-using Puzzle.Interfaces.Provider;
-using Puzzle.Interfaces.Service;
 using Puzzle.Predefine;
-using Puzzle.Predefine.Constant;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Events;
-using Puzzle.Predefine.Globals;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Services.Context;
-using Puzzle.Predefine.Services.Context.Quote;
 using Puzzle.Predefine.Utilities;
 using SymbolPicker.DataStruct;
 using SymbolPicker.ViewModels;
@@ -42,9 +35,9 @@ namespace SymbolPicker.Views
 
         private object mapTabContent;
 
-        protected IEvenlorriVo evenlorriVo;
+        protected IEventPlatform eventPlatform;
 
-        protected IEvenlorriVoFactory evenlorriVoFactory;
+        protected IEventPlatformFactory eventPlatformFactory;
 
         protected BaseViewModel viewModel;
 
@@ -112,6 +105,8 @@ namespace SymbolPicker.Views
         #region "--建構式--"
         public BaseUserControl()
         {
+            Loaded += UserControl_Loaded;
+            Unloaded += UserControl_Unloaded;
             try
             {
                 // Only the first instance reads the file. If the file is missing, or holds no
@@ -226,7 +221,7 @@ namespace SymbolPicker.Views
         /// args are also sent directly to this window and the owner window, so a listener may
         /// receive them more than once.
         /// </summary>
-        protected void FireSymbolSelectedEvent(object args, EvenlorriVoChannelEnum evenlorriVoChannelEnum, bool isMerge)
+        protected void FireSymbolSelectedEvent(object args, EventPlatformChannelEnum eventPlatformChannelEnum, bool isMerge)
         {
             try
             {
@@ -236,15 +231,15 @@ namespace SymbolPicker.Views
                     // The Guid constructor throws FormatException if TargetGuid is not a valid
                     // Guid. The catch below then logs the error, and nothing is published.
                     symbolPickerGuid = new Guid(TargetGuid);
-                    evenlorriVo = evenlorriVoFactory.FetchEvenlorriVo(TargetGuid);
+                    eventPlatform = eventPlatformFactory.FetchEventPlatform(TargetGuid);
                 }
                 Logger.Debug(this, "[FireSymbolSelectedEvent] Guid=" + symbolPickerGuid.ToString());
-                var evenlorriVoArgs = new AddNewTabEvenlorriVoArgs(this, symbolPickerGuid);
-                evenlorriVoArgs.SetChannel(evenlorriVoChannelEnum);
-                evenlorriVoArgs.Args = args;
-                evenlorriVoArgs.IsAddNewTab = IsAddNewTab;
-                evenlorriVoArgs.AddType = AddType;
-                evenlorriVoArgs.IsMergeTab = isMerge;
+                var eventPlatformArgs = new AddNewTabEventPlatformArgs(this, symbolPickerGuid);
+                eventPlatformArgs.SetChannel(eventPlatformChannelEnum);
+                eventPlatformArgs.Args = args;
+                eventPlatformArgs.IsAddNewTab = IsAddNewTab;
+                eventPlatformArgs.AddType = AddType;
+                eventPlatformArgs.IsMergeTab = isMerge;
 
                 if (this.mdiWindow != null)
                 {
@@ -253,21 +248,21 @@ namespace SymbolPicker.Views
                     // the full name used in widget_menu.txt.
                     if (!string.IsNullOrEmpty(title) && dict_StartUpParam.ContainsKey(title))
                     { 
-                        evenlorriVoArgs.StartUpParam = dict_StartUpParam[title];
+                        eventPlatformArgs.StartUpParam = dict_StartUpParam[title];
                     }
                 }
 
-                if (evenlorriVo != null)
-                    evenlorriVo.Publish(evenlorriVoArgs);
+                if (eventPlatform != null)
+                    eventPlatform.Publish(eventPlatformArgs);
 
                 if (this.mdiWindow != null)
                 {
-                    this.mdiWindow.SendMessage(evenlorriVoArgs);
+                    this.mdiWindow.SendMessage(eventPlatformArgs);
                 }
 
                 if (this.ownerWidgetsMdiWindow != null)
                 {
-                    this.ownerWidgetsMdiWindow.SendMessage(evenlorriVoArgs);
+                    this.ownerWidgetsMdiWindow.SendMessage(eventPlatformArgs);
                 }
             }
             catch (Exception ex)
@@ -282,36 +277,36 @@ namespace SymbolPicker.Views
         }
 
         /// <summary>
-        /// The bus must be fetched before subscribing, because SubScribeOnEvenlorriVoMessage
-        /// dereferences it. evenlorriVoFactory must already be set.
+        /// The bus must be fetched before subscribing, because SubScribeOnEventPlatformMessage
+        /// dereferences it. eventPlatformFactory must already be set.
         /// </summary>
         public void SetChannelId(Guid guid)
         {
             this.channel = guid;
             //當channel註冊成功，就訂閱事件
-            this.evenlorriVo = evenlorriVoFactory.FetchEvenlorriVo(channel.ToString());
+            this.eventPlatform = eventPlatformFactory.FetchEventPlatform(channel.ToString());
 
-            this.SubScribeOnEvenlorriVoMessage();
+            this.SubScribeOnEventPlatformMessage();
         }
 
-        public void SubScribeOnEvenlorriVoMessage()
+        public void SubScribeOnEventPlatformMessage()
         {
-            if (evenlorriVo != null)
+            if (eventPlatform != null)
             {
                 // Unsubscribing first keeps a repeated call from adding the handler twice. The
                 // Subscribe below runs even when the bus is null, so it throws in that case.
-                evenlorriVo.Unsubscribe(this.OnEvenlorriVoMessage);
+                eventPlatform.Unsubscribe(this.OnEventPlatformMessage);
             }
-            evenlorriVo.Subscribe(this.OnEvenlorriVoMessage);
+            eventPlatform.Subscribe(this.OnEventPlatformMessage);
         }
 
-        public void UnSubScribeOnEvenlorriVoMessage()
+        public void UnSubScribeOnEventPlatformMessage()
         {
-            if (evenlorriVo != null)
-                evenlorriVo.Unsubscribe(this.OnEvenlorriVoMessage);
+            if (eventPlatform != null)
+                eventPlatform.Unsubscribe(this.OnEventPlatformMessage);
         }
 
-        protected virtual void OnEvenlorriVoMessage(object message)
+        protected virtual void OnEventPlatformMessage(object message)
         {
 
         }
@@ -398,16 +393,16 @@ namespace SymbolPicker.Views
             // Resources are released only when the control is no longer in any window.
             if (Window.GetWindow(this) == null)
             {
-                if (evenlorriVo != null) evenlorriVo.Unsubscribe(this.OnEvenlorriVoMessage);
+                if (eventPlatform != null) eventPlatform.Unsubscribe(this.OnEventPlatformMessage);
                 if (viewModel != null) viewModel.Release();
             }
         }
 
-        public void SetOpenParameter(OpenWidgetEvenlorriVoArgs openWidgetEvenlorriVoArgs)
+        public void SetOpenParameter(OpenWidgetEventPlatformArgs openWidgetEventPlatformArgs)
         {
             try
             {
-                IWidget owner = openWidgetEvenlorriVoArgs.Sender as IWidget;
+                IWidget owner = openWidgetEventPlatformArgs.Sender as IWidget;
                 if (owner != null)
                 {
                     this.ownerWidgetsMdiWindow = owner.MdiWindow;
@@ -417,13 +412,13 @@ namespace SymbolPicker.Views
                     }
 
                     //解析母視窗Guid
-                    if (!string.IsNullOrEmpty(openWidgetEvenlorriVoArgs.Param))
+                    if (!string.IsNullOrEmpty(openWidgetEventPlatformArgs.Param))
                     {
                         try
                         {
                             // A malformed Param is ignored on purpose, and the previous static
                             // TargetGuid then stays as it was.
-                            JObject o = JsonConvert.DeserializeObject(openWidgetEvenlorriVoArgs.Param) as JObject;
+                            JObject o = JsonConvert.DeserializeObject(openWidgetEventPlatformArgs.Param) as JObject;
                             if (o != null)
                             {
                                 if (o["TargetGuid"] != null)
@@ -438,7 +433,7 @@ namespace SymbolPicker.Views
                         }
                     }
                 }
-                OpenAddNewTabWidgetEvenlorriVoArgs args = openWidgetEvenlorriVoArgs as OpenAddNewTabWidgetEvenlorriVoArgs;
+                OpenAddNewTabWidgetEventPlatformArgs args = openWidgetEventPlatformArgs as OpenAddNewTabWidgetEventPlatformArgs;
                 if (args != null)
                 {
                     this.IsAddNewTab = args.IsAddNewTab;
@@ -547,9 +542,9 @@ namespace SymbolPicker.Views
                         }
                     }
                 }
-                if (openWidgetEvenlorriVoArgs.Symbol != null)
+                if (openWidgetEventPlatformArgs.Symbol != null)
                 {
-                    SymbolInfoBase symbol = SymbolPickerModule.SymbolInfoService.GetSymbolInfo(openWidgetEvenlorriVoArgs.Symbol);
+                    SymbolInfoBase symbol = SymbolPickerModule.SymbolInfoService.GetSymbolInfo(openWidgetEventPlatformArgs.Symbol);
                     if (symbol != null)
                     {
                         this.OnOpenParameter(symbol);
@@ -578,8 +573,8 @@ namespace SymbolPicker.Views
 
         public void Dispose()
         {
-            if (this.evenlorriVo != null)
-                evenlorriVo.Unsubscribe(this.OnEvenlorriVoMessage);
+            if (this.eventPlatform != null)
+                eventPlatform.Unsubscribe(this.OnEventPlatformMessage);
 
             if (this.viewModel != null)
             {
@@ -683,22 +678,22 @@ namespace SymbolPicker.Views
                         if (obj.Item1 != null && obj.Item2 != null)
                         {
                             // 設定交易所
-                            EvenlorriVoArgs evenlorriVoArgs = new EvenlorriVoArgs(this, this.GetChannelId());
-                            evenlorriVoArgs.SetChannel(EvenlorriVoChannelEnum.EvtPltChannel_ExchangeInfo);
-                            evenlorriVoArgs.Args = obj.Item1;
+                            EventPlatformArgs eventPlatformArgs = new EventPlatformArgs(this, this.GetChannelId());
+                            eventPlatformArgs.SetChannel(EventPlatformChannelEnum.EvtPltChannel_ExchangeInfo);
+                            eventPlatformArgs.Args = obj.Item1;
                             // The exchange is published before the class type, in that order, so
                             // listeners can resolve the class type within the exchange.
-                            // evenlorriVo must be set, which means the control must already have
+                            // eventPlatform must be set, which means the control must already have
                             // loaded.
-                            evenlorriVo.Publish(evenlorriVoArgs);
+                            eventPlatform.Publish(eventPlatformArgs);
                             viewModel.VisibilityExchange = Visibility.Collapsed;
                             viewModel.IsEnableExchange = false;
 
                             // 設定交易所商品類別
-                            EvenlorriVoArgs evenlorriVoArgs2 = new EvenlorriVoArgs(this, this.GetChannelId());
-                            evenlorriVoArgs2.SetChannel(EvenlorriVoChannelEnum.EvtPltChannel_ClassTypList);
-                            evenlorriVoArgs2.Args = obj.Item2;
-                            evenlorriVo.Publish(evenlorriVoArgs2);
+                            EventPlatformArgs eventPlatformArgs2 = new EventPlatformArgs(this, this.GetChannelId());
+                            eventPlatformArgs2.SetChannel(EventPlatformChannelEnum.EvtPltChannel_ClassTypList);
+                            eventPlatformArgs2.Args = obj.Item2;
+                            eventPlatform.Publish(eventPlatformArgs2);
                             viewModel.VisibilityClassType = Visibility.Collapsed;
                             viewModel.IsEnableClassType = false;
 
@@ -716,18 +711,18 @@ namespace SymbolPicker.Views
                                 viewModel.OpenClassTypeInfo = obj3.Item2;
 
                                 // 設定交易所
-                                EvenlorriVoArgs evenlorriVoArgs = new EvenlorriVoArgs(this, this.GetChannelId());
-                                evenlorriVoArgs.SetChannel(EvenlorriVoChannelEnum.EvtPltChannel_ExchangeInfo);
-                                evenlorriVoArgs.Args = obj3.Item1;
-                                evenlorriVo.Publish(evenlorriVoArgs);
+                                EventPlatformArgs eventPlatformArgs = new EventPlatformArgs(this, this.GetChannelId());
+                                eventPlatformArgs.SetChannel(EventPlatformChannelEnum.EvtPltChannel_ExchangeInfo);
+                                eventPlatformArgs.Args = obj3.Item1;
+                                eventPlatform.Publish(eventPlatformArgs);
                                 viewModel.VisibilityExchange = Visibility.Collapsed;
                                 viewModel.IsEnableExchange = false;
 
                                 // 設定交易所商品類別
-                                EvenlorriVoArgs evenlorriVoArgs2 = new EvenlorriVoArgs(this, this.GetChannelId());
-                                evenlorriVoArgs2.SetChannel(EvenlorriVoChannelEnum.EvtPltChannel_ClassTypList);
-                                evenlorriVoArgs2.Args = obj3.Item2;
-                                evenlorriVo.Publish(evenlorriVoArgs2);
+                                EventPlatformArgs eventPlatformArgs2 = new EventPlatformArgs(this, this.GetChannelId());
+                                eventPlatformArgs2.SetChannel(EventPlatformChannelEnum.EvtPltChannel_ClassTypList);
+                                eventPlatformArgs2.Args = obj3.Item2;
+                                eventPlatform.Publish(eventPlatformArgs2);
                                 viewModel.VisibilityClassType = Visibility.Collapsed;
                                 viewModel.IsEnableClassType = false;
 

@@ -4,17 +4,11 @@ using System.Windows;
 using System.Windows.Controls;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Interfaces.Views;
 using Puzzle.Predefine.Enum;
 using System.Windows.Threading;
 using SymbolPicker.ViewModels;
-using Puzzle.Predefine.Domains.Services.Futures;
 using Puzzle.Interfaces.Infrastructure;
 using CommonServiceLocator;
-using Puzzle.QuoteManagement.DataKit.Common.Channel;
-using Puzzle.Predefine.Interfaces.Services.Db;
-using SymbolPicker.Common;
-using TCoreAPI.Communication;
 
 namespace SymbolPicker.Views
 {

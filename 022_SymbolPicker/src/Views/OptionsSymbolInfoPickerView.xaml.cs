@@ -1,21 +1,15 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using TCoreAPI.Communication;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using SymbolPicker.ViewModels;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Quote;
 using System.Windows.Threading;
 using System.Threading;
-using Puzzle.Predefine.Interfaces.Views;
 using Puzzle.Predefine.Domains;
 using CommonServiceLocator;
-using Puzzle.QuoteManagement.DataKit.Common.Channel;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Interfaces.Services.Db;
-using Puzzle.Predefine.Domains.Services.Futures;
-using SymbolPicker.Common;
 
 namespace SymbolPicker.Views
 {

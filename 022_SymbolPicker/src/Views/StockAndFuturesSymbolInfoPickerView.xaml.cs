@@ -7,7 +7,6 @@ namespace SymbolPicker.Views
     using Puzzle.Predefine.Domains;
     using Puzzle.Predefine.Enum;
     using Puzzle.Predefine.Interfaces.Services.Quote;
-    using Puzzle.Predefine.Scope;
     using SymbolPicker.ViewModels;
 
     /// <summary>

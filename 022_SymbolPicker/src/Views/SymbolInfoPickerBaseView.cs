@@ -3,7 +3,6 @@ using static I4Framework.Define;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
 using SymbolPicker.DataStruct;
-using SymbolPicker.Language;
 using SymbolPicker.ViewModels;
 using System;
 using System.Collections.Generic;

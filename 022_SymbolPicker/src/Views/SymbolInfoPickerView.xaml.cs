@@ -19,7 +19,6 @@ namespace SymbolPicker.Views
     using Puzzle.Predefine.Domains;
     using Puzzle.Predefine.Enum;
     using Puzzle.Predefine.Interfaces.Services.Quote;
-    using Puzzle.Predefine.Scope;
     using TCoreAPI;
     using Xceed.Wpf.Toolkit;
 
@@ -363,9 +362,9 @@ namespace SymbolPicker.Views
                 (this.PART_Stock_Future.Content as StockAndFuturesSymbolInfoPickerView).UnSubScribeOnEventPlatformMessage();
                 (this.PART_Option.Content as OptionsSymbolInfoPickerView).UnSubScribeOnEventPlatformMessage();
                 (this.PART_Option.Content as OptionsSymbolInfoPickerView).UnSetService();
-                // The child pickers are unsubscribed before closing. OK closes without storing
-                // control state, while Cancel stores it.
-                this.MdiChildClose(storeControlState: false);
+                // The child pickers are unsubscribed before closing. OK closes as confirmed,
+                // while Cancel closes as cancelled.
+                this.MdiChildClose(isCancel: false);
                 this.mdiWindow.HideSearchMask();
             }
             catch (Exception exception)
@@ -384,12 +383,12 @@ namespace SymbolPicker.Views
                 // As a product selector window, the hosting window is closed as well.
                 if (this.viewModel.ProductSelectorWindowMode)
                 {
-                    this.MdiChildClose(storeControlState: true);
+                    this.MdiChildClose(isCancel: true);
                     Window.GetWindow(this).Close();
                 }
                 else
                 {
-                    this.MdiChildClose(storeControlState: true);
+                    this.MdiChildClose(isCancel: true);
                 }
             }
             catch (Exception ex)

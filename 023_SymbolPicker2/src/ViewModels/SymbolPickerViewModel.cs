@@ -7,6 +7,7 @@ using System.Linq;
 using Puzzle.Predefine.Domains.Services.Quote;
 using TCoreAPI;
 using System.Collections.Concurrent;
+using SymbolPicker.ViewModels;
 
 namespace SymbolPicker2.ViewModels
 {
@@ -136,7 +137,8 @@ namespace SymbolPicker2.ViewModels
                                         }
                                         else if (nextItem.Strike == parseStrike)
                                         {
-                                            curItem.ATMType = (int)ATMTypes.Ligtht;
+                                            // The strike at the price, or the one below when its slot is empty.
+                                            (nextItem.SymbolInfoBase != null ? nextItem : curItem).ATMType = (int)ATMTypes.Ligtht;
                                             break;
                                         }
                                     }
@@ -211,10 +213,11 @@ namespace SymbolPicker2.ViewModels
                                         }
                                         else if (nextItem.Strike == parseStrike)
                                         {
-                                            curItem.ATMType = (int)ATMTypes.Ligtht;
+                                            int k = nextItem.SymbolInfoBase != null ? i + 1 : i;
+                                            month2DArrayViewItemModel.ItemsSource[k].ATMType = (int)ATMTypes.Ligtht;
                                             if(scrollcount < 0 && PutItemsSource.IndexOf(month2DArrayViewItemModel) == 0)
                                             {
-                                                scrollcount = i;
+                                                scrollcount = k;
                                             }
                                             break;
                                         }
