@@ -5,7 +5,6 @@ using CombatFlash.Views;
 
 using Predefine.Domains.Infrastructure;
 using Predefine.Domains.Infrastructure.ConfigData;
-using Predefine.Domains.Infrastructure.Config;
 
 using Newtonsoft.Json;
 

@@ -13,6 +13,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using TCoreAPI;
 using Util = TCoreAPI.Util;
+using BSType = Puzzle.Predefine.Domains.Services.Order.BSType;
 using CombatFlash.Views;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
@@ -1009,10 +1010,12 @@ namespace CombatFlash.ViewModels
             QuoteService.TopicUnsub("CombatFlash");
             QuoteService.OnQuoteData -= new Action<string, QuoteData>(QuoteService_OnQuoteData);
             QuoteService.OnSetTopic -= new Action<string, int, string, object>(QuoteService_OnSetTopic);
+            QuoteService.OnInitialized -= new Action(QuoteService_OnInitialized);
 
             OrderService.OnPosition -= new Action<Position, string, bool>(OrderService_OnPosition);
             OrderService.OnPositionRemove -= new Action<string, string, string, List<string>>(OrderService_OnPositionRemove);
             OrderService.OnExecutionReport -= new Action<ExecutionReport, string, bool>(OrderService_OnExecutionReport);
+            OrderService.OnQueryExecutionReport -= new Action<ExecutionReport, string, bool>(OrderService_OnQueryExecutionReport);
             OrderService.OnReportReset -= new Action(OrderService_OnReportReset);
         }
 

@@ -1,13 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using CombatFlash.Models;
-using CombatFlash.Managers;
-using CombatFlash.Notify;
 using CombatFlash.ViewModels;
 using CombatFlash.Views;
 using Prism.Mvvm;
-using Prism.Commands;
 
 namespace CombatFlash.ViewModels
 {

@@ -8,7 +8,6 @@ using System.Collections.Concurrent;
 using Newtonsoft.Json;
 
 using Prism.Mvvm;
-using Prism.Commands;
 
 namespace CombatFlash.ViewModels
 {

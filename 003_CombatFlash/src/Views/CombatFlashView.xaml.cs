@@ -1,6 +1,5 @@
 using CombatFlash.DataModels;
 using CombatFlash.ViewModels;
-using Puzzle.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum;
@@ -33,7 +32,7 @@ namespace CombatFlash.Views
         public static double m_fontSize = 12;
         
         // 基本色
-        public static readonly SolidColorBrush OM_FG_Par = I4Framework.Func.GetResource("DatdGridFG", null) as SolidColorBrush;
+        public static readonly SolidColorBrush OM_FG_Par = I4Framework.Func.GetResource("DataGridFG", null) as SolidColorBrush;
         public static readonly SolidColorBrush OM_FG_Up = (SolidColorBrush)new BrushConverter().ConvertFromString("#FF666D");
         public static readonly SolidColorBrush OM_FG_Down = (SolidColorBrush)new BrushConverter().ConvertFromString("#68AC4E");
         public static readonly SolidColorBrush OM_FG_UpperLimit = Brushes.White;
@@ -657,6 +656,7 @@ namespace CombatFlash.Views
             // Each click flips the lock. The locked broker and account are cleared, then taken
             // from the selected account only when locking and an account is selected.
             viewModel.LockAccount = !viewModel.LockAccount;
+            TCoreAPI.Util.WriteString(user_setting_section, "LockAccount", viewModel.LockAccount ? "1" : "0", user_setting_file, "utf-8");
             UpdateLockAccountStatus();
             viewModel.LockBrokerID = "";
             viewModel.LockAccountID = "";
