@@ -1,11 +1,6 @@
-using Demo;
 using I4Framework;
 using static I4Framework.Define;
-using I4WPFUserControl;
-using I4WPFUserControl.MessageBoxExtensions;
 using Microsoft.Win32;
-using MultiLanguageLibrary;
-using MyControl;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -21,8 +16,6 @@ using System.Windows.Threading;
 using TCoreAPI;
 using TCTradeAdvAPILib;
 using TCTradeWrapperAPILib;
-using TwAlertOrder;
-using TWUtil;
 
 namespace TWAlertOrder
 {

@@ -1,7 +1,5 @@
-using I4Framework.Filter;
 using Newtonsoft.Json;
 using System;
-using TCore.MDLink;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -23,10 +21,7 @@ using System.Xml.Serialization;
 using Microsoft.Win32;
 using System.Xml.Linq;
 using System.Runtime.Serialization.Json;
-using TCore.StrategyMessage.MyTT;
-using TCore.StrategyMessage;
 using Directory = System.IO.Directory;
-using static TCoreAPI.Define;
 
 namespace TWAlertOrder
 {

@@ -12,12 +12,9 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Xceed.Wpf.Toolkit;
 using I4Framework;
-using TCoreAPI.InterOP;
 using TCTradeAdvAPILib;
 using TCTradeWrapperAPILib;
 using static I4Framework.Define;
-using I4Framework.Init;
-using I4Framework.Network;
 
 
 namespace TWAlertOrder

@@ -444,7 +444,7 @@ namespace TWAlertOrder
                                 txt_PriceTmp = " " + Func.GetResource("TWAlertOrder.k22", "行情成交價追") + intUpDown_Tick.Value.ToString() + Func.GetResource("TWAlertOrder.k23", "檔下單");
                                 request.OrderType = 8;
                                 // 1. 取得商品資訊
-                                InstrumentInfo oInstrumentInfo = Util.GetInstrumentInfo(strOrderSymbol);
+                                Util.InstrumentInfo oInstrumentInfo = Util.GetInstrumentInfo(strOrderSymbol);
                                 decimal ticksize;
                                 // If TickSize does not parse, ticksize stays 0 and the chase
                                 // offset becomes "LAST+0".
@@ -482,7 +482,7 @@ namespace TWAlertOrder
                                 request.Price = nOrderPrice.ToString();
                             }
                         }
-                        request.Side = BtnBuy.IsChecked == true ? (int)SK_SIDE.SIDE_BUY : (int)SK_SIDE.SIDE_SELL;
+                        request.Side = BtnBuy.IsChecked == true ? (int)SIDE.SIDE_BUY : (int)SIDE.SIDE_SELL;
                         request.TimeInForce = tif;
                         request.ContingentSymbol = strSymbol;                                    // 留 觸發商品代碼
                         request.TouchPrice = strValue;                                           // 留
@@ -568,7 +568,7 @@ namespace TWAlertOrder
                                 + txt_PriceTmp
                                 + Func.GetResource("TWAlertOrder.k30", "(") + request.OrderQty.ToString() + Func.GetResource("TWAlertOrder.k31", "口) 下到帳號 ")
                                 + list_Account[ni] + "@" + strSymbol + "@" + txt_OrderType;
-                            int nRet = TradeAPI.NewOrder2((int)SK_ORDER_SOURCE_TYPE.ORDER_AUTO_API, request);
+                            int nRet = TradeAPI.NewOrder2((int)TCTradeOrderCategoryEnum.tcocGeneral, request);
                             Func.SystemLogger(Define.LogStatus.Debug, "", "[TWAlertOrder NewOrder] "
                                 + "ret=" + nRet.ToString() + " "
                                 + "●[BrokerID]" + request.BrokerID.ToString()
