@@ -152,7 +152,53 @@ namespace DockWeb
 
                 Thread thread_check_version = new Thread(new ThreadStart(ReadFileVersion));
                 thread_check_version.Start();
+                new Thread(InitTradeAPI).Start();
             }
+        }
+
+        /// <summary>
+        /// 讀取元件檔案版本 (寫入記錄)
+        /// </summary>
+        private void ReadFileVersion()
+        {
+            try
+            {
+                string strVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
+                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Debug, this, new string[] { "[DockWeb][ReadFileVersion] " + strVersion });
+            }
+            catch (Exception ex)
+            {
+                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Error, this, new string[] { ex.Message + System.Environment.NewLine + ex.StackTrace });
+            }
+        }
+
+        /// <summary>
+        /// 建立交易連線: the account list and the account password query come through it
+        /// </summary>
+        private void InitTradeAPI()
+        {
+            try
+            {
+                TradeAPI = TCoreAPI.Trade.GetConnection(null);
+                if (TradeAPI == null)
+                    return;
+                TradeAPI.OnCommandMsg += TradeAPI_OnCommandMsg;
+                TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                TradeAPI.OnGeneralQueryReturn += TradeAPI_OnGeneralQueryReturn;
+                TradeAPI.UpdateAccount1((int)AdiGetData.ADI_GetAccount, 0, "");
+            }
+            catch (Exception ex)
+            {
+                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Error, this, new string[] { ex.Message + System.Environment.NewLine + ex.StackTrace });
+            }
+        }
+
+        /// <summary>
+        /// 清除驅動程式佔用記憶體: waits for the full collection that closing the panel forces
+        /// </summary>
+        private void ClearDriverMemory()
+        {
+            GC.WaitForFullGCComplete();
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
@@ -210,10 +256,13 @@ namespace DockWeb
                 switch (Group.ToString())
                 {
                     case "DockTrader_ChangeAccount":
+                        if (!String.IsNullOrEmpty(MsgData as string))
+                            AccountSelector.SetAccount(MsgData as string);
                         break;
 
                     case "DockTrader_SelectedAccount":
-                        break;
+                        I4Framework.Func.UnRegisterMessage(this, "DockTrader_SelectedAccount");
+                        goto case "DockTrader_ChangeAccount";
                 }
             }
             catch (Exception ex)

@@ -126,8 +126,30 @@ namespace DockWeb
 
                 var thread = new Thread(() =>
                 {
+                    InitTradeAPI();
                 });
                 thread.Start();
+            }
+        }
+
+        /// <summary>
+        /// 建立交易連線: the account list and the account password query come through it
+        /// </summary>
+        private void InitTradeAPI()
+        {
+            try
+            {
+                TradeAPI = TCoreAPI.Trade.GetConnection(null);
+                if (TradeAPI == null)
+                    return;
+                TradeAPI.OnCommandMsg += TradeAPI_OnCommandMsg;
+                TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                TradeAPI.OnGeneralQueryReturn += TradeAPI_OnGeneralQueryReturn;
+                TradeAPI.UpdateAccount1((int)AdiGetData.ADI_GetAccount, 0, "");
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 

@@ -133,8 +133,29 @@ namespace DockWeb2
                 new Thread(() =>
                 {
                     string ip = GetMacAddress();
-
+                    InitTradeAPI();
                 }).Start();
+            }
+        }
+
+        /// <summary>
+        /// 建立交易連線: the account list and the account password query come through it
+        /// </summary>
+        private void InitTradeAPI()
+        {
+            try
+            {
+                TradeAPI = Trade.GetConnection(null);
+                if (TradeAPI == null)
+                    return;
+                TradeAPI.OnCommandMsg += TradeAPI_OnCommandMsg;
+                TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                TradeAPI.OnGeneralQueryReturn += TradeAPI_OnGeneralQueryReturn;
+                TradeAPI.UpdateAccount1((int)AdiGetData.ADI_GetAccount, 0, "");
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.MsgBox, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -149,7 +170,6 @@ namespace DockWeb2
                         if (Parent == null)
                         {
                             cefBrowser.Dispose();
-                            Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(Cef.Shutdown));
 
                             dict_account2pwd.Clear();
                             accountMap.Clear();
@@ -176,11 +196,15 @@ namespace DockWeb2
 
                 if (strGroup == "DockTrader_ChangeAccount")
                 {
-
+                    if (!string.IsNullOrEmpty(MsgData as string))
+                        AccountSelector.SetAccount(MsgData as string);
                 }
                 else if (strGroup == "DockTrader_SelectedAccount")
                 {
                     // DockTrader 已進行登入動作後的帳號選取通知;
+                    Func.UnRegisterMessage(this, "DockTrader_SelectedAccount");
+                    if (!string.IsNullOrEmpty(MsgData as string))
+                        AccountSelector.SetAccount(MsgData as string);
                 }
             }
             catch (Exception ex)

@@ -150,6 +150,28 @@ namespace DockWebCef
             }
         }
 
+        /// <summary>
+        /// 建立報價連線: the shared QuoteAPI, wired to this chart's handlers, then the
+        /// extended-login token is asked for.
+        /// </summary>
+        private void GetAPIAsync()
+        {
+            try
+            {
+                LormeLinAPIEx api = new LormeLinAPIEx();
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                api.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+                api.OnSetTopic += QuoteAPI_OnSetTopic;
+                QuoteAPI = api;
+                TCoreAPI.Quote.Connect(QuoteAPI);
+                GetToken();
+            }
+            catch (Exception ex)
+            {
+                SystemLogger(LogStatus.ERROR, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+            }
+        }
+
         private void QuoteAPI_OnSymbolClassificationsUpdate()
         {
             try
