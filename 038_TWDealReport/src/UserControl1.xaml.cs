@@ -1,5 +1,3 @@
-using LanneLio.Controls;
-using LanneLio.Utils;
 using I4Framework;
 using static I4Framework.Define;
 using I4Framework.Utilities;
@@ -26,6 +24,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using TCoreAPI;
 using TCTradeWrapperAPILib;
+using TWOrderReportHistory;
 using Image = System.Windows.Controls.Image;
 using Timer = System.Timers.Timer;
 
@@ -279,16 +278,15 @@ namespace TWDealReport
 				this.m_nDockLayoutChanging = 1;
 			}
 
-			Func.UnRegisterMessage(this, "DockTrader_Visible");
-			Func.UnRegisterMessage(this, "DockTrader_Invisible");
-			Func.UnRegisterMessage(this, "DockTrader_SetLayoutName");
-			Func.UnRegisterMessage(this, "DockTrader_PopupLayoutBegin");
-			Func.UnRegisterMessage(this, "DockTrader_PopupLayoutEnd");
-			Func.UnRegisterMessage(this, "DockTrader_LayoutChanging");
-
 			//已從版面移除時釋放交易API並清空資料
 			if (this.Parent == null)
 			{
+				Func.UnRegisterMessage(this, "DockTrader_Visible");
+				Func.UnRegisterMessage(this, "DockTrader_Invisible");
+				Func.UnRegisterMessage(this, "DockTrader_SetLayoutName");
+				Func.UnRegisterMessage(this, "DockTrader_PopupLayoutBegin");
+				Func.UnRegisterMessage(this, "DockTrader_PopupLayoutEnd");
+				Func.UnRegisterMessage(this, "DockTrader_LayoutChanging");
 				new Thread(new ThreadStart(this.ReleaseTradeAPI)).Start();
 				this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, (ThreadStart)(() =>
 				{
@@ -987,7 +985,7 @@ namespace TWDealReport
 			try
 			{
 				ColumnSettingWindow columnsetting = new ColumnSettingWindow(this);
-				columnsetting.Owner = AvalonDockUtil.GetWindow(this);
+				columnsetting.Owner = Window.GetWindow(this);
 				columnsetting.ShowDialog();
 			}
 			catch (Exception ex)
@@ -1317,6 +1315,68 @@ namespace TWDealReport
 			{
 				Func.SystemLogger(LogStatus.error, this, ex.Message + Environment.NewLine + ex.StackTrace);
 			}
+		}
+		#endregion
+
+		#region ------------------------------交易API ---------------------
+		/// <summary>
+		/// 建立交易API: the panel's own trade client (as 042 creates its own), connected to the
+		/// trading core, with its connection and report events; then every deal report is read.
+		/// </summary>
+		private void CreateTradeAPI()
+		{
+			try
+			{
+				CTCTradeAPIEx api = new CTCTradeAPIEx();
+				api.OnCommandMsg += this.TradeAPI_OnCommandMsg;
+				api.OnReportReset += this.TradeAPI_OnReportReset;
+				this.TradeAPI = api;
+				this.bTradeAPIconnect = api.Connect(".", Func.GetAppGlobalPermanentData("TCSystemName", "").ToString(), Util.RSADecrypt(Prop.AppServiceKey), 0) > 0;
+				this.GetAllValidReport();
+			}
+			catch (Exception ex)
+			{
+				Func.SystemLogger(LogStatus.error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+			}
+		}
+
+		/// <summary>
+		/// 釋放交易API: its events are detached and the client logged out.
+		/// </summary>
+		private void ReleaseTradeAPI()
+		{
+			try
+			{
+				if (this.TradeAPI == null) return;
+				this.TradeAPI.OnCommandMsg -= this.TradeAPI_OnCommandMsg;
+				this.TradeAPI.OnReportReset -= this.TradeAPI_OnReportReset;
+				this.TradeAPI.OnExecutionReport -= this.TradeAPI_OnExecutionReport;
+				this.TradeAPI.Logout();
+				this.bTradeAPIconnect = false;
+			}
+			catch (Exception ex)
+			{
+				Func.SystemLogger(LogStatus.error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+			}
+		}
+
+		/// <summary>
+		/// 訂閱成交回報並重新讀取全部成交回報
+		/// </summary>
+		private void GetAllValidReport()
+		{
+			if (this.TradeAPI == null) return;
+			this.TradeAPI.OnExecutionReport -= this.TradeAPI_OnExecutionReport;
+			this.TradeAPI.OnExecutionReport += this.TradeAPI_OnExecutionReport;
+			this.TradeAPI_OnReportReset();
+		}
+
+		/// <summary>
+		/// 取消訂閱成交回報
+		/// </summary>
+		private void RemoveSubscribeValidReport()
+		{
+			if (this.TradeAPI != null) this.TradeAPI.OnExecutionReport -= this.TradeAPI_OnExecutionReport;
 		}
 		#endregion
 

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Diagnostics;
 using System.IO;
 using TCTradeWrapperAPILib;
+using TWOrderReportHistory;
 using System.Windows.Threading;
 using I4Framework;
 using System.Windows.Media;
@@ -172,8 +173,8 @@ namespace TWDealReportHistory
                     }
                     object obj = Func.Share("DockTrader.TradeAPI");
                     TradeAPI = obj as CTCTradeAPIEx;
-                    TradeAPI.OnGeneralQueryReturn += new _ITCTradeAPIExEvents_OnGeneralQueryReturnEventHandler(TradeAPI_OnGeneralQueryReturn);
-                    TradeAPI.OnCommandMsg += new _ITCTradeAPIExEvents_OnCommandMsgEventHandler(TradeAPI_OnCommandMsg);
+                    TradeAPI.OnGeneralQueryReturn += new _ICTCTradeAPIExEvents_OnGeneralQueryReturnEventHandler(TradeAPI_OnGeneralQueryReturn);
+                    TradeAPI.OnCommandMsg += new _ICTCTradeAPIExEvents_OnCommandMsgEventHandler(TradeAPI_OnCommandMsg);
                 }).Start();
             }
         }
@@ -1176,7 +1177,7 @@ namespace TWDealReportHistory
                         for (int i = 0; i < listAllData.Count; i++)
                         {
                             var obj = listAllData[i];
-                            if (obj.Count >= 15)
+                            if (obj.Count >= 20)
                             {
                                 string strDi = obj[(int)DATAINDEX.DATAINDEX_ORDERNO];
                                 string strJournalno = obj[(int)DATAINDEX.DATAINDEX_DEALDATE];
@@ -1281,7 +1282,7 @@ namespace TWDealReportHistory
                                             {
                                                 strExchangeKey2 = "TC." + strCPS2 + "." + obj[(int)DATAINDEX.DATAINDEX_EXCHANGE] + "." + obj[(int)DATAINDEX.DATAINDEX_SYMBOL2];
                                                 strProductName2 = strExchangeKey2 + "." + obj[(int)DATAINDEX.DATAINDEX_DATEMONTH2] + "." + obj[(int)DATAINDEX.DATAINDEX_CP2] + "." + strStrikePrice2;
-                                                strCounterKey2 = "TC." + strCPS + "." + obj[(int)DATAINDEX.DATAINDEX_EXCHANGE] + "." + strWeekSybol2;
+                                                strCounterKey2 = "TC." + strCPS2 + "." + obj[(int)DATAINDEX.DATAINDEX_EXCHANGE] + "." + strWeekSybol2;
                                             }
                                             else
                                             {

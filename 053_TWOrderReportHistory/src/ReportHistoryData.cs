@@ -129,10 +129,7 @@ namespace TWOrderReportHistory
             {
                 if (_strBrokerID == value) return;
                 _strBrokerID = value;
-                // Views are told under "BrokerID", without the str prefix. The same holds for
-                // every field setter down to strFutID and strSymbolType, so a binding must listen
-                // for that short name.
-                Notify("BrokerID");
+                Notify("strBrokerID");
             }
         }
         public string strBranchID
@@ -145,7 +142,7 @@ namespace TWOrderReportHistory
             {
                 if (_strBranchID == value) return;
                 _strBranchID = value;
-                Notify("BranchID");
+                Notify("strBranchID");
 
             }
         }
@@ -159,7 +156,7 @@ namespace TWOrderReportHistory
             {
                 if (_strAccount == value) return;
                 _strAccount = value;
-                Notify("Account");
+                Notify("strAccount");
 
             }
         }
@@ -173,7 +170,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrgTransDate == value) return;
                 _strOrgTransDate = value;
-                Notify("OrgTransDate");
+                Notify("strOrgTransDate");
 
             }
         }
@@ -187,7 +184,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrgTransTime == value) return;
                 _strOrgTransTime = value;
-                Notify("OrgTransTime");
+                Notify("strOrgTransTime");
 
             }
         }
@@ -201,7 +198,7 @@ namespace TWOrderReportHistory
             {
                 if (_strTransactDate == value) return;
                 _strTransactDate = value;
-                Notify("TransactDate");
+                Notify("strTransactDate");
 
             }
         }
@@ -215,7 +212,7 @@ namespace TWOrderReportHistory
             {
                 if (_strTransactTime == value) return;
                 _strTransactTime = value;
-                Notify("TransactTime");
+                Notify("strTransactTime");
 
             }
         }
@@ -229,7 +226,7 @@ namespace TWOrderReportHistory
             {
                 if (_strCustID == value) return;
                 _strCustID = value;
-                Notify("CustID");
+                Notify("strCustID");
 
             }
         }
@@ -243,7 +240,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrgSeq == value) return;
                 _strOrgSeq = value;
-                Notify("OrgSeq");
+                Notify("strOrgSeq");
 
             }
         }
@@ -257,7 +254,7 @@ namespace TWOrderReportHistory
             {
                 if (_strExecStatus == value) return;
                 _strExecStatus = value;
-                Notify("ExecStatus");
+                Notify("strExecStatus");
 
             }
         }
@@ -271,7 +268,7 @@ namespace TWOrderReportHistory
             {
                 if (_strExchange == value) return;
                 _strExchange = value;
-                Notify("Exchange");
+                Notify("strExchange");
 
             }
         }
@@ -285,7 +282,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSecurity == value) return;
                 _strSecurity = value;
-                Notify("Security");
+                Notify("strSecurity");
 
             }
         }
@@ -299,7 +296,7 @@ namespace TWOrderReportHistory
             {
                 if (_strI4Symbol == value) return;
                 _strI4Symbol = value;
-                Notify("I4Symbol");
+                Notify("strI4Symbol");
 
             }
         }
@@ -313,7 +310,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrderID == value) return;
                 _strOrderID = value;
-                Notify("OrderID");
+                Notify("strOrderID");
 
             }
         }
@@ -327,7 +324,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSeq == value) return;
                 _strSeq = value;
-                Notify("Seq");
+                Notify("strSeq");
 
             }
         }
@@ -341,7 +338,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrderType == value) return;
                 _strOrderType = value;
-                Notify("OrderType");
+                Notify("strOrderType");
 
             }
         }
@@ -355,7 +352,7 @@ namespace TWOrderReportHistory
             {
                 if (_strTif == value) return;
                 _strTif = value;
-                Notify("Tif");
+                Notify("strTif");
 
             }
         }
@@ -369,7 +366,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrderPrice == value) return;
                 _strOrderPrice = value;
-                Notify("OrderPrice");
+                Notify("strOrderPrice");
 
             }
         }
@@ -383,7 +380,7 @@ namespace TWOrderReportHistory
             {
                 if (_strCumPrice == value) return;
                 _strCumPrice = value;
-                Notify("CumPrice");
+                Notify("strCumPrice");
 
             }
         }
@@ -397,7 +394,7 @@ namespace TWOrderReportHistory
             {
                 if (_strStopPrice == value) return;
                 _strStopPrice = value;
-                Notify("StopPrice");
+                Notify("strStopPrice");
 
             }
         }
@@ -411,7 +408,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrgQty == value) return;
                 _strOrgQty = value;
-                Notify("OrgQty");
+                Notify("strOrgQty");
 
             }
         }
@@ -425,7 +422,7 @@ namespace TWOrderReportHistory
             {
                 if (_strLeavesQty == value) return;
                 _strLeavesQty = value;
-                Notify("LeavesQty");
+                Notify("strLeavesQty");
 
             }
         }
@@ -439,7 +436,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrderQty == value) return;
                 _strOrderQty = value;
-                Notify("OrderQty");
+                Notify("strOrderQty");
 
             }
         }
@@ -453,7 +450,7 @@ namespace TWOrderReportHistory
             {
                 if (_strCumQty == value) return;
                 _strCumQty = value;
-                Notify("CumQty");
+                Notify("strCumQty");
 
             }
         }
@@ -467,7 +464,7 @@ namespace TWOrderReportHistory
             {
                 if (_strLastQty == value) return;
                 _strLastQty = value;
-                Notify("LastQty");
+                Notify("strLastQty");
 
             }
         }
@@ -481,7 +478,7 @@ namespace TWOrderReportHistory
             {
                 if (_strDayTrade == value) return;
                 _strDayTrade = value;
-                Notify("DayTrade");
+                Notify("strDayTrade");
 
             }
         }
@@ -495,7 +492,7 @@ namespace TWOrderReportHistory
             {
                 if (_strConditionType == value) return;
                 _strConditionType = value;
-                Notify("ConditionType");
+                Notify("strConditionType");
 
             }
         }
@@ -509,7 +506,7 @@ namespace TWOrderReportHistory
             {
                 if (_strRejectReason == value) return;
                 _strRejectReason = value;
-                Notify("RejectReason");
+                Notify("strRejectReason");
 
             }
         }
@@ -523,7 +520,7 @@ namespace TWOrderReportHistory
             {
                 if (_strMessage == value) return;
                 _strMessage = value;
-                Notify("Message");
+                Notify("strMessage");
 
             }
         }
@@ -537,7 +534,7 @@ namespace TWOrderReportHistory
             {
                 if (_strReportType == value) return;
                 _strReportType = value;
-                Notify("ReportType");
+                Notify("strReportType");
 
             }
         }
@@ -551,7 +548,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSource == value) return;
                 _strSource = value;
-                Notify("Source");
+                Notify("strSource");
 
             }
         }
@@ -565,7 +562,7 @@ namespace TWOrderReportHistory
             {
                 if (_strPositionEffect == value) return;
                 _strPositionEffect = value;
-                Notify("PositionEffect");
+                Notify("strPositionEffect");
 
             }
         }
@@ -579,7 +576,7 @@ namespace TWOrderReportHistory
             {
                 if (_strReservedOrder == value) return;
                 _strReservedOrder = value;
-                Notify("ReservedOrder");
+                Notify("strReservedOrder");
 
             }
         }
@@ -593,7 +590,7 @@ namespace TWOrderReportHistory
             {
                 if (_strUserData == value) return;
                 _strUserData = value;
-                Notify("UserData");
+                Notify("strUserData");
 
             }
         }
@@ -607,7 +604,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSide == value) return;
                 _strSide = value;
-                Notify("Side");
+                Notify("strSide");
 
             }
         }
@@ -621,7 +618,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSide1 == value) return;
                 _strSide1 = value;
-                Notify("Side1");
+                Notify("strSide1");
 
             }
         }
@@ -635,7 +632,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSide2 == value) return;
                 _strSide2 = value;
-                Notify("Side2");
+                Notify("strSide2");
 
             }
         }
@@ -756,7 +753,7 @@ namespace TWOrderReportHistory
                         ColorSide2 = 1;
                         break;
                 }
-                Notify("ExecType");
+                Notify("strExecType");
 
             }
         }
@@ -770,7 +767,7 @@ namespace TWOrderReportHistory
             {
                 if (_strFutID == value) return;
                 _strFutID = value;
-                Notify("FutID");
+                Notify("strFutID");
 
             }
         }
@@ -784,7 +781,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSymbolType == value) return;
                 _strSymbolType = value;
-                Notify("SymbolType");
+                Notify("strSymbolType");
 
             }
         }
