@@ -35,7 +35,7 @@ namespace TWQueryMargin
             }
             catch (Exception e)
             {
-                WriteLog($"{e}", true);
+                WriteLog($"{e}", typeof(TWQueryMarginModule), true);
             }
             property = null;
             return false;

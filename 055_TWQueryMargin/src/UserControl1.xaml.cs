@@ -624,6 +624,49 @@ namespace TWQueryMargin
 
         #region Trade API
 
+        /// <summary>
+        /// Creates the panel's own trade client (as 042 creates its own), wires its account,
+        /// command and query events and connects it to the trading core; the account list arrives
+        /// at once, and each usable account's margin is then asked for.
+        /// </summary>
+        private void InitTradeAPI()
+        {
+            try
+            {
+                CTCTradeAPIEx api = new CTCTradeAPIEx();
+                api.OnCommandMsg += TradeAPI_OnCommandMsg;
+                api.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                api.OnGeneralQueryReturn += TradeAPI_OnGeneralQueryReturn;
+                TradeAPI = api;
+                bTradeAPIconnect = api.Connect(".", m_strTCSystemName, TCoreAPI.Util.RSADecrypt(Prop.AppServiceKey), 0) > 0;
+                foreach (ADIAccount acc in m_mapAcc2ADIAccount.Values)
+                {
+                    api.QueryAccountData(5, acc.BrokerID, acc.Account);
+                }
+            }
+            catch (Exception ee)
+            {
+                WriteLog(string.Format("{0}", ee), true);
+            }
+        }
+
+        /// <summary>Detaches the trade client's events and logs it out.</summary>
+        private void ReleaseTradeAPI()
+        {
+            try
+            {
+                TradeAPI.OnCommandMsg -= TradeAPI_OnCommandMsg;
+                TradeAPI.OnAccountUpdate -= TradeAPI_OnAccountUpdate;
+                TradeAPI.OnGeneralQueryReturn -= TradeAPI_OnGeneralQueryReturn;
+                TradeAPI.Logout();
+                bTradeAPIconnect = false;
+            }
+            catch (Exception ee)
+            {
+                WriteLog(string.Format("{0}", ee), true);
+            }
+        }
+
         private void TradeAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
         {
 
@@ -1725,7 +1768,7 @@ namespace TWQueryMargin
                     strCurrencyBeforeUpdate = data.DisplayCurrency;  //,先暫存選取之幣別
                     // Foreign or domestic is decided by whether the display text contains the
                     // Foreign resource string.
-                    if (data.DisplayCurrency.Contains(Func.GetResource("TWQueryMargin.Foreign").ToString()))
+                    if (data.DisplayCurrency.Contains((string)Func.GetResource("TWQueryMargin.Foreign").ToString()))
                     {
                         SelectMarginType = "OB";
                     }
@@ -2599,6 +2642,58 @@ namespace TWQueryMargin
                 WriteLog(string.Format("{0}", ee), true);
             }
         }
+        /// <summary>
+        /// One line of the night-session result file: a JSON array with one object per account
+        /// currency, keyed by the margin item names (BrokerID, Account, CurrencyToClient,
+        /// CurrencyToSystem, OB and the figures, as display text). Each object becomes a row of the
+        /// currency list; a figure that differs from the day row of the same account, currency and
+        /// side is flagged.
+        /// </summary>
+        private void SetNightData(string line)
+        {
+            try
+            {
+                foreach (dynamic dyReport in (dynamic)Newtonsoft.Json.JsonConvert.DeserializeObject(line))
+                {
+                    string account, brokerID, currencyToClient, currencyToSystem, ob;
+                    IsExistInDynamic(dyReport, "Account", out account);
+                    IsExistInDynamic(dyReport, "BrokerID", out brokerID);
+                    IsExistInDynamic(dyReport, "CurrencyToClient", out currencyToClient);
+                    IsExistInDynamic(dyReport, "CurrencyToSystem", out currencyToSystem);
+                    IsExistInDynamic(dyReport, "OB", out ob);
+                    MarginData myData = new MarginData("", m_NowAccount?.LoginID, account, brokerID, "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "",
+                        "", "");
+                    myData.OB = ob;
+                    myData.CurrencyToClient = currencyToClient;
+                    myData.CurrencyToSystem = currencyToSystem;
+                    string isOB = ob == "1" ? Func.GetResource("TWQueryMargin.Foreign") as string : Func.GetResource("TWQueryMargin.Domestic") as string;
+                    myData.DisplayCurrency = currencyToClient == "BaseCurrency"
+                        ? Func.GetResource("TWQueryMargin.k05")?.ToString() + isOB + "-" + currencyToSystem + Func.GetResource("TWQueryMargin.k06")?.ToString()
+                        : isOB + "-" + currencyToClient;
+                    myData.SetCurrency = ob + "," + isOB + "," + myData.CurrencyToClient + "," + myData.DisplayCurrency.Split('-')[1];
+
+                    string strkey = brokerID + "-" + account + "," + currencyToClient + "," + ob;
+                    MarginData dayData;
+                    dict_marginData.TryGetValue(strkey, out dayData);
+                    foreach (System.Reflection.PropertyInfo flag in typeof(MarginData).GetProperties())
+                    {
+                        string value;
+                        if (!flag.Name.EndsWith("Different")) continue;
+                        System.Reflection.PropertyInfo figure = typeof(MarginData).GetProperty(flag.Name.Substring(0, flag.Name.Length - "Different".Length));
+                        if (!IsExistInDynamic(dyReport, figure.Name, out value)) continue;
+                        figure.SetValue(myData, value);
+                        flag.SetValue(myData, dayData != null && (string)figure.GetValue(dayData) != value);
+                    }
+                    m_dicNightMarginData[strkey] = myData;
+                    Application.Current.Dispatcher.Invoke(new Action(() => MarginDataList.Add(myData)));
+                }
+            }
+            catch (Exception ee)
+            {
+                WriteLog(string.Format("{0}", ee), true);
+            }
+        }
+
         private void NightTimeOut(object state)
         {
             try
