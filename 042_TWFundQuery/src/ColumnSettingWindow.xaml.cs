@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using I4Framework;
+using TWOrderReportHistory;
 
 namespace TWFundQuery
 {

@@ -1,3 +1,5 @@
+// The one margin row type of the part (UserControl1 keeps these rows in m_mapAcc2MarginData).
+global using MarginData = TWFundQuery.FundExchangeWindow.MarginData;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -589,7 +591,7 @@ namespace TWFundQuery
             // controls.
             if(Func.GetAppCommonProperty("TWFundQuery_ExchangeQueue","").ToString().Length == 0)
             {
-                DialogWindow dWin = new DialogWindow(false);
+                TCoreAPI.DialogWindow dWin = new TCoreAPI.DialogWindow(false);
                 dWin.SizeToContent = SizeToContent.Manual;
                 dWin.Height = 150;
                 dWin.Width = 300;
@@ -715,7 +717,7 @@ namespace TWFundQuery
 
                 if (nPromptKind != 0)
                 {
-                    DialogWindow dWin = new DialogWindow(false);
+                    TCoreAPI.DialogWindow dWin = new TCoreAPI.DialogWindow(false);
                     dWin.SizeToContent = SizeToContent.Manual;
                     dWin.Height = 150;
                     dWin.Width = 300;

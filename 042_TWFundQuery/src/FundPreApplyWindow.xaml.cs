@@ -8,8 +8,8 @@ using System.Windows.Media;
 using System.Windows.Documents;
 using System.Windows.Controls;
 using TCoreAPI;
-using TCoreAPI.ui;
 using I4Framework;
+using static I4Framework.Define;
 
 namespace TWFundQuery
 {
@@ -258,7 +258,7 @@ namespace TWFundQuery
                 // window open for the user to correct the input.
                 if (iErrorCode != 0)
                 {
-                    DialogWindow dialog = new DialogWindow(false);
+                    TCoreAPI.DialogWindow dialog = new TCoreAPI.DialogWindow(false);
                     dialog.SizeToContent = SizeToContent.Manual;
                     dialog.Height = 150;
                     dialog.Width = 300;

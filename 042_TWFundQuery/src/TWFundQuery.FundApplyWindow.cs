@@ -286,7 +286,7 @@ namespace TWFundQuery
                 if (nErrorRecord != 0)
                 {
                     // Fixed size, a single OK button, and no "don't show again" box.
-                    DialogWindow customDialog = new DialogWindow(false);
+                    TCoreAPI.DialogWindow customDialog = new TCoreAPI.DialogWindow(false);
                     customDialog.SizeToContent = SizeToContent.Manual;
                     customDialog.Height = 150;
                     customDialog.Width = 300;

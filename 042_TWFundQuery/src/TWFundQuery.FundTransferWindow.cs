@@ -433,7 +433,7 @@ namespace TWFundQuery
                 {
                     // This is a single-button message box. The No button and the checkbox are
                     // hidden, and it stays topmost so it cannot fall behind this dialog.
-                    DialogWindow dialog = new DialogWindow(false);
+                    TCoreAPI.DialogWindow dialog = new TCoreAPI.DialogWindow(false);
                     dialog.SizeToContent = SizeToContent.Manual;
                     dialog.Height = 150;
                     dialog.Width = 300;
@@ -915,7 +915,7 @@ namespace TWFundQuery
                     if (parent.m_mapAcc2ADIAccount[strAccountID].GetStringItem("Region") == "4")
                     {
                         RadioBtnOut2In.IsChecked = true;
-                        DialogWindow dialog = new DialogWindow(false);
+                        TCoreAPI.DialogWindow dialog = new TCoreAPI.DialogWindow(false);
                         dialog.SizeToContent = SizeToContent.Manual;
                         dialog.Height = 150;
                         dialog.Width = 300;
@@ -984,7 +984,7 @@ namespace TWFundQuery
                     if (parent.m_mapAcc2ADIAccount[strAccountID].GetStringItem("Region") == "2")
                     {
                         RadioBtnIn2Out.IsChecked = true;
-                        DialogWindow dialog = new DialogWindow(false);
+                        TCoreAPI.DialogWindow dialog = new TCoreAPI.DialogWindow(false);
                         dialog.SizeToContent = SizeToContent.Manual;
                         dialog.Height = 150;
                         dialog.Width = 300;

@@ -823,12 +823,13 @@ namespace TWFundQuery
                     // assigned find TradeAPI null and return without sending.
                     new Thread(new ThreadStart(delegate
                     {
-                        TradeAPI = (TCTradeWrapperAPILib.CTCTradeAPIEx)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("fb4b8dcd-f19b-4ead-9a01-84719f79e307")));
+                        TradeAPI = new TCTradeWrapperAPILib.CTCTradeAPIEx();
                         if (TradeAPI != null)
                         {
                             TradeAPI.OnCommandMsg += new TCTradeWrapperAPILib._ICTCTradeAPIExEvents_OnCommandMsgEventHandler(TradeAPI_OnCommandMsg);
                             TradeAPI.OnGeneralQueryReturn += new TCTradeWrapperAPILib._ICTCTradeAPIExEvents_OnGeneralQueryReturnEventHandler(TradeAPI_OnGeneralQueryReturn);
                             TradeAPI.OnAccountUpdate += new TCTradeWrapperAPILib._ICTCTradeAPIExEvents_OnAccountUpdateEventHandler(TradeAPI_OnAccountUpdate);
+                            TradeAPI.Connect(".", strTCSystemName, TCoreAPI.Util.RSADecrypt(Prop.AppServiceKey), 0);
                             string strLoginType = "";
                             // Login goes through the host, and the trade server answers with
                             // account updates.
@@ -2465,19 +2466,19 @@ namespace TWFundQuery
                         if (strTCSystemName == "HN" || strTCSystemName == "HNUAT")
                         {
                             // Direction "1" is sent as "O" and any other as "I".
-                            FundTransferHN(rocID, brokerID, strAccountOut + "," + strAccountOut, strCurrency, strOB, m_FundTransferWindow.dMoney, m_FundTransferWindow.strPassword, m_FundPreApplyWindow.textblockDateTime.Text, (strTransferType == "1") ? "O" : "I", /*清資金序號:*/"1", "", strCurrencyIn);
+                            FundTransferHN(rocID, brokerID, strAccountOut + "," + strAccountOut, strCurrency, strOB, m_FundTransferWindow.dMoney, m_FundTransferWindow.strPassword, m_FundTransferWindow.textblockDateTime.Text, (strTransferType == "1") ? "O" : "I", /*清資金序號:*/"1", "", strCurrencyIn);
                         }
                         else if (strTCSystemName == "EVTAVIK" || strTCSystemName == "KGIUAT")
                         {
-                            FundTransferEVTAVIK(rocID, brokerID, strAccountOut, strCurrency, strOB, m_FundTransferWindow.dMoney, m_FundTransferWindow.strPassword, m_FundPreApplyWindow.textblockDateTime.Text, (strTransferType == "1") ? "O" : "I", /*清資金序號:*/"1", "", strCurrencyIn);
+                            FundTransferEVTAVIK(rocID, brokerID, strAccountOut, strCurrency, strOB, m_FundTransferWindow.dMoney, m_FundTransferWindow.strPassword, m_FundTransferWindow.textblockDateTime.Text, (strTransferType == "1") ? "O" : "I", /*清資金序號:*/"1", "", strCurrencyIn);
                         }
                         else if (strTCSystemName == "FB" || strTCSystemName == "FBUAT")
                         {
-                            FundTransferSyralor(rocID, brokerID, strAccountOut, strCurrency, strOB, m_FundTransferWindow.dMoney, m_FundTransferWindow.strPassword, m_FundPreApplyWindow.textblockDateTime.Text, (strTransferType == "1") ? "O" : "I", /*清資金序號:*/"1", "", strCurrencyIn);
+                            FundTransferSyralor(rocID, brokerID, strAccountOut, strCurrency, strOB, m_FundTransferWindow.dMoney, m_FundTransferWindow.strPassword, m_FundTransferWindow.textblockDateTime.Text, (strTransferType == "1") ? "O" : "I", /*清資金序號:*/"1", "", strCurrencyIn);
                         }
                         else if (strTCSystemName == "TORTEZO" || strTCSystemName == "JSUNUAT")
                         {
-                            FundTransferTORTEZO(rocID, brokerID, strAccountOut + "," + strAccountIn, strCurrency, strOB, strBankAccount, strBankCode, m_FundTransferWindow.dMoney, m_FundTransferWindow.strPassword, strOther_Bank_Code, strOther_Bank_Account, strBankCodeOB + "," + strBankAccountOB, strBrokerBankCodeOB + "," + strBrokerBankAccountOB, m_FundPreApplyWindow.textblockDateTime.Text, (strTransferType == "1") ? "O" : "I");
+                            FundTransferTORTEZO(rocID, brokerID, strAccountOut + "," + strAccountIn, strCurrency, strOB, strBankAccount, strBankCode, m_FundTransferWindow.dMoney, m_FundTransferWindow.strPassword, strOther_Bank_Code, strOther_Bank_Account, strBankCodeOB + "," + strBankAccountOB, strBrokerBankCodeOB + "," + strBrokerBankAccountOB, m_FundTransferWindow.textblockDateTime.Text, (strTransferType == "1") ? "O" : "I");
                         }
                         else
                         {
@@ -2557,7 +2558,7 @@ namespace TWFundQuery
                             brokerID = m_mapAcc2ADIAccount[strAccount].BrokerID;
                         }
 
-                        FundExchange(rocID, brokerID, strAccount, strCurrencyOut, strCurrencyIn, strCurrencySeq, strOB, strBankAccount, strBankCode, m_FundExchangeWindow.dMoneyOut, m_FundExchangeWindow.dMoneyIn, m_FundExchangeWindow.strPassword, strOther_Bank_Code, strOther_Bank_Account, strBankCodeOB + "," + strBankAccountOB, strBrokerBankCodeOB + "," + strBrokerBankAccountOB, m_FundPreApplyWindow.textblockDateTime.Text, strTransferType);
+                        FundExchange(rocID, brokerID, strAccount, strCurrencyOut, strCurrencyIn, strCurrencySeq, strOB, strBankAccount, strBankCode, m_FundExchangeWindow.dMoneyOut, m_FundExchangeWindow.dMoneyIn, m_FundExchangeWindow.strPassword, strOther_Bank_Code, strOther_Bank_Account, strBankCodeOB + "," + strBankAccountOB, strBrokerBankCodeOB + "," + strBrokerBankAccountOB, m_FundExchangeWindow.textblockDateTime.Text, strTransferType);
                     }
                     m_FundExchangeWindow.strAccount = "";
                     m_FundExchangeWindow.strCurrencyOut = "";
@@ -3893,6 +3894,103 @@ namespace TWFundQuery
             {
                 Func.SystemLogger(Define.LogStatus.ERR, null, ex.Message + Environment.NewLine + ex.StackTrace);
             }
+        }
+
+        /// <summary>
+        /// The account key (or account pair) a reply answers: the name this panel gave the reply's
+        /// index, less the query's own name; null when the index is not one of this query's.
+        /// </summary>
+        private string QueryKeyOf(int lIndex, string strQueryName)
+        {
+            string name = m_mapAccnQueryName2ID.FirstOrDefault(q => q.Value == lIndex && q.Key.EndsWith(strQueryName)).Key;
+            return name == null ? null : name.Substring(0, name.Length - strQueryName.Length);
+        }
+
+        /// <summary>QryFundAccountAll reply: the bank accounts of one account ("BrokerID-Account" request), kept under the account; the apply windows then re-read them.</summary>
+        private void UpdateFundApplyBankAccountData(int lIndex, string strResult)
+        {
+            string accKey = QueryKeyOf(lIndex, strQryFundAccountAll);
+            if (accKey == null)
+            {
+                return;
+            }
+            List<BankAccountQueryData> list = new List<BankAccountQueryData>();
+            foreach (Dictionary<string, string> record in FundRecords.Read(strResult))
+            {
+                BankAccountQueryData data = new BankAccountQueryData(record);
+                data.OBCHT = data.OB == "1" ? strForeign : strDomestic;
+                list.Add(data);
+            }
+            m_mapAcc2ListBankAccountQueryData[accKey.Substring(accKey.IndexOf('-') + 1)] = list;
+            IsQueryFinishedBankAccount = true;
+            this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>
+            {
+                UpdateFundApplyBank();
+                UpdateFundPreApplyBank();
+                UpdateFundExchangeBank();
+            }));
+        }
+
+        /// <summary>QryFundAccountTransfer reply: the bank accounts of an account pair, kept under the pair (outgoing + incoming account); the transfer window then re-reads them.</summary>
+        private void UpdateFundTransferBankAccountData(int lIndex, string strResult)
+        {
+            string strSACCN = QueryKeyOf(lIndex, strQryFundAccountTransfer);
+            if (strSACCN == null)
+            {
+                return;
+            }
+            m_mapAccNAcc2ListBankAccountQueryData[strSACCN] = FundRecords.Read(strResult).Select(r => new BankAccountQueryData(r)).ToList();
+            IsQueryFinishedBankAccountTransfer = true;
+            this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(UpdateFundTransferBank));
+        }
+
+        /// <summary>QryFundQuery reply: the account's fund records for the grid.</summary>
+        private void UpdateFundApplyData(int lIndex, string strResult)
+        {
+            string accKey = QueryKeyOf(lIndex, strQryFundQuery) ?? "";
+            List<FundQueryData> list = FundRecords.Read(strResult).Select(r => new FundQueryData(r)).ToList();
+            this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>
+            {
+                foreach (FundQueryData data in list)
+                {
+                    if (data.Account == "")
+                    {
+                        data.Account = accKey.Substring(accKey.IndexOf('-') + 1);
+                    }
+                    m_listFundQueryDatastmp.Add(data);
+                }
+                UpdateFundApplyData();
+            }));
+        }
+
+        /// <summary>
+        /// QryFundMargin reply (systems whose balance comes from this query): each record's
+        /// CURRENCY, OB ("1" foreign) and EXCESSEQUITY (x1,000,000) becomes the withdrawable balance
+        /// of that margin entry of the account; the windows then re-read it.
+        /// </summary>
+        private void UpdateFundMargin(int lIndex, string strResult)
+        {
+            string strAccount = QueryKeyOf(lIndex, "QryFundMargin");
+            if (strAccount == null)
+            {
+                return;
+            }
+            foreach (Dictionary<string, string> record in FundRecords.Read(strResult))
+            {
+                string strCurrency = FundRecords.Field(record, "CURRENCY");
+                string OB = FundRecords.Field(record, "OB");
+                string OBCHT = OB == "1" ? strForeign : strDomestic;
+                decimal dExcessEquity;
+                decimal.TryParse(FundRecords.Field(record, "EXCESSEQUITY"), out dExcessEquity);
+                MarginData marginData = m_mapAcc2MarginData.GetOrAdd(strAccount + "-" + OBCHT + "-" + strCurrency, k => new MarginData());
+                marginData.Account = strAccount;
+                marginData.OB = OB;
+                marginData.OBCHT = OBCHT;
+                marginData.CurrencyToClient = strCurrency;
+                marginData.CurrencyToSystem = strCurrency;
+                marginData.ExcessEquity = (dExcessEquity / 1000000).ToString();
+            }
+            this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(UpdateFundMarginData));
         }
 
         private void UpdateFundMarginData()
