@@ -5,6 +5,7 @@ namespace GarviRex
     public enum ESecurityType { emTStock = 1, emTFuture = 2, emTOption = 3, emTStrategy = 9 }
     public enum SecurityType { SECURITY_TYPE_STOCK = 1, SECURITY_TYPE_FUTURE = 2, SECURITY_TYPE_CALL = 3, SECURITY_TYPE_PUT = 4 }
     public enum TCSecurityType { TC_SecurityStock = 1, TC_SecurityFuture = 2, TC_SecurityOption = 3 }
+    public enum TCSecKindConstants { TC_SEC_STOCK = 1, TC_SEC_FUTURE = 2 }
 
     /// <summary>Data types of SubQuote / UnsubQuote and of OnQuoteData: 1 quote, 2 trades, 3 volume by price, 4 minute bars, 5 daily bars, 6 Greeks.</summary>
     public enum EQuoteType { emQuote = 1, emTimeAndSales = 2, emPriceByVolume = 3, emTechanicalAnalysis = 4, emDayTechanicalAnalysis = 5, emGreeks = 6 }
@@ -38,4 +39,12 @@ namespace GarviRex
     /// </summary>
     public static class SinFutQuoteFieldIndex { public const int 本日交易日 = 140, 牌價日期 = 141; }
     public static class OptQuoteFieldIndex { public const int 本日交易日 = 140, 牌價日期 = 141; }
+}
+
+// The quote client library's older connection codes, as 036 reads them on OnCommandMsg: message
+// type 2 is the connection status, code 1 connected, 0 not.
+namespace LormeLinAPILib
+{
+    public enum AS_MsgType { AP_MsgError = 2 }
+    public enum AS_PushCode { AS_ConnectError = 0, AS_ConnectSuccess = 1 }
 }
