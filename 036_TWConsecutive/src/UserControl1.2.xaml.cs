@@ -50,10 +50,11 @@ namespace TWConsecutive
                         string aCmd = (this.Parent as Grid).DataContext as string;
                         if (!string.IsNullOrWhiteSpace(aCmd))
                         {
-                            // A comma selects the symbol command path. Otherwise the text is read
-                            // as saved column settings: visible|order|width. Missing trailing
-                            // parts leave the existing field values unchanged.
-                            if (aCmd.Contains(','))
+                            // Seven comma fields select the symbol command path. Text without a
+                            // comma is read as saved column settings: visible|order|width. Missing
+                            // trailing parts leave the existing field values unchanged. The saved
+                            // "lock,account[,legs]" setting is read by UserControl_DataContextChanged.
+                            if (aCmd.Split(',').Length > 6)
                             {
                                 TCoreAPI.DataObject x = new TCoreAPI.DataObject();
                                 List<string> aS = aCmd.Split(',').ToList();
@@ -78,7 +79,7 @@ namespace TWConsecutive
                                     widget_ChangeSymbolOPT2.Resume();
                                 }
                             }
-                            else
+                            else if (!aCmd.Contains(','))
                             {
                                 List<string> aS = aCmd.Split('|').ToList();
                                 if (aS.Count > 0)
@@ -120,9 +121,7 @@ namespace TWConsecutive
                     Func.RegisterMessage(this, "DockTrader_Invisible", false);
                     Func.RegisterMessage(this, "DockTrader_PopupLayoutBegin", false);
                     // Comma-separated command: fields are SecurityType, Symbol, CallPut,
-                    // StrikePrice, Side, Qty, StrParam in that order. Seven fields are required,
-                    // since a shorter string throws on index and the whole load handler falls into
-                    // the catch below.
+                    // StrikePrice, Side, Qty, StrParam in that order.
                     Func.RegisterMessage(this, "DockTrader_PopupLayoutEnd", false);
                     Func.RegisterMessage(this, "DockTrader_SetLayoutName", false);
                     Func.RegisterMessage(this, "DockTrader_ChangeAccount", false);

@@ -8,11 +8,8 @@ using System.Windows;
 using System.Windows.Controls;
 using TWConsecutive;
 using I4Framework;
-using I4Framework.Util;
 using static I4Framework.Define;
-using System.ComponentModel.Composition.Hosting;
 using System.Net.Http;
-using Microsoft.Practices.Prism.Mef;
 using System.Windows.Markup;
 using TCoreAPI;
 using Microsoft.CSharp.RuntimeBinder;
@@ -24,7 +21,7 @@ namespace TWConsecutive
     /// </summary>
     /// 
 
-    public partial class UserControl1 : UserControl, IDisposable, IComponentConnector, IStyleConnector
+    public partial class UserControl1 : UserControl, IDisposable
     {
         /// <summary>
         /// Applies the latest two-leg order sent from another screen. Queued requests are collapsed
@@ -102,7 +99,7 @@ namespace TWConsecutive
                         return;
                     // Send blocks this worker until the UI thread has applied every control
                     // change.
-                    sync.Send(callback: _ =>
+                    sync.Send(d: _ =>
                     {
                         try
                         {

@@ -329,9 +329,9 @@ namespace TWConsecutive
                     {
                         if (TradeAPI != null)
                         {
-                            // A fresh COM report object is created from its CLSID for each report,
-                            // and GetReportData fills it.
-                            TCTradeWrapperAPILib.RPTExecutionReport report = (TCTradeWrapperAPILib.RPTExecutionReport)System.Activator.CreateInstance(System.Type.GetTypeFromCLSID(new System.Guid("C4D0CDB7-8F21-4752-AF97-025ADC7B7FD9")));
+                            // A fresh report object is created for each report, and GetReportData
+                            // fills it.
+                            TCTradeWrapperAPILib.RPTExecutionReport report = new TCTradeWrapperAPILib.RPTExecutionReport();
                             int ret = TradeAPI.GetReportData(0, str, report);
                             SystemLogger(LogStatus.INFO, this, "[TradeAPI_OnExecutionReport] ThreadStart (" + ret + ") ReportID=" + str + " OrderID=" + report.OrderID + " UserKey1=" + report.UserKey1 + " ContIOCState=" + report.GetItemData("ContIOCState") + " NumberOfRetries=" + report.GetItemData("NumberOfRetries") + " ExecTypeHis=" + report.GetItemData("ExecTypeHis") + " TouchCondition=" + report.TouchCondition);
                             // Only a successful read (ret 1) with a UserKey1 can be matched to a
@@ -456,7 +456,7 @@ namespace TWConsecutive
         {
             try
             {
-                TCTradeWrapperAPILib.RPTExecutionReport report = (TCTradeWrapperAPILib.RPTExecutionReport)System.Activator.CreateInstance(System.Type.GetTypeFromCLSID(new System.Guid("C4D0CDB7-8F21-4752-AF97-025ADC7B7FD9")));
+                TCTradeWrapperAPILib.RPTExecutionReport report = new TCTradeWrapperAPILib.RPTExecutionReport();
                 if (TradeAPI != null)
                 {
                     int ret = TradeAPI.GetReportData(0, strReportID, report);

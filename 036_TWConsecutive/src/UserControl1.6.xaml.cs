@@ -251,10 +251,10 @@ namespace TWConsecutive
                     Logger.Debug((object)this, "LoadStrategy TradeAPI_OnReportReset");
                     // A request is queued first, then the worker is started once or resumed, so it
                     // always finds work waiting.
-                    UserControl1.LoadStrategyQueue.Enqueue("LoadStrategy");
+                    LoadStrategyQueue.Enqueue("LoadStrategy");
                     if (this.worker_LoadStrategy == null)
                     {
-                        this.worker_LoadStrategy = new UserControl1.Worker_LoadStrategy(this);
+                        this.worker_LoadStrategy = new Worker_LoadStrategy(this);
                         this.worker_LoadStrategy.Start();
                     }
                     else
@@ -586,10 +586,10 @@ namespace TWConsecutive
                                     // This queues a price update request, then starts the updater
                                     // once or resumes it.
                                     ++this.m_nUpdateStrategyPrice;
-                                    UserControl1.WidgetUpdateStrategyPriceQueue.Enqueue("UpdateStrategyPrice");
+                                    WidgetUpdateStrategyPriceQueue.Enqueue("UpdateStrategyPrice");
                                     if (this.widget_UpdateStrategyPrice == null)
                                     {
-                                        this.widget_UpdateStrategyPrice = new UserControl1.Widget_UpdateStrategyPrice(this);
+                                        this.widget_UpdateStrategyPrice = new Widget_UpdateStrategyPrice(this);
                                         this.widget_UpdateStrategyPrice.Start();
                                         return;
                                     }

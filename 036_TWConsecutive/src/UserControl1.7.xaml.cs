@@ -97,8 +97,14 @@ namespace TWConsecutive
 
             FrameworkElementFactory dataGrid1CheckBoxFactory = new FrameworkElementFactory(typeof(CheckBox));
             dataGrid1CheckBoxFactory.AddHandler(CheckBox.ClickEvent, new RoutedEventHandler(DataGrid1CheckBox_Click));
+            dataGrid1CheckBoxFactory.SetBinding(CheckBox.IsCheckedProperty, new Binding("StartStatus") { Mode = BindingMode.OneWay });
+            dataGrid1CheckBoxFactory.SetBinding(UIElement.IsEnabledProperty, new Binding("ChkEnable"));
             FrameworkElementFactory delStrategyButtonFactory = new FrameworkElementFactory(typeof(Button));
             delStrategyButtonFactory.AddHandler(Button.ClickEvent, new RoutedEventHandler(BtnDelStrategy_Click));
+            delStrategyButtonFactory.SetValue(ContentControl.ContentProperty, "X");
+            // The constructor reads these items and texts as the defaults of their resources.
+            Func<string, object, ComboBoxItem> item = (text, tag) => new ComboBoxItem { Content = text, Tag = tag };
+            Func<string, string, DataGridTextColumn> column = (header, path) => new DataGridTextColumn { Header = header, Binding = new Binding(path) };
 
             gridMain = new Grid();
             gridMain.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -115,6 +121,10 @@ namespace TWConsecutive
             settingPanel.Children.Add(AccountSelector);
 
             cbStrategy = new ComboBox();
+            foreach (string strategy in new[] { "價平跨月", "一契約複式", "合成賣權", "合成期貨", "合成轉換" })
+            {
+                cbStrategy.Items.Add(item(strategy, (cbStrategy.Items.Count + 1).ToString()));
+            }
             cbStrategy.SelectionChanged += CbStrategy_SelectionChanged;
             settingPanel.Children.Add(cbStrategy);
 
@@ -122,7 +132,7 @@ namespace TWConsecutive
             btnLockAcc.MouseLeftButtonDown += btnLockAcc_MouseLeftButtonDown;
             settingPanel.Children.Add(btnLockAcc);
 
-            tBlock00 = new TextBlock();
+            tBlock00 = new TextBlock { Text = "商品" };
             settingPanel.Children.Add(tBlock00);
 
             cbSymbol = new ComboBox();
@@ -130,9 +140,16 @@ namespace TWConsecutive
             settingPanel.Children.Add(cbSymbol);
 
             cbTimeInForce = new ComboBox();
+            cbTimeInForce.Items.Add(item("IOC", "2"));
+            cbTimeInForce.Items.Add(item("FOK", "3"));
+            cbTimeInForce.SelectedIndex = 0;
             settingPanel.Children.Add(cbTimeInForce);
 
             cbPositionEffect = new ComboBox();
+            cbPositionEffect.Items.Add(item("自動", null));
+            cbPositionEffect.Items.Add(item("新倉", null));
+            cbPositionEffect.Items.Add(item("平倉", null));
+            cbPositionEffect.SelectedIndex = 0;
             settingPanel.Children.Add(cbPositionEffect);
 
             cbMonth1 = new ComboBox();
@@ -160,42 +177,48 @@ namespace TWConsecutive
             settingPanel.Children.Add(cbStrike2);
 
             cbBuySell1 = new ComboBox();
+            cbBuySell1.Items.Add(item("買", null));
+            cbBuySell1.Items.Add(item("賣", null));
             cbBuySell1.SelectionChanged += CbBuySell1_SelectionChanged;
             settingPanel.Children.Add(cbBuySell1);
 
             cbBuySell2 = new ComboBox();
+            cbBuySell2.Items.Add(item("買", null));
+            cbBuySell2.Items.Add(item("賣", null));
             cbBuySell2.SelectionChanged += CbBuySell2_SelectionChanged;
             settingPanel.Children.Add(cbBuySell2);
 
-            tBlock27 = new TextBlock();
+            tBlock27 = new TextBlock { Text = "價差／價和" };
             settingPanel.Children.Add(tBlock27);
 
             cbStrategyCondition = new ComboBox();
+            cbStrategyCondition.Items.Add(item(">=", null));
+            cbStrategyCondition.Items.Add(item("<=", null));
             settingPanel.Children.Add(cbStrategyCondition);
 
-            tBlock13 = new TextBlock();
+            tBlock13 = new TextBlock { Text = "價格" };
             settingPanel.Children.Add(tBlock13);
 
-            tBoxPrice = new TextBox();
+            tBoxPrice = new TextBox { MinWidth = 60 };
             tBoxPrice.PreviewTextInput += DecimalValidationTextBox;
             tBoxPrice.PreviewKeyDown += Text_Price_PreviewKeyDown;
             tBoxPrice.TextChanged += Text_Price_TextChanged;
             settingPanel.Children.Add(tBoxPrice);
 
-            tBlock14 = new TextBlock();
+            tBlock14 = new TextBlock { Text = "總口數" };
             settingPanel.Children.Add(tBlock14);
 
-            tBoxVolume = new TextBox();
+            tBoxVolume = new TextBox { MinWidth = 40 };
             tBoxVolume.PreviewKeyDown += Text_Qty_PreviewKeyDown;
             settingPanel.Children.Add(tBoxVolume);
 
-            chBoxMarket = new CheckBox();
+            chBoxMarket = new CheckBox { Content = "市價" };
             settingPanel.Children.Add(chBoxMarket);
 
             tBlock16 = new TextBlock();
             settingPanel.Children.Add(tBlock16);
 
-            tBlock17 = new TextBlock();
+            tBlock17 = new TextBlock { Text = "策略價格" };
             settingPanel.Children.Add(tBlock17);
 
             tBlockPrice = new TextBlock();
@@ -204,34 +227,34 @@ namespace TWConsecutive
             tBlock18 = new TextBlock();
             settingPanel.Children.Add(tBlock18);
 
-            btnAddStrategy = new Button();
+            btnAddStrategy = new Button { Content = "新增" };
             btnAddStrategy.Click += BtnAddStrategy_Click;
             settingPanel.Children.Add(btnAddStrategy);
 
-            btnDelStrategy = new Button();
+            btnDelStrategy = new Button { Content = "刪除" };
             btnDelStrategy.Click += BtnDelStrategy_Click;
             settingPanel.Children.Add(btnDelStrategy);
 
-            btnDelAllStrategy = new Button();
+            btnDelAllStrategy = new Button { Content = "全部刪除" };
             btnDelAllStrategy.Click += BtnDelAllStrategy_Click;
             settingPanel.Children.Add(btnDelAllStrategy);
 
             strategyButtonPanel = new StackPanel { Orientation = Orientation.Horizontal };
             settingPanel.Children.Add(strategyButtonPanel);
 
-            btnStart = new Button();
+            btnStart = new Button { Content = "啟動" };
             btnStart.Click += BtnStart_Click;
             strategyButtonPanel.Children.Add(btnStart);
 
-            btnStop = new Button();
+            btnStop = new Button { Content = "停止" };
             btnStop.Click += BtnStop_Click;
             strategyButtonPanel.Children.Add(btnStop);
 
-            btnStartAll = new Button();
+            btnStartAll = new Button { Content = "全部啟動" };
             btnStartAll.Click += BtnStartAll_Click;
             strategyButtonPanel.Children.Add(btnStartAll);
 
-            btnStopAll = new Button();
+            btnStopAll = new Button { Content = "全部停止" };
             btnStopAll.Click += BtnStopAll_Click;
             strategyButtonPanel.Children.Add(btnStopAll);
 
@@ -246,17 +269,32 @@ namespace TWConsecutive
             Grid.SetRow(tab1, 1);
             gridMain.Children.Add(tab1);
 
-            dataGrid1 = new DataGrid();
+            dataGrid1 = new DataGrid { AutoGenerateColumns = false, CanUserAddRows = false, IsReadOnly = true, SelectionMode = DataGridSelectionMode.Single };
             dataGrid1.Columns.Add(new DataGridTemplateColumn { CellTemplate = new DataTemplate { VisualTree = dataGrid1CheckBoxFactory } });
             dataGrid1.Columns.Add(new DataGridTemplateColumn { CellTemplate = new DataTemplate { VisualTree = delStrategyButtonFactory } });
+            dataGrid1.Columns.Add(column("帳號", "AccountName"));
+            dataGrid1.Columns.Add(column("商品", "SymbolName"));
+            dataGrid1.Columns.Add(column("委託內容", "ShowOrderData"));
+            dataGrid1.Columns.Add(column("觸發條件", "TriggerCondition"));
+            dataGrid1.Columns.Add(column("策略價格", "StrategyPrice"));
+            dataGrid1.Columns.Add(column("委託口數", "OrderQty"));
+            dataGrid1.Columns.Add(column("成交口數", "CumQty"));
+            dataGrid1.Columns.Add(column("未成交口數", "LeaveQty"));
+            dataGrid1.Columns.Add(column("備註", "Memo"));
             dataGrid1.MouseLeftButtonUp += dataGrid1_MouseLeftButtonUp;
             dataGrid1.Sorting += dataGrid1_Sorting;
-            tabItem1 = new TabItem { Content = dataGrid1 };
+            tabItem1 = new TabItem { Content = dataGrid1, Header = "條件清單" };
             tab1.Items.Add(tabItem1);
 
-            dataGrid2 = new DataGrid();
+            dataGrid2 = new DataGrid { AutoGenerateColumns = false, CanUserAddRows = false, IsReadOnly = true };
+            dataGrid2.Columns.Add(column("帳號", "AccountName"));
+            dataGrid2.Columns.Add(column("商品", "SymbolName"));
+            dataGrid2.Columns.Add(column("委託內容", "OrderData"));
+            dataGrid2.Columns.Add(column("觸發條件", "TriggerCondition"));
+            dataGrid2.Columns.Add(column("委託口數", "OrderQty"));
+            dataGrid2.Columns.Add(column("時間", "AddTime"));
             dataGrid2.Sorting += dataGrid2_Sorting;
-            tabItem2 = new TabItem { Content = dataGrid2 };
+            tabItem2 = new TabItem { Content = dataGrid2, Header = "已觸發" };
             tab1.Items.Add(tabItem2);
 
             tBlock26 = new TextBlock();
@@ -714,9 +752,9 @@ namespace TWConsecutive
                     dataObject.Price = TCoreAPI.Util.ConvertToDisplay(data.SymbolID1, (long.TryParse(newOrderSplit[4], out price) ? price : 0));
                     dataObject.StrParam = m_sMyLayoutName;
                     // TriggerCondition must contain a space, since word 1 is taken as the
-                    // condition. The JSON passes strRight under "BuySell" and strSide under "Cp",
-                    // in that assignment.
-                    dataObject.ObjParam = Newtonsoft.Json.JsonConvert.SerializeObject(new { condition = data.TriggerCondition.Split(' ')[1], BuySell = strRight, Cp = strSide });
+                    // condition. Fields 3 and 4 of ShowOrderData are the time in force and the
+                    // open/close choice, under the names doChangeSymbolOPT2 reads.
+                    dataObject.ObjParam = Newtonsoft.Json.JsonConvert.SerializeObject(new { strategyCondition = data.TriggerCondition.Split(' ')[1], timeInForce = strRight, positionEffect = strSide });
 
                     OnFrameworkMessageEx(this, I4Framework.Define.MessageType.DOCKTRADER_CHANGESYMBOL_OPT2, dataObject, "DockTrader_ChangeSymbolOPT2");
                 }

@@ -1,4 +1,3 @@
-using Accounting;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -9,7 +8,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-using TWOrderControl;
 
 namespace TWConsecutive
 {

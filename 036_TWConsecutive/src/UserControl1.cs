@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 
 using I4Framework;
-using I4Framework.UserControlClase;
 using static I4Framework.Define;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -276,8 +275,6 @@ namespace TWConsecutive
         /// 暫存訂閱報價數據
         /// </summary>
         public ConcurrentDictionary<string, priceData> dictPrice = new ConcurrentDictionary<string, priceData>();
-
-        public static ObservableCollection<ConditionRowData> ConditionList1;
 
         /// <summary>
         /// Symbol to Group Key Mapping

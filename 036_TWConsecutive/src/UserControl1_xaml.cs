@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace TWConsecutive {
 
-    public partial class UserControl1 : System.Windows.Controls.UserControl, System.IDisposable, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public partial class UserControl1 : System.Windows.Controls.UserControl, System.IDisposable {
 
         /// <summary>
         /// 更新 CallPut1 相關 ComboBox Strike1 資訊。
@@ -486,17 +486,17 @@ namespace TWConsecutive {
 
                 // Condition 0 is leg 1 minus leg 2, condition 1 is leg 2 minus leg 1, and
                 // condition 2 is their sum. For example, 1500 and 900 give 600, -600 and 2400 in
-                // raw units. The result is formatted with leg 1's symbol. Any other condition
+                // raw units. The result is formatted with the row's leg 1 symbol. Any other condition
                 // leaves the price null.
                 switch (item.PriceCondition) {
                     case 0:
-                        strPrice = TCoreAPI.Util.ConvertToDisplay(m_symbol1, lPrice1 - lPrice2);
+                        strPrice = TCoreAPI.Util.ConvertToDisplay(item.SymbolID1, lPrice1 - lPrice2);
                         break;
                     case 1:
-                        strPrice = TCoreAPI.Util.ConvertToDisplay(m_symbol1, lPrice2 - lPrice1);
+                        strPrice = TCoreAPI.Util.ConvertToDisplay(item.SymbolID1, lPrice2 - lPrice1);
                         break;
                     case 2:
-                        strPrice = TCoreAPI.Util.ConvertToDisplay(m_symbol1, lPrice1 + lPrice2);
+                        strPrice = TCoreAPI.Util.ConvertToDisplay(item.SymbolID1, lPrice1 + lPrice2);
                         break;
                 }
 
