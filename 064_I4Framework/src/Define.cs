@@ -31,7 +31,7 @@ namespace I4Framework
         public enum MessageType
         {
             Normal, NORMAL_MESSAGE = Normal, Default = Normal, Other = Normal,
-            Message, MSG = Message, USER_MESSAGE1 = Message, DisplayMessage = Message, MessageBox = Message, WindowsMessage = Message, WNDMSG = Message,
+            Message, MSG = Message, USER_MESSAGE1 = Message, DisplayMessage = Message, MessageBox = Message, WindowsMessage = Message, WNDMSG = Message, Confirm = Message,
             Command, COMMAND = Command, Cmd = Command, ExcuteCommand = Command, Execute = Command, ViewCommand = Command, COMMAND_NOTIFICATION = Command,
             Request, REQUEST = Request, INQUIRY = Request, QUERY = Request, FUNCTION_REQUEST = Request,
             Data, DATA = Data, MsgData = Data, NORMAL_DATA = Data, Object = Data, JsonString = Data, JSON_MESSAGE = Data, RawPacket = Data,
@@ -68,7 +68,7 @@ namespace I4Framework
         public enum SlicedType { NO_SLICED, DISCLOSED }
         public enum SlicedMatrixType { PRICE_TYPE, OTHER }
         public enum SecurityType { STOCK = 1, FUTURE, OPTION, Future = FUTURE }
-        public enum SYMBOL_TYPE { STOCK, FUTURE, OPTION }
+        public enum SYMBOL_TYPE { STOCK = 1, FUTURE, OPTION }
         // OnQuoteData's codes: security type 2 a future, 3 an option; data type 1 a quote.
         public enum SK_SECURITY_TYPE { E_SK_FUTURE = 2, E_SK_OPTION = 3 }
         public enum SK_EVENT_DATA_TYPE { E_SK_DATA_QUOTE = 1 }
@@ -93,7 +93,7 @@ namespace I4Framework
         public enum QUOTE_DATA_TYPE { QUOTE_DATA, GREEKS_DATA }
         /// <summary>OnQuoteData's data types, the quote client's codes: 1 a quote, 3 minute bars.</summary>
         public enum QuoteDataType { PRICE_ = 1, RealTime = 1, MinK = 3 }
-        public enum FIELD_TYPE { Quote }
+        public enum FIELD_TYPE { Quote = 1 }
         public enum COLOR_TYPE { DOWNCOLOR = 2 }
 
         // Codes passed where the callee takes an int (DialogWindow's type, the member API's message type).
