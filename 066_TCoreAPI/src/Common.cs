@@ -83,4 +83,7 @@ namespace TCoreAPI
 namespace TCoreAPI.Define
 {
     public enum PriceColorType { ColorNone = 0, ColorUp = 1, ColorDown = 2, ColorUpper = 3, ColorLower = 4 }
+
+    /// <summary>Util.ConvertToDisplay2's digit: DISPLAY shows the price with the decimals its tick has.</summary>
+    public enum PRICE_TYPE { DISPLAY = -1 }
 }

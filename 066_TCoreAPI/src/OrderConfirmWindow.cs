@@ -66,6 +66,13 @@ namespace TCoreAPI
             gridData.Children.Add(textData);
         }
 
+        /// <summary>The confirm and cancel buttons' captions.</summary>
+        public void SetButtonText(string ok, string cancel)
+        {
+            btn_ok.Content = ok;
+            btn_cancel.Content = cancel;
+        }
+
         /// <summary>Applies the button font size and the confirm button's buy/sell style once the rows are in.</summary>
         public void RecalculateLayout()
         {
