@@ -21,13 +21,30 @@ namespace TCTradeWrapperAPILib
     public enum AdiSingleOrder { ADI_OneSymbolOrder = 9, ADI_TwoSymbolsOrder = 9 }
     public enum TCTradeServer { TS_FutOptOrder = 9 }
     public enum RETCODE { RET_OK = 0 }
-    public enum TC_OrderType { OT_Market = 1, OT_Limit = 2, OT_StopMarket = 3, OT_StopLimit = 4, Limit = OT_Limit }
+    // The market kinds: 20 and 22 (the order-type matrix's BST and 5LVLMKT), 25 (MWP).
+    public enum TC_OrderType { OT_Market = 1, OT_Limit = 2, OT_StopMarket = 3, OT_StopLimit = 4, Limit = OT_Limit, OT_MarketSpanOpt = 20, OT_MarketToLimit = 22, OT_MarketPlusLimit = 25 }
     public enum ORDER_TYPE
     {
         MARKET = 1, LIMIT = 2, ORDER_TYPE_MARKET_IF_TOUCHED = 5, ORDER_TYPE_LIMIT_IF_TOUCHED = 6,
         FIVE_LEVELS_MARKET = 20, BEST_LIMIT = 22, MWP = 25,
     }
     public enum SIDE { SIDE_BUY = 1, SIDE_SELL = 2 }
+    public enum FIX_Side { SIDE_BUY = 1, SIDE_SELL = 2 }
+    public enum TC_BuySell { BS_Buy = 1, BS_Sell = 2 }
+    public enum TC_TimeInForce { TF_ROD = 1, TF_IOC = 2, TF_FOK = 3 }
+    public enum TC_PositionEffect { PE_Open = 0, PE_Close = 1, PE_AutoByBroker = 4 }
+    public enum AccountDataType { ACCOUNT_DATA_TYPE_ACCOUNT = 1, ACCOUNT_DATA_TYPE_POSITION = 6 }
+    /// <summary>An account in use (the core's accounts are all in this state).</summary>
+    public enum AccountStatus { ACCOUNT_STATUS_H = 2 }
+    // GetReportData: item 0 one report, function 3 every report id; 1 found, 0 not (no more data).
+    public enum TCRP_ITEMS { TCRP_ITEM_EX_REPORT = 0 }
+    public enum TCRP_FUNCS { TCRP_FUNC_REPORTRESET = 3 }
+    public enum TCTRADE_ERRORS { TCTRADE_NO_MORE_DATA = 0, TCTRADE_OK = 1 }
+    // Report order types and exec types; the members above 20 are kinds the simulated core never reports.
+    public enum TCORDER_TYPE { TCORDER_TYPE_STOP = 3, TCORDER_TYPE_STOPLIMIT = 4, TCORDER_TYPE_STOPLIMIT_MARKET = 31, TCORDER_TYPE_STOPLIMIT_RANGE = 32 }
+    public enum eOrderType { MarketIfTouched = 5, LimitIfTouched = 6, COVERMARKET = 33, COVERLIMIT = 34 }
+    public enum TCEXEC_TYPE { TCEXECTYPE_NEW = 0, TCEXECTYPE_SPLITFILL = 4, TCEXECTYPE_REPLACED = 6, TCEXECTYPE_PENDINGREPLACE = 9 }
+    public enum eExecType { PENDING_CANCEL = 1, PENDINGREPLACE = 9, CANCELREJECT = 31, REJECTCANCELREJECT = 32, REPLACED_DETAIL = 33 }
     public enum TradeDirection { Buy = 1, Sell = 2 }
     public enum EXEC_TYPE { EXEC_TYPE_REJECTED = 8, EXEC_TYPE_NOTE = 12 }
     public enum TCTradeExecTypeEnum { tcetError = 8 }
