@@ -12,6 +12,7 @@ using TCoreAPI;
 using I4Framework;
 using static I4Framework.Define;
 using System.Diagnostics;
+using CommonControl;
 
 namespace Quote
 {
@@ -932,7 +933,7 @@ namespace Quote
 					new Thread(new ThreadStart(() =>
                     {
 						GetGroupList();
-					}));
+					})).Start();
 				}
 				catch (Exception ex)
 				{

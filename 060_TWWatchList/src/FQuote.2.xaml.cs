@@ -457,6 +457,7 @@ namespace TWWatchList
                     {
                         dictVisibleLayout[sLayoutName] = sLayoutName;
                     }
+                    if (sLayoutName == m_sMyLayoutName) QueueVisibleStatus("Visible");
 
                     break;
                 case "DockTrader_Invisible":
@@ -492,6 +493,7 @@ namespace TWWatchList
                     // Removing a name that is not present is harmless, so invisible messages may
                     // arrive more often than visible ones.
                     dictVisibleLayout.Remove(sLayoutName2);
+                    if (sLayoutName2 == m_sMyLayoutName) QueueVisibleStatus("InVisible");
 
                    
 
@@ -536,18 +538,77 @@ namespace TWWatchList
         }
 
         #region [Backup 類型資料未設計完成]
+        /// <summary>
+        /// Queues a visibility change of this widget's own layout for the status worker, which is
+        /// made on first use.
+        /// </summary>
+        private void QueueVisibleStatus(string status)
+        {
+            WidgetVisibleStatusQueue.Enqueue(status);
+            if (widget_VisibleStatus == null)
+            {
+                widget_VisibleStatus = new Widget_VisibleStatus(this);
+                widget_VisibleStatus.Start();
+            }
+            else
+            {
+                widget_VisibleStatus.Resume();
+            }
+        }
+
+        /// <summary>
+        /// The status worker's pass: only the last queued change counts, and only while it still
+        /// agrees with the layouts now visible, so a quick hide-and-show does nothing.
+        /// </summary>
         public void doStatus(object state)
         {
+            try
+            {
+                string strStatus = null;
+                while (WidgetVisibleStatusQueue.TryDequeue(out string queued))
+                {
+                    strStatus = queued;
+                }
+                if (strStatus == "Visible" && dictVisibleLayout.ContainsKey(m_sMyLayoutName))
+                {
+                    Widget_Visible();
+                }
+                else if (strStatus == "InVisible" && !dictVisibleLayout.ContainsKey(m_sMyLayoutName))
+                {
+                    Widget_InVisible();
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
         }
 
+        /// <summary>Subscribes again the symbols the widget let go while it was hidden.</summary>
         public void Widget_Visible()
         {
-
+            lock (list_UnLoadSymbol)
+            {
+                foreach (string symbol in list_UnLoadSymbol)
+                {
+                    DoSubSymbol(symbol);
+                }
+                list_UnLoadSymbol.Clear();
+            }
         }
 
+        /// <summary>While hidden, the listed symbols' quotes are let go and kept for Widget_Visible.</summary>
         public void Widget_InVisible()
         {
-
+            lock (list_UnLoadSymbol)
+            {
+                foreach (string symbol in m_subSymbolList.ToList())
+                {
+                    if (list_UnLoadSymbol.Contains(symbol)) continue;
+                    DoUnSubSymbol(symbol);
+                    list_UnLoadSymbol.Add(symbol);
+                }
+            }
         }
         #endregion
     }

@@ -515,6 +515,8 @@ namespace TWWatchList
                                             {
                                                 list_UpdateSymbol.Add(spotStatus.ListSymbol[iSymbol]);
                                             }
+                                            // The queue is shown on the grid once, nInterval ms later.
+                                            if (tm_UpdateGrid == null) tm_UpdateGrid = new System.Threading.Timer(UpdateGrid, null, nInterval, System.Threading.Timeout.Infinite);
                                         }
                                     }
                                     Dic_symbol[spotStatus.ListSymbol[iSymbol]].Status = strStatus;

@@ -10,16 +10,11 @@ using System.Windows.Threading;
 using I4Framework;
 using TCoreAPI;
 using GarviRex;
-using Action_WatchList;
-using Action_WatchList.Model;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using TWSignalDataEventHandler;
-using OrderBox;
 using System.Xml.Schema;
 using System.Resources;
 using System.IO.IsolatedStorage;
-using OrderBox.Model;
 using Microsoft.Win32;
 
 namespace TWWatchList

@@ -14,9 +14,6 @@ namespace TWWatchList
 {
     public partial class FQuote : UserControl
     {
-        // 添加一個靜態標記，用於記錄是否有待更新的數據
-        public static bool isUpdateChangeColor = false;
-
         public delegate System.Windows.Point GetPosition(IInputElement element);
 
         private static int m_nDragHashCode = -1;

@@ -209,10 +209,11 @@ namespace TWWatchList
             Func.RegisterMessage(this, "DockTrader_LayoutChanging", false);
 
             Func.RegisterMessage(this, "DockTrader_OpenFindSymbolResult", false);
+            Func.RegisterMessage(this, "Watchlist_AddSymbol", false);
             #endregion
 
-            strSimStatus1 = Func.GetResource("TWWatchList.k64", "試撮").ToString();
-            strSimStatus2 = Func.GetResource("TWWatchList.k66", "禁刪").ToString();
+            strSimStatus1 = Func.GetResource("TWWatchList.k65", "試撮").ToString();
+            strSimStatus2 = Func.GetResource("TWWatchList.k67", "禁刪").ToString();
 
             // 存储是否改变涨跌标识颜色 如果设为0 跳动就不更新操作
             isUpdateChangeColor = Func.GetAppCommonProperty("TWWatchList_UpdateChangeColor", "1").ToString().Equals("1") ? true : false;
@@ -253,7 +254,7 @@ namespace TWWatchList
             }
 
             string s;
-            s = Func.GetAppCommonProperty("TWFutureQuote_Interval", "100").ToString();
+            s = Func.GetAppCommonProperty("TWWatchList_Interval", "100").ToString();
             // Int32.Parse throws a FormatException if the setting is not a whole number, and that
             // exception leaves the constructor.
             nInterval = Int32.Parse(s);
@@ -793,6 +794,7 @@ namespace TWWatchList
         }
         #endregion
         #region Bid_Btn_Click
+#if BUTTON_FORM // left out: the grid's bid cell is a TextBlock (FQuote.xaml); its MouseLeftButtonUp form is built in FQuote.7.xaml.cs
         private void Bid_Btn_Click(object sender, RoutedEventArgs e)
         {
             try
@@ -821,6 +823,7 @@ namespace TWWatchList
                 Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
+#endif
         #endregion
     }
 }

@@ -11,7 +11,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using TCoreAPI;
 using GarviRex;
-using static TCoreAPI.StructLib;
 using Define = I4Framework.Define;
 using DataObject = TCoreAPI.DataObject;
 
@@ -22,6 +21,7 @@ namespace TWWatchList
     /// </summary>
     public partial class FQuote : UserControl
     {
+#if BUTTON_FORM // left out: the grid's ask cell is a TextBlock (FQuote.xaml); its MouseLeftButtonUp form is built in FQuote.7.xaml.cs
         /// <summary>
         /// Handles the button on an ask-side cell. It opens the order ticket with the first
         /// argument set to 2, which is the same value item10_Click sends as the order side.
@@ -57,6 +57,7 @@ namespace TWWatchList
             }
         }
 
+#endif
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Resets the dock-layout flags on every load. The layout name is looked up only until
@@ -187,8 +188,7 @@ namespace TWWatchList
         }
 
         /// <summary>
-        /// Builds the grid's context menu. Entries that are never added here are unreachable from
-        /// this menu.
+        /// Builds the grid's context menu.
         /// </summary>
         public ContextMenu CreateContentMenu()
         {
@@ -263,6 +263,16 @@ namespace TWWatchList
                 cm.Items.Add(item1);
                 cm.Items.Add(new Separator());
                 cm.Items.Add(item14);
+                // Print, chart (MCOPENCHART), Flash and order of the selected symbol.
+                cm.Items.Add(new Separator());
+                foreach (var entry in new (string Header, RoutedEventHandler Click)[] {
+                    (I4Framework.Func.GetResource("TWWatchList.Print", "Print").ToString(), item3_Click), (strTVChart, item5_Click),
+                    (I4Framework.Func.GetResource("TWWatchList.Flash", "Flash").ToString(), item8_Click), (I4Framework.Func.GetResource("TWWatchList.Order", "Order").ToString(), item10_Click) })
+                {
+                    MenuItem item = new MenuItem { Header = entry.Header, Tag = 1, FontSize = 14 };
+                    item.Click += entry.Click;
+                    cm.Items.Add(item);
+                }
             }
             catch (Exception ex)
             { I4Framework.Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace); }
@@ -758,7 +768,7 @@ namespace TWWatchList
                     var column = myDataGrid.Columns[i];
                     if (column != null)
                     {
-                        string columnHeader = column.Header.ToString();
+                        string columnHeader = column.Header?.ToString();
 
                         // A column with an empty header is matched under the K-Bar resource name,
                         // the same name the settings list uses for it.

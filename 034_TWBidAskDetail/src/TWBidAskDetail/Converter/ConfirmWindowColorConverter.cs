@@ -4,7 +4,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 
 
-namespace TWBidAskDetail.converter
+namespace TWBidAskDetail.Converter
 {
     /// <summary>
     /// Chooses a confirmation grid cell brush: "FG" selects foreground keys, and any other
