@@ -1,7 +1,7 @@
 using I4Framework;
 using System.ComponentModel;
 
-namespace SolraLia
+namespace RenteTo
 {
     /// <summary>
     /// Holds one board column's settings; UserControl1 supplies the shared bar value state and the

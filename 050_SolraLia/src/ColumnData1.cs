@@ -1,7 +1,7 @@
 using System.ComponentModel;
 
 
-namespace SolraLia
+namespace RenteTo
 {
     /// <summary>
     /// 수정할 수 있는 셀을 설정하기 위해 조금 변경 되었습니다. <==== BindingObject

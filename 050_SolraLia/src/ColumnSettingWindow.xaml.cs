@@ -1,9 +1,4 @@
-using GoOptionServer;
-using GoOptionServer.Library;
-using GoOptionServer.Model;
-using TWOptionOrderBox;
 
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -15,10 +10,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 
-using GoOptionServer.Proxy;
 using I4Framework;
 
-namespace SolraLia
+namespace RenteTo
 {
     /// <summary>
     /// ColumnSettingWindow.xaml 的互動邏輯

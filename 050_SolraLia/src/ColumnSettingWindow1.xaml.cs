@@ -5,15 +5,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
 
-using GoOptionServer.Model;
-using GoOptionServer.Library;
-using GoOptionServer.Proxy;
 using I4Framework;
-using GoOptionServer;
 
-using TWOptionOrderBox;
 
-namespace SolraLia
+namespace RenteTo
 {
     /// <summary>
     /// ColumnSettingWindow1.xaml 的互動邏輯
@@ -204,6 +199,7 @@ namespace SolraLia
     }
 
 
+#if COLUMNDATA1_PLAIN // left out: ColumnData1 stands in ColumnData1.cs (with change notification), which is built
 /// <summary>
 /// Row model for the target-quote grid. It raises no change notifications, so setting Check in code
 /// does not update a checkbox that is already shown.
@@ -228,4 +224,5 @@ public class ColumnData1
         private bool _enable;
         public bool Enable { get { return _enable; } set { _enable = value; } }
     }
+#endif
 }

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Media;
 using TCoreAPI;
 
-namespace SolraLia
+namespace RenteTo
 {
     public class Common
     {
@@ -71,6 +71,9 @@ namespace SolraLia
         //報價更新時，保留之前的PriceData及OptionData
         public Dictionary<decimal, OptionData> dict_optionDatas_call_tempkeep = new Dictionary<decimal, OptionData>();
         public Dictionary<decimal, OptionData> dict_optionDatas_put_tempkeep = new Dictionary<decimal, OptionData>();
+        // 組合(合成期貨)列: the combination grid's rows by strike, live and buffered like the call and put rows.
+        public Dictionary<decimal, CombineData> dict_optionDatas_com = new Dictionary<decimal, CombineData>();
+        public Dictionary<decimal, CombineData> dict_optionDatas_com_tempkeep = new Dictionary<decimal, CombineData>();
         //報價更新，指心回報
         public Dictionary<decimal, String> dict_optionDatas_call_UpdateQuote = new Dictionary<decimal, String>();
         public Dictionary<decimal, String> dict_optionDatas_put_UpdateQuote = new Dictionary<decimal, String>();
@@ -79,6 +82,10 @@ namespace SolraLia
         public ObservableCollection<PriceData> priceDatas = new ObservableCollection<PriceData>();
         public ObservableCollection<OptionData> optionDatasCall = new ObservableCollection<OptionData>();
         public ObservableCollection<OptionData> optionDatasPut = new ObservableCollection<OptionData>();
+        public ObservableCollection<CombineData> optionDatasCom = new ObservableCollection<CombineData>();
+        public bool IsSSE = false;//上交所(SSE)的商品: the column settings show call/put titles instead of the net-position ones
+        // Cell colour codes beside getColorType's 0-4 (the converters' 1 up, 2 down, 5 just-updated highlight).
+        public enum Price_Status { RED = 1, GREEN = 2, SKYBLUE = 5 }
         public ObservableCollection<OrderData> orderDatas = new ObservableCollection<OrderData>();
         public EndDateData enddata = new EndDateData();
         //選擇權IV、Risk、希臘字母計算的一些變數
@@ -708,8 +715,39 @@ namespace SolraLia
                 I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Error, this, ee.Message + Environment.NewLine + ee.StackTrace);
             }
         }
+        /// <summary>
+        /// The order box for a symbol and side when "UseLastFiveOrderBox" is "1": a limit order of
+        /// one lot with no price filled in.
+        /// </summary>
         public static void ShowOrderBox2(string symbol, int side)
         {
+            try
+            {
+                BraroVan.MainOrderBoxControl.ShowOrderBox(2, symbol, "", 1, side, "", "");
+            }
+            catch (Exception ee)
+            {
+                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Error, null, ee.Message + Environment.NewLine + ee.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// The two-leg option box for a combination row: leg 1 the strike's call, leg 2 its put
+        /// (the row's symbol with its call/put field set to C and P), each with its own side.
+        /// </summary>
+        public void ShowOrderBox4(int type, string group, string symbol, int side1, int side2, string month, string strike, string price, string callPut1, string callPut2, System.Windows.Controls.UserControl userControl = null)
+        {
+            try
+            {
+                string[] s = symbol.Split('.');
+                string call = string.Join(".", s, 0, 5) + ".C." + s[6];
+                string put = string.Join(".", s, 0, 5) + ".P." + s[6];
+                BraroVan.MainOrderBoxControl.ShowOrderBoxOPT2(type, group, "", "", call, put, side1, side2, month, month, strike, strike, callPut1, callPut2, 1, price, userControl, globalUserControl.m_sMyLayoutName);
+            }
+            catch (Exception ee)
+            {
+                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Error, this, ee.Message + Environment.NewLine + ee.StackTrace);
+            }
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using TCore.PublicDom;
 using System.Threading;
 
-namespace SolraLia
+namespace RenteTo
 {
     /// <summary>
     /// One row of the option quote board. Every property setter ignores unchanged values and raises

@@ -9,13 +9,11 @@ using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using I4Framework;
 using TCoreAPI;
-using TCoreAPI.WPF;
-using Xceed.Wpf.Toolkit.PropertyGrid.Converters;
 using System.Diagnostics;
 using System.Windows.Controls.Primitives;
 using SoftwareArchitects.Windows.Controls;
 
-namespace SolraLia
+namespace RenteTo
 {
     /// <summary>
     /// TQuote.xaml 的互動邏輯
@@ -126,10 +124,10 @@ namespace SolraLia
 
                                 Func.SetAppCommonProperty("ColumnSync", ColumnSync);
                                 Func.SetAppCommonProperty("ColumnSymmetry", ColumnSymmetry);
-                                Func.SetAppCommonProperty("SolraLia_ColumnVisibleCall", visibleC);
-                                Func.SetAppCommonProperty("SolraLia_ColumnVisiblePut", visibleP);
-                                Func.SetAppCommonProperty("SolraLia_ColumnOrderCall", orderC);
-                                Func.SetAppCommonProperty("SolraLia_ColumnOrderPut", orderP);
+                                Func.SetAppCommonProperty("RenteTo_ColumnVisibleCall", visibleC);
+                                Func.SetAppCommonProperty("RenteTo_ColumnVisiblePut", visibleP);
+                                Func.SetAppCommonProperty("RenteTo_ColumnOrderCall", orderC);
+                                Func.SetAppCommonProperty("RenteTo_ColumnOrderPut", orderP);
                                 Func.SetAppCommonProperty("TQuoteBarValueShowHide", globalUserControl.mCommon.BarValueShowHide);
                                 Func.SetAppCommonProperty("StrikePriceSortType", ColumnOrderDefCall);
                                 Func.SetAppCommonProperty("TQuoteUpdateChangeColor", globalUserControl.mCommon.UpdateChangeColor);

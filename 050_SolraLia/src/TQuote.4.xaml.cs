@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using TCoreAPI;
-using TCoreAPI.Model;
 using I4Framework;
 using System.Diagnostics;
 using BraroVan;
@@ -16,10 +15,10 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using static I4Framework.Define;
 using System.Windows.Threading;
-using SoftwareArchitects.Windows.Controls.ScrollSynchronizer.Synchronizers;
 
-namespace SolraLia
+namespace RenteTo
 {
+#if SOLRALIA_TQUOTE_REPEAT // left out: this piece repeats 046's TQuote (TQuote.5.xaml.cs etc.), which is built
     public partial class TQuote : UserControl, IDisposable
     {
         public void SetATM()
@@ -770,6 +769,7 @@ namespace SolraLia
 
         #endregion
     }
+#endif
 
     /// <summary>
     /// A marker attribute. Code analysis treats a parameter carrying it as checked for null.

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace SolraLia
+namespace RenteTo
 {
     public partial class TQuote : UserControl
     {

@@ -10,11 +10,13 @@ using TCoreAPI;
 using GarviRex;
 using DataObject = TCoreAPI.DataObject;
 
-namespace SolraLia
+namespace RenteTo
 {
     public partial class TargetQuote : UserControl
     {
         private UserControl1 globalUserControl;
+        /// <summary>The host's quote client, which this strip subscribes through.</summary>
+        public LormeLinAPIEx QuoteAPI { get { return globalUserControl?.QuoteAPI; } }
         private bool IsQuoteAPIConnected = false;
         private bool isLoaded = false;
         public decimal m_high = 0;
@@ -28,6 +30,7 @@ namespace SolraLia
         public void setUserControlhandle(UserControl1 input)
         {
             globalUserControl = input;
+            this.DataContext = new TargetData(globalUserControl);
             RestoreColumnSetting();
         }
 
@@ -56,15 +59,13 @@ namespace SolraLia
 
         #region 建構子
         /// <summary>
-        /// The DataContext set here is replaced in TargetQuote_Loaded by
-        /// globalUserControl.mCommon.target. At this point globalUserControl is always null,
-        /// because setUserControlhandle can only run after construction.
+        /// The DataContext is made in setUserControlhandle, once the owning control is known, and
+        /// replaced in TargetQuote_Loaded by globalUserControl.mCommon.target.
         /// </summary>
         public TargetQuote()
         {
             this.InitializeComponent();
 
-            this.DataContext = new TargetData(globalUserControl);
             this.Loaded += new RoutedEventHandler(TargetQuote_Loaded);
 
             this.btn_bid.Click += new RoutedEventHandler(btn_bid_Click);

@@ -1,6 +1,5 @@
 using I4Framework;
-using I4Framework.Notify;
-using SoftwareArchitects.Windows.Controls.ScrollSynchronizer;
+using SoftwareArchitects.Windows.Controls;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -6,7 +6,6 @@ using TCoreAPI;
 using System.Windows.Threading;
 
 using I4Framework;
-using Order;
 
 namespace RenteTo
 {
@@ -384,15 +383,33 @@ namespace RenteTo
         }
 
         /// <summary>
-        /// 用算出來的SN去計算PDF
+        /// 用算出來的SN去計算PDF: the lognormal density at expiry of the underlying price s, from
+        /// the target price, the volatility sigma set by CalcS and the days left.
         /// </summary>
         /// <param name="s"></param>
         /// <returns></returns>
-        public static double CalcPDF(double s)
+        public double CalcPDF(double s)
         {
 
             double _return = 0;
+            double _time = ExpiryTime(-1);
+            double S0 = (double)globalUserControl.mCommon.target_price;
+            if (s > 0 && S0 > 0 && sigma > 0 && _time > 0)
+            {
+                double z = (Math.Log(s / S0) - (b - sigma * sigma / 2) * _time) / (sigma * Math.Sqrt(_time));
+                _return = NDF(z) / (s * sigma * Math.Sqrt(_time));
+            }
             return _return;
+        }
+
+        /// <summary>
+        /// Years to expiry for left_day days, or for the selected days (at least 2, at most
+        /// left_day_max) when left_day is negative, as CalcS counts them.
+        /// </summary>
+        private double ExpiryTime(int left_day)
+        {
+            int days = left_day >= 0 ? left_day : Math.Max(Math.Min(globalUserControl.mCommon.select_left_day, globalUserControl.mCommon.left_day_max), 2);
+            return globalUserControl.mCommon.CalcTime(days);
         }
         #endregion
 
@@ -1060,10 +1077,21 @@ namespace RenteTo
                   / (sigma * Math.Sqrt(Time));
         }
 
+        /// <summary>
+        /// d2 of the target price against the price BP, with m_sigma in percent: N(d2) is the
+        /// probability that the underlying ends above BP.
+        /// </summary>
         public double D2(decimal BP, double m_sigma, int left_day = -1)
         {
 
             double _return = 0;
+            double _time = ExpiryTime(left_day);
+            double _sigma = m_sigma / 100;
+            double S0 = (double)globalUserControl.mCommon.target_price;
+            if (BP > 0 && S0 > 0 && _sigma > 0 && _time > 0)
+            {
+                _return = D1(S0, (double)BP, _time, globalUserControl.mCommon.market_rate, b, _sigma) - _sigma * Math.Sqrt(_time);
+            }
             return _return;
         }
 
@@ -1281,9 +1309,9 @@ namespace RenteTo
                 }
 
 
-                // The first band is the probability above the first break-even price. Each later
-                // band is the difference between two neighbouring CDF values. For example, with
-                // CDF values 0.8 and 0.3 the bands are 0.2, 0.5, and 0.3.
+                // With the break-even prices ascending, the first band is the probability below the
+                // first one. Each later band is the difference between two neighbouring CDF values.
+                // For example, with CDF values 0.8 and 0.3 the bands are 0.2, 0.5, and 0.3.
                 for (int i = 0; i < _realList.Count; i++)
                 {
                     double _realListData = _realList[i];
@@ -1298,7 +1326,7 @@ namespace RenteTo
                     }
                 }
 
-                // A final band holds the tail below the last break-even price, so N break-even
+                // A final band holds the tail above the last break-even price, so N break-even
                 // prices give N+1 bands. An empty list gives an empty result.
                 if (_realList.Count > 0)
                 {

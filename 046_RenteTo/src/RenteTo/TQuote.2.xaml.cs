@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using SS = Order;
 using SO = BraroVan;
 using TC = TCoreAPI;
 

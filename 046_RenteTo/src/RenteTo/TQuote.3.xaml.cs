@@ -10,7 +10,6 @@ using System.Timers;
 using System.Threading;
 using System.Windows.Threading;
 using BraroVan;
-using Order;
 using SoftwareArchitects.Windows.Controls;
 using I4Framework;
 using TCoreAPI;
@@ -226,10 +225,10 @@ namespace RenteTo
 
                 // Sort type "1" means ascending and "2" means descending. Any other stored value
                 // leaves the views unsorted, in collection order.
-                var strike_price_sort_type = I4Framework.Func.GetAppCommonProperty("RenteTo_StrikePriceSortType", "1").ToString();
+                var strike_price_sort_type = I4Framework.Func.GetAppCommonProperty("StrikePriceSortType", "1").ToString();
 
-                globalUserControl.mCommon.BarValueShowHide = I4Framework.Func.GetAppCommonProperty("RenteTo_TQuoteBarValueShowHide", "1").ToString();
-                globalUserControl.mCommon.UpdateChangeColor = I4Framework.Func.GetAppCommonProperty("RenteTo_TQuoteUpdateChangeColor", "0").ToString();
+                globalUserControl.mCommon.BarValueShowHide = I4Framework.Func.GetAppCommonProperty("TQuoteBarValueShowHide", "1").ToString();
+                globalUserControl.mCommon.UpdateChangeColor = I4Framework.Func.GetAppCommonProperty("TQuoteUpdateChangeColor", "0").ToString();
 
                 // Each grid gets its own ListCollectionView over the shared collections. That way
                 // sorting one view does not disturb another grid bound to the same list.
@@ -269,8 +268,8 @@ namespace RenteTo
                     view4.SortDescriptions.Add(new SortDescription("StrikePrice", ListSortDirection.Descending));
                 }
                 globalUserControl.mCommon.BarValuePropertyName = I4Framework.Func.GetAppCommonProperty("RenteTo_BarValuePropertyName", "").ToString();
-                globalUserControl.mCommon.BarValueShowHide = I4Framework.Func.GetAppCommonProperty("RenteTo_TQuoteBarValueShowHide", "1").ToString();
-                globalUserControl.mCommon.UpdateChangeColor = I4Framework.Func.GetAppCommonProperty("RenteTo_TQuoteUpdateChangeColor", "0").ToString();
+                globalUserControl.mCommon.BarValueShowHide = I4Framework.Func.GetAppCommonProperty("TQuoteBarValueShowHide", "1").ToString();
+                globalUserControl.mCommon.UpdateChangeColor = I4Framework.Func.GetAppCommonProperty("TQuoteUpdateChangeColor", "0").ToString();
 
                 // Tag selects the price-column layout. "-1" keeps columns 2, 3 and 4 with column 3
                 // stretched. "1" keeps columns 1, 3 and 5, clears the headers of 1 and 5, and
@@ -505,7 +504,7 @@ namespace RenteTo
                         case "4":
                             if (temp_option_data != null)
                             {
-                                Common.ShowTechWindow(temp_option_data.Symbol, temp_option_data.SecurityName, true);
+                                Common.ShowTechWindow(temp_option_data.Symbol, temp_option_data.SecurityName, true, globalUserControl.m_sMyLayoutName);
                             }
                             break;
                         case "5":
@@ -711,7 +710,7 @@ namespace RenteTo
             {
                 if (sort_type == "1")
                 {
-                    I4Framework.Func.SetAppCommonProperty("RenteTo_StrikePriceSortType", "1");
+                    I4Framework.Func.SetAppCommonProperty("StrikePriceSortType", "1");
 
                     view1.SortDescriptions.Clear();
                     view1.SortDescriptions.Add(new SortDescription("Price", ListSortDirection.Ascending));
@@ -725,7 +724,7 @@ namespace RenteTo
                 }
                 else if (sort_type == "2")
                 {
-                    I4Framework.Func.SetAppCommonProperty("RenteTo_StrikePriceSortType", "2");
+                    I4Framework.Func.SetAppCommonProperty("StrikePriceSortType", "2");
 
                     view1.SortDescriptions.Clear();
                     view1.SortDescriptions.Add(new SortDescription("Price", ListSortDirection.Descending));

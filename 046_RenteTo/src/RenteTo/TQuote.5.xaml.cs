@@ -5,7 +5,6 @@ using I4Framework;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Input;
-using Order;
 using System.Windows.Documents;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -430,7 +429,7 @@ namespace RenteTo
 
                         // The symbol change is broadcast even when the order box is suppressed by
                         // the setting, so linked panels follow the clicked option.
-                        DataObject data = new DataObject();
+                        TCoreAPI.DataObject data = new TCoreAPI.DataObject();
                         Guard.NotNull(dataObj, "data");
                         data.Symbol = dataObj.Symbol;
                         data.SecurityName = dataObj.SecurityName;
@@ -466,7 +465,7 @@ namespace RenteTo
                             }
                         }
 
-                        DataObject data = new DataObject();
+                        TCoreAPI.DataObject data = new TCoreAPI.DataObject();
                         Guard.NotNull(dataObj, "data");
                         data.Symbol = dataObj.Symbol;
                         data.SecurityName = dataObj.SecurityName;
@@ -549,7 +548,7 @@ namespace RenteTo
                                 string symbol = dataObj.Symbol.Split(new[] { '.' })[0] + "." + dataObj.Symbol.Split(new[] { '.' })[1] + "." + dataObj.Symbol.Split(new[] { '.' })[2] + "." + dataObj.Symbol.Split(new[] { '.' })[3] + "." + dataObj.Symbol.Split(new[] { '.' })[4] + ".C." + dataObj.Symbol.Split(new[] { '.' })[6];
                                 string symbol2 = dataObj.Symbol.Split(new[] { '.' })[0] + "." + dataObj.Symbol.Split(new[] { '.' })[1] + "." + dataObj.Symbol.Split(new[] { '.' })[2] + "." + dataObj.Symbol.Split(new[] { '.' })[3] + "." + dataObj.Symbol.Split(new[] { '.' })[4] + ".P." + dataObj.Symbol.Split(new[] { '.' })[6];
 
-                                DataObject data = new DataObject();
+                                TCoreAPI.DataObject data = new TCoreAPI.DataObject();
                                 Guard.NotNull(dataObj, "data");
                                 // The two legs are packed into each field as "call\nput", and
                                 // every field keeps that same order.
@@ -631,7 +630,7 @@ namespace RenteTo
                                 string symbol = dataObj.Symbol.Split(new[] { '.' })[0] + "." + dataObj.Symbol.Split(new[] { '.' })[1] + "." + dataObj.Symbol.Split(new[] { '.' })[2] + "." + dataObj.Symbol.Split(new[] { '.' })[3] + "." + dataObj.Symbol.Split(new[] { '.' })[4] + ".C." + dataObj.Symbol.Split(new[] { '.' })[6];
                                 string symbol2 = dataObj.Symbol.Split(new[] { '.' })[0] + "." + dataObj.Symbol.Split(new[] { '.' })[1] + "." + dataObj.Symbol.Split(new[] { '.' })[2] + "." + dataObj.Symbol.Split(new[] { '.' })[3] + "." + dataObj.Symbol.Split(new[] { '.' })[4] + ".P." + dataObj.Symbol.Split(new[] { '.' })[6];
 
-                                DataObject data = new DataObject();
+                                TCoreAPI.DataObject data = new TCoreAPI.DataObject();
                                 Guard.NotNull(dataObj, "data");
                                 data.Symbol = symbol + "\n" + symbol2;
                                 data.SecurityType = "100";
@@ -662,7 +661,7 @@ namespace RenteTo
         {
             try
             {
-                DialogWindow DialogWindow = new DialogWindow(false);
+                TCoreAPI.DialogWindow DialogWindow = new TCoreAPI.DialogWindow(false);
                 DialogWindow.Owner = Application.Current.MainWindow;
                 DialogWindow.txtBlock1.Text = Func.GetResource("RenteTo.k1405", "Change to custom mode?").ToString();
 

@@ -10,9 +10,7 @@ using I4Framework;
 using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls.Primitives;
-using SoftwareArchitects.Windows.Controls.ScrollSynchronizer;
-using SoftwareArchitects.Windows.Controls.ScrollSynchronizer.Synchronization;
-using Order;
+using SoftwareArchitects.Windows.Controls;
 
 namespace RenteTo
 {

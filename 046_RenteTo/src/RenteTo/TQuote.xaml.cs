@@ -40,6 +40,9 @@ namespace RenteTo
 
         public void setUserControlhandle(UserControl1 input) {
             globalUserControl = input;
+            // The column settings window sends its show/hide change with the host's hash, so only
+            // this host's board reacts.
+            Func.RegisterMessage(this, "OptionTrader_ChangeColumnShowHide" + globalUserControl.GetHashCode().ToString(), false);
         }
         public string ColumnSync = "1";
         public string ColumnSymmetry = "1";
@@ -63,6 +66,15 @@ namespace RenteTo
         private string scrollGroup = Guid.NewGuid().ToString();
 
         public bool first_time_quote_coming = true;
+        public decimal old_target_price = -1;
+
+        /// <summary>
+        /// Redraws the bar values (after a font change has laid out the rows again).
+        /// </summary>
+        private void UpdateExtensitionBar()
+        {
+            ChangeBarValue();
+        }
 
         /// <summary>
         /// Builds the four grids and their views, hooks up the events, reads the shared settings

@@ -31,6 +31,10 @@ namespace RenteTo
         public List<string> list_UnLoadSymbol2 = new List<string>();
         public string strGroupComboList = "";
         public string m_sMyLayoutName = "";
+        /// <summary>
+        /// Selects the "_OB" set of the settings keys (column visibility, sort, bar value, colours).
+        /// </summary>
+        public bool isOBOPTIONS = false;
         public TargetData mTargetData;
         private bool isLoaded;
         private bool isLoaded2;
@@ -91,6 +95,50 @@ namespace RenteTo
         {
             OptionSelectorControl.QuoteAPI_OnCommandMsg(MsgType, MsgCode, MsgString);
             TQuoteControl.QuoteAPI_OnCommandMsg(MsgType, MsgCode, MsgString);
+        }
+        /// <summary>
+        /// Runs on the init thread: creates the widget's quote client, shared by the three child
+        /// controls, and wires its notices (connection messages through QuoteAPI_OnCommandMsg,
+        /// quotes to the T-quote and the target strip, classifications and server time to the
+        /// selector) before it connects.
+        /// </summary>
+        private void InitQuoteAPI()
+        {
+            try
+            {
+                GarviRex.LormeLinAPIEx api = new GarviRex.LormeLinAPIEx();
+                api.OnServerTimeDiff += OptionSelectorControl.OnServerTimeDiff;
+                api.OnSymbolClassificationsUpdate += OptionSelectorControl.QuoteAPI_OnSymbolClassificationsUpdate;
+                api.OnQuoteData += TargetQuoteControl.QuoteAPI_OnQuoteData;
+                api.OnQuoteData += TQuoteControl.QuoteAPI_OnQuoteData;
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                QuoteAPI = api;
+                Quote.Connect(QuoteAPI);
+            }
+            catch (Exception ex)
+            {
+                SystemLogger(Define.LogStatus.ERROR, this, $"{ex.Message}{Environment.NewLine}{ex.StackTrace}");
+            }
+        }
+        /// <summary>
+        /// Unwires the quote client and logs it out when the widget is finally removed.
+        /// </summary>
+        private void DestroyQuoteAPI()
+        {
+            try
+            {
+                GarviRex.LormeLinAPIEx api = QuoteAPI;
+                if (api == null)
+                    return;
+                api.OnServerTimeDiff -= OptionSelectorControl.OnServerTimeDiff;
+                api.OnSymbolClassificationsUpdate -= OptionSelectorControl.QuoteAPI_OnSymbolClassificationsUpdate;
+                api.OnQuoteData -= TargetQuoteControl.QuoteAPI_OnQuoteData;
+                Quote.UnInit(api, QuoteAPI_OnCommandMsg, TQuoteControl.QuoteAPI_OnQuoteData);
+            }
+            catch (Exception ex)
+            {
+                SystemLogger(Define.LogStatus.ERROR, this, $"{ex.Message}{Environment.NewLine}{ex.StackTrace}");
+            }
         }
         public void SetGroupText(string strGroupText)
         {
