@@ -48,3 +48,20 @@ namespace LormeLinAPILib
     public enum AS_MsgType { AP_MsgError = 2 }
     public enum AS_PushCode { AS_ConnectError = 0, AS_ConnectSuccess = 1 }
 }
+
+// The quote client's common-info codes: the future group status of the after-hours session
+// (TargetQuote, 050, merges it with the product status like the closed status 4).
+namespace GarviRex
+{
+    public static class CommonInfoIndex
+    {
+        public enum FutureGroupStatusType { AFTER_HOUR = 4 }
+    }
+}
+
+// The core's shared colour codes for option volatility cells (0 unchanged, 1 up, 2 down), as
+// OptionData (050) compares a volatility with its previous value.
+namespace TCore.PublicDom
+{
+    public enum BgColor_Option { Normal = 0, Increase = 1, Decrease = 2 }
+}
