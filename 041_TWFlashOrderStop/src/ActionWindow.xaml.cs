@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using I4Framework;
+using TWOptionCompositeOffset;
 
 namespace TWFlashOrderStop
 {

@@ -9,11 +9,9 @@ using System.Windows.Media.Animation;
 using System.Threading;
 using TCoreAPI;
 using TCoreAPI.Define;
-using TCoreAPI.Data;
 using System.Diagnostics;
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Controls.Extension;
 
 namespace TWFlashOrderStop
 {

@@ -20,6 +20,7 @@ using System.Xml.Serialization;
 using static I4Framework.Define;
 using static I4Framework.Func;
 using TCTradeWrapperAPILib;
+using TCoreAPI;
 
 namespace TWFlashOrderStop
 {
@@ -550,7 +551,7 @@ namespace TWFlashOrderStop
         {
             try
             {
-                this.MouseLeftButtonDown_Report(sender, e, (int)SideEnum.Buy);
+                this.MouseLeftButtonDown_Report(sender, e, (int)OrderSide.Buy);
             }
             catch (Exception ex)
             {
@@ -565,7 +566,7 @@ namespace TWFlashOrderStop
         {
             try
             {
-                this.MouseLeftButtonDown_Report(sender, e, (int)SideEnum.Sell);
+                this.MouseLeftButtonDown_Report(sender, e, (int)OrderSide.Sell);
             }
             catch (Exception ex)
             {
@@ -634,8 +635,7 @@ namespace TWFlashOrderStop
 
                 foreach (string strAccount in listAccount)
                 {
-                    // This branch only gathers report IDs and then returns without cancelling
-                    // anything.
+                    // "All prices": the reports of every price are gathered for the cancels below.
                     if (reportMapbyPrice.TryGetValue(strAccount, out map_price) && price == "  ")
                     {
                         foreach (Dictionary<string, RPTExecutionReport> reportitem in map_price.Values.ToList())
@@ -664,7 +664,6 @@ namespace TWFlashOrderStop
                                 }
                             }
                         }
-                        return;
                     }
                     else if (reportMapbyPrice.TryGetValue(strAccount, out map_price) && map_price.TryGetValue(price, out items))
                     {

@@ -8,16 +8,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
-using TCoreAPI.OrderAPI;
-using TCoreAPI.OrderAPI.StatusReport;
-using TCoreAPI.OrderAPI.OrderStatusPackage;
-using TCoreAPI.OrderAPI.SuccessPackage;
-using TCoreAPI.OrderAPI.FailPackage;
 using TCTradeWrapperAPILib;
 using TCoreAPI;
-using I4Framework.Runtime.Settings.Version;
-using I4Framework.Preference;
-using I4Framework.Version;
 
 namespace TWFlashOrderStop
 {
@@ -253,7 +245,11 @@ namespace TWFlashOrderStop
 
                 if (OrderType == 2 || OrderType == 3 || OrderType == 4)// 限價
                 {
-
+                    // The time in force is the first of ROD, IOC, FOK that the order-type matrix
+                    // allows for this kind (LIMIT, STOP, STPLMT).
+                    string kind = OrderType == 2 ? "LIMIT:" : OrderType == 3 ? "STOP:" : "STPLMT:";
+                    string allowed = (TradeAPI == null ? "" : TradeAPI.GetOrderTypeMatrix(SelectedAccount.BrokerID, SelectedAccount.Account, strSymbol, 0).ToUpper().Split(';').FirstOrDefault(t => t.StartsWith(kind))) ?? "";
+                    strTimeInForce = new[] { "ROD", "IOC", "FOK" }.FirstOrDefault(t => allowed.Substring(allowed.IndexOf(':') + 1).Split(',').Contains(t)) ?? "";
                     switch (strTimeInForce)
                     {
                         case "ROD":

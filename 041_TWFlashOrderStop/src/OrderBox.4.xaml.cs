@@ -8,13 +8,11 @@ using System.Windows.Threading;
 using System.Threading;
 
 using I4Framework;
+using static I4Framework.Define;
 using TCTradeWrapperAPILib;
 using TCoreAPI;
-using I4.TW.Setting;
 using TWTradeController;
-using TCTradingLib;
 using System.Xml.Serialization;
-using TCTradingLib.APClient;
 
 namespace TWFlashOrderStop
 {

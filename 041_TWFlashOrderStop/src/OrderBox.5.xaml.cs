@@ -1,6 +1,4 @@
 using I4Framework;
-using I4Framework.ClosingPositionColor;
-using I4Framework.Color;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -13,8 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using TCoreAPI;
-using TCoreAPI.Order;
-using TCoreAPI.Quote;
 using TWTradeController;
 using LogStatus = I4Framework.Define.LogStatus;
 

@@ -14,9 +14,7 @@ using TCoreAPI;
 using TCTradeWrapperAPILib;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using TCoreAPI.Define;
-using TCoreAPI.I4Func;
 
 namespace TWFlashOrderStop
 {
@@ -671,9 +669,7 @@ namespace TWFlashOrderStop
                 for (int i = 0; i < reports.Count; i++)
                 {
                     string strReportID = reports.GetReportID(i);
-                    // reportID is the part before the first '-'. It is used only when removing
-                    // from reportMapbySymbol on NO_MORE_DATA, while the other maps use the full
-                    // ID.
+                    // reportID is the part before the first '-'; every map holds the full ID.
                     var arrStrReportId = strReportID.Split('-');
                     string reportID = arrStrReportId[0];
 
@@ -816,9 +812,9 @@ namespace TWFlashOrderStop
                     {
                         if (reportMapbySymbol.TryGetValue(symbol, out dictReports))
                         {
-                            if (dictReports.ContainsKey(reportID))
+                            if (dictReports.ContainsKey(strReportID))
                             {
-                                dictReports.Remove(reportID);
+                                dictReports.Remove(strReportID);
                                 reportMapbySymbol[symbol] = dictReports;
                             }
                         }

@@ -18,14 +18,6 @@ using System.Xml.Linq;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
 using System.ComponentModel;
-using StopOrderDefine = TCTradeWrapperAPILib.TheStockOrder;
-using OrderDefine = TCTradeWrapperAPILib.Order;
-using PlaceOrderDefine = TCTradeWrapperAPILib.PlaceOrder;
-using MarketStatusDefine = TCTradeWrapperAPILib.MarketStatus;
-using QuoteDefine = TCTradeWrapperAPILib.Quote;
-using TheSOrderBook = TCTradeWrapperAPILib.TheSOrderBook;
-using StrikeOrderBookDefine = TCTradeWrapperAPILib.TheStrikeOrderBook;
-using SKQouteWrapperAPILib;
 using System.Windows.Interop;
 using TWTradeController;
 using System.Windows.Controls.Primitives;
@@ -713,7 +705,7 @@ namespace TWFlashOrderStop
                         if (reportMapbySymbol.ContainsKey(cod.strAccSymbol))
                         {
                             RPTExecutionReport rpt = null;
-                            List<string> listReportIds = reportMapbySymbol[cod.strAccSymbol];
+                            var listReportIds = reportMapbySymbol[cod.strAccSymbol];
                             if (this.reportMap.TryGetValue(cod.strReportId, out rpt))
                             {
                                 if (execType_processing.Contains(rpt.ExecType))

@@ -9,6 +9,7 @@ using System.Windows.Media;
 using System.Timers;
 using System.Collections.Generic;
 using TCoreAPI;
+using TWOptionCompositeOffset;
 
 namespace TWFlashOrderStop
 {
@@ -88,7 +89,7 @@ namespace TWFlashOrderStop
                                 if (!string.IsNullOrEmpty(tbk_limitprice.Text) && decimal.TryParse(tbk_limitprice.Text, out strPrice))
                                 {
                                     Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[] { "[" + this.GetHashCode() + "] [HotKEy] 0 strPrice = " + strPrice });
-                                    NewOrder((int)ProdcutOrder.Futures, (int)OrderSide.Buy, strPrice.ToString(), -1, -1);
+                                    NewOrder((int)ProdcutOrder.ROD, (int)OrderSide.Buy, strPrice.ToString(), -1, -1);
                                 }
                                 break;
                             }
@@ -97,7 +98,7 @@ namespace TWFlashOrderStop
                                 if (!string.IsNullOrEmpty(tbk_limitprice.Text) && decimal.TryParse(tbk_limitprice.Text, out strPrice))
                                 {
                                     Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[] { "[" + this.GetHashCode() + "] [HotKEy] 1 strPrice = " + strPrice });
-                                    NewOrder((int)ProdcutOrder.Futures, (int)OrderSide.Sell, strPrice.ToString(), -1, -1);
+                                    NewOrder((int)ProdcutOrder.ROD, (int)OrderSide.Sell, strPrice.ToString(), -1, -1);
                                 }
                                 break;
                             }
@@ -175,13 +176,13 @@ namespace TWFlashOrderStop
                                 Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[] { "[" + this.GetHashCode() + "] [HotKey] 7 strPrice = " + strPrice });
                                 // Best-price orders buy at the current ask and sell at the current
                                 // bid, formatted for display with the symbol's rules.
-                                NewOrder((int)ProdcutOrder.Futures, (int)OrderSide.Buy, Util.ConvertToDisplay(strSymbol, m_AskPrice), -1, -1);
+                                NewOrder((int)ProdcutOrder.ROD, (int)OrderSide.Buy, Util.ConvertToDisplay(strSymbol, m_AskPrice), -1, -1);
                                 break;
                             }
                         case "8"://找價下單 MP 賣
                             {
                                 Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[] { "[" + this.GetHashCode() + "] [HotKEy] 8 strPrice = " + strPrice });
-                                NewOrder((int)ProdcutOrder.Futures, (int)OrderSide.Sell, Util.ConvertToDisplay(strSymbol, m_BidPrice), -1, -1);
+                                NewOrder((int)ProdcutOrder.ROD, (int)OrderSide.Sell, Util.ConvertToDisplay(strSymbol, m_BidPrice), -1, -1);
                                 break;
                             }
                     }

@@ -13,7 +13,6 @@ using TCTradeWrapperAPILib;
 using TWTradeController;
 using Xceed.Wpf.Toolkit;
 
-using ProductSelector2.Model;
 using System.Media;
 using System.Windows.Media.Imaging;
 using System.Xml.XPath;
@@ -21,7 +20,6 @@ using System.Resources;
 using ProductSelector2;
 using System.Xml.Serialization;
 using System.Windows.Threading;
-using TWWidget控件;
 
 
 namespace TWFlashOrderStop

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Controls;
 
 namespace TWFlashOrderStop
 

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using I4Framework;
-using I4I5Framework;
 
 namespace TWFlashOrderStop
 {
