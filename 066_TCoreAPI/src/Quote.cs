@@ -7,6 +7,8 @@ namespace TCoreAPI
 {
     public delegate void de_OnCommandMsg(int MsgType, int MsgCode, string MsgString);
     public delegate void de_OnQuoteData(int SecurityType, int DataType, object QuoteData);
+    public delegate void de_OnSymbolLookupUpdate();
+    public delegate void de_OnSymbolClassificationsUpdate();
 
     /// <summary>The quote calls the parts make through their own LormeLinAPIEx client.</summary>
     public static class Quote
@@ -43,6 +45,23 @@ namespace TCoreAPI
             api.OnQuoteData += new _ILormeLinAPIExEvents_OnQuoteDataEventHandler(onQuoteData);
             Connect(api);
             return api;
+        }
+
+        /// <summary>Init that also wires the lookup-table and classification notices.</summary>
+        public static LormeLinAPIEx Init(LormeLinAPIEx api, de_OnCommandMsg onCommandMsg, de_OnQuoteData onQuoteData, de_OnSymbolLookupUpdate onSymbolLookupUpdate, de_OnSymbolClassificationsUpdate onSymbolClassificationsUpdate)
+        {
+            api = api ?? new LormeLinAPIEx();
+            api.OnSymbolLookupUpdate += new _ILormeLinAPIExEvents_OnSymbolLookupUpdateEventHandler(onSymbolLookupUpdate);
+            api.OnSymbolClassificationsUpdate += new _ILormeLinAPIExEvents_OnSymbolClassificationsUpdateEventHandler(onSymbolClassificationsUpdate);
+            return Init(api, onCommandMsg, onQuoteData);
+        }
+
+        public static LormeLinAPIEx UnInit(LormeLinAPIEx api, de_OnCommandMsg onCommandMsg, de_OnQuoteData onQuoteData, de_OnSymbolLookupUpdate onSymbolLookupUpdate, de_OnSymbolClassificationsUpdate onSymbolClassificationsUpdate)
+        {
+            if (api == null) return null;
+            api.OnSymbolLookupUpdate -= new _ILormeLinAPIExEvents_OnSymbolLookupUpdateEventHandler(onSymbolLookupUpdate);
+            api.OnSymbolClassificationsUpdate -= new _ILormeLinAPIExEvents_OnSymbolClassificationsUpdateEventHandler(onSymbolClassificationsUpdate);
+            return UnInit(api, onCommandMsg, onQuoteData);
         }
 
         /// <summary>Unwires the handlers and disconnects; answers null, the client being done.</summary>
