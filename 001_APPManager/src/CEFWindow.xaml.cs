@@ -1,6 +1,5 @@
 using System;
 
-using WebModule;
 
 namespace APPManager
 {

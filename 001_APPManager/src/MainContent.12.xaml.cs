@@ -1,10 +1,3 @@
-using CertificateManager;
-using Gma.QrCodeNet.Encoding;
-using Gma.QrCodeNet.Encoding.Windows.Render;
-using I4Foundation;
-using I4Foundation.Util;
-using I4XML;
-using ICSharpCode.AvalonEdit;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -38,17 +31,11 @@ using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using TAppAPI;
 using TCoreAPI;
 using GarviRex;
-using Util;
 using APPManager.Download;
-using APPManager.AppTool;
 using I4Framework;
 using System.Windows.Interop;
-using WebModules;
-using web202105;
-using APPManager.AppTool.AppCenter;
 using Application = System.Windows.Application;
 
 namespace APPManager

@@ -1,5 +1,4 @@
 using CefSharp;
-using ICSharpCode.AvalonEdit.Folding;
 using I4Framework;
 using static I4Framework.Define;
 using Newtonsoft.Json;

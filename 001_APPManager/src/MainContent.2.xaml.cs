@@ -14,9 +14,7 @@ using System.Windows.Forms;
 using TCoreAPI;
 using System.IO;
 using Microsoft.Win32;
-using TCCertificateManAPILib;
 using System.Text;
-using APPManager.Classes;
 using I4Framework;
 using I4Framework.Serializable;
 using System.Xml;
@@ -33,12 +31,9 @@ using CefSharp;
 using Newtonsoft.Json.Linq;
 using System.Data.OleDb;
 using CefSharp.Wpf;
-using MyTrace = APPManager.MyTrace;
 using db = TCoreAPI.Util;
-using I4TOUCHMemberImpersonatorCommonLib;
 using static APPManager.Common;
 using static I4Framework.Func;
-using APPManager.MC;
 
 namespace APPManager
 {

@@ -8,26 +8,9 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
-using APPManager.AN;
-using APPManager.Capture;
-using APPManager.Components;
-using APPManager.DataApp;
-using APPManager.DataApp.M2;
-using APPManager.DataApp.M2.App;
-using APPManager.DataApp.M2.cmccp;
-using APPManager.DataApp.TW;
-using APPManager.DataApp.TW.Login;
-using APPManager.DataServiceApp;
 using APPManager.Download;
-using APPManager.HistoricalOrders;
-using APPManager.I4FC;
-using APPManager.Login;
-using APPManager.LongTransaction;
 using I4Framework;
-using I4Framework.AMLGeneralDialog;
-using TCCertificateLib;
 using TCoreAPI;
-using TCoreAPI.DataService;
 
 namespace APPManager
 {

@@ -16,8 +16,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using APPManager.Download;
-using APPManager.Localization;
-using APPManager.uMessageBox;
 using I4Framework.Serializable;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

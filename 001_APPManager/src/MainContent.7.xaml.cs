@@ -1,4 +1,3 @@
-using CertificateManager;
 using I4Framework;
 using I4Framework.Serializable;
 using Newtonsoft.Json.Linq;
@@ -21,18 +20,12 @@ using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using System.Xml;
 using APPManager.Download;
-using APPManager.User;
-using APPManager.Controller;
 using System.Xml.Linq;
 using CefSharp;
 using WebControl = CefSharp.Wpf.ChromiumWebBrowser;
 using Newtonsoft.Json.Converters;
 using CefSharp.Wpf;
-using static APPManager.LoginPage.SSoService;
-using TCoreAPI.Auth;
-using ADSingleSignOn.Core;
 using System.Windows.Interop;
-using CarouselControlDemo;
 
 
 /// <summary>

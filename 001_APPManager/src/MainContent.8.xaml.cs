@@ -1,6 +1,5 @@
 using CefSharp;
 using CefSharp.Wpf;
-using ICSharpCode.AvalonEdit.Highlighting;
 using I4Framework;
 using ReadINI;
 using System;

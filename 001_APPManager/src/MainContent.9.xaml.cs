@@ -1,11 +1,8 @@
-using I4Framework.Download;
 using APPManager.Download;
 using APPManager;
 
 namespace APPManager
 {
-    using PluginAPILib;
-    using APPManager.xaml;
     using I4Framework;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

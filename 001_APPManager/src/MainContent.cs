@@ -1,4 +1,3 @@
-using CEFControl;
 using I4Framework;
 using System;
 using System.Diagnostics;
@@ -13,19 +12,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.TextFormatting;
 using TCoreAPILib;
-using APPManager.ToolsView;
 using System.Windows.Threading;
 using CefSharp;
 using System.Windows.Media;
 using System.Security.Principal;
-using WndDock;
-using CertificateManager;
-using I4Framework.UserMSG;
-using Gma.QrCodeNet.Encoding.Windows.Wpf;
-using WebModules;
-using I4Framework.ReadINIHelper;
 using Microsoft.Win32;
-using I4Framework.HelpCenter;
 namespace APPManager
 {
     /// <summary>

@@ -1,20 +1,10 @@
-using APPManager.Function;
-using APPManager.Model;
 using CefSharp;
 using CefSharp.Wpf;
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Extension;
-using I4Framework.Manager;
-using I4Framework.Model;
-using I4Framework.Service;
-using I4Framework.UserControls.ChartControl.Interface;
-using I4Framework.UserControls.ChartControl.Manager;
-using I4Framework.UserControls.ChartControl.Model;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PopupKeyboard;
 using ReadINI;
 using System;
 using System.Diagnostics;
@@ -28,7 +18,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using UPrinterSrcCS;
 using Path = System.IO.Path;
 using Timer = System.Threading.Timer;
 

@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;
-using static ReadINI.ReadINI;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace APPManager

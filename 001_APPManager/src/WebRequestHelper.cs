@@ -7,7 +7,6 @@ using I4Framework;
 using Define = I4Framework.Define;
 using Func = I4Framework.Func;
 using Prop = I4Framework.Prop;
-using Res = I4Framework.Res;
 
 namespace APPManager
 {

@@ -10,7 +10,6 @@ using System.IO.Compression;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using I4Framework;
-using i4.ControlLibrary;
 using System.Windows;
 using System.Windows.Threading;
 

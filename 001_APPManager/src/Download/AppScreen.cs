@@ -7,7 +7,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
 using System.Windows;
-using WebModules;
 using static I4Framework.Func;
 
 namespace APPManager.Download

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using i4.ControlLibrary;
 using I4Framework.Serializable;
 using System.IO;
 using System.IO.Compression;

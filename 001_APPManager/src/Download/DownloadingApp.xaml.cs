@@ -11,9 +11,6 @@ using System.Windows.Media;
 using Microsoft.Win32;
 using System.Net;
 using System.Management;
-using I4UF.FilesUpdate;
-using I4UF.API;
-using WPF.MDI;
 using I4Framework;
 using CefSharp;
 using System.Drawing;
@@ -22,10 +19,8 @@ using System.Diagnostics;
 using System.Net.NetworkInformation;
 using Newtonsoft.Json;
 using static I4Framework.Define;
-using I4Framework.Related.InternetMessage;
 using I4Framework.Serializable;
 using System.Collections.Concurrent;
-using Gma.QrCodeNet.Encoding;
 
 namespace APPManager.Download
 {
