@@ -139,7 +139,7 @@ namespace TWStockSpread
             }
             catch (Exception ex)
             {
-                WriteLog(string.Format("{0}", ex), true, false);
+                WriteLog(string.Format("{0}", ex), nameof(TWStockSpreadModule), true);
             }
 
             return Foreground_Par;
@@ -211,10 +211,10 @@ namespace TWStockSpread
             }
             catch (Exception ex)
             {
-                WriteLog(string.Format("{0}", ex), true, false);
+                WriteLog(string.Format("{0}", ex), nameof(TWStockSpreadModule), true);
             }
 
-            return Foreground_Par;
+            return Background_Par;
         }
 
         /// <summary>

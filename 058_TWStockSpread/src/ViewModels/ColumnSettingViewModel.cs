@@ -1,4 +1,4 @@
-using I4.Commons.Threading;
+using ProductSelector2.ViewModel;
 using TWStockSpread.Models;
 
 namespace TWStockSpread.ViewModels

@@ -5,9 +5,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 
 using TCoreAPI;
-using TCoreAPI.Lib;
-using TCoreAPI.Models;
-using TCoreAPI.ViewModels;
+using ProductSelector2.ViewModel;
 
 using I4Framework;
 
@@ -2086,7 +2084,7 @@ namespace TWStockSpread.ViewModels
         {
             // The log line is prefixed with the class name and the calling member, which the
             // compiler supplies through CallerMemberName.
-            TWStockSpreadModule.WriteLog("[QuoteDataViewModel][" + strCaller + "]" + strMsg, bIsException, false);
+            TWStockSpreadModule.WriteLog("[QuoteDataViewModel][" + strCaller + "]" + strMsg, this, bIsException);
         }
     }
 }

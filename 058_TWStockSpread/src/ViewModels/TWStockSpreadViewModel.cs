@@ -7,6 +7,7 @@ using TCoreAPI;
 using GarviRex;
 using TWStockSpread.Models;
 using TWStockSpread.Views;
+using ProductSelector2.ViewModel;
 
 namespace TWStockSpread.ViewModels
 {
