@@ -1,4 +1,5 @@
 using TWStockHeatmap.Models;
+using ProductSelector2.ViewModel;
 
 namespace TWStockHeatmap.ViewModels
 {

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using TWStockHeatmap.ViewModels;
 using TWStockHeatmap.Models;
+using ProductSelector2.ViewModel;
 using GarviRex;
 
 
@@ -528,7 +529,7 @@ namespace TWStockHeatmap.ViewModels
         /// <param name="strCaller">呼叫來源</param>
         private void WriteLog(string strMsg, Boolean bIsException = false, [CallerMemberName] string strCaller = null)
         {
-            TWStockHeatmapModule.WriteLog("[QuoteDataViewModel]["  + strCaller + "]" + strMsg, bIsException, false);
+            TWStockHeatmapModule.WriteLog("[QuoteDataViewModel]["  + strCaller + "]" + strMsg, this, bIsException);
         }
         #endregion
 

@@ -866,6 +866,23 @@ namespace TWStockHeatmap.Views
 
         private void CheckBox_Range_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            ViewModel?.SetRange();
+        }
+
+        /// <summary>
+        /// HOT turned on or off (the view model builds the tiles again): the choice is saved where
+        /// Loaded reads it.
+        /// </summary>
+        private void CheckBox_HOT_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                TCoreAPI.Util.WriteString("TWStockHeatmap", "TWStockHeatmap_CheckBoxHOTIsChecked", ViewModel.CheckBoxHOTIsChecked ? "1" : "0", m_strFile);
+            }
+            catch (Exception ex)
+            {
+                WriteLog(string.Format("{0}", ex), true);
+            }
         }
 
         /// <summary>
