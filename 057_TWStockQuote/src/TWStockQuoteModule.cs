@@ -286,7 +286,7 @@ namespace TWStockQuote
             {
                 // Errors are logged and the caller still gets the Par brush, so colouring never
                 // throws into the grid.
-                WriteLog(string.Format("{0}", ex), true);
+                WriteLog(string.Format("{0}", ex), nameof(TWStockQuoteModule), true);
             }
             return Foreground_Par;
         }
@@ -387,11 +387,9 @@ namespace TWStockQuote
             }
             catch (Exception ex)
             {
-                WriteLog(string.Format("{0}", ex), true);
+                WriteLog(string.Format("{0}", ex), nameof(TWStockQuoteModule), true);
             }
-            // When an exception is caught, this returns the foreground Par brush, not a background
-            // brush.
-            return Foreground_Par;
+            return Background_Par;
         }
 
         /// <summary>
@@ -472,7 +470,7 @@ namespace TWStockQuote
             }
             catch (Exception ex)
             {
-                WriteLog(string.Format("{0}", ex), true);
+                WriteLog(string.Format("{0}", ex), nameof(TWStockQuoteModule), true);
             }
             return Button_Style_Par;
         }

@@ -1755,7 +1755,7 @@ namespace TWStockQuote.ViewModels
         /// </summary>
         private void WriteLog(string strMsg, bool bIsException = false, [CallerMemberName]string strCaller = null)
         {
-            TWStockQuoteModule.WriteLog("[QuoteDataViewModel][" + strCaller + "]" + strMsg, bIsException, false);
+            TWStockQuoteModule.WriteLog("[QuoteDataViewModel][" + strCaller + "]" + strMsg, this, bIsException);
         }
     }
 }
