@@ -11,6 +11,9 @@ namespace Puzzle.Predefine.Interfaces.Services.Order
     {
         event Action OnReportReset;
 
+        /// <summary>The trading account list changed; GetTradingAccount gives the new one.</summary>
+        event Action OnAccountUpdate;
+
         /// <summary>A report of an order: the report, its channel key and whether more follow.</summary>
         event Action<ExecutionReport, string, bool> OnExecutionReport;
 
