@@ -1,5 +1,3 @@
-using I4Framework.Common;
-using I4Framework.ExtensionMethod;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1916,7 +1916,7 @@ namespace WPF.MDI
         /// Returns double.MaxValue when the set is empty. Callers compare the distance against
         /// StickyDistance, so an empty set means no snap happens.
         /// </summary>
-        private static double FindCloset(SortedSet<double> set, double number)
+        public static double FindCloset(SortedSet<double> set, double number)
         {
             double result = double.MaxValue;
             double maxDiff = double.MaxValue;

@@ -151,7 +151,7 @@ namespace WPF.MDI
         /// animation receives the completion callback, so it signals the end of the whole group. If
         /// the opacity target is NaN, the callback never runs.
         /// </summary>
-        public static void BeginAnimation(this MdiChild mdiChild, Point position, double width, double height, double opacity, double ms = 400, Action completed = null)
+        public static void BeginAnimation(this MdiChild mdiChild, Point position, double width, double height, double opacity = 1, double ms = 400, Action completed = null)
         {
             // Failures in any single animation are logged and do not stop the others from
             // starting.

@@ -1,12 +1,9 @@
 using I4Framework;
 using static I4Framework.Define;
-using Puzzle.Predefine.Define;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Events;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -27,7 +24,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using TCoreAPI;
 using WPF.MDI;
-using WPF.MDI.Properties;
 using Application = System.Windows.Application;
 using Color = System.Windows.Media.Color;
 using ContextMenu = System.Windows.Controls.ContextMenu;
@@ -123,10 +119,9 @@ namespace WPF.MDI
                     FrameworkElement fe = obj as FrameworkElement;
                     if (fe != null && this.ItemsSource.Contains(fe))
                     {
-                        int iIndex = PART_TabControl.SelectedIndex;
-                        // listMenu is indexed by the selected tab, not by the position of obj, so
-                        // closing a tab other than the selected one checks and removes the wrong
-                        // entry. listMenu and RegionTypeList must stay in step with ItemsSource.
+                        int iIndex = ItemsSource.IndexOf(fe);
+                        // listMenu and RegionTypeList are in step with ItemsSource, so the closed
+                        // tab's own index picks its entries.
                         if (ItemsSource.Count - 1 < listMenu[iIndex].MinTabCount)
                         {    //執行MCDITABITEMSCOLLECTION關閉子視窗
                             CloseMdiWindow();
@@ -389,7 +384,7 @@ namespace WPF.MDI
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
-                SendAddNewTab(parameter, tabTitle, isSelect);
+                SendAddNewTab(parameter, tabTitle, isSelect, 0);
             }));
         }
 
@@ -743,7 +738,7 @@ namespace WPF.MDI
                                 // The (0, hash) pair is published before Dispose, so listeners can
                                 // drop profile data for that instance while it is still alive.
                                 Tuple<int, int> sendcontent = new Tuple<int, int>((int)0, d.GetHashCode());
-                                this.sendProfileDataPlatform.Publish(sendcontent);
+                                sendProfileDataPlatform.Publish(sendcontent);
                                 d.Dispose();
                                 I4Framework.Func.SystemLogger(LogStatus.DEBUG, this, "[ReleaseTabItem] Dispose " + d.ToString() + " " + d.GetHashCode().ToString());
                             }
@@ -754,7 +749,7 @@ namespace WPF.MDI
                             if (content_idisposable != null)
                             {
                                 Tuple<int, int> sendcontent = new Tuple<int, int>((int)0, content_idisposable.GetHashCode());
-                                this.sendProfileDataPlatform.Publish(sendcontent);
+                                sendProfileDataPlatform.Publish(sendcontent);
                                 content_idisposable.Dispose();
                                 I4Framework.Func.SystemLogger(LogStatus.DEBUG, this, "[ReleaseTabItem] Dispose " + content_idisposable.ToString() + " " + content_idisposable.GetHashCode().ToString());
                             }

@@ -369,7 +369,7 @@ namespace WPF.MDI
                         }
                         case "remove":
                         {
-                            this.RemoveTab(controlContent);
+                            this.CloseTab(controlContent);
                             return;
                         }
                         case "restore":

@@ -1,6 +1,5 @@
 using Puzzle.Predefine;                      // include 下面所有的 class
 using Puzzle.Predefine.Domains;              // include 下面所有的 Domain class
-using Puzzle.Predefine.Domains.Contexts;     // include 下面所有的 Context class
 using Puzzle.Predefine.Domains.Menu;         // include 下面所有的 Menu class
 using Puzzle.Predefine.Interfaces;           // include 下面所有的 UCluding interface
 
@@ -424,7 +423,7 @@ namespace WPF.MDI
             MdiContainer container = new MdiContainer(true);
             container.IsDetach = false;
 
-            MdiChild child = new MdiChild();
+            MdiChild child = new MdiChild(false);
             child.Grouping = true;
 
             // The inner container gets a fixed dark background.

@@ -1,4 +1,3 @@
-using Puzzle.Assistant;
 using Xceed.Wpf.Toolkit;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Menu;
@@ -23,12 +22,8 @@ using System.Windows.Data;
 using System.Windows.Threading;
 
 using Prism.Events;
-using Puzzle.Serialize.Infrastructure;
-using Puzzle.Predefine.Interfaces.CurrentState;
 using System.Windows.Markup;
-using I4MdiWindow.Utils;
 using TCoreAPI;
-using Xceed.Wpf.Toolkit.Core;
 namespace WPF.MDI
 {
     public partial class MdiChild : Control, IMdiWindow

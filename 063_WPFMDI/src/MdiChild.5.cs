@@ -12,11 +12,9 @@ using System.Runtime.InteropServices;
 using I4Framework;
 using System.Threading;
 using System.Windows.Threading;
-using Base.Puzzle;
 using static I4Framework.Define;
 using TCoreAPI;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Infrastructure.Services;
 
 namespace WPF.MDI
 {

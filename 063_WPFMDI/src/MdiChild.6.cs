@@ -1,6 +1,5 @@
 using I4Framework;
 using static I4Framework.Define;
-using Puzzle.Predefine.Define;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Domains.Services.Order;
@@ -15,7 +14,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
-using WPF.MDI.Define;
 using Puzzle.Predefine.Common;
 using System.Threading;
 using Puzzle.Interfaces.Infrastructure;

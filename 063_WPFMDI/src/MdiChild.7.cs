@@ -1,7 +1,6 @@
 using I4Framework;
 using static I4Framework.Define;
 using Microsoft.Win32;
-using Puzzle.Predefine.Gui;
 using Puzzle.Predefine.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -250,7 +249,7 @@ namespace WPF.MDI
             {
                 if (needReadFile)
                 {
-                    string win_key = detachWin.GetHashCode().ToString();
+                    string win_key = pid;
                     if (File.Exists(win_position_file))
                     {
                         string[] sections = TCoreAPI.Util.ReadSections(win_position_file);
@@ -259,9 +258,8 @@ namespace WPF.MDI
                         {
                             foreach (string data in sections)
                             {
-                                // A section is skipped when it carries this window's hash code, or
-                                // when its name is not the id of a running process, so entries
-                                // left by ended processes are ignored.
+                                // Sections are keyed by process id: this process's own section is
+                                // skipped, and so is one whose process is no longer running.
                                 if (data != win_key)
                                 {
                                     bool isValid = true;
@@ -344,7 +342,7 @@ namespace WPF.MDI
             {
                 if (needReadFile)
                 {
-                    string win_key = detachWin.GetHashCode().ToString();
+                    string win_key = pid;
                     if (File.Exists(win_position_file))
                     {
                         string[] sections = TCoreAPI.Util.ReadSections(win_position_file);

@@ -960,6 +960,7 @@ namespace WPF.MDI
                 addWidgetToMdiPlatform.Unsubscribe(OnAddWidget);
                 closeMdiChildByWidgetContainerPlatform.Unsubscribe(OnCloseMdiChildByWidgetContainer);
                 changeModeByWidgetContainerPlatform.Unsubscribe(OnChangeMode);
+                if (_orderService != null) _orderService.OnAccountUpdate -= OnAccountUpdate;
 
                 if (Container.Children.Contains(this))
                 {

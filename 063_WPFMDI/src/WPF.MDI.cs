@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using Puzzle.Predefine.Domains.Global;
 using Puzzle.Predefine.Domains.Menu;
 using I4Framework;
 using Puzzle.Predefine.Interfaces;
