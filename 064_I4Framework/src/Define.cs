@@ -58,7 +58,9 @@ namespace I4Framework
         }
 
         // Trading codes that the parts pass to the trade and quote API as integers.
-        public enum TIME_IN_FORCE { TIR_Rod, TIR_IOC, TIR_FOK, TIR_GTC, TIR_GTD, TIR_OPG, TIR_GIS, TIR_TF, TIR_RETRY_IOC, TIR_RETRY_FOK }
+        // Time in force and position effect take the trade client's codes (ROD 1, IOC 2, FOK 3; close 1,
+        // close today 2, covered close 11), as the new-order box (015) sends them.
+        public enum TIME_IN_FORCE { TIR_Rod = 1, TIR_IOC, TIR_FOK, TIR_GTC, TIR_GTD, TIR_OPG, TIR_GIS, TIR_TF, TIR_RETRY_IOC, TIR_RETRY_FOK }
         public enum TimeInForce { ROD, IOC, FOK }
         public enum StockOrderType { Market, Limit, TickToUp, BIDLimit, CrossMarketLimit, OddLotLimit }
         public enum FutOptOrderType { Market, Limit, TickToUp, BIDLimit, CrossMarketLimit, OddLotLimit }
@@ -72,10 +74,22 @@ namespace I4Framework
         // OnQuoteData's codes: security type 2 a future, 3 an option; data type 1 a quote.
         public enum SK_SECURITY_TYPE { E_SK_FUTURE = 2, E_SK_OPTION = 3 }
         public enum SK_EVENT_DATA_TYPE { E_SK_DATA_QUOTE = 1 }
+        // OnCommandMsg's codes: message type 2 is the connection and service callback (code 0
+        // disconnected, 1 connected, 4 to 8 the exchange cleared deals, trades or bid/ask data).
+        public static class TCConnectionCodeTable
+        {
+            public enum CONNECTION_CODE_TABLE_TYPE { CONNECTION_CODE_TABLE_TYPE_SERVICE_CALLBACK = 2 }
+            public enum CONNECTION_CODE_TABLE
+            {
+                CONNECTION_STATUS_DISCONNECTED = 0, CONNECTION_STATUS_CONNECTED = 1, CONNECTION_STATUS_EXCHANGE_CLEAR_DEALS = 4,
+                CONNECTION_STATUS_EXCHANGE_CLEAR_TRADE_REALTIME, CONNECTION_STATUS_EXCHANGE_CLEAR_TRADE_RESET,
+                CONNECTION_STATUS_EXCHANGE_CLEAR_BID_AND_ASK_REALTIME, CONNECTION_STATUS_EXCHANGE_CLEAR_BID_AND_ASK_RESET,
+            }
+        }
         public enum SIDE { SIDE_BUY = 1, SIDE_SELL = 2 }
         public enum TradeCenterSide { BUY = 1, SELL = 2 }
         public enum SecondSide { ForceTrigger }
-        public enum PositionEffect { CLOSE, SELL_CLOSE_OR_CLOSE_TODAY, PE_Close, PE_CloseToday, PE_CloseBackHair, PE_CloseBackOption }
+        public enum PositionEffect { CLOSE = 1, SELL_CLOSE_OR_CLOSE_TODAY, PE_Close = CLOSE, PE_CloseToday = SELL_CLOSE_OR_CLOSE_TODAY, PE_CloseBackHair, PE_CloseBackOption = 11 }
         public enum TradingSessionStatus { OPEN, CALL_AUCTION }
         public enum MessageBoxType { CONFIRM, NETWORK_TIMEOUT_MARKEDFORQUERY }
         public enum ACCOUNT_DATA_TYPE
