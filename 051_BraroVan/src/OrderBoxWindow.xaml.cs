@@ -81,6 +81,15 @@ namespace BraroVan
             }
         }
 
+        /// <summary>
+        /// Hides the window, as its close button does, so a box in it (015's OrderBox) can close
+        /// it after an order and its owner can show it again.
+        /// </summary>
+        public void WindowClose()
+        {
+            Hide();
+        }
+
         private void OrderBoxWindow_Closed(object sender, EventArgs e)
         {
             if (Type == "F")
