@@ -9,6 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using TCoreAPI;
 using BraroVan;
+using TWBatchOrderBox;
 
 namespace TWOptionSpread
 {
@@ -95,11 +96,6 @@ namespace TWOptionSpread
                         out nFontSize);
                 }
 
-                // These handlers tie DGScrollBar to MainScrollViewer, whose own vertical bar is
-                // hidden.
-                DGScrollBar.ValueChanged += DGScrollBar_ValueChanged;
-                MainScrollViewer.ScrollChanged += MainScrollViewer_ScrollChanged;
-
                 this.FontSize = nFontSize;
                 dataGridOptionSpread.FontSize = nFontSize;
 
@@ -121,6 +117,11 @@ namespace TWOptionSpread
                 TextBlock16.FontSize = nFontSize;
                 TextBlock17.FontSize = nFontSize;
             }
+
+            // These handlers tie DGScrollBar to MainScrollViewer, whose own vertical bar is
+            // hidden.
+            DGScrollBar.ValueChanged += DGScrollBar_ValueChanged;
+            MainScrollViewer.ScrollChanged += MainScrollViewer_ScrollChanged;
 
             OSelectorCtrl.SetMainControl(this);
 
@@ -625,6 +626,69 @@ namespace TWOptionSpread
                     Define.LogStatus.ERROR,
                     this,
                     new string[] { err.Message + Environment.NewLine + err.StackTrace });
+            }
+        }
+
+        /// <summary>
+        /// Runs on the init thread: creates the quote client, wires its connection, quote and
+        /// classification notices, and connects.
+        /// </summary>
+        private void InitQuoteAPI()
+        {
+            try
+            {
+                GarviRex.LormeLinAPIEx api = new GarviRex.LormeLinAPIEx();
+                api.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+                api.OnQuoteData += QuoteAPI_OnQuoteData;
+                api.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                QuoteAPI = api;
+                Quote.Connect(QuoteAPI, 0);
+            }
+            catch (Exception err)
+            {
+                Func.SystemLogger(Define.LogStatus.ERROR, this, new string[] { err.Message + Environment.NewLine + err.StackTrace });
+            }
+        }
+
+        /// <summary>
+        /// Unwires the quote client and logs it out once the widget is removed.
+        /// </summary>
+        private void ReleaseQuoteAPI()
+        {
+            try
+            {
+                GarviRex.LormeLinAPIEx api = QuoteAPI;
+                QuoteAPI = null;
+                if (api == null)
+                    return;
+                api.OnSymbolClassificationsUpdate -= QuoteAPI_OnSymbolClassificationsUpdate;
+                Quote.UnInit(api, QuoteAPI_OnCommandMsg, QuoteAPI_OnQuoteData);
+            }
+            catch (Exception err)
+            {
+                Func.SystemLogger(Define.LogStatus.ERROR, this, new string[] { err.Message + Environment.NewLine + err.StackTrace });
+            }
+        }
+
+        /// <summary>
+        /// The layout shows again: the selector's pairs are subscribed again.
+        /// </summary>
+        private void DoWidgetVisible()
+        {
+            foreach (string symbol in new List<string>(OSelectorCtrl.list_SubSymbol))
+            {
+                DoSubSymbol(symbol);
+            }
+        }
+
+        /// <summary>
+        /// The layout is hidden: the selector's pairs are unsubscribed, and kept for DoWidgetVisible.
+        /// </summary>
+        private void DoWidgetInVisible()
+        {
+            foreach (string symbol in new List<string>(OSelectorCtrl.list_SubSymbol))
+            {
+                DoUnSubSymbol(symbol);
             }
         }
 

@@ -7,7 +7,8 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using I4Framework.BaseClassControl;
+using TWBatchOrderBox;
+using TWAlertOrder;
 using static I4Framework.Define;
 
 namespace TWOptionSpread
@@ -18,12 +19,12 @@ namespace TWOptionSpread
     public partial class OptionSelector : UserControl
     {
         public GarviRex.LormeLinAPIEx QuoteAPI;
-        private TWOptionSpreadControl Parent;
+        private new TWOptionSpreadControl Parent;
         private const int nFutNormalSymbolCount = 3;  // 一般根據群組顯示的期貨 TXF.NMR.202304 TXF.NMR.202303 TXF.NMR.All
         private const int nOptNormalSymbolCount = 5;  // 一般根據群組顯示的選擇權 TXO.NMR.202305.C.2800
         private string SelectSymbolPrefix = "";
         private int CallPutIndex = -1;    //.C.的起始字串位置
-        List<string> list_SubSymbol = new List<string>();    //訂閱報價商品
+        public List<string> list_SubSymbol = new List<string>();    //訂閱報價商品
         private int ComboboxTrendSelectIndex;
         private string m_WidgetStatisticsSymbol;
         public OptionSelector()
