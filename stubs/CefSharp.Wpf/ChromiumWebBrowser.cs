@@ -10,7 +10,13 @@ namespace CefSharp.Wpf
     {
     }
 
-    public class ChromiumWebBrowser : ContentControl, IDisposable
+    /// <summary>The WPF browser as view models hold it.</summary>
+    public interface IWpfWebBrowser
+    {
+        string Address { get; set; }
+    }
+
+    public class ChromiumWebBrowser : ContentControl, IDisposable, IWpfWebBrowser
     {
         public static readonly DependencyProperty AddressProperty = DependencyProperty.Register(
             "Address", typeof(string), typeof(ChromiumWebBrowser), new PropertyMetadata(null, OnAddressChanged));
