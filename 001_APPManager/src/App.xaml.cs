@@ -826,7 +826,7 @@ namespace APPManager
                         // system, and an empty value asks. IsTC4 forces hiding whatever is stored.
                         // Any other stored value does nothing.
                         string closeOption = TCoreAPI.Util.ReadString("AppManager", "CloseOption", "",
-                            this.user_setting_file, "utf-8");
+                            user_setting_file, "utf-8");
 
                         if (Common.IsTC4)
                         {
@@ -876,7 +876,7 @@ namespace APPManager
                                     // choice is empty, the dialog keeps appearing.
                                     if (window.checkBox_doNotShowAgain.IsChecked == true)
                                     {
-                                        TCoreAPI.Util.WriteString("AppManager", "CloseOption", closeOption, this.user_setting_file, "utf-8");
+                                        TCoreAPI.Util.WriteString("AppManager", "CloseOption", closeOption, user_setting_file, "utf-8");
 
                                         Func.SendMessage(this, MessageType.SETTING_CHANGED, null, "AppManager_ChangeCloseOption");
                                     }

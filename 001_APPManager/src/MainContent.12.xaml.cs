@@ -48,7 +48,7 @@ namespace APPManager
 			Func.SystemLogger(Define.LogStatus.通知, this, "[ExecuteApp] start " + appId + " layout_name = " + layout_name);
             try
             {
-            if (this.dict_appName.ContainsKey(appId)) {
+            if (dict_appName.ContainsKey(appId)) {
                 appName = dict_appName[appId];
             }
 
@@ -112,7 +112,7 @@ namespace APPManager
 
             Common.GetAppServiceKeyList();
             Func.SystemLogger(Define.LogStatus.通知, this, "1 AppServiceKeyList = "+AppServiceKeyList);
-            ConcurrentDictionary<string, string> dictInfo = AppInfo.GetAppInfoMap(AppFilesPath + appId + "\\AppInfo.xml", this, true);
+            Property<string, string> dictInfo = AppInfo.GetAppInfoMap(AppFilesPath + appId + "\\AppInfo.xml", this, true);
             if (appId != "Master2")
             {
                 if (dictInfo != null && dictInfo.ContainsKey("ServiceKey"))
@@ -122,18 +122,18 @@ namespace APPManager
                     {
                         ServiceKeyDec = dictInfo["ServiceKey"].ToString();
                     }
-                    if (string.IsNullOrEmpty(ServiceKeyDec) || !this.AppServiceKeyList.Contains(ServiceKeyDec))
+                    if (string.IsNullOrEmpty(ServiceKeyDec) || !AppServiceKeyList.Contains(ServiceKeyDec))
                     {
                         if (!doNotShowLoading && silent_mode==0)
                         {
                             var loginDialog1 = new DialogWindow(53, true, appName, "", true);
                             try
                             {
-                                if (this.DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
+                                if (DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
                                 {
                                     loginDialog1.Owner = Application.Current.MainWindow;
                                 }
-                                if (this.MainWindowPostfix == "4")
+                                if (MainWindowPostfix == "4")
                                 {
                                     loginDialog1.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                                 }
@@ -144,7 +144,7 @@ namespace APPManager
                                 loginDialog1.Title = Func.GetResource("App.LoginWindowTitle", Func.GetResource("App.Name")) + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture).ToString();
                             }
                             loginDialog1.ShowDialog();
-                            this.GrayWindow(false);
+                            GrayWindow(false);
                         }
                         return;
                     }
@@ -177,11 +177,11 @@ namespace APPManager
                                                     hash_waitToExec_app[appId] = appId;
                                                     if (!exec_param.Contains("WINTYPE=CHILD"))
                                                     {
-                                                        appListItemSmall.DoExecute(exeFileName, true, this.doNotShowLoading, exec_param, false);
+                                                        appListItemSmall.DoExecute(exeFileName, true, doNotShowLoading, exec_param, false);
                                                     }
                                                     else
                                                     {
-                                                        appListItemSmall.DoExecute(exeFileName, false, this.doNotShowLoading, exec_param, false);
+                                                        appListItemSmall.DoExecute(exeFileName, false, doNotShowLoading, exec_param, false);
                                                     }
                                                     this.LogUpload(appId, "APP_START");
                                                 }
@@ -236,11 +236,11 @@ namespace APPManager
                         var invalidConfigDialog = new DialogWindow(99, true, appName, "", true);
                         try
                         {
-                            if (this.DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
+                            if (DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
                             {
                                 invalidConfigDialog.Owner = Application.Current.MainWindow;
                             }
-                            if (this.MainWindowPostfix == "4")
+                            if (MainWindowPostfix == "4")
                             {
                                 invalidConfigDialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                             }
@@ -261,11 +261,11 @@ namespace APPManager
                             var invalidAppInfoDialog = new DialogWindow(11, true, appName, "", true);
                             try
                             {
-                                if (this.DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
+                                if (DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
                                 {
                                     invalidAppInfoDialog.Owner = Application.Current.MainWindow;
                                 }
-                                if (this.MainWindowPostfix == "4")
+                                if (MainWindowPostfix == "4")
                                 {
                                     invalidAppInfoDialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                                 }
@@ -326,11 +326,11 @@ namespace APPManager
                                     var invalidAppInfoKeyDialog = new DialogWindow(10, true, appName, "", true);
                                     try
                                     {
-                                        if (this.DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
+                                        if (DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
                                         {
                                             invalidAppInfoKeyDialog.Owner = Application.Current.MainWindow;
                                         }
-                                        if (this.MainWindowPostfix == "4")
+                                        if (MainWindowPostfix == "4")
                                         {
                                             invalidAppInfoKeyDialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                                         }
@@ -352,11 +352,11 @@ namespace APPManager
                                 var invalidAppInfoKeyDialog = new DialogWindow(10, true, appName, "", true);
                                 try
                                 {
-                                    if (this.DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
+                                    if (DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
                                     {
                                         invalidAppInfoKeyDialog.Owner = Application.Current.MainWindow;
                                     }
-                                    if (this.MainWindowPostfix == "4")
+                                    if (MainWindowPostfix == "4")
                                     {
                                         invalidAppInfoKeyDialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                                     }
@@ -457,11 +457,11 @@ namespace APPManager
                                 var windowExceedLimitDialog = new DialogWindow(91, true, appName, "", true);
                                 try
                                 {
-                                    if (this.DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
+                                    if (DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
                                     {
                                         windowExceedLimitDialog.Owner = Application.Current.MainWindow;
                                     }
-                                    if (this.MainWindowPostfix == "4")
+                                    if (MainWindowPostfix == "4")
                                     {
                                         windowExceedLimitDialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                                     }
@@ -482,9 +482,9 @@ namespace APPManager
 
             // 強制升級
             Func.SystemLogger(Define.LogStatus.通知, this, "[ExecuteApp] " + appId + " dict_force_update.count=" + dict_force_update.Count);
-            if (this.dict_force_update.ContainsKey(appId))
+            if (dict_force_update.ContainsKey(appId))
             {
-                var appVer_force = this.dict_force_update[appId];
+                var appVer_force = dict_force_update[appId];
                 var appVer_curr = dictInfo["APPVER"];
                 Func.SystemLogger(Define.LogStatus.通知, this, "[ExecuteApp] " + appId + " app_curr_ver=" + appVer_curr + " app_force_ver=" + appVer_force);
                 if (string.IsNullOrEmpty(appVer_curr) || ((!string.IsNullOrEmpty(appVer_force) && CompareVersion2(appVer_force, appVer_curr))))
@@ -499,11 +499,11 @@ namespace APPManager
                     loginDialog3.timeStamp = timeStamp;
                     try
                     {
-                        if (this.DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
+                        if (DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
                         {
                             loginDialog3.Owner = Application.Current.MainWindow;
                         }
-                        if (this.MainWindowPostfix == "4")
+                        if (MainWindowPostfix == "4")
                         {
                             loginDialog3.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                         }
@@ -514,7 +514,7 @@ namespace APPManager
                         loginDialog3.ShowInTaskbar = true;
                         loginDialog3.Title = Func.GetResource("App.LoginWindowTitle", Func.GetResource("App.Name")) + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture).ToString();
                     }
-                    if (this.MainWindowPostfix == "4")
+                    if (MainWindowPostfix == "4")
                     {
                         loginDialog3.Topmost = true;
                     }
@@ -525,7 +525,7 @@ namespace APPManager
                     if (NewAppManager == "1" || NewAppManager == "2" || MainWindowPostfix == "4")
                     {
                         GrayWindow(false);
-                        foreach (AppListItemSmall item in this.list_appListItemSmall)
+                        foreach (AppListItemSmall item in list_appListItemSmall)
                         {
                             if (item.appId == appId)
                             {
@@ -550,13 +550,13 @@ namespace APPManager
                     return;
                 }
                 else {
-                    this.dict_force_update.Remove(appId);
+                    dict_force_update.Remove(appId);
                     Func.SystemLogger(Define.LogStatus.通知, this, "[ExecuteApp] "+appId + " 目前版本比強制更新版本還要新 --> 移除 dict_force_update");
                 }
             }
             else if (askUpdate && this.hash_update_app.Contains(appId) && string.IsNullOrEmpty(windowType))
             {
-                if (this.MainWindowPostfix != "4" && this.DoNotShowMainWindow != "1")
+                if (MainWindowPostfix != "4" && DoNotShowMainWindow != "1")
                 {
                     Prop.MainWindow.Show();
                     Prop.MainWindow.Activate();
@@ -578,11 +578,11 @@ namespace APPManager
                 loginDialog2.timeStamp = timeStamp;
                 try
                 {
-                    if (this.DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
+                    if (DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
                     {
                         loginDialog2.Owner = Application.Current.MainWindow;
                     }
-                    if (this.MainWindowPostfix == "4")
+                    if (MainWindowPostfix == "4")
                     {
                         loginDialog2.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     }
@@ -592,7 +592,7 @@ namespace APPManager
                     loginDialog2.ShowInTaskbar = true;
                     loginDialog2.Title = Func.GetResource("App.LoginWindowTitle", Func.GetResource("App.Name")) + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture).ToString();
                 }
-                if (this.MainWindowPostfix == "4")
+                if (MainWindowPostfix == "4")
                 {
                     loginDialog2.Topmost = true;
                 }
@@ -609,7 +609,7 @@ namespace APPManager
                         if (NewAppManager == "1" || NewAppManager == "2" || MainWindowPostfix == "4")
                         {
                             GrayWindow(false);
-                            foreach (AppListItemSmall item in this.list_appListItemSmall)
+                            foreach (AppListItemSmall item in list_appListItemSmall)
                             {
                                 if (item.appId == appId)
                                 {
@@ -748,7 +748,7 @@ namespace APPManager
                                     loadingDialog.Tag = exeFileName;
                                 }
                             }
-                            if (this.MainWindowPostfix == "4")
+                            if (MainWindowPostfix == "4")
                             {
                                 loadingDialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                             }
@@ -756,7 +756,7 @@ namespace APPManager
                             {
                                 try
                                 {
-                                    if (this.DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
+                                    if (DoNotShowMainWindow != "1" && (Application.Current.MainWindow.IsLoaded))
                                     {
                                         loadingDialog.Owner = Application.Current.MainWindow;
                                     }

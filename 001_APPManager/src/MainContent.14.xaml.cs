@@ -24,16 +24,6 @@ namespace APPManager
             public string pvparam;
         }
 
-        /// <summary>
-        /// Holds the three arguments of memberAPI_OnCommandMsg as one value.
-        /// </summary>
-        private struct MemberAPICommandMsgStruct
-        {
-            public int MsgType;
-            public int MsgCode;
-            public string MsgString;
-        }
-
         //使用者閒置時間
         [StructLayout(LayoutKind.Sequential)]
         internal struct LASTINPUTINFO
@@ -59,7 +49,8 @@ namespace APPManager
             public int dwThreadId;
         }
 
-        private void memberAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
+        /// <summary>Handles one member API command message on the UI thread (CommandMsgWorker hands each queued one here).</summary>
+        private void HandleCommandMsg(int MsgType, int MsgCode, string MsgString)
         {
             try
             {
@@ -305,7 +296,7 @@ namespace APPManager
                                 loginMenuItem.Text = (Func.GetResource("APPM.k801", "Log out")).ToString() + " (" + showID + ")";
                             }
 
-                            if (m_notifyIcon != null && m_notifyIcon.ContextMenu != null)
+                            if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                             {
                                 foreach (var item in m_notifyIcon.ContextMenuStrip.Items)
                                 {

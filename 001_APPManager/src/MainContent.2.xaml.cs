@@ -84,7 +84,7 @@ namespace APPManager
             try
             {
                 Func.SystemLogger(Define.LogStatus.INFO, this, "[ShowSettlementWindow] broker_account=" + broker_account);
-                ShowSettlementWindow win = null;
+                APPManager.ShowSettlementWindow win = null;
                 // There is one settlement window per broker account, kept in dict_settlementWin. A
                 // second request reuses that window and clears the selected date, so the next
                 // response is not filtered by the previous date.
@@ -97,7 +97,7 @@ namespace APPManager
                 }
                 else
                 {
-                    win = new ShowSettlementWindow(broker_account + "@:");
+                    win = new APPManager.ShowSettlementWindow(broker_account + "@:");
                     dict_settlementWin[broker_account] = win;
                     // The icon is copied only if the main window has loaded by the time this runs
                     // on the dispatcher. Otherwise the settlement window keeps its default icon.
@@ -601,7 +601,7 @@ namespace APPManager
                 // In lock mode, only unlock and close remain visible.
                 if (LockWindowBorder != null && LockWindowBorder.Visibility == Visibility.Visible)
                 {
-                    if (m_notifyIcon.ContextMenu != null)
+                    if (m_notifyIcon.ContextMenuStrip != null)
                     {
                         foreach (ToolStripMenuItem m in m_notifyIcon.ContextMenuStrip.Items)
                         {

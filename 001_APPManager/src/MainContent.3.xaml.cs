@@ -80,7 +80,7 @@ namespace APPManager
                     passwordBox_unlock.Password = "";
                 }
 
-                if (m_notifyIcon != null && m_notifyIcon.ContextMenu != null)
+                if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                 {
                     foreach (System.Windows.Forms.ToolStripMenuItem i in m_notifyIcon.ContextMenuStrip.Items)
                     {
@@ -126,7 +126,7 @@ namespace APPManager
                     gird.Visibility = Visibility.Hidden;
                 }
 
-                if (m_notifyIcon != null && m_notifyIcon.ContextMenu != null)
+                if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                 {
                     foreach (System.Windows.Forms.ToolStripMenuItem i in m_notifyIcon.ContextMenuStrip.Items)
                     {

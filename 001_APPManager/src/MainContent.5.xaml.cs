@@ -229,7 +229,7 @@ namespace APPManager
                            // This loop checks ContextMenu but walks ContextMenuStrip, so it runs
                            // only when both menus exist. Items tagged "unlock" are hidden and
                            // every other tagged item is shown.
-                           if (m_notifyIcon != null && m_notifyIcon.ContextMenu != null)
+                           if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                            {
                                foreach (System.Windows.Forms.ToolStripMenuItem item in m_notifyIcon.ContextMenuStrip.Items)
                                {

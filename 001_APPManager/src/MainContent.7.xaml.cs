@@ -148,7 +148,7 @@ namespace APPManager
                                 forceReleaseVersion = key["forceReleaseVersion"].ToString();
                             Func.SystemLogger(Define.LogStatus.INFO, Application.Current, "[UpdateAppListFromJsonString] appid=" + appid + " forceBetaVersion=" + forceBetaVersion + " forceReleaseVersion=" + forceReleaseVersion);
                             string forceVer = forceReleaseVersion;
-                            if (this.isReviewVersion && !string.IsNullOrEmpty(forceBetaVersion))
+                            if (isReviewVersion && !string.IsNullOrEmpty(forceBetaVersion))
                             {
                                 if (string.IsNullOrEmpty(forceReleaseVersion))
                                     forceVer = forceBetaVersion;
@@ -157,7 +157,7 @@ namespace APPManager
                                     forceVer = forceBetaVersion;
                             }
 
-                            string force_file_path = this.AppFilesPath + appid + "\\" + "AppInfo.xml";
+                            string force_file_path = AppFilesPath + appid + "\\" + "AppInfo.xml";
                             if (dict_force_update.ContainsKey(appid))
                                 dict_force_update.Remove(appid);
 
@@ -181,7 +181,7 @@ namespace APPManager
 
                             JObject jobject_release = null;
                             bool isReview = false;
-                            if (this.isReviewVersion && key["review"] != null)
+                            if (isReviewVersion && key["review"] != null)
                             {
                                 jobject_release = key["review"] as JObject;
                                 isReview = true;
@@ -274,7 +274,7 @@ namespace APPManager
                                         AppListItemSmall item_small = null;
                                         AppListItemSmall2 item_small2 = null;
 
-                                        foreach (AppListItemBig2 item in this.list_appListItemBig2)
+                                        foreach (AppListItemBig2 item in list_appListItemBig2)
                                         {
                                             if (item != null && item.appId == appid)
                                             {
@@ -303,14 +303,14 @@ namespace APPManager
                                         if (!isFind && add_appid.Contains(appid))
                                         {
                                             item_big = new AppListItemBig2(appid, appname, version, status_code, category, force_update, target_audience);
-                                            this.list_appListItemBig2.Add(item_big);
+                                            list_appListItemBig2.Add(item_big);
                                             item_big.appTag.appid = appid;
                                             item_big.appTag.StartLoadTag(tag_json);
                                             if (AppItemOrder.Count == 0)
                                                 AppList3.self.AddAppListItem(item_big);
 
                                             item_small = new AppListItemSmall(appid, appname, version, status_code, category, force_update, description, updatedAt, update_info);
-                                            this.list_appListItemSmall.Add(item_small);
+                                            list_appListItemSmall.Add(item_small);
 
                                             if (MainWindowPostfix == "4")
                                             {
@@ -458,7 +458,7 @@ namespace APPManager
                                 if (!IsSingleFileName(appid))
                                     continue;
 
-                                string app_path = this.AppFilesPath + appid + "\\";
+                                string app_path = AppFilesPath + appid + "\\";
                                 Property<string, string> pp = AppInfo.GetAppInfoMap(app_path + "AppInfo.xml", this, true);
                                 if (pp != null)
                                 {
@@ -536,7 +536,7 @@ namespace APPManager
 
                                     #region LogMemberAction
                                     LogMemberAction log = new LogMemberAction();
-                                    log.LogAction(this.login_id, appid, current_ver, this.AppRegions, "REMOTE DEL");
+                                    log.LogAction(login_id, appid, current_ver, this.AppRegions, "REMOTE DEL");
                                     #endregion
                                 }
                             }
@@ -633,7 +633,7 @@ namespace APPManager
                                             if (isNewController)
                                             {
                                                 DownloadingApp info = new DownloadingApp(appid, appname, clientVersion, null, time, status, category, false, isForce, false);
-                                                if (this.DoNotShowMainWindow != "1")
+                                                if (DoNotShowMainWindow != "1")
                                                     info.Owner = Application.Current.MainWindow;
 
                                                 info.OnFailedEvent += new DownloadingApp.DownloadFailedDelegate(downloadingWindow_OnFailedEvent);
@@ -655,7 +655,7 @@ namespace APPManager
                             else
                             {
                                 //不用Load App List 
-                                string app_info_path = this.AppFilesPath + appid + "\\" + "AppInfo.xml";
+                                string app_info_path = AppFilesPath + appid + "\\" + "AppInfo.xml";
                                 bool appIsInstalled = false;
                                 if (File.Exists(app_info_path))
                                 {
@@ -750,7 +750,7 @@ namespace APPManager
 
                                         if (NewAppManager == "1")
                                         {
-                                            foreach (AppListItemBig item2 in this.list_appListItemBig)
+                                            foreach (AppListItemBig item2 in list_appListItemBig)
                                             {
                                                 if (item2 != null && item2.appId == dict["ID"])
                                                 {
@@ -763,7 +763,7 @@ namespace APPManager
                                             if (item_big != null)
                                                 item_big.forceUpdate = force_update;
 
-                                            foreach (AppListItemSmall item2 in this.list_appListItemSmall)
+                                            foreach (AppListItemSmall item2 in list_appListItemSmall)
                                             {
                                                 AppListItemSmall item3 = item2 as AppListItemSmall;
                                                 if (item3.appId == dict["ID"])
@@ -779,7 +779,7 @@ namespace APPManager
                                         }
                                         else if (NewAppManager == "2" || MainWindowPostfix == "4")
                                         {
-                                            foreach (AppListItemBig2 item2 in this.list_appListItemBig2)
+                                            foreach (AppListItemBig2 item2 in list_appListItemBig2)
                                             {
                                                 if (item2 != null && item2.appId == dict["ID"])
                                                 {
@@ -887,13 +887,13 @@ namespace APPManager
                                                 if (appIsInstalled)
                                                 {
                                                     item_big = new AppListItemBig(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update);
-                                                    this.list_appListItemBig.Add(item_big);
+                                                    list_appListItemBig.Add(item_big);
                                                     if (AppItemOrder.Count == 0)
                                                         AppList2.self.AddAppListItem(item_big);
                                                 }
 
                                                 item_small = new AppListItemSmall(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update, dict.ContainsKey("DES") ? dict["DES"] : "", time, "");
-                                                this.list_appListItemSmall.Add(item_small);
+                                                list_appListItemSmall.Add(item_small);
 
                                                 AppManagement.self.AddItem(item_small);
 
@@ -908,12 +908,12 @@ namespace APPManager
                                             else if (NewAppManager == "2" || MainWindowPostfix == "4")
                                             {
                                                 item_big2 = new AppListItemBig2(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update, "");
-                                                this.list_appListItemBig2.Add(item_big2);
+                                                list_appListItemBig2.Add(item_big2);
                                                 if (AppItemOrder.Count == 0 && AppList3.self!=null)
                                                     AppList3.self.AddAppListItem(item_big2);
 
                                                 item_small = new AppListItemSmall(dict["ID"], dict["NAME"], dict["VER"], status2, dict["CATE"], force_update, dict.ContainsKey("DES") ? dict["DES"] : "", "", "");
-                                                this.list_appListItemSmall.Add(item_small);
+                                                list_appListItemSmall.Add(item_small);
 
                                                 if (MainWindowPostfix == "4")
                                                 {
@@ -1109,7 +1109,7 @@ namespace APPManager
                                 {
                                     List<AppListItemBig> tmp_list = new List<AppListItemBig>();
                                     List<AppListItemBig> other_list = new List<AppListItemBig>();
-                                    foreach (AppListItemBig item in this.list_appListItemBig)
+                                    foreach (AppListItemBig item in list_appListItemBig)
                                     {
                                         if (AppItemOrder.IndexOf(item.appId) >= 0)
                                         {
@@ -1138,10 +1138,10 @@ namespace APPManager
                                     }
 
                                     tmp_list.AddRange(other_list);
-                                    this.list_appListItemBig = tmp_list;
+                                    list_appListItemBig = tmp_list;
 
 
-                                    foreach (AppListItemBig item in this.list_appListItemBig)
+                                    foreach (AppListItemBig item in list_appListItemBig)
                                     {
                                         AppList2.self.AddAppListItem(item);
                                     }
@@ -1166,7 +1166,7 @@ namespace APPManager
                                 {
                                     List<AppListItemBig2> tmp_list = new List<AppListItemBig2>();
                                     List<AppListItemBig2> other_list = new List<AppListItemBig2>();
-                                    foreach (AppListItemBig2 item in this.list_appListItemBig2)
+                                    foreach (AppListItemBig2 item in list_appListItemBig2)
                                     {
                                         if (AppItemOrder.IndexOf(item.appId) >= 0)
                                         {
@@ -1195,11 +1195,11 @@ namespace APPManager
                                     }
 
                                     tmp_list.AddRange(other_list);
-                                    this.list_appListItemBig2 = tmp_list;
+                                    list_appListItemBig2 = tmp_list;
 
                                     if (AppList3.self != null)
                                     {
-                                        foreach (AppListItemBig2 item in this.list_appListItemBig2)
+                                        foreach (AppListItemBig2 item in list_appListItemBig2)
                                         {
                                             AppList3.self.AddAppListItem(item);
                                         }
