@@ -123,7 +123,7 @@ namespace APPManager
                 if (File.Exists(UpdateXmlPath) && File.ReadAllText(UpdateXmlPath).TrimStart().StartsWith("<root", StringComparison.OrdinalIgnoreCase))
                     using (XmlReader reader = XmlReader.Create(UpdateXmlPath)) map.ReadXml(reader);
             }
-            catch (Exception ex) { Func.SystemLogger(ex, "Common"); }
+            catch (Exception ex) { Func.SystemLogger(ex, (object)"Common"); }
             return map;
         }
 

@@ -179,6 +179,10 @@ namespace APPManager
         private static SystemMessageLogViewer systemMessageLogViewer;
         private static readonly Dictionary<string, APPManager.ShowSettlementWindow> dict_settlementWin = new Dictionary<string, APPManager.ShowSettlementWindow>();
         private static DialogWindow_ChangePassword onChangePasswordWindow;
+        // The lock screen's and title bar's controls of the main window (found by name at start).
+        private static Button btn_back;
+        private static Button btn_unlock;
+        private static PasswordBox passwordBox_unlock;
         public static StartupWindow startWin;
         public static Window loginWin;
     }
