@@ -191,7 +191,7 @@ namespace APPManager.Download
                                         string files_key = "Files";
                                         if (File.Exists(app_m_appid))
                                         {
-                                            ConcurrentDictionary<string, string> suinfo = (ConcurrentDictionary<string, string>)Common.ReadUpdateXml();
+                                            I4Framework.Serializable.Property<string, string> suinfo = Common.ReadUpdateXml();
                                             app_m_key = suinfo["AppManagerKey"];
                                             tcore_key = suinfo["TCoreKey"];
                                         }

@@ -50,7 +50,7 @@ namespace APPManager.Download
             {
                 if (File.Exists(Prop.AppRootPath + "update.xml") == true)
                 {
-                    ConcurrentDictionary<string, string> suinfo = (ConcurrentDictionary<string, string>)Common.ReadUpdateXml();
+                    I4Framework.Serializable.Property<string, string> suinfo = Common.ReadUpdateXml();
                     app_manager_id = suinfo["AppManagerKey"];
                     app_manager_ver = suinfo["AppManagerCurrVer"];
                     app_manager_new_ver = suinfo["AppManagerNewVer"];
