@@ -9,5 +9,6 @@ namespace GarviRex
     public delegate void _ILormeLinAPIExEvents_OnHotMonthUpdateEventHandler();
     public delegate void _ILormeLinAPIExEvents_OnGeneralServiceUpdateEventHandler();
     public delegate void _ILormeLinAPIExEvents_OnUserConfigUpdateEventHandler([In][MarshalAs(UnmanagedType.BStr)] string strQueryName, [In][MarshalAs(UnmanagedType.BStr)] string strData);
+    public delegate void _ILormeLinAPIExEvents_OnGeneralQueryReturnEventHandler([In] int lIndex, [In][MarshalAs(UnmanagedType.BStr)] string strQueryName, [In][MarshalAs(UnmanagedType.Struct)] ref object varQueryResult);
     public delegate void _ILormeLinAPIExEvents_OnSetTopicEventHandler([In][MarshalAs(UnmanagedType.BStr)] string strTopic, [In] int lParam, [In][MarshalAs(UnmanagedType.BStr)] string strParam, [In][MarshalAs(UnmanagedType.Struct)] ref object pvParam);
 }

@@ -3,11 +3,12 @@
 // from its data files, and sends quotes, bars, trades and volume-by-price of subscribed symbols
 // through OnQuoteData, and Black-Scholes Greeks of subscribed options (a position analysis for the
 // Greeks type of a custom "Position" request, see QuoteAdvAPI). Subscriptions are kept per
-// instance.
+// instance. Back-office queries go to the core's query service (TCoreSim.Queries).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace GarviRex
@@ -24,6 +25,7 @@ namespace GarviRex
         public event _ILormeLinAPIExEvents_OnSetTopicEventHandler OnSetTopic;
         public event _ILormeLinAPIExEvents_OnGeneralServiceUpdateEventHandler OnGeneralServiceUpdate;
         public event _ILormeLinAPIExEvents_OnUserConfigUpdateEventHandler OnUserConfigUpdate;
+        public event _ILormeLinAPIExEvents_OnGeneralQueryReturnEventHandler OnGeneralQueryReturn;
 
         readonly object sync = new object();
         // data type -> subscribed symbols (with the parameters of the last request)
@@ -32,10 +34,10 @@ namespace GarviRex
         readonly HashSet<string> configs = new HashSet<string>();
         readonly TCoreSim.TopicReceiver configReceiver;
         static readonly Dictionary<string, string> userConfig = new Dictionary<string, string>();
-        bool connected;
+        bool connected, ready;
 
-        /// <summary>True once connected: the symbol master and the classifications can be read.</summary>
-        public bool IsQuoteReady { get { return connected; } }
+        /// <summary>True once the core has handed this client its symbol master (classifications, lookup tables, hot months).</summary>
+        public bool IsQuoteReady { get { return ready; } }
 
 
         public LormeLinAPIEx()
@@ -43,7 +45,11 @@ namespace GarviRex
             configReceiver = (string topic, int lParam, string strParam, ref object pvParam) => OnUserConfigUpdate?.Invoke(topic.Substring(ConfigTopic.Length), strParam);
         }
 
-        /// <summary>Connects to the core; the connection status, classifications and lookup tables follow as events.</summary>
+        /// <summary>
+        /// Connects to the core; the connection status follows as events, and once the core has
+        /// handed the client its symbol master (SymbolMasterLoadMs of TCoreSim.ini after login)
+        /// IsQuoteReady turns true and the classifications, lookup tables and hot months are announced.
+        /// </summary>
         public int Login()
         {
             QuoteCore.Load();
@@ -55,6 +61,11 @@ namespace GarviRex
                 OnCommandMsg?.Invoke((int)COMMAND_MSG_TYPE.COMMAND_MSG_TYPE_QUOTE_CONNECT_STATUS, (int)LormeLinConnectionStatus.CONNECT_STATUS_CONNECTED, "");
                 OnGeneralServiceUpdate?.Invoke();
                 OnUserConfigUpdate?.Invoke("DCORE.LOGIN.STATUS", "OK");
+            });
+            Task.Delay(int.Parse(TCoreSim.Settings.Get("SymbolMasterLoadMs", "1000"), CultureInfo.InvariantCulture)).ContinueWith(_ =>
+            {
+                if (!connected) return;
+                ready = true;
                 OnSymbolClassificationsUpdate?.Invoke();
                 OnSymbolLookupUpdate?.Invoke();
                 OnHotMonthUpdate?.Invoke();
@@ -75,9 +86,25 @@ namespace GarviRex
                 topics.Clear();
                 configs.Clear();
             }
-            connected = false;
+            connected = ready = false;
             OnCommandMsg?.Invoke((int)COMMAND_MSG_TYPE.COMMAND_MSG_TYPE_QUOTE_CONNECT_STATUS, (int)LormeLinConnectionStatus.CONNECT_STATUS_DISCONNECTED, "");
             return 0;
+        }
+
+        /// <summary>
+        /// Hands a back-office query for an account to the core (TCoreSim.Queries); its answer comes
+        /// as OnGeneralQueryReturn with the caller's index and query name, after this call returns.
+        /// 1 when sent, -1 when not logged in.
+        /// </summary>
+        public int GeneralQuery(int index, string queryName, string param, int encodeType, string accMask)
+        {
+            if (!connected) return -1;
+            TCoreSim.Replies.Send(SynchronizationContext.Current, () =>
+            {
+                object result = TCoreSim.Queries.Answer(queryName, param, accMask);
+                OnGeneralQueryReturn?.Invoke(index, queryName, ref result);
+            });
+            return 1;
         }
 
         public void SetSubscriptionLevel(int level) { }

@@ -1,9 +1,12 @@
 // Stand-in for the trade COM client CTCTradeAPIEx (TCTradeWrapperAPILib): connects to the local
 // core (TCoreSim, host and port from TCoreSim.ini), sends orders, cancels and replaces into its
-// book, and hands back accounts, reports, fills, positions and margin with the same events.
+// book, and hands back accounts, reports, fills, positions and margin with the same events. What
+// the core sends on connecting and its general query answers arrive after the call returns
+// (TCoreSim.Replies).
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using TCoreSim;
 
 namespace TCTradeWrapperAPILib
@@ -12,6 +15,7 @@ namespace TCTradeWrapperAPILib
     {
         private const decimal PriceUnit = 10000000000m, MoneyUnit = 1000000m;
         private bool connected;
+        private SynchronizationContext context;
         private readonly TopicReceiver topicReceiver;
 
         public event _ICTCTradeAPIExEvents_OnCommandMsgEventHandler OnCommandMsg;
@@ -39,12 +43,16 @@ namespace TCTradeWrapperAPILib
         /// <summary>
         /// Connects to the core at the Host/TradePort of TCoreSim.ini (the host the caller names is
         /// not used); fails with -1 unless that host is this machine. Returns a key above zero.
+        /// Once the call has returned, the core sends the connection state, the account list, each
+        /// account's margin and a report reset (read the report book anew), on the calling thread's
+        /// SynchronizationContext when it has one; its later answers to this client come the same way.
         /// </summary>
         public int Connect(string host, string systemName, string password, int port)
         {
+            context = SynchronizationContext.Current;
             if (!TradeCore.HostIsLocal())
             {
-                OnCommandMsg?.Invoke((int)enumCommandMsg.COMMAND_MSG_TYPE.Error, -1, "TCore host " + Settings.Get("Host", "") + " is not this machine");
+                Replies.Send(context, () => OnCommandMsg?.Invoke((int)enumCommandMsg.COMMAND_MSG_TYPE.Error, -1, "TCore host " + Settings.Get("Host", "") + " is not this machine"));
                 return -1;
             }
             if (!connected)
@@ -52,9 +60,15 @@ namespace TCTradeWrapperAPILib
                 connected = true;
                 TradeCore.Changed += Core_Changed;
             }
-            OnCommandMsg?.Invoke((int)enumCommandMsg.COMMAND_MSG_TYPE.UpdateConnect, (int)enumCommandMsg.COMMAND_MSG_CONNECTION.CONNECT,
-                Settings.Get("Host", "127.0.0.1") + ":" + Settings.Get("TradePort", "0"));
-            RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT, "");
+            Replies.Send(context, () =>
+            {
+                if (!connected) return;
+                OnCommandMsg?.Invoke((int)enumCommandMsg.COMMAND_MSG_TYPE.UpdateConnect, (int)enumCommandMsg.COMMAND_MSG_CONNECTION.CONNECT,
+                    Settings.Get("Host", "127.0.0.1") + ":" + Settings.Get("TradePort", "0"));
+                RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT, "");
+                foreach (var a in TradeCore.Accounts()) RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_MARGIN, a.Mask);
+                OnReportReset?.Invoke();
+            });
             return GetHashCode() & 0x7fffffff | 1;
         }
 
@@ -160,7 +174,7 @@ namespace TCTradeWrapperAPILib
         }
 
         /// <summary>
-        /// 0: one order report (RPTExecutionReport) or fill (RptFilledOrder) by id; 3: every report
+        /// 0: one order report (RPTExecutionReport) or fill (RptFilledOrder, id "ReportID-index") by id; 3: every report
         /// id; 4 / 5: the last / all working orders of "BrokerID@Account@Symbol". 1 when found.
         /// </summary>
         public int GetReportData(int reportType, string key, object data)
@@ -246,10 +260,23 @@ namespace TCTradeWrapperAPILib
             return 1;
         }
 
-        // Back-office queries, strategy, spread and extended orders, order actions and general
-        // services are services of a broker that the simulated core does not have: each one
-        // answers "not served".
-        public int GeneralQuery(int index, string queryName, string param, int encodeType, string accMask) => -5;
+        /// <summary>
+        /// Hands a back-office query to the core (TCoreSim.Queries); its answer comes as
+        /// OnGeneralQueryReturn with the caller's index and query name. 1 when sent, -1 when not connected.
+        /// </summary>
+        public int GeneralQuery(int index, string queryName, string param, int encodeType, string accMask)
+        {
+            if (!connected) return -1;
+            Replies.Send(context, () =>
+            {
+                object result = Queries.Answer(queryName, param, accMask);
+                OnGeneralQueryReturn?.Invoke(index, queryName, ref result);
+            });
+            return 1;
+        }
+
+        // Strategy, spread and extended orders, order actions and general services are services
+        // of a broker that the simulated core does not have: each one answers "not served".
         public string GetGeneralService(string id) => "";
         public int ChangeOrderAction(string reportID, int action) => -5;
         public int ExtendOrder(int kind, int action, string data) => -5;
@@ -293,8 +320,8 @@ namespace TCTradeWrapperAPILib
             m.CurrMargin = m.InitialMarginRequirement = m.MaintenanceMarginRequirement = M(s.Margin);
             m.ExcessEquity = M(s.Excess); m.CurrencyConversionRate = M(1);
             m.Items["TryExcessEquity"] = M(s.Excess).ToString(CultureInfo.InvariantCulture);
-            var now = DateTime.Now;
-            m.TransactDate = int.Parse(now.ToString("yyyyMMdd")); m.TransactTime = int.Parse(now.ToString("HHmmssfff"));
+            var now = DateTime.UtcNow;
+            m.TransactDate = int.Parse(now.ToString("yyyyMMdd")); m.TransactTime = int.Parse(now.ToString("HHmmss"));
         }
 
         private static void Fill(ADIPosition p, SimPosition s)

@@ -31,11 +31,12 @@ namespace TCoreSim
         public string Mask => BrokerID + "-" + Account;
     }
 
+    /// <summary>A fill; its id is the order's report id and the fill's index ("R00000001-0"). OpenClose is "CLOSE" when it closed a position, else "OPEN"; Profit is what the closing made.</summary>
     public class SimFill
     {
-        public string ReportID, OrderReportID, OrderID, BrokerID, Account, Symbol, UserKey1, UserKey2;
+        public string ReportID, OrderReportID, OrderID, BrokerID, Account, Symbol, UserKey1, UserKey2, OpenClose;
         public int Side, PositionEffect, Qty, TransactDate, TransactTime;
-        public decimal Price;
+        public decimal Price, Profit;
     }
 
     public class SimPosition
@@ -117,6 +118,9 @@ namespace TCoreSim
         public static SimOrder FindOrder(string reportID) { lock (Sync) return orders.FirstOrDefault(o => o.ReportID == reportID); }
 
         public static SimFill FindFill(string reportID) { lock (Sync) return fills.TryGetValue(reportID ?? "", out var f) ? f : null; }
+
+        /// <summary>The fills of an account ("BrokerID-Account"), oldest first.</summary>
+        public static List<SimFill> Fills(string mask) { lock (Sync) return orders.Where(o => o.Mask == mask).SelectMany(o => o.FillIDs).Select(id => fills[id]).OrderBy(f => f.TransactDate).ThenBy(f => f.TransactTime).ToList(); }
 
         public static List<SimOrder> Orders() { lock (Sync) return orders.ToList(); }
 
@@ -217,10 +221,9 @@ namespace TCoreSim
             {
                 var o = FindOrder(reportID);
                 if (o == null || qty <= 0 || qty > o.LeavesQty) return null;
-                sequence++;
                 fill = new SimFill
                 {
-                    ReportID = "F" + sequence.ToString("D8"), OrderReportID = o.ReportID, OrderID = o.OrderID, BrokerID = o.BrokerID,
+                    ReportID = o.ReportID + "-" + o.FillIDs.Count, OrderReportID = o.ReportID, OrderID = o.OrderID, BrokerID = o.BrokerID,
                     Account = o.Account, Symbol = o.Symbol, Side = o.Side, PositionEffect = o.PositionEffect, Qty = qty, Price = o.Price,
                     UserKey1 = o.UserKey1, UserKey2 = o.UserKey2,
                 };
@@ -239,6 +242,31 @@ namespace TCoreSim
             return fill;
         }
 
+        /// <summary>
+        /// Nets qty of an account's long and short holdings of a symbol against each other (both
+        /// sides shrink, the difference of their average prices is realized); false when the
+        /// account holds less than qty on either side.
+        /// </summary>
+        public static bool Net(string mask, string symbol, int qty)
+        {
+            lock (Sync)
+            {
+                var p = positions.FirstOrDefault(x => x.BrokerID + "-" + x.Account == mask && x.Symbol == symbol);
+                if (p == null || qty < 1 || qty > Math.Min(p.LongQty, p.ShortQty)) return false;
+                decimal profit = (p.ShortAvg - p.LongAvg) * qty;
+                p.LongQty -= qty; p.ShortQty -= qty; p.Realized += profit; p.UpdateID++;
+                var now = DateTime.UtcNow;
+                int date = int.Parse(now.ToString("yyyyMMdd")), time = int.Parse(now.ToString("HHmmss"));
+                closed.Add(new SimClosed
+                {
+                    BrokerID = p.BrokerID, Account = p.Account, Symbol = symbol, Side = 2, Qty = qty, OpenPrice = p.LongAvg, ClosePrice = p.ShortAvg,
+                    Profit = profit, OpenDate = date, TransactDate = date, TransactTime = time,
+                });
+            }
+            Changed?.Invoke(TradeChange.Positions, mask);
+            return true;
+        }
+
         // Side 1 buys, any other side sells; a fill first closes the opposite side, then opens.
         private static void Book(SimFill f)
         {
@@ -255,6 +283,7 @@ namespace TCoreSim
                 decimal openPrice = buy ? p.ShortAvg : p.LongAvg;
                 decimal profit = (buy ? openPrice - f.Price : f.Price - openPrice) * closing;
                 p.Realized += profit;
+                f.Profit = profit;
                 if (buy) p.ShortQty -= closing; else p.LongQty -= closing;
                 closed.Add(new SimClosed
                 {
@@ -262,6 +291,7 @@ namespace TCoreSim
                     OpenPrice = openPrice, ClosePrice = f.Price, Profit = profit, OpenDate = f.TransactDate, TransactDate = f.TransactDate, TransactTime = f.TransactTime,
                 });
             }
+            f.OpenClose = closing > 0 ? "CLOSE" : "OPEN";
             int opening = qty - closing;
             if (opening > 0)
             {
@@ -270,11 +300,12 @@ namespace TCoreSim
             }
         }
 
+        // Reports carry the UTC date (yyyyMMdd) and time (HHmmss) of their last change.
         private static void Stamp(SimOrder o)
         {
-            var now = DateTime.Now;
+            var now = DateTime.UtcNow;
             o.TransactDate = int.Parse(now.ToString("yyyyMMdd"));
-            o.TransactTime = int.Parse(now.ToString("HHmmssfff"));
+            o.TransactTime = int.Parse(now.ToString("HHmmss"));
         }
 
         // Accounts listed in the settings file join the book the first time it is used.
