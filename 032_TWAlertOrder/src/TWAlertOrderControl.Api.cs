@@ -55,11 +55,9 @@ namespace TWAlertOrder
                 TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
                 TradeAPI.OnExecutionReport += TradeAPI_OnExecutionReport;
                 TradeAPI.OnReportReset += TradeAPI_OnReportReset;
-                if (TradeAPI.Connect(".", strSystemName, Util.RSADecrypt(Prop.AppServiceKey), 0) > 0)
-                {
-                    // The report book as it stands at connect, with the saved alert file.
-                    TradeAPI_OnReportReset();
-                }
+                // The core sends a report reset once connected: the report book as it stands, with
+                // the saved alert file, loads then.
+                TradeAPI.Connect(".", strSystemName, Util.RSADecrypt(Prop.AppServiceKey), 0);
             }
             catch (Exception ex)
             {

@@ -59,10 +59,8 @@ namespace TWConsecutive
                 TradeAPI.OnAccountUpdate += TradeAPI_OnAccountUpdate;
                 TradeAPI.OnExecutionReport += TradeAPI_OnExecutionReport;
                 TradeAPI.OnReportReset += TradeAPI_OnReportReset;
-                if (TradeAPI.Connect(".", m_strTCSystemName, Util.RSADecrypt(Prop.AppServiceKey), 0) > 0)
-                {
-                    TradeAPI_OnReportReset();
-                }
+                // The core sends a report reset once connected: the report book is read then.
+                TradeAPI.Connect(".", m_strTCSystemName, Util.RSADecrypt(Prop.AppServiceKey), 0);
             }
             catch (Exception ex)
             {
