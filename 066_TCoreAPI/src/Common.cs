@@ -78,6 +78,18 @@ namespace TCoreAPI
     /// <summary>OnCommandMsg of the quote client: MsgType 2 is the connection status.</summary>
     public enum eTCCMDMsgType { CMD_MSG_LOGIN_REPLY = 1, CMD_MSG_CONNECT_STATUS = 2 }
     public enum eTCCMDMsgID { CONNECT_STATUS_DISCONNECTED = 0, CONNECT_STATUS_CONNECTED = 1 }
+
+    /// <summary>The trade client's account data kinds (OnAccountUpdate / GetAccountData).</summary>
+    public enum eTCDataType { ACCOUNT_DATA_TYPE_ACCOUNT = 1, ACCOUNT_DATA_TYPE_POSITION = 6, ACCOUNT_DATA_TYPE_REALTIME_POSITION = 7 }
+
+    /// <summary>GetAccountData's found code; a not-ready item count comes as ERR_DATA_NOT_READY.</summary>
+    public enum eTCErrorData { ERR_DATA_NOT_READY = -1, TC_SUCCESS = 1 }
+
+    /// <summary>A trade account's status: 2 in use (as the core sends its accounts).</summary>
+    public enum eTCAccountStatus { ACCOUNT_STATUS_DISABLED = 1, ACCOUNT_STATUS_NORMAL = 2, ACCOUNT_STATUS_DELETED = 3 }
+
+    /// <summary>The lParam of the App_ConnectionStatus topic: -1 error, 0 logging in, 1 connected.</summary>
+    public enum eTCoreConnectionStatus { StatusError = -1, StatusLoggingIn = 0, StatusConnected = 1 }
 }
 
 namespace TCoreAPI.Define
@@ -85,5 +97,5 @@ namespace TCoreAPI.Define
     public enum PriceColorType { ColorNone = 0, ColorUp = 1, ColorDown = 2, ColorUpper = 3, ColorLower = 4 }
 
     /// <summary>Util.ConvertToDisplay2's digit: DISPLAY shows the price with the decimals its tick has.</summary>
-    public enum PRICE_TYPE { DISPLAY = -1 }
+    public enum PRICE_TYPE { DISPLAY = 0 }
 }
