@@ -39,6 +39,13 @@ namespace GarviRex
     /// </summary>
     public static class SinFutQuoteFieldIndex { public const int 本日交易日 = 140, 牌價日期 = 141; }
     public static class OptQuoteFieldIndex { public const int 本日交易日 = 140, 牌價日期 = 141; }
+
+    /// <summary>
+    /// Numbered quote fields (GetValueFromIndex) of a futures or option quote as 013's title-bar
+    /// quote reads them: the session's date code and the calculation price. The stand-in core
+    /// carries neither (long.MinValue), so the trade or reference price stands in for the latter.
+    /// </summary>
+    public enum QuoteDataFut { FUT_DATE = 142, FUT_CALPRICE = 143 }
 }
 
 // The quote client library's older connection codes, as 036 reads them on OnCommandMsg: message
