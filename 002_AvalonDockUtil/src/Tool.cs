@@ -121,11 +121,11 @@ namespace AvalonDockUtil
                 var rcBounds = screen.WorkingArea;
                 var sw = (int)System.Math.Floor(rcBounds.Width * dDisplayFactor);
                 var sh = (int)System.Math.Floor(rcBounds.Height * dDisplayFactor);
-                // The centring uses the caller's dbWidth and dbHeight, not a size taken from the
+                // The centring uses the floating size, the caller's or the one taken from the
                 // Tag. For example, a 1920x1040 working area at (0,0) with factor 1.0 and width
                 // 640 gives a left of (1920-640)/2 = 640.
-                lada.FloatingLeft = (sw - dbWidth * dDisplayFactor) / 2 + rcBounds.Left * dDisplayFactor;
-                lada.FloatingTop = (sh - dbHeight * dDisplayFactor) / 2 + rcBounds.Top * dDisplayFactor;
+                lada.FloatingLeft = (sw - lada.FloatingWidth * dDisplayFactor) / 2 + rcBounds.Left * dDisplayFactor;
+                lada.FloatingTop = (sh - lada.FloatingHeight * dDisplayFactor) / 2 + rcBounds.Top * dDisplayFactor;
                 // With bDockIn true the panel stays docked in the pane group created above.
                 if (bDockIn == false)
                 {
@@ -225,23 +225,27 @@ namespace AvalonDockUtil
             }
         }
         /// <summary>
-        /// Teardown runs only when the manager's Tag is null. Anchorables in the root panel and in
-        /// floating windows are hidden and their content cleared.
+        /// Teardown runs when the manager's Tag holds its hosting Grid, as 013's layouts set it.
+        /// Anchorables in the root panel and in floating windows are hidden and their content
+        /// cleared; the walks go backwards, as a hidden anchorable leaves its pane.
         /// </summary>
         public void DockingManagerUnload(DockingManager dm)
         {
             try
             {
-                if (dm.Tag == null)
+                if (dm.Tag is Grid)
                 {
-                    for (int i = 0 ; i < dm.Layout.RootPanel.Children.Count ; i++ )
+                    for (int i = dm.Layout.RootPanel.Children.Count - 1 ; i >= 0 ; i-- )
                     {
                         var lc = dm.Layout.RootPanel.Children[i];
                         SetAnchorNull(lc);
                     }
-                    foreach (var child in dm.FloatingWindows)
+                    foreach (var child in new System.Collections.Generic.List<LayoutFloatingWindow>(dm.Layout.FloatingWindows))
                     {
-                        SetAnchorNull(child);
+                        foreach (var lc in child.Children)
+                        {
+                            SetAnchorNull(lc);
+                        }
                     }
                 }
             }
@@ -769,7 +773,7 @@ namespace AvalonDockUtil
         }
 
         /// <summary>
-        /// Recurses through pane groups and panes. Each anchorable is hidden and its Grid emptied,
+        /// Recurses through pane groups and panes, last child first. Each anchorable is hidden and its Grid emptied,
         /// which detaches the hosted control. Elements of any other type are left untouched.
         /// </summary>
         private void SetAnchorNull(object child)
@@ -782,7 +786,7 @@ namespace AvalonDockUtil
             if (child is LayoutAnchorablePaneGroup)
             {
                 var lapg = child as LayoutAnchorablePaneGroup;
-                for (int i = 0; i < lapg.Children.Count; i++)
+                for (int i = lapg.Children.Count - 1; i >= 0; i--)
                 {
                     SetAnchorNull(lapg.Children[i]);
                 }
@@ -791,7 +795,7 @@ namespace AvalonDockUtil
             else if (child is LayoutAnchorablePane)
             {
                 var lap = child as LayoutAnchorablePane;
-                for (int i = 0; i < lap.Children.Count; i++)
+                for (int i = lap.Children.Count - 1; i >= 0; i--)
                 {
                     SetAnchorNull(lap.Children[i]);
                 }
