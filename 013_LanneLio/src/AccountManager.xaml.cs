@@ -10,6 +10,7 @@ using TCoreAPI;
 using TCTradeWrapperAPILib;
 using I4Framework;
 using System.Runtime.CompilerServices;
+using DataObject = TCoreAPI.DataObject;
 
 namespace LanneLio
 {
@@ -110,6 +111,33 @@ namespace LanneLio
             // The thread runs RunTCoreCreate without blocking construction of the UI.
             thread.Priority = ThreadPriority.Highest;
             thread.Start();
+        }
+        /// <summary>
+        /// 建立交易API: the main trade client, with its topic, connection and account events,
+        /// connected to the trading core and shared with the dock's panels as
+        /// "DockTrader.TradeAPI". Symbol changes are forwarded and the selected account answered
+        /// once it exists.
+        /// </summary>
+        private void RunTCoreCreate()
+        {
+            try
+            {
+                CTCTradeAPIEx api = new CTCTradeAPIEx();
+                api.OnSetTopic += TradeAPI_OnSetTopic;
+                api.OnCommandMsg += TradeAPI_OnCommandMsg;
+                api.OnAccountUpdate += TradeAPI_OnAccountUpdate;
+                TradeAPI = api;
+                api.TopicSub("App_ConnectionStatus");
+                Func.RegisterMessage(this, "I4_ChangeSymbol");
+                Func.RegisterMessage(this, "DockTrader_RequestSelectedAccount");
+                int rc = api.Connect(".", Func.GetAppGlobalPermanentData("TCSystemName", "", false), Util.RSADecrypt(Prop.AppServiceKey), 0);
+                WriteLog("TradeAPI connect return = " + rc);
+                Func.Share("DockTrader.TradeAPI", api);
+            }
+            catch (Exception ex)
+            {
+                WriteLog(string.Format("{0}", ex), Define.LogStatus.ERROR);
+            }
         }
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -328,6 +356,12 @@ namespace LanneLio
         #region Framework OnMessageEx Event
         public void OnFrameworkMessageEx(object sender, Define.MessageType MsgType, object MsgData, object Group)
         {
+            // A new panel asks for the account chosen here, as "BrokerID-Account".
+            if (Group as string == "DockTrader_RequestSelectedAccount")
+            {
+                Func.SendMessage(this, Define.MessageType.RawPacket, strSelectedAccount, "DockTrader_SelectedAccount");
+                return;
+            }
             if (Group as string == "I4_ChangeSymbol")    //從交易介面帶入新商品
             {
                 if (MsgData == null)

@@ -224,6 +224,24 @@ namespace LanneLio
             }
         }
 
+        /// <summary>
+        /// 連線TCore: the member client whose command messages carry the announcements, connected
+        /// to the trading core.
+        /// </summary>
+        private void BeginConnectToTCore()
+        {
+            try
+            {
+                memberAPI = new MemberLoginAPI();
+                memberAPI.OnCommandMsg += memberAPI_OnCommandMsg;
+                Connect(memberAPI);
+            }
+            catch (Exception ex)
+            {
+                WriteLog($"{ex}", I4Framework.Define.LogStatus.Error);
+            }
+        }
+
         private void memberAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
         {
             WriteLog($"MsgType={MsgType}, MsgCode={MsgCode}, MsgString={MsgString}");

@@ -17,10 +17,10 @@ namespace LanneLio
     public partial class AppManagerMenu : UserControl
     {
         /// <summary>
-        /// This is set by the host. DoSomething uses it to stop the layout timer and save the
-        /// layout before a logout or exit.
+        /// This is set by the host: the dock's workspace. DoSomething uses it to save the layout
+        /// before a logout or exit.
         /// </summary>
-        public UserControl1 UserControl1 { get; set; }
+        public UserControl2 UserControl1 { get; set; }
 
         bool IsInited = false;
         MemberLoginAPI memberAPI;
@@ -338,14 +338,13 @@ namespace LanneLio
                 case "4":  //從另個容器執行app                                       
                     if (IDs.Length > 1)
                     {
-                        // Logout and forced exit need confirmation, and they stop the layout timer
-                        // before the final save so a timer tick cannot overwrite it.
+                        // Logout and forced exit need confirmation, and they save the workspace's
+                        // layout first.
                         if (IDs[1].Contains("App_AppManagerConsole:LOG_OUT"))
                         {
                             if (I4Framework.Func.CloseConfirm())
                             {
 
-                                this.UserControl1?.SaveLayoutTimer?.Stop();
                                 this.UserControl1?.SaveUserLastLayout();
                                 I4Framework.Func.SendMessage(this, MessageType.App, IDs[1], "DockTrader_AppManagerMenu");
                             }
@@ -354,7 +353,6 @@ namespace LanneLio
                         {
                             if (I4Framework.Func.CloseConfirm())
                             {
-                                this.UserControl1?.SaveLayoutTimer?.Stop();
                                 this.UserControl1?.SaveUserLastLayout();
                                 // Forced exit is handed to the main app only when closing it is
                                 // configured and a quote API exists. Otherwise this application
@@ -422,7 +420,7 @@ namespace LanneLio
         }
 
         /// <summary>
-        /// QuoteAPI is never assigned in this class. While it is null, each publish throws, and the
+        /// QuoteAPI is assigned by ConnectToTCore. While it is null, each publish throws, and the
         /// catch only logs the error.
         /// </summary>
         public void SetRTDEnable(bool isEnable)
@@ -504,6 +502,33 @@ namespace LanneLio
         {
             System.Threading.Thread myThread = new System.Threading.Thread(new System.Threading.ThreadStart(ConnectToTCore));
             myThread.Start();
+        }
+
+        /// <summary>
+        /// 連線TCore: the member client (its status shows the masked member ID) and the quote
+        /// client the RTD and app-manager topics are published through, connected to the trading
+        /// core; each is created once and connected again on a later call.
+        /// </summary>
+        private void ConnectToTCore()
+        {
+            try
+            {
+                if (memberAPI == null)
+                {
+                    memberAPI = new MemberLoginAPI();
+                    memberAPI.OnMemberStatus += MemberAPI_OnMemberStatus;
+                }
+                Connect(memberAPI);
+                if (QuoteAPI == null)
+                {
+                    QuoteAPI = new GarviRex.LormeLinAPIEx();
+                }
+                TCoreAPI.Quote.Connect(QuoteAPI);
+            }
+            catch (Exception ex)
+            {
+                WriteLog($"{ex}", LogStatus.Error);
+            }
         }
 
         public void WriteLog(string msg = "", LogStatus status = LogStatus.Verbose, [System.Runtime.CompilerServices.CallerMemberName] string caller = "")

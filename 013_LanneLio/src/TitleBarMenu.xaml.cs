@@ -122,6 +122,25 @@ namespace LanneLio
 
         }
 
+        /// <summary>
+        /// 建立行情連線: the quote client that gives the server time offset, publishes the
+        /// app-manager topics and looks up symbol names, connected to the trading core.
+        /// </summary>
+        private void TCoreCreateThread()
+        {
+            try
+            {
+                var api = new GarviRex.LormeLinAPIEx();
+                api.OnServerTimeDiff += QuoteAPI_OnServerTimeDiff;
+                QuoteAPI = api;
+                Quote.Connect(api);
+            }
+            catch (Exception ex)
+            {
+                WriteLog($"{ex}", Define.LogStatus.Error);
+            }
+        }
+
         private void TitleBarMenu_Loaded(object sender, RoutedEventArgs e)
         {
             InitPlus8DomParam();
@@ -189,10 +208,10 @@ namespace LanneLio
                     if (sender == this) break;
                     try
                     {
-                        // Only string payloads that start with "TVChart" are passed on; those are
-                        // later used as SecurityType.
+                        // Only string payloads that start with "TVChart" are passed on; their first
+                        // field ("TVChart<hash>", before ",<layout>") is later used as SecurityType.
                         if (MsgData != null && MsgData is string && (MsgData as string).StartsWith("TVChart"))
-                            OpenFindSymbol(sender, MsgData as string);
+                            OpenFindSymbol(sender, (MsgData as string).Split(',')[0]);
                         else
                             OpenFindSymbol(sender);
                     }
@@ -479,13 +498,8 @@ namespace LanneLio
                 if (owner != null)
                 {
                     productSelectorWin.Owner = owner;
-                    // A Window2 owner supplies its title as the layout name; any other owner uses
-                    // the selected tab header of the nearest UserControl1.
-                    Window2 window2 = owner as Window2;
-                    if (window2 != null)
-                        strLayoutName = window2.Title;
-                    else
-                        strLayoutName = GetUserControl1SelectedLayoutName();
+                    // The layout name is that of the nearest dock workspace.
+                    strLayoutName = GetUserControl1SelectedLayoutName();
                 }
                 if (string.IsNullOrEmpty(strLayoutName))
                     strLayoutName = m_sLastVisibleLayoutName;
@@ -570,22 +584,16 @@ namespace LanneLio
         }
         public string GetUserControl1SelectedLayoutName()
         {
-            UserControl1 userControl1 = GetUserControl1(this);
+            UserControl2 userControl1 = GetUserControl1(this);
             if (userControl1 != null)
             {
-                TabItem selectedTabItem = userControl1.mainTabControl2.SelectedItem as TabItem;
-                if (selectedTabItem != null)
-                {
-                    TextBlock tb = selectedTabItem.Header as TextBlock;
-                    if (tb != null)
-                        return tb.Text;
-                }
+                return userControl1.LayoutName;
             }
             return "";
         }
-        public UserControl1 GetUserControl1(FrameworkElement fe)
+        public UserControl2 GetUserControl1(FrameworkElement fe)
         {
-            UserControl1 userControl1 = fe as UserControl1;
+            UserControl2 userControl1 = fe as UserControl2;
             if (userControl1 != null)
             {
                 return userControl1;
@@ -595,7 +603,7 @@ namespace LanneLio
                 return null;
 
             // The search climbs the logical Parent chain and ends with null once the top is passed
-            // without finding a UserControl1.
+            // without finding a workspace.
             return GetUserControl1(fe.Parent as FrameworkElement);//遞回:一層層往上找
         }
         private void ChartTrader_Click(object sender, RoutedEventArgs e)

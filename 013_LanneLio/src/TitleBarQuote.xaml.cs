@@ -10,14 +10,11 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using LanneLio.Command;
-using LanneLio.DockSource;
 using I4Framework;
 using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TCoreAPI;
-using TCoreAPI.Extension;
 using GarviRex;
 
 namespace LanneLio
@@ -130,6 +127,25 @@ namespace LanneLio
             Func.RegisterMessage(this, "DockTrader_LastSymbol");
             Func.RegisterMessage(this, "DockTrader_TitleBarQuote");
             Func.RegisterMessage(this, "DockTrader_UpdateWatchList");
+        }
+
+        /// <summary>
+        /// The quote client of the strip: quotes, reconnects and the watch-list user settings,
+        /// connected to the trading core. It is kept before it connects, as its handlers use it.
+        /// </summary>
+        private void z()
+        {
+            try
+            {
+                LormeLinAPIEx api = new LormeLinAPIEx();
+                api.OnUserConfigUpdate += QuoteAPI_OnUserConfigUpdate;
+                QuoteAPI = api;
+                TCoreAPI.Quote.Init(api, QuoteAPI_OnCommandMsg, QuoteAPI_OnQuoteData);
+            }
+            catch (Exception ex)
+            {
+                WriteLog(String.Format("{0}", ex), LogStatus.Error);
+            }
         }
 
         private void QuoteAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
@@ -698,6 +714,8 @@ namespace LanneLio
                     }
                     break;
                 case "DockTrader_UpdateWatchList":
+                    // Its own notice follows a server update already written to the file.
+                    if (sender == this) break;
                     //更新歸檔
                     SetUserConfig();
                     break;
@@ -832,9 +850,8 @@ namespace LanneLio
                         HandelUserConfigData(data);
                         Logger.Debug(this, "[QuoteAPI_OnUserConfigUpdate] m_userConfigData is changed!! --> ReadWatchListFile");
                         // Listeners reread the watch-list file after this message. The file is
-                        // already rewritten, so they see the server's groups. This control handles
-                        // the same message itself through SetUserConfig, which reads the file it
-                        // just wrote and sends it back to the server.
+                        // already rewritten, so they see the server's groups. This control skips
+                        // its own notice, so the server's list is not sent back to it.
                         Func.SendMessage(this, MessageType.Add, null, "DockTrader_UpdateWatchList"); //讀檔，通知監聽者 Service UI更新
                     }
                     else

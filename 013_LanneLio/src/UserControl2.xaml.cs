@@ -83,6 +83,18 @@ namespace LanneLio
             this.LoadUserLastLayouts2();
         }
 
+        /// <summary>The layout this workspace shows.</summary>
+        public string LayoutName
+        {
+            get { return m_sLayoutName; }
+        }
+
+        /// <summary>Saves the layout as the user's last one, as at main-window closing.</summary>
+        public void SaveUserLastLayout()
+        {
+            this.Save_Click2(this, null);
+        }
+
         private void MainWindow_Closed(object sender, EventArgs e)
         {
         }
@@ -351,6 +363,16 @@ namespace LanneLio
                     break;
                 case "DockTrader_RequestLastSymbol":
                     Func.SendMessage(this, Define.MessageType.NORMAL_DATA, m_LastSymbolObj, "DockTrader_LastSymbol");   //以相同訊使回應
+                    break;
+                case "DockTrader_NewComponent":
+                    // "name[,param[,layout]]": the DockComs component to open, and the text its Grid
+                    // takes as DataContext (a chart's "address symbol"). This workspace shows one
+                    // layout, so the layout field can only name it.
+                    if (MsgData is string)
+                    {
+                        string[] sa = (MsgData as string).Split(',');
+                        AddComponent(sa[0], sa.Length > 1 ? sa[1] : "");
+                    }
                     break;
 
             }
