@@ -13,6 +13,7 @@ namespace TCTradeAccountAPILib
     public delegate void _ITradeAccountAPIEvents_OnTradeStatusEventHandler(string BrokerID, string InventorID, string InventorName, int Status);
     public delegate void _ITradeAccountAPIEvents_OnAccountUpdateEventHandler(int lCount);
     public delegate void _ITradeAccountAPIEvents_OnGroupAccountUpdateEventHandler(int lCount);
+    public delegate void _ITradeAccountAPIEvents_OnCommandMsgEventHandler(int MsgType, int MsgCode, string Msg);
 
     public class ItemBase
     {
@@ -40,7 +41,7 @@ namespace TCTradeAccountAPILib
         public string Account { get; set; } = "";
         public string AccountName { get; set; } = "";
         public string AccountType { get; set; } = "";
-        public string BrokerType { get; set; } = "";
+        public int BrokerType { get; set; }
         public string OrderExchange { get; set; } = "";
         public int Status { get; set; }
     }
@@ -81,11 +82,15 @@ namespace TCTradeAccountAPILib
         public event _ITradeAccountAPIEvents_OnTradeStatusEventHandler OnTradeStatus;
         public event _ITradeAccountAPIEvents_OnAccountUpdateEventHandler OnAccountUpdate;
         public event _ITradeAccountAPIEvents_OnGroupAccountUpdateEventHandler OnGroupAccountUpdate;
+        /// <summary>MsgType 2: connection (code 1 connected, 0 not); MsgType 3: brokers ready (code = broker count).</summary>
+        public event _ITradeAccountAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
 
-        /// <summary>Connects to the core at the Host of TCoreSim.ini (-1 unless this machine) and reports each account logged in.</summary>
+        /// <summary>Connects to the core at the Host of TCoreSim.ini (-1 unless this machine), reports the brokers ready and each account logged in.</summary>
         public int Connect(string host, string systemName)
         {
             if (!TradeCore.HostIsLocal()) return -1;
+            OnCommandMsg?.Invoke(2, 1, "");
+            OnCommandMsg?.Invoke(3, Brokers().Count, "");
             var accounts = TradeCore.Accounts();
             OnAccountUpdate?.Invoke(accounts.Count);
             foreach (var a in accounts) OnTradeStatus?.Invoke(a.BrokerID, a.Account, a.AccountName, (int)LoginStatus.LoginStatus_Login);
