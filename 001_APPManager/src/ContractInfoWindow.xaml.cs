@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using TCoreAPI;
-using static APPManager.SystemManager;
+using APPManager.SystemManager;
 using static TCoreAPI.Util;
 
 namespace APPManager

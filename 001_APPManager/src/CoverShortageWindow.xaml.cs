@@ -1,5 +1,3 @@
-using Gma.QrCodeNet.Encoding;
-using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -10,9 +8,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using TCoreAPI;
-using static APPManager.SystemManager;
+using APPManager.SystemManager;
 using System.Collections.ObjectModel;
-using ICSharpCode.AvalonEdit.Editing;
 
 namespace APPManager
 {

@@ -1,5 +1,4 @@
 using I4Framework;
-using I4Framework.CustomControls;
 using static I4Framework.Define;
 using I4Framework.Serializable;
 using Microsoft.Win32;

@@ -6,7 +6,6 @@ using System.Windows.Media;
 
 using I4Framework;
 using Func = I4Framework.Func;
-using Res = I4Framework.Res;
 
 namespace APPManager
 {

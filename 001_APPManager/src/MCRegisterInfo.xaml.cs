@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using System.Net.NetworkInformation;
-using ICSharpCode.AvalonEdit;
 using I4Framework;
 using static I4Framework.Define;
 

@@ -9,15 +9,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using TCoreAPI;
-using TradeAPICenter;
-using APPManager.HtmlWarpper;
 using ReadINI;
 using System.Drawing.Imaging;
 using APPManager.SystemManager;
 using Newtonsoft.Json.Linq;
 using static APPManager.Common;
 using Newtonsoft.Json;
-using TCFutureQuoteAPI;
 using Xceed.Wpf.Toolkit;
 
 namespace APPManager

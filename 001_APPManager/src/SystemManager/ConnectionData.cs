@@ -1171,4 +1171,7 @@ namespace APPManager.SystemManager
 			}
 		}
 	}
+
+	/// <summary>What a broker's certificate asks for (TradeAccount.dict_broker_NeedCert: "1" a PIN, "3" a key path and password).</summary>
+	public enum NeedCertType { None, NeedPIN, NeedPathPwd }
 }

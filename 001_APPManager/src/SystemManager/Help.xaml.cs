@@ -24,7 +24,7 @@ namespace APPManager.SystemManager
     {
         public static Help self = null;
 
-        public MyData data = new MyData();
+        public AppListItemData data = new AppListItemData();
         bool isDownloading = false;
         private Window WebWin;
 

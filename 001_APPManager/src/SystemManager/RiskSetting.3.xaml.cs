@@ -1,4 +1,3 @@
-using APPManager.UserControlClass;
 using I4Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -8,21 +8,13 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using APPManager;
 using TCoreAPI;
-using STTAPIHelper;
-using TCCommonLib;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using TradingLib.API;
-using TradeLink.API;
-using APPManager.TradeTech;
 using TCTradeAccountAPILib;
 
 using static I4Framework.Define;
 using I4Framework;
 using TCTradeAdvAPILib;
-using PBCSharp;
-using TCLib;
-using APPManager.UserCenter;
 
 namespace APPManager.SystemManager
 {

@@ -1,9 +1,3 @@
-using CefSharpDemo.Configurations;
-using CefSharpDemo.Fragments;
-using CefSharpDemo.Logger;
-using CefSharpDemo.Managers;
-using CefSharpDemo.Models;
-using Ext;
 using TCoreAPI;
 using I4Framework;
 using Microsoft.Win32;
@@ -40,12 +34,6 @@ namespace APPManager.SystemManager
         public static bool isFirstTimeDefaultUserConfigUpdate = true;
         public static bool isFirstTimeUserConfigUpdate = true;
 
-        private struct myStruct
-        {
-            public string account;
-            public string product;
-            public JObject jobj_setting;
-        }
         public void SetTCoreSavedSettingToApConfig()
         {
             try

@@ -17,6 +17,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using TCoreAPI;
+using CommonControl;
 
 namespace APPManager.SystemManager
 {

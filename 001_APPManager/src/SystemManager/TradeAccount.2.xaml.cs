@@ -682,9 +682,7 @@ namespace APPManager.SystemManager
                         }
                     }
 
-                    this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(delegate
-                    {
-                    }));
+                    this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(new gz { alertID = alertID, arj = this }.arn));
                 }
                 else if (MsgType == 1) //在斷線中
                 {

@@ -80,7 +80,7 @@ namespace APPManager.SystemManager
                 {
                     // The display name is refreshed and announced before the duplicate-login
                     // check. A repeated Login event still updates a renamed account.
-                    APPManager.ConnectionData conn;
+                    ConnectionData conn;
                     if (dict_conn.TryGetValue(BrokerID + "," + InventorID, out conn) == true)
                     {
                         conn.InventorName = InventorName;
@@ -157,7 +157,7 @@ namespace APPManager.SystemManager
                             {
                                 try
                                 {
-                                    APPManager.ConnectionData conn_temp = dict_conn[BrokerID + "," + InventorID];
+                                    ConnectionData conn_temp = dict_conn[BrokerID + "," + InventorID];
                                     string select_broker_id = conn_temp.SelectBrokerID;
                                     // An empty SelectBrokerID falls back to the first piece of the
                                     // combined BrokerID. For "A,B" the lookup uses "A".
@@ -561,7 +561,7 @@ namespace APPManager.SystemManager
                                 }
 
                                 AccountListItem account = null;
-                                APPManager.ConnectionData conn = null;
+                                ConnectionData conn = null;
 
                                 // An account already registered under the full key is updated in
                                 // place. Its broker ID is rewritten in case the combined ID

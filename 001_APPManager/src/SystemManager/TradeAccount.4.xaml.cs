@@ -8,16 +8,12 @@ using System.Data.OleDb;
 
 using System.Diagnostics;
 
-using HDF.ACForm;
 using I4Framework;
-using WebModules.CertificateManager;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TCoreAPI;
-using ReadIni;
 
-using WebModules.SystemManager;
 using TCTradeAccountAPILib;
 using TCTradeAdvAPILib;
 

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 
 
 using TCoreAPI;
-using TCoreAPI.QuoteDefine;
-using TCoreAPI.DataDefine;
 using TCTradeAPILib;
 using TCTradeAccountAPILib;
 using TCTradeAdvAPILib;
@@ -16,7 +14,6 @@ using Newtonsoft.Json.Linq;
 
 using I4Framework;
 using static I4Framework.Define;
-using APP_Define;
 
 namespace APPManager.SystemManager
 {

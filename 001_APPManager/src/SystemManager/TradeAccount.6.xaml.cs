@@ -11,7 +11,6 @@ using I4Framework;
 using TCTradeAccountAPILib;
 using TCTradeAdvAPILib;
 using System.Collections;
-using APPManager.Utility;
 using Newtonsoft.Json;
 
 namespace APPManager.SystemManager

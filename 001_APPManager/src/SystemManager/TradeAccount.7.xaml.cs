@@ -1,15 +1,10 @@
 using I4Framework;
-using I4Framework.ClassData;
-using I4Framework.UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
-using WebModules;
-using static APPManager.Func;
-using static APPManager.TradeFunc;
 using static I4Framework.Define;
 
 namespace APPManager.SystemManager
@@ -21,6 +16,11 @@ namespace APPManager.SystemManager
 	{
 		sealed partial class gz
 		{
+			// What the alert handler captures: the alert id and the page that got it.
+			internal string alertID;
+			internal TradeAccount arj;
+			private gz arm => this;
+
 			/// <summary>
 			/// Handles one alert id. It looks it up in dict_tradeAlertID first and
 			/// dict_orderSecurityID second, and shows either a modal DialogWindow or a tray message

@@ -14,11 +14,9 @@ using TCoreAPI;
 using I4Framework;
 using Define = I4Framework.Define;
 using Xceed.Wpf.Toolkit;
-using Popup;
 using System.Threading;
 using System.Drawing.Imaging;
 using System.Text.RegularExpressions;
-using APPManager.DBACtrl;
 
 namespace APPManager.SystemManager
 {

@@ -1,4 +1,3 @@
-using CertificateManager;
 using I4Framework;
 using static I4Framework.Define;
 using Microsoft.Win32;
