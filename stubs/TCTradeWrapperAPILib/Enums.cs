@@ -45,6 +45,17 @@ namespace TCTradeWrapperAPILib
     public enum eOrderType { MarketIfTouched = 5, LimitIfTouched = 6, COVERMARKET = 33, COVERLIMIT = 34 }
     public enum TCEXEC_TYPE { TCEXECTYPE_NEW = 0, TCEXECTYPE_SPLITFILL = 4, TCEXECTYPE_REPLACED = 6, TCEXECTYPE_PENDINGREPLACE = 9 }
     public enum eExecType { PENDING_CANCEL = 1, PENDINGREPLACE = 9, CANCELREJECT = 31, REJECTCANCELREJECT = 32, REPLACED_DETAIL = 33 }
+    // The same codes as 040 names them: new-order kinds, report kinds and results, order types.
+    public enum TIME_IN_FORCE { TIMEINFORCE_ROD = 1, TIMEINFORCE_IOC = 2, TIMEINFORCE_FOK = 3 }
+    public enum POSITIONEFFECT { OPEN = 0, CLOSE = 1, AUTO = 4 }
+    public enum TRADE_API_ID { TC_NEW_STOCK_ORDER = 8, TC_NEW_FUTOPT_ORDER = 9 }
+    public enum RPTTYPES { ExecutionReport = 0, ExecutionReportAll = 3 }
+    public enum GetReportDataRESULT { REMOVE_REPORT = 0, NEW_REPORT = 1 }
+    public enum TCGlobal_Order_OrderType
+    {
+        LIMIT = 2, STOP_ORDER = 3, STOP_ORDER_LMT = 4, IF_TOUCHED_ORDER = 5,
+        STOP_ORDER_MKT = 35, STOP_ORDER_MC = 36, MARKET_TO_LIMIT = 37, MIT_LMT = 38, TRAILING_STOP = 39,
+    }
     public enum TradeDirection { Buy = 1, Sell = 2 }
     public enum EXEC_TYPE { EXEC_TYPE_REJECTED = 8, EXEC_TYPE_NOTE = 12 }
     public enum TCTradeExecTypeEnum { tcetError = 8 }
