@@ -167,10 +167,10 @@ namespace TCoreAPI
             return d.ToString("F" + Decimals(tick > 0 ? tick : d), CultureInfo.InvariantCulture);
         }
 
-        /// <summary>As <see cref="ConvertToDisplay(string,long)"/>; with useDigit, a decimal instrument shows the given number of decimals (a negative one, Define.PRICE_TYPE.DISPLAY: its tick's).</summary>
-        public static string ConvertToDisplay2(string symbol, long price, bool useDigit = false, int digit = 0)
+        /// <summary>As <see cref="ConvertToDisplay(string,long)"/>; with useDigit, a decimal instrument shows the given number of decimals (0, Define.PRICE_TYPE.DISPLAY, as many as its tick has: the callers pass 0 where the tick size is not known).</summary>
+        public static string ConvertToDisplay2(this string symbol, long price, bool useDigit = false, int digit = 0)
         {
-            if (!useDigit || digit < 0 || price == long.MinValue || GetInstrumentInfo(symbol).DenominatorValue > 1) return ConvertToDisplay(symbol, price);
+            if (!useDigit || digit <= 0 || price == long.MinValue || GetInstrumentInfo(symbol).DenominatorValue > 1) return ConvertToDisplay(symbol, price);
             return (price / PriceScale).ToString("F" + Math.Max(0, digit), CultureInfo.InvariantCulture);
         }
 
