@@ -16,6 +16,7 @@ using System.Net.Security;
 using GarviRex;
 using System.Security.Cryptography;
 using System.Linq.Expressions;
+using TWFlashOrderStop;
 
 
 namespace TWFlashOrder
@@ -217,7 +218,7 @@ namespace TWFlashOrder
                             // aims.
                             if (istglLock == false)
                             {
-                                if (!((I4Framework.Func.GetAppCommonProperty("TWFlashOrder_MouseInLock", "")).ToString() == "1" && myDataGrid.IsMouseOver))
+                                if (!((I4Framework.Func.GetAppCommonProperty("TWFlashOrderStop_MouseInLock", "")).ToString() == "1" && myDataGrid.IsMouseOver))
                                 {
                                     isFirstQuote = true;
                                     isFirstSetPrice = true;
@@ -245,10 +246,7 @@ namespace TWFlashOrder
                                 {
                                     nCenterPrice = yClosedPrice;
                                 }
-                                // This tests yClosedPrice, not the chosen center. A valid
-                                // reference price is still discarded when the previous close is
-                                // zero or missing.
-                                if (yClosedPrice <= 0)
+                                if (nCenterPrice <= 0)
                                 {
                                     nCenterPrice = Int64.MinValue;
                                 }
@@ -451,7 +449,7 @@ namespace TWFlashOrder
 
                             if (istglLock == false)
                             {
-                                if (!((I4Framework.Func.GetAppCommonProperty("TWFlashOrder_MouseInLock", "")).ToString() == "1" && myDataGrid.IsMouseOver))
+                                if (!((I4Framework.Func.GetAppCommonProperty("TWFlashOrderStop_MouseInLock", "")).ToString() == "1" && myDataGrid.IsMouseOver))
                                 {
                                     isFirstQuote = true;
                                     isFirstSetPrice = true;
@@ -472,7 +470,7 @@ namespace TWFlashOrder
                                 {
                                     nCenterPrice = yClosedPrice;
                                 }
-                                if (yClosedPrice <= 0)
+                                if (nCenterPrice <= 0)
                                 {
                                     nCenterPrice = Int64.MinValue;
                                 }
@@ -687,7 +685,7 @@ namespace TWFlashOrder
 
                             if (istglLock == false)
                             {
-                                if (!((I4Framework.Func.GetAppCommonProperty("TWFlashOrder_MouseInLock", "")).ToString() == "1" && myDataGrid.IsMouseOver))
+                                if (!((I4Framework.Func.GetAppCommonProperty("TWFlashOrderStop_MouseInLock", "")).ToString() == "1" && myDataGrid.IsMouseOver))
                                 {
                                     isFirstQuote = true;
                                     isFirstSetPrice = true;
@@ -706,7 +704,7 @@ namespace TWFlashOrder
                                 {
                                     nCenterPrice = yClosedPrice;
                                 }
-                                if (yClosedPrice <= 0)
+                                if (nCenterPrice <= 0)
                                 {
                                     nCenterPrice = Int64.MinValue;
                                 }

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using TWFlashOrderStop;
 
 namespace TWFlashOrder
 {
@@ -797,7 +798,7 @@ namespace TWFlashOrder
                 Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle,
                         new ThreadStart(() =>
                         {
-                            TCoreAPI.Quote.SubSymbol(QuoteAPI, TCoreAPI.Define.QUOTE_BID_SLOT, symbol);
+                            TCoreAPI.Quote.SubSymbol(QuoteAPI, 1, symbol);
 
                             foreach (var qd in Listdata)
                             {
@@ -822,7 +823,7 @@ namespace TWFlashOrder
 
             try
             {
-                TCoreAPI.Quote.UnSubSymbol(QuoteAPI, TCoreAPI.Define.QUOTE_BID_SLOT, symbol);
+                TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, symbol);
             }
             catch (System.Exception ex)
             {
@@ -837,7 +838,7 @@ namespace TWFlashOrder
 
             try
             {
-                TCoreAPI.Quote.UnSubSymbol(QuoteAPI, TCoreAPI.Define.QUOTE_ASK_SLOT, symbol);
+                TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, symbol);
             }
             catch (System.Exception ex)
             {

@@ -12,8 +12,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
+using TWFlashOrderStop;
+using TCoreAPI;
+using DialogWindow = TCoreAPI.DialogWindow;
 
-using RalberenTWS.Util;
 
 namespace TWFlashOrder
 {
@@ -69,9 +71,8 @@ namespace TWFlashOrder
                 {
                     reportMapbyPrice.TryGetValue(key_temp, out reportMapbyPrice_temp);
 
-                    // A price of exactly two spaces takes this branch. It walks every price level
-                    // of the account, but it returns before the cancel loop below, so the IDs
-                    // collected here are never cancelled.
+                    // A price of exactly two spaces takes this branch: it collects the reports of
+                    // every price level of the account for the cancel loop below.
                     if ((reportMapbyPrice_temp != null) && (price == "  "))
                     {
                         foreach (Dictionary<string, TCTradeWrapperAPILib.RPTExecutionReport> mapByPrice_temp2 in reportMapbyPrice_temp.Values.ToList())
@@ -108,7 +109,6 @@ namespace TWFlashOrder
                                 }
                             }
                         }
-                        return;
                     }
                     else if (reportMapbyPrice.TryGetValue(key_temp, out reportMapbyPrice_temp) && reportMapbyPrice_temp.TryGetValue(price, out mapByPrice_temp))
                     {

@@ -7,12 +7,10 @@ using System.Timers;
 using I4Framework;
 using TCTradeWrapperAPILib;
 using Microsoft.Win32;
-using TWTradeControllerLib;
 using TCoreAPI;
 using BraroVan;
 using System.Threading;
 using static I4Framework.Define;
-using I4Framework.Templates;
 using Xceed.Wpf;
 using System.Windows.Media;
 using System.Windows.Interop;
@@ -20,6 +18,7 @@ using System.Windows.Documents;
 using System.Xml.XPath;
 using System.Windows.Threading;
 using System.Security.Policy;
+using TWFlashOrderStop;
 
 namespace TWFlashOrder
 {
@@ -923,8 +922,7 @@ namespace TWFlashOrder
                 {
                     string strReportID = reports.GetReportID(i);
                     string[] strReportIDs = strReportID.Split('-');
-                    // tmpReportID is the part of the ID before the first '-'. It is used only to
-                    // remove the entry from reportMapbySymbol.
+                    // tmpReportID is the part of the ID before the first '-'; every map holds the full ID.
                     string tmpReportID = strReportIDs[0];
                     RPTExecutionReport report = (RPTExecutionReport)new RPTExecutionReport();
                     if (TradeAPI == null)
@@ -1011,9 +1009,9 @@ namespace TWFlashOrder
                     #region 取消订单
                     else if (iRet == (int)GetReportDataRESULT.REMOVE_REPORT)//移除资料
                     {
-                        if (reportMapbySymbol.TryGetValue(key, out dicbyPrice) && dicbyPrice.ContainsKey(tmpReportID))
+                        if (reportMapbySymbol.TryGetValue(key, out dicbyPrice) && dicbyPrice.ContainsKey(strReportID))
                         {
-                            dicbyPrice.Remove(tmpReportID);
+                            dicbyPrice.Remove(strReportID);
                             reportMapbySymbol[key] = dicbyPrice;
                         }
                         #region 

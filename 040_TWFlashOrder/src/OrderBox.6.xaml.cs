@@ -12,9 +12,9 @@ using System.Windows.Interop;
 
 using I4Framework;
 using ProductSelector2;
-using TWF.Utility;
 using BraroVan;
 using System.Windows.Threading;
+using TWFlashOrderStop;
 
 namespace TWFlashOrder
 {
@@ -439,7 +439,7 @@ namespace TWFlashOrder
                             }
                         }));
                         break;
-                    case "TWFlashOrder.QtySettingWindow.Changed":
+                    case "TWFlashOrderStop.QtySettingWindow.Changed":
                         if (MsgData == null)
                             break;
 
@@ -472,7 +472,7 @@ namespace TWFlashOrder
                             }
                         }));
                         break;
-                    case "TWFlashOrder.HotKey.Changed":
+                    case "TWFlashOrderStop.HotKey.Changed":
                         // 更新快速鍵。
                         if (MsgData == null)
                             break;

@@ -10,6 +10,8 @@ using TCTradeWrapperAPILib;
 using TCoreAPI;
 using I4Framework;
 using I4Framework.Utilities;
+using TWFlashOrderStop;
+using DialogWindow = TCoreAPI.DialogWindow;
 
 namespace TWFlashOrder
 {
@@ -283,10 +285,12 @@ namespace TWFlashOrder
                             PositionEffect = Convert.ToInt32(cbi_pe.Tag.ToString());
                     }
 
-                    // strtimeinforce is still empty at this point, so none of these cases match
-                    // and a LIMIT order keeps TimeInForce = 1.
+                    // A LIMIT order takes the first of ROD, IOC, FOK the order-type matrix allows
+                    // for it.
                     if (OrderType == (int)TCTradeWrapperAPILib.ORDER_TYPE.LIMIT)
                     {
+                        string allowed = (TradeAPI == null ? "" : TradeAPI.GetOrderTypeMatrix(SelectedAccount.BrokerID, SelectedAccount.Account, strSymbol, MatrixQueryOrderTypes).ToUpper().Split(';').FirstOrDefault(t => t.StartsWith("LIMIT:"))) ?? "";
+                        strtimeinforce = new[] { "ROD", "IOC", "FOK" }.FirstOrDefault(t => allowed.Substring(allowed.IndexOf(':') + 1).Split(',').Contains(t)) ?? "";
                         switch (strtimeinforce)
                         {
                             case "ROD":

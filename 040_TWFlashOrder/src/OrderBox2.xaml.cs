@@ -17,6 +17,8 @@ using System.Windows.Threading;
 using static I4Framework.Define;
 using TWFlashOrder;
 using BraroVan;
+using TWFlashOrderStop;
+using DialogWindow = TCoreAPI.DialogWindow;
 
 namespace TWFlashOrder
 {

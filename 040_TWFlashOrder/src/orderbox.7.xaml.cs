@@ -11,7 +11,8 @@ using System.Windows.Media;
 using TCoreAPI;
 using TCTradeWrapperAPILib;
 using System.Text.RegularExpressions;
-using static TWFlashOrder.Clss;
+using TWFlashOrderStop;
+using DialogWindow = TCoreAPI.DialogWindow;
 
 namespace TWFlashOrder
 {

@@ -48,6 +48,9 @@ namespace TWFlashOrderStop
         public string SellL { get => sellL; set => Set(ref sellL, value, nameof(SellL)); }
         public string BuyLToolTip { get => buyLToolTip; set => Set(ref buyLToolTip, value, nameof(BuyLToolTip)); }
         public string SellLToolTip { get => sellLToolTip; set => Set(ref sellLToolTip, value, nameof(SellLToolTip)); }
+        /// <summary>040's spelling of BuyLToolTip / SellLToolTip.</summary>
+        public string BuyLToolTips { get => BuyLToolTip; set => BuyLToolTip = value; }
+        public string SellLToolTips { get => SellLToolTip; set => SellLToolTip = value; }
         public string TradeQuantityString { get => tradeQuantityString; set => Set(ref tradeQuantityString, value, nameof(TradeQuantityString)); }
         public double Font_Size { get => fontSize; set => Set(ref fontSize, value, nameof(Font_Size)); }
         public FontWeight Font_Weight { get => fontWeight; set => Set(ref fontWeight, value, nameof(Font_Weight)); }
@@ -128,7 +131,7 @@ namespace TWFlashOrderStop
     {
         string brokerName = "", orderExchange = "", symbol = "";
         decimal longQty, shortQty, sumQty, floatProfitByTrade;
-        long longAvgPrice = long.MinValue, shortAvgPrice = long.MinValue, sumAvgPrice = long.MinValue;
+        decimal longAvgPrice = long.MinValue, shortAvgPrice = long.MinValue, sumAvgPrice = long.MinValue;
 
         public AccountData() { }
         public AccountData(string account, string accountName, string brokerID, string brokerName, string accountType, string orderExchange, string region)
@@ -148,13 +151,13 @@ namespace TWFlashOrderStop
         /// <summary>Negative: the short holding.</summary>
         public decimal ShortQty { get => shortQty; set { shortQty = value; Notify(nameof(ShortQty)); } }
         public decimal SumQty { get => sumQty; set { sumQty = value; Notify(nameof(SumQty)); } }
-        public long LongAvgPrice { get => longAvgPrice; set { longAvgPrice = value; Notify(nameof(LongAvgPrice)); Notify(nameof(SumLongAvgPriceString)); } }
-        public long ShortAvgPrice { get => shortAvgPrice; set { shortAvgPrice = value; Notify(nameof(ShortAvgPrice)); Notify(nameof(SumShortPriceString)); } }
-        public long SumAvgPrice { get => sumAvgPrice; set { sumAvgPrice = value; Notify(nameof(SumAvgPrice)); } }
+        public decimal LongAvgPrice { get => longAvgPrice; set { longAvgPrice = value; Notify(nameof(LongAvgPrice)); Notify(nameof(SumLongAvgPriceString)); } }
+        public decimal ShortAvgPrice { get => shortAvgPrice; set { shortAvgPrice = value; Notify(nameof(ShortAvgPrice)); Notify(nameof(SumShortPriceString)); } }
+        public decimal SumAvgPrice { get => sumAvgPrice; set { sumAvgPrice = value; Notify(nameof(SumAvgPrice)); } }
         public decimal FloatProfitByTrade { get => floatProfitByTrade; set { floatProfitByTrade = value; Notify(nameof(FloatProfitByTrade)); } }
         /// <summary>The average prices as the symbol shows them ("" when there is none).</summary>
-        public string SumLongAvgPriceString => TCoreAPI.Util.ConvertToDisplay(Symbol, LongAvgPrice);
-        public string SumShortPriceString => TCoreAPI.Util.ConvertToDisplay(Symbol, ShortAvgPrice);
+        public string SumLongAvgPriceString => TCoreAPI.Util.ConvertToDisplay(Symbol, (long)LongAvgPrice);
+        public string SumShortPriceString => TCoreAPI.Util.ConvertToDisplay(Symbol, (long)ShortAvgPrice);
 
         /// <summary>No account: every field back to empty, no position and no profit.</summary>
         public void AccountDataClear()
@@ -181,8 +184,8 @@ namespace TWFlashOrderStop
         public long SellAvgPrice_Long { get; set; } = long.MinValue;
         public decimal LongQty { get; set; }
         public decimal ShortQty { get; set; }
-        public long LongAvgPrice { get; set; } = long.MinValue;
-        public long ShortAvgPrice { get; set; } = long.MinValue;
+        public decimal LongAvgPrice { get; set; } = long.MinValue;
+        public decimal ShortAvgPrice { get; set; } = long.MinValue;
         public decimal FloatProfitByTrade { get; set; }
     }
 

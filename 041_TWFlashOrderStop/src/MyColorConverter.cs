@@ -5,7 +5,7 @@ using System.Windows.Media;
 
 namespace TWFlashOrderStop
 {
-    class MyColorConverter : IValueConverter
+    public class MyColorConverter : IValueConverter
     {
         public object Convert(object value, Type typeTarget, object param, CultureInfo culture)
         {

@@ -582,28 +582,7 @@ namespace TWFlashOrderStop
                 // grid uses whatever m_rowHeight holds at that point.
                 myDataGrid.RowHeight = m_rowHeight;
                 #region Set Grid colorful area
-                strPriceBackground = Func.GetResource("Dock_FlashOrder_PriceBackgroundColor") as SolidColorBrush;
-                strPriceForeground = Func.GetResource("Dock_FlashOrder_PriceForegroundColor") as SolidColorBrush;
-                strPriceUpForeground = Func.GetResource("Dock_FlashOrder_PriceUpForegroundColor") as SolidColorBrush;
-                strPriceDownForeground = Func.GetResource("Dock_FlashOrder_PriceDownForegroundColor") as SolidColorBrush;
-                strBidForeground = Func.GetResource("Dock_FlashOrder_BidForegroundColor") as SolidColorBrush;
-                strAskForeground = Func.GetResource("Dock_FlashOrder_AskForegroundColor") as SolidColorBrush;
-                strBidBackground = Func.GetResource("Dock_FlashOrder_BidBackgroundColor") as SolidColorBrush;
-                strAskBackground = Func.GetResource("Dock_FlashOrder_AskBackgroundColor") as SolidColorBrush;
-                strBidHighlightForeground = Func.GetResource("Dock_FlashOrder_HeightLightBidForegroundColor") as SolidColorBrush;
-                strAskHighlightForeground = Func.GetResource("Dock_FlashOrder_HeightLightAskForegroundColor") as SolidColorBrush;
-                strBidHighlightBackground = Func.GetResource("Dock_FlashOrder_HeightLightBidBackgroundColor") as SolidColorBrush;
-                strAskHighlightBackground = Func.GetResource("Dock_FlashOrder_HeightLightAskBackgroundColor") as SolidColorBrush;
-                strBidOrderForeground = Func.GetResource("Dock_FlashOrder_OrderBidForegroundColor") as SolidColorBrush;
-                strAskOrderForeground = Func.GetResource("Dock_FlashOrder_OrderAskForegroundColor") as SolidColorBrush;
-                strBidOrderBackground = Func.GetResource("Dock_FlashOrder_OrderBidBackgroundColor") as SolidColorBrush;
-                strAskOrderBackground = Func.GetResource("Dock_FlashOrder_OrderAskBackgroundColor") as SolidColorBrush;
-                strProcessingOrderForeground = Func.GetResource("Dock_FlashOrder_ProcessingOrderForegroundColor") as SolidColorBrush;
-                strTradeQtyForeground = Func.GetResource("Dock_FlashOrder_TradeQtyForegroundColor") as SolidColorBrush;
-                strPriceNotTransBackground = Func.GetResource("Dock_FlashOrder_PriceNotTransBackgroundColor") as SolidColorBrush;
-                strTradePriceBackground = Func.GetResource("Dock_FlashOrder_PriceTradePriceBackground") as SolidColorBrush;
-                strHighBackground = Func.GetResource("Dock_FlashOrder_PriceHighBackground") as SolidColorBrush;
-                strLowBackground = Func.GetResource("Dock_FlashOrder_PriceLowBackground") as SolidColorBrush;
+                SetGridColors();
                 // At construction the account, broker and symbol are still empty strings, so this
                 // call sees the initial empty values.
                 SetAccountBrokerIDSymbol(m_account, m_brokerid, strSymbol);
@@ -675,6 +654,36 @@ namespace TWFlashOrderStop
                 Func.SystemLogger(this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
+        /// <summary>
+        /// The ladder's colours (MyColorConverter's brushes) from the application resources; 040's
+        /// ladder, which draws with the same converter, loads them too.
+        /// </summary>
+        public static void SetGridColors()
+        {
+            strPriceBackground = Func.GetResource("Dock_FlashOrder_PriceBackgroundColor") as SolidColorBrush;
+            strPriceForeground = Func.GetResource("Dock_FlashOrder_PriceForegroundColor") as SolidColorBrush;
+            strPriceUpForeground = Func.GetResource("Dock_FlashOrder_PriceUpForegroundColor") as SolidColorBrush;
+            strPriceDownForeground = Func.GetResource("Dock_FlashOrder_PriceDownForegroundColor") as SolidColorBrush;
+            strBidForeground = Func.GetResource("Dock_FlashOrder_BidForegroundColor") as SolidColorBrush;
+            strAskForeground = Func.GetResource("Dock_FlashOrder_AskForegroundColor") as SolidColorBrush;
+            strBidBackground = Func.GetResource("Dock_FlashOrder_BidBackgroundColor") as SolidColorBrush;
+            strAskBackground = Func.GetResource("Dock_FlashOrder_AskBackgroundColor") as SolidColorBrush;
+            strBidHighlightForeground = Func.GetResource("Dock_FlashOrder_HeightLightBidForegroundColor") as SolidColorBrush;
+            strAskHighlightForeground = Func.GetResource("Dock_FlashOrder_HeightLightAskForegroundColor") as SolidColorBrush;
+            strBidHighlightBackground = Func.GetResource("Dock_FlashOrder_HeightLightBidBackgroundColor") as SolidColorBrush;
+            strAskHighlightBackground = Func.GetResource("Dock_FlashOrder_HeightLightAskBackgroundColor") as SolidColorBrush;
+            strBidOrderForeground = Func.GetResource("Dock_FlashOrder_OrderBidForegroundColor") as SolidColorBrush;
+            strAskOrderForeground = Func.GetResource("Dock_FlashOrder_OrderAskForegroundColor") as SolidColorBrush;
+            strBidOrderBackground = Func.GetResource("Dock_FlashOrder_OrderBidBackgroundColor") as SolidColorBrush;
+            strAskOrderBackground = Func.GetResource("Dock_FlashOrder_OrderAskBackgroundColor") as SolidColorBrush;
+            strProcessingOrderForeground = Func.GetResource("Dock_FlashOrder_ProcessingOrderForegroundColor") as SolidColorBrush;
+            strTradeQtyForeground = Func.GetResource("Dock_FlashOrder_TradeQtyForegroundColor") as SolidColorBrush;
+            strPriceNotTransBackground = Func.GetResource("Dock_FlashOrder_PriceNotTransBackgroundColor") as SolidColorBrush;
+            strTradePriceBackground = Func.GetResource("Dock_FlashOrder_PriceTradePriceBackground") as SolidColorBrush;
+            strHighBackground = Func.GetResource("Dock_FlashOrder_PriceHighBackground") as SolidColorBrush;
+            strLowBackground = Func.GetResource("Dock_FlashOrder_PriceLowBackground") as SolidColorBrush;
+        }
+
         /// <summary>
         /// 更改尺寸
         /// </summary>

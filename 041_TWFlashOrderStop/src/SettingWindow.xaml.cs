@@ -19,7 +19,7 @@ namespace TWFlashOrderStop
         ///     設定視窗的產生類別
         /// </summary>
         /// <returns> 類別</returns>
-        public SettingWindow(OrderBox p)
+        public SettingWindow(OrderBox p = null)
         {
             try
             {
@@ -100,7 +100,7 @@ namespace TWFlashOrderStop
                     cbMouseInLock.IsChecked = false;                
 
                 // The checkbox means hide, so it is the inverse of the parent's visibility flag.
-                if (parent.BoolStopGridVisibility == true)
+                if (parent?.BoolStopGridVisibility != false)
                     cbHideStop.IsChecked = false;
                 else
                     cbHideStop.IsChecked = true;
@@ -314,12 +314,12 @@ namespace TWFlashOrderStop
                 if (cbHideStop.IsChecked == true)
                 {
                     // The hide checkbox is applied inverted: checked hides the stop area.
-                    parent.StopGridVisibility(false);
+                    parent?.StopGridVisibility(false);
                     Func.SetAppCommonProperty("TWFlashOrderStop_HideStop", "1", false);//Save to DB
                 }
                 else
                 {
-                    parent.StopGridVisibility(true);
+                    parent?.StopGridVisibility(true);
                     Func.SetAppCommonProperty("TWFlashOrderStop_HideStop", "0", false);//Save to DB
                 }
                 if (cbEnableDoubleClickOrder.IsChecked == true)
@@ -328,7 +328,7 @@ namespace TWFlashOrderStop
                     Func.SetAppCommonProperty("TWFlashOrder_EnableDoubleClickOrder", "0", false);
 
                 // Called last, once all the properties above are set.
-                parent.WriteUserSetting();
+                parent?.WriteUserSetting();
                 // Clearing after the string is built leaves the shared list empty for the next
                 // window.
                 colDatas.Clear();
