@@ -8,7 +8,6 @@ using System.Windows.Documents;
 
 using TCTradeWrapperAPILib;
 using TCoreAPI;
-using NewOrderBox.UserDefinedClass;
 using System.Diagnostics;
 using System.Windows.Threading;
 using Newtonsoft.Json;
@@ -787,7 +786,7 @@ namespace NewOrderBox
                     }
                     string checkResult = "";
                     //==========檢查交易費用提示設定
-                    if (this.orderData.CheckTradeCostVisibility == CheckTradeCostVisibilityEnum.NO && this.orderData.CheckTradeCost == true && t_futopt.Side == 2)
+                    if (this.orderData.CheckTradeCostVisibility == Visibility.Visible && this.orderData.CheckTradeCost == true && t_futopt.Side == 2)
                     {
                         long pri = 0;
                         Int64.TryParse(t_futopt.Price, out pri);
@@ -1042,9 +1041,9 @@ namespace NewOrderBox
                 }
                 else
                 {
-                    // With no trading API, the order is passed to the framework by message. No
-                    // group, day-trade or follow-up orders are set on this path.
-                    Func.SendMessage(this, MessageType.FRAMEWORK_NEWFUTOPT_ORDER, t_futopt, "Order.UserControl4.CloseFutureOptionPosition");
+                    // With no trading API, the order is passed to the host by message. No group,
+                    // day-trade or follow-up orders are set on this path.
+                    Func.SendMessage(this, MessageType.FRAMEWORK_NEWFUTOPT_ORDER, t_futopt, "NewOrderBox_NewFutOptOrder");
                 }
             }
             catch (Exception ex)

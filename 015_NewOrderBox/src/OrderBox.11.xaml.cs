@@ -16,13 +16,12 @@ using System.Windows.Threading;
 
 using TCoreAPI;
 using TCoreAPI.Define;
-using TCoreAPI.Model;
 using System.Security.Cryptography;
 using I4Framework;
 using static I4Framework.Define;
 
 using GarviRex;
-using TCTradeAPICLib;
+using OrderBoxWindow = BraroVan.OrderBoxWindow;
 
 namespace NewOrderBox
 {

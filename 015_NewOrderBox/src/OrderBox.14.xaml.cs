@@ -542,9 +542,7 @@ namespace NewOrderBox
                 {
                     _Qty = 1;
                 }
-                // Only QtyString is raised here, so anything bound to the Qty name itself gets no
-                // change notice.
-                Notify("QtyString");
+                Notify("Qty");
             }
         }
         public string AvgPrice

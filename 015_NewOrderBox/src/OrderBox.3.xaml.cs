@@ -3,7 +3,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Bv.Exchange.Trading.API.DataStructure;
 using I4Framework;
 using Newtonsoft.Json;
 using System.Collections.Generic;
@@ -14,11 +13,6 @@ using System.Threading;
 using System.Linq;
 using System;
 using System.Diagnostics;
-using NewOrderBox.ValidationRules;
-using NewOrderBox.Validity;
-using NewOrderBox.QuickMode;
-using TCMTradeWrapperAPILib;
-using NewOrderBox.TradeInfo;
 using System.Windows.Controls.Primitives;
 
 #endregion
@@ -319,7 +313,7 @@ namespace NewOrderBox
             Func.UnRegisterMessage(this, "NewOrderBox_ChangeSymbol");
             Func.UnRegisterMessage(this, "NewOrderBox_ChangeAccount");
             Func.UnRegisterMessage(this, "NewOrderBox_OnAccountUpdate");
-            Func.UnRegisterMessage(this, "NewOrderBox_UpdateEnableCoverQty");
+            Func.UnRegisterMessage(this, "NewOrderBox_CheckTradeCostResult");
         }
 
         private void subsymbol()
@@ -602,7 +596,7 @@ namespace NewOrderBox
                         // With no quote connection yet, the connection object is built on a
                         // background thread without waiting for it. Subscription is done only on
                         // the branch where QuoteAPI already exists.
-                        new connectionXX();
+                        ConnectQuote();
                     });
                     funcThread.Start();
                 }

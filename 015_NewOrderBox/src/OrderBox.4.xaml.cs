@@ -5,13 +5,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Threading;
-using TCLib;
 using I4Framework;
 using System.Media;
 using TCTradeWrapperAPILib;
 using System.Text.RegularExpressions;
 using System.Windows.Threading;
 using TCoreAPI;
+using OrderBoxWindow = BraroVan.OrderBoxWindow;
 
 namespace NewOrderBox
 {

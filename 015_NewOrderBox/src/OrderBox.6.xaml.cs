@@ -257,11 +257,11 @@ namespace NewOrderBox
 			{
 				// Cleared first so a selection without a Tag leaves no stale position effect,
 				// while the buy and sell buttons keep their previous state.
-				this.PositionEffect = "";
+				this.m_positionEffect = "";
 				bool flag = this.combobox_PositionEffect.SelectedItem is ComboBoxItem && (this.combobox_PositionEffect.SelectedItem as ComboBoxItem).Tag != null;
 				if (flag)
 				{
-					this.PositionEffect = (this.combobox_PositionEffect.SelectedItem as ComboBoxItem).Tag.ToString();
+					this.m_positionEffect = (this.combobox_PositionEffect.SelectedItem as ComboBoxItem).Tag.ToString();
 					// Tag "10" allows only selling and "11" only buying; any other tag enables
 					// both.
 					flag = ((this.combobox_PositionEffect.SelectedItem as ComboBoxItem).Tag.ToString() == "10");

@@ -6,17 +6,7 @@ using System.Linq;
 using System.Windows.Input;
 using System.Diagnostics;
 using System.Windows.Media.Animation;
-using I4App.Message;
 using I4Framework;
-using TCoreAPI.CoreAPI;
-using WPF.Themes;
-using I4Framework.UIElements;
-using TCoreAPI.Quote;
-using TCoreAPI.Trade;
-using NewOrderBox.PopUp;
-using TCoreAPI.StrategyOrder;
-using TCoreAPI.StrategyOrder.Message;
-using I4Framework.HandlerManager;
 
 namespace NewOrderBox
 {

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using I4Framework;
 using TCoreAPI;
+using OrderBoxWindow = BraroVan.OrderBoxWindow;
 
 namespace NewOrderBox
 {

@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Xml;
 using TCoreAPI;
+using OrderBoxWindow = BraroVan.OrderBoxWindow;
 
 namespace NewOrderBox
 {
@@ -289,9 +290,7 @@ namespace NewOrderBox
                     }
                 }
 
-                // Creates the COM order object through its CLSID. This throws when the class isn't
-                // registered, and the catch block then only logs it.
-                var NewOrder = (TCTradeWrapperAPILib.NOPStock)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("26A9FCF9-93E2-486F-8139-A3D2772957B9")));
+                var NewOrder = new TCTradeWrapperAPILib.NOPStock();
 
                 NewOrder.Symbol = orderData.Symbol;
                 NewOrder.BrokerID = tmp_BrokerID;

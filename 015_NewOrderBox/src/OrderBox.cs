@@ -18,6 +18,7 @@ namespace NewOrderBox
     using TCoreAPI;
     using TCTradeWrapperAPILib;
     using LogStatus = I4Framework.Define.LogStatus;
+    using OrderBoxWindow = BraroVan.OrderBoxWindow;
 
     public partial class OrderBox : UserControl, IComponentConnector, IStyleConnector
     {
@@ -200,7 +201,7 @@ namespace NewOrderBox
                         decimal percent;
                         // Exchanges missing from either BreakRefMultiple or BreakRefPercent are
                         // never flagged.
-                        if (this.BreakRefMultiple.TryGetValue(exchange, out multiple) && this.BreakRefPercent.TryGetValue(exchange, out percent))
+                        if (BreakRefMultiple.TryGetValue(exchange, out multiple) && BreakRefPercent.TryGetValue(exchange, out percent))
                         {
                             Logger.Debug(this, string.Concat(new object[] { "[CheckBreakRefPrice] exchange=", exchange, " multiple=", multiple, " percent=", percent }));
                             // The percent is a fraction, so 0.05 means 5%. At 1 or more the band
