@@ -30,6 +30,9 @@ namespace Puzzle.Predefine.Domains.Menu
 
         public bool IsToolWindow { get; set; }
 
+        /// <summary>The widget is in the user's favourites list (the container's widget menu).</summary>
+        public bool IsFavorite { get; set; }
+
         public int MinTabCount { get; set; }
 
         public bool EnableFilterAccount { get; set; }

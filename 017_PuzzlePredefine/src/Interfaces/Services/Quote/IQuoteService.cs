@@ -25,6 +25,18 @@ namespace Puzzle.Predefine.Interfaces.Services.Quote
 
         void TopicUnsub(string Topic);
 
+        /// <summary>Publishes a topic on the core's topic bus (App_* requests, messages between windows).</summary>
+        void TopicPublish(string Topic, int Param1, string Param2 = "");
+
+        /// <summary>Keeps the quote symbols subscribed now, for the next start.</summary>
+        void SaveQuoteSymbol();
+
+        /// <summary>Resubscribes the symbols kept by SaveQuoteSymbol.</summary>
+        void SubSavedQuoteSymbols();
+
+        /// <summary>Stores a user setting on the core under a name and function code.</summary>
+        void SetUserConfig(string Name, int FuncCode, string JsonDataString);
+
         /// <summary>The core's fixed-point price of a symbol as display text.</summary>
         string TCoreConvertToDisplay(string symbolkey, long lng);
 
