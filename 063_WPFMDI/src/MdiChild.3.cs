@@ -423,7 +423,7 @@ namespace WPF.MDI
             MdiContainer container = new MdiContainer(true);
             container.IsDetach = false;
 
-            MdiChild child = new MdiChild(false);
+            MdiChild child = new MdiChild();
             child.Grouping = true;
 
             // The inner container gets a fixed dark background.

@@ -971,7 +971,7 @@ namespace WPF.MDI
                 TrySplitGroup();
                 UpdateAllGroupButton();
         }
-        public void CloseMask(bool isCancel)
+        public void CloseMask(bool isCancel = false)
         {
             try
             {

@@ -119,7 +119,7 @@ namespace WPF.MDI
         private DataObject dragData;
         private Point tabDragStart;
         private bool need_show_Header_selectedTitle;
-        private ContentControl titleContentControl;
+        public ContentControl titleContentControl;
         private Visibility ori_visibility_maximizeButton = Visibility.Visible, ori_visibility_minimizeButton = Visibility.Visible, ori_visibility_closeButton = Visibility.Visible;
 
         /// <summary>The container the window sits in, and the one it was first shown in.</summary>

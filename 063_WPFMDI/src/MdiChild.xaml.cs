@@ -203,7 +203,7 @@ namespace WPF.MDI
             list_workingArea_v = new List<double>();
         }
 
-        public MdiChild(bool doDrag)
+        public MdiChild(bool doDrag = false)
         {
             // A "Dark" theme keeps the light-on-dark focus brushes set in the static constructor.
             // Every other value switches to black and gray.
