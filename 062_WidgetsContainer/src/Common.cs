@@ -471,15 +471,15 @@ namespace WidgetsContainer
                     //這邊預設先寫死
                     List<string> fileNames = new List<string>();
                     fileNames.Add(Prop.AppGlobalRootPath + "UserSetting.ini");                  //個性化設定
-                    fileNames.Add(Prop.AppGlobalRootPath + "RiskSetting.ini");                  //錯價保護
-                    fileNames.Add(Prop.AppGlobalRootPath + "SlicedSetting.ini");                //大單處理(掛單執行)
-                    fileNames.Add(Prop.AppGlobalRootPath + "IcebergSetting.ini");               //圖示設定
-                    fileNames.Add(Prop.AppGlobalRootPath + "TimeSlicedSetting.ini");            //大單處理(時間切割)
-                    fileNames.Add(Prop.AppGlobalRootPath + "AutoSlicedSetting.ini");            //自動切盤下單
+                    fileNames.Add(Prop.AppRootPath + "RiskSetting.ini");                  //錯價保護
+                    fileNames.Add(Prop.AppRootPath + "SlicedSetting.ini");                //大單處理(掛單執行)
+                    fileNames.Add(Prop.AppRootPath + "IcebergSetting.ini");               //圖示設定
+                    fileNames.Add(Prop.AppRootPath + "TimeSlicedSetting.ini");            //大單處理(時間切割)
+                    fileNames.Add(Prop.AppRootPath + "AutoSlicedSetting.ini");            //自動切盤下單
                     fileNames.Add(Prop.AppGlobalRootPath + "TradePreference.ini");              //交易偏好設定
-                    fileNames.Add(Prop.AppGlobalRootPath + "MarketConvertSetting.ini");         //轉市
-                    fileNames.Add(Prop.AppGlobalRootPath + "CommissionSetting.ini");            //手續費設定
-                    fileNames.Add(Prop.AppGlobalRootPath + "SpreadStraetgySetting.ini");        //價差策略設定
+                    fileNames.Add(Prop.AppRootPath + "MarketConvertSetting.ini");         //轉市
+                    fileNames.Add(Prop.AppRootPath + "CommissionSetting.ini");            //手續費設定
+                    fileNames.Add(Prop.AppRootPath + "SpreadStraetgySetting.ini");        //價差策略設定
 
                     //把WorkSpace那塊也carry過去
                     //先copy特定file進去
@@ -754,6 +754,14 @@ namespace WidgetsContainer
         /// Values match the MONITOR_DPI_TYPE order that GetDpiForMonitor expects, so they must not
         /// be renumbered.
         /// </summary>
+        /// <summary>The main window's mode (WidgetsContainerControl.MiniMode): normal, mini bar, or kept in the system tray.</summary>
+        public enum Mini_Mode
+        {
+            Normal,
+            Mini,
+            Show_SystemTray,
+        }
+
         public enum DpiType
         {
             Effective = 0,

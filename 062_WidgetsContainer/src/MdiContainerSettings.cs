@@ -29,6 +29,11 @@ namespace WidgetsContainer
     internal class MdiContainerSettings : ConfigJsonData
     {
         /// <summary>
+        /// The page name the settings were saved under.
+        /// </summary>
+        public string FileName { get; set; }
+
+        /// <summary>
         /// 記錄容器窗體狀態
         /// </summary>
         public WindowState WindowState { get; set; }

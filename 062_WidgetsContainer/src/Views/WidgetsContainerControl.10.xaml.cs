@@ -14,14 +14,10 @@ using Prism.Ioc;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Menu;
 using TCoreAPI;
-using WidgetsContainer.Extensions;
 using WidgetsContainer.ViewModels;
 using WPF.MDI;
-using WidgetsContainer.Views.Dialogs;
 using I4Framework;
-using TCoreService;
 using Puzzle.Predefine;
-using Puzzle.Predefine.Domains.Setting;
 using System.Diagnostics;
 namespace WidgetsContainer.Views
 {

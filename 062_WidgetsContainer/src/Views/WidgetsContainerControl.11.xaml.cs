@@ -1,23 +1,11 @@
 using I4Framework;
-using Lib.Utility;
-using LoginHandlerModule;
-using LoginHandlerModule.Enum;
-using LoginHandlerModule.EventPlatformModule.Event;
-using LoginHandlerModule.EventPlatformModule.EventAggregatorModule;
 using Newtonsoft.Json.Linq;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Predefine.Enums;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Mvvm;
-using Puzzle.Predefine.Utils;
-using Puzzle.Predefine.Views;
-using Puzzle.UtilityFramework;
-using Puzzle.UtilityFramework.FieldPriceInfoModule;
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.IO.MemoryMappedFiles;
@@ -39,72 +27,26 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using TCoreAPI;
-using WidgetsContainerModule.Commands;
-using WidgetsContainerModule.LibControls;
-using WidgetsContainerModule.Util;
-using WidgetsContainerModule.Utils;
-using Whir.Service;
 using WPF.MDI;
-using WPF.MDI.Animations;
 using Microsoft.Win32;
 using System.Windows.Documents;
 using System.Xml.Linq;
 using System.Windows.Markup;
 using System.Diagnostics;
 using System.IO.Compression;
-using Common.Network;
-using Common.Utils;
-using Prism.Commands;
 using Prism.Events;
-using Puzzle.Predefine.Events;
-using Puzzle.Predefine.Mvvm.MarketEvents;
-using Puzzle.UtilityFramework.Configs;
-using Puzzle.UtilityFramework.OrderModule;
-using ServicePlatformModule.Utils;
 using System.Text.RegularExpressions;
 
 using System.Reflection;
 using System.Xml.Linq;
-using Common.Services;
 using System.Diagnostics;
-using WidgetsContainerModule;
-using static WidgetsContainerModule.Interop.Win32API;
-using Lib.IpcLib;
-using LoginDesktopProcessNotifyModule;
-using Autodocks.DataModel;
-using Whir.EasyTool;
-using Whir.ezConnect.Obj;
 using System.Web;
-using Autodocks.WinAPI;
-using Autodocks.View;
-using Autodocks.Interfaces;
-using static Whir.Service.FormEasyMode;
-using static TCoreAPI.Predefine;
 using System.Security.Cryptography;
-using Puzzle.UtilityFramework.GoupModule;
-using WidgetsContainerModule.Messengers;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
 using CommonServiceLocator;
-using PService2ModernUIModule.Dispatcher;
-using WidgetsContainerModule.ContainerProviders;
-using DendrobiumModernUIModule.App.Util;
-using OrderFlashModernUIModule.Widget.OrderFlash;
 using System.Windows.Threading;
 using System.Windows;
 using System.Windows.Media;
-using I4Framework.Controls;
-using DendrobiumModernUIModule.Widget.OrderFlashModule.Order.DeleteOrder.UserControls;
-using Whir.ezDealingSolution.Widget.CommonOrderModule.OrderFlash;
-using Autodocks.WindowsAPI;
-using Whir.SolutionFramework.Web.Member;
-using Whir.SolutionFramework.Web.Functions;
-using LoginHandlerModule.Util;
-using Puzzle.UIFramework.DealingModule.OrderFlashModule.Domains;
-using static Go2Win.DllImportExternal;
-using Util.CTPLog;
 using System.Security;
-using TCoreService;
 
 
 
@@ -296,7 +238,7 @@ namespace WidgetsContainer.Views
                 {
                     // Only the main process records the last loaded page in the workspace
                     // settings; child processes leave it alone.
-                    this.workSpaceSettings.Last = name;
+                    workSpaceSettings.Last = name;
                 }
                 fullLayoutPath = info.Directory.FullName + @"\WorkSpace\" + name;
 
@@ -522,7 +464,7 @@ namespace WidgetsContainer.Views
                                 for (int i = 0; i < Prepare_FlashOrderBox_Count; i++)
                                 {
                                     OpenTempFlashOrderBox(false, DispatcherPriority.ApplicationIdle);
-                                    OpenTempFlashOrderBox(orderGroup: true, DispatcherPriority.ApplicationIdle);
+                                    OpenTempFlashOrderBox(true, DispatcherPriority.ApplicationIdle);
                                 }
                             }
 
@@ -1334,7 +1276,7 @@ namespace WidgetsContainer.Views
                                             for (int i = 0; i < Prepare_FlashOrderBox_Count; i++)
                                             {
                                                 OpenTempFlashOrderBox(false, DispatcherPriority.ApplicationIdle);
-                                                OpenTempFlashOrderBox(orderGroup: true, DispatcherPriority.ApplicationIdle);
+                                                OpenTempFlashOrderBox(true, DispatcherPriority.ApplicationIdle);
                                             }
                                         }
 

@@ -3,7 +3,6 @@ using Microsoft.Win32;
 using Prism.Regions;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Predefine.Domains.MsgBoxConfirm;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Utilities;
 using System;
@@ -20,15 +19,7 @@ using TCoreAPI;
 using TCoreService;
 using Util = TCoreAPI.Util;
 using WPF.MDI;
-using WPFThirdPartyAPI;
-using WidgetsContainer.Models.Nodes;
-using WidgetsContainer.Business.Helpers;
 using WidgetsContainer.ViewModels;
-using WidgetsContainer.Business.Constants;
-using WidgetsContainer.Views.Container;
-using Puzzle.Widgets.Warmer;
-using Puzzle.Widgets.UI;
-using Puzzle.Widgets.ErrorReport;
 using System.Windows.Threading;
 using System.Net.NetworkInformation;
 
@@ -195,7 +186,7 @@ namespace WidgetsContainer.Views
             }
         }
 
-        private void StartChildProcess(string layoutSettingFileName, string pageFileName, string window_name, string regionType, int silentMode = 0)
+        private void StartChildProcess(string layoutSettingFileName, string pageFileName, string window_name, string regionType = "", int silentMode = 0)
         {
             try
             {

@@ -1,11 +1,7 @@
 using I4Framework;
 using Predefine.Utilities;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Magage.Infrastructure;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Predefine.Interfaces.Services.App;
-using Puzzle.Predefine.Interfaces.Services.Call;
-using Puzzle.Predefine.Interfaces.Services.NewsBoard;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;
 using System.Collections.Generic;
@@ -27,8 +23,6 @@ using WidgetsContainer.ViewModels;
 using WPF.MDI;
 using ICommonLogs = Puzzle.Interfaces.Infrastructure.ICommonLogs;
 using Image = System.Windows.Controls.Image;
-using MDIInt32Rect = WPF.MDI.Int32Rect;
-using MDIRect = WPF.MDI.Rect;
 using ScreenDrawingRectangle = System.Drawing.Rectangle;
 
 namespace WidgetsContainer.Views
@@ -104,7 +98,7 @@ namespace WidgetsContainer.Views
                 // The split-off child gets a clone of the menu context, so the two children do not
                 // share one context object. It also copies the source child's size.
                 var menuContextClone = menuContext.GetClone();
-                SetMdiChildProperty(arg2, new List<MenuContext> { menuContextClone }, showMenuTitle: false);
+                SetMdiChildProperty(arg2, new List<MenuContext> { menuContextClone }, "", useTitleContent: false);
                 arg2.Height = arg1.Height;
                 arg2.Width = arg1.Width;
             }
@@ -818,7 +812,7 @@ namespace WidgetsContainer.Views
                 PART_MdiContainer.EnableMdiContainerSizeChanged(false);
 
             CommonLogs.Debug(this, "ChangeMode...2");
-            ChangeMode(doWaitingTime: true);
+            ChangeMode(true);
         }
     }
 }

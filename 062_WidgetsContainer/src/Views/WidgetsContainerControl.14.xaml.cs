@@ -1,9 +1,6 @@
-using Predefine.Domain.Model;
-using System.Windows.Interactivity;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using TCoreAPI;
-using Predefine.Domain.Model.Ui;
 using WPF.MDI;
 
 using System;
@@ -14,12 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Prism.Events;
-using Puzzle.MasterChart_080.Domains;
-using Puzzle.NewPriceChart021.Backend.Views;
 using Predefine.Domains;
-using TCoreService;
-using Ivs.Layout;
-using Puzzle.Predefine.Menu;
 using System.Windows.Markup;
 using Newtonsoft.Json.Linq;
 using Puzzle.Predefine.Domains;
@@ -72,7 +64,7 @@ namespace WidgetsContainer.Views
 
                     // Only the top-level container saves the mode. A child window that did the
                     // same would overwrite the main window's saved choice.
-                    if (!(this.isChildWindow))
+                    if (!(isChildWindow))
                     {
                         {
                             // The chosen mode is published to other modules as compact JSON, for
@@ -121,7 +113,7 @@ namespace WidgetsContainer.Views
                         }
                         // For system names starting with "mctrader" the window title stays visible
                         // in compact mode.
-                        if (!this.TCSystemName.StartsWith("mctrader"))
+                        if (!TCSystemName.StartsWith("mctrader"))
                         {
                             if (title != null)
                             {
@@ -426,7 +418,7 @@ namespace WidgetsContainer.Views
                                     // area, which is measured each time because the taskbar can
                                     // change its size. This is skipped for "mctrader" systems.
                                     GetCurrentScreenBound(ref _left, ref _top, ref _width, ref _height);
-                                    this.thisWindow.Top = _top;
+                                    thisWindow.Top = _top;
                                 }
                                 Application.Current.MainWindow.Width = this.MiniMode_Width;
 

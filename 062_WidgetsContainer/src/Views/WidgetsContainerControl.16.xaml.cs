@@ -12,9 +12,7 @@ using System.Collections.Generic;
 using System.Windows.Media.Effects;
 using TCoreAPI;
 using WPF.MDI;
-using I4W = I4Framework.Window;
 using Path = System.Windows.Shapes.Path;
-using TCoreService;
 using CommonControl;
 using Newtonsoft.Json.Linq;
 using GarviRex;
@@ -170,7 +168,7 @@ namespace WidgetsContainer.Views
 			// Screen working-area edges are added to the cache, so they stay available on later
 			// calls that skip the file.
 			GetAllWorkingArea();
-			foreach (double item in this.list_workingArea_v)
+			foreach (double item in list_workingArea_v)
 			{
 				set.Add(item);
 				if (!this.list_alignmentHeightList.Contains(item)) this.list_alignmentHeightList.Add(item);
@@ -286,7 +284,7 @@ namespace WidgetsContainer.Views
 			}
 
 			GetAllWorkingArea();
-			foreach (double item in this.list_workingArea_h)
+			foreach (double item in list_workingArea_h)
 			{
 				set.Add(item);
 				if (!this.list_alignmentWidthList.Contains(item)) this.list_alignmentWidthList.Add(item);

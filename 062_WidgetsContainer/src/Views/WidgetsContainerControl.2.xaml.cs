@@ -3,9 +3,7 @@ using I4Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Entities;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using PuzzleCoreAPI;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -23,7 +21,6 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using TCoreAPI;
 using TCoreService;
-using WidgetsContainer.Models;
 using WPF.MDI;
 
 namespace WidgetsContainer.Views
@@ -528,6 +525,7 @@ namespace WidgetsContainer.Views
                     // sets isChildWindow, MiniMode and the names that those steps and the layout
                     // loading below read.
                     GetWorkSpaceName();
+                    InsertUserInfoViewToMainWindow();
                     #endregion
 
                     SetStyle();
@@ -540,6 +538,9 @@ namespace WidgetsContainer.Views
                         _quoteService.OnSetTopic += OnSetTopic;
                         _quoteService.OnInitialized += QuoteService_OnInitialized;
                     }
+                    ConnectChecker.QuoteAPI.OnSetTopic += QuoteAPI_OnSetTopic;
+                    foreach (string topic in new[] { "App_Issue", "App_VipApp", "App_DCoreExpireAt", "App_WingModel", "App_COM", ProcessMessageTopic })
+                        ConnectChecker.QuoteAPI.TopicSub(topic);
                     _symbolInfoService = ServiceLocator.Current.GetInstance<ISymbolInfoService>();
 
                     thisWindow.Closing += ThisWindow_Closing;

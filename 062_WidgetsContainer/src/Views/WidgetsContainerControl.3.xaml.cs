@@ -3,8 +3,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Services.Log;
-using PuzzlePlatformService;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -366,7 +364,7 @@ namespace WidgetsContainer.Views
                     TCoreAPI.DialogWindow alertWin = new TCoreAPI.DialogWindow(false);
                     alertWin.btn_no.Visibility = Visibility.Collapsed;
                     alertWin.Owner = Application.Current.MainWindow;
-                    alertWin.txtBlock1.Text = ("WidgetsContainer.Menu.File.Msg1".GetResource("版面开启發生非预期错误，请重新设置并储存版面。")).ToString();
+                    alertWin.txtBlock1.Text = (Func.GetResource("WidgetsContainer.Menu.File.Msg1", "版面开启發生非预期错误，请重新设置并储存版面。")).ToString();
                     
                     // Topmost windows are lowered so the modal dialog is not hidden behind them.
                     // Afterwards they are set back to topmost regardless of their earlier state.

@@ -6,7 +6,6 @@ using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Services;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -12,28 +12,17 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Interfaces.Infrastructure.Config;
-using Puzzle.Predefine.Interfaces.RegionNames;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Enum.Event;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Interfaces.Menu;
 using System.Windows.Threading;
-using Puzzle.Interfaces.DataContainer;
-using Puzzle.Predefine.Interfaces.Infrastructure.Callback;
-using Puzzle.Predefine.Interfaces.ToolTip;
-using Puzzle.Predefine.Interfaces.Services.TopicPublish;
-using Puzzle.Predefine.Interfaces.Services.Localize;
 using System.Windows.Markup;
 using WPF.MDI;
 using Puzzle.Predefine.Enum.Menu;
 using TCoreAPI;
 using Predefine.Interfaces.Infrastructure.Config;
 using Newtonsoft.Json;
-using Puzzle.Predefine.Interfaces.JsonStore;
-using Puzzle.Predefine.Domains.Color;
-using Puzzle.Predefine.Domains.DataAccess;
 
 namespace WidgetsContainer.Views
 {

@@ -1,17 +1,10 @@
 using I4Framework;
-using I4Framework.DataContracts;
-using I4Framework.DynamicLayout;
-using I4Framework.Wcf;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Events;
 using Prism.Regions;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Predefine.Domains.Spread;
-using Puzzle.Predefine.Interfaces.Spread;
-using Puzzle.Predefine.Utils;
-using Puzzle.Predefine.ViewModels.FlashOrderBox;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -509,7 +502,7 @@ namespace WidgetsContainer.Views
                 menuItem_apps.SubmenuOpened += Item_apps_SubmenuOpened;
             }
 
-            List<MenuContext> menuContexts = menuManagerFactory.FetchMenuManager().GetAllMenuContext();
+            List<MenuContext> menuContexts = menuManagerFactory.FetchMenuManager().GetAllMenuContext().ToList();
 
             foreach (var context in menuContexts)
             {

@@ -4,13 +4,9 @@ using Prism.Events;
 using Prism.Ioc;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Constants;
-using Puzzle.Predefine.Dao;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Predefine.Infractionstructure.Region;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Interfaces.Core;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Dao.RemoteConfig;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,21 +27,9 @@ using MessageBox = System.Windows.MessageBox;
 using UserControl = System.Windows.Controls.UserControl;
 using I4Framework;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Constants.Menu;
 using Puzzle.Predefine.Interfaces.Infrastructure.Style;
-using Puzzle.Predefine.Constants.Properties;
-using WidgetsContainer.Utils;
-using Puzzle.Predefine.Main;
-using TCoreService.Globalization;
-using Puzzle.Predefine.Config;
-using Puzzle.Predefine.Exceptions;
 using System.Diagnostics;
-using Puzzle.Predefine.Interfaces.Services.InforService;
 using System.Windows.Markup;
-using Puzzle.Predefine.Interfaces.Services.RemoteControl;
-using Puzzle.Predefine.Payloads.Command;
-using Puzzle.Predefine.Interfaces.Services.AppService;
-using Puzzle.Predefine.Payloads.OmsSystem;
 
 
 namespace WidgetsContainer.Views

@@ -2,16 +2,12 @@ using Newtonsoft.Json;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.GeneralWidget;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Infrastructure;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Utilities;
 using Prism.Events;
 using Prism.Regions;
-using Puzzle.Predefine.Domains.Pip;
-using Puzzle.Predefine.Extensions;
-using Puzzle.Predefine.HttpHelper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -28,11 +24,7 @@ using System.Windows.Documents;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using WPF.MDI;
-using WidgetsContainer.Domains;
 using WidgetsContainer.ViewModels;
-using ELO.Domains;
-using Puzzle.Predefine.Views;
-using Puzzle.Predefine.Domains.Message;
 
 namespace WidgetsContainer.Views
 {

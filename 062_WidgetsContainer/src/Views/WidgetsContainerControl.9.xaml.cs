@@ -11,23 +11,14 @@ namespace WidgetsContainer.Views
     using System.Windows.Interop;
     using System.Windows.Threading;
     using WPF.MDI;
+    using Common = WidgetsContainer.Common;
     using TCoreAPI;
-    using Puzzle.Predefine.Interfaces.DataSource.Market;
     using Puzzle.Predefine.Domains;
     using System.Collections.Concurrent;
-    using Puzzle.Predefine.Domains.DataSource.Market;
-    using Puzzle.Predefine.Interfaces.Core;
-    using Puzzle.Predefine.Domains.Core.TimeBlock;
     using Puzzle.Predefine.Domains.Services.Quote;
     using Puzzle.Predefine.Domains.Menu;
-    using TCoreService.I4F;
     using Newtonsoft.Json;
-    using Puzzle.Predefine.Domains.Infrastructure.Log;
-    using Puzzle.Predefine.Domains.Infrastructure.State;
-    using Puzzle.Predefine.Business.DataSource.Market;
     using Puzzle.Predefine.Interfaces;	
-	using CommonControl.Core;
-	using WidgetsContainer.Domains;
 	using System.Xml.Linq;
 	using Newtonsoft.Json.Linq;
 

@@ -1,4 +1,3 @@
-using PluginInterface.Helper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -6,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting.Contexts;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Timers;
@@ -20,23 +18,17 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Reference;
-using Puzzle.Predefine.Extensions;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Interfaces.Services.Reference;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using Puzzle.Predefine.Interfaces.Menu;
 using Prism.Regions;
 using System.Windows.Markup;
 using Puzzle.Interfaces;
-using Puzzle.Predefine.Interfaces.Services.Account;
 using Newtonsoft.Json.Linq;
 using System.Windows.Automation.Peers;
-using Puzzle.QuoteServiceProxy;
 using System.Windows.Interop;
-using Puzzle.Interfaces.ObjectClasses.Windows;
 using System.Management;
 using System.Xml.Linq;
 
@@ -46,7 +38,6 @@ using TCoreAPI;
 
 using Prism.Mvvm;
 using I4Framework;
-using CommonService.AccountService;
 
 namespace WidgetsContainer.Views {
     public partial class WidgetsContainerControl : UserControl {
@@ -552,7 +543,7 @@ namespace WidgetsContainer.Views {
                                 DateTime resolveStartTime = System.DateTime.Now;
                                 CommonLogs.Debug(this, "[OnResolveWidget] Resolve start " + data.MenuContext.RegionType);
                                 //開啟Widget
-                                FrameworkElement fmElement = this.WidgetsContainerModule.ContainerProvider.Resolve(data.MenuContext.RegionType) as FrameworkElement;
+                                FrameworkElement fmElement = WidgetsContainerModule.ContainerProvider.Resolve(data.MenuContext.RegionType) as FrameworkElement;
                                 if (fmElement != null) {
 
                                     CommonLogs.Debug(this, "[OnResolveWidget] Resolve end " + data.MenuContext.RegionType + " HashCode=" + fmElement.GetHashCode().ToString() + CalcTimeSpent(resolveStartTime));
@@ -645,7 +636,7 @@ namespace WidgetsContainer.Views {
                             } else if (data.AddType == 1) {
                                 //開啟一個新的MdiContainer
                                 //開啟Widget
-                                FrameworkElement fmElement = this.WidgetsContainerModule.ContainerProvider.Resolve(data.MenuContext.RegionType) as FrameworkElement;
+                                FrameworkElement fmElement = WidgetsContainerModule.ContainerProvider.Resolve(data.MenuContext.RegionType) as FrameworkElement;
                                 // There is no null check on the resolved element in this path. A
                                 // failed resolve throws here, and the catch logs it.
                                 dict_hashCode_startUpParam[fmElement.GetHashCode()] = StartUpParam;
