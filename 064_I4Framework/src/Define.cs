@@ -48,7 +48,7 @@ namespace I4Framework
             MESSAGE_TO_RECEIVE_DATACOUNT, MESSAGE_WIDGET, MainForm_Exchange, MainToPlugin, PluginToMain, Plugin, NonRecordableForward, OK,
             OpenForm, Order, OrderReport, PROGRAM, Parallel, Private, RETURN, Receive, Rule, SEND_DATATABLE, SEND_STOCKORDERNOP,
             SYSTEM, SendCenter, SendToHost, Local_Host, SendUniversalData, Space, ThirdPartyOther, TRY_SUBMGR_HOST_SERVICE_AGAIN, Trigger, TxUI,
-            Type_ControlMessage, UI, USER, UserControl, Watchlist, 管理, 訂閱商品請求,
+            Type_ControlMessage, UI, USER, UserControl, Watchlist, 管理, 訂閱商品請求, SMT_Update,
         }
 
         public enum Status
