@@ -75,6 +75,9 @@ namespace GarviRex
 
         public int LoginFinish() { return Login(); }
 
+        /// <summary>The connection to the core ends (as LoginOut).</summary>
+        public void Disconnect() { LoginOut(); }
+
         public int LoginOut()
         {
             QuoteCore.Detach(this);
