@@ -8,6 +8,7 @@ using System.Runtime.InteropServices;
 namespace LormeLinAdvAPILib
 {
     public delegate void _IQuoteAdvAPIEvents_OnCommandMsgEventHandler([In] int MsgType, [In] int MsgCode, [In, MarshalAs(UnmanagedType.BStr)] string MsgString);
+    public delegate void _IQuoteAdvAPIEvents_OnStatusInfoUpdateEventHandler([In, MarshalAs(UnmanagedType.BStr)] string bstrType, [In] int Status);
 
     /// <summary>A custom spread: its symbol, name, formula and up to five legs.</summary>
     public class Spread
@@ -76,6 +77,8 @@ namespace LormeLinAdvAPILib
         bool connected;
 
         public event _IQuoteAdvAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
+        /// <summary>The core's connection states by kind ("Trade", "Quote", "Message"): 1 up, -1 down, -2 no trade login.</summary>
+        public event _IQuoteAdvAPIEvents_OnStatusInfoUpdateEventHandler OnStatusInfoUpdate;
 
         /// <summary>Connects to the core of the named system on the host ("." is this machine); 0 when connected.</summary>
         public int Connect(string host, string systemName)
@@ -83,6 +86,9 @@ namespace LormeLinAdvAPILib
             if (host != "." && host != "localhost" && host != "127.0.0.1") return -1;
             connected = true;
             OnCommandMsg?.Invoke(2, 1, systemName);
+            OnStatusInfoUpdate?.Invoke("Trade", -2);
+            OnStatusInfoUpdate?.Invoke("Quote", 1);
+            OnStatusInfoUpdate?.Invoke("Message", 1);
             return 0;
         }
 
@@ -90,6 +96,8 @@ namespace LormeLinAdvAPILib
         {
             connected = false;
             OnCommandMsg?.Invoke(2, 0, "");
+            OnStatusInfoUpdate?.Invoke("Quote", -1);
+            OnStatusInfoUpdate?.Invoke("Message", -1);
         }
 
         /// <summary>Adds or replaces a custom spread; 0 when kept, -1 when not connected or without a symbol.</summary>
