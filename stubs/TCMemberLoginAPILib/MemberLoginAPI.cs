@@ -11,6 +11,7 @@ namespace TCMemberLoginAPILib
 {
     public delegate void _IMemberLoginAPIEvents_OnMemberStatusEventHandler(string MemberID, int Status);
     public delegate void _IMemberLoginAPIEvents_OnCommandMsgEventHandler(int MsgType, int MsgCode, string MsgString);
+    public delegate void _IMemberLoginAPIEvents_OnSetTopicEventHandler(string strTopic, int lParam, string strParam, ref object pvParam);
 
     public class MemberLoginAPI
     {
@@ -19,6 +20,8 @@ namespace TCMemberLoginAPILib
 
         public event _IMemberLoginAPIEvents_OnMemberStatusEventHandler OnMemberStatus;
         public event _IMemberLoginAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
+        /// <summary>Topics the sign-in service pushes to the client; the stand-in pushes none.</summary>
+        public event _IMemberLoginAPIEvents_OnSetTopicEventHandler OnSetTopic;
 
         /// <summary>Connects to the core at the Host of TCoreSim.ini; -1 unless that is this machine.</summary>
         public int Connect(string host, string systemName) => TradeCore.HostIsLocal() ? 1 : -1;
@@ -29,6 +32,19 @@ namespace TCMemberLoginAPILib
         public void CoreQuit() { }
 
         public int TopicPublish(string topic, int lParam, string strParam, ref object pvParam) => Topics.Publish(topic, lParam, strParam, ref pvParam);
+
+        /// <summary>The same publish where the caller passes no answer slot (COM callers omit it).</summary>
+        public int TopicPublish(string topic, int lParam, string strParam = "", object pvParam = null) => Topics.Publish(topic, lParam, strParam, ref pvParam);
+
+        /// <summary>
+        /// Member sign-in: the service isn't here, so every login is refused (command message
+        /// login, code -1) after the call returns, and -1 is returned.
+        /// </summary>
+        public int Login(string memberID, string password, int loginType, bool forceLogin, bool onlyDataCore)
+        {
+            System.Threading.Tasks.Task.Run(() => OnCommandMsg?.Invoke(1, -1, "The sign-in service is not available."));
+            return -1;
+        }
 
         public int SetGeneralService(string name, string value) => 1;
 
