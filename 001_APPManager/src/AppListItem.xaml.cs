@@ -104,7 +104,7 @@ namespace APPManager
                 try
                 {
                     Func.SystemLogger(Define.LogStatus.DEBUG, this, "[AppListItem] GetAppInfoMap 1 " + appId);
-                    Serializable.Property<string, string> app_info = AppInfo.GetAppInfoMap(MainContent.AppFilesPath + appid + "\\AppInfo.xml",this);
+                    I4Framework.Serializable.Property<string, string> app_info = AppInfo.GetAppInfoMap(MainContent.AppFilesPath + appid + "\\AppInfo.xml",this);
                     if (app_info != null)
                     {
                         // APPVER, APPDIR and APPEXE are read without a key check. If any is
@@ -550,7 +550,7 @@ namespace APPManager
                         image_beta.Visibility = Visibility.Collapsed;
 
                         Func.SystemLogger(Define.LogStatus.DEBUG, this, "[AppListItem] GetAppInfoMap 2 " + appId);
-                        Serializable.Property<string, string> app_info = AppInfo.GetAppInfoMap(MainContent.AppFilesPath + appId + "\\AppInfo.xml",this);
+                        I4Framework.Serializable.Property<string, string> app_info = AppInfo.GetAppInfoMap(MainContent.AppFilesPath + appId + "\\AppInfo.xml",this);
 
                         if (app_info != null)
                         {
@@ -629,7 +629,7 @@ namespace APPManager
                         return;
                     }
                 }
-                Serializable.Property<string, string> app_info = AppInfo.GetAppInfoMap(appFile + "AppInfo.xml",this);
+                I4Framework.Serializable.Property<string, string> app_info = AppInfo.GetAppInfoMap(appFile + "AppInfo.xml",this);
                 if (app_info == null)
                 {
                     return;

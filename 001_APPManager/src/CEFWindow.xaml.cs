@@ -17,7 +17,7 @@ namespace APPManager
             this.Closed += CEFWindow_Closed;
             this.DataContext = new MainViewModel();
             // The application's main window must already be set, or reading its Icon throws.
-            Icon = App.Current.MainWindow.Icon;
+            Icon = System.Windows.Application.Current.MainWindow.Icon;
         }
 
         private void CEFWindow_Closed(object sender, EventArgs e)

@@ -21,7 +21,7 @@ namespace APPManager
     /// member login state, the app-store settings, the update.xml state file and small file,
     /// window and text helpers.
     /// </summary>
-    public static class Common
+    public static partial class Common
     {
         public enum VersionType { AlgoStars, AlgoStarsOEM, EvviViaOEM, JALRELOR, MCTrader, Other, SolviTec, TOUCHANCE, TW }
 
@@ -155,16 +155,21 @@ namespace APPManager
         public static string[] ReadKeys(string section, string file) => TCoreAPI.Util.ReadKeys(section, file);
         public static string[] ReadKeyValuePairs(string section, string file) => TCoreAPI.Util.ReadKeyValuePairs(section, file);
 
-        /// <summary>Deletes the folder and all in it; a failure is logged under the owner.</summary>
-        public static void DeleteDirectory(string path, object owner = null)
+        /// <summary>Deletes the folder and all in it; false (logged under the owner) when it could not be deleted.</summary>
+        public static bool DeleteDirectory(string path, object owner = null)
         {
             try
             {
-                if (!Directory.Exists(path)) return;
+                if (!Directory.Exists(path)) return true;
                 foreach (string file in Directory.GetFiles(path, "*", SearchOption.AllDirectories)) File.SetAttributes(file, FileAttributes.Normal);
                 Directory.Delete(path, true);
+                return true;
             }
-            catch (Exception ex) { Func.SystemLogger(ex, owner ?? "Common"); }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(ex, owner ?? "Common");
+                return false;
+            }
         }
 
         /// <summary>The trading core's program: the TCorePath setting, else TCoreRelease\TCore.exe under the app root.</summary>

@@ -35,6 +35,7 @@ using TCoreAPI;
 using GarviRex;
 using APPManager.Download;
 using I4Framework;
+using I4Framework.Serializable;
 using System.Windows.Interop;
 using Application = System.Windows.Application;
 

@@ -282,7 +282,7 @@ namespace APPManager
                         while ((line = file.ReadLine()) != null)
                         {
                             Func.SystemLogger(Define.LogStatus.NORMAL, this, "[RestoreOpenApps] ExecuteApp " + line);
-                            ExecuteApp(line);
+                            ExecRunAsApp(line, "", true);
                         }
                         file.Close();
                     }

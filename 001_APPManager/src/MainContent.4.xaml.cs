@@ -1,4 +1,5 @@
 using I4Framework;
+using static I4Framework.Define;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;

@@ -536,7 +536,7 @@ namespace APPManager
 
                                     #region LogMemberAction
                                     LogMemberAction log = new LogMemberAction();
-                                    log.LogAction(login_id, appid, current_ver, this.AppRegions, "REMOTE DEL");
+                                    log.LogAction(login_id, appid, current_ver, AppRegions, "REMOTE DEL");
                                     #endregion
                                 }
                             }

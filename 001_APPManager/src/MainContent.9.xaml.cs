@@ -613,7 +613,7 @@ namespace APPManager
                             // the next folder.
                             if (culture != "" && Directory.Exists(dir.FullName + "\\" + culture))
                             {
-                                Serializable.Property<string, string> prop = AppInfo.GetAppInfoMap(dir.FullName + "\\" + culture + "\\info.xml", this, false);
+                                I4Framework.Serializable.Property<string, string> prop = AppInfo.GetAppInfoMap(dir.FullName + "\\" + culture + "\\info.xml", this, false);
                                 if (prop != null && prop.ContainsKey("NAME") && prop.ContainsKey("COMPONENT"))
                                 {
                                     // NAME and COMPONENT are comma lists matched by index. For

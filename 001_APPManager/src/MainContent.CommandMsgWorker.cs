@@ -46,6 +46,31 @@ namespace APPManager
         }
 
         /// <summary>
+        /// Drains TopicQueue (filled by memberAPI_OnSetTopic) on its own thread; the member topics
+        /// are logged as they arrive, and none of them has a handler of MainContent's.
+        /// </summary>
+        private class TopicWorker
+        {
+            private readonly AutoResetEvent wake = new AutoResetEvent(false);
+
+            public void Start() => new Thread(Run) { IsBackground = true, Name = "TopicWorker" }.Start();
+
+            public void Resume() => wake.Set();
+
+            private void Run()
+            {
+                while (!IsShutingDown)
+                {
+                    while (TopicQueue.TryDequeue(out MemberAPIOnSetTopicStruct topic))
+                    {
+                        Func.SystemLogger(Define.LogStatus.DEBUG, "TopicWorker", "[TopicWorker] " + topic.strTopic + " " + topic.lParam + " " + topic.strParam);
+                    }
+                    wake.WaitOne();
+                }
+            }
+        }
+
+        /// <summary>
         /// One member message: the login, logout, password and exit cases (HandleCommandMsg), then
         /// what follows a logout (the pages and windows reset) and a refused login: a blacklisted
         /// member (-268) is warned and the system closed (always with EnableBlackListProcess "2");

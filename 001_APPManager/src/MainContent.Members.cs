@@ -53,7 +53,6 @@ namespace APPManager
         public static string MainWindowPostfix = "";
         public static string NewAppManager = "";
         public static string DoNotShowMainWindow = "";
-        public static string GrayWindow = "";
         public static string ShowApps = "1";
         public static string UpdateBeta = "0";
         public static string AppExtendedResources = "";
@@ -64,6 +63,8 @@ namespace APPManager
         public static bool isServerNET46 = false;
         public static WebProxy m_proxy;
         public static string user_setting_file = Prop.AppRootPath + "UserSetting.ini";
+        // The tick downloader's list of files to fetch (no part sets one).
+        private static string tick_download_file_path = "";
         public static double WebBrowserWindowWidth = 1024;
         public static double WebBrowserWindowHeight = 768;
 
@@ -91,7 +92,7 @@ namespace APPManager
         public static string ExternalPath = Prop.AppGlobalRootPath + "External\\";
         private string controllerPath = Prop.AppGlobalRootPath + "Controller\\";
         public static string AppServiceKeyList = "";
-        private string AppRegions = "";
+        private static string AppRegions = "";
         private string UseRunKey = Func.GetAppGlobalPermanentData("UseRunKey", "0");
         private static string AppCategoryOrder = "";
         private static readonly List<string> AppItemOrder = new List<string>();
@@ -106,7 +107,8 @@ namespace APPManager
         public static readonly Hashtable hash_cate_des = new Hashtable();
         private static readonly Hashtable hash_controllerVersion = new Hashtable();
         public readonly Hashtable hash_update_app = new Hashtable();
-        private readonly Hashtable hash_waitToExec_app = new Hashtable();
+        public readonly Hashtable hash_update_app_force = new Hashtable();
+        internal readonly Hashtable hash_waitToExec_app = new Hashtable();
         public static readonly List<string> update_queue = new List<string>();
         private static readonly List<string> list_controller = new List<string>();
         private static readonly List<string> list_applist_error_server = new List<string>();
@@ -122,7 +124,7 @@ namespace APPManager
         public static List<AppListItemBig> list_appListItemBig = new List<AppListItemBig>();
         public static List<AppListItemBig2> list_appListItemBig2 = new List<AppListItemBig2>();
         public static List<AppListItemSmall> list_appListItemSmall = new List<AppListItemSmall>();
-        private List<AppListItemSmall2> list_appListItemSmall2 = new List<AppListItemSmall2>();
+        internal List<AppListItemSmall2> list_appListItemSmall2 = new List<AppListItemSmall2>();
 
         // Layouts and the first app start.
         public static bool isFirstLoadDefaultAppLayout = true;
@@ -135,7 +137,7 @@ namespace APPManager
         private static readonly Dictionary<string, List<int>> dict_appid_silent_process_id = new Dictionary<string, List<int>>();
         private static readonly Dictionary<int, List<int>> dict_parent_child_process_id = new Dictionary<int, List<int>>();
         private static readonly Dictionary<int, string> dict_pid_appid = new Dictionary<int, string>();
-        private static readonly Dictionary<int, string> dict_processID_execParam = new Dictionary<int, string>();
+        private static readonly Dictionary<int, struct_ExecuteApp> dict_processID_execParam = new Dictionary<int, struct_ExecuteApp>();
         private static readonly Dictionary<int, string> dict_processId_layoutName = new Dictionary<int, string>();
         private static readonly Hashtable hash_pid_uid = new Hashtable();
         private static readonly List<Process> list_wait_app_close = new List<Process>();
@@ -164,7 +166,7 @@ namespace APPManager
 
         // Status bar, order/fill counts and the core's status lights.
         public static readonly ServerTimeData serverTimeData = new ServerTimeData();
-        public static readonly Dictionary<string, int> dict_statusInfo = new Dictionary<string, int>();
+        public static readonly ConcurrentDictionary<string, int> dict_statusInfo = new ConcurrentDictionary<string, int>();
         private static readonly Stack<string> reportCount_stack = new Stack<string>();
         private static readonly Dictionary<string, int> dict_orderCount = new Dictionary<string, int>();
         private static readonly Dictionary<string, int> dict_fillCount = new Dictionary<string, int>();
@@ -173,7 +175,7 @@ namespace APPManager
         // Tray icon and windows.
         public static System.Windows.Forms.NotifyIcon m_notifyIcon;
         private static System.Windows.Forms.ToolStripMenuItem loginMenuItem;
-        private static double notify_message_width = 0;
+        internal static double notify_message_width = 0;
         private Window WebWin;
         private static Window systemMessageLogWindow;
         private static SystemMessageLogViewer systemMessageLogViewer;
@@ -185,5 +187,52 @@ namespace APPManager
         private static PasswordBox passwordBox_unlock;
         public static StartupWindow startWin;
         public static Window loginWin;
+
+        // The pages the layouts show (ShowPage, SystemSettingPage and the host windows); page7 has no page.
+        public static AppList page1;
+        public static AppList2 page1_2;
+        public static AppList3 page1_3;
+        public static SystemManager.TradeAccount page3;
+        public static SystemSettingPage page3_2;
+        public static QuoteAccount page4;
+        public static SystemManager.Setting page5;
+        public static SystemManager.Help page6;
+        public static UserControl page7;
+        public static ControllerSetting page8;
+        public static LayoutSetting page9;
+        public static SystemManager.TradeAccountGroup page10;
+        public static SystemManager.WorkSpace page11;
+
+        // The windows the pages are shown in (floating layout) and the AppManager's other windows.
+        public static AppStoreWindow appStoreWin;
+        public static SystemManager.ConnectionWindow connWin;
+        public static QuoteAccountWindow quoteWin;
+        public static SettingWindow settingWin;
+        public static AllSettingWindow allSettingWin;
+        public static SystemManager.HelpWindow helpWin;
+        public static SystemManager.MCgoSettingWindow mcgoWin;
+        public static SystemManager.TradeAccountGroupWindow tradeAccountGroupWin;
+        public static ErrorReportListWindow errorReportListWin;
+        public static AnnouncementWindow announceWin;
+        public static Window priceWin;
+        public static Window riskWin;
+        public static MessageBoxContainer messageBoxContainer;
+        public static AdjustedPriceSetting adjustedPriceSetting;
+        public int UpdateConfirmDialogCount = 0;
+
+        // The member topics, handed to their worker in order.
+        private static readonly ConcurrentQueue<MemberAPIOnSetTopicStruct> TopicQueue = new ConcurrentQueue<MemberAPIOnSetTopicStruct>();
+        private static TopicWorker worker_topic;
+        // The store list's update waits for the UI thread's part of each step.
+        private static readonly ManualResetEvent Done = new ManualResetEvent(false);
+
+        /// <summary>One app start's arguments, kept by its process id.</summary>
+        private struct struct_ExecuteApp
+        {
+            public string _exeFileName, _appId, _appCate, _timeStamp, _appName, _force_update, _uid, _exec_param, _layout_name;
+            public bool _restoreOpenApp, _askUpdate, _setOwner, _registerTCore, _doNotShowLoading;
+            public layout_appid _app;
+            public DialogWindow _loadingWin;
+        }
     }
 }

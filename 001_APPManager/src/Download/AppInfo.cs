@@ -105,6 +105,7 @@ namespace APPManager.Download
         public string appCate = "";
         public string statusCode = "";
         public string zipFilePath = "";
+        public string exeFileName = "";
 
         public void Download(string appId, string appName, string newVersion, string oldVersion, string timeStamp, System.Drawing.Image icon,
             string action, string uid, string sid, bool isReview, Encoding zipEncoding, bool needUnzipFile, int miliseconds = -1)
@@ -124,6 +125,8 @@ namespace APPManager.Download
                         File.Delete(zipFilePath);
                     }
                     UpdateAppInfo(appPath + "AppInfo.xml", appId, appName, newVersion, appCate, timeStamp, uid, statusCode, sid, icon);
+                    Property<string, string> info = AppInfo.GetAppInfoMap(appPath + "AppInfo.xml", this);
+                    if (info != null && info.ContainsKey("APPEXE")) exeFileName = appPath + info["APPDIR"] + "\\" + info["APPEXE"];
                     OnInstalledCompletedEvent?.Invoke(this, null);
                 }
                 catch (Exception ex)
@@ -146,7 +149,7 @@ namespace APPManager.Download
             map["TIMESTAMP"] = timeStamp;
             map["STATUS"] = statusCode;
             map["SID"] = sid;
-            if (!map.ContainsKey("APPDIR")) map["APPDIR"] = Path.GetDirectoryName(path) + "\\";
+            if (!map.ContainsKey("APPDIR")) map["APPDIR"] = "";
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             using (XmlWriter writer = XmlWriter.Create(path, new XmlWriterSettings { Indent = true })) map.WriteXml(writer);
             if (icon != null) icon.Save(Path.Combine(Path.GetDirectoryName(path), "icon.png"), System.Drawing.Imaging.ImageFormat.Png);

@@ -55,7 +55,7 @@ namespace APPManager.Download
                 // The failure handler is attached before the request starts, so an early failure
                 // still reaches it.
                 WebReq.OnRequestFailedEvent += new WebRequestHelper.RequestFailedDelegate(WebReq_OnRequestFailedEvent);
-                WebReq.Servlet(strSendData, method: "AppScreen", callback: new AsyncCallback(AppScreenFinishWebRequest), skip_err_show: false, encodeString: Common.AppStoreServletMethod);
+                WebReq.Servlet(strSendData, "AppScreen", new AsyncCallback(AppScreenFinishWebRequest), true, Common.AppStoreServletMethod);
             }
             catch (Exception ex)
             {

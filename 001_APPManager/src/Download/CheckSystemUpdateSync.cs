@@ -391,7 +391,7 @@ namespace APPManager.Download
 					string autoSystemUpdate = Func.GetAppGlobalPermanentData("AutoSystemUpdate", "0", false);
 					if (VersionType != "TW" && autoSystemUpdate == "0")
 					{
-						DialogWindow confirm = new DialogWindow(APPM.k910/*System upgrade check, it needs to update system. Do you want to update now?*/, true, "", "", true);
+						DialogWindow confirm = new DialogWindow(910/*System upgrade check, it needs to update system. Do you want to update now?*/, true, "", "", true);
 						if (MainContent.startWin != null && MainContent.startWin.IsLoaded)
 						{
 							confirm.Owner = MainContent.startWin;

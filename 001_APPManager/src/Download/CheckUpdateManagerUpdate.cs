@@ -25,7 +25,7 @@ namespace APPManager.Download
                     if (File.Exists(Prop.AppRootPath + "update.xml") == false)
                         return;
 
-                    Serializable.Property<string, string> p = Common.ReadUpdateXml();
+                    I4Framework.Serializable.Property<string, string> p = Common.ReadUpdateXml();
                     update_manager_id = p["UpdateManagerKey"];
                     update_manager_ver = p["UpdateManagerCurrVer"];
                     update_manager_new_ver = p["UpdateManagerNewVer"];

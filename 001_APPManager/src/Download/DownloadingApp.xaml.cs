@@ -514,9 +514,9 @@ namespace APPManager.Download
                                             // shown and loaded; any exception while checking this
                                             // falls back to a centred, taskbar-visible dialog with
                                             // the login title.
-                                            if (MainContent.DoNotShowMainWindow != "1" && API.App.Current.MainWindow.IsLoaded) //若無mainwindow則設為startupcenterscreen
+                                            if (MainContent.DoNotShowMainWindow != "1" && Application.Current.MainWindow.IsLoaded) //若無mainwindow則設為startupcenterscreen
                                             {
-                                                d.Owner = API.App.Current.MainWindow;
+                                                d.Owner = Application.Current.MainWindow;
                                             }
                                             if (MainContent.MainWindowPostfix == "4")
                                             {
@@ -616,9 +616,9 @@ namespace APPManager.Download
                                 DialogWindow d = new DialogWindow(29, true, appName, "", true);
                                 try
                                 {
-                                    if (MainContent.DoNotShowMainWindow != "1" && API.App.Current.MainWindow.IsLoaded) //若無mainwindow則設為startupcenterscreen
+                                    if (MainContent.DoNotShowMainWindow != "1" && Application.Current.MainWindow.IsLoaded) //若無mainwindow則設為startupcenterscreen
                                     {
-                                        d.Owner = API.App.Current.MainWindow;
+                                        d.Owner = Application.Current.MainWindow;
                                     }
                                     if (MainContent.MainWindowPostfix == "4")
                                     {
@@ -848,9 +848,9 @@ namespace APPManager.Download
                         DialogWindow d = new DialogWindow(29, true, appName, "", true);
                         try
                         {
-                            if (MainContent.DoNotShowMainWindow != "1" && API.App.Current.MainWindow.IsLoaded) //若無mainwindow則設為startupcenterscreen
+                            if (MainContent.DoNotShowMainWindow != "1" && Application.Current.MainWindow.IsLoaded) //若無mainwindow則設為startupcenterscreen
                             {
-                                d.Owner = API.App.Current.MainWindow;
+                                d.Owner = Application.Current.MainWindow;
                             }
                             if (MainContent.MainWindowPostfix == "4")
                             {

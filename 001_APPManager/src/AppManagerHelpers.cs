@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Controls;
+using I4Framework;
+
+namespace APPManager
+{
+    /// <summary>The AppManager's commands to the apps on the AppManager_Command topic (lParam).</summary>
+    public static class EnumDfine
+    {
+        public enum AppManager_Command
+        {
+            /// <summary>A system update waits: the apps show their update icon (as lParam 6 does).</summary>
+            AppManager_Show_APPM_Icon = 6,
+        }
+    }
+
+    /// <summary>The member's actions on apps (start, remote delete), written to the system log.</summary>
+    public class LogMemberAction
+    {
+        public void LogAction(string memberId, string appId, string version, string regions, string action)
+        {
+            Func.SystemLogger(Define.LogStatus.INFO, this, "[LogMemberAction] member=" + memberId + " app=" + appId + " ver=" + version + " regions=" + regions + " action=" + action);
+        }
+    }
+
+    /// <summary>The mouse hook (EnableMouseHook): removed before the process is ended.</summary>
+    public static class MouseHook
+    {
+        [DllImport("user32.dll")]
+        private static extern bool UnhookWindowsHookEx(IntPtr hhk);
+
+        private static IntPtr hook = IntPtr.Zero;
+
+        public static void UnSetMouseHook()
+        {
+            if (hook == IntPtr.Zero) return;
+            UnhookWindowsHookEx(hook);
+            hook = IntPtr.Zero;
+        }
+    }
+
+    /// <summary>A quote server's light in the status bar (its name, address and limits in data).</summary>
+    public class QuoteStatusLight : UserControl
+    {
+        public class QuoteStatusData
+        {
+            public string ServerName, ServerAddress;
+            public int PingPongTime, DnLimit, UpLimit;
+        }
+
+        public readonly QuoteStatusData data = new QuoteStatusData();
+
+        public QuoteStatusLight(string serverName, string serverAddress)
+        {
+            data.ServerName = serverName;
+            data.ServerAddress = serverAddress;
+            Content = new TextBlock { Text = serverName, Margin = new Thickness(4, 0, 4, 0) };
+            ToolTip = serverAddress;
+        }
+    }
+
+    /// <summary>
+    /// The privacy terms (PrivacyTerms_&lt;culture&gt;.txt beside the program or under Files):
+    /// type 0 after logout, 1 from the help page.
+    /// </summary>
+    public class PrivacyTermsWindow : Window
+    {
+        public PrivacyTermsWindow(int type)
+        {
+            string path = Prop.AppRootPath + "PrivacyTerms_" + Prop.AppCulture + ".txt";
+            if (!File.Exists(path)) path = Prop.AppRootPath + "Files\\PrivacyTerms_" + Prop.AppCulture + ".txt";
+            Title = Func.GetResource("PrivacyTermsWindow.Title", "Privacy Terms").ToString();
+            Width = 600;
+            Height = 500;
+            WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            Content = new TextBox
+            {
+                Text = File.Exists(path) ? File.ReadAllText(path) : "",
+                IsReadOnly = true,
+                TextWrapping = TextWrapping.Wrap,
+                VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+            };
+        }
+    }
+}
