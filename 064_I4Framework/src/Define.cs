@@ -104,7 +104,8 @@ namespace I4Framework
         public enum TradeConnectionStatus { CONNECT_READY = 1 }
         public enum QuoteConnectionStatus { CONNECT_BREAK, CONNECT_READY }
         public enum TradeLoginType { REFRESH_ = 1 }
-        public enum QUOTE_DATA_TYPE { QUOTE_DATA, GREEKS_DATA }
+        /// <summary>OnQuoteData's data types as the quote client sends them: 1 a quote, 6 Greeks.</summary>
+        public enum QUOTE_DATA_TYPE { QUOTE_DATA = 1, GREEKS_DATA = 6 }
         /// <summary>OnQuoteData's data types, the quote client's codes: 1 a quote, 3 minute bars.</summary>
         public enum QuoteDataType { PRICE_ = 1, RealTime = 1, MinK = 3 }
         public enum FIELD_TYPE { Quote = 1 }
