@@ -19,6 +19,8 @@ namespace APPManager
         public static readonly List<Window> list_all_dialogWindow = new List<Window>();
 
         public int m_type;
+        // How many times the same alert has come while this dialog was open.
+        public int count;
         public string broker_acc = "";
         public bool m_cancel_move_file = false;
         public readonly DialogData dialogData = new DialogData();

@@ -67,6 +67,13 @@ namespace APPManager
             }
         }
 
+        /// <summary>Joins the list to the quote client's user-config replies (its query answers and the pushed issues).</summary>
+        public void SetService()
+        {
+            MainContent.QuoteAPI.OnUserConfigUpdate -= QuoteAPI_OnUserConfigUpdate;
+            MainContent.QuoteAPI.OnUserConfigUpdate += QuoteAPI_OnUserConfigUpdate;
+        }
+
         /// <summary>
         /// An empty id reloads the whole list with "srch". A non-empty id fetches that one issue
         /// with "get". The loading overlay stays up and the buttons stay disabled until a reply

@@ -154,7 +154,8 @@ namespace APPManager
         public static int timerStartTime = 30 * 60 * 1000;
         public static Timer updateTimer;
         private static Timer forceUpdateTimer;
-        private static Timer appIdListTimer;
+        public Timer appIdListTimer;
+        public int appIdListTimerStartTime = 30 * 60 * 1000;
         public static readonly Hashtable alertAppid = new Hashtable();
         public static readonly Hashtable hash_update_system2 = new Hashtable();
         public static readonly ConcurrentDictionary<string, string> manager_update_ver = new ConcurrentDictionary<string, string>();
@@ -194,7 +195,7 @@ namespace APPManager
         public static AppList3 page1_3;
         public static SystemManager.TradeAccount page3;
         public static SystemSettingPage page3_2;
-        public static QuoteAccount page4;
+        public static QuoteAccountEX page4;
         public static SystemManager.Setting page5;
         public static SystemManager.Help page6;
         public static UserControl page7;

@@ -33,6 +33,7 @@ namespace APPManager
             InitializeComponent();
             self = this;
             CurrentUIThread = Thread.CurrentThread;
+            sync = new DispatcherSynchronizationContext(Dispatcher);
             GetMenuDropAlignment();
             LoadProperties();
             MenuBar.Visibility = NewAppManager == "1" ? Visibility.Visible : Visibility.Collapsed;
@@ -58,7 +59,7 @@ namespace APPManager
             new AppManagement2();
             page3 = new SystemManager.TradeAccount();
             page3_2 = new SystemSettingPage();
-            page4 = new QuoteAccount();
+            page4 = new QuoteAccountEX();
             page5 = new SystemManager.Setting();
             page6 = new SystemManager.Help();
             page8 = new ControllerSetting();
@@ -66,6 +67,9 @@ namespace APPManager
             page10 = new SystemManager.TradeAccountGroup();
             page11 = new SystemManager.WorkSpace();
             new SystemManager.RiskSetting();
+            commissionSetting = new SystemManager.CommissionSetting();
+            marketConvertSetting = new MarketConvertSetting();
+            spreadStraetgySetting = new SystemManager.SpreadStrategySetting();
 
             m_notifyIcon = new System.Windows.Forms.NotifyIcon();
             string icon = Prop.AppDictionariesAPath + "Images\\AppLogo.ico";
@@ -117,6 +121,7 @@ namespace APPManager
             self.AddSystemSetting();
             self.GetDeaultLayoutAppList();
             self.SetUpdateTimer(timerStartTime, timerStartTime);
+            self.SetGetAppIdListTimer(0, self.appIdListTimerStartTime);
             Common.loginData.LoginEnable = true;
             Common.loginData.RegisterEnable = true;
             if (startWin != null && startWin.IsLoaded) startWin.Close();
@@ -362,6 +367,8 @@ namespace APPManager
             AppItemOrder.Clear();
             AppItemOrder.AddRange(Func.GetAppPermanentData("AppItemOrder", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
             timerStartTime = Common.GetSystemUpdateTimerTime();
+            int.TryParse(Func.GetAppCommonProperty("SystemTrayMessageTimeout", "10000").ToString(), out SystemTrayMessageTimeout);
+            History_DataPath = Func.GetAppCommonProperty("HistoryCachePath", Path.Combine(Path.GetDirectoryName(Common.GetTCoreExeFilepath()) ?? "", "HistoryData")).ToString();
             Common.login_window_title = Func.GetResource("App.LoginWindowTitle", Func.GetResource("App.Name", "").ToString()).ToString();
             string net46 = Func.GetAppGlobalPermanentData("AppManagerServer4.6", "").Trim();
             isServerNET46 = net46 != "";

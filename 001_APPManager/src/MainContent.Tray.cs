@@ -12,8 +12,8 @@ namespace APPManager
     /// </summary>
     public partial class MainContent : UserControl
     {
-        /// <summary>Seconds a notice card stays (SystemTrayMessageTimeout, 0 keeps it until closed).</summary>
-        public static int SystemTrayMessageTimeout => int.TryParse(Func.GetAppCommonProperty("SystemTrayMessageTimeout", "10").ToString(), out int s) ? s : 10;
+        /// <summary>Milliseconds a notice card stays (the SystemTrayMessageTimeout setting; 0 keeps it until closed).</summary>
+        public static int SystemTrayMessageTimeout = 10000;
 
         /// <summary>
         /// A notice: it goes to the message log and, with popup and the SystemAlertMessage setting
@@ -31,7 +31,7 @@ namespace APPManager
                 SystemTrayMessageBox box = new SystemTrayMessageBox(title, msg, msgCode == "" ? "0" : msgCode, appid, ver);
                 if (width > 0) box.Width = width;
                 if (height > 0) box.Height = height;
-                messageBoxContainer.Add(box, SystemTrayMessageTimeout);
+                messageBoxContainer.Add(box, SystemTrayMessageTimeout / 1000);
             }
             catch (Exception ex)
             {
@@ -73,8 +73,9 @@ namespace APPManager
         }
 
         /// <summary>
-        /// The main menu: a layout entry (Tag "layout") loads the layout of its name; other items
-        /// carry the page they show ("page" or "page,sub-page").
+        /// The main menu: a layout entry (Tag "layout") loads the layout of its name, a setting
+        /// item opens its window ("window:name"); other items carry the page they show ("page" or
+        /// "page,sub-page").
         /// </summary>
         private void menu_Click(object sender, RoutedEventArgs e)
         {
@@ -89,6 +90,11 @@ namespace APPManager
                         SystemManager.WorkSpace.self.LoadLayout(layout_name, null);
                     else
                         LayoutSetting.self.LoadLayout(layout_name, null);
+                    return;
+                }
+                if (tag.StartsWith("window:"))
+                {
+                    OpenSettingWindow(tag.Substring(7));
                     return;
                 }
                 int[] page = tag.Split(',').Select(s => int.TryParse(s, out int n) ? n : 0).ToArray();

@@ -90,14 +90,30 @@ namespace APPManager
         }
     }
 
-    /// <summary>The quote accounts page: its account rows (stackPanel1), emptied at logout.</summary>
-    public class QuoteAccount : UserControl
+    /// <summary>The quote accounts page: the quote connection's state and the account rows (stackPanel1), emptied at logout.</summary>
+    public class QuoteAccountEX : UserControl
     {
+        private static QuoteAccountEX self;
         public readonly StackPanel stackPanel1 = new StackPanel();
+        private readonly TextBlock text_status = new TextBlock { Margin = new Thickness(8) };
 
-        public QuoteAccount()
+        public QuoteAccountEX()
         {
-            Content = new ScrollViewer { Content = stackPanel1, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+            self = this;
+            DockPanel dock = new DockPanel();
+            DockPanel.SetDock(text_status, Dock.Top);
+            dock.Children.Add(text_status);
+            dock.Children.Add(new ScrollViewer { Content = stackPanel1, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
+            Content = dock;
+            UpdateConnectQuoteStatus();
+        }
+
+        /// <summary>Shows whether the quote client is connected to the core.</summary>
+        public static void UpdateConnectQuoteStatus()
+        {
+            self?.Dispatcher.BeginInvoke(new System.Action(() => self.text_status.Text = MainContent.quoteAPI_connected
+                ? Func.GetResource("StatusBar.k04", "Normal").ToString()
+                : Func.GetResource("StatusBar.k05", "Error").ToString()));
         }
     }
 
