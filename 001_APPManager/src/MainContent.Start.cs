@@ -75,6 +75,7 @@ namespace APPManager
             string icon = Prop.AppDictionariesAPath + "Images\\AppLogo.ico";
             if (File.Exists(icon)) m_notifyIcon.Icon = new System.Drawing.Icon(icon);
             m_notifyIcon.Text = Common.login_window_title;
+            m_notifyIcon.Visible = true;
             m_notifyIcon.MouseDoubleClick += m_notifyIcon_MouseDoubleClick;
             loginMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             CreateSystemTrayMenu2();
@@ -146,10 +147,7 @@ namespace APPManager
                 QuoteAdvAPI.OnStatusInfoUpdate += QuoteAdvAPI_OnStatusInfoUpdate;
             }
             quoteAdvAPI_connected = QuoteAdvAPI.Connect(host, TCSystemName) >= 0;
-            if (TradeAccountAPI == null) TradeAccountAPI = new TCTradeAccountAPILib.TradeAccountAPI();
-            TradeAccountAPI.Connect(host, TCSystemName);
-            if (TradeAdvAPI == null) TradeAdvAPI = new TCTradeAdvAPILib.TradeAdvAPI();
-            TradeAdvAPI.Connect(host, TCSystemName);
+            page3.TradeAccountAPIConnect();
         }
 
         /// <summary>
