@@ -225,10 +225,15 @@ namespace Xceed.Wpf.AvalonDock.Layout
         private ImageSource iconSource;
         private LayoutAnchorablePane previousContainer;
 
+        /// <summary>A read layout's saved UserSetting comes before the content: the content Grid takes it as its DataContext.</summary>
         public object Content
         {
             get { return content; }
-            set { SetProperty(ref content, value); }
+            set
+            {
+                if (!string.IsNullOrEmpty(UserSetting) && value is FrameworkElement element) element.DataContext = UserSetting;
+                SetProperty(ref content, value);
+            }
         }
 
         public string Title
