@@ -1,0 +1,16 @@
+using System.Text;
+using System.Windows;
+
+namespace DockTrader
+{
+    public partial class App : Application
+    {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            // The watch lists are converted from Big5 once (013 TitleBarQuote, 060).
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            I4Framework.Prop.CommandLineArguments = e.Args;
+            base.OnStartup(e);
+        }
+    }
+}
