@@ -121,7 +121,10 @@ namespace APPManager
         public AppManagement2()
         {
             self = this;
-            Content = new ScrollViewer { Content = Common.IsTC4 ? (Panel)wrapPanel : stackPanel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+            StackPanel both = new StackPanel();
+            both.Children.Add(stackPanel);
+            both.Children.Add(wrapPanel);
+            Content = new ScrollViewer { Content = both, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
         }
 
         private Panel Items => Common.IsTC4 ? (Panel)wrapPanel : stackPanel;
