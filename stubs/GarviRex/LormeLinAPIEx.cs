@@ -389,6 +389,7 @@ namespace GarviRex
         /// </summary>
         public void SetUserConfig(string name, int funcCode, string data)
         {
+            if (funcCode == 6) Helpdesk.Post(name, data);
             lock (userConfig) userConfig[name + "|" + funcCode] = data;
             object none = null;
             TCoreSim.Topics.Publish(ConfigTopic + name, funcCode, funcCode + "|" + data, ref none);
@@ -398,6 +399,18 @@ namespace GarviRex
         {
             lock (sync) configs.Add(name);
             TCoreSim.Topics.Subscribe(ConfigTopic + name, configReceiver);
+        }
+
+        static int cloudQuerySeq;
+
+        /// <summary>A query to the cloud service (only its helpdesk is kept here); the answer comes through OnUserConfigUpdate under the returned query id, after this call returns.</summary>
+        public string QueryCloud(string query)
+        {
+            string id = "cloud" + Interlocked.Increment(ref cloudQuerySeq);
+            string answer = Helpdesk.Answer(query);
+            if (answer != null)
+                Task.Delay(50).ContinueWith(_ => OnUserConfigUpdate?.Invoke(id, answer));
+            return id;
         }
 
         public void QueryUserConfig(string name, int funcCode)

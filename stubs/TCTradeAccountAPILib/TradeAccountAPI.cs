@@ -40,6 +40,8 @@ namespace TCTradeAccountAPILib
         public string BrokerID { get; set; } = "";
         public string Account { get; set; } = "";
         public string AccountName { get; set; } = "";
+        public string InvestorID { get; set; } = "";
+        public string InvestorName { get; set; } = "";
         public string AccountType { get; set; } = "";
         public int BrokerType { get; set; }
         public string OrderExchange { get; set; } = "";
@@ -53,6 +55,7 @@ namespace TCTradeAccountAPILib
         public string GetGroupName() => "";
         public int GetSubAccountCount() => 0;
         public int GetGrpAcctOrdType() => 0;
+        public int GetSubAccountItem(int index, AccountItem item) => 0;
     }
 
     public class TradeAlertItem
