@@ -961,6 +961,7 @@ namespace WPF.MDI
                 closeMdiChildByWidgetContainerPlatform.Unsubscribe(OnCloseMdiChildByWidgetContainer);
                 changeModeByWidgetContainerPlatform.Unsubscribe(OnChangeMode);
                 if (_orderService != null) _orderService.OnAccountUpdate -= OnAccountUpdate;
+                closeMdiChildByMdiEventPlatform.Publish(new Puzzle.Predefine.Domains.EventPlatformArgs(this, guid) { Args = this });
 
                 if (Container.Children.Contains(this))
                 {
