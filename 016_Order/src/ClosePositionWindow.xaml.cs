@@ -32,13 +32,14 @@ namespace Order
             this.InitializeComponent();
 
             // Both fields are always null at this point, so both threads always start. The quote
-            // thread runs before pdata is assigned and skips the subscribe unless the thread is
-            // delayed; QuoteAPI is never assigned in the code shown.
+            // thread connects this window's own quote client; the symbol is subscribed here once
+            // pdata is set, or when the client reports it is connected.
             if (QuoteAPI == null)
             {
                 new Thread(() => {
                     try
                     {
+                        QuoteAPI = Quote.Init(QuoteAPI, QuoteAPI_OnCommandMsg, QuoteAPI_OnQuoteData);
                         if (QuoteAPI != null && pdata != null)
                         {
                             Quote.SubSymbol(QuoteAPI, (int)Define.SecurityType.STOCK, pdata.Symbol);
@@ -61,7 +62,7 @@ namespace Order
                         TradeAPI = Trade.GetConnection(Define.TradeLoginType.REFRESH_);
                         if (TradeAPI != null)
                         {
-                            TradeAPI.OnCommandMsg += new TCTradeWrapperAPILib._DCTCTradeAPIExEvents_OnCommandMsgEventHandler(TradeAPI_OnCommandMsg);
+                            TradeAPI.OnCommandMsg += new TCTradeWrapperAPILib._ICTCTradeAPIExEvents_OnCommandMsgEventHandler(TradeAPI_OnCommandMsg);
                         }
                         else
                         {
@@ -174,9 +175,11 @@ namespace Order
         {
             try
             {
-                // Releases the subscription for this symbol when the window closes.
+                // Releases the subscription for this symbol and the window's quote client when the
+                // window closes.
                 if (pdata != null)
                     Quote.UnSubSymbol(QuoteAPI, (int)Define.SecurityType.STOCK, pdata.Symbol);
+                QuoteAPI = Quote.UnInit(QuoteAPI, QuoteAPI_OnCommandMsg, QuoteAPI_OnQuoteData);
             }
             catch (Exception ex)
             {

@@ -18,8 +18,6 @@ using Newtonsoft.Json.Linq;
 using I4Framework;
 using I4Framework.Utilities;
 using Order;
-using Order.CustomControl;
-using Order.AttachedCommand;
 
 namespace Order
 {

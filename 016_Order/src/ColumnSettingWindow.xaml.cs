@@ -144,6 +144,7 @@ namespace Order
                     }
                 }
             }
+#if EXERCISE_STATUS_VIEW // the exercise status view is in no part
             else if (parent as ExerciseStatus != null)
             {
                 foreach (var columns in (parent as ExerciseStatus).myDataGrid.Columns)
@@ -162,6 +163,7 @@ namespace Order
                     }
                 }
             }
+#endif
             else if (parent as ClosedPosition != null)
             {
                 foreach (var columns in (parent as ClosedPosition).myDataGrid.Columns)
@@ -308,10 +310,12 @@ namespace Order
             {
                 (parent as UserControl4).ModifyColumnSetting();
             }
+#if EXERCISE_STATUS_VIEW // the exercise status view is in no part
             else if (parent as ExerciseStatus != null)
             {
                 (parent as ExerciseStatus).ModifyColumnSetting();
             }
+#endif
             else if (parent as ClosedPosition != null)
             {
                 (parent as ClosedPosition).ModifyColumnSetting();

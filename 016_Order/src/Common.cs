@@ -690,6 +690,41 @@ namespace Order {
 		}
 		
 		/// <summary>
+		/// Puts back the column order SaveDataGridColumnInfo stored under param (the n-th value is
+		/// the DisplayIndex of the n-th column). A stored order that no longer fits the grid's
+		/// columns is left unused.
+		/// </summary>
+		public static void RestoreDataGridColumnInfo(DataGrid dg, string param, object obj) {
+			try {
+				string saved = Func.GetAppCommonProperty(param, "").ToString();
+				if(saved == "") return;
+				int[] indexes = saved.Split(',').Select(int.Parse).ToArray();
+				if(indexes.Length != dg.Columns.Count || indexes.Distinct().Count() != indexes.Length || indexes.Any(i => i < 0 || i >= indexes.Length)) return;
+				// Placed from the first display position on, so each move leaves the earlier ones in place.
+				for(int position=0; position<indexes.Length; position++) {
+					dg.Columns[Array.IndexOf(indexes, position)].DisplayIndex = position;
+				}
+			} catch(Exception ex) {
+				Func.SystemLogger(Define.LogStatus.DEBUG, obj, ex.Message);
+				Func.SystemLogger(Define.LogStatus.DEBUG, obj, ex.StackTrace);
+			}
+		}
+		
+		/// <summary>Accounts ("BrokerID-Account") or brokers that may not place orders.</summary>
+		public static List<string> account_is_disable_order = new List<string>();
+		
+		/// <summary>Multi-account matched orders by key.</summary>
+		public static Dictionary<string, FakeCombination> dict_fakeCombination = new Dictionary<string, FakeCombination>();
+		
+		/// <summary>Whole-number order settings by section and key, in the user's UserSetting.ini.</summary>
+		public static class CommonIni {
+			public static int GetInt(string section, string key, int defaultValue) {
+				int value;
+				return int.TryParse(Util.ReadString(section, key, "", Prop.AppRootPath + "UserSetting.ini"), out value) ? value : defaultValue;
+			}
+		}
+		
+		/// <summary>
 		/// Returns a colour code: 0 neutral, 1 up, 2 down, 3 at or above the upper limit, 4 at or
 		/// below the lower limit. Int64.MinValue marks an empty value.
 		/// </summary>
@@ -749,11 +784,12 @@ namespace Order {
 			int yearmonth = 0;
 			// The fifth part is read as yyyymm. The first guess is the underlying with the same
 			// month. If lookup finds nothing, the month is rounded up to the next multiple of 3.
-			// For example, 202405 becomes 202406, and 202403 becomes 202406.
+			// For example, 202405 becomes 202406, 202403 becomes 202406, and 202412 becomes 202503.
 			if (symbolArray.Length > 4 && int.TryParse(symbolArray[4], out yearmonth)) {
 				int year = yearmonth / 100;
 				int month = yearmonth % 100;
 				month = (month / 3 + 1) * 3;
+				if (month > 12) { month -= 12; year++; }
 				underlying = info.Underlying + "." + yearmonth;
 				List<string> list_lookup = Quote.SymbolLookup(UserControl4.QuoteAPI, 0, underlying);
 				if (list_lookup.Count == 0) { // Lookup不到轉成遠月
@@ -770,4 +806,9 @@ namespace Order {
 		}
 	}
 	
+	/// <summary>A multi-account matched order: its master account and the key its slave orders carry.</summary>
+	public class FakeCombination {
+		public string master_account = "";
+		public string slave_combine_order = "";
+	}
 }

@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 
 using Xceed.Wpf.Toolkit;
 using I4Framework;
-using I4Framework.Xaml;
 using TCoreAPI;
 using TCTradeWrapperAPILib;
 

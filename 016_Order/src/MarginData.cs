@@ -564,7 +564,7 @@ namespace Order
             _ExpandImage = I4Framework.Func.GetImageFromFile(this, I4Framework.Prop.AppDictionariesRPath + @"Images/expand.png", System.Drawing.Imaging.ImageFormat.Png, true);
 
             _NetPL = "-";
-            _ExchangeClearinigFee = "-";
+            if (_ExchangeClearinigFee != "") this._ExchangeClearinigFee = _ExchangeClearinigFee;
         }
 
         /// <summary>
@@ -631,9 +631,11 @@ namespace Order
                 Decimal commission_d = 0;
                 Decimal.TryParse(Commission, out commission_d);
                 Decimal exchangeClearingFee_d = 0;
+                Decimal.TryParse(ExchangeClearinigFee, out exchangeClearingFee_d);
                 // Dynamic equity is the ending balance plus closed P&L, open trade equity, option
-                // premium and today's cash in, less commission. For example, 100,000 + 2,000 + 500
-                // + 300 + 0 - 50 = 102,750.00.
+                // premium and today's cash in, less commission, with the exchange clearing fee as
+                // the core signs it. For example, 100,000 + 2,000 + 500 + 300 + 0 - 50 + 0 =
+                // 102,750.00.
                 Decimal dynamic_d = endbalance_d + grosspl_d + opentrade_d + optionpremium_d + cashin_d - commission_d + exchangeClearingFee_d;
                 // Assigning Dynamic through its setter triggers Risk, NetLiquidityValue (and
                 // through it RefRisk) and ExcessEquity. It must stay a property assignment, not a

@@ -19,7 +19,7 @@ namespace Order
         /// sends per-account updates and a reload notice, -200 sends the failure window message,
         /// and any other negative value sends nothing.
         /// </summary>
-        private void MarginManager_Jalrelor(List<ADIMargin> list_margin, int itemCount, bool hasBaseCurrency, MainWindow cz)
+        private void MarginManager_Jalrelor(List<ADIMargin> list_margin, int itemCount, bool hasBaseCurrency, ToggleButtons cz)
         {
             try
             {
@@ -441,7 +441,7 @@ namespace Order
         /// recalculated before removal, so anything that still holds the object sees an empty
         /// position.
         /// </summary>
-        private void PositionManager_Jalrelor(List<string> list_symbol, string AccMask, MainWindow cz)
+        private void PositionManager_Jalrelor(List<string> list_symbol, string AccMask, ToggleButtons cz)
         {
             try
             {
@@ -483,7 +483,7 @@ namespace Order
         /// Drops every exercise record of the account in AccMask, then sends each new record on to
         /// the exercise status view. An empty list_edata simply clears that account.
         /// </summary>
-        private void ExerciseManager_Jalrelor(List<ExerciseData> list_edata, string AccMask, MainWindow cz)
+        private void ExerciseManager_Jalrelor(List<ExerciseData> list_edata, string AccMask, ToggleButtons cz)
         {
             try
             {

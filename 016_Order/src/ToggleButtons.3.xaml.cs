@@ -464,6 +464,8 @@ namespace Order
                         {
                             try
                             {
+                                Common.list_all_report.Remove(reportData);
+                                Common.groupReportDatas.Remove(reportData);
                             }
                             catch (Exception ex)
                             {
@@ -479,6 +481,7 @@ namespace Order
                             {
                                 try
                                 {
+                                    ReportManager_Jalrelor(reportData, priority, reportType);
                                 }
                                 catch (Exception ex)
                                 {

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Threading;
 using I4Framework;
-using I4Framework.Data;
 using static I4Framework.Define;
 using TCTradeWrapperAPILib;
 using TCoreAPI;

@@ -25,6 +25,7 @@ using System.Windows.Controls.Primitives;
 using TCTradeWrapperAPILib;
 using System.Windows.Threading;
 using func = I4Framework.Func;
+using ACCOUNT_DATA_TYPE = TCTradeWrapperAPILib.ACCOUNT_DATA_TYPE;
 
 namespace Order
 {
@@ -202,10 +203,7 @@ namespace Order
                                     account = acc.Account;
                             }
                             string strShowcbxOrderAcc = account + " (" + acc.AccountName + ") (" + strShowcbxOrderAccAccountType+")";                            
-                            // This writes to the member dict_brokerAcc_showName. The multi-account
-                            // branch below reads Common.dict_brokerAcc_showName instead, so the
-                            // two must refer to the same dictionary for these names to be used
-                            // there.
+                            // The multi-account branch below reads these names.
                             dict_brokerAcc_showName[acc.BrokerID + "-" + acc.Account] = strShowcbxOrderAcc;
 
                             if (acc.Status == 2)
@@ -315,7 +313,7 @@ namespace Order
                                     // longer empty.
                                     if (combinationOrder == "")
                                     {
-                                        Task.Factory.StartNew(() => func.LogMsg(this, "S=開啟多帳相符單"));
+                                        Task.Factory.StartNew(() => func.SystemLogger(this, "S=開啟多帳相符單"));
                                         combinationOrder = "EXIST";
                                     }
                                     // SingleOrDefault throws if more than one entry matches. The
@@ -332,7 +330,7 @@ namespace Order
                                         if (Common.account_is_disable_order.Contains(acctMap.Key)) continue;
                                         if (Common.account_is_disable_order.Contains(acctMap.Value.BrokerID)) continue;
 
-                                        list_orderBSAccount.Add(acctMap.Key, Common.dict_brokerAcc_showName.ContainsKey(acctMap.Key) ? Common.dict_brokerAcc_showName[acctMap.Key] : (acctMap.Value.Account + " (" + acctMap.Value.AccountName + ")"));
+                                        list_orderBSAccount.Add(acctMap.Key, dict_brokerAcc_showName.ContainsKey(acctMap.Key) ? dict_brokerAcc_showName[acctMap.Key] : (acctMap.Value.Account + " (" + acctMap.Value.AccountName + ")"));
 
                                         // When a side's selection is currently "all accounts",
                                         // that side's list stays empty. Because orderSAccount and
@@ -340,10 +338,10 @@ namespace Order
                                         // accounts iterated later may be treated differently from
                                         // earlier ones.
                                         if (orderSAccount != ConstantString.ALL_ACCOUNTS)
-                                            list_orderSAccount.Add(acctMap.Key, Common.dict_brokerAcc_showName.ContainsKey(acctMap.Key) ? Common.dict_brokerAcc_showName[acctMap.Key] : (acctMap.Value.Account + " (" + acctMap.Value.AccountName + ")"));
+                                            list_orderSAccount.Add(acctMap.Key, dict_brokerAcc_showName.ContainsKey(acctMap.Key) ? dict_brokerAcc_showName[acctMap.Key] : (acctMap.Value.Account + " (" + acctMap.Value.AccountName + ")"));
 
                                         if (orderBAccount != ConstantString.ALL_ACCOUNTS)
-                                            list_orderBAccount.Add(acctMap.Key, Common.dict_brokerAcc_showName.ContainsKey(acctMap.Key) ? Common.dict_brokerAcc_showName[acctMap.Key] : (acctMap.Value.Account + " (" + acctMap.Value.AccountName + ")"));
+                                            list_orderBAccount.Add(acctMap.Key, dict_brokerAcc_showName.ContainsKey(acctMap.Key) ? dict_brokerAcc_showName[acctMap.Key] : (acctMap.Value.Account + " (" + acctMap.Value.AccountName + ")"));
 
                                         // This check always passes here, because the enclosing
                                         // branch already required the same visibility.
@@ -488,12 +486,13 @@ namespace Order
                         }
 
 
-                        // ContextIdle priority delays the tooltip refresh until input and
-                        // rendering work is done, so a burst of margin pushes does not block the
-                        // UI.
+                        // The margin rows are built on the UI thread (the views bind them); ContextIdle
+                        // priority delays them and the tooltip refresh until input and rendering
+                        // work is done, so a burst of margin pushes does not block the UI.
                         this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, //  20210202 修正UI 卡死畫面沒有正常更新問題
                                 new ThreadStart(() =>
                                 {
+                                    MarginManager_Jalrelor(list_margin, itemCount, hasBaseCurrency, this);
                                     if (hasBaseCurrency)
                                     {
                                         func.SendMessage(this, MessageType.Receive, null, "OrderManager_UpdateMarginColumnHeaderTooltip");                                        
@@ -798,6 +797,7 @@ namespace Order
                                 new ThreadStart(() =>
                                 {
                                     //手動刪除帳號的部位需要通知平倉牆哪些品項被刪除
+                                    PositionManager_Jalrelor(list_symbol, AccMask, this);
                                 }));
 
                             // One general position refresh is sent, then one for each non-empty
@@ -1052,9 +1052,11 @@ namespace Order
                                     // rebound. The view is sorted by Index2, descending.
                                     Common.exerciseDatas.Clear();
                                     Common.exerciseDatas = new ObservableCollection<ExerciseData>(list_edata);
+#if EXERCISE_STATUS_VIEW // the exercise status view these lines rebind is in no part
                                     ((Quote)_UserControl).SourceExerciseDatas.Source = Common.exerciseDatas;
                                     ((Quote)_UserControl).ExerciseDatasCollection.SortDescriptions.Clear();
                                     ((Quote)_UserControl).ExerciseDatasCollection.SortDescriptions.Add(new SortDescription("Index2", ListSortDirection.Descending));
+#endif
                                 }));
                         break;
 

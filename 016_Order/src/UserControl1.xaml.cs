@@ -5,8 +5,6 @@ using I4Framework;
 using System.Diagnostics;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
-using TradeReport;
-using I4Framework.Model;
 using Newtonsoft.Json.Linq;
 using I4Framework.Utilities;
 using System.Windows.Interop;
@@ -21,7 +19,6 @@ using System.Windows.Input;
 using CommonControl;
 using System.Threading;
 using System.Drawing.Imaging;
-using XamlAnimatedGif;
 
 namespace Order
 {
@@ -83,8 +80,6 @@ namespace Order
             Func.RegisterMessage(this, "OrderManager_EnableTradeButtons", false);
             Func.RegisterMessage(this, "OrderManager_DisableTradeButtons", false);
 
-            // The constructed MainControl is not stored.
-            var moren = new MainControl(true, true);
             floatingFilter.Placement = PlacementMode.Center;
 
             if (Common.AppExtendedResources == "Dark")
@@ -821,7 +816,7 @@ namespace Order
                         break;
                     case "3": //「匯出Excel」
                         {
-                            Common.ExportCsv(myDataGrid, Func.GetResource("TradeReport.k621", "Margin").ToString());
+                            Common.ExportCsv(myDataGrid, Func.GetResource("TradeReport.k621", "Margin").ToString(), 0);
                         }
                         break;
 

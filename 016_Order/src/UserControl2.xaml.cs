@@ -1379,7 +1379,7 @@ namespace Order
                                 string msg = Util.GetNewOrderErrorMsg(ret);
                                 Func.SystemLogger(Define.LogStatus.INFO, this, new string[] { "ReplaceOrder error message = " + msg + " ReportID = " + replaceNOP.ReportID });
 
-                                DialogWindow jj = new DialogWindow(false);
+                                TCoreAPI.DialogWindow jj = new TCoreAPI.DialogWindow(false);
                                 jj.Owner = Application.Current.MainWindow;
                                 jj.txtBlock1.Text = msg;
                                 jj.btn_no.Visibility = Visibility.Collapsed;
@@ -1451,7 +1451,7 @@ namespace Order
                     string msg = Func.GetResource("OrderError.k" + ret, "").ToString();
                     if (msg != "")
                     {
-                        DialogWindow jj = new DialogWindow(false);
+                        TCoreAPI.DialogWindow jj = new TCoreAPI.DialogWindow(false);
                         jj.Owner = Application.Current.MainWindow;
                         jj.txtBlock1.Text = msg;
                         jj.btn_no.Visibility = Visibility.Collapsed;
@@ -2395,6 +2395,21 @@ namespace Order
             {
                 Func.SystemLogger(Define.LogStatus.FATAL, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
             }
+        }
+
+        /// <summary>
+        /// Re-applies the filter of a single-order view after a report of it changed in place
+        /// (its status may move it in or out of the list); called off the UI thread.
+        /// </summary>
+        public void Update_pc()
+        {
+            if (reportType == 0) Dispatcher.BeginInvoke(new Action(() => SetFilter(null, true)));
+        }
+
+        /// <summary>Update_pc for a group order view.</summary>
+        public void UpdateGroup_pc()
+        {
+            if (reportType == 1) Dispatcher.BeginInvoke(new Action(() => SetFilter(null, true)));
         }
 
         void StartRefreshTimer(int dueTime = 100)

@@ -23,7 +23,6 @@ using TCoreAPI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Order.Converter;
-using Order.DataClass;
 using System.Runtime.CompilerServices;
 using NewOrderBox;
 using CommonControl;
@@ -202,6 +201,7 @@ namespace Order
 
             // 設定固定欄位
             I4Framework.Func.RegisterMessage(this, "OrderManager_PositionFreezeColumn");
+            I4Framework.Func.RegisterMessage(this, "OrderManager_ChangeProductType");
 
             // 訊息回報欄位順序
             I4Framework.Func.RegisterMessage(this, "OrderManager_PositionColumnIndex");
@@ -233,6 +233,7 @@ namespace Order
                     QuoteAPI = new GarviRex.LormeLinAPIEx();
                     QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
                     QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
+                    TCoreAPI.Quote.Connect(QuoteAPI);
                 });
                 thread.Start();
             }
@@ -538,7 +539,7 @@ namespace Order
         }
 
         // 將帳號損益送至保證金
-        private void SendTotalPLToMargin(string broker_acc)
+        internal void SendTotalPLToMargin(string broker_acc)
         {
             try
             {
@@ -2459,6 +2460,10 @@ namespace Order
                     // 過濾符號
                     SetFilter();
                 }
+                else if (Group.ToString() == "OrderManager_PositionFreezeColumn")
+                {
+                    myDataGrid.FrozenColumnCount = int.Parse(MsgData.ToString());
+                }
                 else if (Group.ToString() == "OrderManager_ChangeProductType")
                 {
                     int prodcutType = int.Parse(MsgData.ToString());
@@ -2890,7 +2895,7 @@ namespace Order
 
                             myDataGrid.FrozenColumnCount = frozenColumnIndex + 1;
                             Func.SetAppCommonProperty("OrderManager_PositionFrozenColumn", myDataGrid.FrozenColumnCount.ToString());
-                            Func.SendMessage(this, MessageType.PluginToMain, myDataGrid.FrozenColumnCount, "OrderManager_PositionFrozenColumn");
+                            Func.SendMessage(this, MessageType.PluginToMain, myDataGrid.FrozenColumnCount, "OrderManager_PositionFreezeColumn");
                             break;
                         case 2: // 欄位設定
                             Point aa = Mouse.GetPosition(subitem);//point相對當前控件位置         

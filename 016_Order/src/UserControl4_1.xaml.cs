@@ -18,6 +18,7 @@ using System.Windows.Threading;
 
 using Newtonsoft.Json;
 using NewOrderBox;
+using OrderBoxWindow = BraroVan.OrderBoxWindow;
 using System.Windows.Controls.Primitives;
 using System.Collections.Concurrent;
 
@@ -117,6 +118,7 @@ namespace Order
             Func.RegisterMessage(this, "OrderManager_RefreshData", false);
             Func.RegisterMessage(this, "OrderManager_SetFilter", false);
             Func.RegisterMessage(this, "OrderManager_PositionFreezeColumn", false);
+            Func.RegisterMessage(this, "OrderManager_ChangeProductType", false);
             Func.RegisterMessage(this, "OrderManager_PositionColumnIndex", false);
             Func.RegisterMessage(this, "OrderManager_ReCalcPL", false);
             Func.RegisterMessage(this, "OrderManager_AddAllPosition", false);
@@ -260,6 +262,12 @@ namespace Order
         #endregion
 
         #region QuoteAPI Event
+        /// <summary>Creates the shared quote client, wires its events and connects it.</summary>
+        private void bt()
+        {
+            QuoteAPI = TCoreAPI.Quote.Init(QuoteAPI, QuoteAPI_OnCommandMsg, QuoteAPI_OnQuoteData);
+        }
+
         private void QuoteAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
         {
         }
@@ -644,7 +652,7 @@ namespace Order
                                     pdata.ColorValue = colorValue;
 
                                     CalculatePL(pdata);
-                                    SendTotalPLToMargin(pdata.BrokerID + "-" + pdata.Account);
+                                    UserControl4.self?.SendTotalPLToMargin(pdata.BrokerID + "-" + pdata.Account);
 
                                     string changeText = "";
                                     if (change != long.MinValue)
@@ -1239,6 +1247,10 @@ namespace Order
                     SetFilter(null);
                     
                 }
+                else if (Group.ToString() == "OrderManager_PositionFreezeColumn")
+                {
+                    myDataGrid.FrozenColumnCount = int.Parse(MsgData.ToString());
+                }
                 else if (Group.ToString() == "OrderManager_ChangeProductType") // External Call
                 {
                     // int.Parse throws on a payload that is not an integer. The outer catch logs
@@ -1266,7 +1278,7 @@ namespace Order
                         }
                     }
 
-                    SendTotalPLToMargin(broker_acc);
+                    UserControl4.self?.SendTotalPLToMargin(broker_acc);
                     
                 }
                 else if (Group.ToString() == "OrderManager_AddAllPosition")

@@ -70,6 +70,12 @@ namespace Order
             }
         }
 
+        /// <summary>Creates the quote client, wires its events and connects it.</summary>
+        private void bw()
+        {
+            QuoteAPI = TCoreAPI.Quote.Init(QuoteAPI, QuoteAPI_OnCommandMsg, QuoteAPI_OnQuoteData);
+        }
+
         private void QuoteAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
         {
         }

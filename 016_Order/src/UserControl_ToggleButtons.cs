@@ -9,6 +9,13 @@ namespace Order
 {
     public static class abc
     {
+        /// <summary>Empties a selector before its items are set again.</summary>
+        public static void Clear(this ComboBox comboBox)
+        {
+            comboBox.ItemsSource = null;
+            comboBox.Items.Clear();
+        }
+
         public static DependencyObject GetParentObject(this DependencyObject child)
         {
             if (child == null)
