@@ -61,7 +61,9 @@ namespace APPManager
 			{
 				info_stackPanel.Visibility = Visibility.Visible;
 			}
-			btn_ok.Click += btn_ok_Click2;
+			// The report goes to the cloud helpdesk through the quote connection (btn_ok_Click2);
+			// without that connection it is uploaded over HTTP (btn_ok_Click).
+			btn_ok.Click += MainContent.QuoteAPI != null && MainContent.quoteAPI_connected ? btn_ok_Click2 : btn_ok_Click;
 			btn_no.Click += btn_no_Click;
 			text_click.MouseLeftButtonUp += text_click_MouseLeftButtonUp;
 			if (errorReport == null)
@@ -497,7 +499,7 @@ namespace APPManager
 		}
 
 		/// <summary>
-		/// This is the handler wired to OK. It packs the Upload log folder and registers it through
+		/// OK runs this while the quote connection is up. It packs the Upload log folder and registers it through
 		/// SetUserConfig with type 6 instead of uploading it over HTTP.
 		/// </summary>
 		private void btn_ok_Click2(object sender, RoutedEventArgs e)
@@ -783,7 +785,7 @@ namespace APPManager
 				string appVersion = "";
 				if (appname == "APPManager")
 				{
-					ConcurrentDictionary<string, string> updateXml = Common.ReadUpdateXml();
+					var updateXml = Common.ReadUpdateXml();
 					// Throws if AppManagerCurrVer is missing from the update file; the outer catch
 					// then turns that into a failed report.
 					appVersion = updateXml["AppManagerCurrVer"];

@@ -254,11 +254,11 @@ namespace APPManager.SystemManager
         }
 
         private void Grid_importSetting_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
-            Common.ImportAllSetting(true);
+            WidgetsContainer.Common.ImportAllSetting();
         }
 
         private void Grid_exportSetting_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
-            Common.ExportAllSetting(null);
+            WidgetsContainer.Common.ExportAllSetting(null);
         }
 
         private void Grid_CommissionStandards_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {

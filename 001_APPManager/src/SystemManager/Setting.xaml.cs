@@ -260,14 +260,14 @@ namespace APPManager.SystemManager
         }
 
         /// <summary>
-        /// Writes "1" or "0" under ForceLogin in the AppManager section of UserSetting.ini in the
-        /// app root, as UTF-8. Errors are swallowed without logging.
+        /// Writes "1" or "0" under ForceLogin in the AppManager section of the global
+        /// UserSetting.ini (the one LoginData reads), as UTF-8. Errors are swallowed without logging.
         /// </summary>
         private void checkBox_forceLogin_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                string m_iniPath = Prop.AppRootPath + "UserSetting.ini";
+                string m_iniPath = Prop.AppGlobalRootPath + "UserSetting.ini";
 
                 if (Common.loginData.ForceLogin)
                 {

@@ -27,9 +27,9 @@ namespace APPManager.SystemManager
                     // is ignored, but the event still returns at the next step.
                     switch (InventorID)
                     {
-                        case "S": MainContent.trade_count_s = Status; break;
-                        case "F": MainContent.trade_count_f = Status; break;
-                        case "O": MainContent.trade_count_o = Status; break;
+                        case "S": MainContent.tradecc_s = Status; break;
+                        case "F": MainContent.tradecc_f = Status; break;
+                        case "O": MainContent.tradecc_o = Status; break;
                     }
                     return;
                 }
