@@ -106,7 +106,7 @@ namespace WidgetsContainer.Views
         private readonly string workSpaceName_last = PAGE_FILE + "last";
         /// <summary>1: started hidden as a spare window, 2: a spare single-widget window; given by the parent as SILENTMODE=.</summary>
         private int m_silent_mode = ReadStartArgument(SILENT_MODE);
-        private int m_parent_pid, m_expireType, start_silent_window_delay_time, focus_mdichild_hashcode;
+        private int m_parent_pid, m_expireType = int.MinValue, start_silent_window_delay_time, focus_mdichild_hashcode;
         private Process parent_process;
         private WindowState previous_windowState = WindowState.Normal;
         private double MainWindow_Width, MainWindow_Height, MainWindow_MinWidth, MainWindow_MinHeight, MainWindow_Top, MainWindow_Left;
@@ -167,7 +167,7 @@ namespace WidgetsContainer.Views
             self = this;
             sync = SynchronizationContext.Current;
             viewModel = new WidgetsContainerControlViewModel();
-            DataContext = viewModel;
+            grid_menu.DataContext = viewModel;
 
             _gobalSetting = ServiceLocator.Current.GetInstance<IGobalSetting>();
             menuManagerFactory = ServiceLocator.Current.GetInstance<IMenuManagerFactory>();
