@@ -23,6 +23,11 @@ namespace APPManager
         public void ShowSystemTrayMessage(string title, string msg, string url = "", string appid = "", string ver = "", bool isHtml = false,
             int width = 0, int height = 0, string msgCode = "", string date = "", string time = "", string imageUrl = "", bool popup = true)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => ShowSystemTrayMessage(title, msg, url, appid, ver, isHtml, width, height, msgCode, date, time, imageUrl, popup)));
+                return;
+            }
             try
             {
                 DateTime now = DateTime.Now;
