@@ -27,6 +27,7 @@ namespace APPManager
         private static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
 
         private static Timer lockTimer;
+        private static bool coreStarted;
 
         public MainContent()
         {
@@ -118,11 +119,16 @@ namespace APPManager
             TCore_ReConnect_count = 0;
             SendBrokerListUrlDomain();
             self.ConnectCoreClients();
-            self.UnzipControllerFiles();
-            self.AddSystemSetting();
-            self.GetDeaultLayoutAppList();
-            self.SetUpdateTimer(timerStartTime, timerStartTime);
-            self.SetGetAppIdListTimer(0, self.appIdListTimerStartTime);
+            if (!coreStarted)
+            {
+                // The controllers, default layout and store timers once; a reconnect (logout) keeps them.
+                coreStarted = true;
+                self.UnzipControllerFiles();
+                self.AddSystemSetting();
+                self.GetDeaultLayoutAppList();
+                self.SetUpdateTimer(timerStartTime, timerStartTime);
+                self.SetGetAppIdListTimer(0, self.appIdListTimerStartTime);
+            }
             Common.loginData.LoginEnable = true;
             Common.loginData.RegisterEnable = true;
             if (startWin != null && startWin.IsLoaded) startWin.Close();
