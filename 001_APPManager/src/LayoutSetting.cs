@@ -56,7 +56,7 @@ namespace APPManager
                         MainContent.self.ReDownloadErrorApp(appId);
                         continue;
                     }
-                    string exe = MainContent.appPath + appId + "\\" + info["APPDIR"] + "\\" + info["APPEXE"];
+                    string exe = MainContent.appPath + appId + "\\" + (info.ContainsKey("APPDIR") ? info["APPDIR"] : "") + "\\" + (info.ContainsKey("APPEXE") ? info["APPEXE"] : "");
                     MainContent.self.ExecuteApp(exe, appId, info.ContainsKey("CATE") ? info["CATE"] : "", "", info.ContainsKey("APPNAME") ? info["APPNAME"] : appId,
                         false, info.ContainsKey("FORCE") ? info["FORCE"] : "0", true, null, null, "", "", true, false, layoutName);
                 }

@@ -78,7 +78,7 @@ namespace APPManager
                 if (appId != "") ReDownloadErrorApp(appId);
                 return;
             }
-            string exeFile = appFile + info["APPDIR"] + "\\" + info["APPEXE"];
+            string exeFile = appFile + (info.ContainsKey("APPDIR") ? info["APPDIR"] : "") + "\\" + (info.ContainsKey("APPEXE") ? info["APPEXE"] : "");
             string cate = info.ContainsKey("CATE") ? info["CATE"] : "";
             string force = info.ContainsKey("FORCE") ? info["FORCE"] : "0";
             ExecuteApp(exeFile, appId, cate, "", info.ContainsKey("APPNAME") ? info["APPNAME"] : appId, false, force, true, null, null, "", exec_param, setOwner);
