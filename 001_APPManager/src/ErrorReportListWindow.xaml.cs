@@ -151,7 +151,8 @@ namespace APPManager
                         // Only pushed "issue" updates are republished on the App_Issue topic.
                         MainContent.memberAPI.TopicPublish("App_Issue", 0, strData, ref param);
                     }
-                    var json = JsonConvert.DeserializeObject(strData);
+                    // Times stay text ("2020-10-01T02:35:58.912Z"), as the rows split them.
+                    var json = JsonConvert.DeserializeObject(strData, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                     if (json != null)
                     {
                         // A top level that is not an object throws here. The catch below swallows
@@ -583,7 +584,7 @@ namespace APPManager
             {
                 // A comments string that is not an array yields null here, leaving only the main
                 // description. Invalid JSON throws to the caller.
-                JArray ja = JsonConvert.DeserializeObject(comments) as JArray;
+                JArray ja = JsonConvert.DeserializeObject(comments, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) as JArray;
 
                 if (ja != null)
                 {

@@ -76,5 +76,16 @@ namespace Tests.ReadINI
             Assert.Equal("One", BrokerList.dict_BrokerList["B1"]);
             Assert.False(BrokerList.dict_BrokerList.ContainsKey("B2"));
         }
+
+        // 001's trade-account login and broker list group the brokers by this session type.
+        [Fact]
+        public void BrokerList2KeepsEveryBrokerWithItsSessionType()
+        {
+            File.WriteAllText(dir + "BrokerList2.ini", "[G1]\nBrokerName=One\nSessionType=REAL\n[G2]\nSessionType=SIM\n");
+            new BrokerList2();
+            Assert.Equal("One", BrokerList2.dict_BrokerList["G1"]);
+            Assert.Equal("", BrokerList2.dict_BrokerList["G2"]);
+            Assert.Equal("SIM", BrokerList2.dict_BrokerSessionType["G2"]);
+        }
     }
 }

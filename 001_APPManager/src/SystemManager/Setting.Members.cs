@@ -28,7 +28,7 @@ namespace APPManager.SystemManager
             checkBox_noScreenSaver.IsChecked = Option("NoScreenSaver", "0");
             checkBox_noSuspend.IsChecked = Option("NoSuspend", "0");
             int timeout;
-            int.TryParse(Func.GetAppCommonProperty("SystemTrayMessageTimeout", "5000").ToString(), out timeout);
+            int.TryParse(Func.GetAppCommonProperty("SystemTrayMessageTimeout", "10000").ToString(), out timeout);
             intUpDown_messageDuration.Value = Math.Max(1, timeout / 1000);
             checkBox2.IsChecked = Func.GetAppCommonProperty("OnlyRelease", "1").ToString() == "0";
             checkBox21.IsChecked = Option("SystemUpdateAlertMessage", "1");

@@ -758,6 +758,8 @@ namespace APPManager.SystemManager
 
                         Func.SetAppCommonProperty("HistoryCachePath", destinationFolder);
                         MainContent.History_DataPath = destinationFolder;
+                        // The TickDownloader MoveDBFiles stopped runs again on the new folder.
+                        StartTickDownloader();
                     }
                     catch (Exception ex)
                     {
