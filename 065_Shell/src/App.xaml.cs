@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using APPManager;
 using I4Framework;
 using Prism.Regions;
 using static I4Framework.Define;
@@ -9,13 +10,21 @@ using static I4Framework.Define;
 namespace Shell
 {
     /// <summary>
-    /// The start: the main window as Prop.MainWindow, the content in its frame, then, once the
-    /// window is first activated, the framework's I4_SystemReady (the quote, order and Greeks
-    /// services connect on it).
+    /// The start: the main window as Prop.MainWindow, the content in its frame (the app manager,
+    /// told ComponentsReady, MainWindowReady and, at the first activation, MainWindowActived; or
+    /// the workspace), then the framework's I4_SystemReady (the quote, order and Greeks services
+    /// connect on it).
     /// </summary>
     public partial class App : Application
     {
-        bool actived;
+        /// <summary>
+        /// The workspace app's id (the app manager starts it as "Master2", and its windows start
+        /// this program again): its content is the Prism host's WidgetsContainerControl region.
+        /// Under any other AppID (I4Framework.ini) the program is the app manager (001).
+        /// </summary>
+        const string WorkspaceAppID = "Master2";
+
+        bool appManager, actived;
 
         protected override void OnStartup(StartupEventArgs e)
         {
@@ -29,12 +38,24 @@ namespace Shell
             Prop.MainWindow = window;
             window.Activated += MainWindow_Activated;
 
-            // The app manager (001's MainContent) joins here once it compiles.
-            PrismHost.Run();
-            var region = new ContentControl();
-            RegionManager.SetRegionName(region, "WidgetsContainerControl");
-            window.main_frame.Content = region;
-            Prop.MainPage = region.Content as FrameworkElement;
+            if (Prop.AppID == WorkspaceAppID)
+            {
+                PrismHost.Run();
+                var region = new ContentControl();
+                RegionManager.SetRegionName(region, "WidgetsContainerControl");
+                window.main_frame.Content = region;
+                Prop.MainPage = region.Content as FrameworkElement;
+            }
+            else
+            {
+                appManager = true;
+                var content = new MainContent();
+                window.main_frame.Content = content;
+                Prop.MainPage = content;
+                MainContent.I4EventInitialize(new I4EventArgs(Status.ComponentsReady));
+                // The app manager keeps the window hidden here (IsShowMainWindow) until sign-in.
+                MainContent.I4EventInitialize(new I4EventArgs(Status.MainWindowReady));
+            }
 
             if (Prop.IsShowMainWindow)
                 window.Show();
@@ -44,6 +65,8 @@ namespace Shell
         {
             if (actived) return;
             actived = true;
+            if (appManager)
+                MainContent.I4EventInitialize(new I4EventArgs(Status.MainWindowActived));
             Func.SendMessage(this, MessageType.SYSTEM, null, "I4_SystemReady");
         }
     }
