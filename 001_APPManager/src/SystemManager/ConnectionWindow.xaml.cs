@@ -60,6 +60,16 @@ namespace APPManager.SystemManager
             dataGrid.Visibility = connDatas.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
         }
 
+        /// <summary>A new connection: the broker list (type 0, which comes back here when closed), whose brokers open the login.</summary>
+        private void btn_add_Click(object sender, RoutedEventArgs e)
+        {
+            if (MainContent.win_broker == null)
+                MainContent.win_broker = new BrokerListWindow(0);
+            Hide();
+            MainContent.win_broker.Show();
+            MainContent.win_broker.Activate();
+        }
+
         /// <summary>Takes the account off both lists.</summary>
         public void DeleteAccount(string brokerID, string loginId)
         {

@@ -92,6 +92,9 @@ namespace APPManager.SystemManager
             }
             else if (parts[0] == configUser.ToString())
             {
+                // The limits this page saved itself come back through the subscription; they are in place already.
+                if (getUserSetting && data == userSettingData)
+                    return;
                 getUserSetting = true;
                 userSettingData = data;
                 isFirstTimeUserConfigUpdate = false;
