@@ -2,7 +2,7 @@
 // the symbol master, the classification tree and the quotes come from the data files in
 // GarviRexData/ beside the assembly (Instruments.csv, Classifications.txt, Ticks.csv); the ticks
 // are played back in a loop, one per symbol each second, to the LormeLinAPIEx instances that
-// subscribed.
+// subscribed, and to the trade side (TCoreSim.Quotes) for its touch orders and quote alerts.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -96,6 +96,12 @@ namespace GarviRex
                     quotes[kv.Key] = NewQuote(kv.Key, kv.Value);
                     string hot = kv.Value["HotMonth"];
                     if (hot != "" && !Instruments.ContainsKey(hot) && !aliases.ContainsKey(hot)) aliases[hot] = kv.Key;
+                }
+                // The trade side prices orders from the quotes too (TCoreSim.Quotes).
+                foreach (string symbol in Instruments.Keys.Concat(aliases.Keys))
+                {
+                    long reference = quotes[Resolve(symbol)].ReferencePrice;
+                    if (reference != long.MinValue) TCoreSim.Quotes.Seed(symbol, reference / Scale);
                 }
             }
         }
@@ -207,6 +213,7 @@ namespace GarviRex
         static void Step()
         {
             var changed = new List<string>();
+            List<string> ticked;
             LormeLinAPIEx[] targets;
             lock (sync)
             {
@@ -226,12 +233,22 @@ namespace GarviRex
                     changed.Add(kv.Key);
                 }
                 targets = clients.ToArray();
+                ticked = changed.ToList();
                 // an option's Greeks follow its underlying too
                 changed.AddRange(Instruments.Values.Where(r => changed.Contains(r["Underlying"]) && !changed.Contains(r["Symbol"])).Select(r => r["Symbol"]).ToList());
             }
             foreach (string symbol in changed)
                 foreach (LormeLinAPIEx api in targets)
                     api.Publish(symbol);
+            // Each tick also reaches the trade side, under the contract and its hot-month aliases,
+            // for the triggers of touch orders and quote alerts.
+            foreach (string contract in ticked)
+            {
+                QuoteFields q;
+                lock (sync) q = quotes[contract].Copy();
+                foreach (string symbol in new[] { contract }.Concat(aliases.Where(a => a.Value == contract).Select(a => a.Key)))
+                    TCoreSim.Quotes.Tick(symbol, q.TradingPrice / Scale, q.Bid == long.MinValue ? 0 : q.Bid / Scale, q.Ask == long.MinValue ? 0 : q.Ask / Scale, q.TradeQuantity, q.TradeVolume);
+            }
         }
 
         static void Apply(QuoteFields q, Tick t)

@@ -1,10 +1,12 @@
 // Stand-in for the advanced trade COM client TradeAdvAPI (TCTradeAdvAPILib): the core's store of
-// per-account trade settings, quote alerts, order-security rules, the monitor setting and the
-// simulated positions, kept by the local core (TCoreSim) for every client alike.
+// per-account trade settings, quote alerts (touched by the core's quote ticks), order-security
+// rules, the monitor setting and the simulated positions, kept by the local core (TCoreSim) for
+// every client alike.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Threading;
 using TCoreSim;
 
 namespace TCTradeAdvAPILib
@@ -45,19 +47,62 @@ namespace TCTradeAdvAPILib
         private static readonly List<KeyValuePair<string, int>> simPositions = new List<KeyValuePair<string, int>>();
         private static MCGORTMonitorSettingItem monitor = new MCGORTMonitorSettingItem();
 
+        private static readonly List<TradeAdvAPI> clients = new List<TradeAdvAPI>();
+        private SynchronizationContext context;
+
         public event _ITradeAdvAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
         public event _ITradeAdvAPIEvents_OnSimPositionUpdateEventHandler OnSimPositionUpdate;
         public event _ITradeAdvAPIEvents_OnQuoteAlertUpdateEventHandler OnQuoteAlertUpdate;
+
+        static TradeAdvAPI() { Quotes.Ticked += Touch; }
 
         /// <summary>Connects to the core at the Host of TCoreSim.ini; -1 unless that is this machine.</summary>
         public int Connect(string host, string systemName)
         {
             if (!TradeCore.HostIsLocal()) return -1;
+            context = SynchronizationContext.Current;
+            lock (sync) if (!clients.Contains(this)) clients.Add(this);
             OnCommandMsg?.Invoke(2, 1, "");
             return 1;
         }
 
-        public void Disconnect() => OnCommandMsg?.Invoke(2, 0, "");
+        public void Disconnect()
+        {
+            lock (sync) clients.Remove(this);
+            OnCommandMsg?.Invoke(2, 0, "");
+        }
+
+        /// <summary>
+        /// A tick of symbol: each of its alerts that is on (Status "1") and not yet touched whose
+        /// field (1 last, 2 bid, 3 ask, 4 tick quantity, 5 volume; field % 10) meets its condition
+        /// against its TouchValue is touched - its TouchTime becomes the UTC time (HHmmss) - and
+        /// every connected client hears "OK" through OnQuoteAlertUpdate.
+        /// </summary>
+        private static void Touch(string symbol)
+        {
+            SimQuote q = Quotes.Get(symbol);
+            bool touched = false;
+            TradeAdvAPI[] targets;
+            lock (sync)
+            {
+                for (int i = 0; i < quoteAlerts.Count; i++)
+                {
+                    JsonObject alert = JsonNode.Parse(quoteAlerts[i]).AsObject();
+                    if ((string)alert["Symbol"] != symbol || (string)alert["Status"] != "1" || !string.IsNullOrEmpty((string)alert["TouchTime"])) continue;
+                    int.TryParse((string)alert["TouchField"], out int field);
+                    int.TryParse((string)alert["TouchCondition"], out int condition);
+                    decimal? target = Quotes.TouchValue(field, (string)alert["TouchValue"]);
+                    if (target == null || !Quotes.Meets(q.Field(field), condition, target.Value)) continue;
+                    alert["TouchTime"] = System.DateTime.UtcNow.ToString("HHmmss");
+                    quoteAlerts[i] = alert.ToJsonString();
+                    touched = true;
+                }
+                targets = clients.ToArray();
+            }
+            if (!touched) return;
+            foreach (TradeAdvAPI api in targets)
+                Replies.Send(api.context, () => api.OnQuoteAlertUpdate?.Invoke("OK"));
+        }
 
         public int SetTradeCustom(string brokerAccount, string symbol, string json)
         {

@@ -16,6 +16,7 @@ namespace TCTradeWrapperAPILib
         private const decimal PriceUnit = 10000000000m, MoneyUnit = 1000000m;
         private bool connected;
         private SynchronizationContext context;
+        private int contextThread;
         private readonly TopicReceiver topicReceiver;
 
         public event _ICTCTradeAPIExEvents_OnCommandMsgEventHandler OnCommandMsg;
@@ -44,12 +45,14 @@ namespace TCTradeWrapperAPILib
         /// Connects to the core at the Host/TradePort of TCoreSim.ini (the host the caller names is
         /// not used); fails with -1 unless that host is this machine. Returns a key above zero.
         /// Once the call has returned, the core sends the connection state, the account list, each
-        /// account's margin and a report reset (read the report book anew), on the calling thread's
-        /// SynchronizationContext when it has one; its later answers to this client come the same way.
+        /// account's margin and positions and a report reset (read the report book anew), on the
+        /// calling thread's SynchronizationContext when it has one; its later answers to this client
+        /// come the same way.
         /// </summary>
         public int Connect(string host, string systemName, string password, int port)
         {
             context = SynchronizationContext.Current;
+            contextThread = Thread.CurrentThread.ManagedThreadId;
             if (!TradeCore.HostIsLocal())
             {
                 Replies.Send(context, () => OnCommandMsg?.Invoke((int)enumCommandMsg.COMMAND_MSG_TYPE.Error, -1, "TCore host " + Settings.Get("Host", "") + " is not this machine"));
@@ -67,6 +70,7 @@ namespace TCTradeWrapperAPILib
                     Settings.Get("Host", "127.0.0.1") + ":" + Settings.Get("TradePort", "0"));
                 RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT, "");
                 foreach (var a in TradeCore.Accounts()) RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_MARGIN, a.Mask);
+                foreach (var a in TradeCore.Accounts()) RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_REALTIME_POSITION, a.Mask);
                 OnReportReset?.Invoke();
             });
             return GetHashCode() & 0x7fffffff | 1;
@@ -82,8 +86,15 @@ namespace TCTradeWrapperAPILib
 
         public void Logout() => Disconnect();
 
+        // A change the core makes on another thread (a touch order's trigger on a quote tick) reaches
+        // the client on the thread it connected from, as its other events do.
         private void Core_Changed(TradeChange change, string key)
         {
+            if (context != null && Thread.CurrentThread.ManagedThreadId != contextThread)
+            {
+                Replies.Send(context, () => Core_Changed(change, key));
+                return;
+            }
             switch (change)
             {
                 case TradeChange.Accounts: RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT, ""); break;
@@ -199,7 +210,11 @@ namespace TCTradeWrapperAPILib
             return 1;
         }
 
-        /// <summary>Sends a new order (NOPStock or NOPFutOpt); the answer comes as OnExecutionReport. Below zero when not sent.</summary>
+        /// <summary>
+        /// Sends a new order (NOPStock or NOPFutOpt; a NOPFutOpt with SymbolA and SymbolB and no
+        /// Symbol is a two-leg order, booked under the two-leg symbol); the answer comes as
+        /// OnExecutionReport. Below zero when not sent.
+        /// </summary>
         public int NewOrder2(int orderKind, object order)
         {
             if (!connected) return -1;
@@ -207,8 +222,13 @@ namespace TCTradeWrapperAPILib
             if (order is NOPFutOpt f)
             {
                 o.BrokerID = f.BrokerID; o.Account = f.Account; o.Symbol = f.Symbol; o.Side = f.Side; o.OrderType = f.OrderType;
+                if (string.IsNullOrEmpty(f.Symbol) && !string.IsNullOrEmpty(f.SymbolA) && !string.IsNullOrEmpty(f.SymbolB))
+                {
+                    o.SymbolA = f.SymbolA; o.SymbolB = f.SymbolB; o.Side1 = f.Side1; o.Side2 = f.Side2; o.NumberOfRetries = f.NumberOfRetries;
+                    o.Symbol = TwoLegSymbol(f.SymbolA, f.SymbolB);
+                }
                 o.TimeInForce = f.TimeInForce; o.PositionEffect = f.PositionEffect; o.OrderQty = f.OrderQty; o.DayTrade = f.DayTrade;
-                o.Price = ParsePrice(f.Price); o.StopPrice = ParsePrice(f.StopPrice); o.Strategy = f.Strategy;
+                o.Price = ParsePrice(f.Price); o.PriceText = f.Price ?? ""; o.StopPrice = ParsePrice(f.StopPrice); o.Strategy = f.Strategy;
                 o.UserKey1 = f.UserKey1; o.UserKey2 = f.UserKey2; o.UserKey3 = f.UserKey3; o.TouchCondition = f.TouchCondition.ToString();
                 o.ContingentSymbol = f.ContingentSymbol ?? ""; o.TouchPrice = f.TouchPrice ?? ""; o.TouchField = f.TouchField; o.ExtCommands = f.ExtCommands ?? "";
             }
@@ -222,6 +242,15 @@ namespace TCTradeWrapperAPILib
             if (string.IsNullOrEmpty(o.Symbol)) return -3;
             TradeCore.NewOrder(o);
             return int.Parse(o.ReportID.Substring(1), CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The core's two-leg symbol: "TC.O2.TWF.TXO.202703.C.23000^TXO.202703.C.23100" (kind F2/O2, FO when the legs' kinds differ).</summary>
+        private static string TwoLegSymbol(string a, string b)
+        {
+            string[] l1 = a.Split('.'), l2 = b.Split('.');
+            if (l1.Length < 4 || l2.Length < 4) return a + "^" + b;
+            string kind = l1[1] == l2[1] ? l1[1] + "2" : "FO";
+            return "TC." + kind + "." + string.Join(".", l1, 2, l1.Length - 2) + "^" + string.Join(".", l2, 3, l2.Length - 3);
         }
 
         public int CancelOrder(string reportID, string param)
@@ -275,10 +304,19 @@ namespace TCTradeWrapperAPILib
             return 1;
         }
 
-        // Strategy, spread and extended orders, order actions and general services are services
-        // of a broker that the simulated core does not have: each one answers "not served".
+        /// <summary>
+        /// Turns a waiting touch or two-leg order's trigger on (action 1) or off (2); the change
+        /// comes as OnExecutionReport. -4 for an order that waits for no trigger.
+        /// </summary>
+        public int ChangeOrderAction(string reportID, int action)
+        {
+            if (!connected) return -1;
+            return TradeCore.SetAction(reportID, action) ? 1 : -4;
+        }
+
+        // Strategy, spread and extended orders and general services are services of a broker that
+        // the simulated core does not have: each one answers "not served".
         public string GetGeneralService(string id) => "";
-        public int ChangeOrderAction(string reportID, int action) => -5;
         public int ExtendOrder(int kind, int action, string data) => -5;
         public string NewSpreadOrder(string content) => "";
         public int CancelSpreadOrder(string reportID) => -5;
@@ -363,6 +401,19 @@ namespace TCTradeWrapperAPILib
             r.UserKey1 = o.UserKey1; r.UserKey2 = o.UserKey2; r.UserKey3 = o.UserKey3; r.TouchCondition = o.TouchCondition;
             r.Items["ContingentSymbol"] = o.ContingentSymbol; r.Items["TouchPrice"] = o.TouchPrice; r.Items["ExtCommands"] = o.ExtCommands;
             r.Items["TouchField"] = o.TouchField.ToString(CultureInfo.InvariantCulture);
+            r.SymbolA = o.SymbolA; r.SymbolB = o.SymbolB; r.Side1 = o.Side1; r.Side2 = o.Side2;
+            r.Items["NumberOfRetries"] = o.NumberOfRetries.ToString(CultureInfo.InvariantCulture);
+            r.TriggeredPrice = o.TriggeredPrice != 0 && o.TouchField % 10 <= 3 ? P(o.TriggeredPrice) : long.MinValue;
+            if (o.ContingentSymbol != "" || o.SymbolB != "")
+            {
+                // The condition as the core words it, "Last >= 23000" (the touch value last); the code stays an item.
+                r.Items["TouchCondition"] = o.TouchCondition;
+                int c = int.TryParse(o.TouchCondition, out c) ? c : 0;
+                string[] fields = { "Price", "Last", "Bid", "Ask", "Qty", "Volume" }, ops = { "", ">", ">=", "=", "<=", "<" };
+                decimal? value = Quotes.TouchValue(o.TouchField, o.TouchPrice);
+                if (value != null && c > 0 && c < ops.Length)
+                    r.TouchCondition = fields[o.TouchField % 10 % fields.Length] + " " + ops[c] + " " + value.Value.ToString("0.##########", CultureInfo.InvariantCulture);
+            }
             r.FillIDs.Clear(); r.FillIDs.AddRange(o.FillIDs); r.FilledOrdersCount = o.FillIDs.Count;
         }
 

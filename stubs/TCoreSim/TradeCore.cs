@@ -1,6 +1,7 @@
 // Stand-in for the local trading core's trade side (the server behind the trade COM clients):
-// trading accounts, the order book, fills at the order price, positions, closed positions and
-// margin, kept in this process and shared by every trade client stand-in.
+// trading accounts, the order book (touch and two-leg orders triggered by the quote ticks), fills at
+// the order price, positions, closed positions and margin, kept in this process and shared by every
+// trade client stand-in.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,6 +26,15 @@ namespace TCoreSim
         /// <summary>A touch order's trigger: the symbol, field and price (trade form) it waits for, and its extra commands.</summary>
         public string ContingentSymbol = "", TouchPrice = "", ExtCommands = "";
         public int TouchField;
+        /// <summary>A two-leg order's legs and their sides; Symbol is then the two-leg symbol ("TC.O2.TWF.TXO.202703.C.23000^TXO.202703.C.23100").</summary>
+        public string SymbolA = "", SymbolB = "";
+        public int Side1, Side2, NumberOfRetries;
+        /// <summary>The price as sent when it is not a number ("LAST+n": the last price then, plus n in trade form).</summary>
+        public string PriceText = "";
+        /// <summary>Waiting: a touch or two-leg order whose trigger has not fired; Off: its trigger is not watched (ChangeOrderAction).</summary>
+        public bool Waiting, Off;
+        /// <summary>The price the trigger met; the prices the market gave (an order without a price, or the legs of a two-leg order).</summary>
+        public decimal TriggeredPrice, PriceA, PriceB;
         public int Side, OrderType, TimeInForce, PositionEffect, DayTrade, OrderQty, OriginalQty, CumQty, LeavesQty, ExecType, ErrorCode, TransactDate, TransactTime;
         public decimal Price, StopPrice, AvgPrice;
         public readonly List<string> FillIDs = new List<string>();
@@ -68,9 +78,11 @@ namespace TCoreSim
     /// <summary>
     /// The core's book. New orders are accepted (or rejected for an unknown account or a
     /// quantity below one) and work until filled, cancelled or replaced; Fill fills them at the
-    /// order's own price. Settings: FillAtOnce=1 fills each accepted order in full at once,
-    /// MarginRate is the margin taken on the notional of open positions, Account lines add
-    /// accounts (BrokerID,Account,Name,Type,Cash[,OrderExchange]).
+    /// order's own price (the market's when it has none, from the quotes the quote side feeds in,
+    /// TCoreSim.Quotes); touch and two-leg orders first wait for their trigger (Touch). Settings:
+    /// FillAtOnce=1 fills each accepted order in full at once, MarginRate is the margin taken on
+    /// the notional of open positions, Account lines add accounts
+    /// (BrokerID,Account,Name,Type,Cash[,OrderExchange]).
     /// </summary>
     public static class TradeCore
     {
@@ -151,7 +163,11 @@ namespace TCoreSim
             }
         }
 
-        /// <summary>Books a new order; it comes back rejected (ExecType 8) when the account is unknown or the quantity is below one.</summary>
+        /// <summary>
+        /// Books a new order; it comes back rejected (ExecType 8) when the account is unknown or the
+        /// quantity is below one. An order with a touch condition on a symbol (ContingentSymbol) or
+        /// on its two legs waits for its trigger (Touch); an order without a price takes the market's.
+        /// </summary>
         public static SimOrder NewOrder(SimOrder order)
         {
             lock (Sync)
@@ -170,13 +186,97 @@ namespace TCoreSim
                 else
                 {
                     order.ExecType = 0; order.LeavesQty = order.OrderQty;
+                    order.Waiting = Condition(order) != 0 && (order.ContingentSymbol != "" || order.SymbolB != "");
+                    if (order.Waiting) order.ExecTypeText = "waiting for trigger";
                 }
                 orders.Add(order);
             }
             Changed?.Invoke(TradeChange.Order, order.ReportID);
-            // A touch order waits for its trigger, which this core (it has no quotes) never sees: only Fill fills it.
-            if (order.ExecType == 0 && order.ContingentSymbol == "" && Settings.Get("FillAtOnce", "0") == "1") Fill(order.ReportID, order.LeavesQty);
+            if (order.ExecType == 0 && !order.Waiting) ToMarket(order);
             return order;
+        }
+
+        /// <summary>Turns the trigger of a waiting order on (action 1) or off (2); false for an order that waits for none.</summary>
+        public static bool SetAction(string reportID, int action)
+        {
+            lock (Sync)
+            {
+                var o = FindOrder(reportID);
+                if (o == null || !o.Waiting || o.LeavesQty <= 0 || (action != 1 && action != 2)) return false;
+                o.Off = action == 2;
+                o.ExecTypeText = o.Off ? "trigger off" : "waiting for trigger";
+                Stamp(o);
+            }
+            Changed?.Invoke(TradeChange.Order, reportID);
+            return true;
+        }
+
+        /// <summary>
+        /// A new tick of symbol (Quotes.Tick): positions in it are valued at its last price, and
+        /// waiting orders whose trigger it meets go to the market - a touch order when its field
+        /// (1 last, 2 bid, 3 ask, 4 tick quantity, 5 volume) meets its condition against its touch
+        /// value, a two-leg order when its legs' price (Combo) does.
+        /// </summary>
+        public static void Touch(string symbol)
+        {
+            var due = new List<SimOrder>();
+            lock (Sync)
+            {
+                SimQuote q = Quotes.Get(symbol);
+                foreach (var p in positions.Where(x => x.Symbol == symbol)) p.LastPrice = q.Last;
+                foreach (var o in orders.Where(x => x.Waiting && !x.Off && x.LeavesQty > 0 && (x.ContingentSymbol == symbol || x.SymbolA == symbol || x.SymbolB == symbol)))
+                {
+                    decimal? target = Quotes.TouchValue(o.TouchField, o.TouchPrice), value = o.SymbolB != "" ? Combo(o) : q.Field(o.TouchField);
+                    if (target == null || value == null || !Quotes.Meets(value.Value, Condition(o), target.Value)) continue;
+                    o.Waiting = false; o.TriggeredPrice = value.Value; o.ExecTypeText = "triggered"; Stamp(o);
+                    due.Add(o);
+                }
+            }
+            foreach (var o in due)
+            {
+                Changed?.Invoke(TradeChange.Order, o.ReportID);
+                ToMarket(o);
+            }
+        }
+
+        /// <summary>
+        /// A two-leg order's price from its legs' quotes, a buy leg at its ask and a sell leg at its
+        /// bid: their sum when both legs take one side, else the spread between them (leg prices
+        /// kept as PriceA/PriceB); null before both legs have quotes.
+        /// </summary>
+        private static decimal? Combo(SimOrder o)
+        {
+            SimQuote a = Quotes.Get(o.SymbolA), b = Quotes.Get(o.SymbolB);
+            if (a == null || b == null) return null;
+            o.PriceA = a.SidePrice(o.Side1); o.PriceB = b.SidePrice(o.Side2);
+            return o.Side1 == o.Side2 ? o.PriceA + o.PriceB : Math.Abs(o.PriceA - o.PriceB);
+        }
+
+        private static int Condition(SimOrder o) => int.TryParse(o.TouchCondition, out int c) ? c : 0;
+
+        /// <summary>
+        /// An order goes to the market: one without a price (or sent as "LAST+n"/"LAST-n") is priced
+        /// from the symbol's last tick (its side of the book; a two-leg order's legs from theirs), and
+        /// with FillAtOnce=1 it is filled in full. An order the market has no price for yet works on.
+        /// </summary>
+        private static void ToMarket(SimOrder o)
+        {
+            lock (Sync)
+            {
+                if (o.SymbolB != "")
+                {
+                    if (Combo(o) == null) return;
+                }
+                else if (o.Price == 0)
+                {
+                    SimQuote q = Quotes.Get(o.Symbol);
+                    if (q == null) return;
+                    string t = o.PriceText.ToUpperInvariant();
+                    decimal.TryParse(t.Length > 5 && t.StartsWith("LAST") ? t.Substring(5) : "0", NumberStyles.Float, CultureInfo.InvariantCulture, out decimal n);
+                    o.PriceA = t.StartsWith("LAST") ? q.Last + (t.StartsWith("LAST-") ? -n : n) / 10000000000m : q.SidePrice(o.Side);
+                }
+            }
+            if (Settings.Get("FillAtOnce", "0") == "1") Fill(o.ReportID, o.LeavesQty);
         }
 
         /// <summary>Cancels what is left of a working order (ExecType 10); false when nothing is left.</summary>
@@ -213,33 +313,42 @@ namespace TCoreSim
             return true;
         }
 
-        /// <summary>Fills qty of a working order at its own price; positions and margin follow.</summary>
+        /// <summary>
+        /// Fills qty of a working order at its own price (a two-leg order: each leg at its own
+        /// price, one fill a leg); positions and margin follow. Answers the (first) fill.
+        /// </summary>
         public static SimFill Fill(string reportID, int qty)
         {
-            SimFill fill;
+            var made = new List<SimFill>();
             lock (Sync)
             {
                 var o = FindOrder(reportID);
                 if (o == null || qty <= 0 || qty > o.LeavesQty) return null;
-                fill = new SimFill
-                {
-                    ReportID = o.ReportID + "-" + o.FillIDs.Count, OrderReportID = o.ReportID, OrderID = o.OrderID, BrokerID = o.BrokerID,
-                    Account = o.Account, Symbol = o.Symbol, Side = o.Side, PositionEffect = o.PositionEffect, Qty = qty, Price = o.Price,
-                    UserKey1 = o.UserKey1, UserKey2 = o.UserKey2,
-                };
-                o.AvgPrice = (o.AvgPrice * o.CumQty + o.Price * qty) / (o.CumQty + qty);
+                if (o.SymbolB != "" && o.PriceA == 0 && o.PriceB == 0) Combo(o);
+                decimal at = o.SymbolB == "" ? (o.Price != 0 ? o.Price : o.PriceA) : o.Side1 == o.Side2 ? o.PriceA + o.PriceB : Math.Abs(o.PriceA - o.PriceB);
+                o.AvgPrice = (o.AvgPrice * o.CumQty + at * qty) / (o.CumQty + qty);
                 o.CumQty += qty; o.LeavesQty -= qty;
                 o.ExecType = o.LeavesQty == 0 ? 5 : 4; o.ExecTypeText = "filled";
                 Stamp(o);
-                fill.TransactDate = o.TransactDate; fill.TransactTime = o.TransactTime;
-                o.FillIDs.Add(fill.ReportID);
-                fills[fill.ReportID] = fill;
-                Book(fill);
+                var legs = o.SymbolB == "" ? new[] { (o.Symbol, o.Side, at) } : new[] { (o.SymbolA, o.Side1, o.PriceA), (o.SymbolB, o.Side2, o.PriceB) };
+                foreach (var (symbol, side, price) in legs)
+                {
+                    var fill = new SimFill
+                    {
+                        ReportID = o.ReportID + "-" + o.FillIDs.Count, OrderReportID = o.ReportID, OrderID = o.OrderID, BrokerID = o.BrokerID,
+                        Account = o.Account, Symbol = symbol, Side = side, PositionEffect = o.PositionEffect, Qty = qty, Price = price,
+                        UserKey1 = o.UserKey1, UserKey2 = o.UserKey2, TransactDate = o.TransactDate, TransactTime = o.TransactTime,
+                    };
+                    o.FillIDs.Add(fill.ReportID);
+                    fills[fill.ReportID] = fill;
+                    Book(fill);
+                    made.Add(fill);
+                }
             }
             Changed?.Invoke(TradeChange.Order, reportID);
-            Changed?.Invoke(TradeChange.Fill, fill.ReportID);
-            Changed?.Invoke(TradeChange.Positions, fill.BrokerID + "-" + fill.Account);
-            return fill;
+            foreach (var fill in made) Changed?.Invoke(TradeChange.Fill, fill.ReportID);
+            Changed?.Invoke(TradeChange.Positions, made[0].BrokerID + "-" + made[0].Account);
+            return made[0];
         }
 
         /// <summary>
@@ -267,7 +376,9 @@ namespace TCoreSim
             return true;
         }
 
-        // Side 1 buys, any other side sells; a fill first closes the opposite side, then opens.
+        // Side 1 buys, any other side sells; a fill first closes the opposite side, then opens. A
+        // futures or options fill of an order sent to open (position effect 0) only opens: both
+        // sides are then held, as the exchange keeps them until they are netted (Net).
         private static void Book(SimFill f)
         {
             var p = positions.FirstOrDefault(x => x.BrokerID == f.BrokerID && x.Account == f.Account && x.Symbol == f.Symbol);
@@ -277,7 +388,8 @@ namespace TCoreSim
             int qty = f.Qty;
             if (buy) p.BuyQty += qty; else p.SellQty += qty;
             p.LastPrice = f.Price;
-            int closing = Math.Min(qty, buy ? p.ShortQty : p.LongQty);
+            string kind = f.Symbol.Split('.').Length > 1 ? f.Symbol.Split('.')[1] : "";
+            int closing = f.PositionEffect == 0 && (kind == "F" || kind == "O") ? 0 : Math.Min(qty, buy ? p.ShortQty : p.LongQty);
             if (closing > 0)
             {
                 decimal openPrice = buy ? p.ShortAvg : p.LongAvg;
