@@ -106,7 +106,7 @@ namespace TCoreAPI
 
         /// <summary>
         /// Symbols found by code or name, each "symbol,name"; for a "page||count||text" request
-        /// the first entry is the total count. An empty answer is a list of one "(null)".
+        /// the first entry is the total count. No match is a list of one "(null)", or no entry for a symbol code the core does not list.
         /// </summary>
         public static List<string> SymbolLookup(LormeLinAPIEx api, int type, string text)
         {

@@ -237,8 +237,10 @@ namespace GarviRex
 
         /// <summary>
         /// Finds symbols whose code or name contains the text (type 0), answered as
-        /// "symbol,name|symbol,name", or "(null)" when none; type -3 answers the full symbol of a
-        /// code. The text may be "page||count||text", which answers that page after the total.
+        /// "symbol,name|symbol,name", or "(null)" when none; a hot-month alias named in full
+        /// answers itself with its contract's name, a symbol code ("TC.…") the core does not list
+        /// (delisted) answers "". Type -3 answers the full symbol of a code. The text may be
+        /// "page||count||text", which answers that page after the total.
         /// </summary>
         public string SymbolLookup(int type, string text)
         {
@@ -257,7 +259,9 @@ namespace GarviRex
                 .Where(r => r["Symbol"].IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 || r["Name"].IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
                 .Select(r => r["Symbol"] + "," + r["Name"]).ToList();
             if (page >= 0) return string.Join("|", new[] { found.Count.ToString() }.Concat(found.Skip(page * count).Take(count)));
-            return found.Count == 0 ? "(null)" : string.Join("|", found);
+            string contract = QuoteCore.Resolve(text);
+            if (found.Count == 0 && contract != null) return text + "," + QuoteCore.Instruments[contract]["Name"];
+            return found.Count > 0 ? string.Join("|", found) : text.StartsWith("TC.") ? "" : "(null)";
         }
 
         public string GetSymbolName(string symbol) { return QuoteCore.Field("Name", symbol); }
