@@ -130,6 +130,7 @@ namespace LanneLio
                 api.TopicSub("App_ConnectionStatus");
                 Func.RegisterMessage(this, "I4_ChangeSymbol");
                 Func.RegisterMessage(this, "DockTrader_RequestSelectedAccount");
+                Func.RegisterMessage(this, "OrderManager_ChangeProductType");
                 int rc = api.Connect(".", Func.GetAppGlobalPermanentData("TCSystemName", "", false), Util.RSADecrypt(Prop.AppServiceKey), 0);
                 WriteLog("TradeAPI connect return = " + rc);
                 Func.Share("DockTrader.TradeAPI", api);
@@ -201,14 +202,17 @@ namespace LanneLio
                                     case (int)eTCoreConnectionStatus.StatusError:
                                         tbTradeConnectStatus.Foreground = BrushUp;
                                         tbTradeConnectStatus.ToolTip = sTradeStatus + "異常";
+                                        Func.SendMessage(this, Define.MessageType.RawPacket, null, "OrderManager_DisableTradeButtons");
                                         break;
                                     case (int)eTCoreConnectionStatus.StatusLoggingIn:
                                         tbTradeConnectStatus.Foreground = System.Windows.Media.Brushes.Orange;
                                         tbTradeConnectStatus.ToolTip = sTradeStatus + "異常";
+                                        Func.SendMessage(this, Define.MessageType.RawPacket, null, "OrderManager_DisableTradeButtons");
                                         break;
                                     case (int)eTCoreConnectionStatus.StatusConnected:
                                         tbTradeConnectStatus.Foreground = BrushDn;
                                         tbTradeConnectStatus.ToolTip = sTradeStatus + "正常";
+                                        Func.SendMessage(this, Define.MessageType.RawPacket, null, "OrderManager_EnableTradeButtons");
                                         break;
                                 }
                                 break;
@@ -362,6 +366,12 @@ namespace LanneLio
                 Func.SendMessage(this, Define.MessageType.RawPacket, strSelectedAccount, "DockTrader_SelectedAccount");
                 return;
             }
+            // A new order manager (016) has started its data engine: it shows the account chosen here.
+            if (Group as string == "OrderManager_ChangeProductType")
+            {
+                Func.SendMessage(this, Define.MessageType.RawPacket, strSelectedAccount, "OrderManager_ChangeAccount");
+                return;
+            }
             if (Group as string == "I4_ChangeSymbol")    //從交易介面帶入新商品
             {
                 if (MsgData == null)
@@ -435,6 +445,7 @@ namespace LanneLio
                     // AccMask in position updates.
                     AccountManager.strSelectedAccount = acc.BrokerID + "-" + acc.Account;
                     Func.SendMessage(null, Define.MessageType.RawPacket, AccountManager.strSelectedAccount, "DockTrader_ChangeAccount");
+                    Func.SendMessage(null, Define.MessageType.RawPacket, AccountManager.strSelectedAccount, "OrderManager_ChangeAccount");
 
                     string tag = item.Tag as string;
                     // The disconnect state is re-applied on every selection, because the combo

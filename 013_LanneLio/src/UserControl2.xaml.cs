@@ -1,5 +1,6 @@
 #pragma warning disable 1591
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Windows;
@@ -77,6 +78,7 @@ namespace LanneLio
             Func.RegisterMessage(this, "I4_ChangeSymbol");  //接收要求目前最後的匯率商品
             Func.RegisterMessage(this, "DockTrader_RequestLastSymbol");  //接收新元件傳過來要求目前最後的匯率商品
             Func.RegisterMessage(this, "DockTrader_NewComponent");  //新開交易畫面
+            Func.RegisterMessage(this, "ChangeComponent");  //委託管理(016)切換畫面
 
             // Runs after message registration so that panels created by the restored layout can
             // already reach this control.
@@ -372,6 +374,23 @@ namespace LanneLio
                     {
                         string[] sa = (MsgData as string).Split(',');
                         AddComponent(sa[0], sa.Length > 1 ? sa[1] : "");
+                    }
+                    break;
+                case "ChangeComponent":
+                    // The order manager's views (016) ask for another view in their place: CName names
+                    // it and GName the Grid holding both, in the view's DockComs file; the view takes
+                    // its row from the others there, and GRowH, when given, the row's height.
+                    var cd = MsgData as Dictionary<string, string>;
+                    for (DependencyObject p = sender as DependencyObject; cd != null && p != null; p = LogicalTreeHelper.GetParent(p))
+                    {
+                        Grid g = (p as FrameworkElement)?.FindName(cd["GName"]) as Grid;
+                        UIElement view = g?.FindName(cd["CName"]) as UIElement;
+                        if (view == null) continue;
+                        int row = Grid.GetRow(view);
+                        foreach (UIElement c in g.Children)
+                            if (Grid.GetRow(c) == row) c.Visibility = c == view ? Visibility.Visible : Visibility.Collapsed;
+                        if (cd.ContainsKey("GRowH")) g.RowDefinitions[row].Height = (GridLength)new GridLengthConverter().ConvertFromString(cd["GRowH"]);
+                        break;
                     }
                     break;
 
