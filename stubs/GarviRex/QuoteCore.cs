@@ -97,11 +97,11 @@ namespace GarviRex
                     string hot = kv.Value["HotMonth"];
                     if (hot != "" && !Instruments.ContainsKey(hot) && !aliases.ContainsKey(hot)) aliases[hot] = kv.Key;
                 }
-                // The trade side prices orders from the quotes too (TCoreSim.Quotes).
+                // The trade side prices orders from the quotes and tick ladders too (TCoreSim.Quotes).
                 foreach (string symbol in Instruments.Keys.Concat(aliases.Keys))
                 {
                     long reference = quotes[Resolve(symbol)].ReferencePrice;
-                    if (reference != long.MinValue) TCoreSim.Quotes.Seed(symbol, reference / Scale);
+                    TCoreSim.Quotes.Seed(symbol, reference == long.MinValue ? (decimal?)null : reference / Scale, Field("TickSize", symbol));
                 }
             }
         }

@@ -212,8 +212,9 @@ namespace TCTradeWrapperAPILib
 
         /// <summary>
         /// Sends a new order (NOPStock or NOPFutOpt; a NOPFutOpt with SymbolA and SymbolB and no
-        /// Symbol is a two-leg order, booked under the two-leg symbol); the answer comes as
-        /// OnExecutionReport. Below zero when not sent.
+        /// Symbol is a two-leg order, booked under the two-leg symbol; prices may be price
+        /// expressions, "FILLED-5T" in an order group); the answer comes as OnExecutionReport.
+        /// Below zero when not sent.
         /// </summary>
         public int NewOrder2(int orderKind, object order)
         {
@@ -228,15 +229,17 @@ namespace TCTradeWrapperAPILib
                     o.Symbol = TwoLegSymbol(f.SymbolA, f.SymbolB);
                 }
                 o.TimeInForce = f.TimeInForce; o.PositionEffect = f.PositionEffect; o.OrderQty = f.OrderQty; o.DayTrade = f.DayTrade;
-                o.Price = ParsePrice(f.Price); o.PriceText = f.Price ?? ""; o.StopPrice = ParsePrice(f.StopPrice); o.Strategy = f.Strategy;
+                o.Price = ParsePrice(f.Price); o.PriceText = f.Price ?? ""; o.StopPrice = ParsePrice(f.StopPrice); o.StopText = f.StopPrice ?? ""; o.Strategy = f.Strategy;
+                o.GroupID = f.GroupID ?? ""; o.GroupType = f.GroupType;
                 o.UserKey1 = f.UserKey1; o.UserKey2 = f.UserKey2; o.UserKey3 = f.UserKey3; o.TouchCondition = f.TouchCondition.ToString();
                 o.ContingentSymbol = f.ContingentSymbol ?? ""; o.TouchPrice = f.TouchPrice ?? ""; o.TouchField = f.TouchField; o.ExtCommands = f.ExtCommands ?? "";
             }
             else if (order is NOPStock s)
             {
                 o.BrokerID = s.BrokerID; o.Account = s.Account; o.Symbol = s.Symbol; o.Side = s.Side; o.OrderType = s.OrderType;
-                o.TimeInForce = s.TimeInForce; o.OrderQty = s.OrderQty; o.Price = ParsePrice(s.Price); o.StopPrice = ParsePrice(s.StopPrice);
+                o.TimeInForce = s.TimeInForce; o.OrderQty = s.OrderQty; o.Price = ParsePrice(s.Price); o.PriceText = s.Price ?? ""; o.StopPrice = ParsePrice(s.StopPrice); o.StopText = s.StopPrice ?? "";
                 o.Strategy = s.Strategy; o.UserKey1 = s.UserKey1; o.UserKey2 = s.UserKey2; o.UserKey3 = s.UserKey3; o.TouchCondition = s.TouchCondition.ToString();
+                o.TouchPrice = s.TouchPrice ?? ""; o.TouchField = s.TouchField; o.ExtCommands = s.ExtCommands ?? ""; o.GroupID = s.GroupID ?? ""; o.GroupType = s.GroupType;
             }
             else return -2;
             if (string.IsNullOrEmpty(o.Symbol)) return -3;
@@ -404,7 +407,7 @@ namespace TCTradeWrapperAPILib
             r.SymbolA = o.SymbolA; r.SymbolB = o.SymbolB; r.Side1 = o.Side1; r.Side2 = o.Side2;
             r.Items["NumberOfRetries"] = o.NumberOfRetries.ToString(CultureInfo.InvariantCulture);
             r.TriggeredPrice = o.TriggeredPrice != 0 && o.TouchField % 10 <= 3 ? P(o.TriggeredPrice) : long.MinValue;
-            if (o.ContingentSymbol != "" || o.SymbolB != "")
+            if (o.ContingentSymbol != "" || o.SymbolB != "" || o.TouchPrice != "")
             {
                 // The condition as the core words it, "Last >= 23000" (the touch value last); the code stays an item.
                 r.Items["TouchCondition"] = o.TouchCondition;

@@ -1,8 +1,10 @@
 // Stand-in for the trading core's own quote feed: the quote side (the GarviRex core, which replays
-// its ticks) hands each new tick here, the trade side watches it for the triggers of touch orders
-// and quote alerts, and fills market orders at it.
+// its ticks) hands each new tick and each symbol's tick ladder here, the trade side watches the
+// ticks for the triggers of touch and stop orders and quote alerts, and prices market orders and
+// price expressions ("ASK+2T", "FILLED-5T") from them.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace TCoreSim
 {
@@ -33,6 +35,7 @@ namespace TCoreSim
     public static class Quotes
     {
         private static readonly Dictionary<string, SimQuote> last = new Dictionary<string, SimQuote>();
+        private static readonly Dictionary<string, string> ladders = new Dictionary<string, string>();
 
         /// <summary>Raised after each tick (symbol), once the core has acted on its own triggers.</summary>
         public static event Action<string> Ticked;
@@ -43,10 +46,56 @@ namespace TCoreSim
             lock (last) return last.TryGetValue(symbol ?? "", out var q) ? q : null;
         }
 
-        /// <summary>The symbol's price before its first tick (its reference price), without acting on it.</summary>
-        public static void Seed(string symbol, decimal reference)
+        /// <summary>The symbol's tick ladder (the symbol master's TickSize) and its price before its first tick (its reference price; null when it has none), without acting on them.</summary>
+        public static void Seed(string symbol, decimal? reference, string tickSize)
         {
-            lock (last) if (!last.ContainsKey(symbol)) last[symbol] = new SimQuote { Last = reference };
+            lock (last)
+            {
+                ladders[symbol] = tickSize ?? "";
+                if (reference != null && !last.ContainsKey(symbol)) last[symbol] = new SimQuote { Last = reference.Value };
+            }
+        }
+
+        /// <summary>
+        /// price moved n ticks (up when n &gt; 0) along the symbol's tick ladder "upper:tick;...;tick"
+        /// (each tick holds below its upper bound, the last one above them all); a tick of 1 when the
+        /// symbol has no ladder.
+        /// </summary>
+        public static decimal Offset(string symbol, decimal price, int n)
+        {
+            string ladder;
+            lock (last) ladder = ladders.TryGetValue(symbol ?? "", out var l) ? l : "";
+            for (int i = 0; i < Math.Abs(n); i++)
+                foreach (string band in ladder.Split(';'))
+                {
+                    string[] b = band.Split(':');
+                    decimal.TryParse(b[b.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out decimal tick);
+                    if (b.Length > 1 && decimal.TryParse(b[0], NumberStyles.Float, CultureInfo.InvariantCulture, out decimal upper) && (n > 0 ? price >= upper : price > upper)) continue;
+                    price += Math.Sign(n) * (tick > 0 ? tick : 1);
+                    break;
+                }
+            return price;
+        }
+
+        /// <summary>
+        /// A price sent as an expression in place of a number: an anchor - LAST, BID, ASK, MID, MKT
+        /// (the price side 1 buys or another side sells at) or FILLED (the fill price given) - and an
+        /// offset, "+nT"/"-nT" in ticks of the symbol or "+n"/"-n" in trade form (× 1e10), e.g.
+        /// "FILLED-5T", "ASK+2T", "LAST+20000000000"; null when the text is no such expression or its
+        /// anchor has no price yet.
+        /// </summary>
+        public static decimal? Price(string symbol, string text, int side, decimal? filled)
+        {
+            text = (text ?? "").Trim().ToUpperInvariant();
+            int at = text.IndexOfAny(new[] { '+', '-' });
+            string anchor = at < 0 ? text : text.Substring(0, at), offset = at < 0 ? "" : text.Substring(at + 1).TrimEnd('T');
+            SimQuote q = Get(symbol);
+            decimal? price = anchor == "FILLED" ? filled : q == null ? null : anchor == "LAST" ? q.Last : anchor == "BID" ? q.SidePrice(2)
+                : anchor == "ASK" ? q.SidePrice(1) : anchor == "MID" ? (q.SidePrice(1) + q.SidePrice(2)) / 2 : anchor == "MKT" ? q.SidePrice(side) : (decimal?)null;
+            if (price == null || offset == "") return price;
+            if (!decimal.TryParse(offset, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal n)) return null;
+            if (text[at] == '-') n = -n;
+            return text.EndsWith("T") ? Offset(symbol, price.Value, (int)n) : price + n / 10000000000m;
         }
 
         /// <summary>A new tick of a symbol (or of a hot-month alias standing for it).</summary>

@@ -1,7 +1,8 @@
 // Stand-in for the local trading core's trade side (the server behind the trade COM clients):
-// trading accounts, the order book (touch and two-leg orders triggered by the quote ticks), fills at
-// the order price, positions, closed positions and margin, kept in this process and shared by every
-// trade client stand-in.
+// trading accounts, the order book (touch, stop and two-leg orders triggered by the quote ticks, the
+// follow-up orders of an order group armed by its first order's fill), fills at the order price,
+// positions, closed positions and margin, kept in this process and shared by every trade client
+// stand-in.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,10 +30,13 @@ namespace TCoreSim
         /// <summary>A two-leg order's legs and their sides; Symbol is then the two-leg symbol ("TC.O2.TWF.TXO.202703.C.23000^TXO.202703.C.23100").</summary>
         public string SymbolA = "", SymbolB = "";
         public int Side1, Side2, NumberOfRetries;
-        /// <summary>The price as sent when it is not a number ("LAST+n": the last price then, plus n in trade form).</summary>
-        public string PriceText = "";
-        /// <summary>Waiting: a touch or two-leg order whose trigger has not fired; Off: its trigger is not watched (ChangeOrderAction).</summary>
-        public bool Waiting, Off;
+        /// <summary>The price and stop price as sent, when not a number a price expression (Quotes.Price: "LAST+n", "ASK+2T", "FILLED-5T").</summary>
+        public string PriceText = "", StopText = "";
+        /// <summary>An order group ("OTOCOID=...", see Settle): its first order's fill arms the others, priced from that fill; in an OTOCO group the fill of one of the others cancels the rest.</summary>
+        public string GroupID = "";
+        public int GroupType;
+        /// <summary>Waiting: a touch, stop or two-leg order whose trigger has not fired; AfterFill: a group's order that waits for the first order's fill; Off: its trigger is not watched (ChangeOrderAction).</summary>
+        public bool Waiting, AfterFill, Off;
         /// <summary>The price the trigger met; the prices the market gave (an order without a price, or the legs of a two-leg order).</summary>
         public decimal TriggeredPrice, PriceA, PriceB;
         public int Side, OrderType, TimeInForce, PositionEffect, DayTrade, OrderQty, OriginalQty, CumQty, LeavesQty, ExecType, ErrorCode, TransactDate, TransactTime;
@@ -165,11 +169,14 @@ namespace TCoreSim
 
         /// <summary>
         /// Books a new order; it comes back rejected (ExecType 8) when the account is unknown or the
-        /// quantity is below one. An order with a touch condition on a symbol (ContingentSymbol) or
-        /// on its two legs waits for its trigger (Touch); an order without a price takes the market's.
+        /// quantity is below one. An order priced from its group's fill ("FILLED-5T") waits for the
+        /// group's first order to be filled; then (or at once) it is armed (Arm): a touch, stop or
+        /// two-leg order waits for its trigger (Touch), the others go to the market; an order without
+        /// a price takes the market's.
         /// </summary>
         public static SimOrder NewOrder(SimOrder order)
         {
+            SimOrder first = null;
             lock (Sync)
             {
                 Load();
@@ -186,14 +193,47 @@ namespace TCoreSim
                 else
                 {
                     order.ExecType = 0; order.LeavesQty = order.OrderQty;
-                    order.Waiting = Condition(order) != 0 && (order.ContingentSymbol != "" || order.SymbolB != "");
-                    if (order.Waiting) order.ExecTypeText = "waiting for trigger";
+                    first = order.GroupID == "" ? null : orders.FirstOrDefault(o => Key(o.GroupID) == Key(order.GroupID));
+                    order.AfterFill = FromFill(order);
+                    if (order.AfterFill) { order.Waiting = true; order.ExecTypeText = "waiting for fill"; }
                 }
                 orders.Add(order);
             }
+            if (order.AfterFill && first != null && first.CumQty > 0 && first.LeavesQty == 0) Arm(order, first.AvgPrice);
+            else if (order.ExecType == 0 && !order.AfterFill) Arm(order, null);
             Changed?.Invoke(TradeChange.Order, order.ReportID);
             if (order.ExecType == 0 && !order.Waiting) ToMarket(order);
             return order;
+        }
+
+        private static bool FromFill(SimOrder o) => new[] { o.PriceText, o.StopText, o.TouchPrice }.Any(t => t.TrimStart().StartsWith("FILLED", StringComparison.OrdinalIgnoreCase));
+
+        /// <summary>
+        /// Sets an order's trigger: its price expressions on the fill given (FILLED), a stop price
+        /// sent as an expression on the quotes; it then waits when it is a touch order (a touch
+        /// condition or value, on its contingent symbol, its legs or its own symbol), a stop order (a
+        /// stop price) or a two-leg order with a condition.
+        /// </summary>
+        private static void Arm(SimOrder o, decimal? filled)
+        {
+            lock (Sync)
+            {
+                if (filled != null && FromFill(o))
+                {
+                    o.Price = o.PriceText.ToUpperInvariant().Contains("FILLED") ? Quotes.Price(o.Symbol, o.PriceText, o.Side, filled) ?? 0 : o.Price;
+                    if (o.TouchPrice.ToUpperInvariant().Contains("FILLED"))
+                        o.TouchPrice = ((long)((Quotes.Price(o.Symbol, o.TouchPrice, o.Side, filled) ?? 0) * 10000000000m)).ToString(CultureInfo.InvariantCulture);
+                }
+                if (o.StopPrice == 0 && o.StopText != "") o.StopPrice = Quotes.Price(o.Symbol, o.StopText, o.Side, filled) ?? 0;
+                // A touch value sent without a condition fires when the price comes to it: from above at or below it, from below at or above it.
+                decimal? touch = Quotes.TouchValue(o.TouchField, o.TouchPrice);
+                SimQuote q = Quotes.Get(o.ContingentSymbol != "" ? o.ContingentSymbol : o.Symbol);
+                if (Condition(o) == 0 && o.StopPrice == 0 && o.SymbolB == "" && touch > 0 && q != null) o.TouchCondition = q.Field(o.TouchField) > touch ? "4" : "2";
+                o.AfterFill = false;
+                o.Waiting = (Condition(o) != 0 && (o.ContingentSymbol != "" || o.SymbolB != "" || o.TouchPrice != "")) || (Condition(o) == 0 && o.StopPrice != 0);
+                o.ExecTypeText = o.Waiting ? "waiting for trigger" : "";
+                if (filled != null) Stamp(o);
+            }
         }
 
         /// <summary>Turns the trigger of a waiting order on (action 1) or off (2); false for an order that waits for none.</summary>
@@ -215,7 +255,8 @@ namespace TCoreSim
         /// A new tick of symbol (Quotes.Tick): positions in it are valued at its last price, and
         /// waiting orders whose trigger it meets go to the market - a touch order when its field
         /// (1 last, 2 bid, 3 ask, 4 tick quantity, 5 volume) meets its condition against its touch
-        /// value, a two-leg order when its legs' price (Combo) does.
+        /// value, a two-leg order when its legs' price (Combo) does, a stop order when the last
+        /// price reaches its stop price (a buy at or above it, a sell at or below it).
         /// </summary>
         public static void Touch(string symbol)
         {
@@ -224,10 +265,12 @@ namespace TCoreSim
             {
                 SimQuote q = Quotes.Get(symbol);
                 foreach (var p in positions.Where(x => x.Symbol == symbol)) p.LastPrice = q.Last;
-                foreach (var o in orders.Where(x => x.Waiting && !x.Off && x.LeavesQty > 0 && (x.ContingentSymbol == symbol || x.SymbolA == symbol || x.SymbolB == symbol)))
+                foreach (var o in orders.Where(x => x.Waiting && !x.AfterFill && !x.Off && x.LeavesQty > 0 && (x.ContingentSymbol == symbol || x.SymbolA == symbol || x.SymbolB == symbol || (x.ContingentSymbol == "" && x.Symbol == symbol))))
                 {
-                    decimal? target = Quotes.TouchValue(o.TouchField, o.TouchPrice), value = o.SymbolB != "" ? Combo(o) : q.Field(o.TouchField);
-                    if (target == null || value == null || !Quotes.Meets(value.Value, Condition(o), target.Value)) continue;
+                    decimal? target = Condition(o) == 0 ? o.StopPrice : Quotes.TouchValue(o.TouchField, o.TouchPrice);
+                    decimal? value = Condition(o) == 0 ? q.Last : o.SymbolB != "" ? Combo(o) : q.Field(o.TouchField);
+                    int condition = Condition(o) != 0 ? Condition(o) : o.Side == 1 ? 2 : 4;
+                    if (target == null || value == null || !Quotes.Meets(value.Value, condition, target.Value)) continue;
                     o.Waiting = false; o.TriggeredPrice = value.Value; o.ExecTypeText = "triggered"; Stamp(o);
                     due.Add(o);
                 }
@@ -255,8 +298,8 @@ namespace TCoreSim
         private static int Condition(SimOrder o) => int.TryParse(o.TouchCondition, out int c) ? c : 0;
 
         /// <summary>
-        /// An order goes to the market: one without a price (or sent as "LAST+n"/"LAST-n") is priced
-        /// from the symbol's last tick (its side of the book; a two-leg order's legs from theirs), and
+        /// An order goes to the market: one without a price (or sent as a price expression, "LAST+n",
+        /// "ASK+2T") is priced from the symbol's last tick (its side of the book; a two-leg order's legs from theirs), and
         /// with FillAtOnce=1 it is filled in full. An order the market has no price for yet works on.
         /// </summary>
         private static void ToMarket(SimOrder o)
@@ -269,11 +312,9 @@ namespace TCoreSim
                 }
                 else if (o.Price == 0)
                 {
-                    SimQuote q = Quotes.Get(o.Symbol);
-                    if (q == null) return;
-                    string t = o.PriceText.ToUpperInvariant();
-                    decimal.TryParse(t.Length > 5 && t.StartsWith("LAST") ? t.Substring(5) : "0", NumberStyles.Float, CultureInfo.InvariantCulture, out decimal n);
-                    o.PriceA = t.StartsWith("LAST") ? q.Last + (t.StartsWith("LAST-") ? -n : n) / 10000000000m : q.SidePrice(o.Side);
+                    decimal? at = Quotes.Price(o.Symbol, o.PriceText, o.Side, null) ?? Quotes.Price(o.Symbol, "MKT", o.Side, null);
+                    if (at == null) return;
+                    o.PriceA = at.Value;
                 }
             }
             if (Settings.Get("FillAtOnce", "0") == "1") Fill(o.ReportID, o.LeavesQty);
@@ -282,15 +323,51 @@ namespace TCoreSim
         /// <summary>Cancels what is left of a working order (ExecType 10); false when nothing is left.</summary>
         public static bool Cancel(string reportID)
         {
+            SimOrder o;
             lock (Sync)
             {
-                var o = FindOrder(reportID);
+                o = FindOrder(reportID);
                 if (o == null || o.LeavesQty <= 0) return false;
                 o.LeavesQty = 0; o.ExecType = 10; o.ExecTypeText = "canceled"; Stamp(o);
             }
             Changed?.Invoke(TradeChange.Order, reportID);
+            Settle(o);
             return true;
         }
+
+        /// <summary>
+        /// An order of a group is done (nothing left): when it is the group's first, the orders
+        /// waiting for its fill are armed on its average price, or cancelled when it was not filled;
+        /// when it is another order of an OTOCO group (type 4, or 12: an OCO entry's follow-ups) and
+        /// was filled, the rest of the group that still works is cancelled; when it is an entry of an
+        /// OCO pair and was filled, the other entry is cancelled (and with it its follow-ups).
+        /// </summary>
+        private static void Settle(SimOrder done)
+        {
+            List<SimOrder> group, pair;
+            lock (Sync)
+            {
+                group = done.GroupID == "" ? new List<SimOrder>() : orders.Where(x => Key(x.GroupID) == Key(done.GroupID)).ToList();
+                pair = Pair(done.GroupID) == "" || done.CumQty == 0 ? new List<SimOrder>() : orders.Where(x => x != done && x.LeavesQty > 0 && Pair(x.GroupID) == Pair(done.GroupID)).ToList();
+            }
+            foreach (var o in group.Skip(1).Where(x => x != done && x.LeavesQty > 0))
+            {
+                if (done == group[0] && o.AfterFill && done.CumQty > 0)
+                {
+                    Arm(o, done.AvgPrice);
+                    Changed?.Invoke(TradeChange.Order, o.ReportID);
+                    if (!o.Waiting) ToMarket(o);
+                }
+                else if (done == group[0] ? o.AfterFill : (group[0].GroupType == 4 || group[0].GroupType == 12) && done.CumQty > 0) Cancel(o.ReportID);
+            }
+            foreach (var o in pair) Cancel(o.ReportID);
+        }
+
+        // A group: an OCO pair's entry "OCO=<g>-><c>" and its follow-ups "no-><c>" are group c, other
+        // orders share their GroupID ("OTOCOID=<g>"); the entries of an OCO pair share "OCO=<g>".
+        private static string Key(string groupID) => groupID.Contains("->") ? groupID.Substring(groupID.LastIndexOf("->") + 2) : groupID;
+
+        private static string Pair(string groupID) => groupID.StartsWith("OCO=") ? groupID.Split(new[] { "->" }, StringSplitOptions.None)[0] : "";
 
         /// <summary>Changes a working order's price, stop price, time in force and/or takes reduceQty off what is left (ExecType 6, or 10 when nothing is left); null leaves a value as it is.</summary>
         public static bool Replace(string reportID, decimal? price, decimal? stopPrice, int? reduceQty, int? timeInForce)
@@ -320,9 +397,10 @@ namespace TCoreSim
         public static SimFill Fill(string reportID, int qty)
         {
             var made = new List<SimFill>();
+            SimOrder o;
             lock (Sync)
             {
-                var o = FindOrder(reportID);
+                o = FindOrder(reportID);
                 if (o == null || qty <= 0 || qty > o.LeavesQty) return null;
                 if (o.SymbolB != "" && o.PriceA == 0 && o.PriceB == 0) Combo(o);
                 decimal at = o.SymbolB == "" ? (o.Price != 0 ? o.Price : o.PriceA) : o.Side1 == o.Side2 ? o.PriceA + o.PriceB : Math.Abs(o.PriceA - o.PriceB);
@@ -348,6 +426,7 @@ namespace TCoreSim
             Changed?.Invoke(TradeChange.Order, reportID);
             foreach (var fill in made) Changed?.Invoke(TradeChange.Fill, fill.ReportID);
             Changed?.Invoke(TradeChange.Positions, made[0].BrokerID + "-" + made[0].Account);
+            if (o.LeavesQty == 0) Settle(o);
             return made[0];
         }
 
