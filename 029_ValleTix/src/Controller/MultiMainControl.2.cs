@@ -564,9 +564,9 @@ namespace ValleTix.Controller
 
         private void UpdateRealTimeInfo()
         {
-            // The summary is only built when a second symbol is set, bars exist and Numerator is
+            // The summary is only built for a one-symbol chart, when bars exist and Numerator is
             // non-zero; otherwise nothing happens.
-            if (!string.IsNullOrWhiteSpace(m_symbol2))
+            if (string.IsNullOrWhiteSpace(m_symbol2))
             {
                 if (KDataList != null && KDataList.Count > 0)
                 {
