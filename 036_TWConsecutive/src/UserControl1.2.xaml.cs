@@ -790,7 +790,7 @@ namespace TWConsecutive
                         {
                             if (string.IsNullOrWhiteSpace(this.m_sMyLayoutName))
                             {
-                                Func.SendMessage(this, MessageType.ExcuteCommand, null, "[OnFrameworkMessageEx] DockTrader_GetLayoutName");
+                                Func.SendMessage(this, MessageType.ExcuteCommand, null, "DockTrader_GetLayoutName");
                             }
 
                             if (MsgData == null)
@@ -825,7 +825,7 @@ namespace TWConsecutive
                         {
                             if (string.IsNullOrWhiteSpace(this.m_sMyLayoutName))
                             {
-                                Func.SendMessage(this, MessageType.ExcuteCommand, null, "[OnFrameworkMessageEx] DockTrader_GetLayoutName");
+                                Func.SendMessage(this, MessageType.ExcuteCommand, null, "DockTrader_GetLayoutName");
                             }
                             if (MsgData == null)
                             {
