@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 namespace GarviRex
 {
     public delegate void _ILormeLinAPIExEvents_OnSymbolClassificationsUpdateEventHandler();
-    public delegate void _ILormeLinAPIExEvents_OnHotMonthUpdateEventHandler();
     public delegate void _ILormeLinAPIExEvents_OnGeneralServiceUpdateEventHandler();
     public delegate void _ILormeLinAPIExEvents_OnUserConfigUpdateEventHandler([In][MarshalAs(UnmanagedType.BStr)] string strQueryName, [In][MarshalAs(UnmanagedType.BStr)] string strData);
     public delegate void _ILormeLinAPIExEvents_OnGeneralQueryReturnEventHandler([In] int lIndex, [In][MarshalAs(UnmanagedType.BStr)] string strQueryName, [In][MarshalAs(UnmanagedType.Struct)] ref object varQueryResult);

@@ -1,4 +1,4 @@
-// The cloud service's helpdesk, as the core keeps it for this process (the service can't be had
+// Stand-in for the cloud service's helpdesk, kept by the quote core for this process (the service can't be had
 // here): 001's error report opens an issue (user config code 6 with the report's "desc"), a
 // comment (code 6, "s":"comment", named by the issue id) adds to it, and QueryCloud "srch" lists
 // the issues, "get" one. Report and comment texts arrive Base64 encoded, as the client sends them.

@@ -21,7 +21,6 @@ namespace GarviRex
         public event _ILormeLinAPIExEvents_OnServerTimeDiffEventHandler OnServerTimeDiff;
         public event _ILormeLinAPIExEvents_OnSymbolLookupUpdateEventHandler OnSymbolLookupUpdate;
         public event _ILormeLinAPIExEvents_OnSymbolClassificationsUpdateEventHandler OnSymbolClassificationsUpdate;
-        public event _ILormeLinAPIExEvents_OnHotMonthUpdateEventHandler OnHotMonthUpdate;
         public event _ILormeLinAPIExEvents_OnSetTopicEventHandler OnSetTopic;
         public event _ILormeLinAPIExEvents_OnGeneralServiceUpdateEventHandler OnGeneralServiceUpdate;
         public event _ILormeLinAPIExEvents_OnUserConfigUpdateEventHandler OnUserConfigUpdate;
@@ -48,7 +47,7 @@ namespace GarviRex
         /// <summary>
         /// Connects to the core; the connection status follows as events, and once the core has
         /// handed the client its symbol master (SymbolMasterLoadMs of TCoreSim.ini after login)
-        /// IsQuoteReady turns true and the classifications, lookup tables and hot months are announced.
+        /// IsQuoteReady turns true and the classifications and lookup tables are announced.
         /// </summary>
         public int Login()
         {
@@ -68,7 +67,6 @@ namespace GarviRex
                 ready = true;
                 OnSymbolClassificationsUpdate?.Invoke();
                 OnSymbolLookupUpdate?.Invoke();
-                OnHotMonthUpdate?.Invoke();
             });
             return 0;
         }

@@ -64,7 +64,7 @@ namespace TCoreSim
 
     public class SimClosed
     {
-        public string BrokerID, Account, Symbol, OrderID, OpenOrderID;
+        public string BrokerID, Account, Symbol, OrderID;
         public int Side, Qty, OpenDate, TransactDate, TransactTime;
         public decimal OpenPrice, ClosePrice, Profit;
     }
