@@ -35,12 +35,8 @@ namespace TWFlashOrderStop
         {
             try
             {
-                bool connected;
-                TradeAPI = TradeLib.ConnectEx(out connected, null, TradeAPI_OnAccountUpdate, TradeAPI_OnExecutionReport, null, TradeAPI_OnReportReset, null, null, null, null);
-                if (connected)
-                {
-                    Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(TradeAPI_OnReportReset));
-                }
+                // The core sends a report reset once connected: the report book is read then.
+                TradeAPI = TradeLib.ConnectEx(out bool connected, null, TradeAPI_OnAccountUpdate, TradeAPI_OnExecutionReport, null, TradeAPI_OnReportReset, null, null, null, null);
             }
             catch (Exception ex)
             {

@@ -2484,8 +2484,8 @@ namespace BraroVan
         #region TradeAPI
         /// <summary>
         /// Creates the shared trade client, wires the account, report and reset handlers and only
-        /// then connects, so the account list sent on connecting fills the combo; the working
-        /// orders and positions are asked for once connected.
+        /// then connects: the account list, positions and report reset the core sends once
+        /// connected fill the combo, positions and reports.
         /// </summary>
         private void InitTradeAPI()
         {
@@ -2496,11 +2496,7 @@ namespace BraroVan
                 api.OnExecutionReport += TradeAPI_OnExecutionReport;
                 api.OnReportReset += TradeAPI_OnReportReset;
                 TradeAPI = api;
-                if (api.Connect(".", "", "", 0) > 0)
-                {
-                    api.UpdateOrder1(1, 0, "");
-                    api.UpdatePosition1(1, 0, "");
-                }
+                api.Connect(".", "", "", 0);
             }
             catch (Exception ex)
             {

@@ -269,9 +269,7 @@ namespace BraroVan
 
             // 連線元件
             if (TradeAPI == null)
-                // The account list sent while connecting comes before TradeAPI is set (the handler
-                // reads it), so it is asked for again once the client is held.
-                new Thread(() => { TradeAPI = TWTradeController.TradeLib.ConnectEx(out bool bConnected, TradeAPI_OnCommandMsg, TradeAPI_OnAccountUpdate, null, null, null, null, null, null, null); TradeAPI.UpdateAccount1(1, 0, ""); }).Start();
+                new Thread(() => TradeAPI = TWTradeController.TradeLib.ConnectEx(out bool bConnected, TradeAPI_OnCommandMsg, TradeAPI_OnAccountUpdate, null, null, null, null, null, null, null)).Start();
 
             if (QuoteAPI == null)
                 new Thread(() => QuoteAPI = TWTradeController.TradeLib.ConnectQuote(out bool bLogin, out Common.AD_ErrorCode, out Common.AD_ErrorMessage, QuoteAPI_OnQuoteData)).Start();
