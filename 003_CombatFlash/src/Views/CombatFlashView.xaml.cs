@@ -137,6 +137,8 @@ namespace CombatFlash.Views
             CommonLogs = CombatFlashModule.CommonLogs;
             
             InitializeComponent();
+            // The symbol search box: a symbol picked there comes to this panel on its channel.
+            symbolSearch.Content = new SymbolSearch.Views.SymbolSearchControl(eventPlatformFactory);
             sync = SynchronizationContext.Current;
             string[] args_ss = I4Framework.Prop.CommandLineArguments;
             // Only arguments 2 and 4 are used. Argument 2 is the instance id for Symbol_<id>, and
