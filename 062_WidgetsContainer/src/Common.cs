@@ -750,10 +750,6 @@ namespace WidgetsContainer
         }
         #endregion
 
-        /// <summary>
-        /// Values match the MONITOR_DPI_TYPE order that GetDpiForMonitor expects, so they must not
-        /// be renumbered.
-        /// </summary>
         /// <summary>The main window's mode (WidgetsContainerControl.MiniMode): normal, mini bar, or kept in the system tray.</summary>
         public enum Mini_Mode
         {
@@ -762,6 +758,10 @@ namespace WidgetsContainer
             Show_SystemTray,
         }
 
+        /// <summary>
+        /// Values match the MONITOR_DPI_TYPE order that GetDpiForMonitor expects, so they must not
+        /// be renumbered.
+        /// </summary>
         public enum DpiType
         {
             Effective = 0,
