@@ -276,13 +276,22 @@ namespace AvalonDockUtil
         /// <summary>
         /// XmlReader hands attribute values back unescaped, so an &amp; in a title would otherwise
         /// make the generated XAML unparsable. Every &amp; is escaped before parsing. Returns null
-        /// if building or parsing fails.
+        /// if building or parsing fails. Each rebuilt panel's Grid holds its anchorable in Tag, as
+        /// AddLayoutAnchorableComponent leaves it, for UpdateUserSetting, UpdateTitle and the
+        /// components' own titles.
         /// </summary>
         public object GetDockingManagerObjectFromXml(string sLayoutFile, string comPath)
         {
             try
             {
-                return System.Windows.Markup.XamlReader.Parse(ConvertXmlToXamlString_LayoutAnchorable(sLayoutFile, comPath).Replace("&", "&amp;"));
+                object ui = System.Windows.Markup.XamlReader.Parse(ConvertXmlToXamlString_LayoutAnchorable(sLayoutFile, comPath).Replace("&", "&amp;"));
+                var dm = (ui as Grid)?.Children[0] as DockingManager;
+                if (dm != null)
+                {
+                    foreach (var lc in dm.Layout.RootPanel.Children) SetAnchorTag(lc);
+                    foreach (var lfw in dm.Layout.FloatingWindows) foreach (var lc in lfw.Children) SetAnchorTag(lc);
+                }
+                return ui;
             }
             catch (System.Exception ex)
             {
@@ -810,6 +819,16 @@ namespace AvalonDockUtil
                     (lanchor.Content as Grid).Children.Clear();
                 }
             }
+        }
+
+        /// <summary>
+        /// Same walk as SetAnchorNull: each anchorable's content Grid takes the anchorable as Tag.
+        /// </summary>
+        private void SetAnchorTag(object child)
+        {
+            if (child is LayoutAnchorablePaneGroup lapg) foreach (var c in lapg.Children) SetAnchorTag(c);
+            else if (child is LayoutAnchorablePane lap) foreach (var c in lap.Children) SetAnchorTag(c);
+            else if (child is LayoutAnchorable lanchor && lanchor.Content is Grid gd) gd.Tag = lanchor;
         }
 
         /// <summary>
