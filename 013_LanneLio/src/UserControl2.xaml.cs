@@ -377,19 +377,24 @@ namespace LanneLio
                     }
                     break;
                 case "ChangeComponent":
-                    // The order manager's views (016) ask for another view in their place: CName names
-                    // it and GName the Grid holding both, in the view's DockComs file; the view takes
-                    // its row from the others there, and GRowH, when given, the row's height.
+                    // The order manager's views (016) ask for another view in their place: GName names
+                    // the Grid holding both in the view's DockComs file, found up from the sender, and
+                    // CName the view in it (by Name: a restored layout keeps the panels' names in its
+                    // own scope); the view takes its row from the others there, and GRowH, when given,
+                    // the row's height.
                     var cd = MsgData as Dictionary<string, string>;
                     for (DependencyObject p = sender as DependencyObject; cd != null && p != null; p = LogicalTreeHelper.GetParent(p))
                     {
-                        Grid g = (p as FrameworkElement)?.FindName(cd["GName"]) as Grid;
-                        UIElement view = g?.FindName(cd["CName"]) as UIElement;
-                        if (view == null) continue;
-                        int row = Grid.GetRow(view);
-                        foreach (UIElement c in g.Children)
-                            if (Grid.GetRow(c) == row) c.Visibility = c == view ? Visibility.Visible : Visibility.Collapsed;
-                        if (cd.ContainsKey("GRowH")) g.RowDefinitions[row].Height = (GridLength)new GridLengthConverter().ConvertFromString(cd["GRowH"]);
+                        Grid g = p as Grid;
+                        if (g == null || g.Name != cd["GName"]) continue;
+                        foreach (UIElement view in g.Children)
+                        {
+                            if ((view as FrameworkElement)?.Name != cd["CName"]) continue;
+                            int row = Grid.GetRow(view);
+                            foreach (UIElement c in g.Children)
+                                if (Grid.GetRow(c) == row) c.Visibility = c == view ? Visibility.Visible : Visibility.Collapsed;
+                            if (cd.ContainsKey("GRowH")) g.RowDefinitions[row].Height = (GridLength)new GridLengthConverter().ConvertFromString(cd["GRowH"]);
+                        }
                         break;
                     }
                     break;
