@@ -41,7 +41,7 @@ namespace NewOrderBox
         public enum PositionEffect { Close = 4, Open = 10 }
         public enum Side { Buy = 1, Sell = 2 }
         public enum TouchField { TradePrice = 1 }
-        public enum TouchCondition { LessAndEqualThan = 2, GreaterAndEqualThan = 4 }
+        public enum TouchCondition { GreaterAndEqualThan = 2, LessAndEqualThan = 4 }
         public enum BackOffice { NewFutOptMessage = 9 }
 
         [DllImport("kernel32", CharSet = CharSet.Auto)]
