@@ -53,7 +53,8 @@ namespace APPManager
         public static string tac_server_name = "";
         public static string login_window_title = "";
         public static readonly List<string> list_mobile_section = new List<string>();
-        public static string pass_code = Func.GetAppGlobalPermanentData("PassCode", "");
+        // No pass code is in the repo: the member service gets none.
+        public static string pass_code = "";
         public static string TradeBrokerID = "";
         public static bool TCTradeAccountAPI_is_ready = false;
         public static bool hasMCPermission = false;
@@ -62,12 +63,15 @@ namespace APPManager
         public const string separator_Quote = "|QUOTE|";
         public const string strPINSamePwd = "SAMEPWD";
 
-        public static string UseLocalLogin => Func.GetAppGlobalPermanentData("UseLocalLogin", "0");
+        // The remote login (the member login window) is the one in force; no setting turns local login on.
+        public static string UseLocalLogin = "0";
         public static string SessionType = "";
         public static string EnableCommunicationPassword => Func.GetAppGlobalPermanentData("EnableCommunicationPassword", "0");
         public static string EnableDynamicPassword => Func.GetAppGlobalPermanentData("EnableDynamicPassword", "0");
         public static string AppStoreServletMethod => Func.GetAppGlobalPermanentData("AppStoreServletMethod", "POST");
-        public static string mc_service_key => Func.GetAppGlobalPermanentData("MCServiceKey", "");
+        // The MultiCharts service key is not in the repo: a value no member's key list holds, so no setting or
+        // empty key grants the MC entitlement (the lists are matched with Contains, which an empty key passes).
+        public static readonly string mc_service_key = Guid.NewGuid().ToString("N");
         public static string mc_root32 = "";
         public static string mc_root64 = "";
         public static string netVersion = "";
@@ -203,8 +207,8 @@ namespace APPManager
         public static int GetSystemUpdateTimerTime() =>
             (int.TryParse(Func.GetAppGlobalPermanentData("SystemUpdateTimer", "30"), out int minutes) && minutes > 0 ? minutes : 30) * 60 * 1000;
 
-        /// <summary>The pass code's part before "|" is the code; the rest is kept as given.</summary>
-        public static void DecodePassCode() => pass_code = pass_code.Split('|')[0];
+        /// <summary>A protected pass code is not decoded (its protection is not in the repo): it is left as it is.</summary>
+        public static void DecodePassCode() { }
 
         /// <summary>A reply body: gzip data unpacked, else the bytes as UTF-8.</summary>
         public static string UnpackData(byte[] data)

@@ -226,9 +226,7 @@ namespace APPManager
                            else
                                loginMenuItem.Text = (string)Func.GetResource("APPM.k801", "Log out") + " (" + showMemberid + ")";
 
-                           // This loop checks ContextMenu but walks ContextMenuStrip, so it runs
-                           // only when both menus exist. Items tagged "unlock" are hidden and
-                           // every other tagged item is shown.
+                           // Items tagged "unlock" are hidden and every other tagged item is shown.
                            if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                            {
                                foreach (System.Windows.Forms.ToolStripMenuItem item in m_notifyIcon.ContextMenuStrip.Items)

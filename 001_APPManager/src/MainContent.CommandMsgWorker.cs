@@ -72,14 +72,19 @@ namespace APPManager
 
         /// <summary>
         /// One member message: the login, logout, password and exit cases (HandleCommandMsg), then
-        /// what follows a logout (the pages and windows reset) and a refused login: a blacklisted
+        /// what follows a login (the login window gives way to the main window), a logout (the
+        /// pages and windows reset) and a refused login: a blacklisted
         /// member (-268) is warned and the system closed (always with EnableBlackListProcess "2");
         /// other refusals show the login error and let the user log in again.
         /// </summary>
         private void OnCommandMsg(int MsgType, int MsgCode, string MsgString)
         {
             HandleCommandMsg(MsgType, MsgCode, MsgString);
-            if (MsgType == Define.COMMAND_MSGTYPE_LOGOUT)
+            if (MsgType == Define.COMMAND_MSGTYPE_LOGIN && MsgCode == Define.COMMAND_MSGCODE_LOGIN_SUCCESS && login_id != "")
+            {
+                ShowMainWindow(showManager);
+            }
+            else if (MsgType == Define.COMMAND_MSGTYPE_LOGOUT)
             {
                 ResetAfterLogout(MsgCode);
             }

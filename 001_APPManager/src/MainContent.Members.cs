@@ -93,7 +93,8 @@ namespace APPManager
         private string controllerPath = Prop.AppGlobalRootPath + "Controller\\";
         public static string AppServiceKeyList = "";
         private static string AppRegions = "";
-        private string UseRunKey = Func.GetAppGlobalPermanentData("UseRunKey", "0");
+        // The run key check (RUNKEY = MD5 of app id and service key) is in force; no setting turns it off.
+        private string UseRunKey = "1";
         private static string AppCategoryOrder = "";
         private static readonly List<string> AppItemOrder = new List<string>();
         public static readonly List<string> FavoriteApps = new List<string>();

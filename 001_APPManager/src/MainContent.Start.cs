@@ -153,6 +153,8 @@ namespace APPManager
                 QuoteAdvAPI.OnStatusInfoUpdate += QuoteAdvAPI_OnStatusInfoUpdate;
             }
             quoteAdvAPI_connected = QuoteAdvAPI.Connect(host, TCSystemName) >= 0;
+            // The connection list's rows refresh it (ConnectionWindow.self) as the trade status arrives.
+            if (connWin == null) connWin = new SystemManager.ConnectionWindow();
             page3.TradeAccountAPIConnect();
         }
 
@@ -165,7 +167,7 @@ namespace APPManager
         {
             try
             {
-                if (login_id == "" && Common.UseLocalLogin != "1")
+                if (login_id == "")
                 {
                     if (loginWin == null || !loginWin.IsLoaded)
                     {
@@ -362,7 +364,7 @@ namespace APPManager
         /// <summary>The start settings of the AppManager's layout and store (common properties and permanent data).</summary>
         private static void LoadProperties()
         {
-            NewAppManager = Func.GetAppCommonProperty("NewAppManager", NewAppManager).ToString();
+            NewAppManager = Func.GetAppGlobalPermanentData("NewAppManager", NewAppManager);
             DoNotShowMainWindow = Func.GetAppCommonProperty("DoNotShowMainWindow", DoNotShowMainWindow).ToString();
             ShowApps = Func.GetAppCommonProperty("ShowApps", ShowApps).ToString();
             MainWindowPostfix = Func.GetAppCommonProperty("MainWindowPostfix", "").ToString();

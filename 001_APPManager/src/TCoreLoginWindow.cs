@@ -67,7 +67,6 @@ namespace APPManager
             {
                 if (passwordBox.Password != "") Common.loginData.Pwd = passwordBox.Password;
                 if (Common.loginData.Pwd != "") Common.pwd_md5 = Common.CreateMD5Hash(Common.loginData.Pwd);
-                Common.loginData.ForceLogin = forceLogin;
                 Common.loginType = loginType;
                 Common.id = Common.loginData.Id;
                 Common.loginData.ErrMsg = "";

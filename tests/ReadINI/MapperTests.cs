@@ -77,6 +77,21 @@ namespace Tests.ReadINI
             Assert.False(BrokerList.dict_BrokerList.ContainsKey("B2"));
         }
 
+        [Fact]
+        public void ErrCodeKeepsEachBrokersTextsByItsFileName()
+        {
+            Prop.AppCulture = "zh-CHT";
+            string strings = dir + "zh-CHT\\Strings\\";
+            Directory.CreateDirectory(strings);
+            File.WriteAllText(Path.Combine(strings, "ErrCode_B1.ini"), "[Err]\n# note=x\n-17 = Wrong password\n");
+            File.WriteAllText(Path.Combine(strings, "Other.ini"), "-17=x\n");
+            new ErrCode();
+            for (int i = 0; i < 50 && !(ErrCode.dict_broker_errCode.TryGetValue("B1", out var map) && map.Count > 0); i++)
+                System.Threading.Thread.Sleep(20);
+            Assert.Equal(new Dictionary<string, string> { ["-17"] = "Wrong password" }, ErrCode.dict_broker_errCode["B1"]);
+            Assert.False(ErrCode.dict_broker_errCode.ContainsKey("Other"));
+        }
+
         // 001's trade-account login and broker list group the brokers by this session type.
         [Fact]
         public void BrokerList2KeepsEveryBrokerWithItsSessionType()
