@@ -9,13 +9,15 @@ namespace TCoreQuoteService
     /// </summary>
     class Worker
     {
-        private readonly TCoreQuoteService service;
+        private readonly Action pass;
         private Thread _thread;
         private readonly AutoResetEvent _pauseEvent = new AutoResetEvent(false);
 
-        public Worker(TCoreQuoteService service)
+        public Worker(TCoreQuoteService service) : this(() => service.DequeueSubUnsub(service)) { }
+
+        protected Worker(Action pass)
         {
-            this.service = service;
+            this.pass = pass;
         }
 
         private void Job()
@@ -25,7 +27,7 @@ namespace TCoreQuoteService
                 _pauseEvent.WaitOne(Timeout.Infinite);
                 try
                 {
-                    service.DequeueSubUnsub(service);
+                    pass();
                 }
                 catch (Exception ex)
                 {
@@ -50,44 +52,8 @@ namespace TCoreQuoteService
     /// Publishes the coalesced quote (or, with bGreeks, Greeks) updates: each Resume lets one
     /// pass of DoQuoteUpdate run on the worker's own thread.
     /// </summary>
-    class QuoteUpdateWorker
+    class QuoteUpdateWorker : Worker
     {
-        private readonly TCoreQuoteService service;
-        private readonly bool bGreeks;
-        private Thread _thread;
-        private readonly AutoResetEvent _pauseEvent = new AutoResetEvent(false);
-
-        public QuoteUpdateWorker(TCoreQuoteService service, bool bGreeks)
-        {
-            this.service = service;
-            this.bGreeks = bGreeks;
-        }
-
-        private void Job()
-        {
-            while (true)
-            {
-                _pauseEvent.WaitOne(Timeout.Infinite);
-                try
-                {
-                    service.DoQuoteUpdate(service, bGreeks);
-                }
-                catch (Exception ex)
-                {
-                    // A failed pass is logged; the next Resume runs another.
-                    TCoreAPI.Logger.Exception(this, ex);
-                }
-            }
-        }
-
-        public void Start()
-        {
-            (_thread = new Thread(Job) { IsBackground = true }).Start();
-        }
-
-        public void Resume()
-        {
-            _pauseEvent.Set();
-        }
+        public QuoteUpdateWorker(TCoreQuoteService service, bool bGreeks) : base(() => service.DoQuoteUpdate(service, bGreeks)) { }
     }
 }
