@@ -7,35 +7,9 @@ namespace TWOptionSpread
     /// Applies the queued layout visibility changes: each Resume runs doStatus once on this
     /// worker's thread.
     /// </summary>
-    class Widget_VisibleStatus
+    class Widget_VisibleStatus : Worker_UpdateQuote
     {
-        private TWOptionSpreadControl usercontrol;
-        private Thread _thread;
-        private AutoResetEvent _pauseEvent = new AutoResetEvent(true);
-
-        public Widget_VisibleStatus(TWOptionSpreadControl usercontrol)
-        {
-            this.usercontrol = usercontrol;
-        }
-
-        public void Start()
-        {
-            _thread = new Thread(() =>
-            {
-                while (true)
-                {
-                    _pauseEvent.WaitOne(Timeout.Infinite);
-                    usercontrol.doStatus(null);
-                }
-            });
-            _thread.IsBackground = true;
-            _thread.Start();
-        }
-
-        public void Resume()
-        {
-            _pauseEvent.Set();
-        }
+        public Widget_VisibleStatus(TWOptionSpreadControl usercontrol) : base(() => usercontrol.doStatus(null)) { }
     }
 
     /// <summary>
