@@ -1,6 +1,6 @@
 // Stand-in for the member sign-in client MemberLoginAPI (TCMemberLoginAPILib). The sign-in
 // service can't be had: this plain stand-in connects to the local core (TCoreSim), shares its
-// topics and adds trade accounts to its book, but signs no one in and grants nothing: every
+// topics, but signs no one in (so adds no trade account) and grants nothing: every
 // entitlement it is asked about is absent and every permission has expired, unless a test set
 // one through PermissionExpire.
 using System;
@@ -63,11 +63,7 @@ namespace TCMemberLoginAPILib
         /// <summary>Sends one password character to the service as two hex digits.</summary>
         public string IceEncode(sbyte value) => ((byte)value).ToString("X2");
 
-        /// <summary>Adds a broker's trade account to the core's book (no cash).</summary>
-        public int AddTradeAccount(string brokerID, string account, string password, int type = 0)
-        {
-            TradeCore.AddAccount(brokerID, account, account, "", 0);
-            return 1;
-        }
+        /// <summary>Adding a trade account goes through the signed-in member: no one is signed in, so it is refused.</summary>
+        public int AddTradeAccount(string brokerID, string account, string password, int type = 0) => -1;
     }
 }
