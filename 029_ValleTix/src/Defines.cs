@@ -8,6 +8,7 @@ namespace ValleTix.Components
         DAY = 0,
         WEEK = 1,
         MONTH = 2,
+        YEAR = 3,
         MINUTE = 4,
         TICK = 5,
         VOLUME = 6,

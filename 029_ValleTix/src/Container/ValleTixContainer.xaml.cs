@@ -1117,5 +1117,56 @@ namespace ValleTix.Container
                 }
             }
         }
+
+        /// <summary>
+        /// Comparison chart: one header a symbol for the indicator that draws every symbol. A new
+        /// symbol gets its header from the indicator's TC_AddInfoItemList ("A,B,..." the chart's
+        /// symbols); each header's close button carries its symbol, which InfoItemContainer's close
+        /// takes off the chart.
+        /// </summary>
+        public void AddInfoItem(BaseControl valletix, MultiMainControl mainCtrl, List<string> symbols, bool IscboMins)
+        {
+            if (valletix == null)
+                return;
+            List<InfoItemContainer> titles = techList.Where(t => t.m_valletix == valletix).ToList();
+            if (titles.Count < symbols.Count)
+            {
+                List<InfoItem> infoitemlist = valletix.TC_AddInfoItemList(string.Join(",", symbols));
+                if (infoitemlist == null || infoitemlist.Count == 0)
+                    return;
+                InfoItemContainer title = new InfoItemContainer(this, valletix);
+                title.Tag = titles.Count > 0 ? titles[0].Tag : null;
+                title.btn_close.Style = Func.GetResource("InfoSettingButton", null) as Style;
+                title.btn_close.Width = mainCtrl.TC_ShiftBottom - 1;
+                title.Height = 18;
+                title.btn_close.Height = 16;
+                InfoItem item = infoitemlist.Last();
+                item.SetTitleBinding(mainCtrl);
+                title.item_panel.Children.Add(item);
+                stackPanel_infoitem.Children.Add(title);
+                techList.Add(title);
+                titles.Add(title);
+            }
+            for (int i = 0; i < titles.Count && i < symbols.Count; i++)
+                titles[i].btn_close.Tag = symbols[i];
+        }
+
+        /// <summary>
+        /// Comparison chart reloading its symbols for another period: the indicator's per-symbol
+        /// headers go and its view is cleared (IscboMins keeps each line's colour); the reloaded
+        /// symbols add their headers again.
+        /// </summary>
+        public void ClearAllInfoItem(BaseControl valletix, bool IscboMins)
+        {
+            if (valletix == null)
+                return;
+            foreach (InfoItemContainer title in techList.Where(t => t.m_valletix == valletix).ToList())
+            {
+                techList.Remove(title);
+                stackPanel_infoitem.Children.Remove(title);
+                title.TC_Clear();
+            }
+            valletix.TC_ClearView(IscboMins);
+        }
     }
 }

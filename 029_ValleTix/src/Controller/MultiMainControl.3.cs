@@ -8,6 +8,7 @@ using System.Windows.Controls.Primitives;
 using System.Diagnostics;
 using System.Windows.Threading;
 using ValleTix.Controller;
+using ValleTix.Components.Base;
 
 namespace ValleTix.Controller
 {
@@ -541,6 +542,60 @@ namespace ValleTix.Controller
                 }
 
             }
+
+                // Only a symbol not already on the chart is appended to the all-symbol lists and
+                // combined; the data lists above are extended either way.
+                if (m_bMultiSymbol && !symbolList.Contains(Techanical.Symbol) && techList != null)
+                {
+                    IsAddSymbol = true;
+                    allDataList.Add(interpolationList_1m.ToList());
+                    oriAllDataList.Add(interpolationList_1m.ToList());
+                    symbolList.Add(Techanical.Symbol);
+                    CombineData("");
+                    cboChangesymbolList.Remove(Techanical.Symbol);
+
+                    #region 設定分時秒進階中央面板
+                    BaseControl valletix = null;
+                    // The last item in techList that is neither a Background nor a Foundation is
+                    // the one handed to the info panel.
+                    foreach (var item1 in techList)
+                    {
+                        if (!(item1 is Background || item1 is Foundation))
+                        {
+                            valletix = item1;
+                        }
+                    }
+                    #endregion 設定分時秒進階中央面板
+                    try
+                    {
+                        // AddInfoItem touches UI controls, so it runs on the dispatcher thread;
+                        // Invoke blocks until it finishes, so IsAddSymbol is cleared only after
+                        // that.
+                        this.Dispatcher.Invoke(new Action(() =>
+                        {
+                            TC_GetTechContainer(0).AddInfoItem(valletix, this, symbolList, false);
+                        }));
+                    }
+                    catch (Exception ex)
+                    {
+                        SystemLogger(LogStatus.ERROR, this, ex.StackTrace);
+                    }
+                    IsAddSymbol = false;
+
+
+                    // Symbols still queued for comparison are loaded one at a time: each finished
+                    // load starts the next, and only when the queue and quote buffer are both
+                    // empty is the interval selector re-enabled.
+                    if (cboChangesymbolList.Count > 0)
+                    {
+                        IsOrderDataIng = false;
+                        OrderData(cboChangesymbolList[0], m_start_date_k, m_viewDays, m_type, m_shift, m_minute_interval, m_day_count_minK, false, false);
+                    }
+                    else if (cboChangesymbolList.Count == 0 && quoteDataBuffer.Count == 0)
+                    {
+                        I4Framework.Func.SendMessage(this, MessageType.DisplayMessage, true, "CboMinsType_IsEnable" + FindParentUserControl1(m_parent).GetHashCode().ToString());
+                    }
+                }
         }
 
         /// <summary>
@@ -699,6 +754,64 @@ namespace ValleTix.Controller
             xList.InsertRange(0, tmp_daylist);
             SystemLogger(LogStatus.Log_INFO, this, "setDKDataExtend " + Techanical.Symbol + " DATA_TYPE_1DK-count(4):" + xList.Count.ToString());
 
+
+            try
+            {
+                if (m_bMultiSymbol && !symbolList.Contains(Techanical.Symbol))
+                {
+                    // For daily data, the existing series are passed through setDaysData with
+                    // XDataList before the new symbol is appended and combined.
+                    setDaysData(allDataList, XDataList);
+
+                    IsAddSymbol = true;
+                    allDataList.Add(tmpList.ToList());
+                    oriAllDataList.Add(tmpList.ToList());
+                    symbolList.Add(Techanical.Symbol);
+                    CombineData("");
+                    cboChangesymbolList.Remove(Techanical.Symbol);
+
+                    #region 設定分時秒進階中央面板
+                    BaseControl valletix = null;
+                    foreach (var item1 in techList)
+                    {
+                        if (!(item1 is Background || item1 is Foundation))
+                        {
+                            valletix = item1;
+                        }
+                    }
+                    #endregion 設定分時秒進階中央面板
+                    try
+                    {
+                        // Queued at Send priority and then waited on, so the info item is added on
+                        // the UI thread before IsAddSymbol is cleared.
+                        this.Dispatcher.BeginInvoke(DispatcherPriority.Send, new System.Threading.ThreadStart(() =>
+                        {
+                            #region 設定分時秒進階中央面板
+                            TC_GetTechContainer(0).AddInfoItem(valletix, this, symbolList, false);
+                            #endregion 設定分時秒進階中央面板
+                        })).Wait();
+                    }
+                    catch (Exception ex)
+                    {
+                        SystemLogger(LogStatus.ERROR, this, ex.StackTrace);
+                    }
+                    IsAddSymbol = false;
+
+                    if (cboChangesymbolList.Count > 0)
+                    {
+                        IsOrderDataIng = false;
+                        OrderData(cboChangesymbolList[0], m_start_date_k, m_viewDays, m_type, m_shift, m_minute_interval, m_day_count_minK, false, false);
+                    }
+                    else if (cboChangesymbolList.Count == 0 && quoteDataBuffer.Count == 0)
+                    {
+                        I4Framework.Func.SendMessage(this, MessageType.DisplayMessage, true, "CboMinsType_IsEnable" + FindParentUserControl1(m_parent).GetHashCode().ToString());
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                SystemLogger(LogStatus.DEBUG, this, ex.StackTrace);
+            }
         }
     }
 }

@@ -485,6 +485,7 @@ namespace ValleTix.Controller
                     mapScaleMaxList.Remove(irow);
                     mapScaleMinList.Remove(irow);
                     m_chgLimitList.Clear();
+                    CalViewMaxMinRateClose();
                     foreach (BaseControl control in techList)
                     {
                         if (irow == control.TC_row)
@@ -523,6 +524,14 @@ namespace ValleTix.Controller
             if (isAdd && !m_chgLimitList.Contains(tech.TC_row))
             {
                 m_chgLimitList.Add(tech.TC_row);
+            }
+            // A comparison chart's scale is the visible rate range (closes rebased to 100),
+            // padded by 0.5 on each side so the extreme bars do not touch the chart edge.
+            if (m_bMultiSymbol)
+            {
+                TC_SetScaleMax(tech.TC_row, this.maxVisibleRateClose + 0.5);
+                TC_SetScaleMin(tech.TC_row, this.minVisibleRateClose - 0.5);
+                return;
             }
             // HV on option symbols in the day-trend binding does not affect the scale.
             if ((this.m_symbol.IndexOf("TC.O.") >= 0) && (this.m_GlogbalBindingName == "lDayTrend") && (tech.GetType().Name == "HV"))

@@ -500,6 +500,11 @@ namespace ValleTix.Controller
             {
                 return;
             }
+            if (m_bMultiSymbol)
+            {
+                TC_GetKData(symbol, start_date_k, views, type, shift, minute_interval, day_count_minK, false);
+                return;
+            }
 
             SymbolOrder odp = new SymbolOrder();
             odp.symbol = symbol;
@@ -632,6 +637,7 @@ namespace ValleTix.Controller
 
             SetViewIndex();
             GetViewMaxMin();
+            CalViewMaxMinRateClose();
 
             if (drawTech)
                 SendListCount();
@@ -1157,6 +1163,24 @@ namespace ValleTix.Controller
                             }
                         }
                     }
+                }
+                // A comparison chart keeps each symbol's sessions, in the order its symbols load.
+                if (m_bMultiSymbol)
+                {
+                    int i = m_symbolsOCT.IndexOf(symbol);
+                    if (i >= 0)
+                    {
+                        m_symbolsOCT.RemoveAt(i);
+                        m_iOpenTimesOCT.RemoveAt(i);
+                        m_iCloseTimesOCT.RemoveAt(i);
+                        m_iOpenTimesSpeOCT.RemoveAt(i);
+                        m_iCloseTimesSpeOCT.RemoveAt(i);
+                    }
+                    m_symbolsOCT.Add(symbol);
+                    m_iOpenTimesOCT.Add(m_iOpenTime.ToList());
+                    m_iCloseTimesOCT.Add(m_iCloseTime.ToList());
+                    m_iOpenTimesSpeOCT.Add(m_iOpenTimeSpe.ToList());
+                    m_iCloseTimesSpeOCT.Add(m_iCloseTimeSpe.ToList());
                 }
             }
 

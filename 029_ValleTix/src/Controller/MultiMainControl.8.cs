@@ -98,6 +98,9 @@ namespace ValleTix.Controller
             m_timerDrawTechs = new DispatcherTimer(DispatcherPriority.Normal, Dispatcher);
             m_timerDrawTechs.Interval = TimeSpan.FromMilliseconds(100);
             m_timerDrawTechs.Tick += TimerDrawTechs;
+            m_timerChangeSymbol = new DispatcherTimer(DispatcherPriority.Normal, Dispatcher);
+            m_timerChangeSymbol.Interval = TimeSpan.FromMilliseconds(100);
+            m_timerChangeSymbol.Tick += TimerChangeSymbol;
 
             CreatControl(GlogbalBindingName);
             m_timerDrawTechs.Start();
@@ -118,10 +121,12 @@ namespace ValleTix.Controller
         }
 
         /// <summary>
-        /// The header ("symbols|...|minsIndex") is read by the chart's own TechControl, not here.
+        /// The comparison chart's controller: symbols are added to the chart, not swapped. The
+        /// header ("symbols|...|minsIndex") is read by the chart's own TechControl, not here.
         /// </summary>
         public MultiMainControl(string header, string GlogbalBindingName) : this(GlogbalBindingName)
         {
+            m_bMultiSymbol = true;
         }
 
         private void QuoteAPI_OnServerTimeDiff(int TimeDiff)
@@ -161,18 +166,19 @@ namespace ValleTix.Controller
         public string M_OnQuoteDataEnd { get { return "OnQuoteDataEnd" + TC_HashCode; } }
 
         /// <summary>
-        /// The chart shows one symbol (a second symbol or a formula is folded into the same bars),
-        /// so the symbol list and the per-symbol bar lists hold that one entry.
+        /// A one-symbol chart (a second symbol or a formula is folded into the same bars) has that
+        /// one entry in the symbol list and the per-symbol lists; a comparison chart has its own
+        /// lists, one entry a symbol.
         /// </summary>
-        public List<string> TC_symbolList { get { return string.IsNullOrEmpty(m_symbol) ? new List<string>() : new List<string> { m_symbol }; } }
-        public List<List<KData>> TC_allDrawDataList { get { return new List<List<KData>> { KDataList }; } }
+        public List<string> TC_symbolList { get { return m_bMultiSymbol ? symbolList : string.IsNullOrEmpty(m_symbol) ? new List<string>() : new List<string> { m_symbol }; } }
+        public List<List<KData>> TC_allDrawDataList { get { return m_bMultiSymbol ? allDrawDataList : new List<List<KData>> { KDataList }; } }
         public List<KData> TC_allDataList { get { return KDataList; } }
         public List<string> TC_rerecordSymbol { get { return m_chgSymbolList.Concat(m_chgSymbolList2).Select(o => o.symbol).ToList(); } }
-        private List<string> symbolForiOpeniCloseTimeList { get { return new List<string> { m_symbol }; } }
-        private List<List<int>> m_iOpenTimeList { get { return new List<List<int>> { m_iOpenTime }; } }
-        private List<List<int>> m_iCloseTimeList { get { return new List<List<int>> { m_iCloseTime }; } }
-        private List<List<int>> m_iOpenTimeSpeList { get { return new List<List<int>> { m_iOpenTimeSpe }; } }
-        private List<List<int>> m_iCloseTimeSpeList { get { return new List<List<int>> { m_iCloseTimeSpe }; } }
+        private List<string> symbolForiOpeniCloseTimeList { get { return m_bMultiSymbol ? m_symbolsOCT : new List<string> { m_symbol }; } }
+        private List<List<int>> m_iOpenTimeList { get { return m_bMultiSymbol ? m_iOpenTimesOCT : new List<List<int>> { m_iOpenTime }; } }
+        private List<List<int>> m_iCloseTimeList { get { return m_bMultiSymbol ? m_iCloseTimesOCT : new List<List<int>> { m_iCloseTime }; } }
+        private List<List<int>> m_iOpenTimeSpeList { get { return m_bMultiSymbol ? m_iOpenTimesSpeOCT : new List<List<int>> { m_iOpenTimeSpe }; } }
+        private List<List<int>> m_iCloseTimeSpeList { get { return m_bMultiSymbol ? m_iCloseTimesSpeOCT : new List<List<int>> { m_iCloseTimeSpe }; } }
 
         public static DateTime UtcToLocal(int idate, int itime)
         {
@@ -362,11 +368,6 @@ namespace ValleTix.Controller
             TC_GetKData(m_symbol, m_start_date_k, m_viewDays, m_type, m_shift, m_minute_interval, m_day_count_minK, m_symbol2);
         }
 
-        public void TC_GetKData(string symbol, string start_date_k, int views, int type, int shift, int minute_interval, int day_count_minK, bool IscboMins)
-        {
-            TC_GetKData(symbol, start_date_k, views, type, shift, minute_interval, day_count_minK);
-        }
-
         /// <summary>
         /// Decimal count is the digits after the point: "0.25" gives 2, "1" gives 0.
         /// </summary>
@@ -510,40 +511,6 @@ namespace ValleTix.Controller
             if (symbol == "")
                 return (dval / 10000000000).ToString();
             return TCoreAPI.Util.ConvertToDisplay(symbol, (long)dval);
-        }
-
-        public void TC_DockMode(bool isDockModeVisible)
-        {
-            bool bDraw = false;
-            // Redraws when the chart first enters dock mode or is made visible. An already docked
-            // chart being hidden only updates the flags.
-            if (m_bDockMode == false || isDockModeVisible == true)
-            {
-                bDraw = true;
-            }
-            m_bDockMode = true;
-            m_bDockModeVisible = isDockModeVisible;
-            if (bDraw)
-            {
-                SetViewIndex();
-                GetViewMaxMin();
-                SendListCount();
-                SetTechData(true);
-
-                QuoteDataDrawTechs(false, false);
-            }
-           
-        }
-        public void TC_RemoveSymbol(string symbol)
-        {
-            if (symbol == m_symbol2)
-                OrderData2("");
-            else if (symbol == m_symbol)
-            {
-                CancelOrder(m_symbol, m_startTime, m_endTime, 0);
-                m_symbol = "";
-                ClearView(symbol, 0);
-            }
         }
 
         /// <summary>

@@ -626,7 +626,6 @@ namespace MelneTec.ValleTix.Controller
 					this.mapScaleMaxList.Remove(irow);
 					this.mapScaleMinList.Remove(irow);
 					this.m_chgLimitList.Clear();
-					this.CalViewMaxMinRateClose();
 					foreach (BaseControl baseControl in this.techList)
 					{
 						bool flag4 = irow != baseControl.TC_row;
@@ -670,11 +669,6 @@ namespace MelneTec.ValleTix.Controller
 					{
 						this.m_chgLimitList.Add(tech.TC_row);
 					}
-					int tC_row = tech.TC_row;
-					// The limits pad the visible rate range by 0.5 on each side, so the extreme
-					// bars do not touch the chart edge.
-					this.TC_SetScaleMax(tC_row, this.maxVisibleRateClose + 0.5);
-					this.TC_SetScaleMin(tC_row, this.minVisibleRateClose - 0.5);
 				}
 			}
 		}
