@@ -23,6 +23,9 @@ namespace TCoreAPI
                 if (core == null)
                 {
                     var api = new LormeLinAPIEx();
+                    // Util reads its names from this client's table: once the core has handed it over,
+                    // the parts refill the names they got empty (016's views).
+                    api.OnSymbolLookupUpdate += () => I4Framework.Func.SendMessage(api, I4Framework.Define.MessageType.Normal, null, "TCoreAPI_OnSymbolLookupUpdate");
                     api.Login();
                     core = api;
                 }

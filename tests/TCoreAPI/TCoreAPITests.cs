@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Xunit;
 
 namespace Tests.TCoreAPI
@@ -79,6 +81,33 @@ namespace Tests.TCoreAPI
             Assert.Equal("TC.O.TWF.TXO.202703.P.23000", page[1].Split(',')[0]);
 
             Assert.Equal(new[] { "(null)" }, global::TCoreAPI.Quote.SymbolLookup(api, 0, "NOSUCH"));
+        }
+
+        /// <summary>016's views refill the product names they got empty on this message.</summary>
+        [Fact]
+        public void TheLibraryClientsLoadedSymbolTableIsAnnouncedToTheParts()
+        {
+            var receiver = new LookupReceiver();
+            global::I4Framework.Func.RegisterMessage(receiver, "TCoreAPI_OnSymbolLookupUpdate");
+            try
+            {
+                // The library's own client (Util's names); logging in again, the core hands it its table again.
+                var core = (GarviRex.LormeLinAPIEx)typeof(global::TCoreAPI.Quote).GetProperty("Core", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                core.LoginOut();
+                core.Login();
+                Assert.True(receiver.Announced.Wait(TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                global::I4Framework.Func.UnRegisterMessage(receiver, "TCoreAPI_OnSymbolLookupUpdate");
+            }
+        }
+
+        class LookupReceiver
+        {
+            public readonly ManualResetEventSlim Announced = new ManualResetEventSlim();
+
+            public void OnFrameworkMessageEx(object sender, global::I4Framework.Define.MessageType type, object data, object group) => Announced.Set();
         }
     }
 }
