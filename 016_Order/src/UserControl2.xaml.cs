@@ -269,7 +269,7 @@ namespace Order
                                     {
                                         for (int i = 0; i < count; i++)
                                         {
-                                            TCTradeWrapperAPILib.RptFilledOrder obj_filledOrder = (TCTradeWrapperAPILib.RptFilledOrder)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("61B1724C-72CA-46DF-85E9-D3EF72F7705F")));
+                                            TCTradeWrapperAPILib.RptFilledOrder obj_filledOrder = new TCTradeWrapperAPILib.RptFilledOrder();
 
                                             string rID = report.GetFilledOrderReportID(i);
 
@@ -1329,7 +1329,7 @@ namespace Order
                         // Only orders with quantity still working can be switched.
                         if (originalReport.LeavesQty > 0)
                         {
-                            TCTradeWrapperAPILib.NOPReplaceOrder replaceNOP = (TCTradeWrapperAPILib.NOPReplaceOrder)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0F9B6537-B2A4-4888-A2CD-70914309773F")));
+                            TCTradeWrapperAPILib.NOPReplaceOrder replaceNOP = new TCTradeWrapperAPILib.NOPReplaceOrder();
                             // ReplaceExecType 6 asks the replace call to convert the remaining
                             // quantity to a market order.
                             replaceNOP.ReplaceExecType = 6;

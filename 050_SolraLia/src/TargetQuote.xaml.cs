@@ -2168,7 +2168,7 @@ namespace RenteTo
                     globalUserControl.mCommon.target_symbol_hotMonth = symbol;
                     if (globalUserControl.mCommon.target_symbol_hotMonth != "")
                     {
-                        DataParameters DataParam = (DataParameters)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("DD6AF848-6BA8-4F05-8570-059A3FDC962A")));
+                        DataParameters DataParam = new DataParameters();
 
                         DataParam.Symbol = "UD.AEQ." + globalUserControl.mCommon.target_symbol_hotMonth;
                         DataParam.SecurityType = 9;
@@ -2196,7 +2196,7 @@ namespace RenteTo
             {
                 if (globalUserControl.mCommon.enableSubUDQuote && globalUserControl.mCommon.target_symbol_hotMonth != "")
                 {
-                    DataParameters DataParam = (DataParameters)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("DD6AF848-6BA8-4F05-8570-059A3FDC962A")));
+                    DataParameters DataParam = new DataParameters();
 
                     DataParam.Symbol = "UD.AEQ." + globalUserControl.mCommon.target_symbol_hotMonth;
                     DataParam.SecurityType = 9;

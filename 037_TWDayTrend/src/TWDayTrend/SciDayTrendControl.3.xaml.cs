@@ -303,7 +303,7 @@ namespace TWDayTrend
             task.Join();
             if (QuoteAdvAPI == null)
             {
-                QuoteAdvAPI = (QuoteAdvAPI)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DD72C177-CF3C-4D8C-A1E4-5552BF1B9688")));
+                QuoteAdvAPI = new QuoteAdvAPI();
                 WriteLog($"[GetQuoteAdvAPI] new api", LogStatus.Info);
             }
             return QuoteAdvAPI;
