@@ -1,6 +1,4 @@
-using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using I4Framework;
@@ -26,20 +24,10 @@ namespace APPManager
         }
     }
 
-    /// <summary>The mouse hook (EnableMouseHook): removed before the process is ended.</summary>
+    /// <summary>The mouse hook (EnableMouseHook) removed before the process is ended: no part sets one, so there is none to remove.</summary>
     public static class MouseHook
     {
-        [DllImport("user32.dll")]
-        private static extern bool UnhookWindowsHookEx(IntPtr hhk);
-
-        private static IntPtr hook = IntPtr.Zero;
-
-        public static void UnSetMouseHook()
-        {
-            if (hook == IntPtr.Zero) return;
-            UnhookWindowsHookEx(hook);
-            hook = IntPtr.Zero;
-        }
+        public static void UnSetMouseHook() { }
     }
 
     /// <summary>A quote server's light in the status bar (its name, address and limits in data).</summary>

@@ -159,22 +159,8 @@ namespace APPManager
         public static string[] ReadKeys(string section, string file) => TCoreAPI.Util.ReadKeys(section, file);
         public static string[] ReadKeyValuePairs(string section, string file) => TCoreAPI.Util.ReadKeyValuePairs(section, file);
 
-        /// <summary>Deletes the folder and all in it; false (logged under the owner) when it could not be deleted.</summary>
-        public static bool DeleteDirectory(string path, object owner = null)
-        {
-            try
-            {
-                if (!Directory.Exists(path)) return true;
-                foreach (string file in Directory.GetFiles(path, "*", SearchOption.AllDirectories)) File.SetAttributes(file, FileAttributes.Normal);
-                Directory.Delete(path, true);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Func.SystemLogger(ex, owner ?? "Common");
-                return false;
-            }
-        }
+        /// <summary>Deletes the folder and all in it; false when it could not be deleted.</summary>
+        public static bool DeleteDirectory(string path, object owner = null) => WidgetsContainer.Common.DeleteDirectory(path, owner);
 
         /// <summary>The trading core's program: the TCorePath setting, else TCoreRelease\TCore.exe under the app root.</summary>
         public static string GetTCoreExeFilepath() =>

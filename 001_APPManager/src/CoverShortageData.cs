@@ -21,7 +21,6 @@ namespace APPManager
         }
 
         string _TYPE = "";
-        public string ActionType { get { return _TYPE; } set { _TYPE = value; } }
         public string RowTitle { get { return ""; } set { } }
 
         string _BrokerID = "";
@@ -38,7 +37,7 @@ namespace APPManager
         /// <summary>
         /// PRODUCT is derived from STK_ID, so bound screens must also be told that it changed.
         /// </summary>
-        public string STK_ID { get { return _STK_ID; } set { _STK_ID = value; Notify("STK_ID"); Notify("PRODUCT"); Notify("Product"); } }
+        public string STK_ID { get { return _STK_ID; } set { _STK_ID = value; Notify("STK_ID"); Notify("PRODUCT"); } }
 
         string _LOCK_AMOUNT = "";
         public string LOCK_AMOUNT { get { return _LOCK_AMOUNT; } set { _LOCK_AMOUNT = value; Notify("LOCK_AMOUNT"); } }
@@ -57,8 +56,6 @@ namespace APPManager
         /// writes so a two-way binding can still target it.
         /// </summary>
         public string PRODUCT { get { if (STK_ID != "") { string name = Util.GetSymbolName(STK_ID); if (name != "") { return name; } } return STK_ID; } set { } }
-
-        public string Product { get { return PRODUCT; } set { } }
 
         bool _EnableCoverLock =true;
         public bool EnableCoverLock { get { return _EnableCoverLock; } set { _EnableCoverLock = value; Notify("EnableCoverLock"); } }

@@ -27,7 +27,7 @@ namespace APPManager
         // The app an update question is about (ExecuteApp runs it after the answer).
         public string appId = "", appName = "", appCate = "", ExeFileName = "", timeStamp = "";
 
-        public DialogWindow(int windowType, bool showDontShowText, string text1 = "", string text2 = "", bool setOwner = false)
+        public DialogWindow(int windowType, bool showDontShowText = false, string text1 = "", string text2 = "", bool setOwner = false)
         {
             InitializeComponent();
             m_type = windowType;

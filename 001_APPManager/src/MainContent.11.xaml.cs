@@ -398,7 +398,7 @@ namespace APPManager
                             {
                                 self.hash_waitToExec_app[appId] = appId;
                             }
-                            DialogWindow loadingDialog = new DialogWindow(6, false);
+                            DialogWindow loadingDialog = new DialogWindow(6);
                             try
                             {
                                 if (DoNotShowMainWindow != "1" && System.Windows.Application.Current.MainWindow.IsLoaded)

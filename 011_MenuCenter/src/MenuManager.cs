@@ -293,17 +293,6 @@ namespace MenuCenter
                                     }
                                 }
                             }
-                            else
-                            {
-                                // Without a menu file each context is a top-level item of its own,
-                                // titled in the user's language and hidden by the same permission.
-                                MenuItem item = new MenuItem() { Header = text, Tag = kvp2.Value, DataContext = kvp2.Value };
-                                item.Foreground = Func.GetResource("DataGridFG", null) as SolidColorBrush;
-                                if (_gobalSetting.GetWidgetPermission(kvp2.Value.ControlName) == "" || _gobalSetting.GetWidgetPermission(kvp2.Value.ControlName) == "0")
-                                    item.Visibility = Visibility.Collapsed;
-                                item.Click += OnClick;
-                                menuSeq.Add(item);
-                            }
                         }
                     }
 

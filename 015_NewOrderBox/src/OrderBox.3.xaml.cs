@@ -594,8 +594,8 @@ namespace NewOrderBox
                     Thread funcThread = new Thread(() =>
                     {
                         // With no quote connection yet, the connection object is built on a
-                        // background thread without waiting for it. Subscription is done only on
-                        // the branch where QuoteAPI already exists.
+                        // background thread without waiting for it; ConnectQuote subscribes once
+                        // it is logged in.
                         ConnectQuote();
                     });
                     funcThread.Start();

@@ -173,6 +173,7 @@ namespace NewOrderBox
                     DataContext = orderData;
                     orderData.CheckTradeCost = Util.ReadString("NewOrderBox", "CheckTradeCost", "0", user_setting_file) == "1";
                     m_symbol = symbol;
+                    symbolData.Symbol = symbol;
                     symbol_underlying = Util.GetUnderlying(symbol);
                     if (symbol_underlying == symbol) symbol_underlying = "";
                     decimal tickSize;

@@ -41,13 +41,11 @@ namespace TCoreQuoteService
         private static readonly ReaderWriterLockSlim readerWriterLockSlim = new ReaderWriterLockSlim();
 
         /// <summary>
-        /// Option symbol rows with these codes are turned into virtual classes instead of symbols;
-        /// classes with an index code are index classes. Both sets are filled by the static
-        /// constructor.
+        /// Option symbol rows with these codes are turned into virtual classes instead of symbols.
         /// </summary>
-        private static readonly HashSet<string> virtualKeywords;
+        private static readonly HashSet<string> virtualKeywords = new HashSet<string> { "BID", "ASK", "HOT", "HOT1", "HOT2" };
 
-        private static readonly HashSet<string> indexKeywords;
+        private static readonly HashSet<string> indexKeywords = new HashSet<string> { "C", "P", "D", "I" };
 
         private static readonly Dictionary<SymbolType, HashSet<ExchangeInfo>> symbolTypeExchangeInfosMap = new Dictionary<SymbolType, HashSet<ExchangeInfo>>();
 
@@ -66,14 +64,13 @@ namespace TCoreQuoteService
         private static readonly Dictionary<string, string> adjDictionary = new Dictionary<string, string>();
 
         /// <summary>
-        /// "|", "," and "." separate rows, columns and symbol parts in API results; set by the
-        /// static constructor.
+        /// Control characters 21, 22 and 17 separate rows, columns and symbols in API results.
         /// </summary>
-        private static readonly string TCORE_ROWS_SPLIT_CHAR;
+        private static readonly string TCORE_ROWS_SPLIT_CHAR = ((char)21).ToString();
 
-        private static readonly string TCORE_COLUMNS_SPLIT_CHAR;
+        private static readonly string TCORE_COLUMNS_SPLIT_CHAR = ((char)22).ToString();
 
-        private static readonly string TCORE_SYMBOL_SPLIT_CHAR;
+        private static readonly string TCORE_SYMBOL_SPLIT_CHAR = ((char)17).ToString();
 
         private const string OPTION_TYPE_C = "C";
 
@@ -85,11 +82,11 @@ namespace TCoreQuoteService
 
         private const string SYMBOL_TYPE_O = "O";
 
-        private static readonly string[] TCoreSymbolSplitCharArray;
+        private static readonly string[] TCoreSymbolSplitCharArray = { TCORE_SYMBOL_SPLIT_CHAR };
 
-        private static readonly string[] TCoreRowsSplitCharArray;
+        private static readonly string[] TCoreRowsSplitCharArray = { TCORE_ROWS_SPLIT_CHAR };
 
-        private static readonly string[] TCoreColumnsSplitCharArray;
+        private static readonly string[] TCoreColumnsSplitCharArray = { TCORE_COLUMNS_SPLIT_CHAR };
 
         #endregion
 
@@ -730,7 +727,7 @@ namespace TCoreQuoteService
 
                         foreach (Tuple<string, string> symbolRow in GetRowData(GetRows(result)))
                         {
-                            // A symbol row whose code is HOT, HOT1 or HOT2 becomes a
+                            // A symbol row whose code is BID, ASK, HOT, HOT1 or HOT2 becomes a
                             // virtual class instead of a symbol. It shares the parent class's code
                             // and name, is stored in ClassTypeDictionary under the keyword, and
                             // its contracts attach to it. Its month rows are walked but not

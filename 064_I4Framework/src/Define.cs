@@ -11,18 +11,18 @@ namespace I4Framework
     {
         public enum LogStatus
         {
-            TRACE, Trace = TRACE, LOG_LEVEL_TRACE = TRACE, LOGVERBOSE = TRACE, Verbose = TRACE, LOG_STATUS_FLOW = TRACE, STEP = TRACE, Detail = TRACE,
-            DEBUG, Debug = DEBUG, debug = DEBUG, DEBUG_LOG = DEBUG, LOG_DEBUG = DEBUG,
-            INFO, Info = INFO, info = INFO, INF = INFO, INFORMATION = INFO, Information = INFO, Informational = INFO, InfoLog = INFO,
-            LOG_INFO = INFO, Log_INFO = INFO, MESSAGE_INFORMATION = INFO, APIINFO = INFO, SysInfo = INFO, SYSINFO = INFO,
+            TRACE, Trace = TRACE, LOGVERBOSE = TRACE, Verbose = TRACE, LOG_STATUS_FLOW = TRACE, STEP = TRACE, Detail = TRACE,
+            DEBUG, Debug = DEBUG, debug = DEBUG, LOG_DEBUG = DEBUG,
+            INFO, Info = INFO, info = INFO, INF = INFO, INFORMATION = INFO, Information = INFO, Informational = INFO,
+            LOG_INFO = INFO, Log_INFO = INFO, MESSAGE_INFORMATION = INFO, APIINFO = INFO, SYSINFO = INFO,
             NORMAL = INFO, Normal = INFO, Basic = INFO, OTHER = INFO, Other = INFO, 所有 = INFO, LOG = INFO, Log = INFO, LOGFILE = INFO,
             Record = INFO, Message = INFO, 訊息 = INFO, 定型化訊息 = INFO, MsgBox = INFO, Msg_Out = INFO, NOTE = INFO, HINT = INFO,
             Notify = INFO, 通知 = INFO, STATUS = INFO, Status = INFO, Success = INFO, EVENT = INFO, OPERATION = INFO, FUNC = INFO,
             APP = INFO, ACCOUNT = INFO, CLIENT = INFO, Comm = INFO, INIT = INFO, 排程 = INFO,
             SYSTEM = INFO, SYS = INFO, Sys = INFO, LOG_SYSTEM = INFO, 系統 = INFO,
-            WARN, Warn = WARN, WARNING = WARN, Warning = WARN, msg_warn = WARN, TW_WAR = WARN, Attention = WARN,
-            ERROR, Error = ERROR, error = ERROR, ERR = ERROR, Err = ERROR, LOG_ERROR = ERROR, LOG_LEVEL_ERROR = ERROR, LOG_STATUS_ERROR = ERROR,
-            MESSAGE_ERROR = ERROR, msg_error = ERROR, status_ERROR = ERROR, TW_ERR = ERROR, SYSTEM_ERROR = ERROR, SysError = ERROR, 錯誤 = ERROR, 错误 = ERROR,
+            WARN, Warn = WARN, WARNING = WARN, Warning = WARN, TW_WAR = WARN, Attention = WARN,
+            ERROR, Error = ERROR, error = ERROR, ERR = ERROR, Err = ERROR, LOG_ERROR = ERROR, LOG_STATUS_ERROR = ERROR,
+            MESSAGE_ERROR = ERROR, status_ERROR = ERROR, TW_ERR = ERROR, SYSTEM_ERROR = ERROR, 錯誤 = ERROR,
             FAIL = ERROR, Fail = ERROR, Failed = ERROR, Faild = ERROR, FAILURE = ERROR, RunFail = ERROR,
             EXCEPTION, Exception = EXCEPTION, _Exception_ = EXCEPTION, LOG_EXCEPTION = EXCEPTION, LOGEXCEPTION = EXCEPTION,
             FATAL, Fatal = FATAL, Critical = FATAL, SERIOUS = FATAL, Severe = FATAL,
@@ -31,7 +31,7 @@ namespace I4Framework
         public enum MessageType
         {
             Normal, NORMAL_MESSAGE = Normal, Default = Normal, Other = Normal,
-            Message, MSG = Message, USER_MESSAGE1 = Message, DisplayMessage = Message, MessageBox = Message, WindowsMessage = Message, WNDMSG = Message, Confirm = Message,
+            Message, MSG = Message, USER_MESSAGE1 = Message, DisplayMessage = Message, MessageBox = Message, WNDMSG = Message, Confirm = Message,
             Command, COMMAND = Command, Cmd = Command, ExcuteCommand = Command, Execute = Command, ViewCommand = Command, COMMAND_NOTIFICATION = Command,
             Request, REQUEST = Request, INQUIRY = Request, QUERY = Request, FUNCTION_REQUEST = Request,
             Data, DATA = Data, MsgData = Data, NORMAL_DATA = Data, Object = Data, JsonString = Data, JSON_MESSAGE = Data, RawPacket = Data,
@@ -42,11 +42,11 @@ namespace I4Framework
             SETTING, Set = SETTING, SETTING_CHANGED = SETTING, WriteUserSetting = SETTING, SAVE_DATAGRID_COL_WIDTH_INDEX = SETTING,
             ChangeSymbol, SymbolChange = ChangeSymbol, SYMBOL = ChangeSymbol, DOCKTRADER_CHANGESYMBOL_OPT2 = ChangeSymbol,
             MSG_AsyncMessage, MSG_SyncMessage, MSG_TARGET, MT_TO_MODULE, ANY_MESSAGE,
-            Action, Add, App, AccountData, AuthenListUpdate, Cancel, Communicate, Control, CrossDeliver, DockTraderMsg, EVENT,
-            Flash, ForegroundData, FrameworkMessage, TYPE_FRAMEWORK, FRAMEWORK_NEWFUTOPT_ORDER, Frontend, GetBackgroundData, GetCache,
+            Action, Add, App, AccountData, AuthenListUpdate, Cancel, Communicate, Control, CrossDeliver, DockTraderMsg,
+            Flash, ForegroundData, FrameworkMessage, TYPE_FRAMEWORK, FRAMEWORK_NEWFUTOPT_ORDER, Frontend, GetBackgroundData,
             GetFrontgroudDataResult, GetStatus, HORIZONTAL, INTER, LEVEL1, LoadViewFromComponent, LoadViewFromToolBar, Loading,
-            MESSAGE_TO_RECEIVE_DATACOUNT, MESSAGE_WIDGET, MainForm_Exchange, MainToPlugin, PluginToMain, Plugin, NonRecordableForward, OK,
-            OpenForm, Order, OrderReport, PROGRAM, Parallel, Private, RETURN, Receive, Rule, SEND_DATATABLE, SEND_STOCKORDERNOP,
+            MESSAGE_WIDGET, MainForm_Exchange, MainToPlugin, PluginToMain, Plugin, NonRecordableForward, OK,
+            OpenForm, Order, PROGRAM, Parallel, Private, RETURN, Receive, Rule, SEND_STOCKORDERNOP,
             SYSTEM, SendCenter, SendToHost, Local_Host, SendUniversalData, Space, ThirdPartyOther, TRY_SUBMGR_HOST_SERVICE_AGAIN, Trigger, TxUI,
             Type_ControlMessage, UI, USER, UserControl, Watchlist, 管理, 訂閱商品請求, SMT_Update,
         }
@@ -81,7 +81,7 @@ namespace I4Framework
             public enum CONNECTION_CODE_TABLE_TYPE { CONNECTION_CODE_TABLE_TYPE_SERVICE_CALLBACK = 2 }
             public enum CONNECTION_CODE_TABLE
             {
-                CONNECTION_STATUS_DISCONNECTED = 0, CONNECTION_STATUS_CONNECTED = 1, CONNECTION_STATUS_EXCHANGE_CLEAR_DEALS = 4,
+                CONNECTION_STATUS_EXCHANGE_CLEAR_DEALS = 4,
                 CONNECTION_STATUS_EXCHANGE_CLEAR_TRADE_REALTIME, CONNECTION_STATUS_EXCHANGE_CLEAR_TRADE_RESET,
                 CONNECTION_STATUS_EXCHANGE_CLEAR_BID_AND_ASK_REALTIME, CONNECTION_STATUS_EXCHANGE_CLEAR_BID_AND_ASK_RESET,
             }

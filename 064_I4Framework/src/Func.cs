@@ -16,8 +16,6 @@ namespace I4Framework
     /// </summary>
     public static partial class Func
     {
-        public enum FontColor { Black, Red, Blue }
-
         #region Log
 
         private static readonly object logSync = new object();
@@ -171,7 +169,7 @@ namespace I4Framework
         /// again when reload is set.
         /// </summary>
         public static string GetAppGlobalPermanentData(string key, string defaultValue = "", bool reload = false) =>
-            PermanentData(Path.Combine(Prop.AppGlobalRootPath, PermanentDataFileName), reload).TryGetValue(key, out string v) ? v : defaultValue;
+            PermanentData(Path.Combine(Prop.AppGlobalRootPath, PermanentDataFileName), reload).LookupXml(key) ?? defaultValue;
 
         public static T GetAppGlobalPermanentData<T>(string key, T defaultValue, bool reload = false) =>
             To(GetAppGlobalPermanentData(key, null, reload), defaultValue);
@@ -181,28 +179,22 @@ namespace I4Framework
 
         /// <summary>The same file under this app's root.</summary>
         public static string GetAppPermanentData(string key, string defaultValue = "") =>
-            PermanentData(Path.Combine(Prop.AppRootPath, PermanentDataFileName), false).TryGetValue(key, out string v) ? v : defaultValue;
+            PermanentData(Path.Combine(Prop.AppRootPath, PermanentDataFileName), false).LookupXml(key) ?? defaultValue;
 
         public static T GetAppPermanentData<T>(string key, T defaultValue) => To(GetAppPermanentData(key, null), defaultValue);
 
         public static void SetAppPermanentData(string key, string value) =>
             SetPermanentData(Path.Combine(Prop.AppRootPath, PermanentDataFileName), key, value);
 
-        private static readonly Dictionary<string, Dictionary<string, string>> permanentData =
-            new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<string, XmlDictionary> permanentData =
+            new Dictionary<string, XmlDictionary>(StringComparer.OrdinalIgnoreCase);
 
-        private static Dictionary<string, string> PermanentData(string file, bool reload)
+        private static XmlDictionary PermanentData(string file, bool reload)
         {
             lock (permanentData)
             {
                 if (!reload && permanentData.TryGetValue(file, out var map)) return map;
-                map = new Dictionary<string, string>();
-                if (File.Exists(file))
-                {
-                    foreach (XElement e in XDocument.Load(file).Root.Elements("property"))
-                        if (e.FirstAttribute != null && !map.ContainsKey(e.FirstAttribute.Value)) map[e.FirstAttribute.Value] = e.LastAttribute.Value;
-                }
-                return permanentData[file] = map;
+                return permanentData[file] = new XmlDictionary(Path.GetDirectoryName(file), Path.GetFileName(file), "property");
             }
         }
 

@@ -11,11 +11,10 @@ namespace I4Framework
     /// </summary>
     public static class Prop
     {
-        public const string SettingsFileName = "I4Framework.ini";
+        private const string SettingsFileName = "I4Framework.ini";
 
         public static Window MainWindow { get; set; }
         public static FrameworkElement MainPage { get; set; }
-        public static SplashScreen SplashScreen { get; set; }
         public static string[] CommandLineArguments { get; set; } = new string[0];
 
         public static string AppRootPath { get; set; }

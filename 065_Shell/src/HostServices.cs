@@ -30,12 +30,9 @@ namespace Shell
         public void Debug(string message) => Write(LogStatus.DEBUG, null, message);
         public void Debug(object sender, string message) => Write(LogStatus.DEBUG, sender, message);
         public void Info(string message) => Write(LogStatus.INFO, null, message);
-        public void Info(object sender, string message) => Write(LogStatus.INFO, sender, message);
         public void Warn(string message) => Write(LogStatus.WARN, null, message);
-        public void Warn(object sender, string message) => Write(LogStatus.WARN, sender, message);
         public void Error(string message) => Write(LogStatus.ERROR, null, message);
         public void Error(object sender, string message) => Write(LogStatus.ERROR, sender, message);
-        public void Error(Exception exception) => Write(LogStatus.EXCEPTION, null, exception.ToString());
         public void Error(object sender, Exception exception) => Write(LogStatus.EXCEPTION, sender, exception.ToString());
         public void Fatal(string message) => Write(LogStatus.FATAL, null, message);
         public void RunAt(string place) => Write(LogStatus.TRACE, null, "[RunAt] " + place);

@@ -19,8 +19,6 @@ namespace Shell
     /// </summary>
     public static class PrismHost
     {
-        public static Container Container { get; private set; }
-
         /// <summary>Kept so the Greeks service (025) joins I4_SystemReady; nothing else resolves it.</summary>
         public static IGreeksService GreeksService { get; private set; }
 
@@ -59,7 +57,7 @@ namespace Shell
         /// <summary>Boots the host; the WidgetsContainerControl region then shows the container.</summary>
         public static void Run()
         {
-            Container container = Container = CreateContainer();
+            Container container = CreateContainer();
             ModuleCatalog catalog = CreateCatalog();
             var modules = new ModuleManager(catalog, container);
             container.RegisterInstance<IModuleCatalog>(catalog);

@@ -17,10 +17,10 @@ namespace TCoreAPI
         }
     }
 
-    /// <summary>The member signed in to the trading core; set by the sign-in.</summary>
+    /// <summary>The member signed in to the trading core: none, the sign-in refusing every login.</summary>
     public static class Member
     {
-        public static string MemberID { get; set; } = "";
+        public static string MemberID { get; } = "";
     }
 
     public static class Globals
@@ -69,14 +69,14 @@ namespace TCoreAPI
     }
 
     /// <summary>Kinds of SubSymbol.</summary>
-    public enum TCIF_CODE { Price = 1, Chart = 4 }
+    public enum TCIF_CODE { Price = 1 }
 
     public enum BSType { B = 1, S = 2, Buy = 1, Sell = 2, BUY = 1, SELL = 2, BuyValue = 1, SellValue = 2, STRATEGY = 3 }
 
     public enum DIALOG_STATUS { MARKETORDER_NOT_ENABLE = 1 }
 
     /// <summary>OnCommandMsg of the quote client: MsgType 2 is the connection status.</summary>
-    public enum eTCCMDMsgType { CMD_MSG_LOGIN_REPLY = 1, CMD_MSG_CONNECT_STATUS = 2 }
+    public enum eTCCMDMsgType { CMD_MSG_CONNECT_STATUS = 2 }
     public enum eTCCMDMsgID { CONNECT_STATUS_DISCONNECTED = 0, CONNECT_STATUS_CONNECTED = 1 }
 
     /// <summary>The trade client's account data kinds (OnAccountUpdate / GetAccountData).</summary>

@@ -24,7 +24,6 @@ namespace TCoreAPI
         /// <summary>The symbol master's fields of one instrument, as text.</summary>
         public class InstrumentInfo
         {
-            public string Symbol = "";
             public string TickSize = "";
             public string TradableTime = "";
             public string Numerator = "";
@@ -37,7 +36,6 @@ namespace TCoreAPI
             public string SpreadType = "";
             public string PositionEffect = "";
             public string SetPRIADJ = "";
-            public string ExpirationDate = "";
             /// <summary>Sessions by weekday and the closes of particular days, where the master gives them.</summary>
             public string NewFormatOCT = "";
             public string SettlementTime = "";
@@ -90,7 +88,6 @@ namespace TCoreAPI
             var api = Quote.Core;
             var i = new InstrumentInfo
             {
-                Symbol = symbol,
                 TickSize = api.GetInstrumentInfo("TickSize", symbol),
                 TradableTime = api.GetInstrumentInfo("TradableTime", symbol),
                 Numerator = api.GetInstrumentInfo("Numerator", symbol),
@@ -103,7 +100,6 @@ namespace TCoreAPI
                 SpreadType = api.GetInstrumentInfo("SpreadType", symbol),
                 PositionEffect = api.GetInstrumentInfo("PositionEffect", symbol),
                 SetPRIADJ = api.GetInstrumentInfo("SetPRIADJ", symbol),
-                ExpirationDate = api.GetExpirationDate(symbol),
                 NewFormatOCT = api.GetInstrumentInfo("NewFormatOCT", symbol),
                 SpecificOCT = api.GetInstrumentInfo("SpecificOCT", symbol),
                 SettlementTime = api.GetInstrumentInfo("SettlementTime", symbol),

@@ -38,14 +38,12 @@ namespace CefSharp
         public bool PersistSessionCookies { get; set; }
     }
 
+    /// <summary>No engine runs, so the settings are not kept.</summary>
     public class RequestContext
     {
         public RequestContext(RequestContextSettings settings)
         {
-            Settings = settings;
         }
-
-        public RequestContextSettings Settings { get; private set; }
     }
 
     /// <summary>Handed to a browser to see its key events; the stand-in browser raises none.</summary>

@@ -4,26 +4,26 @@ namespace GarviRex
 {
     public enum ESecurityType { emTStock = 1, emTFuture = 2, emTOption = 3, emTStrategy = 9 }
     public enum SecurityType { SECURITY_TYPE_STOCK = 1, SECURITY_TYPE_FUTURE = 2, SECURITY_TYPE_CALL = 3, SECURITY_TYPE_PUT = 4 }
-    public enum TCSecurityType { TC_SecurityStock = 1, TC_SecurityFuture = 2, TC_SecurityOption = 3 }
+    public enum TCSecurityType { TC_SecurityFuture = 2, TC_SecurityOption = 3 }
     public enum TCSecKindConstants { TC_SEC_STOCK = 1, TC_SEC_FUTURE = 2 }
 
     /// <summary>Data types of SubQuote / UnsubQuote and of OnQuoteData: 1 quote, 2 trades, 3 volume by price, 4 minute bars, 5 daily bars, 6 Greeks.</summary>
     public enum EQuoteType { emQuote = 1, emTimeAndSales = 2, emPriceByVolume = 3, emTechanicalAnalysis = 4, emDayTechanicalAnalysis = 5, emGreeks = 6 }
-    public enum EQuoteDataType { emQuote = 1, emTimeAndSales = 2, emPriceByVolume = 3, emTechnicalAnalysis = 4, emDayTechanicalAnalysis = 5, emGreeks = 6 }
-    public enum QUOTE_DATA_TYPE { QUOTE_DATA_TYPE_INITIAL = 0, QUOTE_DATA_TYPE_QUOTE = 1, QUOTE_DATA_TYPE_GREEK = 6 }
-    /// <summary>OnQuoteDataSyn's data type: a subscribed quote comes as qdtQuote, its by-unit-second update.</summary>
-    public enum QuoteDataType { qdtQuote = 1, qdtByUnitSec = qdtQuote, qdtGreeks = 6, qdtExtension = 8 }
-    public enum emAPIQuoteDataType { DATA_TYPE_QUOTE_RECV = 1, DATA_TYPE_GREEKS_RECV = 6 }
-    public enum LormeLinDataType { CT_Quote = 1, DATA_TYPE_1MK = 4, DATA_TYPE_1DK = 5, DATA_TYPE_ANN = 11, DATA_TYPE_CDP = 12, DATA_TYPE_REALTIME_ONLY = 13, DATA_TYPE_HISTORY_ONLY = 14 }
-    /// <summary>SymbolLookup kinds: 0 = by code or name, -3 and STP_Snapshot = the full symbol of a code.</summary>
-    public enum SymType { STP_Lookup = 0, STP_Snapshot = -3 }
+    public enum EQuoteDataType { emQuote = 1, emTechnicalAnalysis = 4 }
+    public enum QUOTE_DATA_TYPE { QUOTE_DATA_TYPE_INITIAL = 0, QUOTE_DATA_TYPE_GREEK = 6 }
+    /// <summary>OnQuoteDataSyn's data type: a subscribed quote (1) comes as its by-unit-second update.</summary>
+    public enum QuoteDataType { qdtByUnitSec = 1, qdtGreeks = 6, qdtExtension = 8 }
+    public enum emAPIQuoteDataType { DATA_TYPE_GREEKS_RECV = 6 }
+    public enum LormeLinDataType { CT_Quote = 1, DATA_TYPE_1MK = 4, DATA_TYPE_1DK = 5 }
+    /// <summary>SymbolLookup kind -3: the full symbol of a code (kind 0 finds by code or name).</summary>
+    public enum SymType { STP_Snapshot = -3 }
 
     /// <summary>OnCommandMsg: MsgType 2 is the connection status, MsgCode 1 connected, 0 disconnected, 4 an exchange clear.</summary>
     public enum COMMAND_MSG_TYPE { COMMAND_MSG_TYPE_LOGIN_REPLY = 1, COMMAND_MSG_TYPE_QUOTE_CONNECT_STATUS = 2 }
-    public enum ECommandMessageType { emLoginReply = 1, emCallBackMessage = 2 }
-    public enum ECommandMessageCode { emServerDisconnected = 0, emConnected = 1, emConnecting = 2, emProductStatus = 4 }
+    public enum ECommandMessageType { emCallBackMessage = 2 }
+    public enum ECommandMessageCode { emServerDisconnected = 0, emConnected = 1, emProductStatus = 4 }
     public enum LormeLinConnectionStatus { CONNECT_STATUS_DISCONNECTED = 0, CONNECT_STATUS_CONNECTED = 1, CONNECT_STATUS_CONNECTING = 2, CONNECT_STATUS_ERROR = 3 }
-    public enum TCMsgKind { CK_MsgLogin = 1, CK_MsgConnection = 2 }
+    public enum TCMsgKind { CK_MsgConnection = 2 }
     public enum TCConnection { CC_MSG_DisConnected = 0, CC_MSG_Connected = 1 }
     public enum AdiCMDMsg { ADI_WorkMsg = 2 }
     public enum ECommandMsg { CONNECTION_COMMAND_MSG = 2 }

@@ -333,8 +333,7 @@ namespace GarviRex
         /// <summary>0 when the master holds option contracts on the symbol, -1 when it holds none.</summary>
         public int GetOpionContract(string symbol, string request, string greeksType)
         {
-            QuoteCore.Load();
-            return QuoteCore.Instruments.Values.Any(r => r["Underlying"] == symbol) ? 0 : -1;
+            return isUnderlying(symbol) == 1 ? 0 : -1;
         }
 
         /// <summary>Values the core holds for this session; the stand-in has a general login type of 0.</summary>

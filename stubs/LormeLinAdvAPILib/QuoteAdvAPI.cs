@@ -73,17 +73,16 @@ namespace LormeLinAdvAPILib
     public class QuoteAdvAPI
     {
         static readonly Dictionary<string, Spread> spreads = new Dictionary<string, Spread>();
-        static string greeksSetting = "";
         bool connected;
 
         public event _IQuoteAdvAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
         /// <summary>The core's connection states by kind ("Trade", "Quote", "Message"): 1 up, -1 down, -2 no trade login.</summary>
         public event _IQuoteAdvAPIEvents_OnStatusInfoUpdateEventHandler OnStatusInfoUpdate;
 
-        /// <summary>Connects to the core of the named system on the host ("." is this machine); 0 when connected.</summary>
+        /// <summary>Connects to the core at the Host of TCoreSim.ini (the host the caller names is not used); 0 when connected, -1 unless that host is this machine.</summary>
         public int Connect(string host, string systemName)
         {
-            if (host != "." && host != "localhost" && host != "127.0.0.1") return -1;
+            if (!TCoreSim.TradeCore.HostIsLocal()) return -1;
             connected = true;
             OnCommandMsg?.Invoke(2, 1, systemName);
             OnStatusInfoUpdate?.Invoke("Trade", -2);
@@ -118,9 +117,8 @@ namespace LormeLinAdvAPILib
         /// <summary>Hands the core a custom Greeks request (JSON with its GreeksType); 0 when connected.</summary>
         public int SetCustomGreeksSetting(string setting)
         {
-            greeksSetting = setting ?? "";
             if (!connected) return -1;
-            GarviRex.QuoteCore.SetCustomGreeks(greeksSetting);
+            GarviRex.QuoteCore.SetCustomGreeks(setting ?? "");
             return 0;
         }
     }

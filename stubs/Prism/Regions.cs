@@ -26,8 +26,6 @@ namespace Prism.Regions
             DependencyProperty.RegisterAttached("RegionName", typeof(string), typeof(RegionManager),
                 new PropertyMetadata(null, (d, e) => AddHost((string)e.NewValue, d)));
 
-        public static string GetRegionName(DependencyObject regionTarget) => (string)regionTarget.GetValue(RegionNameProperty);
-
         public static void SetRegionName(DependencyObject regionTarget, string regionName) => regionTarget.SetValue(RegionNameProperty, regionName);
 
         public IRegionManager RegisterViewWithRegion(string regionName, Type viewType)

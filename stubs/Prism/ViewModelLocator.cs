@@ -15,8 +15,6 @@ namespace Prism.Mvvm
             DependencyProperty.RegisterAttached("AutoWireViewModel", typeof(bool?), typeof(ViewModelLocator),
                 new PropertyMetadata(null, (d, e) => { if ((bool?)e.NewValue == true) AutoWire(d as FrameworkElement); }));
 
-        public static bool? GetAutoWireViewModel(DependencyObject obj) => (bool?)obj.GetValue(AutoWireViewModelProperty);
-
         public static void SetAutoWireViewModel(DependencyObject obj, bool? value) => obj.SetValue(AutoWireViewModelProperty, value);
 
         /// <summary>The view model type for a view type by the naming rule, or null when there is none.</summary>

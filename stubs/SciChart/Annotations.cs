@@ -8,7 +8,7 @@ using SciChart.Charting.Visuals.Axes;
 
 namespace SciChart.Charting.Visuals.Annotations
 {
-    public enum LabelPlacement { Auto, Axis, Left, Right, Top, Bottom }
+    public enum LabelPlacement { Auto, Axis }
 
     public interface IAnnotation { }
 

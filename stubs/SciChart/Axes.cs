@@ -11,7 +11,7 @@ using SciChart.Data.Model;
 
 namespace SciChart.Charting.Visuals.Axes
 {
-    public enum AxisAlignment { Default, Left, Right, Top, Bottom }
+    public enum AxisAlignment { Default, Left, Right }
 
     public enum AutoRange { Once, Always, Never }
 
@@ -19,7 +19,6 @@ namespace SciChart.Charting.Visuals.Axes
     public interface IAxisParams
     {
         IRange VisibleRange { get; }
-        IComparable MajorDelta { get; }
     }
 
     public interface IAxis : IAxisParams
@@ -54,7 +53,6 @@ namespace SciChart.Charting.Visuals.Axes
         public string Id { get; set; } = DefaultAxisId;
         public AxisAlignment AxisAlignment { get; set; }
         public string TextFormatting { get; set; }
-        public IComparable MajorDelta { get; set; }
 
         public IRange VisibleRange
         {
@@ -99,8 +97,6 @@ namespace SciChart.Charting.Visuals.Axes
     }
 
     public class NumericAxis : AxisBase { }
-
-    public class DateTimeAxis : AxisBase { }
 
     /// <summary>X values are placed by index, so its data range is the index range of its series.</summary>
     public class CategoryDateTimeAxis : AxisBase

@@ -36,7 +36,7 @@ namespace SciChart.Core.Extensions
 
 namespace SciChart.Core.Utility.Mouse
 {
-    public enum MouseModifier { None, Shift, Ctrl, Alt }
+    public enum MouseModifier { None, Ctrl }
 
     /// <summary>What a chart modifier is told of a mouse action; the stand-in surface raises none.</summary>
     public class ModifierMouseArgs : EventArgs

@@ -8,7 +8,7 @@ using SciChart.Charting.Common.Extensions;
 
 namespace SciChart.Charting.Common.Extensions
 {
-    public enum SearchMode { Exact, RoundDown, RoundUp }
+    public enum SearchMode { Exact, RoundUp }
 }
 
 namespace SciChart.Charting.Model.DataSeries
@@ -62,14 +62,13 @@ namespace SciChart.Charting.Model.DataSeries
         public IComparable LatestYValue { get { lock (SyncRoot) return yValues.Count == 0 ? null : yValues[yValues.Count - 1]; } }
 
         /// <summary>
-        /// Exact: the index of the first point at x, or -1. The others take the data as sorted by X:
-        /// RoundDown gives the last point at or before x, RoundUp the first at or after it (-1 if none).
+        /// Exact: the index of the first point at x, or -1. RoundUp takes the data as sorted by X and
+        /// gives the first point at or after x (-1 if none).
         /// </summary>
         public int FindIndex(IComparable x, SearchMode searchMode = SearchMode.Exact)
         {
             lock (SyncRoot)
             {
-                if (searchMode == SearchMode.RoundDown) return xValues.FindLastIndex(v => v.CompareTo(x) <= 0);
                 if (searchMode == SearchMode.RoundUp) return xValues.FindIndex(v => v.CompareTo(x) >= 0);
                 return xValues.FindIndex(v => v.CompareTo(x) == 0);
             }

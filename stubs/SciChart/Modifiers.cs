@@ -11,7 +11,7 @@ using SciChart.Core.Utility.Mouse;
 
 namespace SciChart.Charting
 {
-    public enum XyDirection { XDirection, YDirection, XYDirection }
+    public enum XyDirection { XDirection }
 
     public enum ActionType { Zoom, Pan }
 }
@@ -24,7 +24,6 @@ namespace SciChart.Charting.Model.ChartData
         public string SeriesName { get; set; }
         public IComparable YValue { get; set; }
         public string FormattedXValue { get; set; }
-        public int DataSeriesIndex { get; set; }
         public double Value { get; set; }
     }
 
@@ -68,11 +67,6 @@ namespace SciChart.Charting.ChartModifiers
         public XyDirection XyDirection { get; set; }
     }
 
-    public class ZoomPanModifier : ChartModifierBase
-    {
-        public XyDirection XyDirection { get; set; }
-    }
-
     /// <summary>Base of the modifiers that publish the series' values at the cursor.</summary>
     public abstract class InspectSeriesModifierBase : ChartModifierBase
     {
@@ -92,8 +86,6 @@ namespace SciChart.Charting.ChartModifiers
         }
     }
 
-    public class RolloverModifier : InspectSeriesModifierBase { }
-
     public class CursorModifier : InspectSeriesModifierBase { }
 
     /// <summary>Marks the last value of each included series on its axis.</summary>
@@ -101,8 +93,6 @@ namespace SciChart.Charting.ChartModifiers
     {
         public static readonly DependencyProperty IncludeSeriesProperty = DependencyProperty.RegisterAttached(
             "IncludeSeries", typeof(bool), typeof(SeriesValueModifier), new PropertyMetadata(true));
-
-        public static bool GetIncludeSeries(DependencyObject element) => (bool)element.GetValue(IncludeSeriesProperty);
 
         public static void SetIncludeSeries(DependencyObject element, bool value) => element.SetValue(IncludeSeriesProperty, value);
     }

@@ -30,22 +30,9 @@ namespace SciChart.Charting.Numerics.TickProviders
 
     public abstract class TickProvider<T> : ITickProvider where T : IComparable
     {
-        public virtual IList<T> GetMinorTicks(IAxisParams axis) => new List<T>();
         public abstract IList<T> GetMajorTicks(IAxisParams axis);
     }
 
-    /// <summary>Ticks at each multiple of the axis' delta inside its visible range.</summary>
-    public class NumericTickProvider : TickProvider<double>
-    {
-        public override IList<double> GetMajorTicks(IAxisParams axis)
-        {
-            var ticks = new List<double>();
-            if (axis.VisibleRange == null || axis.MajorDelta == null) return ticks;
-            double min = Convert.ToDouble(axis.VisibleRange.Min), max = Convert.ToDouble(axis.VisibleRange.Max);
-            double delta = Convert.ToDouble(axis.MajorDelta);
-            if (delta <= 0) return ticks;
-            for (double tick = Math.Ceiling(min / delta) * delta; tick <= max; tick += delta) ticks.Add(tick);
-            return ticks;
-        }
-    }
+    /// <summary>The base of the parts' numeric tick providers, which place their own ticks.</summary>
+    public abstract class NumericTickProvider : TickProvider<double> { }
 }

@@ -27,8 +27,6 @@ namespace SciChart.Charting.Themes
         public static readonly DependencyProperty ThemeProperty = DependencyProperty.RegisterAttached(
             "Theme", typeof(string), typeof(ThemeManager), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
 
-        public static string GetTheme(DependencyObject element) => (string)element.GetValue(ThemeProperty);
-
         public static void SetTheme(DependencyObject element, string themeName) => element.SetValue(ThemeProperty, themeName);
 
         /// <summary>The colours of the named theme; a name first asked for starts with none set.</summary>

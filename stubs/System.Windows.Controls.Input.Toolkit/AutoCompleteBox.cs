@@ -1,6 +1,6 @@
 // Stand-in for the WPF Toolkit's AutoCompleteBox: a text box whose typing raises Populating and
 // filters ItemsSource (FilterMode, ValueMemberPath) into a drop-down list; picking an item sets
-// SelectedItem and Text, and closing raises the cancellable DropDownClosing.
+// SelectedItem and Text, and closing raises DropDownClosing.
 using System.Collections;
 using System.ComponentModel;
 using System.Globalization;
@@ -13,37 +13,23 @@ namespace System.Windows.Controls
     public enum AutoCompleteFilterMode
     {
         None,
-        StartsWith,
-        Contains
+        StartsWith
     }
 
     public class PopulatingEventArgs : RoutedEventArgs
     {
-        public PopulatingEventArgs(string parameter, RoutedEvent routedEvent) : base(routedEvent)
+        public PopulatingEventArgs(RoutedEvent routedEvent) : base(routedEvent)
         {
-            Parameter = parameter;
         }
-
-        /// <summary>The text that started the population.</summary>
-        public string Parameter { get; private set; }
     }
 
     public delegate void PopulatingEventHandler(object sender, PopulatingEventArgs e);
 
     public class RoutedPropertyChangingEventArgs<T> : RoutedEventArgs
     {
-        public RoutedPropertyChangingEventArgs(T oldValue, T newValue, RoutedEvent routedEvent) : base(routedEvent)
+        public RoutedPropertyChangingEventArgs(RoutedEvent routedEvent) : base(routedEvent)
         {
-            OldValue = oldValue;
-            NewValue = newValue;
         }
-
-        public T OldValue { get; private set; }
-
-        public T NewValue { get; private set; }
-
-        /// <summary>Set by a handler to keep the old value.</summary>
-        public bool Cancel { get; set; }
     }
 
     public delegate void RoutedPropertyChangingEventHandler<T>(object sender, RoutedPropertyChangingEventArgs<T> e);
@@ -56,7 +42,6 @@ namespace System.Windows.Controls
         private Selector selector;
         private ICollectionView view;
         private bool ignoreTextBoxChange;
-        private bool ignoreDropDownChange;
 
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register(
             "Text", typeof(string), typeof(AutoCompleteBox),
@@ -219,25 +204,9 @@ namespace System.Windows.Controls
             if (box.selector != null) box.selector.ItemsSource = box.view;
         }
 
-        /// <summary>Closing can be cancelled by a DropDownClosing handler, which keeps the list open.</summary>
         private static void OnIsDropDownOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var box = (AutoCompleteBox)d;
-            if (box.ignoreDropDownChange || (bool)e.NewValue) return;
-            var args = new RoutedPropertyChangingEventArgs<bool>(true, false, DropDownClosingEvent);
-            box.RaiseEvent(args);
-            if (args.Cancel)
-            {
-                box.ignoreDropDownChange = true;
-                try
-                {
-                    box.SetCurrentValue(IsDropDownOpenProperty, true);
-                }
-                finally
-                {
-                    box.ignoreDropDownChange = false;
-                }
-            }
+            if (!(bool)e.NewValue) ((AutoCompleteBox)d).RaiseEvent(new RoutedPropertyChangingEventArgs<bool>(DropDownClosingEvent));
         }
 
         private string TextOf(object item)
@@ -250,16 +219,7 @@ namespace System.Windows.Controls
 
         private bool Matches(object item)
         {
-            string text = Text ?? string.Empty;
-            switch (FilterMode)
-            {
-                case AutoCompleteFilterMode.StartsWith:
-                    return TextOf(item).StartsWith(text, StringComparison.CurrentCultureIgnoreCase);
-                case AutoCompleteFilterMode.Contains:
-                    return TextOf(item).IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0;
-                default:
-                    return true;
-            }
+            return FilterMode == AutoCompleteFilterMode.None || TextOf(item).StartsWith(Text ?? string.Empty, StringComparison.CurrentCultureIgnoreCase);
         }
 
         /// <summary>Typing clears the selection and, from the first character on, raises Populating and shows the matching items.</summary>
@@ -273,7 +233,7 @@ namespace System.Windows.Controls
                 SetCurrentValue(IsDropDownOpenProperty, false);
                 return;
             }
-            RaiseEvent(new PopulatingEventArgs(textBox.Text, PopulatingEvent));
+            RaiseEvent(new PopulatingEventArgs(PopulatingEvent));
             if (view == null) return;
             view.Refresh();
             if (!view.IsEmpty) SetCurrentValue(IsDropDownOpenProperty, true);

@@ -1,10 +1,8 @@
 // Stand-in for the member sign-in client MemberLoginAPI (TCMemberLoginAPILib). The sign-in
 // service can't be had: this plain stand-in connects to the local core (TCoreSim), shares its
 // topics, but signs no one in (so adds no trade account) and grants nothing: every
-// entitlement it is asked about is absent and every permission has expired, unless a test set
-// one through PermissionExpire.
+// entitlement it is asked about is absent and every permission has expired.
 using System;
-using System.Collections.Generic;
 using TCoreSim;
 
 namespace TCMemberLoginAPILib
@@ -15,9 +13,6 @@ namespace TCMemberLoginAPILib
 
     public class MemberLoginAPI
     {
-        /// <summary>Expiry dates by permission id; only a test sets entries. Others expired yesterday.</summary>
-        public static readonly Dictionary<int, string> PermissionExpire = new Dictionary<int, string>();
-
         public event _IMemberLoginAPIEvents_OnMemberStatusEventHandler OnMemberStatus;
         public event _IMemberLoginAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
         /// <summary>Topics the sign-in service pushes to the client; the stand-in pushes none.</summary>
@@ -54,11 +49,8 @@ namespace TCMemberLoginAPILib
             if (action == 3) result = "";
         }
 
-        public string GetPermissionExpire(int permissionId)
-        {
-            lock (PermissionExpire)
-                return PermissionExpire.TryGetValue(permissionId, out string expire) ? expire : DateTime.Today.AddDays(-1).ToString("yyyy/MM/dd");
-        }
+        /// <summary>Every permission expired yesterday.</summary>
+        public string GetPermissionExpire(int permissionId) => DateTime.Today.AddDays(-1).ToString("yyyy/MM/dd");
 
         /// <summary>Sends one password character to the service as two hex digits.</summary>
         public string IceEncode(sbyte value) => ((byte)value).ToString("X2");

@@ -97,7 +97,6 @@ namespace TCTradeWrapperAPILib
             }
             switch (change)
             {
-                case TradeChange.Accounts: RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT, ""); break;
                 case TradeChange.Order: OnExecutionReport?.Invoke(key); break;
                 case TradeChange.Fill: OnFilledReport?.Invoke(key); break;
                 case TradeChange.Positions:
@@ -335,13 +334,6 @@ namespace TCTradeWrapperAPILib
 
         private static long P(decimal v) => (long)(v * PriceUnit);
 
-        /// <summary>Part n of a core symbol "TC.F.TWF.FITX.202401": 1 the security type (F), 2 the exchange (TWF).</summary>
-        private static string SymbolPart(string symbol, int n)
-        {
-            string[] parts = (symbol ?? "").Split('.');
-            return parts.Length > n ? parts[n] : "";
-        }
-
         private static long M(decimal v) => (long)(v * MoneyUnit);
 
         private static void Fill(adiAccountItem a, SimAccount s)
@@ -369,16 +361,15 @@ namespace TCTradeWrapperAPILib
         {
             var acc = TradeCore.FindAccount(s.BrokerID + "-" + s.Account);
             p.BrokerID = s.BrokerID; p.Account = s.Account; p.AccountName = acc?.AccountName ?? ""; p.BrokerName = acc?.BrokerName ?? "";
-            p.Symbol = s.Symbol; p.Exchange = SymbolPart(s.Symbol, 2); p.SecurityType = SymbolPart(s.Symbol, 1); p.SumLongQty = p.TodayLongQty = p.LongAvailable = s.LongQty; p.SumShortQty = p.TodayShortQty = p.ShortAvailable = s.ShortQty;
+            p.Symbol = s.Symbol; p.Exchange = Queries.Part(s.Symbol, 2); p.SecurityType = Queries.Part(s.Symbol, 1); p.SumLongQty = p.TodayLongQty = p.LongAvailable = s.LongQty; p.SumShortQty = p.TodayShortQty = p.ShortAvailable = s.ShortQty;
             p.Quantity = s.LongQty - s.ShortQty; p.Side = p.Quantity >= 0 ? 1 : 2;
             p.TdBuyQty = s.BuyQty; p.TdSellQty = s.SellQty; p.TdTotalQty = s.BuyQty + s.SellQty;
             p.LongAvgPrice = P(s.LongAvg); p.ShortAvgPrice = P(s.ShortAvg);
             p.AvgPrice = p.OpenPrice = p.Quantity >= 0 ? p.LongAvgPrice : p.ShortAvgPrice;
-            decimal unrealized = (s.LastPrice - s.LongAvg) * s.LongQty + (s.ShortAvg - s.LastPrice) * s.ShortQty;
-            p.UnrealizedPL = P(unrealized); p.CloseProfitByDate = p.CloseProfitByTrade = P(s.Realized);
-            p.UsedMargin = P((s.LongQty + s.ShortQty) * s.LastPrice * decimal.Parse(Settings.Get("MarginRate", "0.1"), CultureInfo.InvariantCulture));
-            p.Items["FloatProfitByDate"] = p.Items["FloatProfitByTrade"] = P(unrealized).ToString(CultureInfo.InvariantCulture);
-            p.Items["TodayProfit"] = P(unrealized + s.Realized).ToString(CultureInfo.InvariantCulture);
+            p.UnrealizedPL = P(s.Unrealized); p.CloseProfitByDate = p.CloseProfitByTrade = P(s.Realized);
+            p.UsedMargin = P(s.Margin);
+            p.Items["FloatProfitByDate"] = p.Items["FloatProfitByTrade"] = P(s.Unrealized).ToString(CultureInfo.InvariantCulture);
+            p.Items["TodayProfit"] = P(s.Unrealized + s.Realized).ToString(CultureInfo.InvariantCulture);
             p.Items["RtUptID"] = p.Items["GreeksUptID"] = s.UpdateID.ToString(CultureInfo.InvariantCulture);
         }
 
@@ -386,7 +377,7 @@ namespace TCTradeWrapperAPILib
         {
             var acc = TradeCore.FindAccount(s.BrokerID + "-" + s.Account);
             c.BrokerID = s.BrokerID; c.Account = s.Account; c.AccountName = acc?.AccountName ?? ""; c.BrokerName = acc?.BrokerName ?? "";
-            c.Symbol = s.Symbol; c.Exchange = SymbolPart(s.Symbol, 2); c.OrderID = s.OrderID; c.Side = s.Side; c.CloseQuantity = s.Qty;
+            c.Symbol = s.Symbol; c.Exchange = Queries.Part(s.Symbol, 2); c.OrderID = s.OrderID; c.Side = s.Side; c.CloseQuantity = s.Qty;
             c.OpenPrice = P(s.OpenPrice); c.ClosePrice = P(s.ClosePrice); c.CloseProfitByDate = c.CloseProfitByTrade = P(s.Profit);
             c.OpenDate = s.OpenDate; c.TradingDay = c.TransactDate = s.TransactDate; c.TransactTime = s.TransactTime;
         }
@@ -394,13 +385,13 @@ namespace TCTradeWrapperAPILib
         private static void Fill(RPTExecutionReport r, SimOrder o)
         {
             r.ReportID = o.ReportID; r.OrderID = o.OrderID; r.BrokerID = o.BrokerID; r.Account = o.Account; r.Symbol = o.Symbol;
-            r.Exchange = SymbolPart(o.Symbol, 2); r.SecurityType = SymbolPart(o.Symbol, 1);
+            r.Exchange = Queries.Part(o.Symbol, 2); r.SecurityType = Queries.Part(o.Symbol, 1);
             r.Side = o.Side; r.OrderType = o.OrderType; r.TimeInForce = o.TimeInForce; r.PositionEffect = o.PositionEffect; r.DayTrade = o.DayTrade;
             r.Price = o.Price == 0 && o.OrderType == 1 ? long.MinValue : P(o.Price); r.StopPrice = o.StopPrice == 0 ? long.MinValue : P(o.StopPrice);
             r.AvgPrice = o.CumQty > 0 ? P(o.AvgPrice) : long.MinValue;
             r.OrderQty = o.OrderQty; r.OriginalQty = o.OriginalQty; r.CumQty = o.CumQty; r.LeavesQty = o.LeavesQty;
             r.ExecType = o.ExecType; r.ExecTypeText = o.ExecTypeText; r.ErrorCode = o.ErrorCode;
-            r.TransactDate = o.TransactDate; r.TransactTime = o.TransactTime; r.Strategy = o.Strategy; r.Group = o.Group;
+            r.TransactDate = o.TransactDate; r.TransactTime = o.TransactTime; r.Strategy = o.Strategy;
             r.UserKey1 = o.UserKey1; r.UserKey2 = o.UserKey2; r.UserKey3 = o.UserKey3; r.TouchCondition = o.TouchCondition;
             r.Items["ContingentSymbol"] = o.ContingentSymbol; r.Items["TouchPrice"] = o.TouchPrice; r.Items["ExtCommands"] = o.ExtCommands;
             r.Items["TouchField"] = o.TouchField.ToString(CultureInfo.InvariantCulture);
@@ -423,7 +414,7 @@ namespace TCTradeWrapperAPILib
         private static void Fill(RptFilledOrder r, SimFill f)
         {
             r.ReportID = f.ReportID; r.OrderID = f.OrderID; r.BrokerID = f.BrokerID; r.Account = f.Account; r.Symbol = f.Symbol;
-            r.Exchange = SymbolPart(f.Symbol, 2); r.SecurityType = SymbolPart(f.Symbol, 1);
+            r.Exchange = Queries.Part(f.Symbol, 2); r.SecurityType = Queries.Part(f.Symbol, 1);
             r.Side = f.Side; r.PositionEffect = f.PositionEffect; r.MatchedQty = f.Qty; r.MatchedPrice = P(f.Price);
             r.TransactDate = f.TransactDate; r.TransactTime = f.TransactTime; r.UserKey1 = f.UserKey1; r.UserKey2 = f.UserKey2;
         }

@@ -50,7 +50,7 @@ namespace TCTradeWrapperAPILib
     public enum eExecType { PENDING_CANCEL = 1, PENDINGREPLACE = 9, CANCELREJECT = 31, REJECTCANCELREJECT = 32, REPLACED_DETAIL = 33 }
     // The same codes as 040 names them: new-order kinds, report kinds and results, order types.
     public enum TIME_IN_FORCE { TIMEINFORCE_ROD = 1, TIMEINFORCE_IOC = 2, TIMEINFORCE_FOK = 3 }
-    public enum POSITIONEFFECT { OPEN = 0, CLOSE = 1, AUTO = 4 }
+    public enum POSITIONEFFECT { AUTO = 4 }
     public enum TRADE_API_ID { TC_NEW_STOCK_ORDER = 8, TC_NEW_FUTOPT_ORDER = 9 }
     public enum RPTTYPES { ExecutionReport = 0, ExecutionReportAll = 3 }
     public enum GetReportDataRESULT { REMOVE_REPORT = 0, NEW_REPORT = 1 }

@@ -148,7 +148,7 @@ namespace TCoreSim
         }
 
         /// <summary>Part n of a core symbol "TC.O.TWF.TXO.202703.C.20000" (1 the kind, 2 the exchange, 3 the product, 4 the month, 5 call/put, 6 the strike); "" when absent.</summary>
-        private static string Part(string symbol, int n)
+        public static string Part(string symbol, int n)
         {
             string[] parts = (symbol ?? "").Split('.');
             return parts.Length > n ? parts[n] : "";

@@ -23,7 +23,7 @@ namespace TCoreSim
 
     public class SimOrder
     {
-        public string ReportID, OrderID, BrokerID, Account, Symbol, ExecTypeText = "", UserKey1 = "", UserKey2 = "", UserKey3 = "", Strategy = "", Group = "", TouchCondition = "";
+        public string ReportID, OrderID, BrokerID, Account, Symbol, ExecTypeText = "", UserKey1 = "", UserKey2 = "", UserKey3 = "", Strategy = "", TouchCondition = "";
         /// <summary>A touch order's trigger: the symbol, field and price (trade form) it waits for, and its extra commands.</summary>
         public string ContingentSymbol = "", TouchPrice = "", ExtCommands = "";
         public int TouchField;
@@ -48,7 +48,7 @@ namespace TCoreSim
     /// <summary>A fill; its id is the order's report id and the fill's index ("R00000001-0"). OpenClose is "CLOSE" when it closed a position, else "OPEN"; Profit is what the closing made.</summary>
     public class SimFill
     {
-        public string ReportID, OrderReportID, OrderID, BrokerID, Account, Symbol, UserKey1, UserKey2, OpenClose;
+        public string ReportID, OrderID, BrokerID, Account, Symbol, UserKey1, UserKey2, OpenClose;
         public int Side, PositionEffect, Qty, TransactDate, TransactTime;
         public decimal Price, Profit;
     }
@@ -60,6 +60,10 @@ namespace TCoreSim
         public decimal LongAvg, ShortAvg, LastPrice, Realized;
         /// <summary>Raised on every fill of the position; the clients give it as its update ids (RtUptID, GreeksUptID).</summary>
         public int UpdateID;
+        /// <summary>What the open holdings make at the last price.</summary>
+        public decimal Unrealized => (LastPrice - LongAvg) * LongQty + (ShortAvg - LastPrice) * ShortQty;
+        /// <summary>The margin taken on the holdings' notional (MarginRate of TCoreSim.ini).</summary>
+        public decimal Margin => (LongQty + ShortQty) * LastPrice * decimal.Parse(Settings.Get("MarginRate", "0.1"), CultureInfo.InvariantCulture);
     }
 
     public class SimClosed
@@ -77,7 +81,7 @@ namespace TCoreSim
         public decimal Excess => Equity - Margin;
     }
 
-    public enum TradeChange { Accounts, Order, Fill, Positions }
+    public enum TradeChange { Order, Fill, Positions }
 
     /// <summary>
     /// The core's book. New orders are accepted (or rejected for an unknown account or a
@@ -109,21 +113,6 @@ namespace TCoreSim
             return IPAddress.TryParse(host, out var ip) && IPAddress.IsLoopback(ip);
         }
 
-        public static SimAccount AddAccount(string brokerID, string account, string name, string type, decimal cash)
-        {
-            SimAccount acc;
-            lock (Sync)
-            {
-                Load();
-                acc = accounts.FirstOrDefault(a => a.BrokerID == brokerID && a.Account == account);
-                if (acc == null) accounts.Add(acc = new SimAccount { BrokerID = brokerID, Account = account });
-                acc.AccountName = name; acc.AccountType = type; acc.Cash = cash;
-                acc.BrokerName = brokerID; acc.LoginID = account;
-            }
-            Changed?.Invoke(TradeChange.Accounts, "");
-            return acc;
-        }
-
         public static List<SimAccount> Accounts() { lock (Sync) { Load(); return accounts.ToList(); } }
 
         public static SimAccount FindAccount(string mask)
@@ -152,7 +141,6 @@ namespace TCoreSim
 
         public static SimMargin Margin(string mask)
         {
-            decimal rate = decimal.Parse(Settings.Get("MarginRate", "0.1"), CultureInfo.InvariantCulture);
             lock (Sync)
             {
                 var acc = FindAccount(mask);
@@ -160,8 +148,8 @@ namespace TCoreSim
                 foreach (var p in positions.Where(p => p.BrokerID + "-" + p.Account == mask))
                 {
                     m.Realized += p.Realized;
-                    m.Unrealized += (p.LastPrice - p.LongAvg) * p.LongQty + (p.ShortAvg - p.LastPrice) * p.ShortQty;
-                    m.Margin += (p.LongQty + p.ShortQty) * p.LastPrice * rate;
+                    m.Unrealized += p.Unrealized;
+                    m.Margin += p.Margin;
                 }
                 return m;
             }
@@ -413,7 +401,7 @@ namespace TCoreSim
                 {
                     var fill = new SimFill
                     {
-                        ReportID = o.ReportID + "-" + o.FillIDs.Count, OrderReportID = o.ReportID, OrderID = o.OrderID, BrokerID = o.BrokerID,
+                        ReportID = o.ReportID + "-" + o.FillIDs.Count, OrderID = o.OrderID, BrokerID = o.BrokerID,
                         Account = o.Account, Symbol = symbol, Side = side, PositionEffect = o.PositionEffect, Qty = qty, Price = price,
                         UserKey1 = o.UserKey1, UserKey2 = o.UserKey2, TransactDate = o.TransactDate, TransactTime = o.TransactTime,
                     };
@@ -467,7 +455,7 @@ namespace TCoreSim
             int qty = f.Qty;
             if (buy) p.BuyQty += qty; else p.SellQty += qty;
             p.LastPrice = f.Price;
-            string kind = f.Symbol.Split('.').Length > 1 ? f.Symbol.Split('.')[1] : "";
+            string kind = Queries.Part(f.Symbol, 1);
             int closing = f.PositionEffect == 0 && (kind == "F" || kind == "O") ? 0 : Math.Min(qty, buy ? p.ShortQty : p.LongQty);
             if (closing > 0)
             {

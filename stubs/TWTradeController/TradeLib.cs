@@ -45,12 +45,11 @@ namespace TWTradeController
             return api;
         }
 
-        /// <summary>Disconnects the trade client and the quote client (a LormeLinAPIEx logs out; any other client with a Disconnect method disconnects).</summary>
+        /// <summary>Disconnects the trade client and logs the quote client (a LormeLinAPIEx) out.</summary>
         public static void Disconnect(out bool login, out bool connected, CTCTradeAPIEx tradeAPI, object quoteAPI)
         {
             tradeAPI?.Disconnect();
             (quoteAPI as LormeLinAPIEx)?.LoginOut();
-            quoteAPI?.GetType().GetMethod("Disconnect", System.Type.EmptyTypes)?.Invoke(quoteAPI, null);
             login = connected = false;
         }
     }

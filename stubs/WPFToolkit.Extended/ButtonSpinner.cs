@@ -30,12 +30,25 @@ namespace Xceed.Wpf.Toolkit
         public SpinDirection Direction { get; private set; }
     }
 
-    /// <summary>Raises Spin for the directions that ValidSpinDirection allows.</summary>
-    public abstract class Spinner : ContentControl
+    /// <summary>
+    /// Content with an up and a down button beside it; the buttons raise Spin for the directions
+    /// that ValidSpinDirection allows (keys and wheel are left to the content's owner).
+    /// </summary>
+    [TemplatePart(Name = "PART_IncreaseButton", Type = typeof(ButtonBase))]
+    [TemplatePart(Name = "PART_DecreaseButton", Type = typeof(ButtonBase))]
+    public class ButtonSpinner : ContentControl
     {
+        private ButtonBase increaseButton;
+        private ButtonBase decreaseButton;
+
         public static readonly DependencyProperty ValidSpinDirectionProperty = DependencyProperty.Register(
-            "ValidSpinDirection", typeof(ValidSpinDirections), typeof(Spinner),
-            new PropertyMetadata(ValidSpinDirections.Increase | ValidSpinDirections.Decrease, (d, e) => ((Spinner)d).OnValidSpinDirectionChanged()));
+            "ValidSpinDirection", typeof(ValidSpinDirections), typeof(ButtonSpinner),
+            new PropertyMetadata(ValidSpinDirections.Increase | ValidSpinDirections.Decrease, (d, e) => ((ButtonSpinner)d).OnValidSpinDirectionChanged()));
+
+        static ButtonSpinner()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(ButtonSpinner), new FrameworkPropertyMetadata(typeof(ButtonSpinner)));
+        }
 
         public ValidSpinDirections ValidSpinDirection
         {
@@ -45,10 +58,6 @@ namespace Xceed.Wpf.Toolkit
 
         public event EventHandler<SpinEventArgs> Spin;
 
-        protected virtual void OnValidSpinDirectionChanged()
-        {
-        }
-
         internal void RaiseSpin(SpinDirection direction)
         {
             ValidSpinDirections needed = direction == SpinDirection.Increase ? ValidSpinDirections.Increase : ValidSpinDirections.Decrease;
@@ -56,20 +65,6 @@ namespace Xceed.Wpf.Toolkit
             {
                 Spin?.Invoke(this, new SpinEventArgs(direction));
             }
-        }
-    }
-
-    /// <summary>Content with an up and a down button beside it; the buttons spin (keys and wheel are left to the content's owner).</summary>
-    [TemplatePart(Name = "PART_IncreaseButton", Type = typeof(ButtonBase))]
-    [TemplatePart(Name = "PART_DecreaseButton", Type = typeof(ButtonBase))]
-    public class ButtonSpinner : Spinner
-    {
-        private ButtonBase increaseButton;
-        private ButtonBase decreaseButton;
-
-        static ButtonSpinner()
-        {
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(ButtonSpinner), new FrameworkPropertyMetadata(typeof(ButtonSpinner)));
         }
 
         public override void OnApplyTemplate()
@@ -84,7 +79,7 @@ namespace Xceed.Wpf.Toolkit
             OnValidSpinDirectionChanged();
         }
 
-        protected override void OnValidSpinDirectionChanged()
+        private void OnValidSpinDirectionChanged()
         {
             if (increaseButton != null) increaseButton.IsEnabled = (ValidSpinDirection & ValidSpinDirections.Increase) != 0;
             if (decreaseButton != null) decreaseButton.IsEnabled = (ValidSpinDirection & ValidSpinDirections.Decrease) != 0;

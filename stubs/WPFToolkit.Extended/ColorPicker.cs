@@ -41,9 +41,6 @@ namespace Xceed.Wpf.Toolkit
             "SelectedColor", typeof(Color), typeof(ColorCanvas),
             new FrameworkPropertyMetadata(Colors.Black, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedColorChanged));
 
-        public static readonly RoutedEvent SelectedColorChangedEvent = EventManager.RegisterRoutedEvent(
-            "SelectedColorChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<Color>), typeof(ColorCanvas));
-
         static ColorCanvas()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(ColorCanvas), new FrameworkPropertyMetadata(typeof(ColorCanvas)));
@@ -53,12 +50,6 @@ namespace Xceed.Wpf.Toolkit
         {
             get { return (Color)GetValue(SelectedColorProperty); }
             set { SetValue(SelectedColorProperty, value); }
-        }
-
-        public event RoutedPropertyChangedEventHandler<Color> SelectedColorChanged
-        {
-            add { AddHandler(SelectedColorChangedEvent, value); }
-            remove { RemoveHandler(SelectedColorChangedEvent, value); }
         }
 
         public override void OnApplyTemplate()
@@ -79,9 +70,7 @@ namespace Xceed.Wpf.Toolkit
 
         private static void OnSelectedColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var canvas = (ColorCanvas)d;
-            canvas.SyncParts();
-            canvas.RaiseEvent(new RoutedPropertyChangedEventArgs<Color>((Color)e.OldValue, (Color)e.NewValue, SelectedColorChangedEvent));
+            ((ColorCanvas)d).SyncParts();
         }
 
         private void SyncParts()
@@ -135,7 +124,8 @@ namespace Xceed.Wpf.Toolkit
             typeof(ColorPicker),
             new FrameworkPropertyMetadata(Colors.Black, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedColorChanged));
 
-        public static readonly RoutedEvent SelectedColorChangedEvent = ColorCanvas.SelectedColorChangedEvent.AddOwner(typeof(ColorPicker));
+        public static readonly RoutedEvent SelectedColorChangedEvent = EventManager.RegisterRoutedEvent(
+            "SelectedColorChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<Color>), typeof(ColorPicker));
 
         public static readonly DependencyProperty AvailableColorsProperty = DependencyProperty.Register(
             "AvailableColors", typeof(ObservableCollection<ColorItem>), typeof(ColorPicker), new PropertyMetadata(null, OnColorListChanged));

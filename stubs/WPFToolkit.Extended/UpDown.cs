@@ -11,11 +11,11 @@ namespace Xceed.Wpf.Toolkit.Primitives
 {
     /// <summary>A text box inside a ButtonSpinner holding a nullable number kept within Minimum..Maximum (a null bound is open).</summary>
     [TemplatePart(Name = "PART_TextBox", Type = typeof(TextBox))]
-    [TemplatePart(Name = "PART_Spinner", Type = typeof(Spinner))]
+    [TemplatePart(Name = "PART_Spinner", Type = typeof(ButtonSpinner))]
     public abstract class UpDownBase<T> : Control where T : struct, IComparable<T>, IFormattable
     {
         private TextBox textBox;
-        private Spinner spinner;
+        private ButtonSpinner spinner;
         private bool updatingFromText;
         private bool updatingText;
 
@@ -100,7 +100,7 @@ namespace Xceed.Wpf.Toolkit.Primitives
             }
             if (spinner != null) spinner.Spin -= Spinner_Spin;
             textBox = GetTemplateChild("PART_TextBox") as TextBox;
-            spinner = GetTemplateChild("PART_Spinner") as Spinner;
+            spinner = GetTemplateChild("PART_Spinner") as ButtonSpinner;
             if (textBox != null)
             {
                 textBox.LostKeyboardFocus += TextBox_LostKeyboardFocus;

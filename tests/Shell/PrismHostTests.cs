@@ -17,7 +17,7 @@ namespace Tests.Shell
         {
             global::Shell.PrismHost.CreateContainer();
             Assert.Equal("Shell.NoSuchKey", ServiceLocator.Current.GetInstance<ILanguageSupport>().GetString("Shell.NoSuchKey"));
-            ServiceLocator.Current.GetInstance<ICommonLogsFactory>().GetInstance().Info(this, "host log line");
+            ServiceLocator.Current.GetInstance<ICommonLogsFactory>().GetInstance().Info("host log line");
             Assert.Contains("host log line", File.ReadAllText(Func.LogFilePath));
 
             IModuleInfo[] modules = global::Shell.PrismHost.CreateCatalog().Modules.ToArray();

@@ -1,6 +1,5 @@
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Data.Model;
-using System;
 using TWTickTrend;
 using Xunit;
 
@@ -11,7 +10,6 @@ namespace Tests.TWTickTrend
         private class Axis : IAxisParams
         {
             public IRange VisibleRange { get; set; }
-            public IComparable MajorDelta => null;
         }
 
         [Fact]

@@ -56,7 +56,8 @@ namespace APPManager.Download
         {
             webReq = AppRequest.Send("AppInfo", appId, isReview, miliseconds, reply =>
             {
-                JObject info = AppRequest.FirstInfo(reply);
+                // The first entry of the reply's INFO array, as AppManagerInfo reads its reply.
+                JObject info = (JObject)JsonConvert.DeserializeObject<Dictionary<string, JArray>>(Common.UnpackData(reply))["INFO"].First();
                 appVersion = (string)info["VER"] ?? "";
                 statusCode = (string)info["STATUS"] ?? "";
                 serviceid = (string)info["SID"] ?? "";
@@ -184,13 +185,6 @@ namespace APPManager.Download
                 }
             }, true, Common.AppStoreServletMethod, miliseconds);
             return helper;
-        }
-
-        /// <summary>The first entry of a reply's INFO array, as AppManagerInfo reads its reply.</summary>
-        public static JObject FirstInfo(byte[] reply)
-        {
-            var dict = JsonConvert.DeserializeObject<Dictionary<string, JArray>>(Common.UnpackData(reply));
-            return (JObject)dict["INFO"].First();
         }
     }
 }

@@ -37,13 +37,6 @@ namespace APPManager.SystemManager
         }
 
         /// <summary>Deletes the folder's files and sub-folders; the folder itself stays.</summary>
-        public static void DeleteFolderContents(string folder)
-        {
-            DirectoryInfo dir = new DirectoryInfo(folder);
-            foreach (FileInfo file in dir.GetFiles())
-                file.Delete();
-            foreach (DirectoryInfo sub in dir.GetDirectories())
-                sub.Delete(true);
-        }
+        public static void DeleteFolderContents(string folder) => WidgetsContainer.Common.DeleteAllContentInDirectory(folder);
     }
 }

@@ -24,31 +24,27 @@ namespace Puzzle.Predefine.Command
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
-    /// <summary>An ICommand whose action takes the command parameter as a T.</summary>
+    /// <summary>An always enabled ICommand whose action takes the command parameter as a T.</summary>
     public class RelayCommand<T> : ICommand
     {
         readonly Action<T> _execute;
-        readonly Func<T, bool> _canExecute;
 
-        public RelayCommand(Action<T> execute, Func<T, bool> canExecute = null)
+        public RelayCommand(Action<T> execute)
         {
             _execute = execute;
-            _canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
-        public bool CanExecute(object parameter) => _canExecute == null || _canExecute((T)parameter);
+        public bool CanExecute(object parameter) => true;
 
         public void Execute(object parameter) => _execute((T)parameter);
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     /// <summary>Same as RelayCommand&lt;T&gt;, under the name part 014 uses.</summary>
     public class DelegateCommand<T> : RelayCommand<T>
     {
-        public DelegateCommand(Action<T> execute, Func<T, bool> canExecute = null) : base(execute, canExecute)
+        public DelegateCommand(Action<T> execute) : base(execute)
         {
         }
     }

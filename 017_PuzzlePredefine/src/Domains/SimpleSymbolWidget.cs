@@ -57,12 +57,8 @@ namespace Puzzle.Predefine.Domains
             symbolInfo = symbolInfoBase;
         }
 
-        /// <summary>The account last applied.</summary>
-        protected TradingAccount tradingAccount;
-
         protected virtual void ApplyTradingAccount(TradingAccount tradingAccount)
         {
-            this.tradingAccount = tradingAccount;
         }
 
         public virtual string GetSettingString()

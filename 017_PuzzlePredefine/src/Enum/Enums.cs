@@ -120,7 +120,6 @@ namespace Puzzle.Predefine.Enum
         MarketWidget_SetPopularWidget,
         OrderPad_InstrumentCalorPosSum,
         Predefine_SendStatisticsData,
-        ProcessMessageEventChannel,
         ProcessMessageServiceReceiveChannel,
         ProcessMessageServiceSendChannel,
         SetFilterAccount,

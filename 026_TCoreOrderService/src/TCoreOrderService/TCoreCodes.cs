@@ -21,7 +21,6 @@ namespace TCoreOrderService
         PendingAmend = 9,
         Canceled = 10,
         Held = 11,
-        Note = 12,
         Queued = 13,
         QueuedAmend = 14,
         ReqRejected = 15,

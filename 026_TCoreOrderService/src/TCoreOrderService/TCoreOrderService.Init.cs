@@ -1,5 +1,4 @@
 using I4Framework;
-using System;
 using System.Runtime.InteropServices;
 using TCTradeWrapperAPILib;
 
@@ -8,26 +7,13 @@ namespace TCoreOrderService
     public partial class TCoreOrderService
     {
         /// <summary>
-        /// The object ApiLoader64's LoadApi hands back. Only the first three IDispatch methods
-        /// are declared; COM interop maps them by vtable position. The GUID is the standard
-        /// IDispatch interface ID.
+        /// The object ApiLoader64's LoadApi hands back, cast at once to the client class; the GUID
+        /// is the standard IDispatch interface ID.
         /// </summary>
         [ComImport]
         [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
         [Guid("00020400-0000-0000-C000-000000000046")]
-        private interface IDispatch
-        {
-            int GetTypeInfoCount();
-            [return: MarshalAs(UnmanagedType.Interface)]
-            System.Runtime.InteropServices.ComTypes.ITypeInfo GetTypeInfo(
-                [In, MarshalAs(UnmanagedType.U4)] int iTInfo,
-                [In, MarshalAs(UnmanagedType.U4)] int lcid);
-            void GetIDsOfNames([In] ref Guid riid,
-                [In, MarshalAs(UnmanagedType.LPArray)] string[] rgszNames,
-                [In, MarshalAs(UnmanagedType.U4)] int cNames,
-                [In, MarshalAs(UnmanagedType.U4)] int lcid,
-                [Out, MarshalAs(UnmanagedType.LPArray)] int[] rgDispId);
-        }
+        private interface IDispatch { }
 
         /// <summary>
         /// Creates the trade clients, wires their events to this service's handlers, builds the

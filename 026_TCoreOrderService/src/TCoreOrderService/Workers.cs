@@ -8,9 +8,7 @@ namespace TCoreOrderService
     /// </summary>
     public abstract class ServiceWorker
     {
-        private readonly ManualResetEvent _shutdownEvent = new ManualResetEvent(false);
         private readonly AutoResetEvent _pauseEvent = new AutoResetEvent(true);
-        private Thread _thread;
         protected readonly TCoreOrderService service;
 
         protected ServiceWorker(TCoreOrderService service)
@@ -22,32 +20,21 @@ namespace TCoreOrderService
 
         public void Job()
         {
-            do
+            while (true)
             {
                 _pauseEvent.WaitOne(Timeout.Infinite);
-                if (_shutdownEvent.WaitOne(0))
-                    break;
                 DoWork();
             }
-            while (!_shutdownEvent.WaitOne(0));
         }
 
         public void Start()
         {
-            _thread = new Thread(Job) { IsBackground = true, Name = GetType().Name };
-            _thread.Start();
+            new Thread(Job) { IsBackground = true, Name = GetType().Name }.Start();
         }
 
         public void Resume()
         {
             _pauseEvent.Set();
-        }
-
-        public void Stop()
-        {
-            _shutdownEvent.Set();
-            _pauseEvent.Set();
-            _thread?.Join();
         }
     }
 

@@ -250,7 +250,7 @@ namespace ValleTix.Controller
         /// </summary>
         private bool setNowDataToMK(KData pData, List<List<KData>> allDataList, bool bUpdateMulti = false)
         {
-            if (m_type != 4 || m_minute_interval <= 0 || isChangeSymbol)
+            if (m_type != 4 || m_minute_interval <= 0 || IsAddSymbol)
                 return false;
             bool bUpdate = false;
 

@@ -506,11 +506,22 @@ namespace ValleTix.Controller
             return setNowDataToMK(pData, new List<List<KData>> { dataList }, bUpdateMulti);
         }
 
+        /// <summary>
+        /// With no symbol the raw value is scaled down by 10^10; otherwise the API formats it for
+        /// the symbol.
+        /// </summary>
         public string TC_ValueFormat(double dval, string symbol)
         {
+            string retVal = "";
             if (symbol == "")
-                return (dval / 10000000000).ToString();
-            return TCoreAPI.Util.ConvertToDisplay(symbol, (long)dval);
+            {
+                retVal = (dval / 10000000000).ToString();
+            }
+            else
+            {
+                retVal = TCoreAPI.Util.ConvertToDisplay(symbol, (long)dval);
+            }
+            return retVal;
         }
 
         /// <summary>
@@ -525,25 +536,11 @@ namespace ValleTix.Controller
         }
 
         #region 全域設定
-        private DataTable GlobalSettingTable
-        {
-            get
-            {
-                if (!GlobalSetting_db.ContainsKey(m_GlogbalBindingName))
-                    CreatGlobolData();
-                return GlobalSetting_db[m_GlogbalBindingName];
-            }
-        }
-
         /// <summary>
-        /// A setting's value: the shared table's column when it exists, else the default text
-        /// parsed by type (int, double, bool "true"/"1", brush).
+        /// A setting's text parsed by its type (int, double, bool "true"/"1", brush).
         /// </summary>
-        public object TC_GetGlobalValue(GlobalSettingType type, string skey, string value)
+        private static object ParseGlobalValue(GlobalSettingType type, string value)
         {
-            DataTable db = GlobalSettingTable;
-            if (db.Columns.Contains(skey) && db.Rows[0][skey] != DBNull.Value)
-                return db.Rows[0][skey];
             switch (type)
             {
                 case GlobalSettingType.IntegerProperty:
@@ -555,6 +552,18 @@ namespace ValleTix.Controller
                 default:
                     return new BrushConverter().ConvertFromString(value) as Brush;
             }
+        }
+
+        /// <summary>
+        /// A setting's value: the shared table's column when it exists, else the default text
+        /// parsed by type.
+        /// </summary>
+        public object TC_GetGlobalValue(GlobalSettingType type, string skey, string value)
+        {
+            DataTable db = TC_GlobalSetDB;
+            if (db.Columns.Contains(skey) && db.Rows[0][skey] != DBNull.Value)
+                return db.Rows[0][skey];
+            return ParseGlobalValue(type, value);
         }
 
         /// <summary>
@@ -593,23 +602,8 @@ namespace ValleTix.Controller
         /// </summary>
         public void TC_SetGlobalValue(GlobalSettingType type, string skey, string value)
         {
-            DataTable db = GlobalSettingTable;
-            object val;
-            switch (type)
-            {
-                case GlobalSettingType.IntegerProperty:
-                    val = int.Parse(value);
-                    break;
-                case GlobalSettingType.DoubleProperty:
-                    val = double.Parse(value);
-                    break;
-                case GlobalSettingType.BooleanProperty:
-                    val = value == "1" || value.ToLower() == "true";
-                    break;
-                default:
-                    val = new BrushConverter().ConvertFromString(value) as Brush;
-                    break;
-            }
+            DataTable db = TC_GlobalSetDB;
+            object val = ParseGlobalValue(type, value);
             if (!db.Columns.Contains(skey))
                 db.Columns.Add(skey, val.GetType() == typeof(SolidColorBrush) ? typeof(Brush) : val.GetType());
             db.Rows[0][skey] = val;
@@ -624,7 +618,7 @@ namespace ValleTix.Controller
         public void TC_SetGlobalBinding(FrameworkElement control, DependencyProperty dp, GlobalSettingKey Key, IValueConverter BindConvert = null)
         {
             Binding binding = new Binding(Key.ToString());
-            binding.Source = GlobalSettingTable;
+            binding.Source = TC_GlobalSetDB;
             binding.Converter = BindConvert;
             control.SetBinding(dp, binding);
         }

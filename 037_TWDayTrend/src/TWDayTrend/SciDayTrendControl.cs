@@ -327,7 +327,7 @@ namespace TWDayTrend
                             if (dt.Date > preDt.Date)
                             {
                                 string ytday = getYesterday(int.Parse(dt.ToString("yyyyMMdd")));
-                                if (QuoteAPI != null && !dictHoliday.Keys.Contains(ytday))
+                                if (!dictHoliday.Keys.Contains(ytday))
                                 {
                                     dictHoliday.Add(ytday, QuoteAPI.isHoliday(ytday, m_pureUnderlying) == 1);
                                 }
@@ -424,7 +424,7 @@ namespace TWDayTrend
                         if (dt.Date > preDt.Date)
                         {
                             string ytday = getYesterday(int.Parse(dt.ToString("yyyyMMdd")));
-                            if (QuoteAPI != null && !dictHoliday.Keys.Contains(ytday))
+                            if (!dictHoliday.Keys.Contains(ytday))
                             {
                                 dictHoliday.Add(ytday, QuoteAPI.isHoliday(ytday, m_pureUnderlying) == 1);
                             }
@@ -488,7 +488,7 @@ namespace TWDayTrend
 
                 // Holiday answers are cached per date, so the quote API is asked at most once per
                 // day string across all three series.
-                if (QuoteAPI != null && !dictHoliday.Keys.Contains(strYesterday))
+                if (!dictHoliday.Keys.Contains(strYesterday))
                 {
                     dictHoliday.Add(strYesterday, QuoteAPI.isHoliday(strYesterday, m_pureSymbol) == 1);
                     WriteLog($"Check is holiday. dt:{currentTime}, ldt:{lastTime}, y:{strYesterday} = {dictHoliday[strYesterday]}", Define.LogStatus.Debug, nameof(TrySetDayBack));

@@ -4,7 +4,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 
 
-namespace TWBidAskDetail.Converter
+namespace TWBidAskDetail.converter
 {
     /// <summary>
     /// Chooses a confirmation grid cell brush: "FG" selects foreground keys, and any other

@@ -14,7 +14,7 @@ using C2 = System.Collections.Generic;
 using TW = MelneTec.ValleTix.Components.Base;
 using MelneTec.ValleTix.Components.Base;
 using GarviRex;
-using static I4Framework.Define;
+using I4Framework.Define;
 using MelneTec.ValleTix.Controller.Kernal;
 using I4Framework.Component.I4ChartLib;
 using System.Data;

@@ -10,7 +10,7 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 
 using I4Framework;
-using static I4Framework.Define;
+using I4Framework.Define;
 using GarviRex;
 using MelneTec.ValleTix.Components;
 using MelneTec.ValleTix.Components.Base;
@@ -290,23 +290,6 @@ namespace MelneTec.ValleTix.Controller
                 Func.SystemLogger(LogStatus.ERROR, "MainCtrl", err.StackTrace);
             }
             return timeFormat;
-        }
-        /// <summary>
-        /// With no symbol the raw value is scaled down by 10^10; otherwise the API formats it for
-        /// the symbol.
-        /// </summary>
-        public string TC_ValueFormat(double dval, string symbol)
-        {
-            string retVal = "";
-            if (symbol == "")
-            {
-                retVal = (dval / 10000000000).ToString();
-            }
-            else
-            {
-                retVal = TCoreAPI.Util.ConvertToDisplay(symbol, (long)dval);
-            }
-            return retVal;
         }
         public string TC_ValueFormat(long lval)
         {

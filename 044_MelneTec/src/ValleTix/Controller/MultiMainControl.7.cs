@@ -15,17 +15,17 @@ using System.Xml.Serialization;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using System.Windows.Interop;
-using ValleTix.DrawLine;
-using ValleTix.Components.Base;
+using MelneTec.ValleTix.DrawLine;
+using MelneTec.ValleTix.Components.Base;
 using System.Windows.Media.Effects;
 using System.Runtime.InteropServices.ComTypes;
 using GarviRex;
-using ValleTix.Controller;
-using ValleTix.Components;
+using MelneTec.ValleTix.Controller;
+using MelneTec.ValleTix.Components;
 using static I4Framework.Define;
 
 
-namespace ValleTix.Controller
+namespace MelneTec.ValleTix.Controller
 {
     public partial class MultiMainControl : UserControl, MainControlInterface, DrawControlInterface
     {

@@ -1,4 +1,4 @@
-using static I4Framework.Define;
+using I4Framework.Define;
 using System;
 using System.Threading;
 using System.Collections.Generic;

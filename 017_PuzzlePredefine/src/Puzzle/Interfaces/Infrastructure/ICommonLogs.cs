@@ -11,14 +11,11 @@ namespace Puzzle.Interfaces.Infrastructure
         void Debug(object sender, string message);
 
         void Info(string message);
-        void Info(object sender, string message);
 
         void Warn(string message);
-        void Warn(object sender, string message);
 
         void Error(string message);
         void Error(object sender, string message);
-        void Error(Exception exception);
         void Error(object sender, Exception exception);
 
         void Fatal(string message);

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using I4Framework;
-using static I4Framework.Define;
+using I4Framework.Define;
 
 using Xceed.Wpf.Toolkit;
 using MelneTec.ValleTix.Common.Method;
