@@ -14,7 +14,7 @@ namespace I4Framework
             TRACE, Trace = TRACE, LOGVERBOSE = TRACE, Verbose = TRACE, LOG_STATUS_FLOW = TRACE, STEP = TRACE, Detail = TRACE,
             DEBUG, Debug = DEBUG, debug = DEBUG, LOG_DEBUG = DEBUG,
             INFO, Info = INFO, info = INFO, INF = INFO, INFORMATION = INFO, Information = INFO, Informational = INFO,
-            LOG_INFO = INFO, Log_INFO = INFO, MESSAGE_INFORMATION = INFO, APIINFO = INFO, SYSINFO = INFO,
+            LOG_INFO = INFO, Log_INFO = INFO, InfoLog = INFO, MESSAGE_INFORMATION = INFO, APIINFO = INFO, SYSINFO = INFO,
             NORMAL = INFO, Normal = INFO, Basic = INFO, OTHER = INFO, Other = INFO, 所有 = INFO, LOG = INFO, Log = INFO, LOGFILE = INFO,
             Record = INFO, Message = INFO, 訊息 = INFO, 定型化訊息 = INFO, MsgBox = INFO, Msg_Out = INFO, NOTE = INFO, HINT = INFO,
             Notify = INFO, 通知 = INFO, STATUS = INFO, Status = INFO, Success = INFO, EVENT = INFO, OPERATION = INFO, FUNC = INFO,

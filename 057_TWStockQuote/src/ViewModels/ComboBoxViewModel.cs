@@ -1,3 +1,4 @@
+using ProductSelector2.ViewModel;
 using TWStockQuote.Models;
 
 namespace TWStockQuote.ViewModels

@@ -5,6 +5,7 @@ using System.Windows.Media;
 using TCoreAPI;
 using GarviRex;
 using TWStockQuote.Models;
+using ProductSelector2.ViewModel;
 
 namespace TWStockQuote.ViewModels
 {

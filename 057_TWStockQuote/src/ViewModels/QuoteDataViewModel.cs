@@ -8,6 +8,7 @@ using System.Windows.Media;
 using System.Text.RegularExpressions;
 using I4Framework;
 using TCoreAPI;
+using ProductSelector2.ViewModel;
 
 namespace TWStockQuote.ViewModels
 {
