@@ -24,7 +24,8 @@ namespace TWOptionCompositeOffset
         private ActionDialogType DisplayType;
 
         /// <summary>
-        /// Upper bound for the accepted quantity. It stays 0 until SetItem runs.
+        /// Upper bound for the accepted quantity. It stays 0 until SetItem runs, and MsgMode never
+        /// sets it, so in that mode every quantity is rejected.
         /// </summary>
         private int nLimitQty = 0;
 
@@ -308,10 +309,6 @@ namespace TWOptionCompositeOffset
                 strErrQtyText = Func.GetResource("TWOptionCompositeOffset_ActionWindow.k11", null).ToString()
                                  + nLimitQty.ToString()
                                  + Func.GetResource("TWOptionCompositeOffset_ActionWindow.k11_2", null).ToString();
-            }
-            else if (DisplayType == ActionDialogType.MsgMode)
-            {
-                nLimitQty = Math.Abs(pData1.nQty);
             }
         }
 

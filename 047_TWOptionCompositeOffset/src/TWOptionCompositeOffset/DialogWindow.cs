@@ -108,7 +108,7 @@ namespace TWOptionCompositeOffset
             }
             catch (Exception ex)
             {
-                UserControl1.WriteLog(Define.LogStatus.Trace, null, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(Define.LogStatus.Trace, null, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -120,7 +120,7 @@ namespace TWOptionCompositeOffset
             }
             catch (Exception ex)
             {
-                UserControl1.WriteLog(Define.LogStatus.Trace, null, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(Define.LogStatus.Trace, null, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -145,13 +145,13 @@ namespace TWOptionCompositeOffset
                     }
                     catch (Exception ex)
                     {
-                        UserControl1.WriteLog(Define.LogStatus.Trace, null, ex.Message + Environment.NewLine + ex.StackTrace);
+                        Func.SystemLogger(Define.LogStatus.Trace, null, ex.Message + Environment.NewLine + ex.StackTrace);
                     }
                 }));
             }
             catch (Exception ex)
             {
-                UserControl1.WriteLog(Define.LogStatus.Trace, null, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(Define.LogStatus.Trace, null, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
@@ -192,7 +192,7 @@ namespace TWOptionCompositeOffset
                 // If the animation cannot be built or started, the window still closes at once so
                 // the dialog never hangs open.
                 Close();
-                UserControl1.WriteLog(Define.LogStatus.Trace, null, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(Define.LogStatus.Trace, null, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
 
