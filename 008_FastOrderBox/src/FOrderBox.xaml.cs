@@ -8,7 +8,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using FastOrderBox.ExtendMethod;
 using I4Framework;
-using static I4Framework.Define;
+using I4Framework.Define;
 using TCoreAPI;
 using Application = System.Windows.Application;
 using Binding = System.Windows.Data.Binding;

@@ -13,7 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using TCoreAPI;
 using I4Framework;
-using static I4Framework.Define;
+using I4Framework.Define;
 using System.Linq;
 
 namespace FastOrderBox
@@ -337,11 +337,12 @@ namespace FastOrderBox
                                         itemTest.Qty = position.Quantity;
 
                                         // Prices arrive as longs scaled by 10^10. For example,
-                                        // 1234500000000 becomes 123.45. The sentinel is kept, as in
-                                        // the Long/Short fields below.
-                                        itemTest.AvgPrice = (decimal)position.AvgPrice == long.MinValue ? long.MinValue : (decimal)position.AvgPrice / 10000000000m;
-                                        itemTest.BuyAvgPrice = (decimal)position.LongAvgPrice == long.MinValue ? long.MinValue : (decimal)position.LongAvgPrice / 10000000000m;
-                                        itemTest.SellAvgPrice = (decimal)position.ShortAvgPrice == long.MinValue ? long.MinValue : (decimal)position.ShortAvgPrice / 10000000000m;
+                                        // 1234500000000 becomes 123.45. A sentinel raw value is
+                                        // divided as well here, unlike in the guarded Long/Short
+                                        // fields below.
+                                        itemTest.AvgPrice = (decimal)position.AvgPrice / 10000000000m;
+                                        itemTest.BuyAvgPrice = (decimal)position.LongAvgPrice / 10000000000m;
+                                        itemTest.SellAvgPrice = (decimal)position.ShortAvgPrice / 10000000000m;
                                         // The *_Long fields keep the raw scaled long, with the
                                         // sentinel mapped to 0.
                                         itemTest.BuyAvgPrice_Long = position.LongAvgPrice != long.MinValue ? position.LongAvgPrice : 0;

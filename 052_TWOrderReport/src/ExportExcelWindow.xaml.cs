@@ -414,11 +414,9 @@ namespace TWOrderReport
 
         private void RadioButton_Export_View_Checked(object sender, RoutedEventArgs e)
         {
-            if (ViewModel != null) ViewModel.objectType_Export = 1;
         }
         private void RadioButton_Export_All_Checked(object sender, RoutedEventArgs e)
         {
-            if (ViewModel != null) ViewModel.objectType_Export = 0;
         }
 
         /// <summary>

@@ -129,7 +129,10 @@ namespace TWOrderReportHistory
             {
                 if (_strBrokerID == value) return;
                 _strBrokerID = value;
-                Notify("strBrokerID");
+                // Views are told under "BrokerID", without the str prefix. The same holds for
+                // every field setter down to strFutID and strSymbolType, so a binding must listen
+                // for that short name.
+                Notify("BrokerID");
             }
         }
         public string strBranchID
@@ -142,7 +145,7 @@ namespace TWOrderReportHistory
             {
                 if (_strBranchID == value) return;
                 _strBranchID = value;
-                Notify("strBranchID");
+                Notify("BranchID");
 
             }
         }
@@ -156,7 +159,7 @@ namespace TWOrderReportHistory
             {
                 if (_strAccount == value) return;
                 _strAccount = value;
-                Notify("strAccount");
+                Notify("Account");
 
             }
         }
@@ -170,7 +173,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrgTransDate == value) return;
                 _strOrgTransDate = value;
-                Notify("strOrgTransDate");
+                Notify("OrgTransDate");
 
             }
         }
@@ -184,7 +187,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrgTransTime == value) return;
                 _strOrgTransTime = value;
-                Notify("strOrgTransTime");
+                Notify("OrgTransTime");
 
             }
         }
@@ -198,7 +201,7 @@ namespace TWOrderReportHistory
             {
                 if (_strTransactDate == value) return;
                 _strTransactDate = value;
-                Notify("strTransactDate");
+                Notify("TransactDate");
 
             }
         }
@@ -212,7 +215,7 @@ namespace TWOrderReportHistory
             {
                 if (_strTransactTime == value) return;
                 _strTransactTime = value;
-                Notify("strTransactTime");
+                Notify("TransactTime");
 
             }
         }
@@ -226,7 +229,7 @@ namespace TWOrderReportHistory
             {
                 if (_strCustID == value) return;
                 _strCustID = value;
-                Notify("strCustID");
+                Notify("CustID");
 
             }
         }
@@ -240,7 +243,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrgSeq == value) return;
                 _strOrgSeq = value;
-                Notify("strOrgSeq");
+                Notify("OrgSeq");
 
             }
         }
@@ -254,7 +257,7 @@ namespace TWOrderReportHistory
             {
                 if (_strExecStatus == value) return;
                 _strExecStatus = value;
-                Notify("strExecStatus");
+                Notify("ExecStatus");
 
             }
         }
@@ -268,7 +271,7 @@ namespace TWOrderReportHistory
             {
                 if (_strExchange == value) return;
                 _strExchange = value;
-                Notify("strExchange");
+                Notify("Exchange");
 
             }
         }
@@ -282,7 +285,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSecurity == value) return;
                 _strSecurity = value;
-                Notify("strSecurity");
+                Notify("Security");
 
             }
         }
@@ -296,7 +299,7 @@ namespace TWOrderReportHistory
             {
                 if (_strI4Symbol == value) return;
                 _strI4Symbol = value;
-                Notify("strI4Symbol");
+                Notify("I4Symbol");
 
             }
         }
@@ -310,7 +313,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrderID == value) return;
                 _strOrderID = value;
-                Notify("strOrderID");
+                Notify("OrderID");
 
             }
         }
@@ -324,7 +327,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSeq == value) return;
                 _strSeq = value;
-                Notify("strSeq");
+                Notify("Seq");
 
             }
         }
@@ -338,7 +341,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrderType == value) return;
                 _strOrderType = value;
-                Notify("strOrderType");
+                Notify("OrderType");
 
             }
         }
@@ -352,7 +355,7 @@ namespace TWOrderReportHistory
             {
                 if (_strTif == value) return;
                 _strTif = value;
-                Notify("strTif");
+                Notify("Tif");
 
             }
         }
@@ -366,7 +369,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrderPrice == value) return;
                 _strOrderPrice = value;
-                Notify("strOrderPrice");
+                Notify("OrderPrice");
 
             }
         }
@@ -380,7 +383,7 @@ namespace TWOrderReportHistory
             {
                 if (_strCumPrice == value) return;
                 _strCumPrice = value;
-                Notify("strCumPrice");
+                Notify("CumPrice");
 
             }
         }
@@ -394,7 +397,7 @@ namespace TWOrderReportHistory
             {
                 if (_strStopPrice == value) return;
                 _strStopPrice = value;
-                Notify("strStopPrice");
+                Notify("StopPrice");
 
             }
         }
@@ -408,7 +411,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrgQty == value) return;
                 _strOrgQty = value;
-                Notify("strOrgQty");
+                Notify("OrgQty");
 
             }
         }
@@ -422,7 +425,7 @@ namespace TWOrderReportHistory
             {
                 if (_strLeavesQty == value) return;
                 _strLeavesQty = value;
-                Notify("strLeavesQty");
+                Notify("LeavesQty");
 
             }
         }
@@ -436,7 +439,7 @@ namespace TWOrderReportHistory
             {
                 if (_strOrderQty == value) return;
                 _strOrderQty = value;
-                Notify("strOrderQty");
+                Notify("OrderQty");
 
             }
         }
@@ -450,7 +453,7 @@ namespace TWOrderReportHistory
             {
                 if (_strCumQty == value) return;
                 _strCumQty = value;
-                Notify("strCumQty");
+                Notify("CumQty");
 
             }
         }
@@ -464,7 +467,7 @@ namespace TWOrderReportHistory
             {
                 if (_strLastQty == value) return;
                 _strLastQty = value;
-                Notify("strLastQty");
+                Notify("LastQty");
 
             }
         }
@@ -478,7 +481,7 @@ namespace TWOrderReportHistory
             {
                 if (_strDayTrade == value) return;
                 _strDayTrade = value;
-                Notify("strDayTrade");
+                Notify("DayTrade");
 
             }
         }
@@ -492,7 +495,7 @@ namespace TWOrderReportHistory
             {
                 if (_strConditionType == value) return;
                 _strConditionType = value;
-                Notify("strConditionType");
+                Notify("ConditionType");
 
             }
         }
@@ -506,7 +509,7 @@ namespace TWOrderReportHistory
             {
                 if (_strRejectReason == value) return;
                 _strRejectReason = value;
-                Notify("strRejectReason");
+                Notify("RejectReason");
 
             }
         }
@@ -520,7 +523,7 @@ namespace TWOrderReportHistory
             {
                 if (_strMessage == value) return;
                 _strMessage = value;
-                Notify("strMessage");
+                Notify("Message");
 
             }
         }
@@ -534,7 +537,7 @@ namespace TWOrderReportHistory
             {
                 if (_strReportType == value) return;
                 _strReportType = value;
-                Notify("strReportType");
+                Notify("ReportType");
 
             }
         }
@@ -548,7 +551,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSource == value) return;
                 _strSource = value;
-                Notify("strSource");
+                Notify("Source");
 
             }
         }
@@ -562,7 +565,7 @@ namespace TWOrderReportHistory
             {
                 if (_strPositionEffect == value) return;
                 _strPositionEffect = value;
-                Notify("strPositionEffect");
+                Notify("PositionEffect");
 
             }
         }
@@ -576,7 +579,7 @@ namespace TWOrderReportHistory
             {
                 if (_strReservedOrder == value) return;
                 _strReservedOrder = value;
-                Notify("strReservedOrder");
+                Notify("ReservedOrder");
 
             }
         }
@@ -590,7 +593,7 @@ namespace TWOrderReportHistory
             {
                 if (_strUserData == value) return;
                 _strUserData = value;
-                Notify("strUserData");
+                Notify("UserData");
 
             }
         }
@@ -604,7 +607,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSide == value) return;
                 _strSide = value;
-                Notify("strSide");
+                Notify("Side");
 
             }
         }
@@ -618,7 +621,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSide1 == value) return;
                 _strSide1 = value;
-                Notify("strSide1");
+                Notify("Side1");
 
             }
         }
@@ -632,7 +635,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSide2 == value) return;
                 _strSide2 = value;
-                Notify("strSide2");
+                Notify("Side2");
 
             }
         }
@@ -753,7 +756,7 @@ namespace TWOrderReportHistory
                         ColorSide2 = 1;
                         break;
                 }
-                Notify("strExecType");
+                Notify("ExecType");
 
             }
         }
@@ -767,7 +770,7 @@ namespace TWOrderReportHistory
             {
                 if (_strFutID == value) return;
                 _strFutID = value;
-                Notify("strFutID");
+                Notify("FutID");
 
             }
         }
@@ -781,7 +784,7 @@ namespace TWOrderReportHistory
             {
                 if (_strSymbolType == value) return;
                 _strSymbolType = value;
-                Notify("strSymbolType");
+                Notify("SymbolType");
 
             }
         }

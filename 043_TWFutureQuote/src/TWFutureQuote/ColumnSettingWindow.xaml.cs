@@ -52,6 +52,7 @@ namespace TWFutureQuote {
 
         private void ReloadColumns() {
             try {
+                FQuote pFQuote = new FQuote();
                 ColumnSettingWindow.colDatas.Clear();
                 // Rows are built in the board's column order, so the dialog lists columns in the
                 // order they appear on the board.
