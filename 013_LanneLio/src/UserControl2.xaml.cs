@@ -422,6 +422,9 @@ namespace LanneLio
             }
         }
 
+        /// <summary>Opens the component named by the command parameter (NewComCommand_Executed).</summary>
+        public static readonly RoutedCommand NewComCommand = new RoutedCommand("NewComCommand", typeof(UserControl2));
+
         private void NewComCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = true;
