@@ -288,6 +288,8 @@ namespace LanneLio
                     // Asks the open panels to store their state before the layout changes, as
                     // DockManager_LayoutChanging does.
                     Func.SendMessage(this, Define.MessageType.NORMAL_DATA, m_sLayoutName, DispatcherPriority.Send, "DockTrader_LayoutChanging");    //切換元件--要求編輯中的交易元件啟動儲存供未來重建用
+                    // The new panel pops out of the layout as a floating window; PopupLayoutEnd below closes this.
+                    Func.SendMessage(this, Define.MessageType.NORMAL_DATA, m_sLayoutName, "DockTrader_PopupLayoutBegin");
                     // The panel is docked as an anchorable with the same string for its type name
                     // and title, at 800 by 600.
                     m_tool.AddLayoutAnchorableComponent(myDockManager, name, name, param, false, 800, 600);
