@@ -81,7 +81,7 @@ namespace ValleTix.Container
                 List<string> symbols = container.mainControl.TC_symbolList;
                 ctrl.m_valletix = this.m_valletix;
                 ctrl.border.BorderBrush = m_bordBrush.Value;
-                ctrl.CreateItems(new List<ParamControl> { ctrlParam });
+                ctrl.CreateItems(ctrlParam, symbols[rowid]);
                 m_Popup.PlacementTarget = (UIElement)container.valletixControl;
                 // Placement is reset only when the shared popup was last used in another mode
                 // (m_type other than 1).

@@ -123,6 +123,14 @@ namespace ValleTix.Controller
             }
         }
 
+        /// <summary>
+        /// A comparison chart takes the live ticks of every symbol it shows.
+        /// </summary>
+        private bool IsComparedSymbol(string symbol)
+        {
+            return m_bMultiSymbol && symbolList.Contains(symbol);
+        }
+
         public void TC_RemoveSymbol(string symbol)
         {
             // symbolList and the per-symbol lists below are parallel and share one index. Each

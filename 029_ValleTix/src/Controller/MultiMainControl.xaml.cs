@@ -433,7 +433,7 @@ namespace ValleTix.Controller
                                 case 1:
                                     // 1:股票報價     
                                     GarviRex.QuoteDataStock stockQuoteData = (GarviRex.QuoteDataStock)QuoteData;
-                                    if ((stockQuoteData.Symbol != m_symbol) && (stockQuoteData.Symbol != m_symbol2))
+                                    if ((stockQuoteData.Symbol != m_symbol) && (stockQuoteData.Symbol != m_symbol2) && !IsComparedSymbol(stockQuoteData.Symbol))
                                     {
                                         return;
                                     }
@@ -454,7 +454,7 @@ namespace ValleTix.Controller
 
                                     // 2:期貨報價 
                                     GarviRex.QuoteDataFuture futureQuoteData = (GarviRex.QuoteDataFuture)QuoteData;
-                                    if ((futureQuoteData.Symbol != m_symbol) && (futureQuoteData.Symbol != m_symbol2))
+                                    if ((futureQuoteData.Symbol != m_symbol) && (futureQuoteData.Symbol != m_symbol2) && !IsComparedSymbol(futureQuoteData.Symbol))
                                     {
                                         return;
                                     }
@@ -528,7 +528,7 @@ namespace ValleTix.Controller
                                 case 3:
                                     // 3:選擇權報價
                                     GarviRex.QuoteDataOption optionQuoteData = (GarviRex.QuoteDataOption)QuoteData;
-                                    if ((optionQuoteData.Symbol != m_symbol) && (optionQuoteData.Symbol != m_symbol2))
+                                    if ((optionQuoteData.Symbol != m_symbol) && (optionQuoteData.Symbol != m_symbol2) && !IsComparedSymbol(optionQuoteData.Symbol))
                                     {
                                         return;
                                     }
@@ -737,6 +737,13 @@ namespace ValleTix.Controller
                                     }
                                 }
                             }
+                            // A comparison chart checks each symbol's tick against that symbol's
+                            // own sessions.
+                            int iOCT = m_bMultiSymbol ? symbolForiOpeniCloseTimeList.IndexOf(nSymbol) : -1;
+                            List<int> iOpenTimeSpe = iOCT >= 0 ? m_iOpenTimeSpeList[iOCT] : m_iOpenTimeSpe;
+                            List<int> iCloseTimeSpe = iOCT >= 0 ? m_iCloseTimeSpeList[iOCT] : m_iCloseTimeSpe;
+                            List<int> iOpenTime = iOCT >= 0 ? m_iOpenTimeList[iOCT] : m_iOpenTime;
+                            List<int> iCloseTime = iOCT >= 0 ? m_iCloseTimeList[iOCT] : m_iCloseTime;
                             if (m_iOpenTimeSpe2.Count > 0)
                             {
                                 for (int i = 0; (i < m_iOpenTimeSpe2.Count) && (i < m_iCloseTimeSpe2.Count); i++)
@@ -762,10 +769,10 @@ namespace ValleTix.Controller
                             }
                             else if (m_bNewFormatOCT && week == m_iNewFormatOCT)
                             {
-                                for (int i = 0; (i < m_iOpenTimeSpe.Count) && (i < m_iCloseTimeSpe.Count); i++)
+                                for (int i = 0; (i < iOpenTimeSpe.Count) && (i < iCloseTimeSpe.Count); i++)
                                 {
-                                    openTime = m_iOpenTimeSpe[i];
-                                    closeTime = m_iCloseTimeSpe[i];
+                                    openTime = iOpenTimeSpe[i];
+                                    closeTime = iCloseTimeSpe[i];
 
                                     // In TWF minute-bar mode only the first session (index 0) is
                                     // tested. Reaching a later index ends the handler and drops
@@ -793,10 +800,10 @@ namespace ValleTix.Controller
                             }
                             else
                             {
-                                for (int i = 0; (i < m_iOpenTime.Count) && (i < m_iCloseTime.Count); i++)
+                                for (int i = 0; (i < iOpenTime.Count) && (i < iCloseTime.Count); i++)
                                 {
-                                    openTime = m_iOpenTime[i];
-                                    closeTime = m_iCloseTime[i];
+                                    openTime = iOpenTime[i];
+                                    closeTime = iCloseTime[i];
 
                                     if (isTWFSymbol(nSymbol) && isTWF_MinK_Mode && i > 0) // 只收1 2 3 4 5與夜盤做判斷就好
                                     {
@@ -923,6 +930,12 @@ namespace ValleTix.Controller
                                         m_volume2 = nData.todayVolume;
                                         setNowData(nSymbol, nData, OriDataList2, XDataList2, todayDataList2, ref drawLast, ref drawLastX);
                                     }
+                                }
+                                else if (IsComparedSymbol(nSymbol))
+                                {
+                                    // The comparison chart's other symbols: each tick goes into
+                                    // its own symbol's bars.
+                                    setNowData(nSymbol, nData, OriDataList, XDataList, todayDataList, ref drawLast, ref drawLastX);
                                 }
                             }
 

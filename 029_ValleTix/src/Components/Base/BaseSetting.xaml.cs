@@ -6,6 +6,7 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
+using Xceed.Wpf.Toolkit;
 
 
 namespace ValleTix.Components.Base
@@ -63,9 +64,15 @@ namespace ValleTix.Components.Base
             ReDraw();
         }
 
+        /// <summary>
+        /// The picker's DataContext carries the symbol set in CreateItems. That symbol and the new
+        /// colour's text are passed on as the key and value (a picker built from a parameter list
+        /// carries no symbol).
+        /// </summary>
         private void crPicker_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<Color> e)
         {
-            m_valletix.TC_ColorChanged();
+            ColorPicker cp = sender as ColorPicker;
+            m_valletix.TC_ColorChanged(cp.DataContext as string, e.NewValue.ToString());
         }
 
         /// <summary>
@@ -222,6 +229,68 @@ namespace ValleTix.Components.Base
             }
             // One past the last parameter row, so the buttons sit below every parameter row.
             Grid.SetRow(group_result, paramList.Count + 1);
+        }
+
+        /// <summary>
+        /// Builds the colour row for one parameter. Row 0 is kept, every later row definition is
+        /// dropped, and a fresh row 1 is inserted. A null parameter leaves the dialog unchanged.
+        /// </summary>
+        public void CreateItems(ParamControl paramControl, string symbol)
+        {
+            if (paramControl == null)
+            {
+                return;
+            }
+
+            controlList.Clear();
+
+            if (Main_Grid.RowDefinitions.Count > 1)
+            {
+                Main_Grid.RowDefinitions.RemoveRange(1, Main_Grid.RowDefinitions.Count - 1);
+            }
+
+            RowDefinition rd = new RowDefinition();
+            rd.Height = GridLength.Auto;
+            Main_Grid.RowDefinitions.Insert(1, rd);
+
+            // caption
+            TextBlock tb = new TextBlock();
+            tb.Text = paramControl.Title;
+            tb.VerticalAlignment = VerticalAlignment.Center;
+            tb.Margin = new Thickness(0, 3, 10, 3);
+
+            Grid.SetRow(tb, 1);
+            Grid.SetColumn(tb, 0);
+            Main_Grid.Children.Add(tb);
+
+            Thickness tn = new Thickness(0, 3, 0, 3);
+
+            #region ColorPicker
+
+            ColorPicker crPicker = new ColorPicker();
+            crPicker.Margin = tn;
+            crPicker.DisplayColorAndName = true;
+            crPicker.Height = 25;
+
+            crPicker.AvailableColors = TempColors.GetAvailableColorList();
+            crPicker.StandardColors = TempColors.GetStandardColorList();
+
+            // paramControl.bindObj supplies the selected colour, so it must be a binding that
+            // yields a Color.
+            crPicker.SetBinding(ColorPicker.SelectedColorProperty, paramControl.bindObj);
+
+            crPicker.DataContext = symbol;
+
+            crPicker.SelectedColorChanged += new RoutedPropertyChangedEventHandler<Color>(crPicker_SelectedColorChanged);
+
+
+            Grid.SetRow(crPicker, 1);
+            Grid.SetColumn(crPicker, 1);
+            Main_Grid.Children.Add(crPicker);
+
+            #endregion
+
+            controlList.Add(paramControl);
         }
 
         /// <summary>
