@@ -45,30 +45,36 @@ namespace GarviRex
         }
 
         /// <summary>
-        /// Connects to the core; the connection status follows as events, and once the core has
-        /// handed the client its symbol master (SymbolMasterLoadMs of TCoreSim.ini after login)
-        /// IsQuoteReady turns true and the classifications and lookup tables are announced.
+        /// Connects to the core; the connection status follows as events, and once the core holds
+        /// its symbol master (loaded once as the core starts, see QuoteCore.MasterLoaded) IsQuoteReady
+        /// turns true and the classifications and lookup tables are announced: at once when the
+        /// core had it before this client connected.
         /// </summary>
         public int Login()
         {
-            QuoteCore.Load();
-            QuoteCore.Attach(this);
             connected = true;
+            QuoteCore.Attach(this);
             Task.Run(() =>
             {
                 OnServerTimeDiff?.Invoke(0);
                 OnCommandMsg?.Invoke((int)COMMAND_MSG_TYPE.COMMAND_MSG_TYPE_QUOTE_CONNECT_STATUS, (int)LormeLinConnectionStatus.CONNECT_STATUS_CONNECTED, "");
                 OnGeneralServiceUpdate?.Invoke();
                 OnUserConfigUpdate?.Invoke("DCORE.LOGIN.STATUS", "OK");
-            });
-            Task.Delay(int.Parse(TCoreSim.Settings.Get("SymbolMasterLoadMs", "1000"), CultureInfo.InvariantCulture)).ContinueWith(_ =>
-            {
-                if (!connected) return;
-                ready = true;
-                OnSymbolClassificationsUpdate?.Invoke();
-                OnSymbolLookupUpdate?.Invoke();
+                if (QuoteCore.MasterLoaded) MasterLoaded();
             });
             return 0;
+        }
+
+        /// <summary>The core holds its symbol master: a connected client is told once.</summary>
+        internal void MasterLoaded()
+        {
+            lock (sync)
+            {
+                if (!connected || ready) return;
+                ready = true;
+            }
+            OnSymbolClassificationsUpdate?.Invoke();
+            OnSymbolLookupUpdate?.Invoke();
         }
 
         public int LoginFinish() { return Login(); }
