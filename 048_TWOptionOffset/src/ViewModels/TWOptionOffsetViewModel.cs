@@ -123,6 +123,9 @@ namespace TWOptionOffset.ViewModels
                             api.OnGeneralQueryReturn += TradeAPI_OnGeneralQueryReturn;
                             TradeAPI = api;
                             api.UpdateAccount1((int)AdiGetData.ADI_GetAccount, 0, "");
+                            // With the accounts in, the panel asks the host for the selected
+                            // account, as the other account widgets do at load.
+                            I4Framework.Func.SendMessage(parent, I4Framework.Define.MessageType.Request, null, "DockTrader_RequestSelectedAccount");
                         }
                         catch (Exception ex)
                         {
