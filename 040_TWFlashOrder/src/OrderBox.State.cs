@@ -80,6 +80,11 @@ namespace TWFlashOrder
             {
                 Func.RegisterMessage(this, message);
             }
+            // The saved presets and hot keys, as the settings dialogs send them when they save.
+            string savedQty = Func.GetAppCommonProperty("TWFlashOrderStop_QtySetting", "");
+            if (savedQty != "")
+                OnFrameworkMessageEx(this, Define.MessageType.DATA, savedQty, "TWFlashOrderStop.QtySettingWindow.Changed");
+            OnFrameworkMessageEx(this, Define.MessageType.Space, Func.GetAppCommonProperty("TWFlashOrderStop_HotKeySetting", ""), "TWFlashOrderStop.HotKey.Changed");
             TWFlashOrderStop.OrderBox.SetGridColors();
             orderData.L_bid = Func.GetResource("TWFlashOrder.k016", "").ToString();
             orderData.L_ask = Func.GetResource("TWFlashOrder.k017", "").ToString();
