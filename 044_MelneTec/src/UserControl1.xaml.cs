@@ -108,7 +108,7 @@ namespace MelneTec
         /// Single entry point for every host message this control registered for. Status messages
         /// from the chart's own MultiMainControl are handled first and always return. Any other
         /// group except m_GroupName goes through the switch below; a symbol change on m_GroupName
-        /// opens the symbol unless the Lock button is down.
+        /// for this control's layout opens the symbol unless the Lock button is down.
         /// </summary>
         public void OnFrameworkMessageEx(object sender, MessageType MsgType, object MsgData, object Group)
         {
@@ -428,7 +428,7 @@ namespace MelneTec
                     return;
                 }
                 TCoreAPI.DataObject changed = MsgData as TCoreAPI.DataObject;
-                if (btn_Lock.IsChecked != true && changed != null && !string.IsNullOrWhiteSpace(changed.Symbol) && changed.Symbol != m_symbol)
+                if (btn_Lock.IsChecked != true && changed != null && changed.StrParam == m_sMyLayoutName && !string.IsNullOrWhiteSpace(changed.Symbol) && changed.Symbol != m_symbol)
                 {
                     m_symbol = changed.Symbol;
                     addSymbol(m_symbol);
