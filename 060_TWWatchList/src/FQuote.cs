@@ -254,7 +254,7 @@ namespace TWWatchList
             }
 
             string s;
-            s = Func.GetAppCommonProperty("TWWatchList_Interval", "100").ToString();
+            s = Func.GetAppCommonProperty("TWFutureQuote_Interval", "100").ToString();
             // Int32.Parse throws a FormatException if the setting is not a whole number, and that
             // exception leaves the constructor.
             nInterval = Int32.Parse(s);
@@ -794,7 +794,6 @@ namespace TWWatchList
         }
         #endregion
         #region Bid_Btn_Click
-#if BUTTON_FORM // left out: the grid's bid cell is a TextBlock (FQuote.xaml); its MouseLeftButtonUp form is built in FQuote.7.xaml.cs
         private void Bid_Btn_Click(object sender, RoutedEventArgs e)
         {
             try
@@ -823,7 +822,6 @@ namespace TWWatchList
                 Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
-#endif
         #endregion
     }
 }

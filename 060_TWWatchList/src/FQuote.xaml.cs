@@ -21,7 +21,6 @@ namespace TWWatchList
     /// </summary>
     public partial class FQuote : UserControl
     {
-#if BUTTON_FORM // left out: the grid's ask cell is a TextBlock (FQuote.xaml); its MouseLeftButtonUp form is built in FQuote.7.xaml.cs
         /// <summary>
         /// Handles the button on an ask-side cell. It opens the order ticket with the first
         /// argument set to 2, which is the same value item10_Click sends as the order side.
@@ -57,7 +56,6 @@ namespace TWWatchList
             }
         }
 
-#endif
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Resets the dock-layout flags on every load. The layout name is looked up only until

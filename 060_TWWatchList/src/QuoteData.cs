@@ -21,7 +21,32 @@ namespace TWWatchList
             if (EqualityComparer<T>.Default.Equals(field, value)) return;
             field = value;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+            if (SecondLine.TryGetValue(name, out string cell)) PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(cell));
         }
+
+        /// <summary>
+        /// The grid's second-line cells under the numbers the code's own field list gives them
+        /// (SetRTDToList: the field headed TWWatchList.k(n+1) is Cn, as C1-C8 are headed k02-k09),
+        /// and C51 the colour code of C21, the cell it colours: each follows the named field the
+        /// quote handlers write.
+        /// </summary>
+        static readonly Dictionary<string, string> SecondLine = new Dictionary<string, string>
+        {
+            ["BidVolume"] = "C19", ["OpeningPrice"] = "C21", ["ReferencePrice"] = "C22", ["HighPrice"] = "C23", ["LowPrice"] = "C24",
+            ["LowerLimitPrice"] = "C26", ["SettlementPrice"] = "C27", ["YClosedPrice"] = "C28", ["YTradeVolume"] = "C29",
+            ["OpenInterest"] = "C30", ["Color_OpeningPrice"] = "C51"
+        };
+        public string C19 => BidVolume;
+        public string C21 => OpeningPrice;
+        public string C22 => ReferencePrice;
+        public string C23 => HighPrice;
+        public string C24 => LowPrice;
+        public string C26 => LowerLimitPrice;
+        public string C27 => SettlementPrice;
+        public string C28 => YClosedPrice;
+        public string C29 => YTradeVolume;
+        public string C30 => OpenInterest;
+        public int C51 => Color_OpeningPrice;
 
         /// <summary>The bid and ask prices can open an order box only while EnableOrderBox is not "0".</summary>
         public QuoteData(string c0, string c1, string c2, string c3, string c4, string c5, string c6, string c7, string c8, string c9,
