@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Controls;
@@ -298,7 +299,7 @@ namespace APPManager
 
                             if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                             {
-                                foreach (var item in m_notifyIcon.ContextMenuStrip.Items)
+                                foreach (var item in m_notifyIcon.ContextMenuStrip.Items.OfType<ToolStripMenuItem>())
                                 {
                                     var item1 = item as ToolStripMenuItem;
                                     // Items with no Tag are left as they are. The "unlock" item is

@@ -603,7 +603,7 @@ namespace APPManager
                 {
                     if (m_notifyIcon.ContextMenuStrip != null)
                     {
-                        foreach (ToolStripMenuItem m in m_notifyIcon.ContextMenuStrip.Items)
+                        foreach (ToolStripMenuItem m in m_notifyIcon.ContextMenuStrip.Items.OfType<ToolStripMenuItem>())
                         {
                             if (m.Tag != null)
                             {

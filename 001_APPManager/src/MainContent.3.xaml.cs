@@ -82,7 +82,7 @@ namespace APPManager
 
                 if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                 {
-                    foreach (System.Windows.Forms.ToolStripMenuItem i in m_notifyIcon.ContextMenuStrip.Items)
+                    foreach (System.Windows.Forms.ToolStripMenuItem i in m_notifyIcon.ContextMenuStrip.Items.OfType<System.Windows.Forms.ToolStripMenuItem>())
                     {
                         if (i.Tag != null)
                         {
@@ -128,7 +128,7 @@ namespace APPManager
 
                 if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                 {
-                    foreach (System.Windows.Forms.ToolStripMenuItem i in m_notifyIcon.ContextMenuStrip.Items)
+                    foreach (System.Windows.Forms.ToolStripMenuItem i in m_notifyIcon.ContextMenuStrip.Items.OfType<System.Windows.Forms.ToolStripMenuItem>())
                     {
                         if (i.Tag != null)
                         {

@@ -229,7 +229,7 @@ namespace APPManager
                            // Items tagged "unlock" are hidden and every other tagged item is shown.
                            if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                            {
-                               foreach (System.Windows.Forms.ToolStripMenuItem item in m_notifyIcon.ContextMenuStrip.Items)
+                               foreach (System.Windows.Forms.ToolStripMenuItem item in m_notifyIcon.ContextMenuStrip.Items.OfType<System.Windows.Forms.ToolStripMenuItem>())
                                {
                                    if (item.Tag != null)
                                    {
