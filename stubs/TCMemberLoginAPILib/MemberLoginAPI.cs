@@ -1,8 +1,11 @@
 // Stand-in for the member sign-in client MemberLoginAPI (TCMemberLoginAPILib). The sign-in
 // service can't be had: this plain stand-in connects to the local core (TCoreSim), shares its
-// topics, but signs no one in (so adds no trade account) and grants nothing: every
-// entitlement it is asked about is absent and every permission has expired.
+// topics and signs a member in with any member ID and password (Disconnect ends it); a signed-in
+// member adds the trade accounts the core's book holds. It grants nothing: every entitlement it
+// is asked about is absent and every permission has expired.
 using System;
+using System.Collections.Generic;
+using System.Threading;
 using TCoreSim;
 
 namespace TCMemberLoginAPILib
@@ -18,10 +21,15 @@ namespace TCMemberLoginAPILib
         /// <summary>Topics the sign-in service pushes to the client; the stand-in pushes none.</summary>
         public event _IMemberLoginAPIEvents_OnSetTopicEventHandler OnSetTopic;
 
+        /// <summary>The member signed in through this client; null when no one is.</summary>
+        private string member;
+        private readonly Dictionary<string, string> services = new Dictionary<string, string>();
+
         /// <summary>Connects to the core at the Host of TCoreSim.ini; -1 unless that is this machine.</summary>
         public int Connect(string host, string systemName) => TradeCore.HostIsLocal() ? 1 : -1;
 
-        public void Disconnect() { }
+        /// <summary>Ends the connection and with it the member's sign-in.</summary>
+        public void Disconnect() => member = null;
 
         /// <summary>The core runs in this process: there is no core process to quit.</summary>
         public void CoreQuit() { }
@@ -32,16 +40,38 @@ namespace TCMemberLoginAPILib
         public int TopicPublish(string topic, int lParam, string strParam = "", object pvParam = null) => Topics.Publish(topic, lParam, strParam, ref pvParam);
 
         /// <summary>
-        /// Member sign-in: the service isn't here, so every login is refused (command message
-        /// login, code -1) after the call returns, and -1 is returned.
+        /// Member sign-in of the ID and password given (there is no member list to check them
+        /// against): after the call returns the member gets the login command message (type 1,
+        /// code 0, the member ID) and the signed-in status (1). An empty ID or password is refused
+        /// (login, code -1) and -1 returned.
         /// </summary>
         public int Login(string memberID, string password, int loginType, bool forceLogin, bool onlyDataCore)
         {
-            System.Threading.Tasks.Task.Run(() => OnCommandMsg?.Invoke(1, -1, "The sign-in service is not available."));
-            return -1;
+            if (string.IsNullOrEmpty(memberID) || string.IsNullOrEmpty(password))
+            {
+                Replies.Send(SynchronizationContext.Current, () => OnCommandMsg?.Invoke(1, -1, "The member ID and password are required."));
+                return -1;
+            }
+            member = memberID;
+            Replies.Send(SynchronizationContext.Current, () =>
+            {
+                OnCommandMsg?.Invoke(1, 0, memberID);
+                OnMemberStatus?.Invoke(memberID, 1);
+            });
+            return 0;
         }
 
-        public int SetGeneralService(string name, string value) => 1;
+        /// <summary>Keeps a general service value the client sets (GetGeneralService reads it back).</summary>
+        public int SetGeneralService(string name, string value)
+        {
+            lock (services) services[name] = value;
+            return 1;
+        }
+
+        public string GetGeneralService(string name)
+        {
+            lock (services) return services.TryGetValue(name, out string value) ? value : "";
+        }
 
         /// <summary>Entitlement queries (2, 3 and the rest) find nothing: result stays as given, "" for a read.</summary>
         public void DoSomething(int action, int param1, string param2, ref object result)
@@ -55,7 +85,12 @@ namespace TCMemberLoginAPILib
         /// <summary>Sends one password character to the service as two hex digits.</summary>
         public string IceEncode(sbyte value) => ((byte)value).ToString("X2");
 
-        /// <summary>Adding a trade account goes through the signed-in member: no one is signed in, so it is refused.</summary>
-        public int AddTradeAccount(string brokerID, string account, string password, int type = 0) => -1;
+        /// <summary>
+        /// The signed-in member adds a trade account of the core's book (TCoreSim.ini's Account
+        /// lines, which the core logs in); without a member, or for an account the book lacks, it
+        /// is refused (-1).
+        /// </summary>
+        public int AddTradeAccount(string brokerID, string account, string password, int type = 0) =>
+            member != null && TradeCore.FindAccount(brokerID + "-" + account) != null ? 1 : -1;
     }
 }
