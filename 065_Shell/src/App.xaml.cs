@@ -29,6 +29,9 @@ namespace Shell
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            // The program works in its own folder, as the app manager starts its apps (012 takes the
+            // install's folders from the working directory, three levels up).
+            Environment.CurrentDirectory = AppContext.BaseDirectory;
             // The watch lists are converted from Big5 once (060).
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Prop.CommandLineArguments = e.Args;
