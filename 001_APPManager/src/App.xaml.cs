@@ -677,7 +677,9 @@ namespace APPManager
 
                     // Each handler is attached only when the named element exists in the main
                     // window, and a missing element is skipped without logging. btn_back,
-                    // btn_unlock and passwordBox_unlock are kept in fields for later calls.
+                    // btn_unlock and passwordBox_unlock are kept in fields for later calls. The
+                    // title-bar buttons wired here are shown, as the resize thumbs are where they
+                    // are wired.
                     Image image_logo = I4Framework.Prop.MainWindow.FindName("image_logo") as Image;
                     if (image_logo != null)
                     {
@@ -688,12 +690,14 @@ namespace APPManager
                     if (btn_close != null)
                     {
                         btn_close.Click += new RoutedEventHandler(btn_close_Click);
+                        btn_close.Visibility = Visibility.Visible;
                     }
 
                     btn_back = I4Framework.Prop.MainWindow.FindName("btn_back") as Button;
                     if (btn_back != null)
                     {
                         btn_back.Click += new RoutedEventHandler(btn_back_Click);
+                        btn_back.Visibility = Visibility.Visible;
                     }
 
                     btn_unlock = I4Framework.Prop.MainWindow.FindName("TCM_btn_unlock") as Button;
@@ -712,6 +716,7 @@ namespace APPManager
                     if (btn_exit != null)
                     {
                         btn_exit.Click += new RoutedEventHandler(btn_exit_Click);
+                        btn_exit.Visibility = Visibility.Visible;
                     }
 
                     Image image_feedback = I4Framework.Prop.MainWindow.FindName("image_feedback") as Image;
@@ -786,6 +791,7 @@ namespace APPManager
                             if (btn_closeSystem != null)
                             {
                                 btn_closeSystem.Click += btn_closeSystem_Click;
+                                btn_closeSystem.Visibility = Visibility.Visible;
                             }
                         }
                     }
