@@ -26,6 +26,9 @@ namespace APPManager
         private static MarketConvertSettingWin marketConvertWin;
         private static SystemManager.CommissionSettingWindow commissionWin;
         private static SystemManager.SpreadStrategySettingWindow spreadStrategyWin;
+        private static TradePreferenceWindow tradePreferenceWin;
+        /// <summary>The trade preference page its window shows; the page is in no part, so the window opens empty.</summary>
+        public static UIElement tradePreference;
 
         /// <summary>The UI thread's context (the settings pages post their results to it).</summary>
         public static SynchronizationContext sync;
@@ -126,7 +129,7 @@ namespace APPManager
             Func.SendMessage(self, Define.MessageType.MSG, null, "ShowMCDRM");
         }
 
-        /// <summary>The main menu's setting windows (Tag "window:&lt;name&gt;"), each made once and shown again.</summary>
+        /// <summary>The main menu's setting windows (Tag "window:&lt;name&gt;"), each made once and shown again; "setting" shows the settings page.</summary>
         private void OpenSettingWindow(string name)
         {
             Window win = null;
@@ -161,6 +164,21 @@ namespace APPManager
                 case "mcgo":
                     win = mcgoWin ?? (mcgoWin = new SystemManager.MCgoSettingWindow());
                     break;
+                case "preference":
+                    win = tradePreferenceWin ?? (tradePreferenceWin = new TradePreferenceWindow());
+                    break;
+                case "setting":
+                    // The settings page (page5), as the tray's Settings opens it in each layout.
+                    if (NewAppManager == "1")
+                    {
+                        ShowPage(3, 1);
+                        SystemSettingPage.self.ShowPage(3);
+                    }
+                    else if (NewAppManager == "2" || MainWindowPostfix == "4")
+                        ShowPage(3, 3);
+                    else
+                        ShowPage(5, 1);
+                    return;
                 case "update":
                     DoSystemUpdate();
                     return;
