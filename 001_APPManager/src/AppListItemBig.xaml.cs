@@ -83,12 +83,15 @@ namespace APPManager
             border.MouseLeftButtonUp += Border_MouseLeftButtonUp;
             image.MouseLeftButtonUp += Image_MouseLeftButtonUp;
             image_star.MouseLeftButtonUp += Image_star_MouseLeftButtonUp;
-            // The star image is set here only for favorites; a tile that starts as non-favorite
-            // has no star source until its first toggle.
+            // A favourite shows the filled star, any other tile the empty one the toggle offers.
             if (MainContent.FavoriteApps.Contains(appid))
             {
                 image_star.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/star1.png", ImageFormat.Png);
                 favorite = true;
+            }
+            else
+            {
+                image_star.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/star2.png", ImageFormat.Png);
             }
         }
         private void Image_star_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)

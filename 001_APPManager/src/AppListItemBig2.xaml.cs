@@ -158,6 +158,10 @@ namespace APPManager
                 image_star.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/favorite_checked.png", ImageFormat.Png);
                 favorite = true;
             }
+            else
+            {
+                image_star.Source = (ImageSource)Func.GetImageFromFile(this, Prop.AppDictionariesAPath + "Images/favorite.png", ImageFormat.Png);
+            }
             // The group names carry the app id, so this tile reacts only to progress messages for
             // its own app. OnFrameworkMessageEx compares against the same strings, and the two
             // must stay in step.

@@ -29,9 +29,10 @@ namespace APPManager.SystemManager
 
             this.DataContext = settingData;
 
-            // Subscribes only to the product-add message. The other two groups handled below
-            // arrive only if they are registered elsewhere.
             Func.RegisterMessage(this, "APPM_AddCommissionProduct", false);
+            // A restore of the default settings empties the account and product lists.
+            Func.RegisterMessage(this, "APPM_RemoveAllAccountItem", false);
+            Func.RegisterMessage(this, "APPM_RemoveAllSymbolItem", false);
 
             // Applies the light-theme border look only for window variant "4" when the dark theme
             // is not in use.
