@@ -103,15 +103,15 @@ namespace APPManager
         public static readonly ReaderWriterLock _readerWriterLock_updateXml = new ReaderWriterLock();
         private static string UpdateXmlPath => Prop.AppRootPath + "update.xml";
 
-        /// <summary>The folder the protection library is loaded from; kept for the protected form.</summary>
+        // The protected update.xml's library (SetInit names its folder) and its AES forms: these
+        // would decode or encode the file with the code's hidden key, so they stay empty. A
+        // protected file is not read (its callers then log the missing decoded copy); the plain
+        // form above is read and written instead.
         public static void SetInit(string path) { }
 
-        /// <summary>Protected data is not decoded (no key): the target is left as it is.</summary>
-        public static void AesDecryptFile(string source, string target, string key) =>
-            Func.SystemLogger(Define.LogStatus.WARN, "Common", "[AesDecryptFile] protected file not decoded: " + source);
+        public static void AesDecryptFile(string source, string target, string key) { }
 
-        public static void AesEncryptFile(string source, string target, string key) =>
-            Func.SystemLogger(Define.LogStatus.WARN, "Common", "[AesEncryptFile] file not protected: " + source);
+        public static void AesEncryptFile(string source, string target, string key) { }
 
         public static void CreateUpdateXml()
         {
@@ -131,19 +131,24 @@ namespace APPManager
             return map;
         }
 
+        /// <summary>Writes update.xml; a write that fails is logged, as the update chain logs its other file errors.</summary>
         public static void WriteUpdateXml(IDictionary<string, string> entries)
         {
-            var doc = new XmlDocument();
-            XmlElement root = doc.CreateElement("root");
-            doc.AppendChild(root);
-            foreach (var entry in entries)
+            try
             {
-                XmlElement e = doc.CreateElement("property");
-                e.SetAttribute("name", entry.Key);
-                e.SetAttribute("value", entry.Value ?? "");
-                root.AppendChild(e);
+                var doc = new XmlDocument();
+                XmlElement root = doc.CreateElement("root");
+                doc.AppendChild(root);
+                foreach (var entry in entries)
+                {
+                    XmlElement e = doc.CreateElement("property");
+                    e.SetAttribute("name", entry.Key);
+                    e.SetAttribute("value", entry.Value ?? "");
+                    root.AppendChild(e);
+                }
+                doc.Save(UpdateXmlPath);
             }
-            doc.Save(UpdateXmlPath);
+            catch (Exception ex) { Func.SystemLogger(ex, (object)"Common"); }
         }
 
         #endregion

@@ -459,6 +459,8 @@ namespace APPManager
                         {
                             try
                             {
+                                // Made here, before the main content is built.
+                                startWin = new StartupWindow();
                                 Logger.Debug(null, "startWin.Show");
                                 startWin.Show();
                                 startWin.Activate();

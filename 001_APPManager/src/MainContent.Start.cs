@@ -28,19 +28,23 @@ namespace APPManager
 
         private static Timer lockTimer;
         private static bool coreStarted;
+        private static DispatcherTimer clockTimer;
+        /// <summary>The trading core's clock offset from the local clock, in seconds (the quote client's OnServerTimeDiff).</summary>
+        private static int serverTimeDiff;
 
+        /// <summary>
+        /// Built after ComponentsReady (I4EventInitialize), which sets what the pages, the tray
+        /// and the status bar read: the product line, version type, theme and layout settings.
+        /// </summary>
         public MainContent()
         {
             InitializeComponent();
             self = this;
             CurrentUIThread = Thread.CurrentThread;
             sync = new DispatcherSynchronizationContext(Dispatcher);
-            GetMenuDropAlignment();
-            LoadProperties();
             MenuBar.Visibility = NewAppManager == "1" ? Visibility.Visible : Visibility.Collapsed;
             menuBar2.Visibility = NewAppManager == "2" || MainWindowPostfix == "4" ? Visibility.Visible : Visibility.Collapsed;
 
-            startWin = new StartupWindow();
             messageBoxContainer = new MessageBoxContainer();
             appStoreWin = new AppStoreWindow();
             if (Prop.MainWindow?.FindName("border_status") is Border border_status)
@@ -51,6 +55,12 @@ namespace APPManager
             {
                 new StatusBar();
             }
+            // The status bar's clock: the core's time (the local clock and its offset) and the local time.
+            clockTimer = new DispatcherTimer(TimeSpan.FromSeconds(1), DispatcherPriority.Background, (s, e) =>
+            {
+                serverTimeData.ServerTime = DateTime.Now.AddSeconds(serverTimeDiff).ToString("HH:mm:ss");
+                serverTimeData.LocalTime = DateTime.Now.ToString("HH:mm:ss");
+            }, Dispatcher);
 
             // The pages every layout switches between (ShowPage, SystemSettingPage, the host windows).
             page1 = new AppList();
@@ -132,7 +142,6 @@ namespace APPManager
             Common.loginData.LoginEnable = true;
             Common.loginData.RegisterEnable = true;
             if (startWin != null && startWin.IsLoaded) startWin.Close();
-            Func.CloseSplashScreen();
             self.ShowMainWindow(showManager, -1, -1, -1, extern_login, Func.GetAppCommonProperty("AutoLogin", "0").ToString() == "1");
         }
 
@@ -145,6 +154,7 @@ namespace APPManager
                 QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
                 QuoteAPI.OnUserConfigUpdate += QuoteAPI_OnUserConfigUpdate;
                 QuoteAPI.OnGeneralQueryReturn += QuoteAPI_OnGeneralQueryReturn;
+                QuoteAPI.OnServerTimeDiff += diff => serverTimeDiff = diff;
             }
             TCoreAPI.Quote.Connect(QuoteAPI);
             if (QuoteAdvAPI == null)
@@ -275,7 +285,6 @@ namespace APPManager
                     m_notifyIcon.Visible = false;
                     m_notifyIcon.Dispose();
                 }
-                if (Func.GetAppGlobalPermanentData("EnableMouseHook", "0") == "1") MouseHook.UnSetMouseHook();
                 Application.Current.Shutdown();
             }
             catch (Exception ex)

@@ -266,6 +266,7 @@ namespace TechTrader
             I4Framework.Func.RegisterMessage(this, "I4_APP_RUN");
             m_GroupName = "I4_ChangeSymbol";
             I4Framework.Func.RegisterMessage(this, "I4_ChangeSymbol");
+            I4Framework.Func.RegisterMessage(this, "i3SendTopic");
             I4Framework.Func.RegisterMessage(this, "TopicForPopWindow");
             I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.TRACE, this, "RegisterMessage-"+mainControl.TC_StatusChange);
             I4Framework.Func.RegisterMessage(this, mainControl.TC_StatusChange);

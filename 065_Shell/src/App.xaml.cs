@@ -11,8 +11,8 @@ namespace Shell
 {
     /// <summary>
     /// The start: the main window as Prop.MainWindow, the content in its frame (the app manager,
-    /// told ComponentsReady, MainWindowReady and, at the first activation, MainWindowActived; or
-    /// the workspace), then the framework's I4_SystemReady (the quote, order and Greeks services
+    /// told ComponentsReady before it is built, then MainWindowReady and, at the first activation,
+    /// MainWindowActived; or the workspace), then the framework's I4_SystemReady (the quote, order and Greeks services
     /// connect on it).
     /// </summary>
     public partial class App : Application
@@ -52,10 +52,12 @@ namespace Shell
             else
             {
                 appManager = true;
+                // ComponentsReady sets the product line, version type and theme the content's
+                // pages, tray menu and status bar read as they are built.
+                MainContent.I4EventInitialize(new I4EventArgs(Status.ComponentsReady));
                 var content = new MainContent();
                 window.main_frame.Content = content;
                 Prop.MainPage = content;
-                MainContent.I4EventInitialize(new I4EventArgs(Status.ComponentsReady));
                 // The app manager keeps the window hidden here (IsShowMainWindow) until sign-in.
                 MainContent.I4EventInitialize(new I4EventArgs(Status.MainWindowReady));
             }
