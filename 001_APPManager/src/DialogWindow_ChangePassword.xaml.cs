@@ -484,6 +484,11 @@ namespace APPManager
                     // flag.
                     MainContent.memberAPI.TopicPublish("TRADE.CHANGE_PASSWORD", 0, brokerid + "-" + account + "[,]" + old_pwd_ice + "[,]" + pwd1_ice + "[,]" + needCertify, ref publishResult);
                     Func.SystemLogger(LogStatus.DEBUG, this, "[btn_ok_Click] send topic TRADE.CHANGE_PASSWORD " + brokerid + "-" + account);
+                    // The core answers the change in the publish's answer slot
+                    // ("broker-account,,,code,message"): it comes back as the ChangePwdResult
+                    // OnFrameworkMessageEx waits for.
+                    if (!string.IsNullOrEmpty(publishResult as string))
+                        Func.SendMessage(this, MessageType.Normal, publishResult, "ChangePwdResult");
                 }
                 else if (m_type == 1)
                 {
@@ -503,6 +508,8 @@ namespace APPManager
                     object publishResult = "";
                     MainContent.memberAPI.TopicPublish("TRADE.CHANGE_PASSWORD", 0, brokerid + "-" + account + "[,]" + old_pwd_ice + "[,]" + pwd1_ice + "[,]" + chgtype, ref publishResult);
                     Func.SystemLogger(LogStatus.DEBUG, this, "[btn_ok_Click] send topic TRADE.CHANGE_PASSWORD " + brokerid + "-" + account);
+                    if (!string.IsNullOrEmpty(publishResult as string))
+                        Func.SendMessage(this, MessageType.Normal, publishResult, "ChangePwdResult");
                 }
                 else if (m_type == 2)
                 {

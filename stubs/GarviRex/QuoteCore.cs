@@ -98,11 +98,11 @@ namespace GarviRex
                     string hot = kv.Value["HotMonth"];
                     if (hot != "" && !Instruments.ContainsKey(hot) && !aliases.ContainsKey(hot)) aliases[hot] = kv.Key;
                 }
-                // The trade side prices orders from the quotes and tick ladders too (TCoreSim.Quotes).
+                // The trade side prices orders from the quotes and tick ladders too, and takes the symbols' currencies and order types from the master (TCoreSim.Quotes).
                 foreach (string symbol in Instruments.Keys.Concat(aliases.Keys))
                 {
                     long reference = quotes[Resolve(symbol)].ReferencePrice;
-                    TCoreSim.Quotes.Seed(symbol, reference == long.MinValue ? (decimal?)null : reference / Scale, Field("TickSize", symbol));
+                    TCoreSim.Quotes.Seed(symbol, reference == long.MinValue ? (decimal?)null : reference / Scale, Field("TickSize", symbol), Instruments[Resolve(symbol)]);
                 }
                 // The core takes SymbolMasterLoadMs (TCoreSim.ini) from its start to load its symbol
                 // master, once; the clients connected by then are told when it is in.

@@ -104,6 +104,7 @@ namespace TCTradeWrapperAPILib
                     RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_MARGIN, key);
                     OnPositionTracker?.Invoke();
                     break;
+                case TradeChange.Exercise: RaiseAccountUpdate((int)ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_EXERCISE_STATUS, key); break;
             }
         }
 
@@ -117,6 +118,7 @@ namespace TCTradeWrapperAPILib
                 case 5: return TradeCore.FindAccount(accMask) == null ? 0 : 1;
                 case 6: case 7: case 10: return TradeCore.Positions(accMask).Count;
                 case 12: return TradeCore.ClosedPositions(accMask).Count;
+                case 21: return TradeCore.Exercises(accMask).Count;
                 default: return 0;
             }
         }
@@ -177,6 +179,11 @@ namespace TCTradeWrapperAPILib
                     var closed = TradeCore.ClosedPositions(accMask);
                     if (index < 0 || index >= closed.Count || !(data is ADIFutureClosedPosition cp)) return 0;
                     Fill(cp, closed[index]);
+                    return 1;
+                case 21:
+                    var exercises = TradeCore.Exercises(accMask);
+                    if (index < 0 || index >= exercises.Count || !(data is ADIExerciseStatus es)) return 0;
+                    Fill(es, exercises[index]);
                     return 1;
                 default:
                     return 0;
@@ -274,10 +281,11 @@ namespace TCTradeWrapperAPILib
             return TradeCore.Replace(replace.ReportID, price, stop, reduce, tif) ? 1 : -4;
         }
 
-        /// <summary>The order types the core takes, "TYPE:TIF,TIF;..." (OrderTypeMatrix of TCoreSim.ini).</summary>
-        public string GetOrderTypeMatrix(string brokerID, string account, string symbol, int synthetic) => Settings.Get("OrderTypeMatrix", "");
+        /// <summary>The order types the core takes from the account in the symbol, "TYPE:TIF,TIF;..." (TradeCore.OrderTypes).</summary>
+        public string GetOrderTypeMatrix(string brokerID, string account, string symbol, int synthetic) => TradeCore.OrderTypes(brokerID + "-" + account, symbol);
 
-        public string GetProductCurrency(string symbol) => Settings.Get("Currency", "");
+        /// <summary>The symbol's currency in the core's symbol master; "" for a symbol it lacks.</summary>
+        public string GetProductCurrency(string symbol) => Quotes.Info(symbol, "Currency") ?? "";
 
         /// <summary>The core puts no market limits on accounts: no message.</summary>
         public string GetNoMarketTrans(string accMask, string symbol) => "";
@@ -409,6 +417,19 @@ namespace TCTradeWrapperAPILib
                     r.TouchCondition = fields[o.TouchField % 10 % fields.Length] + " " + ops[c] + " " + value.Value.ToString("0.##########", CultureInfo.InvariantCulture);
             }
             r.FillIDs.Clear(); r.FillIDs.AddRange(o.FillIDs); r.FilledOrdersCount = o.FillIDs.Count;
+        }
+
+        private static void Fill(ADIExerciseStatus e, SimExercise s)
+        {
+            var acc = TradeCore.FindAccount(s.BrokerID + "-" + s.Account);
+            foreach (var (key, value) in new[] {
+                ("LoginID", acc?.LoginID), ("UserName", acc?.AccountName), ("BrokerID", s.BrokerID), ("BrokerName", acc?.BrokerName), ("Account", s.Account),
+                ("AccountName", acc?.AccountName), ("Symbol", s.Symbol), ("Volume", s.Volume.ToString(CultureInfo.InvariantCulture)), ("RequestID", s.RequestID),
+                ("ExecOrderSysID", s.RequestID), ("ExchangeID", Queries.Part(s.Symbol, 2)), ("ExchangeInstID", Queries.Part(s.Symbol, 3)),
+                ("TradingDay", s.InsertDate.ToString(CultureInfo.InvariantCulture)), ("InsertDate", s.InsertDate.ToString(CultureInfo.InvariantCulture)),
+                ("InsertTime", s.InsertTime.ToString("000000", CultureInfo.InvariantCulture)), ("UpdateTime", s.InsertTime.ToString("000000", CultureInfo.InvariantCulture)),
+                ("StatusMsg", "exercised at " + s.Value.ToString(CultureInfo.InvariantCulture)) })
+                e.Items[key] = value ?? "";
         }
 
         private static void Fill(RptFilledOrder r, SimFill f)

@@ -49,7 +49,7 @@ namespace TCTradeWrapperAPILib
         public string GetItemString(string key) => GetItemData(key);
     }
 
-    /// <summary>Exercise status record; the simulated core holds no exercises.</summary>
+    /// <summary>Exercise status record: one exercise of a long option holding (TradeCore.Exercise).</summary>
     public class ADIExerciseStatus : ADIData { }
 
     /// <summary>Combination order record; the simulated core holds no combinations.</summary>

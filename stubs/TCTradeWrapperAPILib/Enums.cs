@@ -1,6 +1,6 @@
 // Stand-in for the trade COM client's constants (TCTradeWrapperAPILib). Values follow what the
 // callers send and test: data kinds 1 account, 5 margin, 6/7/10 positions, 12 closed positions,
-// 31 account groups; report kinds 0 one report, 3 all, 4/5 working orders of a symbol; order
+// 21 exercises, 31 account groups; report kinds 0 one report, 3 all, 4/5 working orders of a symbol; order
 // types 1 market, 2 limit, 3 stop, 4 stop limit; exec types 0 new, 4 partly filled, 5 filled,
 // 6 replaced, 8 rejected, 10 cancelled, 12 note; new-order kinds 8 stock, 9 futures/options.
 namespace TCTradeWrapperAPILib
@@ -12,8 +12,10 @@ namespace TCTradeWrapperAPILib
         ACCOUNT_DATA_TYPE_POSITION_VIRTUAL = 40, ACCOUNT_DATA_TYPE_REALTIME_POSITION_VIRTUAL = 41,
         ACCOUNT_DATA_TYPE_REALTIME_POSITION_DETAIL = 42, ACCOUNT_DATA_TYPE_CASH_DIVIDEND = 43, ACCOUNT_DATA_TYPE_AVAILABLE = 44,
         ACCOUNT_DATA_TYPE_FUTURE_CLOSED = 12, ACCOUNT_DATA_TYPE_GROUP_ACCOUNT = 31,
+        // The exercise requests (026 reads them under 21).
+        ACCOUNT_DATA_TYPE_EXERCISE_STATUS = 21,
         // Kinds the simulated core holds no data for (it never sends them).
-        ACCOUNT_DATA_TYPE_REALTIME_POSITION_2 = 8, ACCOUNT_DATA_TYPE_EXERCISE_STATUS = 11,
+        ACCOUNT_DATA_TYPE_REALTIME_POSITION_2 = 8,
     }
     public enum RequestType { ACCOUNT_DATA_TYPE_ACCOUNT = 1, ACCOUNT_DATA_TYPE_POSITION = 6 }
     public enum TCAcctQueryType { Query_Account = 1, Query_Position = 6, Query_AccountGroup = 31 }

@@ -1,6 +1,6 @@
 // Stand-in for the trading core's general query service (GeneralQuery of the trade and quote
-// clients). Queries are answered from the core's own book: option netting, fill history, the
-// night-session and fund margin, the trade-cost check and the account data password. The broker
+// clients). Queries are answered from the core's own book: option netting, option exercise, fill
+// history, the night-session and fund margin, the trade-cost check and the account data password. The broker
 // data this core does not hold (bank accounts, fund records, share lending, exercise and risk
 // notices) is an empty result; broker services it lacks (fund transfers, share locks, self-close)
 // and unknown queries are refused as not served ("ERROR:-300"). Listing replies are a result
@@ -36,6 +36,10 @@ namespace TCoreSim
                 case "OptionNettingApply":
                     return int.TryParse(Get("VOLUME"), out int volume) && TradeCore.Net(mask, Get("SYMBOL"), volume)
                         ? "OK" : "ERROR:" + Get("SYMBOL") + " holds fewer than " + Get("VOLUME") + " on both sides";
+                case "EXERCISE":
+                    int.TryParse(Get("VOLUME"), out int qty);
+                    string refused = TradeCore.Exercise(mask, Get("SYMBOL"), qty);
+                    return refused == "" ? "OK" : "ERROR:" + refused;
                 case "QueryHistoryFilled": return FillHistory(mask, Get("START_DATE"), Get("END_DATE"));
                 case "QueryMarginNight": return NightMargin(mask);
                 case "QryFundMargin": return FundMargin(mask);
@@ -127,15 +131,14 @@ namespace TCoreSim
         }
 
         /// <summary>
-        /// The account's data password (AccountPassword=BrokerID,Account,Password lines of
-        /// TCoreSim.ini), given only to the account's own login id (ROC_ID); refused ("ERROR:0")
-        /// for an unknown account, another login id, or an account with no password set.
+        /// The account's data password (the one the core keeps, TradeCore.Password), given only to
+        /// the account's own login id (ROC_ID); refused ("ERROR:0") for an unknown account, another
+        /// login id, or an account with no password set.
         /// </summary>
         private static string AccountDataPassword(string brokerID, string account, string loginID, string accMask)
         {
             SimAccount acc = TradeCore.FindAccount(brokerID + "-" + account);
-            string password = Settings.GetAll("AccountPassword").Select(l => l.Split(new[] { ',' }, 3))
-                .Where(f => f.Length == 3 && f[0].Trim() == brokerID && f[1].Trim() == account).Select(f => f[2]).LastOrDefault();
+            string password = TradeCore.Password(brokerID + "-" + account);
             if (acc == null || acc.LoginID != loginID || string.IsNullOrEmpty(password)) return "ERROR:0";
             return "ACCOUNT_MASK=" + accMask + "&Pwd=" + Uri.EscapeDataString(password) + "&MeEncode=" + password;
         }

@@ -36,6 +36,7 @@ namespace TCoreSim
     {
         private static readonly Dictionary<string, SimQuote> last = new Dictionary<string, SimQuote>();
         private static readonly Dictionary<string, string> ladders = new Dictionary<string, string>();
+        private static readonly Dictionary<string, IReadOnlyDictionary<string, string>> master = new Dictionary<string, IReadOnlyDictionary<string, string>>();
 
         /// <summary>Raised after each tick (symbol), once the core has acted on its own triggers.</summary>
         public static event Action<string> Ticked;
@@ -46,14 +47,21 @@ namespace TCoreSim
             lock (last) return last.TryGetValue(symbol ?? "", out var q) ? q : null;
         }
 
-        /// <summary>The symbol's tick ladder (the symbol master's TickSize) and its price before its first tick (its reference price; null when it has none), without acting on them.</summary>
-        public static void Seed(string symbol, decimal? reference, string tickSize)
+        /// <summary>The symbol's tick ladder (the symbol master's TickSize), its price before its first tick (its reference price; null when it has none) and its row of the symbol master (Currency, Underlying, TradableOrderType ...), without acting on them.</summary>
+        public static void Seed(string symbol, decimal? reference, string tickSize, IReadOnlyDictionary<string, string> row)
         {
             lock (last)
             {
                 ladders[symbol] = tickSize ?? "";
+                master[symbol] = row;
                 if (reference != null && !last.ContainsKey(symbol)) last[symbol] = new SimQuote { Last = reference.Value };
             }
+        }
+
+        /// <summary>A field of the symbol's row of the symbol master; null for a symbol the master lacks.</summary>
+        public static string Info(string symbol, string field)
+        {
+            lock (last) return master.TryGetValue(symbol ?? "", out var row) ? (row.TryGetValue(field, out string v) ? v : "") : null;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 // Stand-in for the trading core's topic service: TopicSub/TopicUnsub/TopicPublish of every COM
-// client stand-in meet here, and each subscriber gets the publish through its OnSetTopic event.
+// client stand-in meet here, and each subscriber gets the publish through its OnSetTopic event;
+// the core answers the trade password change (TRADE.CHANGE_PASSWORD) itself.
 using System.Collections.Generic;
 
 namespace TCoreSim
@@ -9,6 +10,9 @@ namespace TCoreSim
     public static class Topics
     {
         private static readonly Dictionary<string, List<TopicReceiver>> subscribers = new Dictionary<string, List<TopicReceiver>>();
+
+        // The topics the core itself serves.
+        static Topics() => Subscribe("TRADE.CHANGE_PASSWORD", TradeCore.ChangePassword);
 
         public static void Subscribe(string topic, TopicReceiver receiver)
         {

@@ -1,8 +1,8 @@
 // Stand-in for the local trading core's trade side (the server behind the trade COM clients):
 // trading accounts, the order book (touch, stop and two-leg orders triggered by the quote ticks, the
 // follow-up orders of an order group armed by its first order's fill), fills at the order price,
-// positions, closed positions and margin, kept in this process and shared by every trade client
-// stand-in.
+// positions, closed positions, option exercises, margin and the accounts' passwords, kept in this
+// process and shared by every trade client stand-in.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -81,7 +81,15 @@ namespace TCoreSim
         public decimal Excess => Equity - Margin;
     }
 
-    public enum TradeChange { Order, Fill, Positions }
+    /// <summary>An exercise of a long option holding; Value is what one unit was settled at (its intrinsic value).</summary>
+    public class SimExercise
+    {
+        public string RequestID, BrokerID, Account, Symbol;
+        public int Volume, InsertDate, InsertTime;
+        public decimal Value;
+    }
+
+    public enum TradeChange { Order, Fill, Positions, Exercise }
 
     /// <summary>
     /// The core's book. New orders are accepted (or rejected for an unknown account or a
@@ -102,6 +110,8 @@ namespace TCoreSim
         private static readonly Dictionary<string, SimFill> fills = new Dictionary<string, SimFill>();
         private static readonly List<SimPosition> positions = new List<SimPosition>();
         private static readonly List<SimClosed> closed = new List<SimClosed>();
+        private static readonly List<SimExercise> exercises = new List<SimExercise>();
+        private static readonly Dictionary<string, string> passwords = new Dictionary<string, string>();
         private static int sequence;
         private static bool loaded;
 
@@ -175,7 +185,8 @@ namespace TCoreSim
                 Stamp(order);
                 if (FindAccount(order.Mask) == null || order.OrderQty < 1)
                 {
-                    order.ExecType = 8; order.ErrorCode = -1; order.LeavesQty = 0;
+                    // The error codes are the simulated broker's (ErrCode_SIM.ini): -1 unknown account, -2 quantity below one.
+                    order.ExecType = 8; order.ErrorCode = FindAccount(order.Mask) == null ? -1 : -2; order.LeavesQty = 0;
                     order.ExecTypeText = FindAccount(order.Mask) == null ? "account not found" : "quantity below one";
                 }
                 else
@@ -443,6 +454,86 @@ namespace TCoreSim
             return true;
         }
 
+        /// <summary>The exercises of an account ("BrokerID-Account"), oldest first.</summary>
+        public static List<SimExercise> Exercises(string mask) { lock (Sync) return exercises.Where(e => e.BrokerID + "-" + e.Account == mask).ToList(); }
+
+        /// <summary>
+        /// Exercises qty of an account's long holding of an option ("TC.O.TWF.TXO.202703.C.23000"):
+        /// settled in cash at its intrinsic value against the last price of its underlying (the
+        /// symbol master's Underlying), the difference to its average price realized as a closing;
+        /// answers "" when done, else why it was refused.
+        /// </summary>
+        public static string Exercise(string mask, string symbol, int qty)
+        {
+            lock (Sync)
+            {
+                var p = positions.FirstOrDefault(x => x.BrokerID + "-" + x.Account == mask && x.Symbol == symbol);
+                if (Queries.Part(symbol, 1) != "O" || p == null || qty < 1 || qty > p.LongQty) return symbol + " holds fewer than " + qty + " long";
+                SimQuote under = Quotes.Get(Quotes.Info(symbol, "Underlying"));
+                if (under == null) return "no price for the underlying of " + symbol;
+                decimal.TryParse(Queries.Part(symbol, 6), NumberStyles.Float, CultureInfo.InvariantCulture, out decimal strike);
+                decimal value = Math.Max(0, Queries.Part(symbol, 5) == "C" ? under.Last - strike : strike - under.Last);
+                decimal profit = (value - p.LongAvg) * qty;
+                p.LongQty -= qty; p.Realized += profit; p.UpdateID++;
+                var now = DateTime.UtcNow;
+                int date = int.Parse(now.ToString("yyyyMMdd")), time = int.Parse(now.ToString("HHmmss"));
+                closed.Add(new SimClosed
+                {
+                    BrokerID = p.BrokerID, Account = p.Account, Symbol = symbol, Side = 2, Qty = qty, OpenPrice = p.LongAvg, ClosePrice = value,
+                    Profit = profit, OpenDate = date, TransactDate = date, TransactTime = time,
+                });
+                sequence++;
+                exercises.Add(new SimExercise { RequestID = "E" + sequence.ToString("D8"), BrokerID = p.BrokerID, Account = p.Account, Symbol = symbol, Volume = qty, InsertDate = date, InsertTime = time, Value = value });
+            }
+            Changed?.Invoke(TradeChange.Positions, mask);
+            Changed?.Invoke(TradeChange.Exercise, mask);
+            return "";
+        }
+
+        /// <summary>
+        /// The order types (and their times in force, "TYPE:TIF,TIF;...") the core takes from an
+        /// account in a symbol: those of OrderTypeMatrix (TCoreSim.ini) that the symbol master lists
+        /// for the symbol (TradableOrderType); "" for an unknown account, an exchange the account does
+        /// not trade on (its OrderExchange) or a symbol the master lacks.
+        /// </summary>
+        public static string OrderTypes(string mask, string symbol)
+        {
+            SimAccount acc = FindAccount(mask);
+            string tradable = Quotes.Info(symbol, "TradableOrderType");
+            if (acc == null || tradable == null || (acc.OrderExchange != "" && !acc.OrderExchange.Split(':').Contains(Queries.Part(symbol, 2)))) return "";
+            return string.Concat(Settings.Get("OrderTypeMatrix", "").Split(';').Where(e => tradable.Split(';').Contains(e.Split(':')[0])).Select(e => e + ";"));
+        }
+
+        /// <summary>The password the core keeps for an account (AccountPassword lines of TCoreSim.ini, then the changes made); null when it keeps none.</summary>
+        public static string Password(string mask) { lock (Sync) { Load(); return passwords.TryGetValue(mask ?? "", out string p) ? p : null; } }
+
+        /// <summary>
+        /// The topic TRADE.CHANGE_PASSWORD, "BrokerID-Account[,]old[,]new[,]flag" (the passwords
+        /// one two-hex-digit code a character, '|'-joined, as the member client encodes them): the
+        /// account's password becomes new when old is the one the core keeps. The answer, in the
+        /// publish's answer slot, is "BrokerID-Account,,,code,message" (code 0 changed, -1 refused;
+        /// flag 1 asks for a fund password, which the core does not keep). A request without a new
+        /// password (a change given up) is not answered.
+        /// </summary>
+        public static void ChangePassword(string topic, int lParam, string strParam, ref object pvParam)
+        {
+            string[] f = (strParam ?? "").Split(new[] { "[,]" }, StringSplitOptions.None);
+            if (f.Length < 4 || f[2] == "") return;
+            string error = null;
+            lock (Sync)
+            {
+                Load();
+                if (FindAccount(f[0]) == null) error = "account not found";
+                else if (f[3] == "1") error = "the core keeps no fund password";
+                else if (!passwords.TryGetValue(f[0], out string kept) || kept != Decode(f[1])) error = "old password does not match";
+                else passwords[f[0]] = Decode(f[2]);
+            }
+            pvParam = f[0] + ",,," + (error == null ? "0,password changed" : "-1," + error);
+        }
+
+        private static string Decode(string codes) =>
+            string.Concat(codes.Split('|').Select(c => byte.TryParse(c, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out byte b) ? ((char)b).ToString() : "\0"));
+
         // Side 1 buys, any other side sells; a fill first closes the opposite side, then opens. A
         // futures or options fill of an order sent to open (position effect 0) only opens: both
         // sides are then held, as the exchange keeps them until they are netted (Net).
@@ -487,7 +578,7 @@ namespace TCoreSim
             o.TransactTime = int.Parse(now.ToString("HHmmss"));
         }
 
-        // Accounts listed in the settings file join the book the first time it is used.
+        // Accounts listed in the settings file, and their passwords, join the book the first time it is used.
         private static void Load()
         {
             if (loaded) return;
@@ -502,6 +593,11 @@ namespace TCoreSim
                     Cash = decimal.Parse(f[4].Trim(), CultureInfo.InvariantCulture), BrokerName = f[0].Trim(), LoginID = f[1].Trim(),
                     OrderExchange = f.Length > 5 ? f[5].Trim() : "",
                 });
+            }
+            foreach (string line in Settings.GetAll("AccountPassword"))
+            {
+                var f = line.Split(new[] { ',' }, 3);
+                if (f.Length == 3 && f[2] != "") passwords[f[0].Trim() + "-" + f[1].Trim()] = f[2];
             }
         }
     }
