@@ -35,6 +35,8 @@ namespace Shell
             // The watch lists are converted from Big5 once (060).
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Prop.CommandLineArguments = e.Args;
+            // The brokers' error texts (010), which the order reports show for an error code.
+            new ReadINI.ErrCode();
 
             var window = new MainWindow();
             MainWindow = window;
