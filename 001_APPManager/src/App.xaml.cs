@@ -357,7 +357,7 @@ namespace APPManager
                             break;
 
                         case 6:
-                            Context.Content = page6;
+                            Context.Content = PageHostWindow.TakePage(page6);
                             break;
 
                         case 7:

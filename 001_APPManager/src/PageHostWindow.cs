@@ -32,6 +32,21 @@ namespace APPManager
             e.Cancel = true;
             Hide();
         }
+
+        /// <summary>
+        /// A shared page (such as the help page, page6) about to be shown in a host: it is first
+        /// taken out of the host that holds it, since an element has one parent at a time.
+        /// </summary>
+        public static T TakePage<T>(T page) where T : FrameworkElement
+        {
+            switch (page?.Parent)
+            {
+                case Border border: border.Child = null; break;
+                case ContentControl host: host.Content = null; break;
+                case Panel panel: panel.Children.Remove(page); break;
+            }
+            return page;
+        }
     }
 
     /// <summary>The app store (list, app info and app management pages) of the floating layout.</summary>
@@ -82,10 +97,10 @@ namespace APPManager
         {
             switch (section)
             {
-                case 1: Context.Content = MainContent.page3; break;
-                case 3: Context.Content = MainContent.page10; break;
-                case 4: Context.Content = MainContent.page6; break;
-                default: Context.Content = MainContent.page5; break;
+                case 1: Context.Content = TakePage(MainContent.page3); break;
+                case 3: Context.Content = TakePage(MainContent.page10); break;
+                case 4: Context.Content = TakePage(MainContent.page6); break;
+                default: Context.Content = TakePage(MainContent.page5); break;
             }
         }
     }

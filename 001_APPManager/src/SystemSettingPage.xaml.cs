@@ -97,7 +97,7 @@ namespace APPManager
                     btn_system.Style = I4Framework.Func.GetResource("APPM.SystemSettingItem_Selected") as Style;
                     break;
                 case 5:
-                    Context.Content = MainContent.page6;
+                    Context.Content = PageHostWindow.TakePage(MainContent.page6);
                     btn_help.Style = I4Framework.Func.GetResource("APPM.SystemSettingItem_Selected") as Style;
                     break;
                 case 6:

@@ -22,9 +22,10 @@ namespace APPManager.SystemManager
             if (Prop.MainWindow.IsLoaded)
                 Icon = Prop.MainWindow.Icon;
 
-            // A WPF element can have only one parent, so page6 must not be attached elsewhere
-            // while this border holds it.
-            border.Child = MainContent.page6;
+            // A WPF element can have only one parent: page6 is taken from the host that holds it
+            // (the settings pages show it too) each time this window shows.
+            border.Child = PageHostWindow.TakePage(MainContent.page6);
+            IsVisibleChanged += (s, e) => { if (IsVisible) border.Child = PageHostWindow.TakePage(MainContent.page6); };
 
             if (MainContent.AppExtendedResources == "Dark")
                 this.Style = Func.GetResource("BlackWindow", null) as Style;
