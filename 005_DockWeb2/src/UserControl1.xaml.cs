@@ -170,6 +170,7 @@ namespace DockWeb2
                         if (Parent == null)
                         {
                             cefBrowser.Dispose();
+                            Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(Cef.Shutdown));
 
                             dict_account2pwd.Clear();
                             accountMap.Clear();

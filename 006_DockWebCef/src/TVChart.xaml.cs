@@ -151,8 +151,7 @@ namespace DockWebCef
         }
 
         /// <summary>
-        /// 建立報價連線: the shared QuoteAPI, wired to this chart's handlers, then the
-        /// extended-login token is asked for.
+        /// 建立報價連線: the shared QuoteAPI, wired to this chart's handlers.
         /// </summary>
         private void GetAPIAsync()
         {
@@ -164,7 +163,6 @@ namespace DockWebCef
                 api.OnSetTopic += QuoteAPI_OnSetTopic;
                 QuoteAPI = api;
                 TCoreAPI.Quote.Connect(QuoteAPI);
-                GetToken();
             }
             catch (Exception ex)
             {

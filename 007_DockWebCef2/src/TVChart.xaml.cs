@@ -165,6 +165,21 @@ namespace DockWebCef2
             // captured here for logging and message routing.
             TC_HashCode = this.GetHashCode().ToString();
             TC_Guid = Guid.NewGuid().ToString() + "_" + TC_HashCode;
+            var result = "";
+            // A missing registry value shows the overlay that links to the runtime installer. The
+            // browser is still created either way.
+            object resultValue = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Microsoft\EdgeUpdate\Clients\{F3017226-FE2A-4295-8BDF-00C3A9A7E4C5}", "location", null);
+            if (resultValue != null)
+            {
+                result = resultValue.ToString();
+            }
+            else
+            {
+                border_error.Visibility = Visibility.Visible;
+            }
+
+            SystemLogger(LogStatus.INFO, this, "WebView location=" + result);
+
             
             m_dtOpenTime = DateTime.Now;
             // Same timestamp scheme as CalDT. Both must stay in step with TC_CK.
@@ -238,7 +253,6 @@ namespace DockWebCef2
                         api.OnSetTopic += QuoteAPI_OnSetTopic;
                         QuoteAPI = api;
                         Quote.Connect(QuoteAPI);
-                        GetToken();
                     }
                     catch (Exception ex)
                     {

@@ -494,10 +494,9 @@ namespace EarlyInitialize
                     Readed = true;
                 }
 
-                // The file is read only while the value is unset (-1, as ClearOrderBoxClickType
-                // leaves it); a value assigned through the setter is returned as it is.
-                if (!Readed)
-                    return orderBoxClickType;
+                // The file is read on every get. The cached value only decides whether permanent
+                // data is reloaded, so a value assigned through the setter is replaced on the next
+                // read.
                 string filename = I4Framework.Prop.AppGlobalRootPath + "UserSetting.ini";
                 string OrderBoxClickType = TCoreAPI.Util.ReadString("AppManager", "OrderBoxClickType", null, filename, "utf-8", 1024);
 
@@ -627,10 +626,8 @@ namespace EarlyInitialize
         {
             get
             {
-                // A value assigned through the setter is returned; while none is, permanent data
-                // is reloaded on each get. An empty setting yields "1".
-                if (_MarginLevelCal != "")
-                    return _MarginLevelCal;
+                // The getter never returns the stored field; it only uses it to choose whether to
+                // reload. An empty setting yields "1".
                 bool Readed = false;
                 if (_MarginLevelCal == "")
                 {

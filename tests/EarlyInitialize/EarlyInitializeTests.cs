@@ -73,20 +73,12 @@ namespace Tests.EarlyInitialize
         }
 
         [Fact]
-        public void SetSettingsAreReturnedUntilCleared()
+        public void OrderBoxClickTypeIsDoubleClickOnlyForOne()
         {
             UserSetting("[AppManager]\nOrderBoxClickType=1\n");
-            m.ClearOrderBoxClickType();
             Assert.Equal(OrderBoxClickTypeEnum.DoubleClick, m.OrderBoxClickType);
-            m.OrderBoxClickType = OrderBoxClickTypeEnum.DirectClick;
+            UserSetting("[AppManager]\nOrderBoxClickType=0\n");
             Assert.Equal(OrderBoxClickTypeEnum.DirectClick, m.OrderBoxClickType);
-            m.ClearOrderBoxClickType();
-            Assert.Equal(OrderBoxClickTypeEnum.DoubleClick, m.OrderBoxClickType);
-
-            Assert.Equal("1", m.MarginLevelCal);
-            m.MarginLevelCal = "2";
-            Assert.Equal("2", m.MarginLevelCal);
-            m.MarginLevelCal = "";
         }
 
         [Fact]
