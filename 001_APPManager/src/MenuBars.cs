@@ -64,48 +64,30 @@ namespace APPManager
         }
     }
 
-    /// <summary>The floating layout's login panel: the member id and the order and fill counts (floatingModeData).</summary>
+    /// <summary>
+    /// The floating layout's login panel (the member id and the order and fill counts), which the
+    /// member events and the report counts update when there is one. No part shows one, so self
+    /// and floatingModeData stay null and the callers pass it by.
+    /// </summary>
     public class FloatingModeUserControl : UserControl
     {
         public static FloatingModeUserControl self;
         public static FloatingModeData floatingModeData;
-        private readonly TextBlock text_loginID = new TextBlock();
 
-        public FloatingModeUserControl()
+        public void ChangeLoginID(string loginid) { }
+
+        public class FloatingModeData
         {
-            self = this;
-            floatingModeData = new FloatingModeData();
-            DataContext = floatingModeData;
-            StackPanel panel = new StackPanel { Orientation = Orientation.Horizontal };
-            panel.Children.Add(text_loginID);
-            foreach (string field in new[] { "OrderCount", "FillCount" })
-            {
-                TextBlock count = new TextBlock { Margin = new Thickness(8, 0, 0, 0) };
-                count.SetBinding(TextBlock.TextProperty, field);
-                panel.Children.Add(count);
-            }
-            Content = panel;
-        }
-
-        public void ChangeLoginID(string loginid) => text_loginID.Text = loginid;
-
-        public class FloatingModeData : System.ComponentModel.INotifyPropertyChanged
-        {
-            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
-            private int orderCount, fillCount;
-            public int OrderCount { get { return orderCount; } set { orderCount = value; PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("OrderCount")); } }
-            public int FillCount { get { return fillCount; } set { fillCount = value; PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("FillCount")); } }
+            public int OrderCount, FillCount;
         }
     }
 
-    /// <summary>The TW layout's handle that widens the main window again (shown by UserControl_Loaded).</summary>
+    /// <summary>
+    /// The TW layout's handle that widens the main window again, which UserControl_Loaded shows
+    /// when there is one. No part makes one, so self stays null.
+    /// </summary>
     public class MainWindowExpander : UserControl
     {
         public static MainWindowExpander self;
-
-        public MainWindowExpander()
-        {
-            self = this;
-        }
     }
 }

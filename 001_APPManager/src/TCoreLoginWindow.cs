@@ -15,6 +15,9 @@ namespace APPManager
     public class TCoreLoginWindow4 : Window
     {
         private readonly PasswordBox passwordBox = new PasswordBox { Margin = new Thickness(0, 4, 0, 4) };
+        // With EnableCaptcha "1" (which turns auto-login off) the login button asks for the code the captcha shows.
+        private readonly Captcha captcha;
+        private readonly TextBox captchaBox;
 
         public TCoreLoginWindow4()
         {
@@ -41,6 +44,14 @@ namespace APPManager
             };
             remember.Click += (s, e) => Func.SetAppCommonProperty("RememberPwd", remember.IsChecked == true ? "1" : "0", false, null);
             panel.Children.Add(remember);
+            if (Func.GetAppGlobalPermanentData("EnableCaptcha", "0", false) == "1")
+            {
+                captchaBox = new TextBox { Margin = new Thickness(0, 4, 0, 4) };
+                captcha = new Captcha { Height = 30, Cursor = System.Windows.Input.Cursors.Hand };
+                panel.Children.Add(new TextBlock { Text = Func.GetResource("TCoreLogin.Captcha", "Verification code").ToString() });
+                panel.Children.Add(captchaBox);
+                panel.Children.Add(captcha);
+            }
             TextBlock error = new TextBlock { TextWrapping = TextWrapping.Wrap, Foreground = System.Windows.Media.Brushes.Red, Margin = new Thickness(0, 4, 0, 4) };
             error.SetBinding(TextBlock.TextProperty, "ErrMsg");
             panel.Children.Add(error);
@@ -53,6 +64,13 @@ namespace APPManager
 
         public void btn_login_Click(object sender, RoutedEventArgs e)
         {
+            if (captcha != null && captchaBox.Text.Trim() != captcha.code)
+            {
+                Common.loginData.ErrMsg = Func.GetResource("TCoreLogin.CaptchaError", "Wrong verification code").ToString();
+                captchaBox.Text = "";
+                captcha.Reset();
+                return;
+            }
             DoLogin(false, 0, true, false);
         }
 
