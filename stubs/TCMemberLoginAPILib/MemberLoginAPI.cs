@@ -4,7 +4,6 @@
 // member adds the trade accounts the core's book holds. It grants nothing: every entitlement it
 // is asked about is absent and every permission has expired.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using TCoreSim;
 
@@ -23,7 +22,6 @@ namespace TCMemberLoginAPILib
 
         /// <summary>The member signed in through this client; null when no one is.</summary>
         private string member;
-        private readonly Dictionary<string, string> services = new Dictionary<string, string>();
 
         /// <summary>Connects to the core at the Host of TCoreSim.ini; -1 unless that is this machine.</summary>
         public int Connect(string host, string systemName) => TradeCore.HostIsLocal() ? 1 : -1;
@@ -61,17 +59,8 @@ namespace TCMemberLoginAPILib
             return 0;
         }
 
-        /// <summary>Keeps a general service value the client sets (GetGeneralService reads it back).</summary>
-        public int SetGeneralService(string name, string value)
-        {
-            lock (services) services[name] = value;
-            return 1;
-        }
-
-        public string GetGeneralService(string name)
-        {
-            lock (services) return services.TryGetValue(name, out string value) ? value : "";
-        }
+        /// <summary>Takes a general service value the client sets; nothing reads it back.</summary>
+        public int SetGeneralService(string name, string value) => 1;
 
         /// <summary>Entitlement queries (2, 3 and the rest) find nothing: result stays as given, "" for a read.</summary>
         public void DoSomething(int action, int param1, string param2, ref object result)
