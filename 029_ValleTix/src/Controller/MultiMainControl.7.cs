@@ -45,19 +45,9 @@ namespace ValleTix.Controller
         private bool m_IscboMins;
         private bool m_bTimerChangeSymbol;
         private DispatcherTimer m_timerChangeSymbol;
-        private static bool m_isSettingSaved = false;
 
-
-
-
-        public static int m_nRecoveringHashCode = 0;
-        public static List<int> m_listRecoveringHashCode = new List<int>();
-
-        
         public static bool m_bQuoteAPIJobRunning = false;
         public static bool m_bQuoteAPIRecovering = false;
-
-        private static Mutex m_writeFileMutex = new Mutex();
 
         private void TimerChangeSymbol(object sender, EventArgs e) {
             SystemLogger(Define.LogStatus.Record, this, "TimerChangeSymbol:" + m_Name + ":" + m_symbol_temp);

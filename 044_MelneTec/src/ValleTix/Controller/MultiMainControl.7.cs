@@ -29,6 +29,12 @@ namespace MelneTec.ValleTix.Controller
 {
     public partial class MultiMainControl : UserControl, MainControlInterface, DrawControlInterface
     {
+        private static bool m_isSettingSaved = false;
+
+        public static int m_nRecoveringHashCode = 0;
+        public static List<int> m_listRecoveringHashCode = new List<int>();
+
+        private static Mutex m_writeFileMutex = new Mutex();
 
         private void TimerDoQuoteAPIJob(object sender, EventArgs e) {
             SystemLogger(Define.LogStatus.Record, this, "TimerDoQuoteAPIJob:" + m_Name + ":"+ m_nRecoveringHashCode);
