@@ -312,7 +312,7 @@ namespace MelneTec.Components
             {
                 return null;
             }
-            return SettingBindingColor(drawPathList[idx], Func.GetResource("ValleTix.Close.k01", "Color").ToString(), 0);
+            return SettingBindingColor(drawPathList[idx], Func.GetResource("MelneTec.ValleTix.Close.k01", "Color").ToString(), 0);
         }
 
 
