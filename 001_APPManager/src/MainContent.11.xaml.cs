@@ -164,23 +164,8 @@ namespace APPManager
                         }
                     case "1":
                         {
-                            // The page indices depend on the layout mode: NewAppManager "1", then
-                            // "2" or postfix "4", then the rest. In postfix "4" mode the main
-                            // window is never raised from here.
-                            if (NewAppManager == "1")
-                            {
-                                ShowPage(3, 1);
-                                SystemSettingPage.self.ShowPage(3);
-                            }
-                            else if (NewAppManager == "2" || MainWindowPostfix == "4")
-                            {
-                                ShowPage(3, 3);
-                            }
-                            else
-                            {
-                                ShowPage(5, 1);
-
-                            }
+                            // In postfix "4" mode the main window is never raised from here.
+                            ShowSettingsPage();
                             if (MainWindowPostfix != "4")
                             {
                                 ShowMainWindow(true);

@@ -129,6 +129,26 @@ namespace APPManager
             Func.SendMessage(self, Define.MessageType.MSG, null, "ShowMCDRM");
         }
 
+        /// <summary>The settings page (page5) of the layout, as the tray's Settings and the main menu's General open it.</summary>
+        private void ShowSettingsPage()
+        {
+            // The page indices depend on the layout mode: NewAppManager "1", then
+            // "2" or postfix "4", then the rest.
+            if (NewAppManager == "1")
+            {
+                ShowPage(3, 1);
+                SystemSettingPage.self.ShowPage(3);
+            }
+            else if (NewAppManager == "2" || MainWindowPostfix == "4")
+            {
+                ShowPage(3, 3);
+            }
+            else
+            {
+                ShowPage(5, 1);
+            }
+        }
+
         /// <summary>The main menu's setting windows (Tag "window:&lt;name&gt;"), each made once and shown again; "setting" shows the settings page.</summary>
         private void OpenSettingWindow(string name)
         {
@@ -168,16 +188,7 @@ namespace APPManager
                     win = tradePreferenceWin ?? (tradePreferenceWin = new TradePreferenceWindow());
                     break;
                 case "setting":
-                    // The settings page (page5), as the tray's Settings opens it in each layout.
-                    if (NewAppManager == "1")
-                    {
-                        ShowPage(3, 1);
-                        SystemSettingPage.self.ShowPage(3);
-                    }
-                    else if (NewAppManager == "2" || MainWindowPostfix == "4")
-                        ShowPage(3, 3);
-                    else
-                        ShowPage(5, 1);
+                    ShowSettingsPage();
                     return;
                 case "update":
                     DoSystemUpdate();
