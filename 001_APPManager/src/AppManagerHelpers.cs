@@ -51,26 +51,41 @@ namespace APPManager
     }
 
     /// <summary>
-    /// The privacy terms (PrivacyTerms_&lt;culture&gt;.txt beside the program or under Files):
-    /// type 0 after logout, 1 from the help page.
+    /// A text beside the program (or under Files) in the culture's file &lt;name&gt;_&lt;culture&gt;.txt,
+    /// shown read-only; empty when there is none.
     /// </summary>
-    public class PrivacyTermsWindow : Window
+    public class TextFileWindow : Window
     {
-        public PrivacyTermsWindow(int type)
+        public TextFileWindow(string name, string titleKey, string title)
         {
-            string path = Prop.AppRootPath + "PrivacyTerms_" + Prop.AppCulture + ".txt";
-            if (!File.Exists(path)) path = Prop.AppRootPath + "Files\\PrivacyTerms_" + Prop.AppCulture + ".txt";
-            Title = Func.GetResource("PrivacyTermsWindow.Title", "Privacy Terms").ToString();
+            string path = FindFile(name);
+            Title = Func.GetResource(titleKey, title).ToString();
             Width = 600;
             Height = 500;
-            WindowStartupLocation = WindowStartupLocation.CenterScreen;
             Content = new TextBox
             {
-                Text = File.Exists(path) ? File.ReadAllText(path) : "",
+                Text = path != null ? File.ReadAllText(path) : "",
                 IsReadOnly = true,
                 TextWrapping = TextWrapping.Wrap,
                 VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
             };
+        }
+
+        /// <summary>The culture's file of the text (beside the program, else under Files); null when there is none.</summary>
+        public static string FindFile(string name)
+        {
+            string file = name + "_" + Prop.AppCulture + ".txt";
+            if (File.Exists(Prop.AppRootPath + file)) return Prop.AppRootPath + file;
+            return File.Exists(Prop.AppRootPath + "Files\\" + file) ? Prop.AppRootPath + "Files\\" + file : null;
+        }
+    }
+
+    /// <summary>The privacy terms (PrivacyTerms_&lt;culture&gt;.txt): type 0 after logout, 1 from the help page.</summary>
+    public class PrivacyTermsWindow : TextFileWindow
+    {
+        public PrivacyTermsWindow(int type) : base("PrivacyTerms", "PrivacyTermsWindow.Title", "Privacy Terms")
+        {
+            WindowStartupLocation = WindowStartupLocation.CenterScreen;
         }
     }
 }

@@ -72,8 +72,7 @@ namespace APPManager
         public static void ShowPrivacyTermsWindow()
         {
             if (Func.GetAppGlobalPermanentData("DoNotShowPrivacyTermsWindow", "0") == "1") return;
-            string terms = "PrivacyTerms_" + Prop.AppCulture + ".txt";
-            if (!System.IO.File.Exists(Prop.AppRootPath + terms) && !System.IO.File.Exists(Prop.AppRootPath + "Files\\" + terms)) return;
+            if (TextFileWindow.FindFile("PrivacyTerms") == null) return;
             new PrivacyTermsWindow(0).Show();
         }
 
