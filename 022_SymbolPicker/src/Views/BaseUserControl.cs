@@ -221,7 +221,7 @@ namespace SymbolPicker.Views
         /// args are also sent directly to this window and the owner window, so a listener may
         /// receive them more than once.
         /// </summary>
-        protected void FireSymbolSelectedEvent(object args, EventPlatformChannelEnum eventPlatformChannelEnum, bool isMerge)
+        protected void FireSymbolSelectedEvent(object args, EventPlatformChannelEnum evenlorriVoChannelEnum, bool isMerge)
         {
             try
             {
@@ -234,12 +234,12 @@ namespace SymbolPicker.Views
                     eventPlatform = eventPlatformFactory.FetchEventPlatform(TargetGuid);
                 }
                 Logger.Debug(this, "[FireSymbolSelectedEvent] Guid=" + symbolPickerGuid.ToString());
-                var eventPlatformArgs = new AddNewTabEventPlatformArgs(this, symbolPickerGuid);
-                eventPlatformArgs.SetChannel(eventPlatformChannelEnum);
-                eventPlatformArgs.Args = args;
-                eventPlatformArgs.IsAddNewTab = IsAddNewTab;
-                eventPlatformArgs.AddType = AddType;
-                eventPlatformArgs.IsMergeTab = isMerge;
+                var evenlorriVoArgs = new AddNewTabEventPlatformArgs(this, symbolPickerGuid);
+                evenlorriVoArgs.SetChannel(evenlorriVoChannelEnum);
+                evenlorriVoArgs.Args = args;
+                evenlorriVoArgs.IsAddNewTab = IsAddNewTab;
+                evenlorriVoArgs.AddType = AddType;
+                evenlorriVoArgs.IsMergeTab = isMerge;
 
                 if (this.mdiWindow != null)
                 {
@@ -248,21 +248,21 @@ namespace SymbolPicker.Views
                     // the full name used in widget_menu.txt.
                     if (!string.IsNullOrEmpty(title) && dict_StartUpParam.ContainsKey(title))
                     { 
-                        eventPlatformArgs.StartUpParam = dict_StartUpParam[title];
+                        evenlorriVoArgs.StartUpParam = dict_StartUpParam[title];
                     }
                 }
 
                 if (eventPlatform != null)
-                    eventPlatform.Publish(eventPlatformArgs);
+                    eventPlatform.Publish(evenlorriVoArgs);
 
                 if (this.mdiWindow != null)
                 {
-                    this.mdiWindow.SendMessage(eventPlatformArgs);
+                    this.mdiWindow.SendMessage(evenlorriVoArgs);
                 }
 
                 if (this.ownerWidgetsMdiWindow != null)
                 {
-                    this.ownerWidgetsMdiWindow.SendMessage(eventPlatformArgs);
+                    this.ownerWidgetsMdiWindow.SendMessage(evenlorriVoArgs);
                 }
             }
             catch (Exception ex)
@@ -398,11 +398,11 @@ namespace SymbolPicker.Views
             }
         }
 
-        public void SetOpenParameter(OpenWidgetEventPlatformArgs openWidgetEventPlatformArgs)
+        public void SetOpenParameter(OpenWidgetEventPlatformArgs openWidgetEvenlorriVoArgs)
         {
             try
             {
-                IWidget owner = openWidgetEventPlatformArgs.Sender as IWidget;
+                IWidget owner = openWidgetEvenlorriVoArgs.Sender as IWidget;
                 if (owner != null)
                 {
                     this.ownerWidgetsMdiWindow = owner.MdiWindow;
@@ -412,13 +412,13 @@ namespace SymbolPicker.Views
                     }
 
                     //解析母視窗Guid
-                    if (!string.IsNullOrEmpty(openWidgetEventPlatformArgs.Param))
+                    if (!string.IsNullOrEmpty(openWidgetEvenlorriVoArgs.Param))
                     {
                         try
                         {
                             // A malformed Param is ignored on purpose, and the previous static
                             // TargetGuid then stays as it was.
-                            JObject o = JsonConvert.DeserializeObject(openWidgetEventPlatformArgs.Param) as JObject;
+                            JObject o = JsonConvert.DeserializeObject(openWidgetEvenlorriVoArgs.Param) as JObject;
                             if (o != null)
                             {
                                 if (o["TargetGuid"] != null)
@@ -433,7 +433,7 @@ namespace SymbolPicker.Views
                         }
                     }
                 }
-                OpenAddNewTabWidgetEventPlatformArgs args = openWidgetEventPlatformArgs as OpenAddNewTabWidgetEventPlatformArgs;
+                OpenAddNewTabWidgetEventPlatformArgs args = openWidgetEvenlorriVoArgs as OpenAddNewTabWidgetEventPlatformArgs;
                 if (args != null)
                 {
                     this.IsAddNewTab = args.IsAddNewTab;
@@ -542,9 +542,9 @@ namespace SymbolPicker.Views
                         }
                     }
                 }
-                if (openWidgetEventPlatformArgs.Symbol != null)
+                if (openWidgetEvenlorriVoArgs.Symbol != null)
                 {
-                    SymbolInfoBase symbol = SymbolPickerModule.SymbolInfoService.GetSymbolInfo(openWidgetEventPlatformArgs.Symbol);
+                    SymbolInfoBase symbol = SymbolPickerModule.SymbolInfoService.GetSymbolInfo(openWidgetEvenlorriVoArgs.Symbol);
                     if (symbol != null)
                     {
                         this.OnOpenParameter(symbol);
@@ -678,22 +678,22 @@ namespace SymbolPicker.Views
                         if (obj.Item1 != null && obj.Item2 != null)
                         {
                             // 設定交易所
-                            EventPlatformArgs eventPlatformArgs = new EventPlatformArgs(this, this.GetChannelId());
-                            eventPlatformArgs.SetChannel(EventPlatformChannelEnum.EvtPltChannel_ExchangeInfo);
-                            eventPlatformArgs.Args = obj.Item1;
+                            EventPlatformArgs evenlorriVoArgs = new EventPlatformArgs(this, this.GetChannelId());
+                            evenlorriVoArgs.SetChannel(EventPlatformChannelEnum.EvtPltChannel_ExchangeInfo);
+                            evenlorriVoArgs.Args = obj.Item1;
                             // The exchange is published before the class type, in that order, so
                             // listeners can resolve the class type within the exchange.
                             // eventPlatform must be set, which means the control must already have
                             // loaded.
-                            eventPlatform.Publish(eventPlatformArgs);
+                            eventPlatform.Publish(evenlorriVoArgs);
                             viewModel.VisibilityExchange = Visibility.Collapsed;
                             viewModel.IsEnableExchange = false;
 
                             // 設定交易所商品類別
-                            EventPlatformArgs eventPlatformArgs2 = new EventPlatformArgs(this, this.GetChannelId());
-                            eventPlatformArgs2.SetChannel(EventPlatformChannelEnum.EvtPltChannel_ClassTypList);
-                            eventPlatformArgs2.Args = obj.Item2;
-                            eventPlatform.Publish(eventPlatformArgs2);
+                            EventPlatformArgs evenlorriVoArgs2 = new EventPlatformArgs(this, this.GetChannelId());
+                            evenlorriVoArgs2.SetChannel(EventPlatformChannelEnum.EvtPltChannel_ClassTypList);
+                            evenlorriVoArgs2.Args = obj.Item2;
+                            eventPlatform.Publish(evenlorriVoArgs2);
                             viewModel.VisibilityClassType = Visibility.Collapsed;
                             viewModel.IsEnableClassType = false;
 
@@ -711,18 +711,18 @@ namespace SymbolPicker.Views
                                 viewModel.OpenClassTypeInfo = obj3.Item2;
 
                                 // 設定交易所
-                                EventPlatformArgs eventPlatformArgs = new EventPlatformArgs(this, this.GetChannelId());
-                                eventPlatformArgs.SetChannel(EventPlatformChannelEnum.EvtPltChannel_ExchangeInfo);
-                                eventPlatformArgs.Args = obj3.Item1;
-                                eventPlatform.Publish(eventPlatformArgs);
+                                EventPlatformArgs evenlorriVoArgs = new EventPlatformArgs(this, this.GetChannelId());
+                                evenlorriVoArgs.SetChannel(EventPlatformChannelEnum.EvtPltChannel_ExchangeInfo);
+                                evenlorriVoArgs.Args = obj3.Item1;
+                                eventPlatform.Publish(evenlorriVoArgs);
                                 viewModel.VisibilityExchange = Visibility.Collapsed;
                                 viewModel.IsEnableExchange = false;
 
                                 // 設定交易所商品類別
-                                EventPlatformArgs eventPlatformArgs2 = new EventPlatformArgs(this, this.GetChannelId());
-                                eventPlatformArgs2.SetChannel(EventPlatformChannelEnum.EvtPltChannel_ClassTypList);
-                                eventPlatformArgs2.Args = obj3.Item2;
-                                eventPlatform.Publish(eventPlatformArgs2);
+                                EventPlatformArgs evenlorriVoArgs2 = new EventPlatformArgs(this, this.GetChannelId());
+                                evenlorriVoArgs2.SetChannel(EventPlatformChannelEnum.EvtPltChannel_ClassTypList);
+                                evenlorriVoArgs2.Args = obj3.Item2;
+                                eventPlatform.Publish(evenlorriVoArgs2);
                                 viewModel.VisibilityClassType = Visibility.Collapsed;
                                 viewModel.IsEnableClassType = false;
 
