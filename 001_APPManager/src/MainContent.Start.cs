@@ -28,7 +28,6 @@ namespace APPManager
 
         private static Timer lockTimer;
         private static bool coreStarted;
-        private static DispatcherTimer clockTimer;
         /// <summary>The trading core's clock offset from the local clock, in seconds (the quote client's OnServerTimeDiff).</summary>
         private static int serverTimeDiff;
 
@@ -55,8 +54,9 @@ namespace APPManager
             {
                 new StatusBar();
             }
-            // The status bar's clock: the core's time (the local clock and its offset) and the local time.
-            clockTimer = new DispatcherTimer(TimeSpan.FromSeconds(1), DispatcherPriority.Background, (s, e) =>
+            // The status bar's clock: the core's time (the local clock and its offset) and the local time
+            // (the dispatcher keeps the running timer).
+            new DispatcherTimer(TimeSpan.FromSeconds(1), DispatcherPriority.Background, (s, e) =>
             {
                 serverTimeData.ServerTime = DateTime.Now.AddSeconds(serverTimeDiff).ToString("HH:mm:ss");
                 serverTimeData.LocalTime = DateTime.Now.ToString("HH:mm:ss");
