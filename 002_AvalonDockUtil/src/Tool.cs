@@ -276,9 +276,9 @@ namespace AvalonDockUtil
         /// <summary>
         /// XmlReader hands attribute values back unescaped, so an &amp; in a title would otherwise
         /// make the generated XAML unparsable. Every &amp; is escaped before parsing. Returns null
-        /// if building or parsing fails. Each rebuilt panel's Grid holds its anchorable in Tag, as
-        /// AddLayoutAnchorableComponent leaves it, for UpdateUserSetting, UpdateTitle and the
-        /// components' own titles.
+        /// if building or parsing fails.
+        /// Each rebuilt panel's Grid holds its anchorable in Tag, as AddLayoutAnchorableComponent
+        /// leaves it, for UpdateUserSetting, UpdateTitle and the components' own titles.
         /// </summary>
         public object GetDockingManagerObjectFromXml(string sLayoutFile, string comPath)
         {
@@ -782,8 +782,9 @@ namespace AvalonDockUtil
         }
 
         /// <summary>
-        /// Recurses through pane groups and panes, last child first. Each anchorable is hidden and its Grid emptied,
+        /// Recurses through pane groups and panes. Each anchorable is hidden and its Grid emptied,
         /// which detaches the hosted control. Elements of any other type are left untouched.
+        /// The walk goes last child first.
         /// </summary>
         private void SetAnchorNull(object child)
         {

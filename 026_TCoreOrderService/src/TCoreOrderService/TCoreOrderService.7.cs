@@ -30,7 +30,8 @@ namespace TCoreOrderService
             string sessionType = Func.GetAppGlobalPermanentData("SessionType", "", false).ToString();
             string systemName = Func.GetAppGlobalPermanentData(GET_SYSTEMNAME, "", false).ToString();
             // A simulation session connects under the system name plus "_SIM", e.g. "ABC" becomes
-            // "ABC_SIM"; a name already ending in "_SIM" is not doubled.
+            // "ABC_SIM".
+            // A name already ending in "_SIM" is not doubled.
             if (sessionType == "SIM" && !systemName.EndsWith("_SIM")) systemName += "_SIM";
             // Falls back to the raw key below when decryption yields null or empty.
             string password = TCoreAPI.Util.RSADecrypt(Prop.AppServiceKey);

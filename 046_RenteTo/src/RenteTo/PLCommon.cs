@@ -383,8 +383,9 @@ namespace RenteTo
         }
 
         /// <summary>
-        /// 用算出來的SN去計算PDF: the lognormal density at expiry of the underlying price s, from
-        /// the target price, the volatility sigma set by CalcS and the days left.
+        /// 用算出來的SN去計算PDF
+        /// (the lognormal density at expiry of the underlying price s, from the target price, the
+        /// volatility sigma set by CalcS and the days left)
         /// </summary>
         /// <param name="s"></param>
         /// <returns></returns>
