@@ -1768,7 +1768,7 @@ namespace TWQueryMargin
                     strCurrencyBeforeUpdate = data.DisplayCurrency;  //,先暫存選取之幣別
                     // Foreign or domestic is decided by whether the display text contains the
                     // Foreign resource string.
-                    if (data.DisplayCurrency.Contains((string)Func.GetResource("TWQueryMargin.Foreign").ToString()))
+                    if (data.DisplayCurrency.Contains(Func.GetResource("TWQueryMargin.Foreign").ToString()))
                     {
                         SelectMarginType = "OB";
                     }
