@@ -4,7 +4,6 @@ namespace CefSharp
 {
     public enum LogSeverity
     {
-        Default,
         Error
     }
 

@@ -8,7 +8,7 @@ using SciChart.Charting.Visuals.Axes;
 
 namespace SciChart.Charting.Visuals.Annotations
 {
-    public enum LabelPlacement { Auto, Axis }
+    public enum LabelPlacement { Axis }
 
     public interface IAnnotation { }
 

@@ -11,7 +11,7 @@ using SciChart.Data.Model;
 
 namespace SciChart.Charting.Visuals.Axes
 {
-    public enum AxisAlignment { Default, Left, Right }
+    public enum AxisAlignment { Left, Right }
 
     public enum AutoRange { Once, Always, Never }
 

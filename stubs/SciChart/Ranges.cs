@@ -36,7 +36,6 @@ namespace SciChart.Data.Model
 
     public class DoubleRange : Range<double>
     {
-        public DoubleRange() { }
         public DoubleRange(double min, double max) : base(min, max) { }
 
         public double Diff => Max - Min;
@@ -50,13 +49,11 @@ namespace SciChart.Data.Model
 
     public class DateRange : Range<DateTime>
     {
-        public DateRange() { }
         public DateRange(DateTime min, DateTime max) : base(min, max) { }
     }
 
     public class TimeSpanRange : Range<TimeSpan>
     {
-        public TimeSpanRange() { }
         public TimeSpanRange(TimeSpan min, TimeSpan max) : base(min, max) { }
     }
 }
