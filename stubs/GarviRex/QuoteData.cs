@@ -217,12 +217,7 @@ namespace GarviRex
         public long UpVolume { get; set; }
         public long DownVolume { get; set; }
         public long UnchVolume { get; set; }
-        internal readonly Dictionary<string, long> Opt = new Dictionary<string, long>();
-        public long GetOptValue(string name)
-        {
-            long v;
-            return Opt.TryGetValue(name, out v) ? v : long.MinValue;
-        }
+        public long GetOptValue(string name) => long.MinValue;
 
         internal void CopyTo(TechanicalAnalysisItem o)
         {

@@ -293,11 +293,7 @@ namespace TCTradeWrapperAPILib
         /// <summary>The core has no trading calendar: the trade date is the date given.</summary>
         public int GetTradeDate(string symbol, int date, int time, int n) => date;
 
-        public int GetPositionTracker(adiPositionTracker tracker)
-        {
-            tracker.Data = "";
-            return 1;
-        }
+        public int GetPositionTracker(adiPositionTracker tracker) => 1;
 
         /// <summary>
         /// Hands a back-office query to the core (TCoreSim.Queries); its answer comes as

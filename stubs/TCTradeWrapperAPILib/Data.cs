@@ -27,9 +27,8 @@ namespace TCTradeWrapperAPILib
     /// <summary>An account; the simulated broker has no account groups, so it has no sub-accounts.</summary>
     public class ADIAccount : adiAccountItem
     {
-        internal readonly List<string> SubAccounts = new List<string>();
-        public int GetSubAccountCount() => SubAccounts.Count;
-        public string GetSubAccountData(int index) => index >= 0 && index < SubAccounts.Count ? SubAccounts[index] : "";
+        public int GetSubAccountCount() => 0;
+        public string GetSubAccountData(int index) => "";
     }
 
     public partial class ADIPosition
@@ -58,8 +57,7 @@ namespace TCTradeWrapperAPILib
     /// <summary>Position Greeks tracker; the simulated core computes no Greeks, so it holds no data.</summary>
     public class adiPositionTracker
     {
-        internal string Data = "";
-        public string GetSubKeys(string key) => Data;
+        public string GetSubKeys(string key) => "";
     }
 
     /// <summary>A list of report ids (GetReportData 3, 4, 5).</summary>
@@ -81,9 +79,7 @@ namespace TCTradeWrapperAPILib
 {
     public partial class NOPFutOpt
     {
-        internal readonly System.Collections.Generic.Dictionary<string, string> ExtraStr = new System.Collections.Generic.Dictionary<string, string>();
-
         /// <summary>Extra order strings for the broker; the simulated core books the order without them.</summary>
-        public void SetExtraStr(string key, string value) => ExtraStr[key] = value;
+        public void SetExtraStr(string key, string value) { }
     }
 }
