@@ -442,13 +442,7 @@ namespace TCoreSim
                 if (p == null || qty < 1 || qty > Math.Min(p.LongQty, p.ShortQty)) return false;
                 decimal profit = (p.ShortAvg - p.LongAvg) * qty;
                 p.LongQty -= qty; p.ShortQty -= qty; p.Realized += profit; p.UpdateID++;
-                var now = DateTime.UtcNow;
-                int date = int.Parse(now.ToString("yyyyMMdd")), time = int.Parse(now.ToString("HHmmss"));
-                closed.Add(new SimClosed
-                {
-                    BrokerID = p.BrokerID, Account = p.Account, Symbol = symbol, Side = 2, Qty = qty, OpenPrice = p.LongAvg, ClosePrice = p.ShortAvg,
-                    Profit = profit, OpenDate = date, TransactDate = date, TransactTime = time,
-                });
+                CloseLong(p, qty, p.ShortAvg, profit);
             }
             Changed?.Invoke(TradeChange.Positions, mask);
             return true;
@@ -475,19 +469,27 @@ namespace TCoreSim
                 decimal value = Math.Max(0, Queries.Part(symbol, 5) == "C" ? under.Last - strike : strike - under.Last);
                 decimal profit = (value - p.LongAvg) * qty;
                 p.LongQty -= qty; p.Realized += profit; p.UpdateID++;
-                var now = DateTime.UtcNow;
-                int date = int.Parse(now.ToString("yyyyMMdd")), time = int.Parse(now.ToString("HHmmss"));
-                closed.Add(new SimClosed
-                {
-                    BrokerID = p.BrokerID, Account = p.Account, Symbol = symbol, Side = 2, Qty = qty, OpenPrice = p.LongAvg, ClosePrice = value,
-                    Profit = profit, OpenDate = date, TransactDate = date, TransactTime = time,
-                });
+                SimClosed c = CloseLong(p, qty, value, profit);
                 sequence++;
-                exercises.Add(new SimExercise { RequestID = "E" + sequence.ToString("D8"), BrokerID = p.BrokerID, Account = p.Account, Symbol = symbol, Volume = qty, InsertDate = date, InsertTime = time, Value = value });
+                exercises.Add(new SimExercise { RequestID = "E" + sequence.ToString("D8"), BrokerID = p.BrokerID, Account = p.Account, Symbol = symbol, Volume = qty, InsertDate = c.TransactDate, InsertTime = c.TransactTime, Value = value });
             }
             Changed?.Invoke(TradeChange.Positions, mask);
             Changed?.Invoke(TradeChange.Exercise, mask);
             return "";
+        }
+
+        // A long holding closed now (netted or exercised) at closePrice: its closed position, opened at the long average.
+        private static SimClosed CloseLong(SimPosition p, int qty, decimal closePrice, decimal profit)
+        {
+            var now = DateTime.UtcNow;
+            int date = int.Parse(now.ToString("yyyyMMdd")), time = int.Parse(now.ToString("HHmmss"));
+            var c = new SimClosed
+            {
+                BrokerID = p.BrokerID, Account = p.Account, Symbol = p.Symbol, Side = 2, Qty = qty, OpenPrice = p.LongAvg, ClosePrice = closePrice,
+                Profit = profit, OpenDate = date, TransactDate = date, TransactTime = time,
+            };
+            closed.Add(c);
+            return c;
         }
 
         /// <summary>
