@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;
+using static ReadINI.ReadINI;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace APPManager

@@ -10,7 +10,7 @@ using System.Windows.Threading;
 using I4Framework;
 
 
-using static I4Framework.Define;
+using I4Framework.Define;
 
 using System.Diagnostics;
 

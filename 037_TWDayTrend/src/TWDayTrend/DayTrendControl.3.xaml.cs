@@ -1,5 +1,5 @@
 using I4Framework;
-using static I4Framework.Define;
+using I4Framework.Define;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -9,7 +9,7 @@ using System.Net.NetworkInformation;
 using System.Windows.Threading;
 using System.Threading;
 using I4Framework;
-using static I4Framework.Define;
+using I4Framework.Define;
 using System.ComponentModel;
 namespace TWDayTrend
 {
