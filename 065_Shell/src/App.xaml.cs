@@ -54,6 +54,9 @@ namespace Shell
             else
             {
                 appManager = true;
+                // Only the app manager's own close button (TCM_MainWindowClose, its exit path) shows;
+                // the shell's is the workspace's.
+                window.I4F_MainWindowClose.Visibility = Visibility.Collapsed;
                 // ComponentsReady sets the product line, version type and theme the content's
                 // pages, tray menu and status bar read as they are built.
                 MainContent.I4EventInitialize(new I4EventArgs(Status.ComponentsReady));
