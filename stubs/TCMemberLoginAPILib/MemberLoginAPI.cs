@@ -1,8 +1,8 @@
 // Stand-in for the member sign-in client MemberLoginAPI (TCMemberLoginAPILib). The sign-in
 // service can't be had: this plain stand-in connects to the local core (TCoreSim), shares its
-// topics and signs a member in with any member ID and password (Disconnect ends it); a signed-in
-// member adds the trade accounts the core's book holds. It grants nothing: every entitlement it
-// is asked about is absent and every permission has expired.
+// topics and signs a member in with any member ID and password (Disconnect signs the member
+// out); a signed-in member adds the trade accounts the core's book holds. It grants nothing:
+// every entitlement it is asked about is absent and every permission has expired.
 using System;
 using System.Threading;
 using TCoreSim;
@@ -26,8 +26,15 @@ namespace TCMemberLoginAPILib
         /// <summary>Connects to the core at the Host of TCoreSim.ini; -1 unless that is this machine.</summary>
         public int Connect(string host, string systemName) => TradeCore.HostIsLocal() ? 1 : -1;
 
-        /// <summary>Ends the connection and with it the member's sign-in.</summary>
-        public void Disconnect() => member = null;
+        /// <summary>
+        /// Ends the connection and with it the member's sign-in: a signed-in member gets the logout
+        /// command message (type 2, code 0, the member ID) before the call returns.
+        /// </summary>
+        public void Disconnect()
+        {
+            if (member != null) OnCommandMsg?.Invoke(2, 0, member);
+            member = null;
+        }
 
         /// <summary>The core runs in this process: there is no core process to quit.</summary>
         public void CoreQuit() { }
