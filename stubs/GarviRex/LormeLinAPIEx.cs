@@ -45,10 +45,9 @@ namespace GarviRex
         }
 
         /// <summary>
-        /// Connects to the core; the connection status follows as events, and once the core holds
-        /// its symbol master (loaded once as the core starts, see QuoteCore.MasterLoaded) IsQuoteReady
-        /// turns true and the classifications and lookup tables are announced: at once when the
-        /// core had it before this client connected.
+        /// Connects to the core, which holds its symbol master from its start; after this call
+        /// returns the connection status follows as events, then IsQuoteReady turns true and the
+        /// classifications and lookup tables are announced (once while connected).
         /// </summary>
         public int Login()
         {
@@ -60,21 +59,15 @@ namespace GarviRex
                 OnCommandMsg?.Invoke((int)COMMAND_MSG_TYPE.COMMAND_MSG_TYPE_QUOTE_CONNECT_STATUS, (int)LormeLinConnectionStatus.CONNECT_STATUS_CONNECTED, "");
                 OnGeneralServiceUpdate?.Invoke();
                 OnUserConfigUpdate?.Invoke("DCORE.LOGIN.STATUS", "OK");
-                if (QuoteCore.MasterLoaded) MasterLoaded();
+                lock (sync)
+                {
+                    if (!connected || ready) return;
+                    ready = true;
+                }
+                OnSymbolClassificationsUpdate?.Invoke();
+                OnSymbolLookupUpdate?.Invoke();
             });
             return 0;
-        }
-
-        /// <summary>The core holds its symbol master: a connected client is told once.</summary>
-        internal void MasterLoaded()
-        {
-            lock (sync)
-            {
-                if (!connected || ready) return;
-                ready = true;
-            }
-            OnSymbolClassificationsUpdate?.Invoke();
-            OnSymbolLookupUpdate?.Invoke();
         }
 
         public int LoginFinish() { return Login(); }

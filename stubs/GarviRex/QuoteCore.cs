@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace GarviRex
 {
@@ -28,7 +27,7 @@ namespace GarviRex
         }
 
         static readonly object sync = new object();
-        static bool loaded, masterLoaded;
+        static bool loaded;
         static Timer timer;
         static List<string> columns = new List<string>();
         internal static readonly Dictionary<string, Dictionary<string, string>> Instruments = new Dictionary<string, Dictionary<string, string>>();
@@ -104,23 +103,8 @@ namespace GarviRex
                     long reference = quotes[Resolve(symbol)].ReferencePrice;
                     TCoreSim.Quotes.Seed(symbol, reference == long.MinValue ? (decimal?)null : reference / Scale, Field("TickSize", symbol), Instruments[Resolve(symbol)]);
                 }
-                // The core takes SymbolMasterLoadMs (TCoreSim.ini) from its start to load its symbol
-                // master, once; the clients connected by then are told when it is in.
-                Task.Delay(int.Parse(TCoreSim.Settings.Get("SymbolMasterLoadMs", "1000"), CultureInfo.InvariantCulture)).ContinueWith(_ =>
-                {
-                    LormeLinAPIEx[] waiting;
-                    lock (sync)
-                    {
-                        masterLoaded = true;
-                        waiting = clients.ToArray();
-                    }
-                    foreach (LormeLinAPIEx api in waiting) api.MasterLoaded();
-                });
             }
         }
-
-        /// <summary>True once the core holds its symbol master (classifications, lookup tables, hot months).</summary>
-        internal static bool MasterLoaded { get { lock (sync) return masterLoaded; } }
 
         internal static string[] CurrencyLines() { return ReadLines(Path.Combine(DataDir, "Currencies.csv")); }
 
