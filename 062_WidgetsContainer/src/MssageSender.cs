@@ -13,13 +13,14 @@ namespace WidgetsContainer
     {
         /// <summary>
         /// "appid?WINTYPE=CHILD,StartArg=...,..." starts this program again with the part after '?'
-        /// as its argument, plus this process's id, so the child closes with its parent.
+        /// as its argument, plus this process's id, so the child closes with its parent; "appid,"
+        /// goes ahead of it, so the child's start takes that app id as from the app manager's start.
         /// </summary>
         public static void StartChildWindow(string param)
         {
             int mark = param.IndexOf('?');
             string argument = (mark >= 0 ? param.Substring(mark + 1) : param) + ",PID=" + Process.GetCurrentProcess().Id;
-            Process.Start(new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, "\"" + argument + "\"") { UseShellExecute = false });
+            Process.Start(new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, (mark >= 0 ? param.Substring(0, mark) + ", " : "") + "\"" + argument + "\"") { UseShellExecute = false });
         }
 
         public static void ExecI4App(string appid)

@@ -20,7 +20,8 @@ namespace Shell
         /// <summary>
         /// The workspace app's id (the app manager starts it as "Master2", and its windows start
         /// this program again): its content is the Prism host's WidgetsContainerControl region.
-        /// Under any other AppID (I4Framework.ini) the program is the app manager (001).
+        /// Under any other AppID (the start's app argument, else I4Framework.ini) the program is the
+        /// app manager (001).
         /// </summary>
         const string WorkspaceAppID = "Master2";
 
@@ -35,6 +36,11 @@ namespace Shell
             // The watch lists are converted from Big5 once (060).
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Prop.CommandLineArguments = e.Args;
+            // The app manager's start of an app (ExecuteApp: "[TCSystemName] <appId>,<serviceKey>,...
+            // <uid> <layout>", the system name may be empty) names the app in the first argument that
+            // holds a comma, its first field; a start with one argument or none keeps the ini's AppID.
+            string appArgument = e.Args.Length > 1 ? Array.Find(e.Args, a => a.Contains(',')) : null;
+            if (appArgument != null) Prop.AppID = appArgument.Split(',')[0];
             // The brokers' error texts (010), which the order reports show for an error code.
             new ReadINI.ErrCode();
 
