@@ -1138,7 +1138,8 @@ namespace APPManager
                 if (!openedInBrowser)
                 {
                     psInfo.UseShellExecute = false;
-                    psInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    // No WindowStyle: this runtime applies it without the shell too (the older one did
+                    // not), and Hidden would start the app's window hidden.
                     psInfo.CreateNoWindow = true;
 
                     if (Common.IsInRole_Administrator && Environment.OSVersion.Version.Major >= 6)
