@@ -1257,10 +1257,28 @@ namespace APPManager
 				
                 #region change exec_file window transparency
                 IntPtr tmpHandle = IntPtr.Zero;
+                ThreadStart closeLoading = delegate
+                {
+                    if (loadingWin == null || !loadingWin.IsLoaded)
+                    {
+                        if (appLoadingTimer != null) { appLoadingTimer.Dispose(); appLoadingTimer = null; }
+                        if (loadingDialog != null) { loadingDialog.Close(); loadingDialog = null; }
+                    }
+                };
                 try
                 {
                     System.Threading.Thread crashThread = new System.Threading.Thread(() =>
                     {
+                        try
+                        {
+                            while (loadingDialog != null && tmpHandle == IntPtr.Zero && !eprocess.WaitForExit(200))
+                            {
+                                eprocess.Refresh();
+                                tmpHandle = eprocess.MainWindowHandle;
+                            }
+                        }
+                        catch (Exception) { }
+                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, closeLoading);
                     });
                     crashThread.SetApartmentState(ApartmentState.MTA);
                     crashThread.Start();
@@ -1270,6 +1288,7 @@ namespace APPManager
                     Func.SystemLogger(Define.LogStatus.錯誤, this, "[ExecuteApp] 5 " + ex.Message + System.Environment.NewLine + ex.StackTrace);
                     this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
                     {
+                        closeLoading();
                     }));
                 }
                 #endregion
