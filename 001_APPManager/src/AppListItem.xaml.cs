@@ -101,6 +101,7 @@ namespace APPManager
             //檢查是否已安裝過
             if (System.IO.File.Exists(MainContent.AppFilesPath + appid + "\\AppInfo.xml"))
             {
+                bool infoLoaded = false;
                 try
                 {
                     Func.SystemLogger(Define.LogStatus.DEBUG, this, "[AppListItem] GetAppInfoMap 1 " + appId);
@@ -141,6 +142,7 @@ namespace APPManager
                         // Only installed apps allow a copy drag. Uninstalled tiles keep the
                         // default None.
                         dragDropEffect = DragDropEffects.Copy;
+                        infoLoaded = true;
                         // Runs before LoadExistImage because CheckVersion may already call
                         // StartLoadImage(false) when an update exists.
                         CheckVersion(appnewversion);
@@ -172,12 +174,15 @@ namespace APPManager
                 catch (Exception ex)
                 {
                     Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
-                    // Any failure while reading the installed info removes the whole app folder.
-                    // The tile then falls back to the not-installed state.
-                    Common.DeleteDirectory(MainContent.AppFilesPath + appid, this);//檔案有異常，刪除
-                    appVersion = "";
-                    appTimeStamp = "";
-                    StartLoadImage();
+                    // A failure while reading the installed info removes the whole app folder and
+                    // the tile falls back to the not-installed state. A later failure keeps it.
+                    if (!infoLoaded)
+                    {
+                        Common.DeleteDirectory(MainContent.AppFilesPath + appid, this);//檔案有異常，刪除
+                        appVersion = "";
+                        appTimeStamp = "";
+                        StartLoadImage();
+                    }
                 }
             }
             else//沒有安裝過
