@@ -676,7 +676,7 @@ namespace APPManager
 						string err_msg = sMsgItems[4].Trim();
 						// Replies for other accounts are ignored, because every open dialog
 						// receives every ChangePwdResult.
-						if (broker_account__account != m_broker_account)
+						if (broker_account__account != brokerid + "-" + account)
 						{
 							return;
 						}
