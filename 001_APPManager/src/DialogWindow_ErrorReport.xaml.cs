@@ -623,7 +623,10 @@ namespace APPManager
 					dialogWindow.Title = Func.GetResource("App.LoginWindowTitle", Func.GetResource("App.Name", "").ToString()).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false);
 				}
 				dialogWindow.ShowDialog();
-				loading_win.Close();
+				if (loading_win != null)
+				{
+					loading_win.Close();
+				}
 				loading_win = null;
 				base.IsEnabled = true;
 			}
