@@ -77,7 +77,17 @@ namespace APPManager.Download
         /// </summary>
         private void AppScreenFinishWebRequest(IAsyncResult result)
         {
-            HttpWebResponse response = (HttpWebResponse)((WebRequestState)result.AsyncState).request.EndGetResponse(result);
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)((WebRequestState)result.AsyncState).request.EndGetResponse(result);
+            }
+            catch (Exception ex)
+            {
+                I4Framework.Func.SystemLogger(Define.LogStatus.error, this, ex.StackTrace);
+                OnFailedEvent(this, new I4EventArgs(Define.Status.Fail, ex));
+                return;
+            }
 
             // 取得回應資料
             using (response)
@@ -104,18 +114,20 @@ namespace APPManager.Download
                                 count = responseStream.Read(buffer, 0, buffer.Length);
                             }
 
+                            string contentType = response.ContentType;
                             responseStream.Close();
                             response.Close();
 
                             // If the body is empty, neither event is raised.
                             if (mems.Length > 0)
                             {
+                                mems.Position = 0;
                                 Image img = Image.FromStream(mems);
                                 ImageMemStream = new MemoryStream();
 
                                 // The image is saved as PNG only when the content type contains
                                 // image/png. Any other type is re-encoded as JPEG.
-                                if (response.ContentType.ToLower().Contains("image/png"))
+                                if (contentType.ToLower().Contains("image/png"))
                                 {
                                     img.Save(ImageMemStream, ImageFormat.Png);
                                 }
