@@ -708,6 +708,7 @@ namespace APPManager.Download
 			catch (Exception ex)
 			{
 				Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+				if (Common._readerWriterLock_updateXml.IsWriterLockHeld) Common._readerWriterLock_updateXml.ReleaseWriterLock();
 			}
 		}
 
