@@ -54,6 +54,7 @@ namespace APPManager.Download
         public string cate = "";
         public bool isExternalApp = false;
         public static bool cancelDownload = false;
+        private bool isCancelled = false;
         bool isReview = false;
         bool needUnzipFile = true; //true:解壓縮 (update用) false:不解壓縮 (update before login用)
         bool updateBeforeLogin = false; //是否為update before login 若為true則不需使用者連按兩次登入按鈕開啟mainwindow
@@ -66,8 +67,8 @@ namespace APPManager.Download
         {
             InitializeComponent();
             Func.SystemLogger(LogStatus.Debug, this, "[DownloadingApp] appid=" + appid + " appname=" + appname + " oldVersion="+oldVersion);
-            // The cancel flag is static and shared by every instance, so each new dialog clears
-            // it. Opening a second dialog therefore also un-cancels one that is still running.
+            // The static cancel flag is shared by every instance, so each new dialog clears
+            // it. Each dialog decides on its own cancel through its own isCancelled flag.
             DownloadingApp.cancelDownload = false;
             this.appId = appid;
             this.appName = appname;
@@ -244,6 +245,7 @@ namespace APPManager.Download
                 // download, and stops failure handlers from restoring the backup after a
                 // deliberate cancel.
                 DownloadingApp.cancelDownload = true;
+                this.isCancelled = true;
 
                 Func.SendMessage(this, MessageType.Cancel, null, "CancelUpdateAll");
 
@@ -382,7 +384,7 @@ namespace APPManager.Download
                 IconImage = System.Drawing.Image.FromStream(img.ImageMemStream);
                 try
                 {
-                    if (cancelDownload)
+                    if (isCancelled)
                     {
                         return;
                     }
@@ -398,9 +400,12 @@ namespace APPManager.Download
                             appBinary.OnInstalledCompletedEvent += new AppBinary.InstalledCompletedDelegate(appBinary_OnInstalledCompletedEvent);
                             appBinary.OnFailedEvent += new AppBinary.DownloadFailedDelegate(appBinary_OnFailedEvent);
 
-                            // The binary download starts only when an encoding name was received.
-                            // With an empty name nothing is downloaded and no completion or
-                            // failure event is raised from this branch.
+                            // With an empty encoding name the local or default encoding name is
+                            // used, so the binary download still starts.
+                            if (zipEncodeName == "")
+                            {
+                                zipEncodeName = appBinaryEncoding != null ? appBinaryEncoding.WebName : Func.GetAppProperty("AppBinaryEncoding", "UTF-8").ToString();
+                            }
                             if (zipEncodeName != "")
                             { //若檔名編碼不為空則使用檔名編碼取得 Encoding
 
@@ -429,7 +434,7 @@ namespace APPManager.Download
                                 // by a user cancel and a non-empty ".bak.zip" sits next to the
                                 // install folder. For example, for install path "...\\A1\\" the
                                 // archive is "...\\A1.bak.zip".
-                                if (DownloadingApp.cancelDownload == false)
+                                if (this.isCancelled == false)
                                 {
                                     FileInfo finfo2 = new FileInfo(appInstallPath.TrimEnd('\\') + ".bak.zip");
                                     if (File.Exists(appInstallPath.TrimEnd('\\') + ".bak.zip") && finfo2.Length > 0)
@@ -474,13 +479,15 @@ namespace APPManager.Download
                                             // quoted arguments.
                                             p.StartInfo.Arguments = "x \"" + StripQuotes(zipToUnpack) + "\" -o\"" + StripQuotes(unpackDirectory) + "\" -y -bsp1"; // -bsp1 >stdout >stderr
                                             p.StartInfo.UseShellExecute = false; // 是否使用作業系統 shell 啟動
-                                            // Both output streams are redirected but never read.
+                                            // Both output streams are redirected and read asynchronously.
                                             // WaitForExit is then called with no timeout, so this
                                             // thread stays blocked until 7z exits.
                                             p.StartInfo.RedirectStandardOutput = true;
                                             p.StartInfo.RedirectStandardError = true;
                                             p.StartInfo.CreateNoWindow = true; // 不顯示程式視窗  
                                             p.Start();
+                                            p.BeginOutputReadLine();
+                                            p.BeginErrorReadLine();
                                             // * 工作完畢 * //
                                             p.WaitForExit();
                                             string appinfoPath = MainContent.AppFilesPath + appId + "\\AppInfo.xml";
@@ -549,7 +556,7 @@ namespace APPManager.Download
 
                     try
                     {
-                        if (DownloadingApp.cancelDownload == false)
+                        if (this.isCancelled == false)
                         {
                             FileInfo finfo2 = new FileInfo(appInstallPath.TrimEnd('\\') + ".bak.zip");
                             if (File.Exists(appInstallPath.TrimEnd('\\') + ".bak.zip") && finfo2.Length > 0)
@@ -591,6 +598,8 @@ namespace APPManager.Download
                                     p.StartInfo.RedirectStandardError = true;
                                     p.StartInfo.CreateNoWindow = true; // 不顯示程式視窗  
                                     p.Start();
+                                    p.BeginOutputReadLine();
+                                    p.BeginErrorReadLine();
                                     // * 工作完畢 * //
                                     p.WaitForExit();
                                     string appinfoPath = MainContent.AppFilesPath + appId + "\\AppInfo.xml";
@@ -653,7 +662,7 @@ namespace APPManager.Download
             Func.SystemLogger(LogStatus.Debug, this, "[appBinary_OnFailedEvent]");
             try
             {
-                if (DownloadingApp.cancelDownload == false)
+                if (this.isCancelled == false)
                 {
                     FileInfo finfo2 = new FileInfo(appInstallPath.TrimEnd('\\') + ".bak.zip");
                     if (File.Exists(appInstallPath.TrimEnd('\\') + ".bak.zip") && finfo2.Length > 0)
@@ -676,6 +685,7 @@ namespace APPManager.Download
       });
 
                         Func.SystemLogger(LogStatus.Debug, this, "[appBinary_OnFailedEvent] 3 App更新失敗回復備份，先移除App " + this.appId);
+                        bool appInfoExisted = File.Exists(MainContent.AppFilesPath + appId + "\\AppInfo.xml");
                         if (Directory.Exists(appInstallPath))
                         {
                             // If the half-updated folder cannot be deleted, the app is shown as
@@ -742,7 +752,7 @@ namespace APPManager.Download
                                         }
                                     });
                             }
-                            else if (!File.Exists(MainContent.AppFilesPath + appId + "\\AppInfo.xml")) //若刪除成功且AppInfo不存在
+                            else if (!appInfoExisted) //若刪除成功且AppInfo不存在
                             {
                                 Func.SystemLogger(LogStatus.Debug, this, "[appBinary_OnFailedEvent] 刪除失敗且info檔案不存在");
 
@@ -818,6 +828,8 @@ namespace APPManager.Download
                                     p.StartInfo.RedirectStandardError = true;
                                     p.StartInfo.CreateNoWindow = true; // 不顯示程式視窗  
                                     p.Start();
+                                    p.BeginOutputReadLine();
+                                    p.BeginErrorReadLine();
                                     // * 工作完畢 * //
                                     p.WaitForExit();
                                     string appinfoPath = MainContent.AppFilesPath + appId + "\\AppInfo.xml";
@@ -1081,6 +1093,8 @@ namespace APPManager.Download
                             p.StartInfo.RedirectStandardError = true;
                             p.StartInfo.CreateNoWindow = true; // 不顯示程式視窗  
                             p.Start();
+                            p.BeginOutputReadLine();
+                            p.BeginErrorReadLine();
                             // * 工作完畢 * //
                             p.WaitForExit();
                         }
