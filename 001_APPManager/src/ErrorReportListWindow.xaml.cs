@@ -76,8 +76,8 @@ namespace APPManager
 
         /// <summary>
         /// An empty id reloads the whole list with "srch". A non-empty id fetches that one issue
-        /// with "get". The loading overlay stays up and the buttons stay disabled until a reply
-        /// reaches QuoteAPI_OnUserConfigUpdate.
+        /// with "get". Once a query is sent, the loading overlay stays up and the buttons stay
+        /// disabled until a reply reaches QuoteAPI_OnUserConfigUpdate.
         /// </summary>
         public void Query(string id="")
         {
@@ -118,6 +118,11 @@ namespace APPManager
                     }));
                     th.Start();
                 }                
+            }
+            else
+            {
+                border_loading.Visibility = Visibility.Hidden;
+                this.grid_buttons.IsEnabled = true;
             }
         }
 
