@@ -105,6 +105,8 @@ namespace APPManager
                     // Each reply ends the reload state that btn_query_Click started.
                     border_reload_msg.Visibility = Visibility.Collapsed;
                     btn_query.IsEnabled = true;
+                    grid_info.Visibility = Visibility.Visible;
+                    border_msg.Visibility = Visibility.Collapsed;
                     string AppName = Func.GetAppGlobalPermanentData("TCSystemName", "", false);
                     string Product = "";
                     string name = "";
@@ -238,7 +240,7 @@ namespace APPManager
                     }
                     // If any value is empty, the details are hidden and the message is shown in
                     // their place.
-                    if (name == "" || code == "" || expire == "" || number == "")
+                    if (textBox_name.Text == "" || textBox_code.Text == "" || textBox_expire.Text == "" || textBox_number.Text == "")
                     {
                         grid_info.Visibility = Visibility.Collapsed;
                         border_msg.Visibility = Visibility.Visible;
