@@ -281,11 +281,11 @@ namespace APPManager
                         {
                             try
                             {
-                                // This is a plain prefix match, so an appId that is the prefix of
-                                // another (for example "12" and "123") also matches the longer
-                                // folder's processes. Path is null for processes WMI cannot read,
-                                // and the null-conditional keeps those out.
-                                if (info.Path?.StartsWith(Prop.AppRootPath + "AppFiles\\" + appId) == true)
+                                // The match includes the folder separator after appId, so an appId
+                                // that is the prefix of another (for example "12" and "123") does
+                                // not match the longer folder's processes. Path is null for
+                                // processes WMI cannot read, and the null-conditional keeps those out.
+                                if (info.Path?.StartsWith(Prop.AppRootPath + "AppFiles\\" + appId + (appId == "" ? "" : "\\")) == true)
                                 {
                                     myProcessList.Add(info.Process);
                                 }
@@ -308,7 +308,7 @@ namespace APPManager
                     {
                         try
                         {
-                            if (process.MainModule.FileName.StartsWith(Prop.AppRootPath + "AppFiles\\" + appId))
+                            if (process.MainModule.FileName.StartsWith(Prop.AppRootPath + "AppFiles\\" + appId + (appId == "" ? "" : "\\")))
                                 myProcessList.Add(process);
                         }
                         catch (System.Exception)
