@@ -725,14 +725,21 @@ namespace APPManager
         {
             try
             {
-                // When ForceLogin is already set, the login is retried without asking, but only
-                // for TCoreLoginWindow4, and onlyLoginDCore is not forwarded.
+                // When ForceLogin is already set, the login is retried without asking.
                 if (Common.loginData.ForceLogin)
                 {
                     TCoreLoginWindow4 loginWindow4 = MainContent.loginWin as TCoreLoginWindow4;
                     if (loginWindow4 != null)
                     {
-                        loginWindow4.DoLogin(true, 0, true, false);
+                        loginWindow4.DoLogin(true, 0, true, onlyLoginDCore);
+                    }
+                    else
+                    {
+                        TCoreLoginWindow5 loginWindow5 = MainContent.loginWin as TCoreLoginWindow5;
+                        if (loginWindow5 != null)
+                        {
+                            loginWindow5.DoLogin(true, 0, true, onlyLoginDCore);
+                        }
                     }
                 }
                 else
