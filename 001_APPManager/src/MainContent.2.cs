@@ -49,15 +49,14 @@ namespace APPManager
                             // encoding is read as plain text.
                             if (response.ContentEncoding == "gzip")
                             {
-                                // If the reply names no character set, GetEncoding throws and the
-                                // list is left unchanged.
-                                StreamReader reader = new StreamReader(new GZipStream(dataStream, CompressionMode.Decompress), Encoding.GetEncoding(response.CharacterSet));
+                                // If the reply names no character set, the body is read as UTF-8.
+                                StreamReader reader = new StreamReader(new GZipStream(dataStream, CompressionMode.Decompress), string.IsNullOrEmpty(response.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(response.CharacterSet));
                                 resultString = reader.ReadToEnd();
                                 reader.Close();
                             }
                             else
                             {
-                                StreamReader reader = new StreamReader(dataStream, Encoding.GetEncoding(response.CharacterSet));
+                                StreamReader reader = new StreamReader(dataStream, string.IsNullOrEmpty(response.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(response.CharacterSet));
                                 resultString = reader.ReadToEnd();
                                 reader.Close();
                             }
