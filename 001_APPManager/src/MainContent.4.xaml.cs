@@ -28,7 +28,10 @@ namespace APPManager
             if (strQueryName == "DCORE.LOGIN.STATUS" && strData == "OK")
             {
                 SystemManager.RiskSetting.queryUserConfig_ready = true;
-                SystemManager.RiskSetting.self.QueryUserConfig();
+                if (SystemManager.RiskSetting.self != null)
+                {
+                    SystemManager.RiskSetting.self.QueryUserConfig();
+                }
             }
         }
 
