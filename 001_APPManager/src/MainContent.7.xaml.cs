@@ -475,7 +475,7 @@ namespace APPManager
                                     #region process running
                                     bool isProcessRunning = ProcessRunning(str_app_bin, appid, app_name, true, true, 1);
                                     if (isProcessRunning)
-                                        return;
+                                        continue;
                                     #endregion
 
                                     try
