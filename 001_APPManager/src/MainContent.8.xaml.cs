@@ -136,11 +136,14 @@ namespace APPManager
                             // first untagged item or at the end.
                             foreach (var item in menu_apps2.Items.Cast<Object>().ToArray())
                             {
+                                // The App Store entry is kept first, so no entry goes in front of it.
+                                if (item == menu_appstore)
+                                    continue;
                                 MenuItem _menuItem = item as MenuItem;
                                 if (_menuItem == null || _menuItem.Tag == null)
                                 {
                                     int index = menu_apps2.Items.IndexOf(item);
-                                    if (index > 0)
+                                    if (index >= 0)
                                     {
                                         menu_apps2.Items.Insert(index, menuItem);
                                     }
@@ -157,7 +160,7 @@ namespace APPManager
                                 if (order2 < 0 && order1 >= 0)
                                 {
                                     int index = menu_apps2.Items.IndexOf(_menuItem);
-                                    if (index > 0)
+                                    if (index >= 0)
                                     {
                                         menu_apps2.Items.Insert(index, menuItem);
                                     }
@@ -171,7 +174,7 @@ namespace APPManager
                                 else if (order1 >= 0 && order2 >= 0 && order1 < order2)
                                 {
                                     int index = menu_apps2.Items.IndexOf(_menuItem);
-                                    if (index > 0)
+                                    if (index >= 0)
                                     {
                                         menu_apps2.Items.Insert(index, menuItem);
                                     }
