@@ -594,7 +594,7 @@ namespace APPManager
         /// <summary>
         /// Builds one settings tab per NAME/COMPONENT pair in each controller folder that has a
         /// subfolder for the current culture. No tabs are built when AppCulture is empty. Existing
-        /// tabs are not removed here, so calling this again can add duplicates.
+        /// tabs are not removed here, and a pair that already has a tab is skipped.
         /// </summary>
         private void AddSystemSetting()
         {
@@ -626,6 +626,10 @@ namespace APPManager
                                     {
                                         var name = names[i];
                                         var component = components[i];
+                                        if (page8.tabControl.Items.OfType<TabItem>().Any(t => t.Tag is Hashtable && dir.Name.Equals(((Hashtable)t.Tag)["APPID"]) && component.Equals(((Hashtable)t.Tag)["COMPONENT"])))
+                                        {
+                                            continue;
+                                        }
                                         string dllPath = "";
                                         // If a folder holds several .dll files, the last one
                                         // listed wins.
