@@ -8,7 +8,7 @@ namespace APPManager
     /// View model exposing the browser control and title to bindings. Setters raise PropertyChanged
     /// through ChangeAndNotify.
     /// </summary>
-    public class MainViewModel
+    public class MainViewModel : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
