@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -331,7 +332,7 @@ namespace APPManager
                 {
                     foreach (string symbol in dict_acc_setting_default["ALL"].Keys)
                     {
-                        string[] values = dict_acc_setting_default["ALL"][symbol].Split(',');
+                        string[] values = Regex.Split(dict_acc_setting_default["ALL"][symbol], @",(?![^\[\]]*\])");
                         int t_val = -1;
                         List<int> tmp_ints = new List<int>();
                         // The supported order types for a symbol are the first ':' field of each
@@ -443,15 +444,16 @@ namespace APPManager
                 {
                     foreach (string symbol in dict_acc_setting_default[key].Keys.ToList())
                     {
-                        string[] values = dict_acc_setting_default[key][symbol].Split(',');
+                        string[] values = Regex.Split(dict_acc_setting_default[key][symbol], @",(?![^\[\]]*\])");
                         string def_orderTypeName = "";
                         string def_TimeInForceName = "";
                         string def_Tick = "";
                         // Default line format is Name,Choice+Choice..., where each choice is
                         // OrderType:TimeInForce:?:Tick and the first choice is the default.
-                        // Example: "X,10:1:a:5" gives type 10, TIF 1, tick 5. values[1] is read
-                        // without a length check, so an entry that has no comma throws, and the
-                        // outer catch ends the whole restore.
+                        // Example: "X,10:1:a:5" gives type 10, TIF 1, tick 5. An entry that has
+                        // no comma carries no choices and is skipped.
+                        if (values.Length < 2)
+                            continue;
                         string[] valueLists = values[1].Split('+');
                         if (valueLists.Length <= 0)
                             continue;
@@ -462,8 +464,8 @@ namespace APPManager
                         def_TimeInForceName = valueList[1];
                         def_Tick = valueList[3];
                         // A bracketed TIF list such as "[2,3]" keeps only its first entry, giving
-                        // "2". A list with more than one entry also contains commas, and those
-                        // commas were already consumed by the outer split on ','.
+                        // "2". The outer split skips commas inside brackets, so the list arrives
+                        // whole.
                         if (def_TimeInForceName.Contains("["))
                         {
                             def_TimeInForceName = def_TimeInForceName.Replace("[", "").Replace("]", "").Split(',')[0];
@@ -1071,9 +1073,9 @@ namespace APPManager
         {
             try
             {
-                // Disabling the control blocks further edits while a save is pending. Any path
-                // that enqueues a save without reaching MarketConvertUpdate leaves the screen
-                // disabled.
+                // Disabling the control blocks further edits while a save is pending. A save
+                // thread that ends without reaching MarketConvertUpdate re-enables the screen
+                // itself.
                 this.IsEnabled = false;
                 // Every change enqueues a marker and only the first one starts the timer, so a
                 // burst of edits within 500 ms collapses into one SaveSetting run. The control
@@ -1127,7 +1129,10 @@ namespace APPManager
                             // "+" is the add-account entry and "" means nothing is selected yet;
                             // neither is an INI section, so nothing is written.
                             if (select_broker_acc == "" || select_broker_acc == "+")
+                            {
+                                this.Dispatcher.BeginInvoke(new Action(() => { this.IsEnabled = true; }));
                                 return;
+                            }
                             #region 寫到檔案上
                             string path = Prop.AppRootPath + @"MarketConvertSetting.ini";
                             foreach (MarketSettingData data in settingDatas)
@@ -1260,6 +1265,7 @@ namespace APPManager
                         catch (Exception ex)
                         {
                             Func.SystemLogger(Define.LogStatus.Exception, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                            this.Dispatcher.BeginInvoke(new Action(() => { this.IsEnabled = true; }));
                         }
                     });
                 thread.Start();
@@ -1368,6 +1374,7 @@ namespace APPManager
                     // the loop only repeats it once for each row.
                     Common.WriteString(select_broker_acc, null, null, path, "utf-8");
                 }
+                dict_acc_setting.Remove(select_broker_acc);
                 #endregion 刪除檔案上的內容
 
                 if (timer == null)
