@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Animation;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using I4Framework;
@@ -75,8 +76,9 @@ namespace APPManager
         }
 
         /// <summary>
-        /// Reads the "ALL" default string for this symbol. It splits on ','; the second field holds
-        /// '+'-separated entries of the form "orderType:timeInForce:enableTick:tick". For example,
+        /// Reads the "ALL" default string for this symbol. It splits on ',' outside brackets; the
+        /// second field holds '+'-separated entries of the form
+        /// "orderType:timeInForce:enableTick:tick". For example,
         /// with "X,10:2:1:5+11:1", OrderType 10 gives TimeInForce 2, EnableTick 1 and Tick 5, and
         /// OrderType 11 gives 1, 0 and 0. If the symbol has no entry, nothing changes.
         /// </summary>
@@ -84,7 +86,7 @@ namespace APPManager
         {
             if (MarketConvertSetting.dict_acc_setting_default.ContainsKey("ALL") && (MarketConvertSetting.dict_acc_setting_default["ALL"].ContainsKey(Symbol)))
             {
-                string[] arrTemp = MarketConvertSetting.dict_acc_setting_default["ALL"][Symbol].Split(',');
+                string[] arrTemp = Regex.Split(MarketConvertSetting.dict_acc_setting_default["ALL"][Symbol], @",(?![^\[\]]*\])");
                 int index = -1;
                 // If no entry matches OrderType, -1 is what gets assigned to TimeInForce.
                 int timeInForce = -1;
