@@ -46,8 +46,8 @@ namespace APPManager.SystemManager
 
         private void BrokerListWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Closing is always cancelled and the window only hidden, so the instance can be shown
-            // again; the close button and Escape call Close() too and only hide it.
+            // Closing is cancelled and the window only hidden, so the instance can be shown
+            // again; the close button and Escape detach this handler first and really close it.
             Hide();
             e.Cancel = true;
         }
@@ -95,9 +95,9 @@ namespace APPManager.SystemManager
                 brokerList.comboBox_type.Items.Clear();
                 brokerList.wrapPanel.Children.Clear();
 
+                Closing -= BrokerListWindow_Closing;
                 Close();
-                // Dropped after Close() even though the window is only hidden, so the next request
-                // builds a new BrokerListWindow.
+                // Dropped after Close() so the next request builds a new BrokerListWindow.
                 MainContent.win_broker = null;
                 if (MainContent.MainWindowPostfix == "4")
                 {
