@@ -828,8 +828,9 @@ namespace APPManager.SystemManager
 			{
 				// The change-password option shows only when connected and the broker's table
 				// entry is 1. Brokers missing from the table never show it.
-				if(Status == 2 && TradeAccount.dict_broker_canChangePwd.ContainsKey(BrokerID)
-					&& (TradeAccount.dict_broker_canChangePwd[BrokerID] == 1))
+				string id = SelectBrokerID != "" ? SelectBrokerID : BrokerID;
+				if(Status == 2 && TradeAccount.dict_broker_canChangePwd.ContainsKey(id)
+					&& (TradeAccount.dict_broker_canChangePwd[id] == 1))
 				{
 					return Visibility.Visible;
 				}
