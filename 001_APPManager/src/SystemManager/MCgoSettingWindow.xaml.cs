@@ -93,16 +93,22 @@ namespace APPManager.SystemManager
                 // TextChanged and write the setting straight back. It is reattached after the
                 // loop.
                 textBox_dingTalkWebhook.TextChanged -= TextBox_dingTalkWebhook_TextChanged;
-                textBox_dingTalkWebhook.Text = "";
-                // ExtSetting is ';'-separated key=value pairs. For example,
-                // "DingTalkWebHook=abc;Other=1" puts "abc" in the box. If the key repeats, the
-                // last entry wins.
-                foreach (string setting in settingItem.ExtSetting.Split(';'))
+                try
                 {
-                    if (setting.Split('=')[0] == "DingTalkWebHook")
-                        textBox_dingTalkWebhook.Text = setting.Replace("DingTalkWebHook=", "");
+                    textBox_dingTalkWebhook.Text = "";
+                    // ExtSetting is ';'-separated key=value pairs. For example,
+                    // "DingTalkWebHook=abc;Other=1" puts "abc" in the box. If the key repeats, the
+                    // last entry wins.
+                    foreach (string setting in (settingItem.ExtSetting ?? "").Split(';'))
+                    {
+                        if (setting.Split('=')[0] == "DingTalkWebHook")
+                            textBox_dingTalkWebhook.Text = setting.Replace("DingTalkWebHook=", "");
+                    }
                 }
-                textBox_dingTalkWebhook.TextChanged += TextBox_dingTalkWebhook_TextChanged;
+                finally
+                {
+                    textBox_dingTalkWebhook.TextChanged += TextBox_dingTalkWebhook_TextChanged;
+                }
                 // The detail options are greyed out while monitoring is disabled.
                 border_right.IsEnabled = checkBox_enable.IsChecked.Value;
             }
