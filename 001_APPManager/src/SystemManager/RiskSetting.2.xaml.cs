@@ -181,7 +181,7 @@ namespace APPManager.SystemManager
 
                                 TradeAccount.self.ModifyTradeAlertItem(select_broker_acc, value, Comment, enable, key, select_symbol);
 
-                                json[@"TradeAlert_Frequency"] = value.ToString();
+                                json[@"TradeAlert_Frequency"] = Comment;
                                 json[@"TradeAlert_Frequency_Enable"] = enable.ToString();
                             }
                             break;
