@@ -678,8 +678,47 @@ namespace APPManager.SystemManager
                 }
                 else
                 {
-                    // Account-specific branch. The lock is taken again because the dictionary can
-                    // change after the first check.
+                    // Account-specific branch. Controls start cleared so that rules without an item
+                    // do not keep values from a previous selection.
+                    this.intUpDown_interval.Value = 0;
+                    checkBox_interval.IsChecked = false;
+                    this.intUpDown_frequency.Value = 0;
+                    checkBox_frequency.IsChecked = false;
+                    if (Common.version_type != Common.VersionType.TW || ShowSetting_TradeAlertTradesAlert == "1")
+                    {
+                        this.intUpDown_trades_alert.Value = 0;
+                        checkBox_trades_alert.IsChecked = false;
+                    }
+                    if (Common.version_type != Common.VersionType.TW || ShowSetting_TradeAlertTradesBlock == "1")
+                    {
+                        this.intUpDown_trades_block.Value = 0;
+                        checkBox_trades_block.IsChecked = false;
+                    }
+                    if (Common.version_type != Common.VersionType.TW || ShowSetting_TradeAlertMaxQty == "1")
+                    {
+                        this.intUpDown_maxQty.Value = 0;
+                        checkBox_maxQty.IsChecked = false;
+                    }
+                    if (Common.version_type != Common.VersionType.TW || ShowSetting_TradeAlertOpenLimit == "1")
+                    {
+                        this.intUpDown_open_limit.Value = 0;
+                        checkBox_open_limit.IsChecked = false;
+                    }
+                    if (Common.version_type != Common.VersionType.TW)
+                    {
+                        this.intUpDown_oc_interval.Value = 0;
+                        checkBox_oc_interval.IsChecked = false;
+                        this.intUpDown_place_count.Value = 0;
+                        checkBox_place_count.IsChecked = false;
+                        this.intUpDown_place_interval.Value = 1;
+                        this.intUpDown_cancel_count.Value = 0;
+                        checkBox_cancel_count.IsChecked = false;
+                        this.intUpDown_cancel_interval.Value = 1;
+                        this.intUpDown_oc_delay_time.Value = 0;
+                        checkBox_oc_delay_time.IsChecked = false;
+                    }
+                    // The lock is taken again because the dictionary can change after the first
+                    // check.
                     lock (TradeAccount.dict_tradeAlertItem)
                     {
                         //買賣開關單
