@@ -518,6 +518,7 @@ namespace APPManager.SystemManager
                         {
                             Func.SystemLogger(LogStatus.INFO, this, "[DeleteSymbol] DeleteOrderSecurity AlertID=" + tai.AlertID);
                             TradeAccount.self.DeleteOrderSecurity(tai);
+                            remove_list.Add(tai);
                         }
                     }
 
