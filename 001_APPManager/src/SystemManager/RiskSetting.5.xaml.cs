@@ -40,10 +40,9 @@ namespace APPManager.SystemManager
             {
                 Func.SystemLogger(LogStatus.Info, this, "[SetTCoreSavedSettingToApConfig] start");
 
-                // Only accounts that have trade alert items are visited, so order security items
-                // of an account with no trade alerts never reach the saved configuration. The key
+                // Accounts that have trade alert items or order security items are visited. The key
                 // list is copied first so the dictionary is not enumerated directly.
-                foreach (string account in TradeAccount.dict_tradeAlertItem.Keys.ToList())
+                foreach (string account in TradeAccount.dict_tradeAlertItem.Keys.Union(Setting.dict_orderSecurityItem.Keys).ToList())
                 {
                     if (!dict_account_setting.ContainsKey(account))
                     {
