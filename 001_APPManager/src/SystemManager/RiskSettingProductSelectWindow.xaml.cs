@@ -597,7 +597,7 @@ namespace APPManager.SystemManager
                                                             {
                                                                 string[] nextitem = items[i + 1].Split(',')[0].Split('.');
                                                                 // For "TC.O." codes, segment 4 of this item and
-                                                                // segment 0 of the next must both start with "20"
+                                                                // segment 4 of the next must both start with "20"
                                                                 // and parse as int; otherwise no ALL item is added.
                                                                 if (mayohr.StartsWith("TC.O."))
                                                                 {
@@ -607,9 +607,9 @@ namespace APPManager.SystemManager
                                                                         yymmdd = array[4];
                                                                     }
                                                                     string nextyymmdd = "";
-                                                                    if (nextitem.Length > 0)
+                                                                    if (nextitem.Length > 4)
                                                                     {
-                                                                        nextyymmdd = nextitem[0];
+                                                                        nextyymmdd = nextitem[4];
                                                                     }
                                                                     if (!yymmdd.StartsWith("20") || !nextyymmdd.StartsWith("20"))
                                                                     {
