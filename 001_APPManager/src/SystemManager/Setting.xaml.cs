@@ -641,6 +641,7 @@ namespace APPManager.SystemManager
 
                 int copy_count = 0;
                 int copy_total = 0;
+                bool move_done = false;
 
                 if (Directory.Exists(sourceFolder))
                 {
@@ -708,9 +709,19 @@ namespace APPManager.SystemManager
                         {
                             flag_abort_db_move = true;
                             grid_cachePath.IsEnabled = true;
-                            win.DialogResult = true;
                             progressTimer.Stop();
                             win.Close();
+                            return;
+                        }
+
+                        win.dialogData.ProgressValue = copy_count;
+
+                        if (move_done)
+                        {
+                            grid_cachePath.IsEnabled = true;
+                            progressTimer.Stop();
+                            win.Close();
+                            return;
                         }
 
                         if (win.text2 != null)
@@ -765,6 +776,8 @@ namespace APPManager.SystemManager
                     {
                         Func.SystemLogger(Define.LogStatus.排程, Application.Current, ex.Message + Environment.NewLine + ex.StackTrace);
                     }
+
+                    move_done = true;
                 });
 
                 t.Start();
