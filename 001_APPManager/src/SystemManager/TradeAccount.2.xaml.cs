@@ -65,8 +65,8 @@ namespace APPManager.SystemManager
                         string tmp_acc = arr_acc[i];
 
                         // Empty entries come from trailing or doubled commas in the stored value.
-                        // The Contains check compares the raw key before remapping, so two old
-                        // keys that map to the same group can both be added.
+                        // The Contains check compares the raw key here, and the remapped key is
+                        // checked again before it is added, so each account appears only once.
                         if (tmp_acc != "" && !list_tradeAlertAccount.Contains(tmp_acc))
                         {
                             // A stored key is a dash-joined string whose first part is the broker
@@ -85,7 +85,10 @@ namespace APPManager.SystemManager
                             {
                                 tmp_new_broker_acc = tmp_new_broker_acc + "-" + arr_item[tmp_i];
                             }
-                            list_tradeAlertAccount.Add(tmp_new_broker_acc);
+                            if (!list_tradeAlertAccount.Contains(tmp_new_broker_acc))
+                            {
+                                list_tradeAlertAccount.Add(tmp_new_broker_acc);
+                            }
                         }
                     }
 
