@@ -133,10 +133,11 @@ namespace APPManager.SystemManager
                     dict_brokerGroupAcc_status[broker_group + "-" + InventorID] = Status;
                 }
 
-                // Any non-Login status forgets the recorded Login for each broker piece. The next
-                // Login for that account is then treated as new, not as a repeat.
+                // Any non-Login status forgets the recorded Login for the full ID and each broker
+                // piece. The next Login for that account is then treated as new, not as a repeat.
                 if (Status != (int)TCTradeAccountAPILib.LoginStatus.LoginStatus_Login)
                 {
+                    dict_mainBrokerAcc_status.Remove(BrokerID + "-" + InventorID);
                     string[] bks = BrokerID.Split(',');
                     for (int i = 0; i < bks.Length; i++)
                     {
