@@ -52,8 +52,8 @@ namespace APPManager.SystemManager
                 {
                     MainContent.TradeAccountAPI.RemoveGroupAccount(groupName);
                     Func.SystemLogger(LogStatus.Sys, this, "TradeAccountAPI.RemoveGroupAccount GroupName=" + groupName);
-                    // For a group already present in the shared tables, only the table entries are
-                    // removed here and the row stays in the list. A group missing from the tables
+                    // For a group already present in the shared tables, the table entries are
+                    // removed here along with the row in the list. A group missing from the tables
                     // has its row removed right away.
                     if (TradeAccount.hash_trade_group.ContainsKey(groupName))
                     {
@@ -61,6 +61,7 @@ namespace APPManager.SystemManager
                         TradeAccount.hash_GrpAcctOrdType.Remove(groupName);
                         TradeAccount.hash_IsOrderByMargin.Remove(groupName);
                         TradeAccount.hash_GroupAccountType.Remove(groupName);
+                        TradeAccountGroup.self.DeleteGroupItem(this);
                     }
                     else
                         TradeAccountGroup.self.DeleteGroupItem(this);
