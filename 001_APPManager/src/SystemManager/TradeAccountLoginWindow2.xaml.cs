@@ -498,6 +498,10 @@ namespace APPManager.SystemManager
                         }
                         // IsEnabled = true starts the timer at once. Each login click creates a
                         // new timer in this field.
+                        if (this.showCancelTimer != null)
+                        {
+                            this.showCancelTimer.Stop();
+                        }
                         this.showCancelTimer = new System.Windows.Threading.DispatcherTimer()
                         {
                             Interval = TimeSpan.FromMilliseconds(timeToShowCancelLogin2),
