@@ -212,7 +212,6 @@ namespace APPManager
 
                     if (request != null)
                     {
-                        request.Abort();
                         request = null;
                     }
                 }
@@ -381,7 +380,6 @@ namespace APPManager
 
                     if (request != null)
                     {
-                        request.Abort();
                         request = null;
                     }
                 }
@@ -429,11 +427,27 @@ namespace APPManager
             // EndGetResponse rethrows any failure of the request here, e.g. a WebException on
             // timeout, on an HTTP error status or after Abort. These failures do not pass through
             // Servlet's catch blocks.
-            using (HttpWebResponse response = (HttpWebResponse)((Download.WebRequestState)result.AsyncState).request.EndGetResponse(result))
+            try
             {
-                Func.SendMessage(this, Define.MessageType.RETURN, response.StatusCode, "WebResponseStatusCode");
+                using (HttpWebResponse response = (HttpWebResponse)((Download.WebRequestState)result.AsyncState).request.EndGetResponse(result))
+                {
+                    Func.SendMessage(this, Define.MessageType.RETURN, response.StatusCode, "WebResponseStatusCode");
 
-                CallBack(response);
+                    CallBack(response);
+                }
+            }
+            catch (WebException we)
+            {
+                Func.SystemLogger(Define.LogStatus.ERROR, this, "WebExceptionStatus= " + we.Status + " " + we.Message + Environment.NewLine + we.StackTrace);
+
+                try
+                {
+                    OnRequestFailedEvent.Invoke(this, new I4Framework.I4EventArgs(I4Framework.Define.Status.ERROR, we));
+                }
+                catch (Exception ee)
+                {
+                    Func.SystemLogger(Define.LogStatus.ERROR, this, ee.Message + Environment.NewLine + ee.StackTrace);
+                }
             }
         }
 
