@@ -114,7 +114,7 @@ namespace CombatFlash.DataModels
                 // 13.2 is kept, while going from 13.7 to 14.1 is stored.
                 if ((int)_Font_Size == (int)value) return;
                 _Font_Size = value;
-                Notify("Symbol");
+                Notify("Font_Size");
             }
         }
 
@@ -125,7 +125,7 @@ namespace CombatFlash.DataModels
             {
                 if (_Font_Weight == value) return;
                 _Font_Weight = value;
-                Notify("Symbol");
+                Notify("Font_Weight");
             }
         }
 
