@@ -1077,7 +1077,7 @@ namespace CombatFlash.ViewModels
                         // later get a higher number. Keys without '#' or with a non-number leave
                         // sid at 0 and are ignored.
                         int sid = 0;
-                        if (report.UserKey1.Split('#').Length > 1)
+                        if (report.UserKey1 != null && report.UserKey1.Split('#').Length > 1)
                         {
                             int.TryParse(report.UserKey1.Split('#')[1], out sid);
                         }
@@ -1190,7 +1190,7 @@ namespace CombatFlash.ViewModels
                     lock (lockObj)
                     {
                         int sid = 0;
-                        if (report.UserKey1.Split('#').Length > 1)
+                        if (report.UserKey1 != null && report.UserKey1.Split('#').Length > 1)
                         {
                             int.TryParse(report.UserKey1.Split('#')[1], out sid);
                         }
@@ -1383,7 +1383,12 @@ namespace CombatFlash.ViewModels
             int qtyBuy = 0;
             int qtySell = 0;
             // Side 1 counts as buy; any other side value is added to the sell total.
-            foreach (ExecutionReport report in reportMap.Values)
+            List<ExecutionReport> reports;
+            lock (lockObj)
+            {
+                reports = reportMap.Values.ToList();
+            }
+            foreach (ExecutionReport report in reports)
             {
                 if (report.Side == 1)
                 {
@@ -1984,7 +1989,10 @@ namespace CombatFlash.ViewModels
                             // example, a low of 100 (1000000000000) with tick 0.05 (500000000)
                             // gives 100000000000 / 500000000 = 200 ticks, so the bound is 90.
                             long tickSize = (long)(GetTickSize(Symbol) * 10000000000M);
-                            strLowerLimitPrice = QuoteService.TCoreConvertToDisplay(quote.Symbol, this.GetDownPrice(Symbol, lowPrice, (int)(lowPrice / 10 / tickSize)));
+                            if (tickSize > 0)
+                            {
+                                strLowerLimitPrice = QuoteService.TCoreConvertToDisplay(quote.Symbol, this.GetDownPrice(Symbol, lowPrice, (int)(lowPrice / 10 / tickSize)));
+                            }
                         }
 
                         if (quote.UpperLimitPrice != long.MinValue)
@@ -1996,7 +2004,10 @@ namespace CombatFlash.ViewModels
                             long tickSize = (long)(GetTickSize(Symbol) * 10000000000M);
                             // Same rule upward from the high. A high of 100 with tick 0.05 gives
                             // 200 ticks up, so the bound is 110.
-                            strUpperLimitPrice = QuoteService.TCoreConvertToDisplay(quote.Symbol, this.GetUpPrice(Symbol, highPrice, (int)(highPrice / 10 / tickSize)));
+                            if (tickSize > 0)
+                            {
+                                strUpperLimitPrice = QuoteService.TCoreConvertToDisplay(quote.Symbol, this.GetUpPrice(Symbol, highPrice, (int)(highPrice / 10 / tickSize)));
+                            }
                         }
 
                         if (nCenterPrice == long.MinValue)
@@ -2197,7 +2208,10 @@ namespace CombatFlash.ViewModels
                         else
                         {
                             long tickSize = (long)(GetTickSize(Symbol) * 10000000000M);
-                            strLowerLimitPrice = QuoteService.TCoreConvertToDisplay(quote.Symbol, this.GetDownPrice(Symbol, lowPrice, (int)(lowPrice / 10 / tickSize)));
+                            if (tickSize > 0)
+                            {
+                                strLowerLimitPrice = QuoteService.TCoreConvertToDisplay(quote.Symbol, this.GetDownPrice(Symbol, lowPrice, (int)(lowPrice / 10 / tickSize)));
+                            }
                         }
 
                         if (quote.UpperLimitPrice != long.MinValue)
@@ -2207,7 +2221,10 @@ namespace CombatFlash.ViewModels
                         else
                         {
                             long tickSize = (long)(GetTickSize(Symbol) * 10000000000M);
-                            strUpperLimitPrice = QuoteService.TCoreConvertToDisplay(quote.Symbol, this.GetUpPrice(Symbol, highPrice, (int)(highPrice / 10 / tickSize)));
+                            if (tickSize > 0)
+                            {
+                                strUpperLimitPrice = QuoteService.TCoreConvertToDisplay(quote.Symbol, this.GetUpPrice(Symbol, highPrice, (int)(highPrice / 10 / tickSize)));
+                            }
                         }
 
                         if (nCenterPrice == long.MinValue)
@@ -2411,7 +2428,10 @@ namespace CombatFlash.ViewModels
                         else
                         {
                             long tickSize = (long)(GetTickSize(Symbol) * 10000000000M);
-                            strLowerLimitPrice = QuoteService.TCoreConvertToDisplay(quote.Symbol, this.GetDownPrice(Symbol, lowPrice, (int)(lowPrice / 10 / tickSize)));
+                            if (tickSize > 0)
+                            {
+                                strLowerLimitPrice = QuoteService.TCoreConvertToDisplay(quote.Symbol, this.GetDownPrice(Symbol, lowPrice, (int)(lowPrice / 10 / tickSize)));
+                            }
                         }
 
                         if (quote.UpperLimitPrice != long.MinValue)
@@ -2421,7 +2441,10 @@ namespace CombatFlash.ViewModels
                         else
                         {
                             long tickSize = (long)(GetTickSize(Symbol) * 10000000000M);
-                            strUpperLimitPrice = QuoteService.TCoreConvertToDisplay(quote.Symbol, this.GetUpPrice(Symbol, highPrice, (int)(highPrice / 10 / tickSize)));
+                            if (tickSize > 0)
+                            {
+                                strUpperLimitPrice = QuoteService.TCoreConvertToDisplay(quote.Symbol, this.GetUpPrice(Symbol, highPrice, (int)(highPrice / 10 / tickSize)));
+                            }
                         }
 
                         if (nCenterPrice == long.MinValue)
@@ -2878,7 +2901,7 @@ namespace CombatFlash.ViewModels
 
             // The tick size comes from instrument field "2". digit_len is the number of decimals:
             // "0.05" gives 2, "1" gives 0, and it stays -1 if the value doesn't parse.
-            string strTickSize = Util.GetSingleInstrumentInfo("2", SymbolInfo.Symbol);
+            string strTickSize = SymbolInfo != null ? Util.GetSingleInstrumentInfo("2", SymbolInfo.Symbol) : "";
             digit_len = -1;
             ticksize = 0;
             if (decimal.TryParse(strTickSize, out ticksize))
@@ -3892,6 +3915,10 @@ namespace CombatFlash.ViewModels
                     if (list_oco_in.Count < 2)
                     {
                         list_oco_in.Add(od);
+                    }
+                    else
+                    {
+                        return;
                     }
                     if (list_oco_in.Count >= 2)
                     {
