@@ -339,6 +339,7 @@ namespace CombatFlash.Views
             // overwritten with an empty one.
             if (string.IsNullOrEmpty(_layoutSave.Symbol))
                 return m_setting;
+            _layoutSave.SyncSymbol = SyncSymbol ? "1" : "0";
             Dispatcher.Invoke(new Action(() =>
             {
                 _layoutSave.Tag = Tag == null ? NoSymbolString : Tag.ToString();
@@ -779,6 +780,10 @@ namespace CombatFlash.Views
 
         public override void Dispose()
         {
+            if (changeSymbolPlatform != null)
+            {
+                changeSymbolPlatform.Unsubscribe(OnChangeSymbol);
+            }
             if (viewModel != null)
             {   
                 viewModel.UnSubSymbol();
@@ -1041,7 +1046,7 @@ namespace CombatFlash.Views
                 // forgotten.
                 if (temp_symbolInfoBase != null)
                 {
-                    ApplySymbol(temp_symbolInfoBase);
+                    Dispatcher.Invoke(new Action(() => ApplySymbol(temp_symbolInfoBase)));
                     temp_symbolInfoBase = null;
                 }
             }));
