@@ -59,6 +59,8 @@ namespace DockWeb
         public static ConcurrentDictionary<string, ADIAccount> accountMap = new ConcurrentDictionary<string, ADIAccount>();
         // key1: 帳號 , value: 憑證密碼
         public static Dictionary<string, string> dict_account2pwd = new Dictionary<string, string>();
+        // key1: 帳號 , value: 不轉碼版密碼
+        private static Dictionary<string, string> dict_account2pwdMeEncode = new Dictionary<string, string>();
         private bool IsFirstload = false;
         private string strCurAccount = "";
         private string strTag = "";
@@ -80,7 +82,7 @@ namespace DockWeb
             {
                 if (Environment.Is64BitProcess)
                 {
-                    Key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\\Wow6432Node\\Microsoft\\Internet Explorer\\MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION", true);
+                    Key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION", true);
                 }
                 else
                 {
@@ -224,6 +226,7 @@ namespace DockWeb
                             Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(ClearDriverMemory));
 
                             dict_account2pwd.Clear();
+                            dict_account2pwdMeEncode.Clear();
                             accountMap.Clear();
                             // 強制回收記憶體
                             GC.Collect(GC.MaxGeneration, GCCollectionMode.Forced);
@@ -287,6 +290,7 @@ namespace DockWeb
                                     accountMap.Clear();
 
                                 dict_account2pwd.Clear();
+                                dict_account2pwdMeEncode.Clear();
                             }
                             catch (Exception ex)
                             {
@@ -389,6 +393,7 @@ namespace DockWeb
                     if (String.IsNullOrEmpty(strPwd) == false && String.IsNullOrEmpty(strReceive) == false)
                     {
                         dict_account2pwd[strReceive] = strPwd;
+                        dict_account2pwdMeEncode[strReceive] = strPwdMeEncode;
 
                         if (strReceive == selectedAccount.Account)
                             SetLink(strPwd, strPwdMeEncode);
@@ -423,7 +428,9 @@ namespace DockWeb
 
                         if (dict_account2pwd.ContainsKey(selectedAccount.Account))
                         {
-                            SetLink(dict_account2pwd[selectedAccount.Account], "");
+                            string strMeEncode;
+                            dict_account2pwdMeEncode.TryGetValue(selectedAccount.Account, out strMeEncode);
+                            SetLink(dict_account2pwd[selectedAccount.Account], strMeEncode ?? "");
                         }
                         else
                         {
