@@ -72,7 +72,7 @@ namespace DockWeb
             {
                 if (Environment.Is64BitProcess == true)
                 {
-                    Regkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\Internet Explorer\\" + "MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION", true);
+                    Regkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\" + "Main\\FeatureControl\\FEATURE_BROWSER_EMULATION", true);
                 }
                 else
                 {
@@ -413,7 +413,8 @@ namespace DockWeb
 
                 this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>
                 {
-                    MyWebBrowser.Navigate(strLink);
+                    if (MyWebBrowser != null)
+                        MyWebBrowser.Navigate(strLink);
                 }));
             }
             catch (Exception ex)
