@@ -63,6 +63,7 @@ namespace DockWeb2
         public static ADIAccount selectedAccount = null;
         public static ConcurrentDictionary<string, ADIAccount> accountMap = new ConcurrentDictionary<string, ADIAccount>();
         public static Dictionary<string, string> dict_account2pwd = new Dictionary<string, string>();
+        private static Dictionary<string, string> dict_account2pwdEncode = new Dictionary<string, string>();
 
         public CTCTradeAPIEx TradeAPI;
 
@@ -83,7 +84,7 @@ namespace DockWeb2
             {
                 if (Environment.Is64BitProcess)
                 {
-                    Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\\Wow6432Node\\Microsoft\\Internet Explorer\\MAIN\\FeatureControl\\FEATURE_BROWSER_EMULATION", true);
+                    Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION", true);
                 }
                 else
                 {
@@ -173,6 +174,7 @@ namespace DockWeb2
                             Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(Cef.Shutdown));
 
                             dict_account2pwd.Clear();
+                            dict_account2pwdEncode.Clear();
                             accountMap.Clear();
                             GC.Collect(GC.MaxGeneration, GCCollectionMode.Forced);
                         }
@@ -226,6 +228,7 @@ namespace DockWeb2
                             accountMap.Clear();
                         }
                         dict_account2pwd.Clear();
+                        dict_account2pwdEncode.Clear();
                     }
                     catch (Exception ex)
                     {
@@ -314,6 +317,7 @@ namespace DockWeb2
                     if (!string.IsNullOrEmpty(pwd) && !string.IsNullOrEmpty(account))
                     {
                         dict_account2pwd[account] = pwd;
+                        dict_account2pwdEncode[account] = pwdModEncode;
                         if (account == selectedAccount.Account)
                         {
                             SetLink(pwd, pwdModEncode);
@@ -347,7 +351,7 @@ namespace DockWeb2
                         return;
 
                     if (dict_account2pwd.ContainsKey(selectedAccount.Account))
-                        SetLink(dict_account2pwd[selectedAccount.Account], "");
+                        SetLink(dict_account2pwd[selectedAccount.Account], dict_account2pwdEncode.ContainsKey(selectedAccount.Account) ? dict_account2pwdEncode[selectedAccount.Account] : "");
                     else
                     {
                         Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
