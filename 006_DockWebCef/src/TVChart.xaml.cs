@@ -466,7 +466,8 @@ namespace DockWebCef
             try
             {
                 // The timer is one-shot: each tick stops it, and it is restarted only when new
-                // symbols arrive or when m_listChangeSymbol still holds entries after this pass.
+                // symbols arrive, when the page reports unlock, or when m_listChangeSymbol still
+                // holds entries after this pass.
                 m_timerChangeSymbol.Stop();
                 if (m_listChangeSymbol.Count > 0 || m_listTVChartSymbol.Count > 0 || m_listTVChartSymbolCompare.Count > 0)
                 {
@@ -915,6 +916,7 @@ namespace DockWebCef
                                             else if (JO_Act as string == "unlock")
                                             {
                                                 m_bIsLock = false;
+                                                m_timerChangeSymbol.Start();
                                             }
                                             // "s" must be present on lock and unlock messages; a
                                             // missing key throws KeyNotFound and skips the rest of
