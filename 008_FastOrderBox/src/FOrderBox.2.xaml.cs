@@ -22,6 +22,8 @@ namespace FastOrderBox
 {
     public partial class FOrderBox 
     {
+        private readonly object reportSync = new object();
+
         /// <summary>
         /// Loads the order-type to time-in-force matrix for this account, broker and symbol. It
         /// then limits both TIF combo boxes to the choices allowed for LIMIT orders. It does
@@ -96,10 +98,11 @@ namespace FastOrderBox
                                         data.Visibility = Visibility.Collapsed;
                                 }
 
-                                // Index 0 is selected as the fallback. This item is selected even
-                                // if it has just been collapsed.
-                                combobox_TimeInForceBuy.SelectedIndex = 0;
-                                combobox_TimeInForceSell.SelectedIndex = 0;
+                                // The first visible item is selected as the fallback.
+                                ComboBoxItem firstTifBuy = combobox_TimeInForceBuy.Items.Cast<ComboBoxItem>().FirstOrDefault(x => x.Visibility == Visibility.Visible);
+                                ComboBoxItem firstTifSell = combobox_TimeInForceSell.Items.Cast<ComboBoxItem>().FirstOrDefault(x => x.Visibility == Visibility.Visible);
+                                combobox_TimeInForceBuy.SelectedItem = firstTifBuy;
+                                combobox_TimeInForceSell.SelectedItem = firstTifSell;
 
                                 if (tifBuy != "")
                                 {
@@ -108,12 +111,12 @@ namespace FastOrderBox
                                         if (tifBuy == data.Tag.ToString())
                                         {
                                             // The earlier choice is restored only if it is still
-                                            // visible. Otherwise the selection falls back to index
-                                            // 0.
+                                            // visible. Otherwise the selection falls back to the
+                                            // first visible item.
                                             if (data.Visibility == Visibility.Visible)
                                                 combobox_TimeInForceBuy.SelectedItem = data;
                                             else
-                                                combobox_TimeInForceBuy.SelectedIndex = 0;
+                                                combobox_TimeInForceBuy.SelectedItem = firstTifBuy;
                                         }
                                     }
                                 }
@@ -126,7 +129,7 @@ namespace FastOrderBox
                                             if (data.Visibility == Visibility.Visible)
                                                 combobox_TimeInForceSell.SelectedItem = data;
                                             else
-                                                combobox_TimeInForceSell.SelectedIndex = 0;
+                                                combobox_TimeInForceSell.SelectedItem = firstTifSell;
                                         }
                                     }
                                 }
@@ -160,9 +163,16 @@ namespace FastOrderBox
                 Dictionary<string, TCTradeWrapperAPILib.RPTExecutionReport> dict_report = null;
                 Dictionary<string, Dictionary<string, TCTradeWrapperAPILib.RPTExecutionReport>> dict_dict_report = null;
                 acckey = report.Account + "," + report.BrokerID + "," + report.Symbol;
-                // Int64.MinValue is the "no price" marker in reports. Such a report has no bucket
-                // to total, so nothing is removed or rebuilt for it.
-                if (report.Price == Int64.MinValue)
+                bool isStopType = report.OrderType == (int)EnumRPTOrderType.StopLimit
+                    || report.OrderType == (int)EnumRPTOrderType.StopMarket
+                    || report.OrderType == (int)EnumRPTOrderType.StopPreviousStop
+                    || report.OrderType == (int)EnumRPTOrderType.StopReferencePrice
+                    || report.OrderType == (int)EnumRPTOrderType.StopLimitEx
+                    || report.OrderType == (int)EnumRPTOrderType.MarketStop;
+                // Int64.MinValue is the "no price" marker in reports. Stop types use a positive
+                // StopPrice as their bucket, as in DequeueReport. A report with neither has no
+                // bucket to total, so nothing is removed or rebuilt for it.
+                if (report.Price == Int64.MinValue && !(isStopType && report.StopPrice > 0))
                 {
                     Func.SystemLogger(LogStatus.DEBUG, this, "Report ID = " + report.ReportID + "report.Price <=0");
                     return;
@@ -171,7 +181,7 @@ namespace FastOrderBox
                 // The display string is the bucket key, so it must be formatted exactly as
                 // DequeueReport formats it. Otherwise the totals land under a different key from
                 // the reports they come from.
-                price = Util.ConvertToDisplay2(report.Symbol, report.Price);
+                price = Util.ConvertToDisplay2(report.Symbol, (isStopType && report.StopPrice > 0) ? report.StopPrice : report.Price);
 
                 #region RemoveOldData
 
@@ -376,6 +386,8 @@ namespace FastOrderBox
                         #endregion
 
 
+                        lock (reportSync)
+                        {
                         #region GetReport_SUCC
                         if (getret == 1)
                         {
@@ -800,6 +812,8 @@ namespace FastOrderBox
                         #endregion
 
 
+                        }
+
                         // Screen work is posted to the UI thread at ContextIdle priority. The
                         // lambda captures this report object.
                         this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle,
@@ -863,6 +877,8 @@ namespace FastOrderBox
                     accLst.Add(SelectedAccount.Account + "," + SelectedAccount.BrokerID + "," + this.strSymbol);
                 }
                 
+                lock (reportSync)
+                {
                 if (report == null)
                 {
                     foreach (var item in accLst)
@@ -899,6 +915,7 @@ namespace FastOrderBox
                             ReportUpdateQuotelist();
                         }
                     }
+                }
                 }
             }
             catch (Exception ex)
@@ -967,6 +984,8 @@ namespace FastOrderBox
                 }
 
                 
+                lock (reportSync)
+                {
                 foreach (var item in accLst)
                 {
                     // The values are copied to an array before summing. Example: a group with buy
@@ -990,6 +1009,7 @@ namespace FastOrderBox
                             nSellOrder += qty;
                         }
                     }
+                }
                 }
 
 
