@@ -81,7 +81,7 @@ namespace FastOrderBox
 
                 if (Listdata != null)
                 {
-                    for (int i = 0; i < Listdata.Count - 1; i++)
+                    for (int i = 0; i < Listdata.Count; i++)
                     {
                         Listdata[i].PriceF = ""; //價格字串
                         Listdata[i].Price = ""; //價格
