@@ -163,14 +163,20 @@ namespace ExchangeSearch.ViewModels
             {
                 // Clearing first means an empty result or an exception leaves the dropdown empty
                 // instead of showing the old list.
-                ItemsSource.Clear();
+                lock (uiThreadLockObject)
+                {
+                    ItemsSource.Clear();
+                }
 
                 var results = GetItemsSource(symbolInfoService);
                 if (results.Count > 0)
                 {
                     // SelectDefault only runs when there are results, so an empty list keeps
                     // whatever SelectedItem was set before.
-                    ItemsSource.AddRange(results);
+                    lock (uiThreadLockObject)
+                    {
+                        ItemsSource.AddRange(results);
+                    }
                     SelectDefault();
                 }
             }
