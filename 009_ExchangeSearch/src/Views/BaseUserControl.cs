@@ -99,6 +99,11 @@ namespace ExchangeSearch.Views
             // The channel is looked up only on the first load; a channel set earlier is kept.
             if (channel == Guid.Empty)
                 SetChannelId(this.TryGetChannel());
+            else if (eventPlatform != null)
+            {
+                eventPlatform.Unsubscribe(OnChannelMessage);
+                eventPlatform.Subscribe(OnChannelMessage);
+            }
 
             var window = Window.GetWindow(this);
             // The message group includes the host window's hash, so a filter sent for one window
