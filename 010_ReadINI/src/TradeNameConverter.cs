@@ -31,15 +31,14 @@ namespace ReadINI
 		}
 
 		/// <summary>
-		/// No exception handling: a line with fewer than three '|' fields throws out of the
-		/// constructor.
+		/// A line with fewer than three '|' fields is skipped.
 		/// </summary>
 		private void FileToHash(string filepath)
 		{
 			string[] array = File.ReadAllLines(filepath);
 			foreach (string text in array)
 			{
-				bool flag = !(text == "") && !text.StartsWith("#");
+				bool flag = !(text == "") && !text.StartsWith("#") && text.Split('|').Length >= 3;
 				if (flag)
 				{
 					string[] array2 = text.Split('|');
