@@ -493,9 +493,10 @@ namespace LanneLio
                         {
                             // On a terminal disconnect every static cache and the combo list are
                             // emptied on the UI thread. Because the caches are static, every
-                            // instance of this panel loses its data. allAccountSet is not cleared.
+                            // instance of this panel loses its data. allAccountSet is cleared as well.
                             selectedAccount = null;
                             comboAccount.Items.Clear();
+                            allAccountSet.Clear();
                             dict_AcctData.Clear();
                             dict_MarginData.Clear();
                             list_MarginData.Clear();
