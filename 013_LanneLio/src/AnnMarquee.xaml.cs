@@ -32,7 +32,14 @@ namespace LanneLio
             labTitle.Foreground = I4Framework.Func.GetResource("DataGridFG", null) as System.Windows.Media.Brush;
             // The label gets its text from the log before the timer starts, so the first tick
             // already measures the real announcement width.
-            SetAppManagerAnn();
+            try
+            {
+                SetAppManagerAnn();
+            }
+            catch (Exception ex)
+            {
+                WriteLog($"{ex}", I4Framework.Define.LogStatus.Error);
+            }
             MoveTimer = new System.Windows.Threading.DispatcherTimer();
             MoveTimer.Tick += RunMove;
             // A 20 ms tick moving the label 1 pixel gives roughly 50 pixels per second of
@@ -50,7 +57,7 @@ namespace LanneLio
             string strInput;
             string strTitle = "";
             // The reader is not in a using block, so an exception while reading leaves the file
-            // open, and a missing log file throws straight out of the constructor.
+            // open, and a missing log file throws to the caller.
             StreamReader SReader = new StreamReader(I4Framework.Prop.AppGlobalRootPath + @"\Logs\SystemMessageLog.txt");
             // Every matching line overwrites strTitle, so the last type-5 entry in the file wins.
             // A file with no such entry leaves the label unchanged.
