@@ -451,7 +451,7 @@ namespace LanneLio
                     QuoteAPI.TopicPublish("App_SetAppGlobalPermanentData", 0, strAppGlobalPermanentDataRTDStatus, ref objResult);
 
                     //更新RTD button狀態與Menu刷新頻率
-                    UpdateRtdMenuItemStatus(-1);
+                    UpdateRtdMenuItemStatus(int.Parse(miRtdOff.Tag.ToString()));
                 }
             }
             catch (Exception ex)
