@@ -533,7 +533,7 @@ namespace LanneLio
                             }
                         }
                     }
-                    else
+                    else if (lstSecName.Count() == 1)
                     {
                         // A single entry is trusted without comparing its symbol field.
                         strSymbolName = lstSecName[0].Split(',')[1];
