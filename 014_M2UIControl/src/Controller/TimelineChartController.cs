@@ -698,8 +698,8 @@ namespace M2UIControl.Controller
             // The fallback when no view is attached is a new empty dictionary rather than null, so
             // callers can enumerate the result without a null check. Each call yields a fresh
             // instance, so filling it changes nothing in the chart. The interval type handed to
-            // the view is this controller's current IntervalType.
-            return ParentView?.GetSourceData(strChartName, strLineName, this.IntervalType) ??
+            // the view is the one the caller requested.
+            return ParentView?.GetSourceData(strChartName, strLineName, enumType) ??
                    new SortedDictionary<DateTime, double>();
         }
 
