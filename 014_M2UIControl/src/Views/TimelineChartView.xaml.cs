@@ -1472,7 +1472,7 @@ namespace M2UIControl.Views
             if (m_mapTechnicalCharts.ContainsKey(strChartName))
             {
                 // Get data by line name and interval type.
-                return m_mapTechnicalCharts[strChartName].GetSourceData(strLineName, IntervalType);
+                return m_mapTechnicalCharts[strChartName].GetSourceData(strLineName, enumType);
             }
 
             // Return empty data , means failure
