@@ -88,11 +88,11 @@ namespace NewOrderBox
 
         private void HideStackPanelMsg2()
         {
-            if (this.stackPanel_msg2.Visibility == Visibility.Collapsed)
+            if (this.stackPanel_msg1.Visibility == Visibility.Collapsed)
             {
                 this.grid_msg.Visibility = Visibility.Collapsed;
             }
-            this.stackPanel_msg1.Visibility = Visibility.Collapsed;
+            this.stackPanel_msg2.Visibility = Visibility.Collapsed;
         }
     }
 }
