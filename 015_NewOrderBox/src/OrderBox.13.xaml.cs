@@ -801,9 +801,9 @@ namespace NewOrderBox
                         textBox_limitPrice.Text = orderData.TradingPrice;
                     }
 
-                    if (textBox_price.Text == "0" || textBox_price.Text == "-" || textBox_price.Text == "")
+                    if (textBox_limitPrice.Text == "0" || textBox_limitPrice.Text == "-" || textBox_limitPrice.Text == "")
                     {
-                        textBox_price.Text = orderData.ReferencePrice;
+                        textBox_limitPrice.Text = orderData.ReferencePrice;
                     }
 
                     if (textBox_stopPrice.Text == "0" || textBox_stopPrice.Text == "-" || textBox_stopPrice.Text == "")
@@ -888,9 +888,9 @@ namespace NewOrderBox
                         textBox_limitPrice.Text = orderData.TradingPrice;
                     }
 
-                    if (textBox_price.Text == "0" || textBox_price.Text == "-" || textBox_price.Text == "")
+                    if (textBox_limitPrice.Text == "0" || textBox_limitPrice.Text == "-" || textBox_limitPrice.Text == "")
                     {
-                        textBox_price.Text = orderData.ReferencePrice;
+                        textBox_limitPrice.Text = orderData.ReferencePrice;
                     }
 
                     if (textBox_stopPrice.Text == "0" || textBox_stopPrice.Text == "-" || textBox_stopPrice.Text == "")
