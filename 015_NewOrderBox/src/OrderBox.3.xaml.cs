@@ -735,7 +735,7 @@ namespace NewOrderBox
                         // When Iceberg is still selected and visible after the refresh, its
                         // editing controls are reopened and loaded with the current quantity and
                         // slice type.
-                        if (selectedTIFTag.Tag.ToString() == "Iceberg" && selectedTIFTag.Visibility == Visibility.Visible)
+                        if (selectedTIFTag != null && selectedTIFTag.Tag.ToString() == "Iceberg" && selectedTIFTag.Visibility == Visibility.Visible)
                         {
                             this.checkBox_iceberg.Visibility = Visibility.Collapsed;
                             this.intUpDown_disclose.IsEnabled = true;
