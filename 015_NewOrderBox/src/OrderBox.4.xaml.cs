@@ -591,7 +591,7 @@ namespace NewOrderBox
                             try
                             {
                                 // Accounts are merged in by the "BrokerID-Account" tag. An
-                                // existing item only gets its label updated, a new one is
+                                // existing item is shown again and gets its label updated, a new one is
                                 // appended, and items whose accounts have disappeared are not
                                 // removed here.
                                 foreach (string str in MutilControl.dic_BrokerIDAccount2ADIAccount.Keys.ToList())
@@ -602,6 +602,7 @@ namespace NewOrderBox
                                     {
                                         if (cbItem.Tag.ToString() == account.BrokerID + "-" + account.Account)
                                         {
+                                            cbItem.Visibility = Visibility.Visible;
                                             try
                                             {
                                                 Func.SystemLogger(Define.LogStatus.ACCOUNT, this, "[ACCOUNT_DATA_TYPE_ACCOUNT] cbItem.Tag.ToString()=" + cbItem.Tag.ToString());
