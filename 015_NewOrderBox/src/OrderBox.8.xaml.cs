@@ -154,7 +154,7 @@ namespace NewOrderBox
 
         /// <summary>
         /// m_orderType is forced to market only for this one submit and reset afterwards. If
-        /// btn_ok_Click throws, the reset is skipped. ChangeCoverSetting is not called on the
+        /// btn_ok_Click throws, the reset still runs. ChangeCoverSetting is not called on the
         /// market path, unlike the limit buttons.
         /// </summary>
         private void btn_sellMarket_Click(object sender, RoutedEventArgs e)
@@ -163,8 +163,14 @@ namespace NewOrderBox
             {
                 m_side = 2;
                 m_orderType = 1;
-                btn_ok_Click(null, null);
-                m_orderType = 0;
+                try
+                {
+                    btn_ok_Click(null, null);
+                }
+                finally
+                {
+                    m_orderType = 0;
+                }
             }
             catch (Exception ex)
             {
@@ -192,8 +198,14 @@ namespace NewOrderBox
             {
                 m_side = 1;
                 m_orderType = 1;
-                btn_ok_Click(null, null);
-                m_orderType = 0;
+                try
+                {
+                    btn_ok_Click(null, null);
+                }
+                finally
+                {
+                    m_orderType = 0;
+                }
             }
             catch (Exception ex)
             {
