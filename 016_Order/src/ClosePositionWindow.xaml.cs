@@ -192,7 +192,7 @@ namespace Order
             try
             {
                 Func.SystemLogger(Define.LogStatus.DEBUG, this, "[ClosePosition] brokerid=" + pdata.BrokerID + " account=" + pdata.Account + " symbol=" + pdata.Symbol + " GetOrderTypeMatrix start...");
-                string matrix = TradeAPI.GetOrderTypeMatrix(pdata.BrokerID, pdata.Account, pdata.Symbol, (int)Define.SlicedMatrixType.PRICE_TYPE).ToUpper();
+                string matrix = TradeAPI != null ? TradeAPI.GetOrderTypeMatrix(pdata.BrokerID, pdata.Account, pdata.Symbol, (int)Define.SlicedMatrixType.PRICE_TYPE).ToUpper() : "";
                 Func.SystemLogger(Define.LogStatus.DEBUG, this, "[ClosePosition] brokerid=" + pdata.BrokerID + " account=" + pdata.Account + " symbol=" + pdata.Symbol + " GetOrderTypeMatrix=" + matrix);
                 matrix = matrix.ToUpper();
 
@@ -202,7 +202,7 @@ namespace Order
                     tick = intUpDown_tick.Value.Value;
                 }
 
-                if (type == 2)
+                if (type == 2 && TradeAPI != null)
                 {
                     // For market orders, when the OTHER matrix reads "FALSE" the trader must
                     // confirm first. Declining returns without sending, and the window stays open.
@@ -636,7 +636,7 @@ namespace Order
                 {
                     // For the short side, the covered quantity is subtracted from ShortAvailable,
                     // so only the uncovered part counts toward the first leg.
-                    normal_qty = pdata.ShortAvailable - pdata.Covered;
+                    normal_qty = Math.Max(0, pdata.ShortAvailable - pdata.Covered);
                 }
                 Func.SystemLogger(Define.LogStatus.DEBUG, this, "[CloseFutureOptionPosition] brokerid=" + brokerID + " account=" + account + " symbol=" + order.Symbol + " normal_qty=" + normal_qty + "normal_qty...end");
                 // When the requested quantity is more than normal_qty, the order is split in two.
