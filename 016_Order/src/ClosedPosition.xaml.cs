@@ -309,7 +309,7 @@ namespace Order
                                 new ThreadStart(() =>
                                 {
                                     var dataGrid = GetDataGrid(this.myDataGrid);
-                                    dataGrid.ContextMenu = CreateDetailContentMenu();
+                                    if (dataGrid != null) dataGrid.ContextMenu = CreateDetailContentMenu();
                                 }));
                             }
                         }
