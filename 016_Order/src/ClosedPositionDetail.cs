@@ -17,6 +17,11 @@ namespace Order
         /// </summary>
         ObservableCollection<ClosedPositionData> DetailData = new ObservableCollection<ClosedPositionData>();
 
+        /// <summary>
+        /// Counts show requests on the UI thread, so rows queued by an earlier search are dropped.
+        /// </summary>
+        int searchGeneration = 0;
+
         public ClosedPositionDetail()
         {
             InitializeComponent();
@@ -49,6 +54,7 @@ namespace Order
                     // Cleared before the search starts, so picking another position replaces the
                     // list instead of adding to it.
                     DetailData.Clear();
+                    int generation = ++searchGeneration;
 
                     ClosedPositionData ref_data = MsgData as ClosedPositionData;
 
@@ -74,7 +80,8 @@ namespace Order
                                                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle,
                                                     (System.Threading.ThreadStart)delegate()
                                                     {
-                                                        DetailData.Add(data);
+                                                        if (generation == searchGeneration)
+                                                            DetailData.Add(data);
                                                     });
                                             }
                                         }
