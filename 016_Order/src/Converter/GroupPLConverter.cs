@@ -53,8 +53,8 @@ namespace Order.Converter
             {
                 if (key == null)
                     continue;
-                // Prefix match, so a key such as "B1-A12" also matches the group "B1-A1".
-                if (key.StartsWith(grpPostKey))
+                // Exact match, or a prefix match that ends at a "-" separator, so "B1-A12" does not match the group "B1-A1".
+                if (grpPostKey.Length == 0 || key == grpPostKey || key.StartsWith(grpPostKey + "-"))
                 {
                     dPL += Common.m_dict_AccPL[key];
                 }
