@@ -40,7 +40,7 @@ namespace Order
 
             try
             {
-                parentGroup = (System.Windows.Data.CollectionViewGroup)group.Items.GetType().GetProperty("Parent", System.Reflection.BindingFlags.GetProperty).GetValue(group, null);
+                parentGroup = (System.Windows.Data.CollectionViewGroup)group.GetType().GetProperty("Parent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(group, null);
             }
             catch (Exception ex)
             {
