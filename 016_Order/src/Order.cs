@@ -19,6 +19,7 @@ namespace Order
     {
         private string account = "";
         private bool isFirstLoad = true;
+        private int productType = 0;
         /// <summary>
         /// A call with only an account binds to the one-parameter constructor, because C# prefers
         /// the overload that needs no defaults filled in.
@@ -39,6 +40,7 @@ namespace Order
         {
             this.InitializeComponent();
             this.account = acc;
+            this.productType = product_type;
             this.Loaded += new System.Windows.RoutedEventHandler(OrderReport_Loaded);
             //設定BUTTON選取
             ToggleButtons.productType = product_type;
@@ -51,7 +53,7 @@ namespace Order
             if (this.isFirstLoad)
             {
                 this.isFirstLoad = false;
-                int product_type = 0;
+                int product_type = this.productType;
                 if (this.Tag != null)
                 {
                     int p = 0;
@@ -61,7 +63,7 @@ namespace Order
                     }
                 }
                 // The Tag value overrides the product type passed to the constructor. A null or
-                // non-integer Tag resets it to 0.
+                // non-integer Tag keeps the constructor's value.
                 ToggleButtons.productType = product_type;
                 ToggleButtons tmp = new ToggleButtons(account);
                 // Hosted in the grid but never shown.
@@ -130,10 +132,10 @@ namespace Order
             catch (Exception ex)
             {
                 Func.SystemLogger(LogStatus.Exception, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+                return;
             }
-            // Runs even when the request threw, so a true result does not prove the request was
-            // sent. Setting DialogResult only works when the window was opened with ShowDialog;
-            // otherwise WPF throws.
+            // Reached only when the request did not throw. Setting DialogResult only works when
+            // the window was opened with ShowDialog; otherwise WPF throws.
             this.DialogResult = true;
         }
 
@@ -234,7 +236,7 @@ namespace Order
             try
             {
                 // Value is nullable. If the box is empty, .Value throws, nothing is sent, and the
-                // dialog still closes with true.
+                // dialog stays open.
                 this.qty = this.intUpDown_qty.Value.Value;
                 if (this.radioBtn_1.IsChecked == true) this.closeFlag = 1;
                 else if (this.radioBtn_2.IsChecked == true) this.closeFlag = 3;
@@ -250,6 +252,7 @@ namespace Order
             catch (Exception ex)
             {
                 Func.SystemLogger(LogStatus.Exception, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+                return;
             }
             this.DialogResult = true;
         }
@@ -455,7 +458,7 @@ namespace Order
             for (int i = 0; i < this.grouplist.Count; i++)
             {
                 // Chosen rows are found by the name SetGroupList gave each toggle button.
-                System.Windows.Controls.Primitives.ToggleButton tb = UIHelper.FindChild<System.Windows.Controls.Primitives.ToggleButton>(this, "toggleButton_" + this.grouplist[i]);
+                System.Windows.Controls.Primitives.ToggleButton tb = UIHelper.FindChild<System.Windows.Controls.Primitives.ToggleButton>(this, "toggleButton_" + ToNamePart(this.grouplist[i]));
                 if (tb != null)
                 {
                     if (tb.IsChecked == true) this.dellist.Add(this.grouplist[i]);
@@ -523,11 +526,22 @@ namespace Order
             tb.Content = fieldName;
             tb.Style = (Style)Func.GetResource("MyToggleButtonStyle");
             tb.Width = 80;
-            // FrameworkElement.Name only accepts valid identifiers, so a caption with spaces or
-            // punctuation is rejected here.
-            tb.Name = "toggleButton_" + fieldName; ;
+            // FrameworkElement.Name only accepts valid identifiers, so spaces and punctuation in
+            // the caption are encoded here.
+            tb.Name = "toggleButton_" + ToNamePart(fieldName); ;
             sp1.Children.Add(tb);
             this.stackPanel.Children.Add(sp1);
+        }
+
+        private static string ToNamePart(string text)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            foreach (char c in text)
+            {
+                if (char.IsLetterOrDigit(c)) sb.Append(c);
+                else sb.Append("_" + ((int)c).ToString("X4"));
+            }
+            return sb.ToString();
         }
 
         void btn_submit_Click(object sender, RoutedEventArgs e)
