@@ -209,7 +209,7 @@ namespace Order
                             {
                                 // The sum is divided by the halved volume total and rounded to the
                                 // decimal places recorded in point for this symbol.
-                                longAvgPrice = Decimal.Round(longAvgPrice / (qty[data.Account + data.BrokerID + data.Symbol] / 2), point[data.Account + data.BrokerID + data.Symbol]);
+                                longAvgPrice = Decimal.Round(longAvgPrice / (qty[data.Account + data.BrokerID + data.Symbol] / 2m), point[data.Account + data.BrokerID + data.Symbol]);
                                 data.LongAvgPrice = longAvgPrice.ToString();
                             }
                         }
@@ -221,7 +221,7 @@ namespace Order
                             }
                             else
                             {
-                                shortAvgPrice = Decimal.Round(shortAvgPrice / (qty[data.Account + data.BrokerID + data.Symbol]/2), point[data.Account + data.BrokerID + data.Symbol]);
+                                shortAvgPrice = Decimal.Round(shortAvgPrice / (qty[data.Account + data.BrokerID + data.Symbol] / 2m), point[data.Account + data.BrokerID + data.Symbol]);
                                 data.ShortAvgPrice = shortAvgPrice.ToString();
                             }
                         }
@@ -249,7 +249,7 @@ namespace Order
                                     }
                                     else
                                     {
-                                        longAvgPrice = Decimal.Round(longAvgPrice / (qty[data.Account + data.BrokerID + data.Symbol] / 2), point[data.Account + data.BrokerID + data.Symbol]);
+                                        longAvgPrice = Decimal.Round(longAvgPrice / (qty[data.Account + data.BrokerID + data.Symbol] / 2m), point[data.Account + data.BrokerID + data.Symbol]);
                                         data.LongAvgPrice = longAvgPrice.ToString();
                                     }
                                 }
@@ -261,7 +261,7 @@ namespace Order
                                     }
                                     else
                                     {
-                                        shortAvgPrice = Decimal.Round(shortAvgPrice / (qty[data.Account + data.BrokerID + data.Symbol] / 2), point[data.Account + data.BrokerID + data.Symbol]);
+                                        shortAvgPrice = Decimal.Round(shortAvgPrice / (qty[data.Account + data.BrokerID + data.Symbol] / 2m), point[data.Account + data.BrokerID + data.Symbol]);
                                         data.ShortAvgPrice = shortAvgPrice.ToString();
                                     }
                                 }
