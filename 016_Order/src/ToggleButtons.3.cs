@@ -402,12 +402,11 @@ namespace Order
                         //若是BaseCurrency 是顯示 Visible
                         foreach (string key in Common.dict_marginData.Keys.ToList())
                         {
-                            // This is a prefix and substring match on the key text. An account
-                            // whose ID begins with another account's ID also matches, and a key
-                            // that contains the base currency anywhere, in either currency slot,
-                            // is skipped. A record that already shows Visible is never reset to
+                            // The key must begin with this record's Broker-Account followed by a
+                            // separator, and its client currency slot must not be the base
+                            // currency. A record that already shows Visible is never reset to
                             // Collapsed by this branch.
-                            if (key.StartsWith(md.BrokerID + "-" + md.Account) && key.Contains(Common.BaseCurrencyString) == false)
+                            if (key.StartsWith(md.BrokerID + "-" + md.Account + "-") && key.StartsWith(md.BrokerID + "-" + md.Account + "-" + Common.BaseCurrencyString + "-") == false)
                             {
                                 md.MultipleCurrencyVisibility = Visibility.Visible;
                                 break;
