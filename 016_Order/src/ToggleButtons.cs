@@ -398,11 +398,12 @@ namespace Order
                     foreach (string key in Common.accountMap.Keys.ToList())
                     {
                         I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Debug, this, "(" + Thread.CurrentThread.ManagedThreadId + ") " + "[GetClosedPosition] key=" + key);
-                        // Matching is by prefix: the first accountMap key that starts with the
-                        // broker-account string is queried, and the loop then breaks, so only one
+                        // Matching is by prefix and by the entry's broker and account: the first
+                        // accountMap key that starts with the broker-account string and belongs to
+                        // that broker-account is queried, and the loop then breaks, so only one
                         // query goes out per entry in the group. For example, the entry "B-123"
-                        // would also match a key that begins "B-1234".
-                        if (key.StartsWith(acc))
+                        // does not match a key whose entry belongs to account "1234".
+                        if (key.StartsWith(acc) && Common.accountMap[key].BrokerID + "-" + Common.accountMap[key].Account == acc)
                         {
                             var adAcc = Common.accountMap[key];
                             // Each queried broker-account is recorded in
@@ -435,7 +436,7 @@ namespace Order
                 {
                     foreach (string key in Common.accountMap.Keys.ToList())
                     {
-                        if (key.StartsWith(a))
+                        if (key.StartsWith(a) && Common.accountMap[key].BrokerID + "-" + Common.accountMap[key].Account == a)
                         {
                             // Old margin rows for this broker-account are removed before a fresh
                             // query type 5 is sent. The removal loop walks a copy of marginData.
@@ -512,7 +513,7 @@ namespace Order
                 {
                     foreach (string key in Common.accountMap.Keys.ToList())
                     {
-                        if (key.StartsWith(a))
+                        if (key.StartsWith(a) && Common.accountMap[key].BrokerID + "-" + Common.accountMap[key].Account == a)
                         {
                             var adAcc = Common.accountMap[key];
                             int type = 6;
