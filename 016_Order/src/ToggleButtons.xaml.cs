@@ -316,10 +316,9 @@ namespace Order
                                         Task.Factory.StartNew(() => func.SystemLogger(this, "S=開啟多帳相符單"));
                                         combinationOrder = "EXIST";
                                     }
-                                    // SingleOrDefault throws if more than one entry matches. The
-                                    // outer catch would then abandon this UI update, but only
-                                    // after the log message.
-                                    var target_fc = Common.dict_fakeCombination.Values.Where(a => a.slave_combine_order == combinationOrder).SingleOrDefault();
+                                    // FirstOrDefault takes the first entry when more than one
+                                    // matches, so this UI update still completes.
+                                    var target_fc = Common.dict_fakeCombination.Values.Where(a => a.slave_combine_order == combinationOrder).FirstOrDefault();
 
 
                                     foreach (var acctMap in Common.accountMap)  //多帳相符單 取得帳號
