@@ -204,7 +204,7 @@ namespace Order
                         // overwrites the flag.
                         foreach(var key in Common.accountMap.Keys.ToList())
                         {
-                            if(key.StartsWith(view.BrokerID + "-" + view.Account))
+                            if(key == view.BrokerID + "-" + view.Account || key.StartsWith(view.BrokerID + "-" + view.Account + "-"))
                             {
                                 var acc = Common.accountMap[key];
                                 var brokerType = acc.GetStringItem("BrokerType");
@@ -232,14 +232,14 @@ namespace Order
                         else
                         {
                             // The detail list is rebuilt on every expand so it reflects current
-                            // margin data. Keys for this broker-account that do not contain the
-                            // base currency string become detail rows.
+                            // margin data. Keys for this broker-account whose client currency is
+                            // not the base currency become detail rows.
                             view.DetailData.Clear();
 
                             //撈幣別各部位資金, add Currency to Detail
                             foreach (var key in Common.dict_marginData.Keys.ToList()) 
                             {
-                                if (key.StartsWith(view.BrokerID + "-" + view.Account) && !key.Contains(Common.BaseCurrencyString))
+                                if (key.StartsWith(view.BrokerID + "-" + view.Account + "-") && !key.StartsWith(view.BrokerID + "-" + view.Account + "-" + Common.BaseCurrencyString + "-"))
                                 {
                                     view.DetailData.Add(Common.dict_marginData[key]);
                                 }
@@ -1044,14 +1044,15 @@ namespace Order
                 {
                     // The image Tag ("account" or "currency") sets filter_type, which later
                     // decides which list the checkboxes, OK and Cancel act on.
+                    var prev_filter_type = filter_type;
                     filter_type = img.Tag.ToString();
                     if (filter_type == "account")
                     {
                         list_filter_brokerAcc.Sort();
-                        list_filter_brokerAcc_temp.Clear();
+                        var list_choice = new List<string>();
                         // Values already in the filter are listed first, checked. Other values
                         // from the current group follow, unchecked and sorted, with duplicates
-                        // removed through the temp list.
+                        // removed through a local list.
                         foreach (var key in list_filter_brokerAcc)
                         {
                             //已在filter處理
@@ -1111,12 +1112,12 @@ namespace Order
                                 continue;
                             }
 
-                            if (list_filter_brokerAcc_temp.Contains(acc) == false)
-                                list_filter_brokerAcc_temp.Add(acc);
+                            if (list_choice.Contains(acc) == false)
+                                list_choice.Add(acc);
                         }
 
-                        list_filter_brokerAcc_temp.Sort();
-                        foreach (var key in list_filter_brokerAcc_temp)
+                        list_choice.Sort();
+                        foreach (var key in list_choice)
                         {
                             StackPanel s0 = new StackPanel();
                             s0.Orientation = Orientation.Horizontal;
@@ -1151,9 +1152,9 @@ namespace Order
                             stackPanel_product.Children.Add(s0);
                         }
 
-                        // The snapshot for Cancel is taken only when the popup opens. The temp
-                        // list was reused above for choices, so it is cleared before copying.
-                        if (floatingFilter.IsOpen == false)
+                        // The snapshot for Cancel is taken when the popup opens or switches
+                        // filter type. The temp list is cleared before copying.
+                        if (floatingFilter.IsOpen == false || prev_filter_type != filter_type)
                         {
                             floatingFilter.IsOpen = true;
                             checkBox_filterAll.Content = Func.GetResource("Margin.k01", "").ToString();
@@ -1170,7 +1171,7 @@ namespace Order
                     else if (filter_type == "currency")
                     {
                         list_filter_currency.Sort();
-                        list_filter_currency_temp.Clear();
+                        var list_choice = new List<string>();
                         foreach (var currency in list_filter_currency)
                         {
                             StackPanel s0 = new StackPanel();
@@ -1205,12 +1206,12 @@ namespace Order
                                 continue;
                             }
 
-                            if (list_filter_currency_temp.Contains(currency) == false)
-                                list_filter_currency_temp.Add(currency);
+                            if (list_choice.Contains(currency) == false)
+                                list_choice.Add(currency);
                         }
 
-                        list_filter_currency_temp.Sort();
-                        foreach (var currency in list_filter_currency_temp)
+                        list_choice.Sort();
+                        foreach (var currency in list_choice)
                         {
                             StackPanel s0 = new StackPanel();
                             s0.Orientation = Orientation.Horizontal;
@@ -1224,7 +1225,7 @@ namespace Order
                             stackPanel_product.Children.Add(s0);
                         }
 
-                        if (floatingFilter.IsOpen == false)
+                        if (floatingFilter.IsOpen == false || prev_filter_type != filter_type)
                         {
                             floatingFilter.IsOpen = true;
                             checkBox_filterAll.Content = Func.GetResource("Margin.k28", "").ToString();
