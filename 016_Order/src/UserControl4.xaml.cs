@@ -868,6 +868,7 @@ namespace Order
                                             // already subscribed, its fields are copied from
                                             // another row that already has them, because no fresh
                                             // quote may be coming.
+                                            lock (m_subSymbolList)
                                             if (!m_subSymbolList.Contains(pdata.Future))
                                             {
                                                 Func.SystemLogger(LogStatus.Debug, this, "訂閱future " + pdata.Future);
@@ -1189,13 +1190,13 @@ namespace Order
                     decimal pointValue = 0;
                     decimal.TryParse(info.PointValue, out pointValue);
 
-                    // With OrderManager_Jalrelor "1", ProfitLoss is (long average − price) for
-                    // Side 1 and (price − short average) for Side 2, times point value and
+                    // With OrderManager_Jalrelor "1", ProfitLoss is (price − long average) for
+                    // Side 1 and (short average − price) for Side 2, times point value and
                     // quantity.
                     if (data.Side == 1)
-                        data.ProfitLoss = ((longAvgPrice - tradingPrice) * pointValue * data.SumLongQty).ToString();
+                        data.ProfitLoss = ((tradingPrice - longAvgPrice) * pointValue * data.SumLongQty).ToString();
                     else if (data.Side == 2)
-                        data.ProfitLoss = ((tradingPrice - shortAvgPrice) * pointValue * data.SumShortQty).ToString();
+                        data.ProfitLoss = ((shortAvgPrice - tradingPrice) * pointValue * data.SumShortQty).ToString();
                 }
             }
             catch (Exception ex)
@@ -1216,6 +1217,8 @@ namespace Order
 
                 // Every current subscription is dropped before the reload, so SetFilter subscribes
                 // again from an empty list.
+                lock (m_subSymbolList)
+                {
                 System.Threading.Tasks.Parallel.ForEach(m_subSymbolList, (symbol) => {
 
                     TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, symbol);
@@ -1224,6 +1227,7 @@ namespace Order
                  
 
                 m_subSymbolList.Clear();
+                }
                 list_log_quote_symbol.Clear();
 
                 I4Framework.Func.SendMessage(this, MessageType.MainToPlugin, "", "ReloadPositionData");
@@ -1367,9 +1371,9 @@ namespace Order
                             return;
                     }
 
-                    // All rows in the grid are closed in parallel, including rows that are not
+                    // All rows in the grid are closed one by one, including rows that are not
                     // IsShow, unlike the check above.
-                    Parallel.ForEach(myDataGrid.Items.Cast<PositionData>().ToList(), data => {
+                    foreach (PositionData data in myDataGrid.Items.Cast<PositionData>().ToList()) {
                         try
                         {
                             ClosePosition(data);
@@ -1378,7 +1382,7 @@ namespace Order
                         {
                             Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
                         }
-                    });
+                    }
                 }
             }
             catch (Exception ex)
@@ -1757,7 +1761,7 @@ namespace Order
                 {
                     // Covered short contracts cannot be closed with a plain close, so they are
                     // taken out of the closable short quantity.
-                    order_available_open = pdata.ShortAvailable - pdata.Covered;
+                    order_available_open = Math.Max(0, pdata.ShortAvailable - pdata.Covered);
                 }
 
                 // When more is requested than can be closed, the order is split: the closable part
@@ -2107,6 +2111,7 @@ namespace Order
                 }
 
                 // 過濾分頁
+                lock (m_subSymbolList)
                 foreach (PositionData data in Common.positionDatas.ToList())
                 {
                     if (data != null)
@@ -3578,13 +3583,14 @@ namespace Order
 
                 if (img.Tag != null)
                 {
+                    var prev_filter_type = filter_type;
                     filter_type = img.Tag.ToString();
 
                     // 商品
                     if (filter_type == "product")
                     {
                         list_filter_symbol.Sort();
-                        list_filter_symbol_temp.Clear();
+                        var list_choice = new List<string>();
                         // Symbols already selected are listed first and checked, followed by
                         // unselected symbols from visible rows of the current group.
                         foreach (string symbol in list_filter_symbol)
@@ -3621,12 +3627,12 @@ namespace Order
                                 continue;
 
 
-                            if (!list_filter_symbol_temp.Contains(pdata.Symbol))
-                                list_filter_symbol_temp.Add(pdata.Symbol);
+                            if (!list_choice.Contains(pdata.Symbol))
+                                list_choice.Add(pdata.Symbol);
                         }
 
-                        list_filter_symbol_temp.Sort();
-                        foreach (string symbol in list_filter_symbol_temp)
+                        list_choice.Sort();
+                        foreach (string symbol in list_choice)
                         {
                             StackPanel st = new StackPanel();
                             st.Orientation = Orientation.Horizontal;
@@ -3643,9 +3649,9 @@ namespace Order
                             stackPanel_product.Children.Add(st);
                         }
 
-                        // The snapshot used by Cancel is taken only when the popup opens, not when
-                        // it is rebuilt while it is already open.
-                        if (!floatingFilter.IsOpen)
+                        // The snapshot used by Cancel is taken when the popup opens or switches
+                        // filter type, not when it is rebuilt for the same type while open.
+                        if (!floatingFilter.IsOpen || prev_filter_type != filter_type)
                         {
                             floatingFilter.IsOpen = true;
                             checkBox_filterAll.Content = Func.GetResource("PositionReport.k04","").ToString();
@@ -3662,7 +3668,7 @@ namespace Order
                     else if (filter_type == "account")
                     {
                         list_filter_brokerAcc.Sort();
-                        list_filter_brokerAcc_temp.Clear();
+                        var list_choice = new List<string>();
                         foreach (string brokerAcc in list_filter_brokerAcc)
                         {
                             StackPanel st = new StackPanel();
@@ -3722,12 +3728,12 @@ namespace Order
                             if (!Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(brokerAcc))
                                 continue;
 
-                            if (!list_filter_brokerAcc_temp.Contains(brokerAcc))
-                                list_filter_brokerAcc_temp.Add(brokerAcc);
+                            if (!list_choice.Contains(brokerAcc))
+                                list_choice.Add(brokerAcc);
                         }
 
-                        list_filter_brokerAcc_temp.Sort();
-                        foreach (string brokerAcc in list_filter_brokerAcc_temp)
+                        list_choice.Sort();
+                        foreach (string brokerAcc in list_choice)
                         {
 
                             StackPanel st = new StackPanel();
@@ -3767,7 +3773,7 @@ namespace Order
                             stackPanel_product.Children.Add(st);
                         }
 
-                        if (!floatingFilter.IsOpen)
+                        if (!floatingFilter.IsOpen || prev_filter_type != filter_type)
                         {
                             floatingFilter.IsOpen = true;
                             checkBox_filterAll.Content = Func.GetResource("PositionReport.k03", "").ToString();
@@ -3783,7 +3789,7 @@ namespace Order
                     else if (filter_type == "currency")
                     {
                         list_filter_currency.Sort();
-                        list_filter_currency_temp.Clear();
+                        var list_choice = new List<string>();
                         foreach (string currency in list_filter_currency)
                         {
                             StackPanel st = new StackPanel();
@@ -3819,12 +3825,12 @@ namespace Order
                             if (!Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(pdata.BrokerID + "-" + pdata.Account))
                                 continue;
 
-                            if (!list_filter_currency_temp.Contains(currency))
-                                list_filter_currency_temp.Add(currency);
+                            if (!list_choice.Contains(currency))
+                                list_choice.Add(currency);
                         }
 
-                        list_filter_currency_temp.Sort();
-                        foreach (string currency in list_filter_currency_temp)
+                        list_choice.Sort();
+                        foreach (string currency in list_choice)
                         {
                             StackPanel st = new StackPanel();
                             st.Orientation = Orientation.Horizontal;
@@ -3841,7 +3847,7 @@ namespace Order
                         }
 
 
-                        if (!floatingFilter.IsOpen)
+                        if (!floatingFilter.IsOpen || prev_filter_type != filter_type)
                         {
                             floatingFilter.IsOpen = true;
                             checkBox_filterAll.Content = Func.GetResource("PositionReport.k42", "").ToString();
@@ -4166,13 +4172,16 @@ namespace Order
                                 if (!list_filter_brokerAcc.Contains(tag))
                                     list_filter_brokerAcc.Add(tag);
                             }
+                            else if (filter_type == "currency")
+                            {
+                                if (!list_filter_currency.Contains(tag))
+                                    list_filter_currency.Add(tag);
+                            }
                         }
                     }
                 }
                 else
                 {
-                    // Only the product and account lists respond to this box; for currency only
-                    // the check boxes change.
                     if (filter_type == "product")
                     {
                         list_filter_symbol.Clear();
@@ -4180,6 +4189,10 @@ namespace Order
                     else if (filter_type == "account")
                     {
                         list_filter_brokerAcc.Clear();
+                    }
+                    else if (filter_type == "currency")
+                    {
+                        list_filter_currency.Clear();
                     }
 
                     foreach (StackPanel item in stackPanel_product.Children)
