@@ -346,7 +346,7 @@ namespace Order
                 
 
                 // 調整理論價的小數位數 (依TickSize)
-                if (TheoryPrice != "")
+                if (TheoryPrice != "" && TheoryPrice != "-")
                 {
                         var insInfo = Util.GetInstrumentInfo(greekdata.Symbol);
                         double tick = 0;
@@ -2168,6 +2168,7 @@ namespace Order
 
                 if (image.Tag != null)
                 {
+                    var prev_filter_type = filter_type;
                     filter_type = image.Tag.ToString();
 
 
@@ -2175,9 +2176,9 @@ namespace Order
                     {
                         // 已顯示商品
                         list_filter_symbol.Sort();
-                        // While building, the _temp list holds the unfiltered candidates. It is
-                        // overwritten with the snapshot just below.
-                        list_filter_symbol_temp.Clear();
+                        // While building, a local list holds the unfiltered candidates; the _temp
+                        // list keeps the snapshot for Cancel.
+                        var list_choice = new List<string>();
                         foreach (string symbol in list_filter_symbol)
                         {
                             StackPanel sp = new StackPanel();
@@ -2202,11 +2203,11 @@ namespace Order
                             if (list_filter_symbol.Contains(data.Symbol)) continue;                            
                             if (!Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID)) continue;
                             if (!Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(data.BrokerID + "-" + data.Account)) continue;
-                            if ( !list_filter_symbol_temp.Contains(data.Symbol)) list_filter_symbol_temp.Add(data.Symbol);                            
+                            if ( !list_choice.Contains(data.Symbol)) list_choice.Add(data.Symbol);                            
                         }
 
-                        list_filter_symbol_temp.Sort();
-                        foreach (string symbol in list_filter_symbol_temp)
+                        list_choice.Sort();
+                        foreach (string symbol in list_choice)
                         {
                             StackPanel sp = new StackPanel();
                             sp.Orientation = Orientation.Horizontal;
@@ -2225,7 +2226,7 @@ namespace Order
 
 
 
-                        if (floatingFilter.IsOpen == false)
+                        if (floatingFilter.IsOpen == false || prev_filter_type != filter_type)
                         {
                             floatingFilter.IsOpen = true;
                             checkBox_filterAll.Content = Func.GetResource("PositionReport.k04", "").ToString();
@@ -2242,7 +2243,7 @@ namespace Order
                         // 已顯示帳號
 
                         list_filter_brokerAcc.Sort();
-                        list_filter_brokerAcc_temp.Clear();
+                        var list_choice = new List<string>();
                         foreach (string brokeracc in list_filter_brokerAcc)
                         {
                             StackPanel sp = new StackPanel();
@@ -2288,11 +2289,11 @@ namespace Order
                             if ( !Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID)) continue;
                             if ( !Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(acc)) continue;
                             
-                            if (!list_filter_brokerAcc_temp.Contains(acc)) list_filter_brokerAcc_temp.Add(acc);
+                            if (!list_choice.Contains(acc)) list_choice.Add(acc);
                         }
 
-                        list_filter_brokerAcc_temp.Sort();
-                        foreach (string brokeracc in list_filter_brokerAcc_temp)
+                        list_choice.Sort();
+                        foreach (string brokeracc in list_choice)
                         {
                             StackPanel sp = new StackPanel();
                             sp.Orientation = Orientation.Horizontal;
@@ -2322,7 +2323,7 @@ namespace Order
                         }
 
 
-                        if (floatingFilter.IsOpen == false)
+                        if (floatingFilter.IsOpen == false || prev_filter_type != filter_type)
                         {
                             floatingFilter.IsOpen = true;
                             checkBox_filterAll.Content = Func.GetResource("PositionReport.k03", "").ToString();
@@ -2339,7 +2340,7 @@ namespace Order
                         // 已顯示幣別
 
                         list_filter_currency.Sort();
-                        list_filter_currency_temp.Clear();
+                        var list_choice = new List<string>();
                         foreach (string currency in list_filter_currency)
                         {
                             StackPanel sp = new StackPanel();
@@ -2369,12 +2370,12 @@ namespace Order
                             if (!Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID)) continue;
                             if (!Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(data.BrokerID + "-" + data.Account)) continue;
 
-                            if (!list_filter_currency_temp.Contains(cur)) list_filter_currency_temp.Add(cur);
+                            if (!list_choice.Contains(cur)) list_choice.Add(cur);
                         }
 
 
-                        list_filter_currency_temp.Sort();
-                        foreach (string currency in list_filter_currency_temp)
+                        list_choice.Sort();
+                        foreach (string currency in list_choice)
                         {
                             StackPanel sp = new StackPanel();
                             sp.Orientation = Orientation.Horizontal;
@@ -2390,7 +2391,7 @@ namespace Order
                         }
 
 
-                        if (floatingFilter.IsOpen == false)
+                        if (floatingFilter.IsOpen == false || prev_filter_type != filter_type)
                         {
                             floatingFilter.IsOpen = true;
                             checkBox_filterAll.Content = Func.GetResource("PositionReport.k42", "").ToString();
@@ -2608,8 +2609,8 @@ namespace Order
         }
 
         /// <summary>
-        /// The currency filter is not handled here. Ticking or unticking "all" changes the
-        /// checkboxes but leaves list_filter_currency unchanged.
+        /// Ticking or unticking "all" changes the checkboxes and the applied list of the
+        /// current filter type.
         /// </summary>
         private void checkBox_filterAll_Click(object sender, RoutedEventArgs e)
         {
@@ -2634,6 +2635,10 @@ namespace Order
                             {
                                 if (!list_filter_brokerAcc.Contains(tag)) list_filter_brokerAcc.Add(tag);
                             }
+                            else if (filter_type == "currency")
+                            {
+                                if (!list_filter_currency.Contains(tag)) list_filter_currency.Add(tag);
+                            }
                         }
                     }
                 }
@@ -2646,6 +2651,10 @@ namespace Order
                     else if ( filter_type == "account")
                     {
                         list_filter_brokerAcc.Clear();
+                    }
+                    else if ( filter_type == "currency")
+                    {
+                        list_filter_currency.Clear();
                     }
 
                     foreach (StackPanel sp in stackPanel_product.Children)
