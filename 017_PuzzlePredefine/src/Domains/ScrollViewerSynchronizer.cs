@@ -232,9 +232,15 @@ namespace Puzzle.Predefine.Domains
 
                         #endregion 根据结构父容器来决定是否同步
 
-                        // Both the vertical and the horizontal path apply only the vertical
-                        // offset.
-                        sv.ScrollToVerticalOffset(e.VerticalOffset);
+                        // The offset applied follows the map the set belongs to.
+                        if (syncHorizontaMap.ContainsValue(set))
+                        {
+                            sv.ScrollToHorizontalOffset(e.HorizontalOffset);
+                        }
+                        else
+                        {
+                            sv.ScrollToVerticalOffset(e.VerticalOffset);
+                        }
                     }
                 }
             }
