@@ -107,50 +107,50 @@ namespace Puzzle.Predefine.Domains.Services.Order
         }
 
         /// <summary>
-        /// Copies changed fields and returns true if any scalar changed. The first seven use Equals
-        /// on this instance, so they throw if this side's value is null.
+        /// Copies changed fields and returns true if any scalar changed. The first seven compare
+        /// string values, with null allowed on either side.
         /// </summary>
         public bool update(TradingAccount newAccount)
         {
             bool isChg = false;
 
-            if (!this.AccountId.Equals(newAccount.AccountId))
+            if (this.AccountId != newAccount.AccountId)
             {
                 this.AccountId = newAccount.AccountId;
                 isChg = true;
             }
 
-            if (!this.BrokerId.Equals(newAccount.BrokerId))
+            if (this.BrokerId != newAccount.BrokerId)
             {
                 this.BrokerId = newAccount.BrokerId;
                 isChg = true;
             }
 
-            if (!this.AccountName.Equals(newAccount.AccountName))
+            if (this.AccountName != newAccount.AccountName)
             {
                 this.AccountName = newAccount.AccountName;
                 isChg = true;
             }
 
-            if (!this.BrokerName.Equals(newAccount.BrokerName))
+            if (this.BrokerName != newAccount.BrokerName)
             {
                 this.BrokerName = newAccount.BrokerName;
                 isChg = true;
             }
 
-            if (!this.AccountType.Equals(newAccount.AccountType))
+            if (this.AccountType != newAccount.AccountType)
             {
                 this.AccountType = newAccount.AccountType;
                 isChg = true;
             }
 
-            if (!this.LoginId.Equals(newAccount.LoginId))
+            if (this.LoginId != newAccount.LoginId)
             {
                 this.LoginId = newAccount.LoginId;
                 isChg = true;
             }
 
-            if (!this.OrderExchange.Equals(newAccount.OrderExchange))
+            if (this.OrderExchange != newAccount.OrderExchange)
             {
                 this.OrderExchange = newAccount.OrderExchange;
                 isChg = true;
