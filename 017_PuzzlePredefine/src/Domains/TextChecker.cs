@@ -146,6 +146,23 @@ namespace Puzzle.Predefine.Domains
             {
                 textBox.TextChanged -= Textbox_TextChanged;
                 textBox.Unloaded -= Textbox_Unloaded;
+                textBox.Loaded -= Textbox_Loaded;
+                textBox.Loaded += Textbox_Loaded;
+            }
+        }
+
+        private static void Textbox_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (sender is TextBox textBox)
+            {
+                textBox.Loaded -= Textbox_Loaded;
+                if (GetCheckType(textBox) != CheckTypeEnum.None)
+                {
+                    textBox.TextChanged -= Textbox_TextChanged;
+                    textBox.Unloaded -= Textbox_Unloaded;
+                    textBox.TextChanged += Textbox_TextChanged;
+                    textBox.Unloaded += Textbox_Unloaded;
+                }
             }
         }
 
