@@ -377,17 +377,17 @@ namespace Quote
 
 				lock (PQty)
 				{
-					PQty = positionqty;
+					PQty = new Dictionary<String, Int32>(positionqty);
 				}
 
 				lock (rQtyBuy)
 				{
-					rQtyBuy = ReportLeavesQtyBuy;
+					rQtyBuy = new Dictionary<String, Int32>(ReportLeavesQtyBuy);
 				}
 
 				lock (rQtySell)
 				{
-					rQtySell = ReportLeavesQtySell;
+					rQtySell = new Dictionary<String, Int32>(ReportLeavesQtySell);
 				}
 
 				// Sent after all three tables have been assigned, so listeners read a complete
@@ -1523,6 +1523,10 @@ namespace Quote
 					catch (Exception ex)
 					{
 						Func.SystemLogger(LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+						treeView.SelectedItemChanged -= treeView_SelectedItemChanged;
+						treeView.SelectedItemChanged += treeView_SelectedItemChanged;
+						comboBox.SelectionChanged -= comboBox_SelectionChanged;
+						comboBox.SelectionChanged += comboBox_SelectionChanged;
 					}
 					break;
 			}
