@@ -127,6 +127,7 @@ namespace SymbolPicker.Views
                                 //group
                                 foreach (var folder in _viewModel.ItemsSource)
                                 {
+                                    var groupEnabled = false;
                                     //class
                                     foreach (var subfolder in folder.Items)
                                     {
@@ -141,9 +142,10 @@ namespace SymbolPicker.Views
                                                     {
                                                         subfolder.IsEnabled = true;
                                                         // The group's IsEnabled is overwritten by every
-                                                        // class visited beneath it, so the group ends in the
-                                                        // state of the last class checked.
+                                                        // class visited beneath it; after the loop the group
+                                                        // is enabled again if any class beneath it matched.
                                                         folder.IsEnabled = true;
+                                                        groupEnabled = true;
                                                     }
                                                     else
                                                     {
@@ -182,6 +184,7 @@ namespace SymbolPicker.Views
                                                             {
                                                                 subsubfolder.IsEnabled = true;
                                                                 folder.IsEnabled = true;
+                                                                groupEnabled = true;
                                                             }
                                                             else
                                                             {
@@ -221,6 +224,7 @@ namespace SymbolPicker.Views
                                                                     {
                                                                         subsubsubfolder.IsEnabled = true;
                                                                         folder.IsEnabled = true;
+                                                                        groupEnabled = true;
                                                                     }
                                                                     else
                                                                     {
@@ -248,6 +252,8 @@ namespace SymbolPicker.Views
                                             }
                                         }
                                     }
+                                    if (groupEnabled)
+                                        folder.IsEnabled = true;
                                 }
                                 // Only the first selected class with a non-null TradableTime is
                                 // used. If no selected class has one, no node changes here.
@@ -257,9 +263,8 @@ namespace SymbolPicker.Views
                     }
                     else
                     {
-                        // Nothing selected: classes directly under a group that have trading hours
-                        // are enabled again, together with their group. Classes deeper in the tree
-                        // keep their state.
+                        // Nothing selected: classes under a group that have trading hours, down to
+                        // the fourth level, are enabled again, together with their group.
                         foreach (var folder in _viewModel.ItemsSource)
                         {
                             //class
@@ -275,6 +280,33 @@ namespace SymbolPicker.Views
                                             subfolder.IsEnabled = true;
                                             folder.IsEnabled = true;
                                             continue;
+                                        }
+                                    }
+                                }
+                                if (!(subfolder.Info is ClassTypeInfo))
+                                {
+                                    foreach (var subsubfolder in subfolder.Items)
+                                    {
+                                        var subComp = subsubfolder.Info as ClassTypeInfo;
+                                        if (subComp != null)
+                                        {
+                                            if (subComp.TradableTime != null)
+                                            {
+                                                subsubfolder.IsEnabled = true;
+                                                folder.IsEnabled = true;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            foreach (var subsubsubfolder in subsubfolder.Items)
+                                            {
+                                                var deepComp = subsubsubfolder.Info as ClassTypeInfo;
+                                                if (deepComp != null && deepComp.TradableTime != null)
+                                                {
+                                                    subsubsubfolder.IsEnabled = true;
+                                                    folder.IsEnabled = true;
+                                                }
+                                            }
                                         }
                                     }
                                 }
