@@ -101,8 +101,7 @@ namespace SymbolPicker.Views
             try
             {
                 // Class nodes whose TradableTime differs from the reference are disabled and
-                // unchecked. The top-level node's IsEnabled is overwritten for each class under
-                // it, so it ends up following the last class compared.
+                // unchecked. The top-level node stays enabled if any class under it matches.
                 if(_viewModel.FilterByTradableTime)
                 {
                     var selectedSymbolInfos = viewModel.GetSelected();
@@ -121,6 +120,7 @@ namespace SymbolPicker.Views
                                 // only. Nodes without a TradableTime are left as they are.
                                 foreach (SymbolInfoTreeViewItemModel s1 in _viewModel.ItemsSource)
                                 {
+                                    bool s1Matched = false;
                                     foreach (SymbolInfoTreeViewItemModel s2 in s1.Items)
                                     {
                                         if (s2.Info != null && s2.Info is ClassTypeInfo)
@@ -132,11 +132,12 @@ namespace SymbolPicker.Views
                                                 {
                                                     s2.IsEnabled = true;
                                                     s1.IsEnabled = true;
+                                                    s1Matched = true;
                                                 }
                                                 else
                                                 {
                                                     s2.IsEnabled = false;
-                                                    s1.IsEnabled = false;
+                                                    s1.IsEnabled = s1Matched;
                                                     s2.IsChecked = false;
                                                 }
                                             }
@@ -154,11 +155,12 @@ namespace SymbolPicker.Views
                                                         {
                                                             s3.IsEnabled = true;
                                                             s1.IsEnabled = true;
+                                                            s1Matched = true;
                                                         }
                                                         else
                                                         {
                                                             s3.IsEnabled = false;
-                                                            s1.IsEnabled = false;
+                                                            s1.IsEnabled = s1Matched;
                                                             s3.IsChecked = false;
                                                         }
                                                     }
@@ -176,11 +178,12 @@ namespace SymbolPicker.Views
                                                                 {
                                                                     s4.IsEnabled = true;
                                                                     s1.IsEnabled = true;
+                                                                    s1Matched = true;
                                                                 }
                                                                 else
                                                                 {
                                                                     s4.IsEnabled = false;
-                                                                    s1.IsEnabled = false;
+                                                                    s1.IsEnabled = s1Matched;
                                                                     s4.IsChecked = false;
                                                                 }
                                                             }
@@ -200,8 +203,8 @@ namespace SymbolPicker.Views
                     }
                     else
                     { 
-                        // With nothing selected, second-level classes that have a TradableTime are
-                        // enabled again. Deeper levels and cleared checks are not restored here.
+                        // With nothing selected, classes at the second, third and fourth levels that
+                        // have a TradableTime are enabled again. Cleared checks are not restored here.
                         foreach(SymbolInfoTreeViewItemModel s1 in _viewModel.ItemsSource)
                         {
                             foreach (SymbolInfoTreeViewItemModel s2 in s1.Items)
@@ -213,6 +216,30 @@ namespace SymbolPicker.Views
                                     {
                                         s2.IsEnabled = true;
                                         s1.IsEnabled = true;
+                                    }
+                                }
+                                if (!(s2.Info is ClassTypeInfo))
+                                {
+                                    foreach (SymbolInfoTreeViewItemModel s3 in s2.Items)
+                                    {
+                                        ClassTypeInfo classTypeInfo3 = s3.Info as ClassTypeInfo;
+                                        if (classTypeInfo3 != null && classTypeInfo3.TradableTime != null)
+                                        {
+                                            s3.IsEnabled = true;
+                                            s1.IsEnabled = true;
+                                        }
+                                        else if (classTypeInfo3 == null)
+                                        {
+                                            foreach (SymbolInfoTreeViewItemModel s4 in s3.Items)
+                                            {
+                                                ClassTypeInfo classTypeInfo4 = s4.Info as ClassTypeInfo;
+                                                if (classTypeInfo4 != null && classTypeInfo4.TradableTime != null)
+                                                {
+                                                    s4.IsEnabled = true;
+                                                    s1.IsEnabled = true;
+                                                }
+                                            }
+                                        }
                                     }
                                 }
                             }
