@@ -493,8 +493,9 @@ namespace SymbolPicker.Views
             {
                 StrategyItem p_strategyItem = dataGrid_strategy.SelectedItem as StrategyItem;
                 int index = strategyItems.IndexOf(p_strategyItem);
-                // The last row cannot move down.
-                if (index < strategyItems.Count - 1)
+                // The last row cannot move down, and an item not in the list gives -1 and is
+                // skipped.
+                if (index >= 0 && index < strategyItems.Count - 1)
                 {
                     strategyItems.Move(index, index + 1);
                 }
