@@ -71,12 +71,12 @@ namespace SymbolPicker2.ViewModels
             {
                 if (dict_month_underlyingF.Values.Contains(symbol))
                 {
-                    if (decimal.TryParse(quote.TradingPriceString, out decimal parseStrike))
+                    if (decimal.TryParse(quote.TradingPriceString, out decimal parseStrike) && parseStrike > 0)
                     {
                         int scrollcount = -1;
                         string month = "";
-                        // Only positive prices are cached, but a zero or negative parsed price
-                        // still drives the shading below.
+                        // Only positive prices reach this point, so only they are cached and
+                        // drive the shading below.
                         if(parseStrike > 0)
                         {
                             dict_underlying_price[symbol] = parseStrike;
