@@ -517,9 +517,9 @@ namespace TCoreOrderService
                                 pos.DVannaString = ConvertToDollarGreeksString(sDollarVanna);
                                 pos.PctDVannaString = ConvertToDollarGreeksString(sDollarVanna1P);
                                 pos.DVommaString = ConvertToDollarGreeksString(sDollarVomma);
-                                // Same divide-by-100 step for $Speed as on the total row. Here it
-                                // is applied after DSpeed was converted, so only the text uses the
-                                // reduced value.
+                                // Same divide-by-100 step for $Speed as on the total row. DSpeed
+                                // is converted again after it, so the value and the text both use
+                                // the reduced value.
                                 long lTmp = 0;
                                 if (long.TryParse(sDollarSpeed, out lTmp))
                                 {
@@ -529,6 +529,7 @@ namespace TCoreOrderService
                                     }
                                 }
 
+                                pos.DSpeed = TCoreConvertToDecimal(pos.Symbol, sDollarSpeed);
                                 pos.DSpeedString = ConvertToDollarGreeksString(sDollarSpeed);
                                 pos.DZommaString = ConvertToDollarGreeksString(sDollarZomma);
                                 pos.TheoPnLString = TCoreConvertToDisplay(position.Symbol, theoPnl, -3);
