@@ -575,7 +575,7 @@ namespace TCoreOrderService
 
                     ExecutionReport report = FetchExecutionReport(executionReport);
                     _logManager.Info(string.Format("[{0}] TCoreOrderService TradeAPI_OnExecutionReport FetchExecutionReport done... ReportID=[{1}]", _shortID, reportId));
-                    if (!Puzzle.Predefine.Utilities.Utility.IsNullOrEmpty(report.OrderID))
+                    if (report != null && !Puzzle.Predefine.Utilities.Utility.IsNullOrEmpty(report.OrderID))
                     {
                         String acckey = string.Format("{0}-{1}:{2}-{3}-{4}",
                             report.BrokerID,
