@@ -194,7 +194,14 @@ namespace TCoreOrderService
                     // Settings may be stored as JSON. Anything that doesn't become a JObject is
                     // read as a comma list: order type, an unread field, time in force, quantity,
                     // side. The comma form sets no open/close value.
-                    JObject jObject = JsonConvert.DeserializeObject(strStrategyHistory) as JObject;
+                    JObject jObject = null;
+                    try
+                    {
+                        jObject = JsonConvert.DeserializeObject(strStrategyHistory) as JObject;
+                    }
+                    catch (JsonException)
+                    {
+                    }
                     if (jObject != null)
                     {
                         if (jObject["OrderType"] != null)
