@@ -717,8 +717,9 @@ namespace TCoreOrderService
                     _tradeApi.NewStrategyOrder(strJson);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logManager.Error(this, ex);
             }
 
         }
