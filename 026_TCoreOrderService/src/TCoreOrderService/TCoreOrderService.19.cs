@@ -127,6 +127,8 @@ namespace TCoreOrderService
                     // so the caller still waits for the result.
                     Thread trd = new Thread(delegate ()
                     {
+                        try
+                        {
                         if (SymbolType.STOCK.Equals(ordData.SymbolType))
                         {
                             objectNOPStock = this.GenTCoreNOPStock(ordData, strSubOrdData);
@@ -250,6 +252,11 @@ namespace TCoreOrderService
                                     }));
                                 }
                             }
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            _logManager.Error(this, ex);
                         }
                     }
                     );
