@@ -109,8 +109,9 @@ namespace TCoreOrderService
                     {
                         // When either quote factor is above 1 the scaled value is also multiplied
                         // by the quote multiplier, e.g. lng 15000000000 with multiplier 100 gives
-                        // 1.5 * 100 = 150. A denominator above 1 only sets the flag; it is not
-                        // divided in here.
+                        // 1.5 * 100 = 150. A missing multiplier counts as 1. A denominator above
+                        // 1 only sets the flag; it shapes the fraction display, not the value.
+                        if (d_quoteMultiplier <= 0) d_quoteMultiplier = 1;
                         return Normalize((decimal)lng * d_quoteMultiplier / (decimal)10000000000);
                     }
                     // Prices arrive as a long scaled by 10^10, so 12345000000 becomes 1.2345;
