@@ -472,6 +472,7 @@ namespace TCoreOrderService
                                 continue;
                             }
                             _positions.TryGetValue(portfolio_acc_key, out portfolio);
+                            portfolio = new Dictionary<string, Position>(portfolio);
 
                         }
                         catch (Exception ex)
@@ -480,9 +481,9 @@ namespace TCoreOrderService
                         }
                         _PositionLock.ReleaseReaderLock();
 
-                        // The dictionary found under the lock is iterated after the lock is
-                        // released. A writer that changes the same dictionary during this loop can
-                        // make the enumeration throw, and the outer catch then returns -1.
+                        // A copy of the dictionary taken under the lock is iterated after the lock
+                        // is released, so a writer changing the shared dictionary does not affect
+                        // this loop.
                         foreach (Position pl in portfolio.Values)
                         {
                             if (pl != null && pl.Symbol == symbol)
@@ -780,6 +781,7 @@ namespace TCoreOrderService
                                 continue;
                             }
                             _positions.TryGetValue(portfolio_acc_key, out portfolio);
+                            portfolio = new Dictionary<string, Position>(portfolio);
 
                         }
                         catch (Exception ex)
