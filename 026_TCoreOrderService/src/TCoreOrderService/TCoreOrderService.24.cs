@@ -128,7 +128,7 @@ namespace TCoreOrderService
                     }
 
                     Dictionary<string, int> dct;
-                    if (p._dctFireLeavesQty.TryGetValue(strAccKey, out dct))
+                    if (dctAccWorkingQty.TryGetValue(strAccKey, out dct))
                     {
                         bool bFireOnLeaveQty = false;
                         if (p._dctFireLeavesQty.ContainsKey(strAccKey))
