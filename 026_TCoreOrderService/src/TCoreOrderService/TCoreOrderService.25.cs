@@ -82,7 +82,15 @@ namespace TCoreOrderService
                                         // or Undefined), so the order row below can supply them.
                                         if (!string.IsNullOrEmpty(orderSet))
                                         {
-                                            var jObject = JsonConvert.DeserializeObject(orderSet) as JObject;
+                                            JObject jObject = null;
+                                            try
+                                            {
+                                                jObject = JsonConvert.DeserializeObject(orderSet) as JObject;
+                                            }
+                                            catch (JsonException)
+                                            {
+                                                jObject = null;
+                                            }
                                             if (jObject != null)
                                             {
                                                 if (jObject["OrderType"] != null)
