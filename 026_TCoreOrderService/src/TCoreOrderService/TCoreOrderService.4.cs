@@ -153,12 +153,9 @@ namespace TCoreOrderService
                                 tmppositon = tmppositions[pkey];
                                 var isLast = false;
                                 var accKey = tmppositon.BrokerID + "-" + tmppositon.AccountID;
-                                // isLast is set per broker-account, using the last position added
-                                // for that account during the scan, which follows cache order and
-                                // not the sorted order. A sorted group can therefore mark its
-                                // final item false, or mark some earlier item true, for that
-                                // account.
-                                if (tmpdicPositions[accKey].Last() == tmppositon)
+                                // isLast is set only on the final item of the final group, so it
+                                // follows the order in which the callbacks are sent.
+                                if (key == grpAccDatas.Keys.Last() && n == (pkeys.Count - 1))
                                 {
                                     isLast = true;
                                 }
@@ -600,7 +597,7 @@ namespace TCoreOrderService
                                 var key = this._executionReport_list_all[n];
                                 tmpreport = this._executionReport_all[key];
                                 // SymbolType.Unknow means no type filter. The account-specific
-                                // branches below do not apply this filter at all.
+                                // branches below apply the same filter.
                                 if (!SymbolType.Unknow.Equals(request.SymbolType))
                                 {
                                     if (!request.SymbolType.Equals(tmpreport.SymbolType))
@@ -651,6 +648,10 @@ namespace TCoreOrderService
                                         {
                                             var key = this._executionReport_list[acckey][n];
                                             tmpreport = worTmp[key];
+                                            if (!SymbolType.Unknow.Equals(request.SymbolType) && !request.SymbolType.Equals(tmpreport.SymbolType))
+                                            {
+                                                continue;
+                                            }
                                             tmpreports.Add(tmpreport);
                                         }
                                     }
@@ -674,6 +675,10 @@ namespace TCoreOrderService
                                     {
                                         var key = this._executionReport_list[tmpkey][n];
                                         tmpreport = worTmp[key];
+                                        if (!SymbolType.Unknow.Equals(request.SymbolType) && !request.SymbolType.Equals(tmpreport.SymbolType))
+                                        {
+                                            continue;
+                                        }
                                         tmpreports.Add(tmpreport);
                                     }
                                 }
