@@ -1047,17 +1047,16 @@ namespace TCoreOrderService
                         // then find that it is already gone, and TryRemove tolerates that.
                         if (_grpacctpositions.ContainsKey(acctKey))
                             _grpacctpositions.TryRemove(acctKey, out var _);
-                        // Sub-account keys are found by substring match on "Broker-Account". Any
-                        // key that contains that text anywhere is removed, not only keys that
-                        // start with it. For example, broker "B" and account "12" also matches a
-                        // key containing "B-123".
+                        // Sub-account keys are found by matching "Broker-Account" as a whole part
+                        // of the key, not bordered by letters or digits. For example, broker "B"
+                        // and account "12" does not match a key containing "B-123".
                         string partAcctKey = string.Format("{0}-{1}", command.BrokerID, command.AccountID);
                         // The matching keys are collected first and removed in a second pass, so
                         // the dictionary is not changed while the scan is still enumerating it.
                         var existSubAcctKeyLst = new List<string>();
                         foreach (var kv in _grpacctpositions)
                         {
-                            if (kv.Key.Contains(partAcctKey))
+                            if (ContainsAccountPart(kv.Key, partAcctKey))
                             {
                                 existSubAcctKeyLst.Add(kv.Key);
                             }
@@ -1102,14 +1101,14 @@ namespace TCoreOrderService
                         // sub-account sweep runs, so it can still include those sub-account
                         // entries.
                         _logManager.Info($"RemovePositions remove:{_positions.Count}, [{acctKey}] ");
-                        // Same substring sweep as for the aggregated store: every key that
-                        // contains "Broker-Account" is dropped.
+                        // Same sweep as for the aggregated store: every key that contains
+                        // "Broker-Account" as a whole part is dropped.
                         string partAcctKey = string.Format("{0}-{1}", command.BrokerID, command.AccountID);
                         var existSubAcctKeyLst = new List<string>();
 
                         foreach (var kv in _positions)
                         {
-                            if (kv.Key.Contains(partAcctKey))
+                            if (ContainsAccountPart(kv.Key, partAcctKey))
                             {
                                 existSubAcctKeyLst.Add(kv.Key);
                             }
@@ -1147,6 +1146,21 @@ namespace TCoreOrderService
             // Reached on both success and caught failure. This keeps each writer acquire above
             // paired with exactly one release.
             _PositionLock.ReleaseWriterLock();
+        }
+
+        private static bool ContainsAccountPart(string key, string part)
+        {
+            int i = key.IndexOf(part, StringComparison.Ordinal);
+            while (i >= 0)
+            {
+                int end = i + part.Length;
+                bool startOk = i == 0 || !char.IsLetterOrDigit(key[i - 1]);
+                bool endOk = end == key.Length || !char.IsLetterOrDigit(key[end]);
+                if (startOk && endOk)
+                    return true;
+                i = key.IndexOf(part, i + 1, StringComparison.Ordinal);
+            }
+            return false;
         }
 
     }
