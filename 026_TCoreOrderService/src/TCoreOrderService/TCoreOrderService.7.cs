@@ -90,7 +90,7 @@ namespace TCoreOrderService
             try
             {
                 // With no symbols, every position of the account is dropped: first the exact
-                // account key, then any key containing "BrokerID-AccountID".
+                // account key, then any key containing "BrokerID-AccountID" as a whole token.
                 if (command.Symbols == null || command.Symbols.Count == 0)
                 {
                     if (_positions.ContainsKey(accountKey))
@@ -104,9 +104,9 @@ namespace TCoreOrderService
                     var finds = new List<string>();
                     foreach (var account in _positions)
                     {
-                        // Contains is a substring match, so keys for other accounts that hold this
-                        // text are removed too.
-                        if (account.Key.Contains(prefixStr))
+                        // The text must not be preceded or followed by a letter or digit, so keys
+                        // of accounts whose IDs merely start with this ID are kept.
+                        if (ContainsAccountPart(account.Key, prefixStr))
                         {
                             finds.Add(account.Key);
                         }
@@ -305,13 +305,17 @@ namespace TCoreOrderService
                     }
                     if (copyAccounts.ContainsKey(accountKey))
                     {
-                        // An account already known is updated in place and is not added to the
-                        // nested map again.
+                        // An account already known is updated in place; the known object is then
+                        // entered in the nested map below.
                         if (copyAccounts[accountKey].update(account)) changed = true;
                     }
                     else
                     {
                         copyAccounts.Add(accountKey, account);
+                        changed = true;
+                    }
+                    var mapAccount = copyAccounts[accountKey];
+                    {
                         if (!_brokerid_accountid_orderexchange_symboltype_map.ContainsKey(account.BrokerId))
                         {
                             _brokerid_accountid_orderexchange_symboltype_map.Add(account.BrokerId,
@@ -331,14 +335,13 @@ namespace TCoreOrderService
                         }
                         // The first account to claim a symbol type keeps it; later accounts with
                         // the same broker, account and exchange do not replace it.
-                        foreach (var st in account.SymbolTypeHashSet)
+                        foreach (var st in mapAccount.SymbolTypeHashSet)
                         {
                             if (!_brokerid_accountid_orderexchange_symboltype_map[account.BrokerId][account.AccountId][account.OrderExchange].ContainsKey(st))
                             {
-                                _brokerid_accountid_orderexchange_symboltype_map[account.BrokerId][account.AccountId][account.OrderExchange].Add(st, account);
+                                _brokerid_accountid_orderexchange_symboltype_map[account.BrokerId][account.AccountId][account.OrderExchange].Add(st, mapAccount);
                             }
                         }
-                        changed = true;
                     }
                 }
 
