@@ -564,7 +564,6 @@ namespace TCoreOrderService
                         }
                         else
                         {
-                            tmp2 = tmp2 / 1000000m;
                             switch (_gobalSetting.MarginIsIntegerType)
                             {
                                 case MarginIsIntegerTypeEnum.NoConvert:
