@@ -323,9 +323,9 @@ namespace TCoreQuoteService
                         long putOI = kitem.GetOptValue("PutOI");
 
                         long callVolN = callVol == Int64.MinValue ? 0 : callVol;
-                        long putVolN = callVol == Int64.MinValue ? 0 : putVol;
-                        long callOIN = callVol == Int64.MinValue ? 0 : callOI;
-                        long putOIN = callVol == Int64.MinValue ? 0 : putOI;
+                        long putVolN = putVol == Int64.MinValue ? 0 : putVol;
+                        long callOIN = callOI == Int64.MinValue ? 0 : callOI;
+                        long putOIN = putOI == Int64.MinValue ? 0 : putOI;
                         decimal vrp = new decimal();
                         // Put/call ratio as a percentage, left at 0 unless the call side is
                         // positive, which avoids division by zero. For example, 1,500 puts against
