@@ -86,8 +86,8 @@ namespace TCoreQuoteService
                         if (decIV != decimal.Zero)
                         {
 
-                            decCP = lngCallD == long.MinValue ? decimal.MinValue : (decimal)(lngCallD / lngIV);
-                            decPP = lngPutD == long.MinValue ? decimal.MinValue : (decimal)(lngPutD / lngIV);
+                            decCP = lngCallD == long.MinValue ? decimal.MinValue : (decimal)lngCallD / (decimal)lngIV;
+                            decPP = lngPutD == long.MinValue ? decimal.MinValue : (decimal)lngPutD / (decimal)lngIV;
                         }
 
 
@@ -413,9 +413,9 @@ namespace TCoreQuoteService
                         // Missing values are stored as 0, so the ratios and the volume/OI fields
                         // never carry long.MinValue.
                         lCV = lngCallVol == long.MinValue ? 0 : lngCallVol;
-                        lPV = lngCallVol == long.MinValue ? 0 : lngPutVol;
-                        lCOI = lngCallVol == long.MinValue ? 0 : lngCallOI;
-                        lPOI = lngCallVol == long.MinValue ? 0 : lngPutOI;
+                        lPV = lngPutVol == long.MinValue ? 0 : lngPutVol;
+                        lCOI = lngCallOI == long.MinValue ? 0 : lngCallOI;
+                        lPOI = lngPutOI == long.MinValue ? 0 : lngPutOI;
                         decimal decCV = 0;
                         // Put/call ratios are percentages and stay 0 when the call side is zero.
                         // For example, calls 200 and puts 150 give 150 / 200 * 100 = 75.
