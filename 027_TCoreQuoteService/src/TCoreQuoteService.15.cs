@@ -500,6 +500,9 @@ namespace TCoreQuoteService
                                 // isReachMaxSubCount stays set until a later reply contains a
                                 // symbol, which clears it.
                                 if (ret == "-1") { //首次設定數量上限超過50,不再顯示錯誤訊息(呼叫Popup異常)
+                                    if (queueObject.Symbol.StartsWith("TC.O.") && _dctSubQuoteCount.ContainsKey(queueObject.Symbol)) {
+                                        _dctSubQuoteCount[queueObject.Symbol] = _dctSubQuoteCount[queueObject.Symbol] - 1;
+                                    }
                                     if (!isReachMaxSubCount) {
                                         // The reply comes back on the dequeue thread, so the
                                         // dialog is marshalled to the WPF dispatcher; BeginInvoke
