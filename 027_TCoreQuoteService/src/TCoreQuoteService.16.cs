@@ -345,14 +345,16 @@ namespace TCoreQuoteService
                                 res.SymbolList.Add(symbolInfoBase);
                             }
 
+                            bool readLockWasHeld = false;
                             try
                             {
                                 // A ReaderWriterLockSlim created without recursion support throws
                                 // if a thread holding a read lock asks for the write lock. So a
-                                // read lock held by the caller is released here. It is not taken
-                                // again afterwards.
+                                // read lock held by the caller is released here. It is taken
+                                // again once the write lock is released.
                                 if (readerWriterLockSlim.IsReadLockHeld)
                                 {
+                                    readLockWasHeld = true;
                                     readerWriterLockSlim.ExitReadLock();
                                 }
 
@@ -369,6 +371,10 @@ namespace TCoreQuoteService
                             finally
                             {
                                 readerWriterLockSlim.ExitWriteLock();
+                                if (readLockWasHeld)
+                                {
+                                    readerWriterLockSlim.EnterReadLock();
+                                }
                             }
 
                         }
