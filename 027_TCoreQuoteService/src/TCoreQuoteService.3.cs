@@ -416,13 +416,9 @@ namespace TCoreQuoteService
                                     decimal p, q;
                                     if (vArr.Length > 1 && decimal.TryParse(vArr[0], out p) && decimal.TryParse(vArr[1], out q))
                                     {
-                                        // Values are appended, not replaced, so every repeated
-                                        // reply for the same key adds another price/quantity pair
-                                        // to the list.
-                                        if (!_gobalSetting.TASPriceLimit.ContainsKey(k))
-                                            _gobalSetting.TASPriceLimit[k] = new List<decimal>();
-                                        _gobalSetting.TASPriceLimit[k].Add(p);
-                                        _gobalSetting.TASPriceLimit[k].Add(q);
+                                        // Values are replaced, so every repeated reply for the
+                                        // same key leaves only its latest price/quantity pair.
+                                        _gobalSetting.TASPriceLimit[k] = new List<decimal>() { p, q };
                                     }
                                 }
                                 catch (Exception)
