@@ -51,6 +51,8 @@ namespace TCoreQuoteService
                 // The writer lock covers both the per-underlying dictionary and the per-key strike
                 // list, so checking and inserting happen as one step.
                 _QryPrtByRefLock.AcquireWriterLock(-1);
+                try
+                {
                 if (!_dctSubQuotePrtRef.ContainsKey(underlying))
                 {
                     dctSubQuotePtrRef = new Dictionary<string, List<decimal>>();
@@ -75,15 +77,19 @@ namespace TCoreQuoteService
                     foreach (var strikePx in lstStrikes)
                     {
                         // Every strike string must parse as a decimal. decimal.Parse uses the
-                        // current culture and throws on bad input, which escapes this method with
-                        // the writer lock still held.
+                        // current culture and throws on bad input, which escapes this method after
+                        // the writer lock is released.
                         strikes.Add(decimal.Parse((string)strikePx));
                     }
                     dctSubQuotePtrRef[symbolKey] = strikes;
                 }
+                }
+                finally
+                {
                 // The lock is released before subscribing, so the subscription call is never made
                 // while the writer lock is held.
                 _QryPrtByRefLock.ReleaseWriterLock();
+                }
                 // The underlying is subscribed on every uncached call, even when its strike list
                 // already existed.
                 SubSymbol(underlying);
