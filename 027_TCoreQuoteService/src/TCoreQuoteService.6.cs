@@ -292,7 +292,7 @@ namespace TCoreQuoteService
 							tempGkdata.ImpVol = (iv == long.MinValue) ? long.MinValue : (long)(iv * 10000000000);
 							if (_gobalSetting.IVDisplayType == 0)
 							{
-								tempGkdata.ImpVolString = GreeksConvertToDisplay((int)RootToDisplay.ConvertType.IV, tempGkdata.ImpVol * 100, frac_IV, 0);
+								tempGkdata.ImpVolString = GreeksConvertToDisplay((int)RootToDisplay.ConvertType.IV, (tempGkdata.ImpVol == long.MinValue) ? long.MinValue : tempGkdata.ImpVol * 100, frac_IV, 0);
 							}
 							else
 							{
@@ -303,7 +303,7 @@ namespace TCoreQuoteService
 							tempGkdata.MIV = (miv == long.MinValue) ? long.MinValue : (long)(miv * 10000000000);
 							if (_gobalSetting.IVDisplayType == 0)
 							{
-								tempGkdata.MIVString = GreeksConvertToDisplay((int)RootToDisplay.ConvertType.IV, tempGkdata.MIV * 100, frac_IV, 0);
+								tempGkdata.MIVString = GreeksConvertToDisplay((int)RootToDisplay.ConvertType.IV, (tempGkdata.MIV == long.MinValue) ? long.MinValue : tempGkdata.MIV * 100, frac_IV, 0);
 							}
 							else
 							{
@@ -476,9 +476,8 @@ namespace TCoreQuoteService
 									if (decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(tempGkdata.Symbol).PointValue, out PointValue))
 									{
 										// This uses the raw source value spe, not the scaled
-										// field. It divides by 10^10 and multiplies by the point
-										// value.
-										tempGkdata.DSpeed = spe / 10000000000 * PointValue;
+										// field. It multiplies by the point value.
+										tempGkdata.DSpeed = spe * PointValue;
 										tempGkdata.DSpeedString = ConvertToDollarGreeksString(tempGkdata.DSpeed);
 									}
 								}
