@@ -117,8 +117,8 @@ namespace TCoreQuoteService
                     return "-";
 
                 string new_symbolkey = ConvertSymbolToProduct(symbolkey);
-                // This cache is a plain Dictionary filled outside any lock, so concurrent callers
-                // on the same product write to it unsynchronized.
+                // This cache is a plain Dictionary; concurrent callers on the same product write
+                // to it under the converter writer lock or a lock on the dictionary itself.
                 Dictionary<long, string> _dctTemp = null;//當下轉換到的商品類型, 故為區域變數
                 // The per-product result cache is keyed by the first four dot segments of the
                 // symbol, so symbols that differ only after the fourth dot share cached strings.
@@ -148,7 +148,8 @@ namespace TCoreQuoteService
                         // the tick digits. Example: lng 12345000000 with divisor 10^10 and 2
                         // digits gives "1.23".
                         retString = (Normalize((decimal)lng / _convertDict_[new_symbolkey])).ToString("f" + digitInt.ToString()); ;
-                        _dctTemp[lng] = retString;
+                        lock (_dctTemp)
+                            _dctTemp[lng] = retString;
                         return retString;
                     }
                 }
@@ -336,7 +337,8 @@ namespace TCoreQuoteService
                     if (_convertDict_.ContainsKey(symbolkey))
                     {
                         retString = (Normalize((decimal)lng / (decimal)_convertDict_[symbolkey])).ToString("f" + digitInt.ToString()); ;
-                        _dctTemp[lng] = retString;
+                        lock (_dctTemp)
+                            _dctTemp[lng] = retString;
                         return retString;
                     }
                 }
