@@ -328,13 +328,19 @@ namespace TCoreQuoteService
             {
                 _logManager.Info(string.Format("[{0}] SymbolInfoService QuoteAPI_OnSymbolClassificationsUpdate", _shortID));
 
-                // The reload runs on a thread-pool task so this callback returns at once. The
-                // continuation runs whether the load completed or faulted, so the platform event
-                // and SymbolInfoUpdate fire in both cases.
+                // The reload runs on a thread-pool task so this callback returns at once. A
+                // faulted load is logged, and the platform event and SymbolInfoUpdate fire only
+                // when the load completed.
                 Task.Factory.StartNew(() => LoadAllSymbolInfos()).ContinueWith(task =>
                 {
                     try
                     {
+                        if (task.IsFaulted)
+                        {
+                            _logManager.Error(this, task.Exception);
+                            return;
+                        }
+
                         symbolInfoUpdateEventPlatform.Publish();
 
                         if (SymbolInfoUpdate != null)
@@ -562,7 +568,8 @@ namespace TCoreQuoteService
                         exchangeName += "(Spread)";
                     }
 
-                    // Stays empty until a symbol containing '^' is met in this exchange.
+                    // Reset for each class, and stays empty until a symbol containing '^' is met
+                    // in that class.
                     string spreadCode = "";
 
                     ExchangeInfo exchangeInfo = new ExchangeInfo
@@ -591,6 +598,7 @@ namespace TCoreQuoteService
                         exchangeInfo.ClassTypeInfoHashSet.Add(classTypeInfo);
                         exchangeInfo.ClassTypeDictionary[classRow.Item1] = classTypeInfo;
                         CheckVirtualAndIndex(classTypeInfo, classRow.Item1);
+                        spreadCode = "";
 
                         result = _quoteApi.GetSymbolClassifications(loadName, exchangeRow.Item1, classRow.Item1, string.Empty, string.Empty);
                         if (VersionType != "TW")
