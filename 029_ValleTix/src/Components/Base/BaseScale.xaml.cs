@@ -138,7 +138,7 @@ namespace ValleTix.Components.Base
                 {
                     int spbit = value.IndexOf(" ");
                     int slbit = value.IndexOf("/");
-                    double.TryParse(value.Substring(0, spbit), out ivalue);
+                    double.TryParse(spbit >= 0 ? value.Substring(0, spbit) : "0", out ivalue);
                     if (slbit > spbit)
                     {
                         ivalue += double.Parse(value.Substring(spbit + 1, slbit - spbit - 1)) / double.Parse(value.Substring(slbit + 1));
@@ -414,6 +414,7 @@ namespace ValleTix.Components.Base
                     double.TryParse(titemvalue, out compareValue);
                     titem.text_value.Text = mainCtrl.TC_ValueFormat(compareValue, line_type, iDec + 1);
                 }
+            }
 
                 // The info tag is positioned and added only when the draw line type is -1.
                 if (mainCtrl.TC_DrawLineType == -1)
@@ -428,7 +429,6 @@ namespace ValleTix.Components.Base
                         Item_Canvas.Children.Add(titem);
                     }
                 }
-            }
         }
 
         public double GetPriceYcoordinate(double dbPrice)
