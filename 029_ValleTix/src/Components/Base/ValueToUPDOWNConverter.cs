@@ -38,8 +38,12 @@ namespace ValleTix.Components.Base
                 if (dt.Length == 1)
                 {
                     string[] fcs = dt[0].Split('/');
+                    if (fcs.Length < 2)
+                    {
+                        return 0;
+                    }
                     int.TryParse(fcs[0], out cast2);
-                    // A single token with no slash makes fcs[1] throw, and a zero or unparsed
+                    // A single token with no slash yields 0, and a zero or unparsed
                     // denominator divides by zero.
                     int.TryParse(fcs[1], out cast3);
                     return (cast1 + cast2 * 1.0 / (cast3 * 1.0)) * 1e10;
