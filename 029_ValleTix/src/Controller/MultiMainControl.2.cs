@@ -378,7 +378,7 @@ namespace ValleTix.Controller
                         {
                             lock (XDataList2)
                             {
-                                lock (OriDataList)
+                                lock (OriDataList2)
                                 {
                                     bool needAdd = false;
                                     if (OriDataList2.Count < 1)
