@@ -84,7 +84,7 @@ namespace ValleTix.Controller
                         if (data.High != long.MinValue && data.Low != long.MinValue)
                         {
                             if (data.High > max_price) { max_price = data.High; max_price_index = j; }
-                            if (data.Low < min_price) { min_price = data.Low; min_price_index = j; }
+                            if (data.Low < min_price || min_price == long.MinValue) { min_price = data.Low; min_price_index = j; }
                         }
                     }
 
