@@ -214,7 +214,7 @@ namespace ValleTix.Controller
                                         // bar and restarts at this bar's volume on a new date.
                                         if (oriList.Count > 0 && aKData.utcDate == oriList.Last().utcDate)
                                         {
-                                            total_un_chg_vol = total_un_chg_vol + aKData.Volume;
+                                            total_un_chg_vol = oriList.Last().todayVolume + aKData.Volume;
                                         }
                                         else
                                         {
