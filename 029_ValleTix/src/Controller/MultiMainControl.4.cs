@@ -823,6 +823,11 @@ namespace ValleTix.Controller
                                     lastdata.Close = nowdata.Close;
 
                                     //由于Day模式的Volume计算与Week/Month模式的Volume计算不同，故加此判断
+                                    if (lastdata.utcDate != nowdata.utcDate)
+                                    {
+                                        lastdata.TAVOL = 0;
+                                        lastdata.utcDate = nowdata.utcDate;
+                                    }
                                     lastdata.Volume = lastdata.Volume - lastdata.TAVOL + nowdata.todayVolume;
                                     lastdata.TAVOL = nowdata.todayVolume;
 
@@ -1691,6 +1696,8 @@ namespace ValleTix.Controller
             {
                 Thread aa = new Thread(new ThreadStart(() =>
                 {
+                  try
+                  {
                     SystemLogger(LogStatus.Detail, this, m_Name + ":RegistOrder Begin :" + symbol + "-" + stime + "~" + etime + ", type:" + type);
                     string rc = "";
                     DataParameters oGreek = new DataParameters();
@@ -1802,6 +1809,11 @@ namespace ValleTix.Controller
                         SystemLogger(LogStatus.Detail, this, m_Name + ":RegistOrder 訂閱: " + symbol + rc);
                     }
                     SystemLogger(LogStatus.Detail, this, m_Name + ":RegistOrder End :" + symbol + "-" + stime + "~" + etime + ", type:" + type);
+                  }
+                  catch (Exception ex)
+                  {
+                    SystemLogger(LogStatus.Error, this, ex.StackTrace);
+                  }
                 }));
                 aa.Start();
             }
