@@ -570,6 +570,7 @@ namespace ValleTix.Controller
                                                     nData.Close = nData.TACLOSE;
                                                 }
                                             }
+                                            nData.utcDate = (int)optionQuoteData.GetValueFromIndex(101);
                                         }
                                     }
                                     else if ((int)optionQuoteData.GetValueFromIndex(127) > 0)
@@ -634,7 +635,8 @@ namespace ValleTix.Controller
                                             {
                                                 todayData_db.Rows[0]["UPDOWN"] = 0;
                                             }
-                                            todayData_db.Rows[0]["UPDOWNPERCENT"] = Math.Round(Convert.ToDouble(todayData_db.Rows[0]["UPDOWN"]) / RefPrice * 100, 2)
+                                            todayData_db.Rows[0]["UPDOWNPERCENT"] = ((RefPrice != long.MinValue) && (RefPrice != 0) && (nData.Close != long.MinValue)
+                                                ? Math.Round((double)(nData.Close - RefPrice) / RefPrice * 100, 2) : 0)
                                                 .ToString() + "%";
 
                                             TC_RefPrice = RefPrice;
