@@ -164,16 +164,17 @@ namespace TechTrader
                 }
 
                 string deleteFloderPath = fileDir + @"\" + txtFolderName.Text;
+                int deleteIndex = folderList.IndexOf(txtFolderName.Text);
 
-                if (Directory.Exists(deleteFloderPath))
+                if (deleteIndex >= 0 && Directory.Exists(deleteFloderPath))
                 {
                     try
                     {
-                        // Removes by the selected index from both lists before deleting on disk,
+                        // Removes by the listed name's index from both lists before deleting on disk,
                         // relying on the two staying aligned; a failure here or in the delete is
                         // only shown as a message.
-                        folderList.RemoveAt(folderView.SelectedIndex);
-                        folderView.Items.RemoveAt(folderView.SelectedIndex);                                               
+                        folderList.RemoveAt(deleteIndex);
+                        folderView.Items.RemoveAt(deleteIndex);                                               
                         Directory.Delete(deleteFloderPath, true);
                     }
                     catch (Exception eee)
