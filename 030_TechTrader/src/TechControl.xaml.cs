@@ -99,14 +99,16 @@ namespace TechTrader
 
         /// <summary>
         /// Background loop that turns queued reload requests into one forced recovery on the UI
-        /// thread. Take blocks until a request arrives; if more requests are still queued, this one
-        /// is dropped so a burst of clicks causes a single redraw.
+        /// thread. TryTake blocks until a request arrives or the queue is closed; if more requests
+        /// are still queued, this one is dropped so a burst of clicks causes a single redraw.
         /// </summary>
         private void setReolad()
         {
             while (true)
             {
-                reloadCollection.Take();
+                int req;
+                if (!reloadCollection.TryTake(out req, Timeout.Infinite))
+                    return;
                 if (reloadCollection.Count > 0)   //連點忽略
                     continue;
                 // Wait blocks this worker until the UI-thread recovery has run, so two recoveries
@@ -154,7 +156,8 @@ namespace TechTrader
         public void TechReload()
         {
             // The value added is never read; only the number of queued items matters to setReolad.
-            reloadCollection.Add(1);
+            if (!reloadCollection.IsAddingCompleted)
+                reloadCollection.Add(1);
         }
         public int getRowCnt()
         {
@@ -231,6 +234,7 @@ namespace TechTrader
         //關閉Check主控項釋放
         public void TC_Close()
         {
+            reloadCollection.CompleteAdding();
             // Returns at once when already closed. The check is repeated inside the lock because
             // another caller may have cleared mainControl while this one waited.
             if (mainControl == null)
