@@ -280,10 +280,10 @@ namespace TechTrader
                     // The order here fixes the combo indexes: 0-7 are minutes, 8 is Day, 9 Week,
                     // 10 Month.
                     minsList = new List<int> { 1, 2, 3, 5, 10, 15, 30, 60 };
+                    this.cboMinsType.Items.Clear();
                     foreach (int mins in minsList)
                     {
-                        // Items are appended without clearing first, so a second changeContent
-                        // adds the list again.
+                        // Items are cleared first, so a second changeContent rebuilds the list.
                         this.cboMinsType.Items.Add(string.Format("{0} {1}", mins, secondStr));
                     }
                     secondStr = Func.GetResource("TechTrader.k18", "Day").ToString();
