@@ -140,6 +140,8 @@ namespace TechTrader
                 {
                     Func.SystemLogger(Define.LogStatus.ERROR, this, e.StackTrace);
                 }
+                if (m_mainCtrl == null)
+                    break;
 
                 // Send priority plus Wait() makes the background thread block until the UI has
                 // applied this step, so at most one step is in flight and the next pass reads the
