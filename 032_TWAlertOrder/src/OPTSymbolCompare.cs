@@ -117,9 +117,9 @@ namespace TWAlertOrder
                         }
                         else
                         {
-                            // Different prefixes return -1 both ways, so mixed lists keep no
-                            // stable relative order.
-                            result = -1;
+                            // Different prefixes are ordered by their ordinal text, so product
+                            // and month decide the order before strike.
+                            result = string.CompareOrdinal(prefix, cpPrefix);
                         }
                     }
                     else
