@@ -708,7 +708,11 @@ namespace TWAlertOrder
                                 string region = "";
 
                                 //所有的 sub accounts
-                                List<string> accountMemebers = accountGroupDetail[accData.BrokerID + "-" + accData.Account];
+                                List<string> accountMemebers;
+                                if (!accountGroupDetail.TryGetValue(accData.BrokerID + "-" + accData.Account, out accountMemebers))
+                                {
+                                    continue;
+                                }
                                 foreach (var account in accountMemebers)
                                 {
                                     string[] acntElems = account.Split(':');
