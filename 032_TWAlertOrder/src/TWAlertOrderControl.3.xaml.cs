@@ -172,6 +172,8 @@ namespace TWAlertOrder
                         reportData.ExtCommands = report.GetItemData("ExtCommands");
                         reportData.OrderPrice = Price;
                         reportData.PositionEffect = report.PositionEffect;
+                        reportData.CumQty = report.CumQty < 0 ? 0 : report.CumQty;
+                        reportData.LeavesQty = report.LeavesQty;
                         reportData.ExecType = report.ExecType;
                         reportData.ErrorCode = report.ErrorCode;
                         reportData.ExecTypeText = report.ExecTypeText;
@@ -222,7 +224,10 @@ namespace TWAlertOrder
                     // Reports are buffered and merged in batches. The widget only gets a signal
                     // while the control is loaded and its layout is visible. Otherwise the buffer
                     // grows until a later report arrives under those conditions.
-                    listAlertReportDataBuffer.Add(reportData);
+                    lock (listAlertReportDataBuffer)
+                    {
+                        listAlertReportDataBuffer.Add(reportData);
+                    }
                     if (isLoaded2 && dictVisibleLayout.ContainsKey(m_sMyLayoutName))
                     {
                         // The queue entry only acts as a wake-up flag. doUpdateAlertReport drains
@@ -326,17 +331,22 @@ namespace TWAlertOrder
             try
             {
                 // bAlertReportUpdating keeps overlapping calls out of the merge. If an exception
-                // escapes the loop, the flag is never reset to false and no later merge runs.
+                // escapes the loop, the catch below resets the flag so later merges still run.
                 if (!bAlertReportUpdating && listAlertReportDataBuffer.Count() > 0)
                 {
                     bAlertReportUpdating = true;
-                    // The buffer is read by index while SetAlertReport may still be appending to
-                    // it. Items added during the loop are processed if the loop reaches them, but
-                    // Clear afterwards drops anything appended after the loop ended.
-                    for (int i = 0; i < listAlertReportDataBuffer.Count; i++)
+                    // The pending reports are taken and the buffer emptied under its lock, so
+                    // reports appended by SetAlertReport meanwhile wait for the next merge.
+                    List<AlertReportData> listBuffer;
+                    lock (listAlertReportDataBuffer)
+                    {
+                        listBuffer = new List<AlertReportData>(listAlertReportDataBuffer);
+                        listAlertReportDataBuffer.Clear();
+                    }
+                    for (int i = 0; i < listBuffer.Count; i++)
                     {
                         AlertReportData reportData = null;
-                        AlertReportData tempData = listAlertReportDataBuffer[i];
+                        AlertReportData tempData = listBuffer[i];
                         if (dict_reportData.ContainsKey(tempData.ReportID))
                         {
                             reportData = dict_reportData[tempData.ReportID];
@@ -351,6 +361,10 @@ namespace TWAlertOrder
                             {
                                 reportData.Date = tempData.Date;
                                 reportData.Time = tempData.Time;
+                                reportData.TouchField = tempData.TouchField;
+                                reportData.TouchCondition = tempData.TouchCondition;
+                                reportData.StopPrice = tempData.StopPrice;
+                                reportData.OrderType = tempData.OrderType;
                                 reportData.OrderPrice = tempData.OrderPrice;
                                 reportData.OrderQty = tempData.OrderQty;
                                 reportData.ExtCommands = tempData.ExtCommands;
@@ -410,12 +424,12 @@ namespace TWAlertOrder
                         }
                         SaveAlertReportFile(reportData);
                     }
-                    listAlertReportDataBuffer.Clear();
                     bAlertReportUpdating = false;
                 }
             }
             catch (Exception ex)
             {
+                bAlertReportUpdating = false;
                 Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
@@ -500,9 +514,9 @@ namespace TWAlertOrder
                     TradeOrder.TimeInForce = reportData.TimeInForce;
                     TradeOrder.ContingentSymbol = reportData.ContingentSymbol;
                     long stop_price = Util.ConvertToTrade(reportData.ContingentSymbol, reportData.StopPrice.Replace("-", ""));
-                    // The touch price's sign follows OrderPrice, not StopPrice, so a negative stop
-                    // price paired with a positive order price loses its sign.
-                    if (reportData.OrderPrice.Contains("-"))
+                    // The touch price's sign follows StopPrice, the same way the order price sign
+                    // follows OrderPrice above.
+                    if (reportData.StopPrice.Contains("-"))
                     {
                         stop_price *= -1;
                     }
@@ -901,11 +915,27 @@ namespace TWAlertOrder
         void ReloadAlertData()
         {
             // The reload only runs while TradeAdvAPI is connected. Clearing dict_alertData makes
-            // every alert take the "new" path again, while the Contains checks keep the bound
-            // lists from holding duplicates of the same object.
+            // every alert take the "new" path again, so the previous alert rows are taken off
+            // the bound lists before the new ones are inserted.
             if (nTradeAdvAPIConnected != 0)
             {
+                var listOldAlert = dict_alertData.Values.ToList();
                 dict_alertData.Clear();
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
+                {
+                    try
+                    {
+                        foreach (var oldData in listOldAlert)
+                        {
+                            AlertReportDatas.Remove(oldData);
+                            AlertReportTriggeredDatas.Remove(oldData);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Func.SystemLogger(LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                    }
+                }));
                 SetAlertData();
             }
         }
