@@ -642,8 +642,8 @@ namespace TWAlertOrder
 
         /// <summary>
         /// Rewrites the file from scratch, packing sections from Alerts_0 on; alerts still in
-        /// dict_alertData are left out, and each item's Section field is not updated to its new
-        /// slot.
+        /// dict_alertData are left out and lose their Section, and each written item's Section
+        /// field is set to its new slot.
         /// </summary>
         private void SaveAllAlertReportFile()
         {
@@ -690,7 +690,12 @@ namespace TWAlertOrder
                     WritePrivateProfileString(Section, "touchconditiondata", Item.TouchConditionData, AlertDataFilePath);
                     WritePrivateProfileString(Section, "orderdata", Item.OrderData, AlertDataFilePath);
                     WritePrivateProfileString(Section, "pricestring", Item.PriceString, AlertDataFilePath);
+                    Item.Section = Section;
                     ++iCount;
+                }
+                else
+                {
+                    Item.Section = "";
                 }
             }
 
