@@ -410,9 +410,8 @@ namespace TWAlertOrder
                     string strBrokerID = selectedAccount.BrokerID;
                     string strBrokerName = selectedAccount.BrokerName;
 
-                    // Only futures or option order symbols (TC.F. / TC.O.) are sent. Any other
-                    // symbol leaves this branch without placing an order and without showing a
-                    // message.
+                    // Only futures or option order symbols (TC.F. / TC.O.) are sent. CheckOrder
+                    // has already refused any other symbol with a message.
                     if (strOrderSymbol.StartsWith("TC.F.") || strOrderSymbol.StartsWith("TC.O."))
                     {
                         // CheckOrder has already rejected a null or non-positive quantity, so
@@ -684,6 +683,12 @@ namespace TWAlertOrder
                     if (selectedAccount == null)
                     {
                         PopErrorMsg(Func.GetResource("TWAlertOrder.k34", "請選擇帳號"));
+                        return false;
+                    }
+                    string strCheckOrderSymbol = FSelectorCtrl2.SelectSymbol;
+                    if (string.IsNullOrWhiteSpace(strCheckOrderSymbol) || !(strCheckOrderSymbol.StartsWith("TC.F.") || strCheckOrderSymbol.StartsWith("TC.O.")))
+                    {
+                        PopErrorMsg(Func.GetResource("TWAlertOrder.SelectOrderSymbol", "請選擇下單商品"));
                         return false;
                     }
                     if (BtnBuy.IsChecked == false && BtnSell.IsChecked == false)
