@@ -1767,6 +1767,7 @@ namespace TWBatchOrderBox
                     CalcTickPrice2(this.Text_Price, this.Text_PriceFraction, 1);
                 else if (e.Delta < 0)
                     CalcTickPrice2(this.Text_Price, this.Text_PriceFraction, -1);
+                e.Handled = true;
             }
             catch (Exception e1)
             {
