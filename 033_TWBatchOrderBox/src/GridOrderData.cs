@@ -94,7 +94,7 @@ namespace TWBatchOrderBox
             catch (Exception e)
             {
                 I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Exception, e.Message + Environment.NewLine + e.StackTrace);
-                return;
+                throw;
             }
         }
 
@@ -330,8 +330,7 @@ namespace TWBatchOrderBox
         }
 
         /// <summary>
-        /// Any exception is logged and swallowed, so a failing copy leaves the row partly filled
-        /// with whatever was assigned before the failure.
+        /// Any exception is logged and rethrown, so a failing copy is reported to the caller.
         /// </summary>
         public void CopyData(OrderBoxData data, int nType)
         {
@@ -469,7 +468,7 @@ namespace TWBatchOrderBox
             catch (Exception e)
             {
                 I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Exception, e.Message + Environment.NewLine + e.StackTrace);
-                return;
+                throw;
             }
         }
     }
