@@ -1546,7 +1546,7 @@ namespace TWBatchOrderBox
                 AddWin.strDefaultName = st;
                 if (AddWin.ShowDialog() == true)
                 {
-                    if (st != AddWin.sTabName)
+                    if (st != AddWin.sTabName && !list_tabHeaders.Contains(AddWin.sTabName))
                     {
                         // A rename copies the old section's key=value block under the new name and
                         // then deletes the old section. The order matters: deleting first would
@@ -1585,7 +1585,7 @@ namespace TWBatchOrderBox
                     AddWin.strDefaultName = st;
                     if (AddWin.ShowDialog() == true)
                     {
-                        if (st != AddWin.sTabName)
+                        if (st != AddWin.sTabName && !list_tabHeaders.Contains(AddWin.sTabName))
                         {
                             // Same rename sequence as the double-click handler: copy the section
                             // under the new name, delete the old one, then update the header list
@@ -2363,6 +2363,12 @@ namespace TWBatchOrderBox
             catch (Exception exception)
             {
                 Func.SystemLogger(Define.LogStatus.ERROR, exception.Message + System.Environment.NewLine + exception.StackTrace);
+                DialogWindow dlg = new DialogWindow();
+                dlg.Owner = Window.GetWindow(this);
+                dlg.txtBlock1.Text = exception.Message;
+                dlg.btn_no.Visibility = Visibility.Hidden;
+                dlg.Topmost = true;
+                dlg.ShowDialog();
             }
         }
 
