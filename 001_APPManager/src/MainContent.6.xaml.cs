@@ -797,9 +797,9 @@ namespace APPManager
             }
         }
         /// <summary>
-        /// Drops queued apps whose process image lies under AppFiles\&lt;appid&gt;. This is a
-        /// prefix match, so "ab" also matches a process from "abc". Processes whose MainModule
-        /// cannot be read throw, and those errors are ignored.
+        /// Drops queued apps whose process image lies under AppFiles\&lt;appid&gt;. The match
+        /// includes the folder separator, so "ab" does not match a process from "abc". Processes
+        /// whose MainModule cannot be read throw, and those errors are ignored.
         /// </summary>
         void RemoveFromUpdateQueue()
         {
@@ -813,7 +813,7 @@ namespace APPManager
                         // Iterates a copy, so Remove does not break the enumeration.
                         foreach (var appid in MainContent.update_queue.ToList())
                         {
-                            if (process.MainModule.FileName.StartsWith(I4Framework.Prop.AppRootPath + "AppFiles\\" + appid))
+                            if (process.MainModule.FileName.StartsWith(I4Framework.Prop.AppRootPath + "AppFiles\\" + appid + "\\"))
                             {
                                 MainContent.update_queue.Remove(appid);
                             }
@@ -862,7 +862,7 @@ namespace APPManager
                             {
                                 // Processes whose module cannot be read (e.g. access denied) are
                                 // ignored, so such an app counts as not running.
-                                if (MainContent.dict_force_update != null && process.MainModule.FileName.StartsWith(I4Framework.Prop.AppRootPath + "AppFiles\\" + appid))
+                                if (MainContent.dict_force_update != null && process.MainModule.FileName.StartsWith(I4Framework.Prop.AppRootPath + "AppFiles\\" + appid + "\\"))
                                 {
                                     runing = true;
                                     break;

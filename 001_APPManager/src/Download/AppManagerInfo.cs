@@ -99,15 +99,14 @@ namespace APPManager.Download
                             if (response.ContentEncoding == "gzip")
                             {
                                 // The reader is built from CharacterSet. If the server sends no
-                                // charset, GetEncoding throws, and the outer catch reports the
-                                // call as failed.
-                                StreamReader reader = new StreamReader(new GZipStream(dataStream, CompressionMode.Decompress), Encoding.GetEncoding(response.CharacterSet));
+                                // charset, the body is read as UTF-8.
+                                StreamReader reader = new StreamReader(new GZipStream(dataStream, CompressionMode.Decompress), string.IsNullOrEmpty(response.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(response.CharacterSet));
                                 data = reader.ReadToEnd();
                                 reader.Close();
                             }
                             else
                             {
-                                StreamReader reader = new StreamReader(dataStream, Encoding.GetEncoding(response.CharacterSet));
+                                StreamReader reader = new StreamReader(dataStream, string.IsNullOrEmpty(response.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(response.CharacterSet));
                                 data = reader.ReadToEnd();
                                 reader.Close();
                             }

@@ -161,13 +161,13 @@ namespace APPManager.Download
                                 string data2 = null;
                                 if (response.ContentEncoding == "gzip")
                                 {
-                                    StreamReader reader = new StreamReader(new GZipStream(dataStream, CompressionMode.Decompress), Encoding.GetEncoding(response.CharacterSet));
+                                    StreamReader reader = new StreamReader(new GZipStream(dataStream, CompressionMode.Decompress), string.IsNullOrEmpty(response.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(response.CharacterSet));
                                     data2 = reader.ReadToEnd();
                                     reader.Close();
                                 }
                                 else
                                 {
-                                    StreamReader reader = new StreamReader(dataStream, Encoding.GetEncoding(response.CharacterSet));
+                                    StreamReader reader = new StreamReader(dataStream, string.IsNullOrEmpty(response.CharacterSet) ? Encoding.UTF8 : Encoding.GetEncoding(response.CharacterSet));
                                     data2 = reader.ReadToEnd();
                                     reader.Close();
                                 }

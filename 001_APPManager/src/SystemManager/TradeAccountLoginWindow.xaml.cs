@@ -412,6 +412,10 @@ namespace APPManager.SystemManager
                 }
                 // Each login attempt makes a new timer, and the timer fires once: the tick stops
                 // it and clears the field.
+                if (this.showCancelTimer != null)
+                {
+                    this.showCancelTimer.Stop();
+                }
                 this.showCancelTimer = new System.Windows.Threading.DispatcherTimer()
                 {
                     Interval = TimeSpan.FromMilliseconds(ito),
