@@ -592,8 +592,7 @@ namespace DockWebCef2
                 // debounce.
                 m_timerChangeSymbol.Stop();
                 // While the page reports "lock", requests stay queued without navigating. The
-                // unlock that follows does not restart the timer, so they wait for the next
-                // request.
+                // unlock that follows restarts the timer, so they are applied then.
                 if ((m_listChangeSymbol.Count > 0 || m_listTVChartSymbol.Count > 0 || m_listTVChartSymbolCompare.Count > 0) && !m_bChangeSymbol && m_bIsLock==false)
                 {
                     m_bChangeSymbol = true;
@@ -1131,6 +1130,7 @@ namespace DockWebCef2
                                     else if (actValue as string == "unlock")
                                     {
                                         m_bIsLock = false;
+                                        m_timerChangeSymbol.Start();
                                     }
                                     string symbol = obj["s"] as string;
                                     // Reverses the outgoing mapping. Five segments give TC.F, for
