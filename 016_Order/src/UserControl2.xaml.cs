@@ -1933,6 +1933,7 @@ namespace Order
                 stackPanel_product.Children.Clear();
                 if (img.Tag != null)
                 {
+                    var prev_filter_type = filter_type;
                     filter_type = img.Tag.ToString();
 
                     if (filter_type == "product")
@@ -1940,10 +1941,9 @@ namespace Order
                         // list_filter_symbol holds the checked, kept keys. They are listed first
                         // with their checkboxes ticked.
                         list_filter_symbol.Sort();
-                        // Here the temp list is reused to collect keys that appear in reports but
-                        // are not in the filter. It is replaced by a snapshot of the filter when
-                        // the popup first opens, for Cancel to restore.
-                        list_filter_symbol_temp.Clear();
+                        // A local list collects keys that appear in reports but are not in the
+                        // filter. The temp list holds the snapshot of the filter for Cancel.
+                        var list_choice = new List<string>();
 
                         foreach (string item in list_filter_symbol)
                         {
@@ -2008,9 +2008,9 @@ namespace Order
                             if (!Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(data.BrokerID + "-" + data.Account))
                                 continue;
 
-                            if (!list_filter_symbol_temp.Contains(data.SpreadType + "," + data.Symbol))
+                            if (!list_choice.Contains(data.SpreadType + "," + data.Symbol))
                             {
-                                list_filter_symbol_temp.Add(data.SpreadType + "," + data.Symbol);
+                                list_choice.Add(data.SpreadType + "," + data.Symbol);
                                 dict_symbolA[data.Symbol] = data.SymbolA;
                                 dict_symbolB[data.Symbol] = data.SymbolB;
                             }
@@ -2027,14 +2027,14 @@ namespace Order
                             Func.SystemLogger(Define.LogStatus.INFO, this, "list_filter_symbol.........." + item);
                         }
                         
-                        list_filter_symbol_temp.Sort();
-                        Func.SystemLogger(Define.LogStatus.INFO, this, "list_filter_symbol.Count.........." + list_filter_symbol_temp.Count);
-                        foreach (string item in list_filter_symbol_temp)
+                        list_choice.Sort();
+                        Func.SystemLogger(Define.LogStatus.INFO, this, "list_filter_symbol.Count.........." + list_choice.Count);
+                        foreach (string item in list_choice)
                         {
                             Func.SystemLogger(Define.LogStatus.INFO, this, "list_filter_symbol_temp.........." + item);
                         }
 
-                        foreach (string item in list_filter_symbol_temp)
+                        foreach (string item in list_choice)
                         {
                             StackPanel stackPanel = new StackPanel();
                             stackPanel.Orientation = Orientation.Horizontal;
@@ -2079,13 +2079,13 @@ namespace Order
                             stackPanel_product.Children.Add(stackPanel);
                         }
 
-                        if (!floatingFilter.IsOpen)
+                        if (!floatingFilter.IsOpen || prev_filter_type != filter_type)
                         {
                             floatingFilter.IsOpen = true;
                             checkBox_filterAll.Content = Func.GetResource("PositionReport.k04", "").ToString();
 
-                            // This snapshot is taken only on opening, so clicking the header icon
-                            // again while the popup is open keeps the original state for Cancel.
+                            // This snapshot is taken on opening or on a switch of filter type, so
+                            // clicking the same header icon again keeps the original state for Cancel.
                             list_filter_symbol_temp.Clear();
                             foreach (string item in list_filter_symbol)
                             {
@@ -2096,7 +2096,7 @@ namespace Order
                     else if (filter_type == "account")
                     {
                         list_filter_brokerAcc.Sort();
-                        list_filter_brokerAcc_temp.Clear();
+                        var list_choice = new List<string>();
 
                         foreach (string item in list_filter_brokerAcc)
                         {
@@ -2146,13 +2146,13 @@ namespace Order
                             if (!Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(brokerAcc))
                                 continue;
                             
-                            if (!list_filter_brokerAcc_temp.Contains(brokerAcc))
-                                list_filter_brokerAcc_temp.Add(brokerAcc);
+                            if (!list_choice.Contains(brokerAcc))
+                                list_choice.Add(brokerAcc);
                         }
 
-                        list_filter_brokerAcc_temp.Sort();
+                        list_choice.Sort();
 
-                        foreach (string item in list_filter_brokerAcc_temp)
+                        foreach (string item in list_choice)
                         {
                             StackPanel stackPanel = new StackPanel();
                             stackPanel.Orientation = Orientation.Horizontal;
@@ -2185,7 +2185,7 @@ namespace Order
                             stackPanel_product.Children.Add(stackPanel);
                         }
 
-                        if (!floatingFilter.IsOpen)
+                        if (!floatingFilter.IsOpen || prev_filter_type != filter_type)
                         {
                             floatingFilter.IsOpen = true;
                             checkBox_filterAll.Content = Func.GetResource("PositionReport.k03", "").ToString();
