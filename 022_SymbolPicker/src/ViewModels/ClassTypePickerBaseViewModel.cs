@@ -44,13 +44,15 @@ namespace SymbolPicker.ViewModels
 
         private void InitializeItemsSource()
         {
-            ItemsSource.Clear();
+            lock (uiThreadLockObject)
+                ItemsSource.Clear();
             foreach (ExchangeInfo exchangeInfo in symbolInfoService.GetAllExchangeInfos().Where(e => Lists(e.SymbolType)))
             {
                 var exchangeNode = new SymbolInfoTreeViewItemModel(exchangeInfo.Name, NodeTypeEnum.Exchange, exchangeInfo) { ParentViewModel = this };
                 foreach (ClassTypeInfo classTypeInfo in exchangeInfo.ClassTypeDictionary.Values.Where(c => Lists(c.SymbolType)).OrderBy(c => c.Code))
                     exchangeNode.Items.Add(new SymbolInfoTreeViewItemModel(classTypeInfo.Name, NodeTypeEnum.Class, classTypeInfo) { ParentViewModel = this });
-                ItemsSource.Add(exchangeNode);
+                lock (uiThreadLockObject)
+                    ItemsSource.Add(exchangeNode);
             }
             UpdateSelectAllStatus();
             UpdateOKButtonStatus();

@@ -54,9 +54,12 @@ namespace SymbolPicker.ViewModels
             UnSubUnderlyingF();
             dict_month_underlyingF.Clear();
             shadedMonths.Clear();
-            CallItemsSource.Clear();
-            PutItemsSource.Clear();
-            StrikeItemsSource.Clear();
+            lock (uiThreadLockObject)
+            {
+                CallItemsSource.Clear();
+                PutItemsSource.Clear();
+                StrikeItemsSource.Clear();
+            }
             IsReady = false;
             if (ClassInfo == null)
                 return;
@@ -64,7 +67,8 @@ namespace SymbolPicker.ViewModels
             IsLoading = true;
             List<OptionSymbolInfo> options = ClassInfo.SymbolInfoDictionary.Values.OfType<OptionSymbolInfo>().Where(o => !string.IsNullOrEmpty(o.Strike)).ToList();
             List<StrikeItem> strikes = options.Select(o => o.Strike).Distinct().Select(s => new StrikeItem(s) { DisplayStrike = s }).OrderBy(s => s.Strike).ToList();
-            StrikeItemsSource.AddRange(strikes);
+            lock (uiThreadLockObject)
+                StrikeItemsSource.AddRange(strikes);
             ILookup<string, OptionSymbolInfo> byCell = options.ToLookup(o => o.Month + "|" + o.Strike + "|" + o.CallPutType);
             foreach (string month in options.Select(o => o.Month).Distinct().OrderBy(m => m))
             {
@@ -75,8 +79,11 @@ namespace SymbolPicker.ViewModels
                     callRow.ItemsSource.Add(new SymbolInfo2DArrayViewItemModel(byCell[month + "|" + strike.StrikeString + "|" + CallPutTypeEnum.Call].FirstOrDefault()) { Strike = strike.Strike });
                     putRow.ItemsSource.Add(new SymbolInfo2DArrayViewItemModel(byCell[month + "|" + strike.StrikeString + "|" + CallPutTypeEnum.Put].FirstOrDefault()) { Strike = strike.Strike });
                 }
-                CallItemsSource.Add(callRow);
-                PutItemsSource.Add(putRow);
+                lock (uiThreadLockObject)
+                {
+                    CallItemsSource.Add(callRow);
+                    PutItemsSource.Add(putRow);
+                }
 
                 string underlyingF = Util.GetUnderlying_F(options.First(o => o.Month == month).Symbol);
                 if (!string.IsNullOrEmpty(underlyingF))
@@ -146,7 +153,7 @@ namespace SymbolPicker.ViewModels
         {
             try
             {
-                if (!dict_month_underlyingF.ContainsValue(symbol) || !decimal.TryParse(quote.TradingPriceString, out decimal price))
+                if (!dict_month_underlyingF.ContainsValue(symbol) || !decimal.TryParse(quote.TradingPriceString, out decimal price) || price <= 0)
                     return;
                 for (int m = 0; m < CallItemsSource.Count; m++)
                 {

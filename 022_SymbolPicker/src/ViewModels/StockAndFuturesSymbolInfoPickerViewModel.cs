@@ -77,7 +77,8 @@ namespace SymbolPicker.ViewModels
                     IsReady = false;
                     // Cleared before the null check, so a missing ClassInfo leaves an empty list
                     // and IsReady false.
-                    ItemsSource.Clear();
+                    lock (uiThreadLockObject)
+                        ItemsSource.Clear();
                     if (null == ClassInfo)
                     {
                         return;
@@ -126,7 +127,8 @@ namespace SymbolPicker.ViewModels
                             if (infos.Count > 0)
                             {
                                 needAppendItems = true;
-                                ItemsSource.AddRange(infos);
+                                lock (uiThreadLockObject)
+                                    ItemsSource.AddRange(infos);
                             }
                         }
                     }
@@ -136,7 +138,8 @@ namespace SymbolPicker.ViewModels
                     {
                         var SymbolInfo = ClassInfo.SymbolInfoDictionary.Values.ToList();
                         SymbolInfo.Sort(new SymbolComparer());
-                        ItemsSource.AddRange(SymbolInfo);
+                        lock (uiThreadLockObject)
+                            ItemsSource.AddRange(SymbolInfo);
                     }
 
                     IsLoading = false;
