@@ -609,14 +609,15 @@ namespace TCoreQuoteService
 
                                 // A thread holding a read lock can never enter the write lock of a
                                 // ReaderWriterLockSlim, so the read lock taken by UseReadLock is
-                                // dropped first. Once it is dropped, the finally in UseReadLock
-                                // sees IsReadLockHeld false and skips ExitReadLock. Every later
-                                // row in this loop runs with no read lock held.
+                                // dropped first. It is taken again once the write lock is released,
+                                // so later rows in this loop still run under the read lock.
+                                bool readLockWasHeld = false;
                                 try
                                 {
                                     // 1.離開Lock狀態
                                     if (readerWriterLockSlim.IsReadLockHeld)
                                     {
+                                        readLockWasHeld = true;
                                         readerWriterLockSlim.ExitReadLock();
                                     }
 
@@ -641,6 +642,10 @@ namespace TCoreQuoteService
                                 {
                                     // 3.離開寫鎖定狀態
                                     readerWriterLockSlim.ExitWriteLock();
+                                    if (readLockWasHeld)
+                                    {
+                                        readerWriterLockSlim.EnterReadLock();
+                                    }
                                 }
                             }
                         }

@@ -103,7 +103,7 @@ namespace TCoreOrderService
                     if (enableCloseAcct)
                     {
                         Dictionary<string, Position> positionDic = new Dictionary<string, Position>();
-                        // The reader lock covers only the lookup. The returned dictionary is
+                        // The reader lock covers only the lookup and a copy. The copy is
                         // walked after the lock has been released.
                         _PositionLock.AcquireReaderLock(Timeout.Infinite);
                         try
@@ -116,6 +116,7 @@ namespace TCoreOrderService
                                 continue;
                             }
                             _positions.TryGetValue(key, out positionDic);
+                            positionDic = new Dictionary<string, Position>(positionDic);
                         }
                         catch (Exception ex)
                         {
@@ -479,6 +480,7 @@ namespace TCoreOrderService
                                 continue;
                             }
                             _positions.TryGetValue(key, out positionDic);
+                            positionDic = new Dictionary<string, Position>(positionDic);
                         }
                         catch (Exception ex)
                         {

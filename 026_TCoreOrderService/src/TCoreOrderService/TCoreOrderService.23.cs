@@ -109,6 +109,7 @@ namespace TCoreOrderService
                         }
                         // Replaces the empty dictionary created above with the stored one.
                         _positions.TryGetValue(tmp_key, out dict);
+                        dict = new Dictionary<string, Position>(dict);
                     }
                     catch (Exception ex)
                     {
@@ -374,6 +375,7 @@ namespace TCoreOrderService
                             continue;
                         }
                         _positions.TryGetValue(tmp_key, out dict);
+                        dict = new Dictionary<string, Position>(dict);
                     }
                     catch (Exception ex)
                     {
