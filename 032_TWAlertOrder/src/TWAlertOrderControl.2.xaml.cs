@@ -416,6 +416,7 @@ private void comboAccount_SelectionChanged(object sender, SelectionChangedEventA
                 {
                     CalcTickPrice2(Text_Price, Text_PriceFraction, -1);
                 }
+                e.Handled = true;
             }
             catch (Exception ex)
             {

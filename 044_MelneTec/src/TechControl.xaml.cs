@@ -107,7 +107,9 @@ namespace MelneTec
         {
             while (true)
             {
-                reloadCollection.Take();
+                int req;
+                if (!reloadCollection.TryTake(out req, Timeout.Infinite))
+                    return;
                 if (reloadCollection.Count <= 0)
                 {
                     // Wait() holds this thread until the UI thread has run the recovery, so
@@ -133,7 +135,8 @@ namespace MelneTec
 
         public void TechReload()
         {
-            reloadCollection.Add(1);
+            if (!reloadCollection.IsAddingCompleted)
+                reloadCollection.Add(1);
         }
 
         /// <summary>
@@ -236,6 +239,7 @@ namespace MelneTec
         /// </summary>
         public void TC_Close()
         {
+            reloadCollection.CompleteAdding();
             if (this.mainControl == null)
             {
                 return;

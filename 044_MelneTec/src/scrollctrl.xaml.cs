@@ -149,6 +149,8 @@ namespace MelneTec
                 {
                     I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Error, this, ex.StackTrace);
                 }
+                if (m_mainCtrl == null)
+                    break;
                 // Runs on the UI thread at Send priority, and waits so that at most one request is
                 // in progress. The 33 ms pause below caps processing at about 30 updates per
                 // second.

@@ -2793,6 +2793,7 @@ namespace BraroVan
             {
                 CalcTickPrice2(Text_Price, Text_PriceFraction, -1);
             }
+            e.Handled = true;
         }
 
         /// <summary>
@@ -2835,6 +2836,7 @@ namespace BraroVan
             {
                 CalcTickPrice2(Text_StopPrice, Text_StopPriceFraction, -1);
             }
+            e.Handled = true;
         }
 
         private void CalcTickPrice(TextBox textBox, int diff)

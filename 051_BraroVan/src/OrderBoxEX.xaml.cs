@@ -1834,6 +1834,7 @@ namespace BraroVan
             {
                 CalcTickPrice2(Text_Price, Text_PriceFraction, -1);
             }
+            e.Handled = true;
         }
 
         private void ButtonSpinner_StopPriceFraction_Spin(object sender, Xceed.Wpf.Toolkit.SpinEventArgs e)
@@ -1867,6 +1868,7 @@ namespace BraroVan
             {
                 CalcTickPrice2(Text_StopPrice, Text_StopPriceFraction, -1);
             }
+            e.Handled = true;
         }
 
         private void CalcTickPrice(TextBox textBox, int diff)

@@ -161,7 +161,7 @@ namespace MelneTec.ValleTix.Components.Base
                     int s = param["value"].IndexOf(" ");
                     int e = param["value"].IndexOf("/");
 
-                    double.TryParse(param["value"].Substring(0, s), out dm);
+                    double.TryParse(s >= 0 ? param["value"].Substring(0, s) : "0", out dm);
 
                     if (e > s)
                     {
