@@ -129,6 +129,17 @@ namespace Tests.Predefine
 
             Assert.Equal("G1(Margin)", account.DisplayName);
         }
+
+        [Fact]
+        public void UpdateCopiesIntoAnAccountWithUnsetFields()
+        {
+            // A known account without login id or order exchange takes the new values.
+            var known = new TradingAccount { BrokerId = "B", AccountId = "A", AccountName = "N", BrokerName = "BN", AccountType = "F" };
+
+            Assert.True(known.update(new TradingAccount { BrokerId = "B", AccountId = "A", AccountName = "N", BrokerName = "BN", AccountType = "F", LoginId = "L", OrderExchange = "TWF" }));
+            Assert.Equal("L", known.LoginId);
+            Assert.Equal("TWF", known.OrderExchange);
+        }
     }
 
     public class SymbolInfoTests

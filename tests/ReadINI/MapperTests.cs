@@ -67,6 +67,16 @@ namespace Tests.ReadINI
         }
 
         [Fact]
+        public void TradeNamesSkipBlankAndShortLines()
+        {
+            Config("TradeName_Pats.txt", "ES|F.US|ES\n   \nNQ|F.US\nYM|F.US|YM\n");
+            var names = new TradeNameConverter();
+            Assert.Equal("F.US.ES", names.ConvertToTradeName("ES"));
+            Assert.Equal("F.US.YM", names.ConvertToTradeName("YM"));
+            Assert.Equal("", names.ConvertToTradeName("NQ"));
+        }
+
+        [Fact]
         public void BrokerListSplitsSessionsAndDropsOtherSessionTypes()
         {
             File.WriteAllText(dir + "SessionType.ini", "SIM | REAL\n");

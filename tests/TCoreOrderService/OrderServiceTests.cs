@@ -1,9 +1,16 @@
+using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Constants;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using TCoreOrderService;
 using TCoreOrderService.Command;
+using Tests.TCoreQuoteService;
 using Xunit;
 
 namespace Tests.TCoreOrderService
@@ -68,6 +75,67 @@ namespace Tests.TCoreOrderService
             Assert.Contains(TCoreTopicName.ReturnTopic.C_ReturnUsedMargin, topics);
             Assert.Contains(TCoreTopicName.Publish_Query.C_ProcessMessageService, topics);
             Assert.DoesNotContain(TCoreTopicName.Publish_Execute.C_TradeUsedMargin, topics);
+        }
+
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        // Its constructor starts workers and resolves host services; the stores and locks are all
+        // these jobs need.
+        private static global::TCoreOrderService.TCoreOrderService NewService()
+        {
+            var t = typeof(global::TCoreOrderService.TCoreOrderService);
+            var svc = (global::TCoreOrderService.TCoreOrderService)RuntimeHelpers.GetUninitializedObject(t);
+            foreach (FieldInfo f in t.GetFields(Private))
+                if ((f.FieldType.Namespace.StartsWith("System.Collections") && !f.FieldType.IsInterface) || f.FieldType == typeof(ReaderWriterLock))
+                    f.SetValue(svc, Activator.CreateInstance(f.FieldType));
+            t.GetField("_logManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Fake.Of<ICommonLogs>());
+            return svc;
+        }
+
+        private static void Call(object svc, string method, string command, string account, int positionType = -1)
+        {
+            Type type = svc.GetType().Assembly.GetType("TCoreOrderService." + command);
+            object cmd = Activator.CreateInstance(type);
+            type.GetProperty("Exchange").SetValue(cmd, "TWF");
+            type.GetProperty("BrokerID").SetValue(cmd, "B");
+            type.GetProperty("AccountID").SetValue(cmd, account);
+            if (positionType >= 0) type.GetProperty("PositionType").SetValue(cmd, positionType);
+            svc.GetType().GetMethod(method, Private).Invoke(svc, new[] { cmd });
+        }
+
+        [Fact]
+        public void ClearingAnAccountsPositionsKeepsOtherAccountsWhoseIdStartsAlike()
+        {
+            var svc = NewService();
+            foreach (string store in new[] { "_positions", "_grpacctpositions" })
+            {
+                var positions = (ConcurrentDictionary<string, Dictionary<string, Position>>)svc.GetType().GetField(store, Private).GetValue(svc);
+                positions["(TWF)B-12"] = new Dictionary<string, Position>();
+                positions["(TWF)B-123"] = new Dictionary<string, Position>();
+            }
+            Call(svc, "RemovePositions", "RemoveAccountPositionsCommand", "12", (int)PositionType.OrgPos);
+            Call(svc, "RemovePositions", "RemoveAccountPositionsCommand", "12", (int)PositionType.AggrPos);
+            foreach (string store in new[] { "_positions", "_grpacctpositions" })
+                Assert.Equal(new[] { "(TWF)B-123" }, ((ConcurrentDictionary<string, Dictionary<string, Position>>)svc.GetType().GetField(store, Private).GetValue(svc)).Keys);
+
+            var comb = (ConcurrentDictionary<string, Dictionary<string, Position>>)svc.GetType().GetField("_positions", Private).GetValue(svc);
+            comb["(TWF)B-1"] = new Dictionary<string, Position>();
+            Call(svc, "RemoveCombPositions", "RemoveAccountCombPositionsCommand", "1");
+            Assert.Equal(new[] { "(TWF)B-123" }, comb.Keys);
+        }
+
+        [Fact]
+        public void AnAccountStaysFoundForOrdersAfterARepeatedAccountUpdate()
+        {
+            var svc = NewService();
+            MethodInfo update = svc.GetType().GetMethod("UpdateTradingAccount", Private);
+            for (int n = 0; n < 2; n++)
+            {
+                var account = new TradingAccount { BrokerId = "B", AccountId = "A", OrderExchange = "TWF" };
+                account.SymbolTypeHashSet.Add(SymbolType.Future);
+                update.Invoke(svc, new object[] { new List<TradingAccount> { account }, null, new List<TradingAccount>(), false });
+                Assert.NotNull(svc.GetTradingAccount("B", "A", "TWF", SymbolType.Future));
+            }
         }
     }
 }

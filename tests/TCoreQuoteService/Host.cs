@@ -17,6 +17,9 @@ namespace Tests.TCoreQuoteService
 
         public static T Of<T>() => DispatchProxy.Create<T, Fake>();
 
+        /// <summary>Gives a get-only property of the fake a value.</summary>
+        public void Set(string name, object value) => values[name] = value;
+
         protected override object Invoke(MethodInfo method, object[] args)
         {
             if (method.Name.StartsWith("set_")) { values[method.Name.Substring(4)] = args[0]; return null; }

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using CommonServiceLocator;
 using I4Framework;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
+using Puzzle.Predefine.Interfaces.Services;
 using Xunit;
 using static I4Framework.Define;
 
@@ -132,6 +135,19 @@ namespace Tests.TCoreQuoteService
             Assert.Equal("2.5", service.GreeksConvertToDisplay(4, 0, 0, 25000000000));  // a dollar value
             Assert.Equal("-", service.GreeksConvertToDisplay(3, long.MinValue, 2));
             Assert.Equal("123,456,789", service.ConvertAmountString(123456789));
+        }
+
+        [Fact]
+        public void ARepeatedTasPriceLimitReplyReplacesThePair()
+        {
+            var limits = new Dictionary<string, List<decimal>>();
+            ((Fake)(object)ServiceLocator.Current.GetInstance<IGobalSetting>()).Set("TASPriceLimit", limits);
+
+            service.SetUserConfig("TASPriceLimit", 2, "{\"TC.F.TWF.TXF\":\"23100,22900\"}");
+            Assert.True(SpinWait.SpinUntil(() => limits.ContainsKey("TC.F.TWF.TXF"), 10000));
+            service.SetUserConfig("TASPriceLimit", 2, "{\"TC.F.TWF.TXF\":\"23200,23000\"}");
+
+            Assert.Equal(new[] { 23200m, 23000m }, limits["TC.F.TWF.TXF"]);
         }
     }
 }

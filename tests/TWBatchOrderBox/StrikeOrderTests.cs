@@ -17,5 +17,17 @@ namespace Tests.TWBatchOrderBox
             Assert.True(cmp.Compare("TC.O.TWF.TXO.202703.P.23000", "TC.O.TWF.TXO.202703.C.23000") < 0);
             Assert.True(cmp.Compare(null, "TC.O.TWF.TXO.202703.C.23000") < 0);
         }
+
+        [Fact]
+        public void SymbolsOfTwoMonthsOrderOneWayAndKeepEachMonthTogether()
+        {
+            var cmp = new global::TWAlertOrder.OPTSymbolCompare();
+            Assert.True(cmp.Compare("TC.O.TWF.TXO.202703.C.23000", "TC.O.TWF.TXO.202704.C.22000") < 0);
+            Assert.True(cmp.Compare("TC.O.TWF.TXO.202704.C.22000", "TC.O.TWF.TXO.202703.C.23000") > 0);
+
+            var list = new List<string> { "TC.O.TWF.TXO.202704.C.22000", "TC.O.TWF.TXO.202703.C.23000", "TC.O.TWF.TXO.202704.C.21000", "TC.O.TWF.TXO.202703.C.22000" };
+            list.Sort(cmp);
+            Assert.Equal(new[] { "TC.O.TWF.TXO.202703.C.22000", "TC.O.TWF.TXO.202703.C.23000", "TC.O.TWF.TXO.202704.C.21000", "TC.O.TWF.TXO.202704.C.22000" }, list);
+        }
     }
 }
