@@ -23,7 +23,6 @@ namespace TCoreOrderService
         {
             try
             {
-                System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Position>> tmpdicPositions = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Position>>();
                 if (this.OnCombPosition != null)
                 {
                     string tmpkey = request.ToAccountKey();
@@ -60,12 +59,6 @@ namespace TCoreOrderService
                                                     // The catch below would then log it and abandon the
                                                     // rest of this scan, leaving a partial result.
                                                     tmppositions.Add(tmppositon.ToPositionKey(), tmppositon);
-                                                    var accKey = tmppositon.BrokerID + "-" + tmppositon.AccountID;
-                                                    if (!tmpdicPositions.ContainsKey(accKey))
-                                                    {
-                                                        tmpdicPositions[accKey] = new System.Collections.Generic.List<Position>();
-                                                    }
-                                                    tmpdicPositions[accKey].Add(tmppositon);
                                                 }
                                             }
                                         }
@@ -94,12 +87,6 @@ namespace TCoreOrderService
                                                 UpdateDollarGreeksString(tmppositon);
                                                 tmppositonkeys.Add(tmppositon.ToPositionKey());
                                                 tmppositions.Add(tmppositon.ToPositionKey(), tmppositon);
-                                                var accKey = tmppositon.BrokerID + "-" + tmppositon.AccountID;
-                                                if (!tmpdicPositions.ContainsKey(accKey))
-                                                {
-                                                    tmpdicPositions[accKey] = new System.Collections.Generic.List<Position>();
-                                                }
-                                                tmpdicPositions[accKey].Add(tmppositon);
                                             }
                                         }
                                     }
@@ -152,7 +139,6 @@ namespace TCoreOrderService
                                 var pkey = pkeys[n];
                                 tmppositon = tmppositions[pkey];
                                 var isLast = false;
-                                var accKey = tmppositon.BrokerID + "-" + tmppositon.AccountID;
                                 // isLast is set only on the final item of the final group, so it
                                 // follows the order in which the callbacks are sent.
                                 if (key == grpAccDatas.Keys.Last() && n == (pkeys.Count - 1))
