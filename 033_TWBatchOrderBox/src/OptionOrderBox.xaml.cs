@@ -293,6 +293,7 @@ namespace TWBatchOrderBox
                         // five parts.
                         if (myGroup.nPointCount > nNormalSymbolCount)
                         {
+                            combobox_Group3.Visibility = System.Windows.Visibility.Visible;
                             foreach (string strItem in myGroup.list_NextLevel)
                             {
                                 SymbolGroup myNextGroup = myGroup.dict_NextLevel[strItem];
@@ -306,9 +307,8 @@ namespace TWBatchOrderBox
                         }
                         else
                         {
-                            // Group3 is collapsed here and nothing in this class makes it visible
-                            // again, so once a short group has been chosen, Group3 stays hidden
-                            // for later longer groups.
+                            // Group3 is collapsed here and shown again when a longer group is
+                            // chosen.
                             combobox_Group3.Visibility = System.Windows.Visibility.Collapsed;
                             combobox_CallPut.SelectionChanged -= combobox_CallPut_SelectionChanged;
                             combobox_CallPut.Items.Clear();
@@ -866,7 +866,7 @@ namespace TWBatchOrderBox
                             // Otherwise the loop below still selects the LIMIT item, the last one
                             // tagged "2", if the matrix offers it. If it does not, nothing is
                             // selected.
-                            if (SelectedPrice != "0" && item.Tag.ToString() == "2")
+                            if (SelectedPrice != "0" && "2".Equals(item.Tag))
                                 nIndex = ComboOrderType.Items.Add(item);
                             else
                                 ComboOrderType.Items.Add(item);
@@ -875,7 +875,7 @@ namespace TWBatchOrderBox
                             ComboOrderType.SelectedIndex = nIndex;
                         else
                             foreach (ComboBoxItem item in ComboOrderType.Items)
-                                if (item.Tag.ToString() == "2")
+                                if ("2".Equals(item.Tag))
                                     ComboOrderType.SelectedItem = item;
                     }
                     catch (Exception ex)
@@ -1103,7 +1103,7 @@ namespace TWBatchOrderBox
                         }
                         foreach (ComboBoxItem item in ComboOrderType.Items)
                         {
-                            if (item.Tag.ToString() == "1")
+                            if ("1".Equals(item.Tag))
                             {
                                 ComboOrderType.SelectedItem = item;
                             }
@@ -1125,7 +1125,7 @@ namespace TWBatchOrderBox
                             // The order type is reselected by comparing each tag with `type`. It
                             // only lands on a real order type when the caller passes an order-type
                             // code as `type`.
-                            if (item.Tag.ToString() == type.ToString())
+                            if (type.ToString().Equals(item.Tag))
                             {
                                 ComboOrderType.SelectedItem = item;
                             }
@@ -1173,8 +1173,10 @@ namespace TWBatchOrderBox
         public bool PrepareOrder()
         {
             // The quantity is reread from the spinner's text so a value typed but not yet
-            // committed is used. The text must parse as an int.
-            orderData.Qty = int.Parse(Text_Qty.Text);
+            // committed is used. Text that does not parse as an int fails the preparation.
+            int nQty;
+            if (!int.TryParse(Text_Qty.Text, out nQty)) return false;
+            orderData.Qty = nQty;
             bool bResult = true;
             // Only market (1), limit (2) and MWP (25) set a price. Any other order type leaves the
             // price and ShowPrice as they were and still returns true.
