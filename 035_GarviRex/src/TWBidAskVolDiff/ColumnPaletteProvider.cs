@@ -27,12 +27,11 @@ namespace TWBidAskVolDiff
         {
             try
             {
-                // Each bar takes its colour from the previous point's value, not its own; index 0
-                // falls back to point 0. With Y values [5, -3, 0], bar 1 gets the up colour and
-                // bar 2 the down colour.
+                // Each bar takes its colour from its own point's value. With Y values [5, -3, 0],
+                // bar 1 gets the down colour and bar 2 white.
                 int n = 0;
                 if (index > 0)
-                    n = index - 1;
+                    n = index;
 
                 if (_theSourceData.YValues[n] > 0)
                     return upBrush;
@@ -57,7 +56,7 @@ namespace TWBidAskVolDiff
             {
                 int n = 0;
                 if (index > 0)
-                    n = index - 1;
+                    n = index;
 
                 if (_theSourceData.YValues[n] > 0)
                     return upBrush.Color;
