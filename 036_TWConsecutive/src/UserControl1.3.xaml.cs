@@ -246,7 +246,7 @@ namespace TWConsecutive
                             if (dataObj.SecurityType.Equals("100"))
                                 cbCallPut1.SelectedIndex = 0;
                             else
-                                cbCallPut1.SelectedIndex = dataObj.CallPut.Split('\n')[0] == "C" ? 0 : 1;
+                                cbCallPut1.SelectedIndex = dataObj.CallPut.Split('\n')[(sSide1.Equals("2") && !sSide1.Equals(sSide2)) ? 1 : 0] == "C" ? 0 : 1;
 
                             // Strikes are matched by exact text. A strike missing from the list
                             // clears the selection instead of failing.
@@ -259,14 +259,13 @@ namespace TWConsecutive
 
                             if (dataObj.SecurityType.Equals("100"))
                             {
-                                // Side is compared as a whole string here. A two-leg value such as
-                                // "1\n2" matches neither branch and leaves the earlier buy/sell
-                                // choice in place.
-                                if (dataObj.Side == "1")//買
+                                // The first leg's side decides the buy/sell choice; any other
+                                // value leaves the earlier buy/sell choice in place.
+                                if (sSide1 == "1")//買
                                 {
                                     cbBuySell1.SelectedIndex = 0;//<買
                                 }
-                                else if (dataObj.Side == "2")//賣
+                                else if (sSide1 == "2")//賣
                                 {
                                     cbBuySell1.SelectedIndex = 1;//賣>
                                 }
