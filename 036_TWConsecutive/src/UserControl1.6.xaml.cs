@@ -35,7 +35,7 @@ namespace TWConsecutive
                     // All report-derived state for the list is cleared before the reload so rows
                     // are rebuilt from the server's reports alone.
                     dict_userkey_report.Clear();
-                    Application.Current.Dispatcher.Invoke((Action)(() => ConditionList1.Clear()));
+                    Application.Current.Dispatcher.Invoke((Action)(() => ConditionList2.Clear()));
                     // The flag is set before the reports are read, not after the loop completes.
                     bDoneLoadReport = true;
                     RPTReports reportFilterClass = new RPTReports();
