@@ -300,10 +300,10 @@ namespace TWConsecutive
                     ConditionRowData CD1 = x as ConditionRowData;
                     ConditionRowData CD2 = y as ConditionRowData;
 
-                    // A null on the left is checked first, so that row sorts before the other even
-                    // when both are null, and in both directions.
+                    // A null value sorts before a non-null one in both directions; two nulls
+                    // compare as equal.
                     if (CD1[_colName] == null)
-                        return -1;
+                        return CD2[_colName] == null ? 0 : -1;
                     else if (CD2[_colName] == null)
                         return 1;
 
@@ -339,7 +339,7 @@ namespace TWConsecutive
 
                     //代表無結果
                     if (CD1Value.Equals("-") || CD1Value.Equals(""))
-                        return 1;
+                        return (CD2Value.Equals("-") || CD2Value.Equals("")) ? 0 : 1;
 
                     // With the check above, "-" or an empty value returns the same sign in both
                     // directions, so rows without a result stay at the bottom whether ascending or
