@@ -416,10 +416,9 @@ namespace TWConsecutive
             tabItemWarning.FontSize = dbFontsize;
             chBoxMarket.FontSize = dbFontsize;
 
-            // ToString() on a null resource throws before the null test is reached, so the test
-            // only guards against an empty string. An unparsable colour string makes
-            // ConvertFromString throw.
-            string strFore = Func.GetResource("TWConsecutive.UserControl.Foreground", null).ToString();
+            // A missing resource converts to null, so the default foreground is kept. An
+            // unparsable colour string makes ConvertFromString throw.
+            string strFore = Convert.ToString(Func.GetResource("TWConsecutive.UserControl.Foreground", null));
             if (strFore != null && strFore != string.Empty)
             {
                 Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(strFore));
