@@ -130,7 +130,7 @@ namespace TWDayTrend
                                 {
                                     iOpenTime3 += 10000;
                                     if (iOpenTime3 >= 240000) iOpenTime3 -= 240000;
-                                    if (iOpenTime3 > iCloseTime2) break;
+                                    if (iOpenTime3 > iCloseTime2 && (iCloseTime2 >= iOpenTime2 || iOpenTime3 < iOpenTime2)) break;
                                     this.m_nTotalTradingMins += 60;
                                     iListIntPos.Add(this.m_nTotalTradingMins - 1);
                                     listInt.Add(iOpenTime3);
@@ -157,7 +157,7 @@ namespace TWDayTrend
                     }
                     bool isNewFormat = false;
                     // 新開盤時間格式[2018/4/11] For Gateway Only
-                    if (!isNewFormat && this.m_bNewFormatOCT)
+                    if (!IsSpecDay && !isNewFormat && this.m_bNewFormatOCT)
                     {
                         // The weekday comes from the trade date converted by UtcToLocal at time 0.
                         // The alternate hours apply only when it matches m_iNewFormatOCT and both
@@ -199,7 +199,7 @@ namespace TWDayTrend
                                     {
                                         iOpenTime3 += 10000;
                                         if (iOpenTime3 >= 240000) iOpenTime3 -= 240000;
-                                        if (iOpenTime3 > iNCloseTime) break;
+                                        if (iOpenTime3 > iNCloseTime && (iNCloseTime >= iNOpenTime || iOpenTime3 < iNOpenTime)) break;
                                         this.m_nTotalTradingMins += 60;
                                         iListIntPos.Add(this.m_nTotalTradingMins - 1);
                                         listInt.Add(iOpenTime3);
@@ -253,7 +253,7 @@ namespace TWDayTrend
                                 {
                                     iOpenTime3 += 10000;
                                     if (iOpenTime3 >= 240000) iOpenTime3 -= 240000;
-                                    if (iOpenTime3 > iCloseTime) break;
+                                    if (iOpenTime3 > iCloseTime && (iCloseTime >= iOpenTime || iOpenTime3 < iOpenTime)) break;
                                     this.m_nTotalTradingMins += 60;
                                     iListIntPos.Add(this.m_nTotalTradingMins - 1);
                                     listInt.Add(iOpenTime3);
