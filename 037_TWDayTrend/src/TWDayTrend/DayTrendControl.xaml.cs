@@ -306,7 +306,7 @@ namespace TWDayTrend
                         }
                         else
                         {
-                            DT = UtcToLocal(m_nTradeDate, iFilledTime);
+                            DT = UtcToLocal(utcDate, utcTime);
                         }
                         tbDateTime.Text = String.Format("{0:yyyy/MM/dd HH:mm:ss}", DT);
                         tbSingle.Text = Quantity.ToString();
