@@ -782,7 +782,7 @@ namespace TWDayTrend
                     else if (filledTime == pastDateTime)
                     {
                         //FilledTime 與 SpreadTrendData.filledTime 相同時, 取代最新的 filled.
-                        SpreadTrendDataList[SpreadTrendDataList.Count - 1].Volume = filledPrice;
+                        SpreadTrendDataList[SpreadTrendDataList.Count - 1].Close = filledPrice;
 
                         if (filledPrice != long.MinValue)
                         {
