@@ -143,6 +143,7 @@ namespace TWDayTrend
                 }
 
                 //加入SciChart手势修改
+                if (!TrendGroup.ChildModifiers.OfType<CustomMouseWheelModifier>().Any())
                 TrendGroup.ChildModifiers.Add(new CustomMouseWheelModifier
                 {
                     XyDirection = XyDirection.XDirection,
@@ -362,9 +363,12 @@ namespace TWDayTrend
 
                         m_sMyLayoutName = layouts[0];
                         WriteLog("DockTrader_SetLayoutName " + MsgData.ToString(), LogStatus.Debug);
-                        if (IsLoadedRun && dictVisibleLayout.ContainsKey(m_sMyLayoutName) && listSub.Count > 0)
+                        if (IsLoadedRun && dictVisibleLayout.ContainsKey(m_sMyLayoutName))
                         {
-                            DoSub();
+                            if (listSub.Count < 1)
+                            {
+                                DoSub();
+                            }
                         }
                         else
                         {
@@ -661,6 +665,11 @@ namespace TWDayTrend
                         if (string.IsNullOrWhiteSpace(symbol))
                         {
                             ShowDefaultSymbol();
+                        }
+                        else
+                        {
+                            m_listChangeSymbol.Add(symbol);
+                            m_timerChangeSymbol?.Start();
                         }
                     }
                 }
