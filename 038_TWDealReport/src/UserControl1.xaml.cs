@@ -71,6 +71,7 @@ namespace TWDealReport
 		private ListCollectionView m_listCollectionView;
 		private string m_strSortHeader;
 		private int m_intSortCount;
+		private readonly object reportDataLock = new object();
 
         private Widget_VisibleStatus widget_VisibleStatus;
 
@@ -84,15 +85,7 @@ namespace TWDealReport
 			//載入及卸載事件
 			this.Loaded += new RoutedEventHandler(this.UserControl1_Loaded);
 			this.Unloaded += new RoutedEventHandler(UserControl1_Unloaded);
-			//註冊版面訊息
-			Func.RegisterMessage(this, "DockTrader_SetLayoutName", false);
-			//視窗顯示
-			Func.RegisterMessage(this, "DockTrader_Visible", false);
-			//視窗隱藏
-			Func.RegisterMessage(this, "DockTrader_Invisible", false);
-			Func.RegisterMessage(this, "DockTrader_PopupLayoutBegin", false);
-			Func.RegisterMessage(this, "DockTrader_PopupLayoutEnd", false);
-			Func.RegisterMessage(this, "DockTrader_LayoutChanging", false);
+			this.RegisterLayoutMessages();
 
 			#region --- 左上角下拉顯示項目 ---
 			// Entries have the form "name:value" separated by ';'. Entries missing a name or a
@@ -194,6 +187,23 @@ namespace TWDealReport
         #endregion
 
         #region ------------------------------成交回報初始化 ---------------------
+		/// <summary>
+		/// Registers the layout and visibility messages: from the constructor, and again on each
+		/// later Loaded, since the final unload removes them.
+		/// </summary>
+		private void RegisterLayoutMessages()
+		{
+			//註冊版面訊息
+			Func.RegisterMessage(this, "DockTrader_SetLayoutName", false);
+			//視窗顯示
+			Func.RegisterMessage(this, "DockTrader_Visible", false);
+			//視窗隱藏
+			Func.RegisterMessage(this, "DockTrader_Invisible", false);
+			Func.RegisterMessage(this, "DockTrader_PopupLayoutBegin", false);
+			Func.RegisterMessage(this, "DockTrader_PopupLayoutEnd", false);
+			Func.RegisterMessage(this, "DockTrader_LayoutChanging", false);
+		}
+
         /// <summary>
         /// 畫面載入完成
         /// </summary>
@@ -203,6 +213,10 @@ namespace TWDealReport
 			{
 				Func.SystemLogger(LogStatus.debug, this, "[" + this.GetHashCode() + "][UserControl1_Loaded]");
 				this.isLoaded2 = true;
+
+				//重新載入時重新註冊版面訊息
+				if (this.bIsload)
+					this.RegisterLayoutMessages();
 
 				#region --- 依設定顯示欄位 ---
 				// The first Loaded restores column settings and starts the timer. Later Loaded
@@ -292,10 +306,13 @@ namespace TWDealReport
 				{
 					try
 					{
-						this.dict_reportData.Clear();
-						this.reportMap.Clear();
-						this.reportDatas.Clear();
-						this.list_all_report.Clear();
+						lock (this.reportDataLock)
+						{
+							this.dict_reportData.Clear();
+							this.reportMap.Clear();
+							this.reportDatas.Clear();
+							this.list_all_report.Clear();
+						}
 					}
 					catch (Exception ex)
 					{
@@ -1280,9 +1297,12 @@ namespace TWDealReport
 				this.m_bVisibleStatus = true;
 				// Fresh collections are assigned here rather than cleared. Any code still holding
 				// the old queue or dictionary keeps working with the old objects.
-				this.listReportDataBuffer = new ConcurrentQueue<ReportData>();
-				this.dict_reportData = new Dictionary<string, ReportData>();
-				this.list_all_report = new List<ReportData>();
+				lock (this.reportDataLock)
+				{
+					this.listReportDataBuffer = new ConcurrentQueue<ReportData>();
+					this.dict_reportData = new Dictionary<string, ReportData>();
+					this.list_all_report = new List<ReportData>();
+				}
 
                 Application.Current.Dispatcher.Invoke(() => {
 					this.RestoreColumnSetting();
@@ -1308,8 +1328,11 @@ namespace TWDealReport
 
 				new Thread(new ThreadStart(this.RemoveSubscribeValidReport)).Start();
 
-				this.dict_reportData.Clear();
-				this.list_all_report.Clear();
+				lock (this.reportDataLock)
+				{
+					this.dict_reportData.Clear();
+					this.list_all_report.Clear();
+				}
 			}
 			catch (Exception ex)
 			{
@@ -1398,8 +1421,11 @@ namespace TWDealReport
 							this.Dispatcher.BeginInvoke((ThreadStart)(() => {
 								this.reportDatas.Clear();
 								this.reportMap.Clear();
-								this.dict_reportData.Clear();
-								this.list_all_report.Clear();
+								lock (this.reportDataLock)
+								{
+									this.dict_reportData.Clear();
+									this.list_all_report.Clear();
+								}
 							}));
 							break;
 					}
@@ -1424,7 +1450,10 @@ namespace TWDealReport
 				Func.SystemLogger(LogStatus.debug, this, "[TradeAPI_OnReportReset] reportCount = " + rpts.Count);
 
 				this.reportMap.Clear();
-				this.list_all_report.Clear();
+				lock (this.reportDataLock)
+				{
+					this.list_all_report.Clear();
+				}
 
 				this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)(() =>
 				{
@@ -1574,6 +1603,7 @@ namespace TWDealReport
 				// useDispatcher false is the bulk reload path: rows are written straight into the
 				// dictionaries. useDispatcher true is the live path: a new ReportData is always
 				// built and queued, and the timer merges it later.
+				lock (this.reportDataLock)
 				if (useDispatcher == false && this.dict_reportData.ContainsKey(report.ReportID))
 				{
 					//已存在的回報直接更新
@@ -1692,7 +1722,10 @@ namespace TWDealReport
 				{
 					if (retAdd == false)
 					{
-						this.dict_reportData[report.ReportID] = reportData;
+						lock (this.reportDataLock)
+						{
+							this.dict_reportData[report.ReportID] = reportData;
+						}
 					}
 					// Reports with a negative ExecType are kept in the dictionary but not added to
 					// the list on the bulk path.
@@ -1701,7 +1734,10 @@ namespace TWDealReport
                         this.Dispatcher.BeginInvoke(priority, (ThreadStart)(() => {
 							try
 							{
-								this.list_all_report.Add(reportData);
+								lock (this.reportDataLock)
+								{
+									this.list_all_report.Add(reportData);
+								}
 							}
 							catch (Exception ex)
 							{
@@ -1727,6 +1763,7 @@ namespace TWDealReport
 			timerUpdateDealReport.Stop();
 			// bUpdateDealReport guards against a second drain entering while one is already in
 			// progress.
+			lock (this.reportDataLock)
 			if (bUpdateDealReport == false && this.listReportDataBuffer.Count() > 0)
 			{
 				bUpdateDealReport = true;
@@ -1811,7 +1848,10 @@ namespace TWDealReport
 								// New reports go to the front of both lists, so the newest fill
 								// appears at the top. list_all_report holds every report;
 								// reportDatas holds only those that pass the current filter.
-								this.list_all_report.Insert(0, reportData);
+								lock (this.reportDataLock)
+								{
+									this.list_all_report.Insert(0, reportData);
+								}
 
 								//依下拉選單的分類決定是否顯示
 								bool retAdd = true;
@@ -1987,7 +2027,12 @@ namespace TWDealReport
 			try
 			{
 				this.reportDatas.Clear();
-				foreach (ReportData dataRow in this.list_all_report.ToList())
+				List<ReportData> listSnapshot;
+				lock (this.reportDataLock)
+				{
+					listSnapshot = this.list_all_report.ToList();
+				}
+				foreach (ReportData dataRow in listSnapshot)
 				{
 					bool retAdd = true;
 					string selectItem = "";
