@@ -906,12 +906,6 @@ namespace TWDealReportHistory
                 // and sends no query.
                 if (dtEndDate.Subtract(dtStartDate).Days < 0 || dtEndDate.Subtract(dtStartDate).Days > iExcessDateNumber)
                 {
-                    // Fault tolerance: data retrieval can't find a response unless the socket package is found
-                    if (tm_borderTimeout != null && !tm_borderTimeout.IsEnabled)
-                    {
-                        tm_borderTimeout.Start();
-                    }
-
                     border_loading.Visibility = Visibility.Collapsed;
                     border_noData.Visibility = Visibility.Visible;
                     if (dtEndDate.Subtract(dtStartDate).Days < 0)
@@ -937,11 +931,21 @@ namespace TWDealReportHistory
                 //查詢有結果會觸發事件: TradeAPI_OnGeneralQueryReturn
                 Func.SystemLogger(Define.LogStatus.NORMAL, this, "[Button_Click] strParam:" + strParam);
 
+                // Fault tolerance: data retrieval can't find a response unless the socket package is found
+                if (tm_borderTimeout != null && !tm_borderTimeout.IsEnabled)
+                {
+                    tm_borderTimeout.Start();
+                }
+
                 new Thread(delegate ()
                 {
                     // Needs TradeAPI, which is set by the background thread in the constructor. A
-                    // click before the shared API exists throws on this thread.
-                    TradeAPI.GeneralQuery(nThreadID, strFunc, strParam, 1, strBrokerID + "-" + strAccount);
+                    // click before the shared API exists is logged on this thread.
+                    try
+                    {
+                        TradeAPI.GeneralQuery(nThreadID, strFunc, strParam, 1, strBrokerID + "-" + strAccount);
+                    }
+                    catch (Exception ex) { Func.SystemLogger(Define.LogStatus.EXCEPTION, null, ex.Message + System.Environment.NewLine + ex.StackTrace); }
                 }).Start();
 
                 Func.SystemLogger(Define.LogStatus.NORMAL, this, "[Button_Click] end");
