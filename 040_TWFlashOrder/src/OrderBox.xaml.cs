@@ -307,6 +307,7 @@ namespace TWFlashOrder
                     else if (OrderType == (int)TCTradeWrapperAPILib.ORDER_TYPE.MARKET)
                     {
                         if (TradeAPI == null) return;
+                        dict_orderTypeMatrix.Clear();
                         // Query 0 returns the allowed order types with their time-in-force lists,
                         // upper-cased. The parser below expects the form "TYPE:TIF,TIF;TYPE:TIF".
                         // An entry without a colon makes ott_tif[1] throw, which abandons the
@@ -323,9 +324,9 @@ namespace TWFlashOrder
                             {
                                 string[] ott_tif = ot_tif.Split(':');
                                 List<string> temp_tif = ott_tif[1].Split(',').ToList<string>();
-                                // Entries are written into the shared dictionary by type name, so
-                                // a type returned by an earlier query keeps its old list if the
-                                // current symbol does not mention it.
+                                // Entries are written into the shared dictionary by type name. It
+                                // is cleared before the query, so only the current symbol's types
+                                // are present.
                                 dict_orderTypeMatrix[ott_tif[0]] = temp_tif;
                             }
                         }
@@ -371,6 +372,7 @@ namespace TWFlashOrder
                         // Same matrix parse as the MARKET branch, but only the MWP entry is
                         // consulted. A missing entry leaves the default TimeInForce.
                         if (TradeAPI == null) return;
+                        dict_orderTypeMatrix.Clear();
                         string gettor_ordertypes = TradeAPI.GetOrderTypeMatrix(SelectedAccount.BrokerID, SelectedAccount.Account,
                                                     strSymbol, MatrixQueryOrderTypes).ToUpper();
                         string[] strs_OT_TIF = gettor_ordertypes.Split(';');
