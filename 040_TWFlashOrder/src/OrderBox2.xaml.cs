@@ -493,12 +493,18 @@ namespace TWFlashOrder
                 }
 
                 CancelOrder(0);
+                string symbolAtConfirm = strSymbol;
                 // Closing orders go out on a worker thread so the 300 ms wait does not block the
                 // UI. The wait gives the CancelOrder(0) requests a head start before the closing
-                // orders are sent.
+                // orders are sent. If the symbol changed during the wait, no closing order is sent.
                 ThreadStart job = delegate
                 {
                     System.Threading.Thread.Sleep(300);
+                    if (strSymbol != symbolAtConfirm)
+                    {
+                        Func.SystemLogger(LogStatus.INFO, this, $"[btn_Bomb_Click] symbol changed from {symbolAtConfirm} to {strSymbol}, closing orders not sent");
+                        return;
+                    }
                     // shortqty and longqty were captured before the thread started, so fills that
                     // arrive during the delay are not reflected. The short quantity is sent with
                     // its sign flipped.
@@ -506,7 +512,7 @@ namespace TWFlashOrder
                     // Symbols containing ".TWF." are sent with first argument 25 and all others
                     // with 1. Side 1 closes the short and side 2 the long, the same sides the buy
                     // and sell limit buttons use.
-                    if (strSymbol.Contains(".TWF."))
+                    if (symbolAtConfirm.Contains(".TWF."))
                     {
                         if (shortqty != 0)
                         {
