@@ -140,17 +140,17 @@ namespace TWFlashOrderStop
                 bool flag2 = num > 0;
                 if (flag2)
                 {
-                    dataObject.Side = "2";
+                    dataObject.Side = "1";
                     dataObject.Qty = num.ToString();
                     Func.SendMessage(this, Define.MessageType.MSG_SyncMessage, dataObject, "I4_ChangeSymbol");
                     Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[]
                     {
                         "[" + this.GetHashCode() + "] shortqty"
                     });
-                    // This button only closes shorts, but it passes side 2, unlike the short
-                    // branch of PositionButton1, which passes 1. Both the message Side and this
+                    // This button only closes shorts, so it passes side 1, like the short
+                    // branch of PositionButton1. Both the message Side and this
                     // argument must be kept in step if either one changes.
-                    MainOrderBoxControl.ShowOrderBox(99, this.strSymbol, Util.GetSymbolName(this.strSymbol), num, 2, "0", this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account, this, this.m_sMyLayoutName);
+                    MainOrderBoxControl.ShowOrderBox(99, this.strSymbol, Util.GetSymbolName(this.strSymbol), num, 1, "0", this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account, this, this.m_sMyLayoutName);
                 }
             }
             catch (Exception ex)
