@@ -273,9 +273,10 @@ namespace TWFlashOrderStop
                     }
 
                     // Matrix query 0 returns "TYPE:TIF,TIF;..." segments. Each type is stored with
-                    // its allowed time-in-force list. Keys are overwritten per call, but keys from
-                    // earlier symbols stay in the dictionary.
+                    // its allowed time-in-force list. The dictionary is cleared first, so only
+                    // the current symbol's keys are present.
                     string mac = TradeAPI.GetOrderTypeMatrix(SelectedAccount.BrokerID, SelectedAccount.Account, strSymbol, 0).ToUpper();
+                    this.dict_orderTypeMatrix.Clear();
 
                     foreach (var rtn in mac.Split(';'))
                     {
