@@ -95,10 +95,9 @@ namespace TWFlashOrderStop
                             else
                             {
                                 // A sell stop whose price is at or above the last trade price
-                                // becomes a limit order. While tradingPrice is Int64.MinValue,
-                                // every price passes this test, so before the first trade a sell
-                                // stop is always sent as a limit.
-                                if (Util.ConvertToTrade(strSymbol, price) >= tradingPrice)
+                                // becomes a limit order. While tradingPrice is Int64.MinValue
+                                // (no trade yet), the order stays a stop.
+                                if (tradingPrice != Int64.MinValue && Util.ConvertToTrade(strSymbol, price) >= tradingPrice)
                                 {
                                     //停損單改為限價
                                     newOrder.OrderType = OrderType = (int)TCTradeWrapperAPILib.TC_OrderType.OT_Limit;
