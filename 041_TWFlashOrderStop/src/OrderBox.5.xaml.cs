@@ -563,8 +563,8 @@ namespace TWFlashOrderStop
                     return;
                 }
 
-                // The loop stops at Count - 1, so the last row is never refreshed by this method.
-                for (int i = 0; i < Listdata.Count() - 1; i++)
+                // Every row, including the last one, is refreshed by this loop.
+                for (int i = 0; i < Listdata.Count(); i++)
                 {
                     nPriceT = Listdata[i].PriceLong;
                     bool bZeroAsk = true, bZeroBid = true;
