@@ -403,8 +403,8 @@ namespace TWFlashOrderStop
                                         position.SellAvgPrice_Long = adiPosition.ShortAvgPrice;
                                         // ShortQty is negated so that short holdings show as
                                         // negative. For example, a SumShortQty of 3 gives -3.
-                                        position.ShortQty = (decimal)adiPosition.SumShortQty == 10000000000 ? 10000000000 : (decimal)adiPosition.SumShortQty * -1;
-                                        position.LongQty = (decimal)adiPosition.SumLongQty == 10000000000 ? 10000000000 : (decimal)adiPosition.SumLongQty;
+                                        position.ShortQty = (decimal)adiPosition.SumShortQty == long.MinValue ? long.MinValue : (decimal)adiPosition.SumShortQty * -1;
+                                        position.LongQty = (decimal)adiPosition.SumLongQty == long.MinValue ? long.MinValue : (decimal)adiPosition.SumLongQty;
                                         // When OpenPrice is long.MinValue (no price), both average
                                         // prices are set to long.MinValue as well.
                                         position.ShortAvgPrice = (decimal)adiPosition.OpenPrice == long.MinValue ? long.MinValue : adiPosition.ShortAvgPrice;
