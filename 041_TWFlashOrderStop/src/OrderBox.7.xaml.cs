@@ -174,7 +174,7 @@ namespace TWFlashOrderStop
                         // reuse the old key.
                         price = "";
                     }
-                    else if (symbol == SelectedAccount.Account + "," + SelectedAccount.BrokerID + "," + strSymbol &&
+                    else if (SelectedAccount != null && symbol == SelectedAccount.Account + "," + SelectedAccount.BrokerID + "," + strSymbol &&
                         execType_processing.Contains(report.ExecType) &&
                         report.UserKey2 == "TWFlashOrderStop" + strGuid)
                     {
@@ -757,10 +757,10 @@ namespace TWFlashOrderStop
                                     beforeprice = (double.Parse(touchConditionAry[touchConditionAry.Length - 1]) * long.Parse(instrument.Numerator)).ToString();
                                 }
                             }
-                            // Working orders are also filed under their stop price shown by
+                            // Working orders with a stop price are also filed under it as shown by
                             // ConvertToDisplay, so one ID can sit in two buckets after a reset.
                             beforeprice = Util.ConvertToDisplay(report.Symbol, report.StopPrice);
-                            if (reportMapbyPrice.TryGetValue(symbol, out dictReportBySymbol))
+                            if (report.StopPrice != long.MinValue && reportMapbyPrice.TryGetValue(symbol, out dictReportBySymbol))
                             {
                                 if (dictReportBySymbol.TryGetValue(beforeprice, out dictReports))
                                 {
@@ -776,7 +776,7 @@ namespace TWFlashOrderStop
                                     reportMapbyPrice[symbol] = dictReportBySymbol;
                                 }
                             }
-                            else
+                            else if (report.StopPrice != long.MinValue)
                             {
                                 dictReportBySymbol = new Dictionary<string, Dictionary<string, RPTExecutionReport>>();
                                 dictReports = new Dictionary<string, RPTExecutionReport>();
