@@ -28,6 +28,7 @@ namespace TWFlashOrderStop
                 Icon = Application.Current.MainWindow.Icon;
                 btn_ok.Click += btn_ok_Click;
                 btn_no.Click += btn_no_Click;
+                colDatas.Clear();
                 myDataGrid.ItemsSource = colDatas;
                 #region //FontSize DockTrader.FontSize.Small  DockTrader.FontSize.Medium  DockTrader.FontSize.Large
                 try
@@ -182,9 +183,9 @@ namespace TWFlashOrderStop
             }
         }
         /// <summary>
-        /// Static, so every SettingWindow shares one list. The constructor appends to it, and OK,
-        /// Cancel and the title-bar close clear it; otherwise the next window would show each row
-        /// twice.
+        /// Static, so every SettingWindow shares one list. The constructor empties it before
+        /// appending, and OK, Cancel and the title-bar close also clear it, so no window shows a
+        /// row twice.
         /// </summary>
         public static ObservableCollection<ColumnData> colDatas = new ObservableCollection<ColumnData>();
         private OrderBox parent;
