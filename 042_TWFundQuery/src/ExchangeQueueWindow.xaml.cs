@@ -44,7 +44,7 @@ namespace TWFundQuery
             InitializeComponent();
             try{
                 colDatas = new ObservableCollection<ExchangeColumnData>();
-                Owner = GetWindow(this);
+                Owner = Application.Current.MainWindow;
                 this.Icon = Application.Current.MainWindow.Icon;
                 #region 2017/6/15 加入字型大小設定切換功能
                 if (Func.GetAppGlobalPermanentData("EnableFontSize", "1", true).ToString() == "1")
@@ -120,6 +120,11 @@ namespace TWFundQuery
 
             for (int i = 0; i < colDatas.Count(); i++)
             {
+                if (!(colDatas[i].SelectedItem is ComboBoxItem))
+                {
+                    e.Handled = true;
+                    return;
+                }
                 for (int j = i + 1; j < colDatas.Count(); j++)
                 {
                     // After a duplicate is found, the inner loop stops, but the outer loop keeps
@@ -128,8 +133,8 @@ namespace TWFundQuery
                     {
                         break;
                     }
-                    // This check sits inside the inner loop, so with only one row it never runs,
-                    // and the cast below it is not guarded.
+                    // This check sits inside the inner loop, so with only one row it never runs;
+                    // the check at the top of the outer loop covers that case.
                     if (!(colDatas[j].SelectedItem is ComboBoxItem) || !(colDatas[i].SelectedItem is ComboBoxItem))
                     {
                         e.Handled = true;
