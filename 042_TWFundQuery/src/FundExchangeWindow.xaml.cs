@@ -770,6 +770,7 @@ namespace TWFundQuery
             }
             catch (Exception err)
             {
+                isResult = false;
                 Func.SystemLogger(Define.LogStatus.ERROR, this, err.Message + Environment.NewLine + err.StackTrace);
             }
 
@@ -871,6 +872,11 @@ namespace TWFundQuery
                 MoneyIn.IsEnabled = true;
                 MoneyIn.Text = "";
 
+                bankAccountData.BankAccount = "";
+                bankAccountData.BankCode = "";
+                bankAccountData.BrokerBankAccount = "";
+                bankAccountData.BrokerBankCode = "";
+
                 if (cmbSelected != null && cmbSelected.Tag != null)
                 {
                     ComboBoxItem cmbAccountSelected = comboAccount.SelectedItem as ComboBoxItem;
@@ -881,8 +887,7 @@ namespace TWFundQuery
                         string strCurrencyOutTag = cmbSelected.Tag.ToString();
 
                         // The first entry for the currency with a non-empty bank code or bank
-                        // account wins. When nothing matches, bankAccountData keeps its earlier
-                        // values.
+                        // account wins. When nothing matches, bankAccountData stays empty.
                         if (parent.m_mapAcc2ListBankAccountQueryData.ContainsKey(strAccountTag))
                         {
                             foreach (BankAccountQueryData bankAcc in parent.m_mapAcc2ListBankAccountQueryData[strAccountTag])
