@@ -294,6 +294,7 @@ namespace TWFundQuery
                 {
                     oException.Message + Environment.NewLine + oException.StackTrace
                 });
+                this.isResult = false;
             }
 
             // This also runs after an exception has been logged, so a failure while reading the
