@@ -329,6 +329,7 @@ namespace TWFundQuery
             catch (Exception ex)
             {
                 Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                isResult = false;
                 parent.MainGrid.IsEnabled = true;
                 this.Hide();
             }
