@@ -360,6 +360,7 @@ namespace TWFundQuery
                     strCurrencyIn = cbiCurrencyIn.Tag.ToString();
                 }
                 ComboBoxItem cbiAccountIn = comboAccountIn.SelectedItem as ComboBoxItem;
+                strAccountIn = "";
                 if (cbiAccountIn!=null)
                 {
                     strAccountIn = cbiAccountIn.Tag.ToString();
