@@ -114,6 +114,7 @@ namespace TWFutureQuote {
                     // Columns are matched to rows by header text. If two columns share a header,
                     // both follow the first row with that name, and a column with no row keeps its
                     // visibility.
+                    if (c.Header == null) continue;
                     string header = string.IsNullOrEmpty(c.Header.ToString()) ? Func.GetResource("FutureQuoteTW.k19", "K-Bar").ToString() : c.Header.ToString();
                     foreach (var colIndex in colDatas) {
                         if (header.Equals(colIndex.Name)) {
