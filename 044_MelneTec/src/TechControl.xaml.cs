@@ -173,7 +173,7 @@ namespace MelneTec
         /// </summary>
         public void ChangeSymbol(string symbol, string sname = "")
         {
-            if (mainControl != null && mainControl.TC_symbolList.Contains(symbol))//預防出現多個重複symbol
+            if (mainControl != null && (mainControl.TC_symbolList.Contains(symbol) || mainControl.TC_symbolList.Count >= this.symbolMaxCount))//預防出現多個重複symbol
             {
                 return;
             }
