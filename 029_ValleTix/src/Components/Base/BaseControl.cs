@@ -920,8 +920,12 @@ namespace ValleTix.Components.Base
                 string[] price_part = s_value.Split(' ');
                 if (price_part.Length == 1)
                 {
-                    // A single token without '/' has no part 1, and indexing it throws.
+                    // A single token without '/' has no part 1, so it is rejected as unconvertible.
                     string[] double_part = price_part[0].Split('/');
+                    if (double_part.Length < 2)
+                    {
+                        return DependencyProperty.UnsetValue;
+                    }
                     Double.TryParse(double_part[0], out doublePart);
                     Double.TryParse(double_part[1], out d_deno);
                     if (d_deno != 0)
