@@ -636,7 +636,7 @@ namespace MelneTec.Components
         /// </summary>
         public override string TC_GetParameter()
         {
-            return string.Format("{0},{1},{2},{3},{4}", close_day.Value, drawPath.Stroke, drawPath.StrokeThickness, isShowPriceTag.Number, isFillLine.Number);
+            return string.Format("{0},{1},{2},{3},{4}", close_day.Value, line_color, line_thickness, isShowPriceTag.Number, isFillLine.Number);
         }
 
         /// <summary>
@@ -739,7 +739,8 @@ namespace MelneTec.Components
             // All per-symbol lists must have the same length before indexing by i, because they
             // are rebuilt at different times.
             if (idx >= 0 && idx < closeDt.Rows.Count && idx < TotalBarCount && idx < drawDataList.Count()
-                && addinfoItemList.Count() == allCloseList.Count && addinfoItemList.Count() == symbolList.Count)
+                && addinfoItemList.Count() == allCloseList.Count && addinfoItemList.Count() == symbolList.Count
+                && allCloseList.All(c => idx < c.Count))
             {
                 // The date and time shown come from the first symbol's bar at this index.
                 var barData = GetBarData(closeDt.Rows[0]["symbol"].ToString(), idx);
@@ -755,7 +756,7 @@ namespace MelneTec.Components
                     resultList.Add(resultX);
                     // Only the first row's indicator sends a cursor position, and it uses
                     // drawDataList, which holds the symbol drawn last.
-                    double resultY = GetValleTixY(drawDataList[idx].close, UnitHeight, dScaleMax);
+                    double resultY = GetValleTixY(drawDataList[idx].rateClose, UnitHeight, dScaleMax);
                     resultList.Add(resultY);
                     Func.SendMessage(this, Define.MessageType.Rule, resultList, TC_mainCtrl.TC_MoveByClose);
 
