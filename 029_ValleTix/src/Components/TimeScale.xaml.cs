@@ -337,7 +337,7 @@ namespace ValleTix.Components
                     // bars.
                     if (mainCtrl.TC_TimeType == 0 || ((mainCtrl.TC_TimeType == 4) && (mainCtrl.TC_ContainerType != 2 || mainCtrl.TC_isNormalType)))
                     {
-                        int rightIndex = mainCtrl.TC_ViewBarIndex + mainCtrl.TC_ViewBarCount;
+                        int rightIndex = mainCtrl.TC_ViewBarIndex + barcount;
                         if (rightIndex >= mainCtrl.TC_DataList_All.Count)
                             rightIndex = mainCtrl.TC_DataList_All.Count - 1;
 
