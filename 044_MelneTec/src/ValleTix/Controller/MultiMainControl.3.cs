@@ -112,6 +112,7 @@ namespace MelneTec.ValleTix.Controller
 
                 // The first bar's UTC and local fields are rebuilt from one local time, so Date,
                 // Time, dateTime and the UTC pair all describe the same instant.
+                localDt = UtcToLocal(firstBar.utcDate, firstBar.utcTime);
                 utcDt = localDt.ToUniversalTime();
 
                 firstBar.utcDate = utcDt.Year * 10000 + utcDt.Month * 100 + utcDt.Day;
