@@ -56,7 +56,8 @@ namespace ValleTix.Controller
 
                     j += split_rang;
                     if (String.IsNullOrEmpty(result)) continue;
-                    TodayVolume = 0;
+                    if (oriList.Count == 0)
+                        TodayVolume = 0;
                     String[] lines = result.Split(arrSeparator, StringSplitOptions.None);
                     DateTime t = DateTime.UtcNow;
                     for (int x = 0; x < lines.Length; x++)
@@ -111,7 +112,7 @@ namespace ValleTix.Controller
                                 int dow = (int)k2.DayOfWeek;
                                 if (spe_openTimeList.Count > 0)
                                     time = spe_openTimeList.First();
-                                else if (m_bNewFormatOCT && dow == m_iNewFormatOCT)
+                                else if (m_bNewFormatOCT && dow == m_iNewFormatOCT && m_iOpenTimeSpeList.Count() > index && m_iOpenTimeSpeList[index].Count > 0)
                                     time = m_iOpenTimeSpeList[index].First();
                                 else if (m_iOpenTimeList.Count() > index && m_iOpenTimeList[index].Count > 0)
                                     time = m_iOpenTimeList[index].First();
@@ -145,7 +146,7 @@ namespace ValleTix.Controller
                                         }
                                     }
                                 }
-                                else if (m_bNewFormatOCT && dow == m_iNewFormatOCT)
+                                else if (m_bNewFormatOCT && dow == m_iNewFormatOCT && m_iOpenTimeSpeList.Count() > index && m_iCloseTimeSpeList.Count() > index)
                                 {
                                     for (int index1 = 0; index1 < m_iOpenTimeSpeList[index].Count && index1 < m_iCloseTimeSpeList[index].Count; index1++)
                                     {
@@ -261,7 +262,7 @@ namespace ValleTix.Controller
             {
                 // Finds the series whose first bar has the tick's symbol, so every inner list is
                 // expected to hold at least one bar.
-                if (allDataList[index][0].symbol == pData.symbol)
+                if (allDataList[index].Count > 0 && allDataList[index][0].symbol == pData.symbol)
                     break;
             }
             // The overall price range is widened by the tick close before any bar logic, so it
@@ -359,6 +360,8 @@ namespace ValleTix.Controller
                             // Volume is added only when the cumulative day volume has grown, so a
                             // repeated tick does not count twice.
                             lastKData.Volume = nowKData.todayVolume > lastKData.todayVolume ? lastKData.Volume + nowKData.Volume : lastKData.Volume;
+                            if (nowKData.todayVolume > lastKData.todayVolume)
+                                lastKData.todayVolume = nowKData.todayVolume;
                             if (lastKData.Volume > TC_VolumeMax_All)
                                 TC_VolumeMax_All = lastKData.Volume;
 
