@@ -72,7 +72,7 @@ namespace MelneTec
 
             // Stops at the shortest series so that every symbol's table has the same number of
             // rows.
-            for (int i = 0; i < fundListMinCount; i++)
+            for (int i = 0; i < fundListMinCount && i < MainData.Count; i++)
             {
                 KData data = MainData[i];
                 dt_SMA_data.Rows.Add(symbol, data.Close, data.RateClose, data.Date, data.Time, data.utcDate, data.utcTime, data.dateTime);
