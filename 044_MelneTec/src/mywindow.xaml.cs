@@ -185,7 +185,7 @@ namespace MelneTec
                 // by 20.
                 if (direction.Contains("T"))
                 {
-                    double oldHeight = contentUCtrl.Height, newHeight = Math.Min(Math.Max(MinHeight, contentUCtrl.ActualHeight - e.VerticalChange), MaxHeight);
+                    double oldHeight = contentUCtrl.ActualHeight, newHeight = Math.Min(Math.Max(MinHeight, contentUCtrl.ActualHeight - e.VerticalChange), MaxHeight);
                     Top += oldHeight - newHeight;
                     contentUCtrl.Height = newHeight;
                 }
@@ -194,7 +194,7 @@ namespace MelneTec
                 // right edge stays fixed.
                 if (direction.Contains("L"))
                 {
-                    double oldWidth = contentUCtrl.Width, newWidth = Math.Min(Math.Max(MinWidth, contentUCtrl.ActualWidth - e.HorizontalChange), MaxWidth);
+                    double oldWidth = contentUCtrl.ActualWidth, newWidth = Math.Min(Math.Max(MinWidth, contentUCtrl.ActualWidth - e.HorizontalChange), MaxWidth);
                     Left += oldWidth - newWidth;
                     contentUCtrl.Width = newWidth;
                 }
@@ -208,7 +208,7 @@ namespace MelneTec
 
                 if (direction.Contains("R"))
                 {
-                    contentUCtrl.Width = Math.Min(Math.Max(MinWidth, ActualWidth + e.HorizontalChange), MaxWidth);
+                    contentUCtrl.Width = Math.Min(Math.Max(MinWidth, contentUCtrl.ActualWidth + e.HorizontalChange), MaxWidth);
                 }
                 e.Handled = true;
             }
