@@ -101,7 +101,7 @@ namespace MelneTec
                 }
 
                 btn_first.Visibility = Visibility.Collapsed;
-                // This background thread consumes the key queue for the whole life of the control.
+                // This background thread consumes the key queue until TC_Clear releases the controller.
                 Thread t1 = new Thread(new ThreadStart(changeScrollView)) { IsBackground = true };
                 t1.Start();
             }
@@ -134,7 +134,7 @@ namespace MelneTec
         /// </summary>
         private void changeScrollView()
         {
-            while (true)
+            while (m_mainCtrl != null)
             {
                 int value = 0;
                 try
@@ -204,9 +204,9 @@ namespace MelneTec
                                         isChangeFromMessage = false;
                                         if (m_mainCtrl.ShowIdx < max)
                                         {
-                                            // The post-increment shows info for the index before
+                                            // The pre-increment shows info for the index after
                                             // it is advanced.
-                                            m_mainCtrl.TC_ShowInfo(m_mainCtrl.ShowIdx++);
+                                            m_mainCtrl.TC_ShowInfo(++m_mainCtrl.ShowIdx);
                                         }
                                         else
                                         {
