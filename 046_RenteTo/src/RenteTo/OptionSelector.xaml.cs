@@ -1191,13 +1191,13 @@ namespace RenteTo
                                             {
                                                 if (symbol_EndDate_RawData.Length >= 8)
                                                 {
-                                                    EndDate = symbol_EndDate_RawData.Substring(2, 2) + "/" + symbol_EndDate_RawData.Substring(4, 2) + "/" + symbol_EndDate_RawData.Substring(6, 2);
+                                                    string symbol_EndDate = symbol_EndDate_RawData.Substring(2, 2) + "/" + symbol_EndDate_RawData.Substring(4, 2) + "/" + symbol_EndDate_RawData.Substring(6, 2);
 
                                                     DateTime today;
                                                     DateTime date = System.DateTime.Now;
                                                     date = date.AddSeconds(globalUserControl.mCommon.diff_servertime);
                                                     today = Convert.ToDateTime(date.ToString("yyyy/MM/dd"));
-                                                    System.DateTime enddate = Convert.ToDateTime("20" + EndDate);
+                                                    System.DateTime enddate = Convert.ToDateTime("20" + symbol_EndDate);
                                                     diff_day = enddate.Subtract(today).Days.ToString() + Func.GetResource(@"OptionTrader.OptionTQuote", @"Day").ToString();
 
                                                     OptionData od = globalUserControl.mCommon.optionDatasPut.FirstOrDefault(x => x.Symbol == symbol);
@@ -1208,7 +1208,7 @@ namespace RenteTo
 
                                                     if (od != null)
                                                     {
-                                                        od.EndDate = EndDate;
+                                                        od.EndDate = symbol_EndDate;
                                                         od.EndDateString = diff_day;
                                                     }
                                                 }
