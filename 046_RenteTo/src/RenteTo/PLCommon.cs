@@ -241,7 +241,7 @@ namespace RenteTo
                     // The volatility passed to S is widened by the same (1 + sqrt(5)) factor used
                     // for the sample bounds. NaN or infinite prices are dropped, and so are
                     // duplicates.
-                    double _S3 = S(Convert.ToDouble(n), 0, _time, _r, (_target_VIX / 100) * (1 + Math.Sqrt(5)), _b);
+                    double _S3 = S(Convert.ToDouble(n), 0, _time, _r, (_target_VIX / 100) * (1 + Math.Sqrt(5)), (double)globalUserControl.mCommon.target_price);
 
                     if (!double.IsNaN(_S3) && !double.IsInfinity(_S3))
                     {
