@@ -52,6 +52,7 @@ namespace RenteTo
         /// </summary>
         private ConcurrentQueue<string> WidgetVisibleStatusQueue = new ConcurrentQueue<string>();
         private bool m_bVisibleStatus = true;
+        private readonly object m_UnLoadSymbolLock = new object();
         /// <summary>
         /// mTargetData is created first because Common receives it. All three helpers exist before
         /// InitializeComponent, so the child controls can use them through setUserControlhandle.
@@ -171,6 +172,7 @@ namespace RenteTo
                 // Symbols recorded while hidden are resubscribed only if this panel's layout is
                 // currently visible. Otherwise they stay in the lists until a later Visible.
                 if ((isLoaded2 && dictVisibleLayout.ContainsKey(m_sMyLayoutName)))
+                lock (m_UnLoadSymbolLock)
                 {
                     if (list_UnLoadSymbol.Count > 0)
                     {
@@ -204,6 +206,7 @@ namespace RenteTo
                     // In a popup, the subscriptions were never dropped, so nothing is
                     // resubscribed.
                     if (!IsPopup && dictVisibleLayout.ContainsKey(m_sMyLayoutName) && m_nDockLayoutChanging != 1)
+                    lock (m_UnLoadSymbolLock)
                     {
                         if (list_UnLoadSymbol.Count > 0)
                         {
@@ -283,6 +286,7 @@ namespace RenteTo
                 // loaded again at once, so its subscriptions are left running and nothing is
                 // recorded for resubscription.
                 if (this.Parent != null && !IsPopup && !IsDockLayoutChanging)
+                lock (m_UnLoadSymbolLock)
                 {
                     // The lists are emptied first so repeated unloads do not pile up duplicate
                     // symbols that would later be subscribed twice.
@@ -646,31 +650,34 @@ namespace RenteTo
             {
                 SystemLogger(Define.LogStatus.INFO, this, $"[{this.GetHashCode().ToString()}][DockTrader_Visible]");
                 m_bVisibleStatus = true;
-                if (list_UnLoadSymbol.Count > 0)
+                lock (m_UnLoadSymbolLock)
                 {
-                    Parallel.ForEach(list_UnLoadSymbol, (symbol) =>
+                    if (list_UnLoadSymbol.Count > 0)
                     {
-                        Thread quoteThread = new Thread(() =>
+                        Parallel.ForEach(list_UnLoadSymbol, (symbol) =>
                         {
-                            Quote.SubSymbol(QuoteAPI, 1, symbol);
-                            Quote.SubGreeks(QuoteAPI, symbol);
+                            Thread quoteThread = new Thread(() =>
+                            {
+                                Quote.SubSymbol(QuoteAPI, 1, symbol);
+                                Quote.SubGreeks(QuoteAPI, symbol);
+                            });
+                            quoteThread.Start();
                         });
-                        quoteThread.Start();
-                    });
-                    list_UnLoadSymbol.Clear();
-                }
-                if (list_UnLoadSymbol2.Count > 0)
-                {
-                    Parallel.ForEach(list_UnLoadSymbol2, (symbol) =>
+                        list_UnLoadSymbol.Clear();
+                    }
+                    if (list_UnLoadSymbol2.Count > 0)
                     {
-                        Thread quoteThread = new Thread(() =>
+                        Parallel.ForEach(list_UnLoadSymbol2, (symbol) =>
                         {
-                            Quote.SubSymbol(TargetQuoteControl.QuoteAPI, 1, symbol);
-                            Quote.SubGreeks(TargetQuoteControl.QuoteAPI, symbol);
+                            Thread quoteThread = new Thread(() =>
+                            {
+                                Quote.SubSymbol(TargetQuoteControl.QuoteAPI, 1, symbol);
+                                Quote.SubGreeks(TargetQuoteControl.QuoteAPI, symbol);
+                            });
+                            quoteThread.Start();
                         });
-                        quoteThread.Start();
-                    });
-                    list_UnLoadSymbol2.Clear();
+                        list_UnLoadSymbol2.Clear();
+                    }
                 }
             }
             catch (Exception ex)
