@@ -35,8 +35,12 @@ namespace RenteTo
 
                     // The size is the farthest bottom and right edge of any child; a child at top
                     // 50 with height 200 needs 250.
-                    height = Math.Max(height, GetTop(element) + element.DesiredSize.Height);
-                    width = Math.Max(width, GetLeft(element) + element.DesiredSize.Width);
+                    var top = GetTop(element);
+                    var left = GetLeft(element);
+                    if (double.IsNaN(top)) top = 0;
+                    if (double.IsNaN(left)) left = 0;
+                    height = Math.Max(height, top + element.DesiredSize.Height);
+                    width = Math.Max(width, left + element.DesiredSize.Width);
                 }
                 // Sent on every successful measure pass, after all children are measured and
                 // before the size is returned.
