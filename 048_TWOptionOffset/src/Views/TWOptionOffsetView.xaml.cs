@@ -315,13 +315,14 @@ namespace TWOptionOffset.Views
         }
 
         /// <summary>
-        /// Runs on each search timer tick; it only re-enables buttons and changes the overlay text,
-        /// leaving the overlay visible.
+        /// Runs when the search timer fires; it stops the timer, re-enables buttons and changes the
+        /// overlay text, leaving the overlay visible.
         /// </summary>
         public void doSearchStatus(object sender, EventArgs e)
         {
             try
             {
+                m_SearchTimeout.Stop();
                 WriteLog("Search TimeOut");
                 // 按[查詢]後顯示「查詢階段Border」TimeOut
                 ViewModel.SearchBorderText = Func.GetResource("OptionLottery.Bording.SearchOverTime", "查詢逾時").ToString();
@@ -574,12 +575,13 @@ namespace TWOptionOffset.Views
         }
 
         /// <summary>
-        /// Runs on each order timer tick and only re-enables the buttons.
+        /// Runs when the order timer fires; it stops the timer and re-enables the buttons.
         /// </summary>
         public void doOrderStatus(object sender, EventArgs e)
         {
             try
             {
+                m_OrderTimeout.Stop();
                 WriteLog("Order TimeOut");
                 // 平倉委託TimeOut
                 ViewModel.SearchButtonIsEnable = true;
