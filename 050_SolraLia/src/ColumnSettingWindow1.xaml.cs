@@ -201,11 +201,12 @@ namespace RenteTo
 
 #if COLUMNDATA1_PLAIN // left out: ColumnData1 stands in ColumnData1.cs (with change notification), which is built
 /// <summary>
-/// Row model for the target-quote grid. It raises no change notifications, so setting Check in code
-/// does not update a checkbox that is already shown.
+/// Row model for the target-quote grid. It raises a change notification when Check is set, so a
+/// checkbox that is already shown follows it.
 /// </summary>
-public class ColumnData1
+public class ColumnData1 : System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         public ColumnData1(string name, bool visual, bool enable)
         {
             _name = name;
@@ -218,7 +219,19 @@ public class ColumnData1
         public String Name { get { return _name; } set { _name = value; } }
 
         private bool _check;
-        public bool Check { get { return _check; } set { _check = value; } }
+        public bool Check
+        {
+            get { return _check; }
+            set
+            {
+                _check = value;
+                System.ComponentModel.PropertyChangedEventHandler handler = PropertyChanged;
+                if (handler != null)
+                {
+                    handler(this, new System.ComponentModel.PropertyChangedEventArgs("Check"));
+                }
+            }
+        }
 
 
         private bool _enable;
