@@ -590,8 +590,10 @@ namespace RenteTo
 
 
                 string endTime = tmpInstrumentInfo.SettlementTime;
+                bool endTimeIsLocal = false;
                 if (endTime == null || endTime == "")
                 {
+                    endTimeIsLocal = true;
                     // With no settlement time, the end of the last tradable session is used; with
                     // no sessions either, the day is treated as ending at 23:59.
                     if (tmpInstrumentInfo.TradableTime == null || tmpInstrumentInfo.TradableTime == "")
@@ -622,10 +624,9 @@ namespace RenteTo
                 {
                     if (t == 1)
                     {//結算日當天
-                        // The settlement clock is read as UTC and moved to local time. endTime has
-                        // already passed through UTCToLocal, so a maintainer should check whether
-                        // the offset ends up being applied twice.
-                        DateTime dateTime = DateTime.SpecifyKind(DateTime.Parse(System.DateTime.Now.AddSeconds(diff_servertime).ToString("yyyy/MM/dd") + " " + endTime), DateTimeKind.Utc).ToLocalTime();
+                        // The settlement clock is read as UTC and moved to local time; an end time
+                        // taken from the sessions or the 23:59 default is already local.
+                        DateTime dateTime = endTimeIsLocal ? DateTime.Parse(System.DateTime.Now.AddSeconds(diff_servertime).ToString("yyyy/MM/dd") + " " + endTime) : DateTime.SpecifyKind(DateTime.Parse(System.DateTime.Now.AddSeconds(diff_servertime).ToString("yyyy/MM/dd") + " " + endTime), DateTimeKind.Utc).ToLocalTime();
 
                         // Current server time of day parsed onto today's date, so the difference
                         // below covers only the minutes left today; it is zero once settlement has
