@@ -107,7 +107,7 @@ namespace RenteTo
                         double.TryParse(Call.IV.Replace("%", "").Trim(), out call_iv);
                         double.TryParse(Put.IV.Replace("%", "").Trim(), out put_iv);
 
-                        dIV = call_iv + (put_iv / 2) / 100;
+                        dIV = ((call_iv + put_iv) / 2) / 100;
                     }
                     // defalut_iv is the floor. Missing, empty or unparseable IVs therefore end up
                     // as defalut_iv, not 0.
@@ -186,7 +186,7 @@ namespace RenteTo
                                 double put_iv = 0;
                                 double.TryParse(Call.IV.Replace("%", "").Trim(), out call_iv);
                                 double.TryParse(Put.IV.Replace("%", "").Trim(), out put_iv);
-                                dIV = call_iv + (put_iv / 2) / 100;
+                                dIV = ((call_iv + put_iv) / 2) / 100;
                             }
                             if (dIV < globalUserControl.mCommon.defalut_iv)
                                 dIV = globalUserControl.mCommon.defalut_iv;
@@ -252,7 +252,7 @@ namespace RenteTo
                                     double put_iv = 0;
                                     double.TryParse(call_prime1.IV.Replace("%", "").Trim(), out call_iv);
                                     double.TryParse(put_prime1.IV.Replace("%", "").Trim(), out put_iv);
-                                    dIV = call_iv + (put_iv / 2) / 100;
+                                    dIV = ((call_iv + put_iv) / 2) / 100;
                                 }
                                 if (dIV < globalUserControl.mCommon.defalut_iv)
                                     dIV = globalUserControl.mCommon.defalut_iv;
