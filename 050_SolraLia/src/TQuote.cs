@@ -751,6 +751,7 @@ namespace SolraLia
                                         if (globalUserControl.mCommon.BarValueShowHide == "1")
                                         {
                                             object objPropertyValue = optionData.GetType().GetProperty(globalUserControl.mCommon.BarValuePropertyName).GetValue(optionData, null);
+                                            if (objPropertyValue == null) objPropertyValue = "0";
                                             string strPropertyValue = objPropertyValue.ToString().Replace("▼", "").Replace("▲", "").Replace("%","").Trim();
                                             double decValue = 0;
                                             if (double.TryParse(strPropertyValue, out decValue))
