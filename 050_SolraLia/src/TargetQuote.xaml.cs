@@ -1689,18 +1689,19 @@ namespace RenteTo
             {
                 if (globalUserControl.mCommon.target_symbol_future_current != "")
                 {
+                    string currentSymbol = globalUserControl.mCommon.target_symbol_future_current;
                     new Thread(new ThreadStart(() =>
                     {
-                        // The lambda reads target_symbol_future_current when it runs. Line 1645
-                        // may already have blanked it, so the unsubscribe can receive "".
-                        Quote.UnSubSymbol(globalUserControl.QuoteAPI, 1, globalUserControl.mCommon.target_symbol_future_current);
+                        // The symbol is captured before the field is blanked below, so the
+                        // unsubscribe always receives the symbol that was subscribed.
+                        Quote.UnSubSymbol(globalUserControl.QuoteAPI, 1, currentSymbol);
                     })).Start();
                     if (list_sub_quote.Contains(globalUserControl.mCommon.target_symbol_future_current))
                         list_sub_quote.Remove(globalUserControl.mCommon.target_symbol_future_current);
 
                     new Thread(new ThreadStart(() =>
                     {
-                        Quote.UnSubGreeks(globalUserControl.QuoteAPI, globalUserControl.mCommon.target_symbol_future_current, "");
+                        Quote.UnSubGreeks(globalUserControl.QuoteAPI, currentSymbol, "");
                     })).Start();
                     if (list_sub_greek.Contains(globalUserControl.mCommon.target_symbol_future_current))
                         list_sub_greek.Remove(globalUserControl.mCommon.target_symbol_future_current);
@@ -1710,16 +1711,17 @@ namespace RenteTo
 
                 if (globalUserControl.mCommon.target_symbol_future != "")
                 {
+                    string futureSymbol = globalUserControl.mCommon.target_symbol_future;
                     new Thread(new ThreadStart(() =>
                     {
-                        Quote.UnSubSymbol(globalUserControl.QuoteAPI, 1, globalUserControl.mCommon.target_symbol_future);
+                        Quote.UnSubSymbol(globalUserControl.QuoteAPI, 1, futureSymbol);
                     })).Start();
                     if (list_sub_quote.Contains(globalUserControl.mCommon.target_symbol_future))
                         list_sub_quote.Remove(globalUserControl.mCommon.target_symbol_future);
 
                     new Thread(new ThreadStart(() =>
                     {
-                        Quote.UnSubGreeks(globalUserControl.QuoteAPI, globalUserControl.mCommon.target_symbol_future, "");
+                        Quote.UnSubGreeks(globalUserControl.QuoteAPI, futureSymbol, "");
                     })).Start();
                     if (list_sub_greek.Contains(globalUserControl.mCommon.target_symbol_future))
                         list_sub_greek.Remove(globalUserControl.mCommon.target_symbol_future);
@@ -1745,16 +1747,17 @@ namespace RenteTo
         {
             if (globalUserControl.mCommon.target_symbol_underlying != "")
             {
+                string underlyingSymbol = globalUserControl.mCommon.target_symbol_underlying;
                 new Thread(new ThreadStart(() =>
                 {
-                    Quote.UnSubSymbol(globalUserControl.QuoteAPI, 1, globalUserControl.mCommon.target_symbol_underlying);
+                    Quote.UnSubSymbol(globalUserControl.QuoteAPI, 1, underlyingSymbol);
                 })).Start();
                 if (list_sub_quote.Contains(globalUserControl.mCommon.target_symbol_underlying))
                     list_sub_quote.Remove(globalUserControl.mCommon.target_symbol_underlying);
 
                 new Thread(new ThreadStart(() =>
                 {
-                    Quote.UnSubGreeks(globalUserControl.QuoteAPI, globalUserControl.mCommon.target_symbol_underlying, "");
+                    Quote.UnSubGreeks(globalUserControl.QuoteAPI, underlyingSymbol, "");
                 })).Start();
                 if (list_sub_greek.Contains(globalUserControl.mCommon.target_symbol_underlying))
                     list_sub_greek.Remove(globalUserControl.mCommon.target_symbol_underlying);
