@@ -425,8 +425,9 @@ namespace BraroVan
                             var key = data.BrokerID + "-" + data.Account + data.Symbol;
 
                             dict_positionData.Remove(key);
-                            if (mutilpositionDataList.FirstOrDefault(x => (x.BrokerID == data.BrokerID && x.Account == data.Account && x.Symbol == data.Symbol)) != null)
-                                mutilpositionDataList.Remove(data);
+                            var findmpd = mutilpositionDataList.FirstOrDefault(x => (x.BrokerID == data.BrokerID && x.Account == data.Account && x.Symbol == data.Symbol));
+                            if (findmpd != null)
+                                mutilpositionDataList.Remove(findmpd);
                         }
                     }
                     foreach (ReportData rdata in reportDataList.ToArray())
