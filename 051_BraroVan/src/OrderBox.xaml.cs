@@ -484,16 +484,6 @@ namespace BraroVan
                     {
                         Text_Qty.Text = orderData.Position;
                         Text_Qty.Text = Text_Qty.Text.TrimStart(new char[] { '+', '-' });
-                        if (side > 0)
-                        {
-                            // The button handlers run with a null event argument. They only use
-                            // orderData and do not read the argument.
-                            this.ButtonSell_Click(ButtonSell, null);
-                        }
-                        else
-                        {
-                            this.ButtonBuy_Click(ButtonBuy, null);
-                        }
 
                         //指定限價單
                         foreach (ComboBoxItem item in ComboOrderType.Items)
@@ -537,6 +527,17 @@ namespace BraroVan
                             }
                         }
 
+                        if (side > 0)
+                        {
+                            // The button handlers run with a null event argument. They only use
+                            // orderData and do not read the argument.
+                            this.ButtonSell_Click(ButtonSell, null);
+                        }
+                        else
+                        {
+                            this.ButtonBuy_Click(ButtonBuy, null);
+                        }
+
                     }
                     catch (Exception ex)
                     {
@@ -562,6 +563,7 @@ namespace BraroVan
                     {
                         queue_ChangeSymbol.Enqueue(dataObject);
                         Func.SystemLogger(LogStatus.Info, this, "[" + this.GetHashCode().ToString() + "] [OnFrameworkMessageEx] I4_ChangeSymbol Enqueue " + dataObject.Symbol);
+                        return;
                     }
                     // This runs after the enqueue, so a symbol containing '^' or a newline can
                     // still be queued and replayed later.
@@ -1726,9 +1728,8 @@ namespace BraroVan
                     dataList.Add(new VerticalQuoteData(I4Framework.Func.GetResource("BraroVan.OrderBox.k01", null).ToString(), ""));
                     dataList.Add(new VerticalQuoteData(I4Framework.Func.GetResource("BraroVan.OrderBox.k04", null).ToString(), ""));
                     myDataGrid.ItemsSource = dataList;
-                    // The row titles only change when switching between TWF and non-TWF symbols.
+                    // The row titles are set for the new symbol.
                     // TWF shows limit prices and others show high and low.
-                    bool isFuture = (orderData.Symbol.Contains("TC.F.TWF.")  || orderData.Symbol.Contains("TC.O.TWF."));
                     bool isNewFuture = (symbol.Contains("TC.F.TWF.") || symbol.Contains("TC.O.TWF."));
                     //避免在此function外面被更改掉
 
@@ -1736,7 +1737,7 @@ namespace BraroVan
                     QueryUsedMargin();
 
                     //期貨漲停與跌停以及內外盤
-                    if (isFuture != isNewFuture  && dataList.Count > 3) 
+                    if (dataList.Count > 3) 
                     { 
                         if (isNewFuture)
                         {
@@ -4000,7 +4001,7 @@ namespace BraroVan
                     doneFirstLoadAccount = true;
                     if (queue_ChangeSymbol.Count > 0)
                     {
-                        TCoreAPI.DataObject dataObject2 = queue_ChangeSymbol.Dequeue();
+                        TCoreAPI.DataObject dataObject2 = queue_ChangeSymbol.Last();
                         OnFrameworkMessageEx(this, I4Framework.Define.MessageType.Request, dataObject2, "I4_ChangeSymbol");
                         queue_ChangeSymbol.Clear();
                     }
@@ -4748,12 +4749,14 @@ namespace BraroVan
             }
 
             /// <summary>
-            /// Dispose only clears pending requests and does not end the thread; Stop is the method
-            /// that sets the shutdown event and joins.
+            /// Dispose clears pending requests and signals the thread to end without joining; Stop
+            /// is the method that also joins.
             /// </summary>
             public void Dispose()
             {
                 view.ClearQueue();
+                _shutdownEvent.Set();
+                _pauseEvent.Set();
             }
         }
 
