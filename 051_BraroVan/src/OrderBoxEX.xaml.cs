@@ -297,6 +297,28 @@ namespace BraroVan
 
 
 
+            if (bUnloaded)
+            {
+                bUnloaded = false;
+                Func.RegisterMessage(this, "I4_ChangeSymbol");
+                Func.RegisterMessage(this, "DockTrader_ChangeAccount");
+                Func.RegisterMessage(this, ucFocusGroup);
+                if (TradeAPI == null)
+                    new Thread(() => TradeAPI = TWTradeController.TradeLib.ConnectEx(out bool bConnected, TradeAPI_OnCommandMsg, TradeAPI_OnAccountUpdate, null, null, null, null, null, null, null)).Start();
+                if (QuoteAPI == null)
+                    new Thread(() => { QuoteAPI = TWTradeController.TradeLib.ConnectQuote(out bool bLogin, out Common.AD_ErrorCode, out Common.AD_ErrorMessage, QuoteAPI_OnQuoteData); if (orderData != null) DoSubSymbol(orderData.Symbol); }).Start();
+                if (bOrderTimerPaused && tm_Order != null)
+                {
+                    bOrderTimerPaused = false;
+                    tm_Order.Start();
+                }
+                if (bCloseTimerPaused && tm_SetCloseOrder != null)
+                {
+                    bCloseTimerPaused = false;
+                    tm_SetCloseOrder.Start();
+                }
+            }
+
             // Loading resubscribes the current symbol so that a box which was unloaded and shown
             // again gets quotes again.
             if (QuoteAPI != null && orderData != null)
@@ -340,6 +362,9 @@ namespace BraroVan
         private int nInterval = 1000;
         private double dbBtnFontsize = 20;
         private DispatcherTimer tm_Order;
+        private bool bUnloaded = false;
+        private bool bOrderTimerPaused = false;
+        private bool bCloseTimerPaused = false;
 
         private void OrderBox_KeyUp(object sender, KeyEventArgs e)
         {
@@ -884,7 +909,15 @@ namespace BraroVan
                 if (orderData == null
                     || String.IsNullOrEmpty(orderData.Symbol))
                 {
+                    OrderBoxData oldData = orderData;
                     orderData = new OrderBoxData("", "", "", symbol, symbolName, side, qty);
+                    if (oldData != null)
+                    {
+                        orderData.Account = oldData.Account;
+                        orderData.AccountID = oldData.AccountID;
+                        orderData.AccountName = oldData.AccountName;
+                        orderData.BrokerID = oldData.BrokerID;
+                    }
                     this.DataContext = orderData;
 
                     if (dataList.Count > 3)
@@ -1181,7 +1214,7 @@ namespace BraroVan
                     // disabled.
                     if (orderData.Account != strSelectedAccount && comboAccount.Items.Count > 0 && acclock == false)
                     {
-                        AccountData account = accountDataList.FirstOrDefault(s => s.BrokerID + "-" + s.Account == strDockAccount);
+                        AccountData account = accountDataList.FirstOrDefault(s => s.BrokerID + "-" + s.Account == strSelectedAccount);
                         if (account != null)
                         {
                             comboAccount.SelectedIndex = accountDataList.IndexOf(account);
@@ -2607,6 +2640,8 @@ namespace BraroVan
                         {
                             this.Dispatcher.BeginInvoke(DispatcherPriority.Send, new ThreadStart(delegate
                             {
+                                if (comboAccount.SelectedValue == null)
+                                    return;
                                 string strkey = comboAccount.SelectedValue.ToString();
                                 AccountData data = comboAccount.SelectedItem as AccountData;
                                 strkey += data.BrokerID.ToString();
@@ -3190,8 +3225,22 @@ namespace BraroVan
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            bUnloaded = true;
+            bOrderTimerPaused = tm_Order != null && tm_Order.IsEnabled;
+            if (tm_Order != null)
+                tm_Order.Stop();
+            bCloseTimerPaused = tm_SetCloseOrder != null && tm_SetCloseOrder.IsEnabled;
+            if (tm_SetCloseOrder != null)
+                tm_SetCloseOrder.Stop();
+            Func.UnRegisterMessage(this, "I4_ChangeSymbol");
+            Func.UnRegisterMessage(this, "DockTrader_ChangeAccount");
+            Func.UnRegisterMessage(this, ucFocusGroup);
             // 退出關閉連線
-            new Thread(() => { TWTradeController.TradeLib.Disconnect(out bool bLogin, out bool bConnected, TradeAPI, QuoteAPI); }).Start();
+            var tradeApi = TradeAPI;
+            var quoteApi = QuoteAPI;
+            TradeAPI = null;
+            QuoteAPI = null;
+            new Thread(() => { TWTradeController.TradeLib.Disconnect(out bool bLogin, out bool bConnected, tradeApi, quoteApi); }).Start();
         }
 
         #region -- Event Hanlder for NvKeyboard --
