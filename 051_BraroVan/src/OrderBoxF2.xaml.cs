@@ -2800,18 +2800,30 @@ namespace BraroVan
         private void PlaceOrder()
         {
             int value = 0;
-            // A missing selection in position effect, order type or time in force throws here,
-            // before the try block, so PlaceOrder stops with an exception.
+            // A missing selection in position effect, order type or time in force makes
+            // PlaceOrder return here, before the try block, without sending anything.
             ComboBoxItem li = ComboPositionEffect.SelectedItem as ComboBoxItem;
+            if (li == null)
+            {
+                return;
+            }
             Int32.TryParse(li.Tag.ToString(), out value);
             int nPositionEffect = value;
 
             ComboBoxItem li1 = ComboOrderType.SelectedItem as ComboBoxItem;
+            if (li1 == null)
+            {
+                return;
+            }
             Int32.TryParse(li1.Tag.ToString(), out value);
             int nOrderType = value;
             int nTimeInForce = 1;
 
             ComboBoxItem li2 = ComboTimeInForce.SelectedItem as ComboBoxItem;
+            if (li2 == null)
+            {
+                return;
+            }
             // The time-in-force code is the item's position plus one: ROD=1, IOC=2, FOK=3. This
             // follows the item order in the XAML, and hidden items keep their index. Reordering
             // the items would change the code that is sent.
@@ -3505,11 +3517,14 @@ namespace BraroVan
             }
 
             /// <summary>
-            /// Dispose only empties the request queue. It does not stop or join the worker thread.
+            /// Dispose empties the request queue and signals the worker thread to leave its loop,
+            /// without joining it.
             /// </summary>
             public void Dispose()
             {
                 this.view.ClearQueue();
+                _shutdownEvent.Set();
+                _pauseEvent.Set();
             }
         }
     }
