@@ -560,6 +560,7 @@ namespace BraroVan
             {
                 if (_LeavesQty == value) return;
                 this._LeavesQty = value;
+                this.Notify("LeavesQty");
             }
         }
         public int ColorSide
