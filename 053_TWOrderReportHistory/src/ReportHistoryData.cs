@@ -1052,7 +1052,7 @@ namespace TWOrderReportHistory
                     long tmp = long.Parse(this.strCumPrice);
                     if (strI4Symbol.Contains("TC.O2"))
                     {
-                        ret = (tmp == long.MinValue) ? "" : TCoreAPI.Util.ConvertToDisplay(this.strI4Symbol, tmp);
+                        ret = (tmp == long.MinValue) ? "" : TCoreAPI.Util.ConvertToDisplay(this.strSymbol1, tmp);
                     }
                     else
                     {
@@ -1080,7 +1080,7 @@ namespace TWOrderReportHistory
                     long tmp = long.Parse(this.strStopPrice);
                     if (strI4Symbol.Contains("TC.O2"))
                     {
-                        ret = (tmp == long.MinValue) ? "" : TCoreAPI.Util.ConvertToDisplay(this.strI4Symbol, tmp);
+                        ret = (tmp == long.MinValue) ? "" : TCoreAPI.Util.ConvertToDisplay(this.strSymbol1, tmp);
                     }
                     else
                     {
