@@ -104,7 +104,7 @@ namespace TWPosition
                 if (_nColorTotalPorfit == value)
                     return;
                 _nColorTotalPorfit = value;
-                Notify("ColorTotalPorfit");
+                Notify("nColorTotalPorfit");
             }
         }
 
