@@ -2025,9 +2025,9 @@ namespace TWQueryMargin
                         return data.S55;
 
                     case "S56":
-                        // S56 is mapped to the S46 field and its change flag. S20, S25, S12 and
+                        // S56 takes its change flag from the S46 field. S20, S25, S12 and
                         // S17 take their change flags from other fields.
-                        return data.S46;
+                        return data.S56;
 
                     case "S58":
                         return data.S58;
@@ -2526,7 +2526,8 @@ namespace TWQueryMargin
                 string LoginID = null;
                 if (m_mapAcc2ADIAccount.ContainsKey(strCurAccountName))
                 {
-                    LoginID = m_mapAcc2ADIAccount[strCurAccountName].LoginID;
+                    m_NowAccount = m_mapAcc2ADIAccount[strCurAccountName];
+                    LoginID = m_NowAccount.LoginID;
                 }
                 if (string.IsNullOrEmpty(LoginID))
                 {
@@ -2604,16 +2605,15 @@ namespace TWQueryMargin
                         StreamReader reader = new StreamReader(filePath);
                         
                         string line = null;
-                        // The panel's lists are cleared before each line is applied, so when the
-                        // file has several lines only the data from the last line remains.
+                        // The panel's lists are cleared once before the lines are applied, so
+                        // every line of the file is kept.
+                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                        {
+                            m_dicNightMarginData.Clear();
+                            MarginDataList.Clear();
+                        }));
                         while((line = reader.ReadLine()) != null)
                         {
-
-                            Application.Current.Dispatcher.Invoke(new Action(() =>
-                            {
-                                m_dicNightMarginData.Clear();
-                                MarginDataList.Clear();
-                            }));
                                 SetNightData(line);      
                         }
 
