@@ -396,8 +396,8 @@ namespace TWStockHeatmap.ViewModels
                 // a change of 150 on a reference price of 5000 gives 3.0. Both values are raw
                 // longs, so any scale they share cancels out. If ShowChange is still null (Change
                 // was long.MinValue on every update so far) or is "-", the percent is forced to 0.
-                // A stale ShowChange from an earlier quote still lets the division run.
-                this.douChangePercent = ((this.ShowChange == null || this.ShowChange.Equals("-"))) ? 0 : ((double)logChange / (double)YClosedPrice * 100);
+                // It is also forced to 0 when this quote carries no change value.
+                this.douChangePercent = ((logChange == long.MinValue || this.ShowChange == null || this.ShowChange.Equals("-"))) ? 0 : ((double)logChange / (double)YClosedPrice * 100);
                 if (douChangePercent < 0)
                 {
                     this.ShowChangePercent = string.Format("{0:0.00}", Math.Abs(douChangePercent));
