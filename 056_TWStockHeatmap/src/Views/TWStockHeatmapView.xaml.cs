@@ -515,6 +515,13 @@ namespace TWStockHeatmap.Views
                     Func.UnRegisterMessage(this, "DockTrader_SystemTime");
 
                     ViewModel.UnSetServiceEvents();
+
+                    // Let the visible-status worker exit without blocking the UI thread on its join.
+                    if (widget_VisibleStatus != null)
+                    {
+                        Widget_VisibleStatus visibleStatus = widget_VisibleStatus;
+                        ThreadPool.QueueUserWorkItem(_ => visibleStatus.Stop());
+                    }
                 }
             }
             catch (Exception ex)
@@ -969,6 +976,7 @@ namespace TWStockHeatmap.Views
         {
             // Create the thread and kick it off
             _thread = new Thread(Job);
+            _thread.IsBackground = true;
             _thread.Start();
         }
 
