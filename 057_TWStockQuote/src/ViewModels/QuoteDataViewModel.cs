@@ -1251,7 +1251,7 @@ namespace TWStockQuote.ViewModels
                 long tBidVolume = quote.BidVolume;
                 if (Symbol.Contains(".TWF."))
                 {
-                    if (quote.GetValueFromIndex(70) != long.MinValue && quote.GetValueFromIndex(70) > tBid)
+                    if (quote.GetValueFromIndex(70) != long.MinValue && quote.GetValueFromIndex(70) > quote.Bid)
                         tBidVolume = quote.GetValueFromIndex(71);
                     else if (quote.GetValueFromIndex(70) == tBid && tBid != long.MinValue)
                         tBidVolume = quote.BidVolume + quote.GetValueFromIndex(71);
@@ -1263,7 +1263,7 @@ namespace TWStockQuote.ViewModels
                 long tAskVolume = quote.AskVolume;
                 if (Symbol.Contains(".TWF."))
                 {
-                    if (quote.GetValueFromIndex(72) != long.MinValue && quote.GetValueFromIndex(72) < tAsk)
+                    if (quote.GetValueFromIndex(72) != long.MinValue && quote.GetValueFromIndex(72) < quote.Ask)
                         tAskVolume = quote.GetValueFromIndex(73);
                     else if (quote.GetValueFromIndex(72) == tAsk && tAsk != long.MinValue)
                         tAskVolume = quote.AskVolume + quote.GetValueFromIndex(73);
