@@ -623,6 +623,11 @@ namespace TWStockQuote.ViewModels
                     QuoteAPI.OnQuoteData -= QuoteAPI_OnQuoteData;
 
                     QuoteAPI.LoginOut();
+
+                    Worker_Update worker = worker_Update;
+                    worker_Update = null;
+                    if (worker != null)
+                        worker.Stop();
                 });
                 thr.Start();
             }
@@ -1123,6 +1128,7 @@ namespace TWStockQuote.ViewModels
         public void Start()
         {
             _thread = new Thread(Job);
+            _thread.IsBackground = true;
             _thread.Start();
         }
         public void Resume()
