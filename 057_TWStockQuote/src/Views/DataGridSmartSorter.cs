@@ -37,10 +37,10 @@ namespace TWStockQuote.Views
                 QuoteDataViewModel a1 = x as QuoteDataViewModel;
                 QuoteDataViewModel a2 = y as QuoteDataViewModel;
 
-                // A null cell sorts first whatever the direction; if both are null, x still comes
-                // first.
+                // A null cell sorts first whatever the direction; if both are null, they compare
+                // equal.
                 if (a1[_colName] == null)
-                    return -1;
+                    return a2[_colName] == null ? 0 : -1;
                 if (a2[_colName] == null)
                     return 1;
 
@@ -121,7 +121,7 @@ namespace TWStockQuote.Views
 
                 // "-" or empty means no value and goes last in both directions, because it is
                 // checked before the direction is applied.
-                if (s1.Equals("-") || string.IsNullOrEmpty(s1)) return 1;
+                if (s1.Equals("-") || string.IsNullOrEmpty(s1)) return (s2.Equals("-") || string.IsNullOrEmpty(s2)) ? 0 : 1;
                 if (s2.Equals("-") || string.IsNullOrEmpty(s2)) return -1;
                 
                  
