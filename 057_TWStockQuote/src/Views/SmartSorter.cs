@@ -39,7 +39,9 @@ namespace TWStockQuote.Views
                 QuoteDataViewModel a1 = x as QuoteDataViewModel;
                 QuoteDataViewModel a2 = y as QuoteDataViewModel;
                 
-                // Null cells sort first in either direction; x wins when both are null.
+                // Null cells sort first in either direction; two null cells are equal.
+                if (a1[_colName] == null && a2[_colName] == null)
+                    return 0;
                 if (a1[_colName] == null)
                     return -1;
                 if (a2[_colName] == null)
@@ -118,6 +120,7 @@ namespace TWStockQuote.Views
                 
                 // No-value markers go last regardless of direction because this runs before the
                 // direction check.
+                if ((s1.Equals("-") || string.IsNullOrEmpty(s1)) && (s2.Equals("-") || string.IsNullOrEmpty(s2))) return 0;
                 if (s1.Equals("-") || string.IsNullOrEmpty(s1)) return 1;
                 if (s2.Equals("-") || string.IsNullOrEmpty(s2)) return -1;
                 
