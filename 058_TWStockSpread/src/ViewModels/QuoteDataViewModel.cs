@@ -1521,11 +1521,11 @@ namespace TWStockSpread.ViewModels
 
                 // The bid volume follows the bid chosen above. If index 70 won, its volume at
                 // index 71 replaces the quote volume. If index 70 equals the quote bid, the two
-                // volumes are added; for example, 5 + 3 shows 8. The tests repeat the comparison
-                // against longBid, which may already hold the index-70 value.
+                // volumes are added; for example, 5 + 3 shows 8. The first test compares against
+                // the quote Bid, because longBid may already hold the index-70 value.
                 if (Symbol.Contains(".TWF."))
                 {
-                    if (quote.GetValueFromIndex(70) != long.MinValue && quote.GetValueFromIndex(70) > longBid)
+                    if (quote.GetValueFromIndex(70) != long.MinValue && quote.GetValueFromIndex(70) > quote.Bid)
                     {
                         longBidVolume = quote.GetValueFromIndex(71);
                     }
@@ -1544,11 +1544,11 @@ namespace TWStockSpread.ViewModels
                 // used. In the equal case, the volume at index 73 is added to the quote AskVolume.
                 if (Symbol.Contains(".TWF."))
                 {
-                    if (quote.GetValueFromIndex(72) != long.MinValue && quote.GetValueFromIndex(72) < longAsk)
+                    if (quote.GetValueFromIndex(72) != long.MinValue && quote.GetValueFromIndex(72) < quote.Ask)
                     {
                         longAskVolume = quote.GetValueFromIndex(73);
                     }
-                    else if (quote.GetValueFromIndex(73) == longAsk && longAsk != long.MinValue)
+                    else if (quote.GetValueFromIndex(72) == longAsk && longAsk != long.MinValue)
                     {
                         longAskVolume = quote.AskVolume + quote.GetValueFromIndex(73);
                     }
@@ -2033,6 +2033,7 @@ namespace TWStockSpread.ViewModels
                 //改回參考一般色
                 Bid_Foreground = TWStockSpreadModule.GetForegroundColor(1, LongBid, LongReferencePrice, LongUpperLimitPrice, LongLowerLimitPrice);
                 Bid_Background = TWStockSpreadModule.GetBackgroundColor(1, LongBid, LongReferencePrice, LongUpperLimitPrice, LongLowerLimitPrice);
+                ChangeBidColorTimer.Stop();
             }
             catch (Exception ex)
             {
@@ -2050,6 +2051,7 @@ namespace TWStockSpread.ViewModels
                 //改回參考一般色
                 Ask_Foreground = TWStockSpreadModule.GetForegroundColor(1, LongAsk, LongReferencePrice, LongUpperLimitPrice, LongLowerLimitPrice);
                 Ask_Background = TWStockSpreadModule.GetBackgroundColor(1, LongAsk, LongReferencePrice, LongUpperLimitPrice, LongLowerLimitPrice);
+                ChangeAskColorTimer.Stop();
             }
             catch (Exception ex)
             {
@@ -2067,6 +2069,7 @@ namespace TWStockSpread.ViewModels
                 //改回參考一般色
                 TradingPrice_Foreground = TWStockSpreadModule.GetForegroundColor(1, LongTradePrice, LongReferencePrice, LongUpperLimitPrice, LongLowerLimitPrice);
                 TradingPrice_Background = TWStockSpreadModule.GetBackgroundColor(1, LongTradePrice, LongReferencePrice, LongUpperLimitPrice, LongLowerLimitPrice);
+                ChangeTradePriceColorTimer.Stop();
             }
             catch (Exception ex)
             {
