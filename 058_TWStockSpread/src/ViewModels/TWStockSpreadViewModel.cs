@@ -116,7 +116,15 @@ namespace TWStockSpread.ViewModels
                 {
                     // QuoteAPI takes UnInit's return value asynchronously, so it can still be
                     // non-null for a while after this method returns.
-                    Thread t = new Thread(() => this.QuoteAPI = Quote.UnInit(this.QuoteAPI, new de_OnCommandMsg(QuoteAPI_OnCommandMsg), new de_OnQuoteData(QuoteAPI_OnQuoteData), new de_OnSymbolLookupUpdate(this.QuoteAPI_OnSymbolLookupUpdate), new de_OnSymbolClassificationsUpdate(QuoteAPI_OnSymbolClassificationsUpdate)));
+                    Thread t = new Thread(() =>
+                    {
+                        this.QuoteAPI = Quote.UnInit(this.QuoteAPI, new de_OnCommandMsg(QuoteAPI_OnCommandMsg), new de_OnQuoteData(QuoteAPI_OnQuoteData), new de_OnSymbolLookupUpdate(this.QuoteAPI_OnSymbolLookupUpdate), new de_OnSymbolClassificationsUpdate(QuoteAPI_OnSymbolClassificationsUpdate));
+
+                        Worker_Update worker = this.worker_Update;
+                        this.worker_Update = null;
+                        if (worker != null)
+                            worker.Stop();
+                    });
                     t.Start();
                 }
             }
@@ -316,7 +324,7 @@ namespace TWStockSpread.ViewModels
                 // Ignored for an empty symbol or before Init has returned. The call runs on its
                 // own thread, so this method returns before the subscription is made.
                 if (string.IsNullOrEmpty(symbol) || this.QuoteAPI == null) return;
-                Thread t = new Thread(() => Quote.SubSymbol(this.QuoteAPI, (int)TCSecKindConstants.TC_SEC_STOCK, symbol));
+                Thread t = new Thread(() => Quote.SubSymbol(this.QuoteAPI, (int)TCSecKindConstants.TC_SEC_FUTURE, symbol));
                 t.Start();
             }
             catch (Exception ex)
@@ -330,7 +338,7 @@ namespace TWStockSpread.ViewModels
             try
             {
                 if (string.IsNullOrEmpty(symbol) || this.QuoteAPI == null) return;
-                Thread t = new Thread(() => Quote.UnSubSymbol(this.QuoteAPI, (int)TCSecKindConstants.TC_SEC_STOCK, symbol));
+                Thread t = new Thread(() => Quote.UnSubSymbol(this.QuoteAPI, (int)TCSecKindConstants.TC_SEC_FUTURE, symbol));
                 t.Start();
             }
             catch (Exception ex)
@@ -420,6 +428,7 @@ namespace TWStockSpread.ViewModels
         public void Start()
         {
             _thread = new Thread(Job);
+            _thread.IsBackground = true;
             _thread.Start();
         }
         public void Resume()
