@@ -27,7 +27,7 @@ namespace TWStockSpread.Views
         private List<bool> m_listColumnVisibility = new List<bool>();
         private ObservableCollection<ColumnSettingViewModel> m_obsColData = new ObservableCollection<ColumnSettingViewModel>();
         /// <summary>
-        /// Rows are built only on the first show. The window is hidden instead of closed, so this
+        /// Cleared after the first show. The window is hidden instead of closed, so this
         /// flag survives between openings.
         /// </summary>
         private bool m_bIsFirstLoaded = true;
@@ -226,16 +226,14 @@ namespace TWStockSpread.Views
                         Top = win.Top + win.Height / 2 - this.Height / 2;
                     }
 
-                    // The lists are refreshed on every show, but rows are rebuilt only the first
-                    // time. Later openings keep the existing row objects, whose Check values are
-                    // kept in step by the click handlers.
+                    // The lists are refreshed and the rows are rebuilt on every show.
                     Reset();
 
                     if (m_bIsFirstLoaded)
                     {
                         m_bIsFirstLoaded = false;
-                        ReloadColumn();
                     }
+                    ReloadColumn();
                 }
             }
             catch (Exception ex)
@@ -299,7 +297,7 @@ namespace TWStockSpread.Views
                     {
                         // Columns are matched to rows by header text. If two headers share the
                         // same text, the first matching row wins.
-                        if (column.Header.ToString().Equals(item.Name))
+                        if (column.Header != null && column.Header.ToString().Equals(item.Name))
                         {
                             column.Visibility = (item.Check) ? Visibility.Visible : Visibility.Collapsed;
                             break;
