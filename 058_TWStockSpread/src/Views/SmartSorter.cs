@@ -27,10 +27,9 @@ namespace TWStockSpread.Views
             QuoteDataViewModel t = x as QuoteDataViewModel;
             QuoteDataViewModel t1 = y as QuoteDataViewModel;
 
-            // A null cell on the left sorts first even when both cells are null, so two nulls
-            // never compare as equal.
+            // A null cell sorts first; two null cells compare as equal.
             if (t[_colName] == null)
-                return -1;
+                return t1[_colName] == null ? 0 : -1;
             if (t1[_colName] == null)
                 return 1;
 
@@ -72,7 +71,7 @@ namespace TWStockSpread.Views
             // Checked after parsing because "-" fails TryParse and would otherwise fall into the
             // text comparison.
             if (str1.Equals("-"))
-                return 1;
+                return str2.Equals("-") ? 0 : 1;
             if (str2.Equals("-"))
                 return -1;
             // If only one side parses, the other keeps the zero that TryParse leaves, so text
