@@ -847,9 +847,9 @@ namespace TWWatchList
                     Dic_symbol[symbol].HighPrice = bExecution ? Util.ConvertToDisplay2(symbol, iHighPrice, true, DigitSize) : "-";
                     Dic_symbol[symbol].LowPrice = bExecution ? Util.ConvertToDisplay2(symbol, iLowPrice, true, DigitSize) : "-";
                     Dic_symbol[symbol].SettlementPrice = Util.ConvertToDisplay2(symbol, quote.SettlementPrice, true, DigitSize);
-                    // int.Parse throws for a non-numeric month. The outer catch then drops the
-                    // update. A month of 0 or less always shows yesterday's close.
-                    Dic_symbol[symbol].YClosedPrice = quote.YTradeVolume > 0 || int.Parse(quote.Month) <= 0 ? Util.ConvertToDisplay2(symbol, quote.YClosedPrice, true, DigitSize) : "-";
+                    // An empty or non-numeric month reads as 0. A month of 0 or less always
+                    // shows yesterday's close.
+                    Dic_symbol[symbol].YClosedPrice = quote.YTradeVolume > 0 || iMonth <= 0 ? Util.ConvertToDisplay2(symbol, quote.YClosedPrice, true, DigitSize) : "-";
                     Dic_symbol[symbol].YTradeVolume = quote.YTradeVolume > 0 ? quote.YTradeVolume.ToString() : "-";
                     Dic_symbol[symbol].OpenInterest = quote.OpenInterest > 0 ? quote.OpenInterest.ToString() : "-";
                     Dic_symbol[symbol].YOpenInterest = quote.YOpenInterest > 0 ? quote.YOpenInterest.ToString() : "-";
