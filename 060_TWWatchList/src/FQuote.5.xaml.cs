@@ -69,8 +69,8 @@ namespace TWWatchList
 
                         // PreciseTime is scaled in two steps: the first division drops the lowest
                         // three digits, the next remainder keeps the sub-second part, and the
-                        // second division leaves HHMMSS. For example, 93015123456000 becomes
-                        // 93015123456, then 456 is the sub-second part, and 93015123 / 1000 gives
+                        // second division leaves HHMMSS. For example, 93015123456 becomes
+                        // 93015123, then 123 is the sub-second part, and 93015123 / 1000 gives
                         // 93015, shown as 09:30:15.
                         total = total / 1000;
                         nMicroSecond = total % 1000;
@@ -111,7 +111,7 @@ namespace TWWatchList
                         {
                             // The sub-second digits are added only after the conversion, because
                             // TimeOfDay carries no fraction here. The result looks like
-                            // 09:30:15.456.
+                            // 09:30:15.123.
                             strTime=string.Format("{0}.{1:000}",strTime,nMicroSecond);
                         }
                     }
@@ -389,10 +389,8 @@ namespace TWWatchList
                         Dic_symbol[symbol].HighPrice =  show ? Util.ConvertToDisplay(symbol, H) : "-";
                         Dic_symbol[symbol].LowPrice = show ? Util.ConvertToDisplay(symbol, L) : "-";
                         Dic_symbol[symbol].SettlementPrice = Util.ConvertToDisplay(symbol, quote.SettlementPrice);
-                        // int.Parse throws when Month is not numeric. The exception ends the
-                        // update in the outer catch, after the fields written earlier have already
-                        // been updated.
-                        Dic_symbol[symbol].YClosedPrice = quote.YTradeVolume>0 || int.Parse(quote.Month)<=0? Util.ConvertToDisplay(symbol, quote.YClosedPrice):"-";
+                        // A Month that is not numeric is read as 0 by the TryParse above.
+                        Dic_symbol[symbol].YClosedPrice = quote.YTradeVolume>0 || mon<=0? Util.ConvertToDisplay(symbol, quote.YClosedPrice):"-";
                         Dic_symbol[symbol].YTradeVolume = quote.YTradeVolume>0 ? quote.YTradeVolume.ToString() : "-";
                         Dic_symbol[symbol].OpenInterest = quote.OpenInterest > 0 ? quote.OpenInterest.ToString() : "-";
                         Dic_symbol[symbol].YOpenInterest = quote.YOpenInterest > 0 ? quote.YOpenInterest.ToString() : "-";
@@ -499,15 +497,18 @@ namespace TWWatchList
                     {
                         Func.SystemLogger(Define.LogStatus.INFO, this, "[ExchangeClear] 重新訂閱 Type=" + Type);
                         // Re-subscription runs on a new thread. That thread reads and clears
-                        // list_ClearSymbol without taking its lock.
+                        // list_ClearSymbol while holding its lock.
                         new Thread(delegate ()
                         {
                             try
                             {
-                                foreach (string strSymbol in list_ClearSymbol)
-                                    DoSubSymbol(strSymbol);
+                                lock (list_ClearSymbol)
+                                {
+                                    foreach (string strSymbol in list_ClearSymbol)
+                                        DoSubSymbol(strSymbol);
                                 
-                                list_ClearSymbol.Clear();
+                                    list_ClearSymbol.Clear();
+                                }
                             }
                             catch (Exception e)
                             {
