@@ -677,9 +677,9 @@ namespace TWWatchList
                     Func.UnRegisterMessage(this, "DockTrader_OpenFindSymbolResult");
 
 
-                    // Unsubscribing runs off the UI thread so the unload does not wait on the
-                    // quote API.
-                    new Thread(() =>
+                    // Unsubscribing is queued on the dispatcher ahead of the clears below, so the
+                    // unload does not wait on the quote API.
+                    this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, (ThreadStart)delegate ()
                     {
                         try
                         {
@@ -690,7 +690,7 @@ namespace TWWatchList
                             Func.SystemLogger(LogStatus.ERROR, this, new string[] { e1.Message + Environment.NewLine + e1.StackTrace });
                         }
 
-                    }).Start();
+                    });
 
                     // The UI-bound collections are cleared on the dispatcher because the grid is
                     // bound to them.
