@@ -501,6 +501,7 @@ namespace TWWatchList
                                                 grpName += ".";
                                             TCoreAPI.Util.WriteString(grpName, sym, "1", ListFilePath_utf8, "utf-8");
                                         }
+                                        TCoreAPI.Util.WriteString(s, skey, null, ListFilePath_utf8, "utf-8");
                                     }
                                 }
                             }
