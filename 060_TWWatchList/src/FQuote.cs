@@ -405,6 +405,7 @@ namespace TWWatchList
                     //2. Update the combo if needed
                     if (isDiff)
                     {
+                        StoreWatchList();
 
                         this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
                         {
@@ -564,8 +565,8 @@ namespace TWWatchList
             RTDHeader.Add(data22);
             RTDHeader.Add(data23);
             RTDHeader.Add(data24);
-            RTDHeader.Add(data26);
             RTDHeader.Add(data25);
+            RTDHeader.Add(data26);
             RTDHeader.Add(data27);
             RTDHeader.Add(data28);
             RTDHeader.Add(data29);
