@@ -176,7 +176,7 @@ namespace TWWatchList
             for (int i = 0; i < dataGrid.Columns.Count; i++)
             {
                 // 跳过这些列
-                if (i == 0 || i == 10 || i == 11 || i==3 ||i==4 || i==12)
+                if (i == 0 || i == 10 || i == 11 || i==3 ||i==4 || i==12 || dataGrid.Columns[i].Visibility == Visibility.Collapsed)
                 {
                     continue;
                 }
@@ -725,7 +725,7 @@ namespace TWWatchList
         /// </summary>
         private void RestoreColumnSetting()
         {
-            var columnVisible = I4Framework.Func.GetAppCommonProperty("TWWatchList_ColumnVisible", "").ToString().Split(',');
+            var columnVisible = I4Framework.Func.GetAppCommonProperty("TWWatchList_ColumnVisible", "").ToString().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             var columnOrder = I4Framework.Func.GetAppCommonProperty("TWWatchList_ColumnOrder", "").ToString().Split(',');
 
             int max = columnVisible.Length;
