@@ -184,7 +184,7 @@ namespace UserDefineHotMonth
             // remembered m_ pair. The remembered pair is cleared on every exit path, so in
             // practice this tests for a non-empty selection.
             if (select_key != "" && select_name != "" && m_select_key != select_key
-                && m_select_name != select_name)
+                && m_select_name != select_name && dict_level_key_product.ContainsKey(select_key))
             {
                 m_select_key = select_key;
                 m_select_name = select_name;
@@ -568,7 +568,7 @@ namespace UserDefineHotMonth
             Func.SystemLogger(Define.LogStatus.NORMAL, this, "[item_MouseDoubleClick] " + select_key + " " + select_name);
             try
             {
-                if (this.select_key != "" && this.select_name != "")
+                if (this.select_key != "" && this.select_name != "" && sender == treeView.SelectedItem)
                 {
                     this.btn_ok_Click(null, null);
                 }
