@@ -117,8 +117,10 @@ namespace WidgetsContainer
                     Process process = new Process();
                     process.StartInfo = startInfo;
                     process.Start();
-                    // Output is redirected but never read, so a process that writes more than the
-                    // pipe buffer holds can block WaitForExit. The exit code is not checked.
+                    // Both streams are read asynchronously and discarded, so a full pipe cannot
+                    // block WaitForExit. The exit code is not checked.
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
                     process.WaitForExit();
                 }
 
