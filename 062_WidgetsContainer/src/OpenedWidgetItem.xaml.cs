@@ -40,7 +40,7 @@ namespace WidgetsContainer
                 // The name is looked up in this order: dict_regionType_title2 by region type, then
                 // dict_regionType_title by region type plus start-up parameter, then by region
                 // type alone, then the given title. Each failed TryGetValue sets widget_name to
-                // null, so when the title is used, widget_name stays null.
+                // null, so when the title is used, widget_name is set to that title.
                 if (WidgetsContainerControl.dict_regionType_title2.TryGetValue(regionType, out widget_name))
                 {
                     var item = new ComboBoxItem();
@@ -70,6 +70,7 @@ namespace WidgetsContainer
                 else if (!string.IsNullOrEmpty(WidgetTitle))
                 {
                     var item = new ComboBoxItem();
+                    widget_name = WidgetTitle;
                     item.Content = WidgetTitle;
                     comboBox.Items.Add(item);
                     item.Visibility = Visibility.Collapsed;
