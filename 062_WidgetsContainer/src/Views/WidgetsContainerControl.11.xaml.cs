@@ -703,6 +703,8 @@ namespace WidgetsContainer.Views
 
                                         mdiChild.Closing += MdiChild_Closing;
 
+                                        bool groupHandled = false;
+
                                         foreach (TabItemSetting tabItemSetting in layoutSetting.SettingStringCollection)
                                         {
                                             try
@@ -1129,8 +1131,9 @@ namespace WidgetsContainer.Views
                                                 // Left and Top are read before the move and set
                                                 // again after it, so the child keeps its place
                                                 // inside the group container.
-                                                if (layoutSetting.GroupID >= 0 && layoutSetting.MenuContextList != null)//20231024 所有有Group的MdiChild能一定共用同一個Container
+                                                if (layoutSetting.GroupID >= 0 && layoutSetting.MenuContextList != null && !groupHandled)//20231024 所有有Group的MdiChild能一定共用同一個Container
                                                 {
+                                                    groupHandled = true;
                                                     if (!dict_wait_to_add_to_group_container.ContainsKey(layoutSetting.GroupID))
                                                     {
                                                         dict_wait_to_add_to_group_container[layoutSetting.GroupID] = new List<MdiChild>();
