@@ -435,6 +435,7 @@ namespace WidgetsContainer.Views
                                 string g = "epl Application \"" + systemEvent_file_path1 + "\" /ow:true /q:\"*[System[(Level=1 or Level=2 or Level=3) and TimeCreated[timediff(@SystemTime) <= 86400000]]]\"";
                                 p.StartInfo.Arguments = g;
                                 p.Start();
+                                p.WaitForExit();
                                 p.Close();
 
                             }
