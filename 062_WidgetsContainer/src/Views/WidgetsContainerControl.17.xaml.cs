@@ -307,7 +307,7 @@ namespace WidgetsContainer.Views
                         for (var i = 0; i < screens_len; i++)
                         {
                             Rectangle screen_bound = Screen.AllScreens[i].WorkingArea;
-                            if (screen_bound.Left <= MainWindow_Left && MainWindow_Left <= screen_bound.Right)
+                            if (screen_bound.Left * scale2 <= MainWindow_Left && MainWindow_Left <= screen_bound.Right * scale2)
                             {
                                 // Centres the strip on the screen holding the saved left edge:
                                 // screen bounds are device pixels, so they are scaled first, then
@@ -389,7 +389,7 @@ namespace WidgetsContainer.Views
                     for (var i = 0; i < screens_len; i++)
                     {
                         Rectangle screen_bound = Screen.AllScreens[i].WorkingArea;
-                        if (screen_bound.Left <= MainWindow_Left && MainWindow_Left <= screen_bound.Right)
+                        if (screen_bound.Left * scale2 <= MainWindow_Left && MainWindow_Left <= screen_bound.Right * scale2)
                         {
                             // Centres the restored window on the screen that held the saved left
                             // edge. For a 1080-high working area at scale 1.0 and a 759-high
