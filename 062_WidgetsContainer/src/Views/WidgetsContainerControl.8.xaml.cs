@@ -973,6 +973,7 @@ namespace WidgetsContainer.Views
             catch (Exception ex)
             {
                 CommonLogs.Error(this, ex);
+                return false;
             }
             return true;
 
