@@ -713,11 +713,9 @@ namespace WidgetsContainer.Views
 															}					
 														}
 														CommonLogs.Debug(this,"[DoSavePage] GetSettingString......4 " + settingString); 
-														// The filter list is read from MdiWindow directly
-														// here, without the null check used in the docked
-														// pass. Any exception is caught by the outer handler
-														// and stops the whole save.
-														var list_filterAccount = masterWidget.MdiWindow.GetFilterAccount();
+														// The filter list is read from MdiWindow only when
+														// it is set, as in the docked pass.
+														var list_filterAccount = masterWidget.MdiWindow != null ? masterWidget.MdiWindow.GetFilterAccount() : new List<string>();
 														if (list_filterAccount.Count > 0)
 														{
 															layoutSetting.FilterAccountList = list_filterAccount.ToList();
@@ -779,7 +777,7 @@ namespace WidgetsContainer.Views
 															}					
 														}
 														CommonLogs.Debug(this,"[DoSavePage] GetSettingString......6 " + settingString); 
-														var list_filterAccout = interfaceIMasterWidget.MdiWindow.GetFilterAccount();
+														var list_filterAccout = interfaceIMasterWidget.MdiWindow != null ? interfaceIMasterWidget.MdiWindow.GetFilterAccount() : new List<string>();
 														if (list_filterAccout.Count > 0)
 														{
 															layoutSetting.FilterAccountList = list_filterAccout.ToList();
