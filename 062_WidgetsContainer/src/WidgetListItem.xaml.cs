@@ -69,12 +69,16 @@ namespace WidgetsContainer
 
         private void btn_close_Click(object sender, RoutedEventArgs e)
         {
-            // Without a parent the item is not removed from the list, but the search below still
-            // runs and dereferences parent.
+            // Without a parent the item is not removed from the list and the search below does
+            // not run.
             if (parent != null)
             {
                 parent.comboBox.Items.Remove(this);
                 Dispose();
+            }
+            else
+            {
+                return;
             }
             
             // The search is queued back onto this control's dispatcher, so it runs on the UI
