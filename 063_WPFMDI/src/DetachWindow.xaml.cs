@@ -40,6 +40,7 @@ namespace WPF.MDI
         private List<DetachWindow> dragStartBottomSticky = new List<DetachWindow>();
         private bool? _canResizeGroupSameSide = default;
         private Timer saveTimer;
+        private readonly object saveTimerLock = new object();
         private bool bFirstActivated = true;
         #endregion Declaration
 
@@ -172,6 +173,8 @@ namespace WPF.MDI
 
         private void StartSaveWinPositionTimer()
         {
+            lock (saveTimerLock)
+            {
             if (saveTimer == null)
             {
                 // The first position change arms a one-shot timer at 300 ms; each later change
@@ -183,6 +186,7 @@ namespace WPF.MDI
             {
                 saveTimer.Change(500, 0);
             }
+            }
         }
 
         /// <summary>
@@ -192,10 +196,13 @@ namespace WPF.MDI
         /// </summary>
         private void SaveWinPosition(object state)
         {
+            lock (saveTimerLock)
+            {
             if (saveTimer != null)
             {
                 saveTimer.Dispose();
                 saveTimer = null;
+            }
             }
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
             {
@@ -716,9 +723,9 @@ namespace WPF.MDI
                             double newHeight = height - this.Height;
                             foreach (var child in resizeableChild)
                             {
-                                if (child.Height + (height - child.Height) < child.MinHeight)
+                                if (child.Height + (height - this.Height) < child.MinHeight)
                                 {
-                                    newHeight = Math.Min(newHeight, child.Height - child.MinHeight);
+                                    newHeight = Math.Max(newHeight, child.MinHeight - child.Height);
                                 }
                             }
                             foreach (var child in resizeableChild)
@@ -791,9 +798,9 @@ namespace WPF.MDI
                             double newWidth = width - this.Width;
                             foreach (var child in resizeableChild)
                             {
-                                if (child.Height + (width - Width) < child.MinHeight)
+                                if (child.Width + (width - Width) < child.MinWidth)
                                 {
-                                    newWidth = Math.Min(newWidth, child.Width - child.MinWidth);
+                                    newWidth = Math.Max(newWidth, child.MinWidth - child.Width);
                                 }
                             }
                             foreach (var child in resizeableChild)
