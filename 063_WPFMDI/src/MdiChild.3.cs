@@ -88,7 +88,10 @@ namespace WPF.MDI
                     if (Menu != null && Menu[0].SingleInstance || !string.IsNullOrEmpty(RegionTypeGroup))
                         addButton.Visibility = System.Windows.Visibility.Collapsed;
                     else
+                    {
+                        addButton.Click -= new RoutedEventHandler(Btn_add_Click);
                         addButton.Click += new RoutedEventHandler(Btn_add_Click);
+                    }
                 }
 
                 if (tabSelectButton != null)
@@ -97,7 +100,10 @@ namespace WPF.MDI
                     if (Menu != null && Menu[0].SingleInstance || !string.IsNullOrEmpty(RegionTypeGroup))
                         tabSelectButton.Visibility = System.Windows.Visibility.Collapsed;
                     else
+                    {
+                        tabSelectButton.Click -= new RoutedEventHandler(Btn_tab_select_Click);
                         tabSelectButton.Click += new RoutedEventHandler(Btn_tab_select_Click);
+                    }
                 }
 
                 // 如果button較多，擠在一起時，filterByAccount功能放在menu最下方
