@@ -569,6 +569,7 @@ namespace WPF.MDI
                 // and move the selected view to the front of list_select_view.
                 if (last_selectedIndex != PART_TabControl.SelectedIndex)
                 {
+                    last_selectedIndex = PART_TabControl.SelectedIndex;
                     //不是初始化的時候, 要清掉 setting button的 content
                     //Trigger Remove Content Property: re-generate MenuContext
                     this.ClearSettingItem();
