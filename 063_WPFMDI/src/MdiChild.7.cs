@@ -489,20 +489,23 @@ namespace WPF.MDI
                         double dpi = ((source != null) && (source.CompositionTarget != null)) ? source.CompositionTarget.TransformFromDevice.M11 : 1;
                         if (!screen.Primary) dpi = 1;
                         int cv_width = (int)Math.Floor(rect.Width * dpi);
+                        double mouse_x = mouse_pos.X * dpi;
+                        double mouse_y = mouse_pos.Y * dpi;
+                        double rect_x = rect.X * dpi;
                         double target_left = 0.0;
                         // The cursor lands at two thirds of the restored width when it is on the
                         // right half of the area and at one third when it is on the left half,
                         // clamped to the working area. With rect.X 0, cv_width 1280 and a width of
                         // 600, a cursor at 1200 gives 800, which is clamped to 680, and a cursor
                         // at 300 gives 100.
-                        if (mouse_pos.X > (rect.X + cv_width / 2)) {
-                            target_left = mouse_pos.X - detach_win.BeforeFitScreenWidth / 1.5;
-                            if (target_left + detach_win.BeforeFitScreenWidth > rect.X + cv_width)
-                                target_left = rect.X + cv_width - detach_win.BeforeFitScreenWidth;
+                        if (mouse_x > (rect_x + cv_width / 2)) {
+                            target_left = mouse_x - detach_win.BeforeFitScreenWidth / 1.5;
+                            if (target_left + detach_win.BeforeFitScreenWidth > rect_x + cv_width)
+                                target_left = rect_x + cv_width - detach_win.BeforeFitScreenWidth;
                         } else {
-                            target_left = mouse_pos.X - detach_win.BeforeFitScreenWidth / 3;
-                            if (target_left < rect.X)
-                                target_left = rect.X;
+                            target_left = mouse_x - detach_win.BeforeFitScreenWidth / 3;
+                            if (target_left < rect_x)
+                                target_left = rect_x;
                         }
 
                         // Group windows keep their layout: each one is placed at its normal
@@ -511,7 +514,7 @@ namespace WPF.MDI
                         if (detach_win.IsGroupDetachWindow)
                         {
                             var rDiff = target_left - detach_win.WindowNormalLeft;
-                            var tDiff = mouse_pos.Y - detach_win.WindowNormalTop;
+                            var tDiff = mouse_y - detach_win.WindowNormalTop;
 
                             var group_wins = detach_win.GetGroupOtherWindow(false);
                             foreach (var win in group_wins) {
@@ -525,7 +528,7 @@ namespace WPF.MDI
                         detach_win.Height = detach_win.WindowNormalHeight;
                         detach_win.Width = detach_win.WindowNormalWidth;
                         detach_win.Left = target_left;
-                        detach_win.Top = mouse_pos.Y;
+                        detach_win.Top = mouse_y;
                         detach_win.WindowState = WindowState.Normal;
                         jump_out_maximized_mode = true;
                     }
