@@ -19,6 +19,8 @@ namespace WPF.MDI
 {
     public partial class MdiChild : Control, Puzzle.Predefine.Interfaces.IMdiWindow
     {
+        private int own_selectedIndex = -1;
+
         #region Dependency Properties
 
         /// <summary>
@@ -175,11 +177,11 @@ namespace WPF.MDI
                         mdiChild.ClearPreviewBox();
 
                         int selected_tab = mdiChild.PART_TabControl.SelectedIndex;
-                        // ori_selectedInedx is static and shared by every child. The tab restored
-                        // here is whichever index the most recent minimize of any window stored.
-                        if (mdiChild.PART_TabControl.SelectedIndex < 0 && ori_selectedInedx >= 0)
+                        // The tab restored here is the index this window stored when it was
+                        // minimized.
+                        if (mdiChild.PART_TabControl.SelectedIndex < 0 && mdiChild.own_selectedIndex >= 0)
                         {
-                            mdiChild.PART_TabControl.SelectedIndex = ori_selectedInedx;
+                            mdiChild.PART_TabControl.SelectedIndex = mdiChild.own_selectedIndex;
                         }
                         {
                             pos = new Point(mdiChild.originalDimension.X, mdiChild.originalDimension.Y);
@@ -230,6 +232,7 @@ namespace WPF.MDI
                             // While minimized the tab control shows no selection. The index is
                             // kept so Normal or Maximized can select it again.
                             ori_selectedInedx = mdiChild.PART_TabControl.SelectedIndex;
+                            mdiChild.own_selectedIndex = mdiChild.PART_TabControl.SelectedIndex;
                             mdiChild.PART_TabControl.SelectedIndex = -1;
                         }
 
@@ -275,9 +278,9 @@ namespace WPF.MDI
                     {
                         mdiChild.ClearPreviewBox();
 
-                        if (mdiChild.PART_TabControl != null && mdiChild.PART_TabControl.SelectedIndex < 0 && ori_selectedInedx >= 0)
+                        if (mdiChild.PART_TabControl != null && mdiChild.PART_TabControl.SelectedIndex < 0 && mdiChild.own_selectedIndex >= 0)
                         {
-                            mdiChild.PART_TabControl.SelectedIndex = ori_selectedInedx;
+                            mdiChild.PART_TabControl.SelectedIndex = mdiChild.own_selectedIndex;
                         }
 
                         if (oldState == System.Windows.WindowState.Normal && mdiChild.ActualWidth > 0 && mdiChild.ActualHeight > 0)
