@@ -339,6 +339,11 @@ namespace WPF.MDI
                 foreach (var menuItem in list_account_menuItem)
                 {
                     string item_tag = menuItem.Tag.ToString();
+                    if (!dict_show_acc.Keys.Contains(item_tag) || dict_show_acc[item_tag].Count == 0)
+                    {
+                        menuItem.IsChecked = false;
+                        continue;
+                    }
                     string account = dict_show_acc[item_tag][0].BrokerId + "-" + dict_show_acc[item_tag][0].AccountId;
                     // The check state follows the incoming list: any item whose broker-account key
                     // is not in it is unchecked.
