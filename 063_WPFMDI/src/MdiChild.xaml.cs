@@ -408,12 +408,15 @@ namespace WPF.MDI
                                 // A key that was parked as offline and has come back is moved back
                                 // into the active filter and shown checked. The filter event is
                                 // sent once after the loop, not once for each key.
-                                if (list_filter_broker_acc_offline.Contains(key))
+                                lock (list_filter_broker_acc)
                                 {
-                                    doFilterChange = true;
-                                    list_filter_broker_acc.Add(key);
-                                    list_filter_broker_acc_offline.Remove(key);
-                                    menu.IsChecked = true;
+                                    if (list_filter_broker_acc_offline.Contains(key))
+                                    {
+                                        doFilterChange = true;
+                                        list_filter_broker_acc.Add(key);
+                                        list_filter_broker_acc_offline.Remove(key);
+                                        menu.IsChecked = true;
+                                    }
                                 }
 
                                 if (menuItem_filterAccount != null) menuItem_filterAccount.Items.Add(menu);
@@ -605,13 +608,16 @@ namespace WPF.MDI
                     // Iterate over a copy because keys are removed inside the loop. A missing key
                     // is not dropped for good: it is parked in the offline list, and the rebuild
                     // above moves it back once the account reappears.
-                    foreach (string key in list_filter_broker_acc.ToList())
+                    lock (list_filter_broker_acc)
                     {
-                        if (!list_keys2.Contains(key))
+                        foreach (string key in list_filter_broker_acc.ToList())
                         {
-                            if (!list_filter_broker_acc_offline.Contains(key)) list_filter_broker_acc_offline.Add(key);
-                            doFilterChange2 = true;
-                            list_filter_broker_acc.Remove(key);
+                            if (!list_keys2.Contains(key))
+                            {
+                                if (!list_filter_broker_acc_offline.Contains(key)) list_filter_broker_acc_offline.Add(key);
+                                doFilterChange2 = true;
+                                list_filter_broker_acc.Remove(key);
+                            }
                         }
                     }
                     // This event is raised on the calling thread. It can arrive before the UI
