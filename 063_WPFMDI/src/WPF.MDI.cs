@@ -428,7 +428,7 @@ namespace WPF.MDI
                 {
                     if (isgChild.Width + change < isgChild.MinWidth)
                     {
-                        sgChange = Math.Max(sgChange, isgChild.Width - isgChild.MinWidth);
+                        sgChange = Math.Max(sgChange, isgChild.MinWidth - isgChild.Width);
                     }
                 }
                 foreach (var isgChild in sameSideChildren)
@@ -533,7 +533,7 @@ namespace WPF.MDI
                 {
                     if (isgChild.Height + change < isgChild.MinHeight)
                     {
-                        sgChange = Math.Max(sgChange, isgChild.Height - isgChild.MinHeight);
+                        sgChange = Math.Max(sgChange, isgChild.MinHeight - isgChild.Height);
                     }
                 }
                 foreach (var isgChild in sameSideChildren)
