@@ -187,12 +187,11 @@ namespace ValleTix.Controller
                                 case 3:
                                 {
                                     // num4 is the row of allDataList whose first bar carries this
-                                    // symbol. It assumes every row is non-empty, because [0] on an
-                                    // empty row throws.
+                                    // symbol. Empty rows are skipped.
                                     int num4 = 0;
                                     while (num4 < this.allDataList.Count)
                                     {
-                                        bool flag25 = this.allDataList[num4][0].symbol == kData.symbol;
+                                        bool flag25 = this.allDataList[num4].Count > 0 && this.allDataList[num4][0].symbol == kData.symbol;
                                         if (flag25)
                                         {
                                             break;
@@ -368,7 +367,7 @@ namespace ValleTix.Controller
                                 int num6 = 0;
                                 while (num6 < this.allDataList.Count)
                                 {
-                                    bool flag13 = this.allDataList[num6][0].symbol == kData.symbol;
+                                    bool flag13 = this.allDataList[num6].Count > 0 && this.allDataList[num6][0].symbol == kData.symbol;
                                     if (flag13)
                                     {
                                         break;

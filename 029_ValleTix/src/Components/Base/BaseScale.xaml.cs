@@ -164,9 +164,10 @@ namespace ValleTix.Components.Base
                     }
                     if (this.TC_Container == 2)
                     {
-                        tItem.Width = Item_Canvas.ActualWidth- 5;
+                        if (Item_Canvas.ActualWidth > 5)
+                            tItem.Width = Item_Canvas.ActualWidth- 5;
                     }
-                    else
+                    else if (Item_Canvas.ActualWidth > 2)
                     {
                         tItem.MaxWidth = Item_Canvas.ActualWidth - 2;
                     }
@@ -236,9 +237,10 @@ namespace ValleTix.Components.Base
                 if (this.TC_Container == 2)
                 {
                     infoItem.Bvalue.CornerRadius = new CornerRadius(0);
-                    infoItem.Width = Item_Canvas.ActualWidth - 5;
+                    if (Item_Canvas.ActualWidth > 5)
+                        infoItem.Width = Item_Canvas.ActualWidth - 5;
                 }
-                else
+                else if (Item_Canvas.ActualWidth > 2)
                 {
                     infoItem.MaxWidth = Item_Canvas.ActualWidth - 2;
 

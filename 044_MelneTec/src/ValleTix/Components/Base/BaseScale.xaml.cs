@@ -195,9 +195,12 @@ namespace MelneTec.ValleTix.Components.Base
                     // canvas. Other types only cap its width.
                     if (TC_Container == 2)
                     {
-                        tItem.Width = Item_Canvas.ActualWidth - 5;
+                        if (Item_Canvas.ActualWidth > 5)
+                        {
+                            tItem.Width = Item_Canvas.ActualWidth - 5;
+                        }
                     }
-                    else
+                    else if (Item_Canvas.ActualWidth > 2)
                     {
                         tItem.MaxWidth = Item_Canvas.ActualWidth - 2;
                     }
@@ -279,9 +282,12 @@ namespace MelneTec.ValleTix.Components.Base
                 if (TC_Container == 2)
                 {
                     infoItem.Bvalue.CornerRadius = new CornerRadius(0);
-                    infoItem.Width = Item_Canvas.ActualWidth - 5;
+                    if (Item_Canvas.ActualWidth > 5)
+                    {
+                        infoItem.Width = Item_Canvas.ActualWidth - 5;
+                    }
                 }
-                else
+                else if (Item_Canvas.ActualWidth > 2)
                 {
                     infoItem.MaxWidth = Item_Canvas.ActualWidth - 2;
                 }
