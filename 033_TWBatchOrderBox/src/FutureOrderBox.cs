@@ -718,7 +718,7 @@ namespace TWBatchOrderBox
 
                         foreach (ComboBoxItem cb in ComboOrderType.Items)
                         {
-                            if (cb.Tag.ToString() == "1")
+                            if ("1".Equals(cb.Tag))
                                 ComboOrderType.SelectedItem = cb;
                         }
                     }
@@ -737,7 +737,7 @@ namespace TWBatchOrderBox
                         // matches, and the default chosen by GetOrderTypeMatrix is kept.
                         foreach (ComboBoxItem cb in ComboOrderType.Items)
                         {
-                            if (cb.Tag.ToString() == type.ToString())
+                            if (type.ToString().Equals(cb.Tag))
                                 ComboOrderType.SelectedItem = cb;
                         }
 
@@ -868,15 +868,14 @@ namespace TWBatchOrderBox
                                     break;
                             }
 
-                            // Types without a case get an item whose Tag is null, and
-                            // ComboItem.Tag.ToString() then throws, stopping the list at that
-                            // entry.
+                            // Types without a case get an item whose Tag is null; the tag
+                            // tests below compare without dereferencing it.
                             ComboItem.FontSize = FontSize;
 
                             // nIndex records where limit was added only when a price was given.
                             // Otherwise the loop below selects limit anyway, so both paths pick
                             // limit if it exists.
-                            if (SelectedPrice != "0" && ComboItem.Tag.ToString() == "2")
+                            if (SelectedPrice != "0" && "2".Equals(ComboItem.Tag))
                             {
                                 nIndex = ComboOrderType.Items.Add(ComboItem);
                             }
@@ -894,7 +893,7 @@ namespace TWBatchOrderBox
                         {
                             foreach (ComboBoxItem cb in ComboOrderType.Items)
                             {
-                                if (cb.Tag.ToString() == "2")
+                                if ("2".Equals(cb.Tag))
                                     ComboOrderType.SelectedItem = cb;
                             }
                         }
@@ -1337,8 +1336,10 @@ namespace TWBatchOrderBox
         /// </summary>
         public bool PrepareOrder()
         {
-            // Text_Qty.Text must be an integer here, or int.Parse throws out of PrepareOrder.
-            orderData.Qty = int.Parse(Text_Qty.Text);
+            // Text_Qty.Text that does not parse as an integer fails the preparation.
+            int nQty;
+            if (!int.TryParse(Text_Qty.Text, out nQty)) return false;
+            orderData.Qty = nQty;
             bool PrepareOrder = true;
             switch (orderData.nOrderType)
             {

@@ -1187,7 +1187,7 @@ namespace TWBatchOrderBox
 
                         foreach (ComboBoxItem cbi in ComboOrderType.Items)
                         {
-                            if (cbi.Tag.ToString() == "2")
+                            if ("2".Equals(cbi.Tag))
                                 ComboOrderType.SelectedItem = cbi;
                         }
                     }
@@ -1206,7 +1206,7 @@ namespace TWBatchOrderBox
                         // limit, 25 MWP. type 0 matches nothing and keeps the current selection.
                         foreach (ComboBoxItem cbi in ComboOrderType.Items)
                         {
-                            if (cbi.Tag.ToString() == type.ToString())
+                            if (type.ToString().Equals(cbi.Tag))
                                 ComboOrderType.SelectedItem = cbi;
                         }
 
@@ -1288,9 +1288,10 @@ namespace TWBatchOrderBox
         /// </summary>
         public bool PrepareOrder()
         {
-            // Reads Text rather than Value. Empty or non-integer text throws to the caller,
-            // because this method has no catch.
-            orderData.Qty = int.Parse(Text_Qty.Text);
+            // Reads Text rather than Value. Empty or non-integer text fails the preparation.
+            int nQty;
+            if (!int.TryParse(Text_Qty.Text, out nQty)) return false;
+            orderData.Qty = nQty;
 
             bool b = true;
 
