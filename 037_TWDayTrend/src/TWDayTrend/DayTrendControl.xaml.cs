@@ -208,6 +208,11 @@ namespace TWDayTrend
                             {
                                 ShowDefaultSymbol();
                             }
+                            else
+                            {
+                                m_listChangeSymbol.Add(sTmp);
+                                m_timerChangeSymbol.Start();
+                            }
                         }
                         break;
                     case 0://TC_DISCONNECTED
