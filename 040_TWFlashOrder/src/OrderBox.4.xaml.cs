@@ -637,12 +637,11 @@ namespace TWFlashOrder
                                     pos.SellAvgPrice = ((decimal)position.ShortAvgPrice) / 10000000000m;
                                     pos.BuyAvgPrice_Long = (position.LongAvgPrice);
                                     pos.SellAvgPrice_Long = (position.ShortAvgPrice);
-                                    // The two branches test different sentinels. Updates compare
-                                    // the quantity with 10^10, new entries compare it with
-                                    // long.MinValue. A matching quantity is kept as is. Any other
-                                    // short quantity is negated, so for example 3 becomes -3.
-                                    pos.ShortQty = ((decimal)position.SumShortQty == 10000000000m ? 10000000000m : -1 * (decimal)position.SumShortQty);
-                                    pos.LongQty = ((decimal)position.SumLongQty == 10000000000m ? 10000000000m : (decimal)position.SumLongQty);
+                                    // A quantity of long.MinValue (unset) is kept as is, as for new
+                                    // entries. Any other short quantity is negated, so for example
+                                    // 3 becomes -3.
+                                    pos.ShortQty = ((decimal)position.SumShortQty == (decimal)long.MinValue ? (decimal)long.MinValue : -1 * (decimal)position.SumShortQty);
+                                    pos.LongQty = ((decimal)position.SumLongQty == (decimal)long.MinValue ? (decimal)long.MinValue : (decimal)position.SumLongQty);
                                     // When OpenPrice is long.MinValue, the average prices carry
                                     // long.MinValue. Otherwise they keep the raw scaled value, not
                                     // the value divided by 10^10.

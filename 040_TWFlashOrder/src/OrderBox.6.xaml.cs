@@ -58,20 +58,20 @@ namespace TWFlashOrder
                 }
 
                 // ShortQty is held as a negative number, so the sign is flipped. For example, -3
-                // becomes 3 and opens a 3-lot dialog for side 2. A short quantity stored as
+                // becomes 3 and opens a 3-lot dialog for side 1. A short quantity stored as
                 // positive would become negative here and be skipped.
                 shortqty = shortqty * -1;
 
                 if (longqty > 0)
                 {                    
                     Func.SystemLogger(Define.LogStatus.DEBUG, this, "longqty");
-                    MainOrderBoxControl.ShowOrderBox(99, strSymbol, TCoreAPI.Util.GetSymbolName(strSymbol), longqty, 1, "0", SelectedAccount.BrokerID + "-" + SelectedAccount.Account);
+                    MainOrderBoxControl.ShowOrderBox(99, strSymbol, TCoreAPI.Util.GetSymbolName(strSymbol), longqty, 2, "0", SelectedAccount.BrokerID + "-" + SelectedAccount.Account);
                 }
 
                 if (shortqty > 0)
                 {                   
                     Func.SystemLogger(Define.LogStatus.DEBUG, this, "shortqty");
-                    MainOrderBoxControl.ShowOrderBox(99, strSymbol, TCoreAPI.Util.GetSymbolName(strSymbol), shortqty, 2, "0", SelectedAccount.BrokerID + "-" + SelectedAccount.Account);
+                    MainOrderBoxControl.ShowOrderBox(99, strSymbol, TCoreAPI.Util.GetSymbolName(strSymbol), shortqty, 1, "0", SelectedAccount.BrokerID + "-" + SelectedAccount.Account);
                 }
             }
             catch (Exception ex)
@@ -81,7 +81,7 @@ namespace TWFlashOrder
         }
 
         /// <summary>
-        /// Same as PositionButton1_Click, but only for the short side (side 2).
+        /// Same as PositionButton1_Click, but only for the short side (side 1, a buy).
         /// </summary>
         private void PositionButton2_Click(object sender, RoutedEventArgs e)
         {
@@ -104,7 +104,7 @@ namespace TWFlashOrder
                 if (shortqty > 0)
                 {                   
                     Func.SystemLogger(Define.LogStatus.DEBUG, this, "shortqty");
-                    MainOrderBoxControl.ShowOrderBox(99, strSymbol, TCoreAPI.Util.GetSymbolName(strSymbol), shortqty, 2, "0", SelectedAccount.BrokerID + "-" + SelectedAccount.Account);
+                    MainOrderBoxControl.ShowOrderBox(99, strSymbol, TCoreAPI.Util.GetSymbolName(strSymbol), shortqty, 1, "0", SelectedAccount.BrokerID + "-" + SelectedAccount.Account);
                 }
             }
             catch (Exception ex)

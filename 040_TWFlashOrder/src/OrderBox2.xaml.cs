@@ -1085,7 +1085,7 @@ namespace TWFlashOrder
                 if (longqty > 0)
                 {
                     Func.SystemLogger(LogStatus.INFO, this, "longqty");
-                    MainOrderBoxControl.ShowOrderBox(99, this.strSymbol, TCoreAPI.Util.GetSymbolName(this.strSymbol), longqty, 1, "0", SelectedAccount.BrokerID + "-" + SelectedAccount.Account);
+                    MainOrderBoxControl.ShowOrderBox(99, this.strSymbol, TCoreAPI.Util.GetSymbolName(this.strSymbol), longqty, 2, "0", SelectedAccount.BrokerID + "-" + SelectedAccount.Account);
                 }
             }
             catch (Exception ex)

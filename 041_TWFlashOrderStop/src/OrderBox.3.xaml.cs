@@ -363,6 +363,7 @@ namespace TWFlashOrderStop
                     }
 
                     string mac = TradeAPI.GetOrderTypeMatrix(SelectedAccount.BrokerID, SelectedAccount.Account, strSymbol, 0).ToUpper();
+                    this.dict_orderTypeMatrix.Clear();
 
                     foreach (var rtn in mac.Split(';'))
                     {
@@ -545,7 +546,7 @@ namespace TWFlashOrderStop
                             {
                                 // For a sell, the same downgrade to limit happens when the stop
                                 // price is at or above the last traded price.
-                                if (Util.ConvertToTrade(strSymbol, price) >= this.tradingPrice)
+                                if (this.tradingPrice != Int64.MinValue && Util.ConvertToTrade(strSymbol, price) >= this.tradingPrice)
                                 {
                                     newOrdStockPack.OrderType = (OrderType = 2);
 

@@ -988,7 +988,7 @@ namespace TWFlashOrderStop
                         transData.Qty = longqty.ToString();
                         Func.SendMessage(this, MessageType.SYMBOL, transData, "I4_ChangeSymbol");
                         Func.SystemLogger(LogStatus.INFO, this, "longqty");
-                        BraroVan.MainOrderBoxControl.ShowOrderBox(99, strSymbol, Util.GetSymbolName(strSymbol), longqty, 1, "0", SelectedAccount.BrokerID + "-" + SelectedAccount.Account, this, m_sMyLayoutName);
+                        BraroVan.MainOrderBoxControl.ShowOrderBox(99, strSymbol, Util.GetSymbolName(strSymbol), longqty, 2, "0", SelectedAccount.BrokerID + "-" + SelectedAccount.Account, this, m_sMyLayoutName);
                     }
                 }
                 catch (Exception ex)
