@@ -476,9 +476,10 @@ namespace TWFundQuery
             catch (Exception ex)
             {
                 Func.SystemLogger(Define.LogStatus.Info, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                isResult = false;
             }
             // This is also reached after an exception in the block above, so an error hides the
-            // window with isResult already true.
+            // window with isResult false.
             parent.MainGrid.IsEnabled = true;
             this.Hide();
         }

@@ -375,6 +375,12 @@ namespace RenteTo
                     Func.UnRegisterMessage(this, "DockTrader_PopupLayoutBegin");
                     Func.UnRegisterMessage(this, "DockTrader_PopupLayoutEnd");
                     Func.UnRegisterMessage(this, "DockTrader_LayoutChanging");
+                    // Let the visible-status worker exit without blocking the UI thread on its join.
+                    if (widget_VisibleStatus != null)
+                    {
+                        Widget_VisibleStatus visibleStatus = widget_VisibleStatus;
+                        ThreadPool.QueueUserWorkItem(_ => visibleStatus.Stop());
+                    }
                     // Symbol unsubscribes and target unsubscribes are started before
                     // DestroyQuoteAPI is started. The cached dictionaries and lists are then
                     // emptied, and the visual children are removed.

@@ -30,6 +30,7 @@ namespace RenteTo
         public void Start()
         {
             _thread = new Thread(Job);
+            _thread.IsBackground = true;
             _thread.Start();
         }
 
