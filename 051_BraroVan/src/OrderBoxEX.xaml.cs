@@ -461,14 +461,6 @@ namespace BraroVan
 
                         Text_Qty.Text = Text_Qty.Text.TrimStart(new char[] { '+', '-' });
 
-                        if (position > 0)
-                        {
-                            ButtonSell_Click(ButtonSell, null);
-                        }
-                        else
-                        {
-                            ButtonBuy_Click(ButtonBuy, null);
-                        }
                         foreach (ComboBoxItem obj in ComboOrderType.Items)
                         {
                             if (obj.Tag.ToString() == "2")
@@ -506,6 +498,15 @@ namespace BraroVan
                                 ComboPositionEffect.SelectedIndex = ComboPositionEffect.Items.IndexOf(obj);
                                 break;
                             }
+                        }
+
+                        if (position > 0)
+                        {
+                            ButtonSell_Click(ButtonSell, null);
+                        }
+                        else
+                        {
+                            ButtonBuy_Click(ButtonBuy, null);
                         }
                     }
                     catch (Exception ex)

@@ -1295,11 +1295,12 @@ namespace BraroVan
                         {
                             return;
                         }
-                        // Symbol changes that arrive before the first account load are queued.
-                        // SetData still runs now, and AccountChanged replays the queued one later.
+                        // Symbol changes that arrive before the first account load are queued, and
+                        // AccountChanged replays the newest one later.
                         if (selectedAccount == null && doneFirstLoadAccount == false)
                         {
                             queue_ChangeSymbol.Enqueue(quote);
+                            return;
                         }
                         // Side and quantity default to 1 when they are missing. Non-numeric text
                         // throws in Convert.ToInt16.
@@ -1576,14 +1577,14 @@ namespace BraroVan
                 GetOrderTypeMatrix();
                 UpdatePosition();
 
-                // On the first account load, only the oldest symbol change queued before the
+                // On the first account load, only the newest symbol change queued before the
                 // account existed is replayed. The others are dropped.
                 if (doneFirstLoadAccount == false)
                 {
                     doneFirstLoadAccount = true;
                     if (queue_ChangeSymbol.Count > 0)
                     {
-                        DataObject data = queue_ChangeSymbol.Dequeue();
+                        DataObject data = queue_ChangeSymbol.Last();
                         OnFrameworkMessageEx(this, MessageType.Default, data, "I4_ChangeSymbol");
                         queue_ChangeSymbol.Clear();
                     }
