@@ -1108,8 +1108,8 @@ namespace TWStockQuote.ViewModels
 
         /// <summary>
         /// Rebuilds every display string, brush and chart value from one quote snapshot. The steps
-        /// run in order inside one try block, so an exception from any of them, such as an
-        /// int.Parse failure on Month, leaves every later field holding its previous value.
+        /// run in order inside one try block, so an exception from any of them leaves every later
+        /// field holding its previous value.
         /// </summary>
         public void Update(GarviRex.QuoteDataFuture quote)
         {
@@ -1286,9 +1286,8 @@ namespace TWStockQuote.ViewModels
 
                 long tClosedPrice = quote.YClosedPrice;
                 // Yesterday's close shows only when there was volume yesterday or the Month field
-                // parses to zero or less. Month must be numeric, because int.Parse throws
-                // otherwise and aborts the rest of this update.
-                this.ShowYClosedPrice = quote.YTradeVolume > 0 || int.Parse(quote.Month) <= 0 ? TCoreAPI.Util.ConvertToDisplay2(this.Symbol, tClosedPrice, true, this.DigitSize) : "-";
+                // parses to zero or less. An empty or non-numeric Month reads as 0.
+                this.ShowYClosedPrice = quote.YTradeVolume > 0 || !int.TryParse(quote.Month, out int iMonth) || iMonth <= 0 ? TCoreAPI.Util.ConvertToDisplay2(this.Symbol, tClosedPrice, true, this.DigitSize) : "-";
 
                 long tYTradeVolume = quote.YTradeVolume;
                 this.ShowYTradeVolume = tYTradeVolume == long.MinValue ? "-" : tYTradeVolume.ToString();
@@ -1700,8 +1699,8 @@ namespace TWStockQuote.ViewModels
 
         #region 報價五幅表 字體變色
         /// <summary>
-        /// This runs on every tick of the bid timer. The timer is not stopped here, so once started
-        /// it keeps reapplying the level colours every 800 ms from the stored raw values.
+        /// This runs on the tick of the bid timer. It reapplies the level colours from the stored
+        /// raw values and stops the timer until the next highlight.
         /// </summary>
         public void BidChangeColorOver(object sender, EventArgs e)
         {
@@ -1709,6 +1708,7 @@ namespace TWStockQuote.ViewModels
             {
                 this.Bid_Foreground = TWStockQuoteModule.GetForegroundColor(1, this.LongBid, this.LongReferencePrice, this.LongUpperLimitPrice, this.LongLowerLimitPrice);
                 this.Bid_Background = TWStockQuoteModule.GetBackgroundColor(1, this.LongBid, this.LongReferencePrice, this.LongUpperLimitPrice, this.LongLowerLimitPrice);
+                this.ChangeBidColorTimer.Stop();
             }
             catch (Exception ex)
             {
@@ -1725,6 +1725,7 @@ namespace TWStockQuote.ViewModels
             {
                 this.Ask_Foreground = TWStockQuoteModule.GetForegroundColor(1, this.LongAsk, this.LongReferencePrice, this.LongUpperLimitPrice, this.LongLowerLimitPrice);
                 this.Ask_Background = TWStockQuoteModule.GetBackgroundColor(1, this.LongAsk, this.LongReferencePrice, this.LongUpperLimitPrice, this.LongLowerLimitPrice);
+                this.ChangeAskColorTimer.Stop();
             }
             catch (Exception ex)
             {
@@ -1742,6 +1743,7 @@ namespace TWStockQuote.ViewModels
             {
                 this.TradingPrice_Foreground = TWStockQuoteModule.GetForegroundColor(1, this.LongTradePrice, this.LongReferencePrice, this.LongUpperLimitPrice, this.LongLowerLimitPrice);
                 this.TradingPrice_Background = TWStockQuoteModule.GetBackgroundColor(1, this.LongTradePrice, this.LongReferencePrice, this.LongUpperLimitPrice, this.LongLowerLimitPrice);
+                this.ChangeTradePriceColorTimer.Stop();
             }
             catch (Exception ex)
             {

@@ -227,16 +227,15 @@ namespace TWStockQuote.Views
                         this.Top = win.Top + (win.Height / 2) - (this.Height / 2);
                     }
 
-                    // Order and visibility are read from the grid every time the window shows, but
-                    // the rows are built only on the first show; later shows keep the existing row
-                    // objects.
+                    // Order and visibility are read from the grid and the rows are rebuilt every
+                    // time the window shows.
                     Reset();
 
                     if (m_bIsFirstLoaded)
                     {
                         m_bIsFirstLoaded = false;
-                        ReloadColumn();
                     }
+                    ReloadColumn();
                 }
             }
             catch (System.Exception ex)
@@ -294,12 +293,12 @@ namespace TWStockQuote.Views
                 }
 
                 // Grid columns are matched to rows by header text; a column with a null header
-                // throws here and the save is skipped.
+                // is skipped.
                 foreach (var item in parent.DataGrid_Quote.Columns)
                 {
                     foreach (var ccsdb in m_obsColData)
                     {
-                        if (item.Header.ToString().Equals(ccsdb.Name))
+                        if (item.Header != null && item.Header.ToString().Equals(ccsdb.Name))
                         {
                             item.Visibility = ccsdb.Check ? Visibility.Visible : Visibility.Collapsed;
                             break;

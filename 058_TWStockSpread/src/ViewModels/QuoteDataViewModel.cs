@@ -1582,9 +1582,8 @@ namespace TWStockSpread.ViewModels
                 long longYClosedPrice = quote.YClosedPrice;
 
                 // The previous close is hidden only when there was no volume on the previous day
-                // and Month parses to a positive number. Int32.Parse throws when Month is not
-                // numeric, and the catch then abandons the rest of Update.
-                ShowYClosedPrice = (quote.YTradeVolume <= 0 && Int32.Parse(quote.Month) > 0) ?
+                // and Month parses to a positive number. An empty or non-numeric Month reads as 0.
+                ShowYClosedPrice = (quote.YTradeVolume <= 0 && Int32.TryParse(quote.Month, out int iMonth) && iMonth > 0) ?
                         "-" : Util.ConvertToDisplay2(Symbol, longYClosedPrice, true, DigitSize);
 
                 //【ShowYTradeVolume】========================================================================
