@@ -449,7 +449,7 @@ namespace WidgetsContainer.Views
                                     for (int i = 0; i < count; i++)
                                     {
                                         Drawing.Rectangle r = System.Windows.Forms.Screen.AllScreens[i].WorkingArea;
-                                        if (r.Left <= MainWindow_Left && MainWindow_Left <= r.Right)
+                                        if (r.Left * scale <= MainWindow_Left && MainWindow_Left <= r.Right * scale)
                                         {
                                             //获取当前窗体所在哪个屏幕
                                             Application.Current.MainWindow.Left = r.Left * scale + (r.Right - r.Left) / 2 * scale - 350;
@@ -728,7 +728,7 @@ namespace WidgetsContainer.Views
                                     // saved Left. For example, a screen of 1920 x 1040 at scale 1
                                     // with a 1440 x 759 window gives Top = 520 - 379.5 = 140.5 and
                                     // Left = 960 - 720 = 240.
-                                    if (r.Left <= MainWindow_Left && MainWindow_Left <= r.Right)
+                                    if (r.Left * scale <= MainWindow_Left && MainWindow_Left <= r.Right * scale)
                                     {
                                         //获取当前窗体所在哪个屏幕
                                         Application.Current.MainWindow.Top = r.Top * scale + (r.Bottom - r.Top) / 2 * scale - Application.Current.MainWindow.Height / 2;
