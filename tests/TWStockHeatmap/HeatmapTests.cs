@@ -25,6 +25,15 @@ namespace Tests.TWStockHeatmap
         }
 
         [Fact]
+        public void QuoteWithoutChangeAfterOneWithChangeGivesNoPercent()
+        {
+            var tile = new QuoteDataViewModel { Symbol = "TC.F.TWF.TXF.202703" };
+            tile.Update(new QuoteDataFuture { Symbol = tile.Symbol, Change = 150 * Scale, ReferencePrice = 5000 * Scale });
+            tile.Update(new QuoteDataFuture { Symbol = tile.Symbol, ReferencePrice = 5000 * Scale });
+            Assert.Equal(0d, tile.douChangePercent);
+        }
+
+        [Fact]
         public void BandFollowsTheRangeStepAsTheTileColourDoes()
         {
             Assert.Equal("ButtonUP1", TWStockHeatmapViewModel.GetBandButton(0.996, 1));
