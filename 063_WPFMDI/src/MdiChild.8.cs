@@ -19,8 +19,6 @@ namespace WPF.MDI
 {
     public partial class MdiChild : Control, Puzzle.Predefine.Interfaces.IMdiWindow
     {
-        private int own_selectedIndex = -1;
-
         #region Dependency Properties
 
         /// <summary>
@@ -179,9 +177,9 @@ namespace WPF.MDI
                         int selected_tab = mdiChild.PART_TabControl.SelectedIndex;
                         // The tab restored here is the index this window stored when it was
                         // minimized.
-                        if (mdiChild.PART_TabControl.SelectedIndex < 0 && mdiChild.own_selectedIndex >= 0)
+                        if (mdiChild.PART_TabControl.SelectedIndex < 0 && mdiChild.ori_selectedInedx >= 0)
                         {
-                            mdiChild.PART_TabControl.SelectedIndex = mdiChild.own_selectedIndex;
+                            mdiChild.PART_TabControl.SelectedIndex = mdiChild.ori_selectedInedx;
                         }
                         {
                             pos = new Point(mdiChild.originalDimension.X, mdiChild.originalDimension.Y);
@@ -231,8 +229,7 @@ namespace WPF.MDI
                         {
                             // While minimized the tab control shows no selection. The index is
                             // kept so Normal or Maximized can select it again.
-                            ori_selectedInedx = mdiChild.PART_TabControl.SelectedIndex;
-                            mdiChild.own_selectedIndex = mdiChild.PART_TabControl.SelectedIndex;
+                            mdiChild.ori_selectedInedx = mdiChild.PART_TabControl.SelectedIndex;
                             mdiChild.PART_TabControl.SelectedIndex = -1;
                         }
 
@@ -278,9 +275,9 @@ namespace WPF.MDI
                     {
                         mdiChild.ClearPreviewBox();
 
-                        if (mdiChild.PART_TabControl != null && mdiChild.PART_TabControl.SelectedIndex < 0 && mdiChild.own_selectedIndex >= 0)
+                        if (mdiChild.PART_TabControl != null && mdiChild.PART_TabControl.SelectedIndex < 0 && mdiChild.ori_selectedInedx >= 0)
                         {
-                            mdiChild.PART_TabControl.SelectedIndex = mdiChild.own_selectedIndex;
+                            mdiChild.PART_TabControl.SelectedIndex = mdiChild.ori_selectedInedx;
                         }
 
                         if (oldState == System.Windows.WindowState.Normal && mdiChild.ActualWidth > 0 && mdiChild.ActualHeight > 0)

@@ -94,7 +94,7 @@ namespace WPF.MDI
         public static List<DetachWindow> list_all_detachWindow;
         private static Brush brush_focus, brush_no_focus;
         private static double ori_MinWidth, ori_MinHeight;
-        private static int ori_selectedInedx;
+        private int ori_selectedInedx = -1;
         private static double workingArea_left, workingArea_right, workingArea_top, workingArea_bottom;
         private static List<double> list_workingArea_h, list_workingArea_v;
 

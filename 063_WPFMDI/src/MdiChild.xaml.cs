@@ -193,8 +193,6 @@ namespace WPF.MDI
             ori_MinWidth = 0;
             ori_MinHeight = 0;
 
-            ori_selectedInedx = -1;
-
             workingArea_left = 0;
             workingArea_right = 0;
             workingArea_top = 0;
