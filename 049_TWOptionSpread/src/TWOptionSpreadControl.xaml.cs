@@ -80,19 +80,19 @@ namespace TWOptionSpread
                 if (sFontSize == "1")
                 {
                     double.TryParse(
-                        ((object)Func.GetAppCommonProperty("DockTrader.FontSize.Small", "11")).ToString(),
+                        Func.GetAppCommonProperty("DockTrader.FontSize.Small", "11").ToString(),
                         out nFontSize);
                 }
                 else if (sFontSize == "2")
                 {
                     double.TryParse(
-                        ((object)Func.GetAppCommonProperty("DockTrader.FontSize.Medium", "13")).ToString(),
+                        Func.GetAppCommonProperty("DockTrader.FontSize.Medium", "13").ToString(),
                         out nFontSize);
                 }
                 else if (sFontSize == "3")
                 {
                     double.TryParse(
-                        ((object)Func.GetAppCommonProperty("DockTrader.FontSize.Large", "15")).ToString(),
+                        Func.GetAppCommonProperty("DockTrader.FontSize.Large", "15").ToString(),
                         out nFontSize);
                 }
 
