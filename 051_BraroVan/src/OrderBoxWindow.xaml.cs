@@ -24,24 +24,24 @@ namespace BraroVan
             // it sets fontsize to 0 and that value is still assigned.
             var fontsize = (double)13;
             // 套用字體顯示方式
-            if (((object)Func.GetAppGlobalPermanentData("EnableFontSize", "1", false)).ToString() == "1")
+            if (Func.GetAppGlobalPermanentData("EnableFontSize", "1", false).ToString() == "1")
             {
                 // "1", "2" and "3" select small, medium or large. Any other value keeps 13, which
                 // is then applied.
-                var choiceFontSize = ((object)Func.GetAppGlobalPermanentData("FontSize", "2", false)).ToString();
+                var choiceFontSize = Func.GetAppGlobalPermanentData("FontSize", "2", false).ToString();
                 if (choiceFontSize == "1")
                 {
-                    double.TryParse(((object)Func.GetAppCommonProperty("DockTrader.FontSize.Small", "11")).ToString(),
+                    double.TryParse(Func.GetAppCommonProperty("DockTrader.FontSize.Small", "11").ToString(),
                         out fontsize);
                 }
                 else if (choiceFontSize == "2")
                 {
-                    double.TryParse(((object)Func.GetAppCommonProperty("DockTrader.FontSize.Medium", "13")).ToString(),
+                    double.TryParse(Func.GetAppCommonProperty("DockTrader.FontSize.Medium", "13").ToString(),
                         out fontsize);
                 }
                 else if (choiceFontSize == "3")
                 {
-                    double.TryParse(((object)Func.GetAppCommonProperty("DockTrader.FontSize.Large", "15")).ToString(),
+                    double.TryParse(Func.GetAppCommonProperty("DockTrader.FontSize.Large", "15").ToString(),
                         out fontsize);
                 }
                 FontSize = fontsize;
