@@ -1210,9 +1210,9 @@ namespace TWDealReport
 						{
 							if (parentsHandle.Parent is Control parent && parent.Tag is Grid grouping)
 							{
-								if (grouping.Tag is string gap)
+								if (grouping.Tag is string layoutName)
 								{
-									this.m_sMyLayoutName = gap;
+									this.m_sMyLayoutName = layoutName;
 								}
 							}
 						}
