@@ -14,12 +14,11 @@ namespace APPManager.SystemManager
 	/// </summary>
 	public partial class TradeAccount : UserControl
 	{
-		sealed partial class gz
+		sealed partial class TradeAlertNotice
 		{
 			// What the alert handler captures: the alert id and the page that got it.
 			internal string alertID;
-			internal TradeAccount arj;
-			private gz arm => this;
+			internal TradeAccount page;
 
 			/// <summary>
 			/// Handles one alert id. It looks it up in dict_tradeAlertID first and
@@ -27,7 +26,7 @@ namespace APPManager.SystemManager
 			/// depending on UserKey. An unknown id or key does nothing. Exceptions are logged, not
 			/// rethrown.
 			/// </summary>
-			internal void arn()
+			internal void Show()
 			{
 				try
 				{
@@ -39,7 +38,7 @@ namespace APPManager.SystemManager
 							case "TradeAlert_TradesAlert":
 								// On TW builds this dialog appears only when the setting equals
 								// "1". Other builds always show it.
-								if (Common.version_type == Common.VersionType.TW && arm.arj.ShowSetting_TradeAlertTradesAlert != "1")
+								if (Common.version_type == Common.VersionType.TW && page.ShowSetting_TradeAlertTradesAlert != "1")
 								{
 									break;
 								}
@@ -59,7 +58,7 @@ namespace APPManager.SystemManager
 										((DialogWindow)win).Topmost = false;
 										((DialogWindow)win).Topmost = true;
 										((DialogWindow)win).Activate();
-										// This return leaves arn entirely, so no new dialog is
+										// This return leaves Show entirely, so no new dialog is
 										// created for a repeated alert.
 										return;
 									}
@@ -100,12 +99,12 @@ namespace APPManager.SystemManager
 									Prop.MainWindow.Show();
 									Prop.MainWindow.Activate();
 								}
-								// ShowDialog blocks, so arn does not return until the user closes
+								// ShowDialog blocks, so Show does not return until the user closes
 								// the dialog.
 								dialogAlert.ShowDialog();
 								break;
 							case "TradeAlert_TradesBlock":
-								if (Common.version_type == Common.VersionType.TW && arm.arj.ShowSetting_TradeAlertTradesBlock != "1")
+								if (Common.version_type == Common.VersionType.TW && page.ShowSetting_TradeAlertTradesBlock != "1")
 								{
 									break;
 								}
@@ -174,7 +173,7 @@ namespace APPManager.SystemManager
 								MainContent.self.ShowSystemTrayMessage(Common.login_window_title, strMessage, "");
 								break;
 							case "TradeAlert_MaxQty":
-								if (Common.version_type == Common.VersionType.TW && arm.arj.ShowSetting_TradeAlertMaxQty != "1")
+								if (Common.version_type == Common.VersionType.TW && page.ShowSetting_TradeAlertMaxQty != "1")
 								{
 									break;
 								}
@@ -345,7 +344,7 @@ namespace APPManager.SystemManager
 							// The open-position limit dialog takes its value from
 							// dict_orderSecurityID, not from the trade-alert dictionary.
 							case "TradeAlert_OpenLimit":
-								if (Common.version_type == Common.VersionType.TW && arm.arj.ShowSetting_TradeAlertOpenLimit != "1")
+								if (Common.version_type == Common.VersionType.TW && page.ShowSetting_TradeAlertOpenLimit != "1")
 								{
 									break;
 								}
@@ -391,7 +390,7 @@ namespace APPManager.SystemManager
 				{
 					// The error is logged with its stack trace and swallowed, so a failing alert
 					// never reaches the caller.
-					I4Framework.Func.SystemLogger(LogStatus.error, arm.arj, ex.Message + System.Environment.NewLine + ex.StackTrace);
+					I4Framework.Func.SystemLogger(LogStatus.error, page, ex.Message + System.Environment.NewLine + ex.StackTrace);
 				}
 			}
 		}

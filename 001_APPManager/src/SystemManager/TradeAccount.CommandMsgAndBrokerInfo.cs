@@ -685,7 +685,7 @@ namespace APPManager.SystemManager
                         }
                     }
 
-                    this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(new gz { alertID = alertID, arj = this }.arn));
+                    this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(new TradeAlertNotice { alertID = alertID, page = this }.Show));
                 }
                 else if (MsgType == 1) //在斷線中
                 {
