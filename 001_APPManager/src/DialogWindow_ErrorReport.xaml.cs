@@ -535,38 +535,38 @@ namespace APPManager
 					{
 						string[] array = ss.Split(',');
 						m_appid = array[0];
-						string text = array[1];
-						string text2 = Common.PackLog(Prop.AppGlobalRootPath + "Logs\\Upload", false);
+						string appName = array[1];
+						string logPackPath = Common.PackLog(Prop.AppGlobalRootPath + "Logs\\Upload", false);
 						JObject jObject = new JObject();
 						// The log path and description are Base64 encoded before they go into the
 						// JSON.
-						jObject["log_path"] = Common.Base64Encrypt(text2);
+						jObject["log_path"] = Common.Base64Encrypt(logPackPath);
 						jObject["ap"] = MainContent.TCSystemName;
 						jObject["app_id"] = m_appid;
 						jObject["desc"] = Common.Base64Encrypt(description);
-						new FileInfo(text2);
+						new FileInfo(logPackPath);
 						// The key is "system appid appname"; the name is dropped when it equals
 						// the id. The login id is added only when not IsTW and when it is set.
-						string text3 = MainContent.TCSystemName + " " + m_appid + " " + text;
-						if (m_appid == text)
+						string configKey = MainContent.TCSystemName + " " + m_appid + " " + appName;
+						if (m_appid == appName)
 						{
-							text3 = MainContent.TCSystemName + " " + m_appid;
+							configKey = MainContent.TCSystemName + " " + m_appid;
 						}
 						try
 						{
 							if (!Common.IsTW && !string.IsNullOrEmpty(MainContent.login_id))
 							{
-								text3 = text3 + " " + MainContent.login_id;
+								configKey = configKey + " " + MainContent.login_id;
 							}
 						}
 						catch
 						{
 						}
 						string jsonData = jObject.ToString(Newtonsoft.Json.Formatting.None);
-						MainContent.QuoteAPI.SetUserConfig(text3, 6, jsonData);
+						MainContent.QuoteAPI.SetUserConfig(configKey, 6, jsonData);
 						Func.SystemLogger(LogStatus.DEBUG, this, new string[1]
 						{
-							"SetUserConfig " + text3 + " 6 " + jsonData
+							"SetUserConfig " + configKey + " 6 " + jsonData
 						});
 						base.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
 						{
