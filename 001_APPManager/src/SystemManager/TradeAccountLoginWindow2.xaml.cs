@@ -55,9 +55,9 @@ namespace APPManager.SystemManager
             this.OnApplyTemplate();
             // Each registered name must be unregistered on close. Messages arrive in
             // OnFrameworkMessageEx.
-            Func.RegisterMessage((object)this, "BindingTradeAccountResult", false);
-            Func.RegisterMessage((object)this, "UpdateNeedCert", false);
-            Func.RegisterMessage((object)this, "UpdateNeedLicenseKey", false);
+            Func.RegisterMessage(this, "BindingTradeAccountResult", false);
+            Func.RegisterMessage(this, "UpdateNeedCert", false);
+            Func.RegisterMessage(this, "UpdateNeedLicenseKey", false);
 
             if (MainContent.AppExtendedResources == "Dark")
             {
@@ -82,11 +82,11 @@ namespace APPManager.SystemManager
                 }
                 if (MainContent.AppExtendedResources == "Dark")
                 {
-                    this.img_keyboard0.Source = Func.GetImageFromFile((object)this, Prop.CommonComPath + "Images\\keyboard_white.png", System.Drawing.Imaging.ImageFormat.Png);
+                    this.img_keyboard0.Source = Func.GetImageFromFile(this, Prop.CommonComPath + "Images\\keyboard_white.png", System.Drawing.Imaging.ImageFormat.Png);
                 }
                 else
                 {
-                    this.img_keyboard0.Source = Func.GetImageFromFile((object)this, Prop.CommonComPath + "Images\\keyboard.png", System.Drawing.Imaging.ImageFormat.Png);
+                    this.img_keyboard0.Source = Func.GetImageFromFile(this, Prop.CommonComPath + "Images\\keyboard.png", System.Drawing.Imaging.ImageFormat.Png);
                 }
             }
             catch (Exception ex)
@@ -148,9 +148,9 @@ namespace APPManager.SystemManager
             {
                 // All three registrations made in the constructor are removed here. Other paths
                 // remove only BindingTradeAccountResult before closing.
-                Func.UnRegisterMessage((object)this, "BindingTradeAccountResult");
-                Func.UnRegisterMessage((object)this, "UpdateNeedCert");
-                Func.UnRegisterMessage((object)this, "UpdateNeedLicenseKey");
+                Func.UnRegisterMessage(this, "BindingTradeAccountResult");
+                Func.UnRegisterMessage(this, "UpdateNeedCert");
+                Func.UnRegisterMessage(this, "UpdateNeedLicenseKey");
 
                 // In the "4" main-window layout, focus returns to the broker window.
                 if (MainContent.MainWindowPostfix == "4" && MainContent.win_broker != null)
@@ -160,7 +160,7 @@ namespace APPManager.SystemManager
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(LogStatus.ERROR, (object)this, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
             return;
         }
@@ -177,7 +177,7 @@ namespace APPManager.SystemManager
             }
             catch (Exception ex)
             {
-                Func.SystemLogger(LogStatus.ERROR, (object)this, ex.Message + Environment.NewLine + ex.StackTrace);
+                Func.SystemLogger(LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
             return;
         }
@@ -714,7 +714,7 @@ namespace APPManager.SystemManager
 
                 Close();
 
-                Func.UnRegisterMessage((object)this, "BindingTradeAccountResult");
+                Func.UnRegisterMessage(this, "BindingTradeAccountResult");
                 MainContent.GrayWindow(false);
             }
             catch (Exception ex)
@@ -738,7 +738,7 @@ namespace APPManager.SystemManager
         private void btn_close_Click(object sender, RoutedEventArgs e)
         {
             this.Close();
-            Func.UnRegisterMessage((object)this, "BindingTradeAccountResult");
+            Func.UnRegisterMessage(this, "BindingTradeAccountResult");
         }
 
         private void Combobox_connect_SelectionChanged(object sender, SelectionChangedEventArgs e)
