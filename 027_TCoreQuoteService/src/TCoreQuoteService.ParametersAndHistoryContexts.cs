@@ -246,7 +246,7 @@ namespace TCoreQuoteService
 
         #endregion
 
-#if SYMBOLLOOKUP_COUNT_FIRST // left out: SymbolLookup(pageIndex, getCount, filterString) in .2.cs is built; its caller (024) passes the page first
+#if SYMBOLLOOKUP_COUNT_FIRST // left out: SymbolLookup(pageIndex, getCount, filterString) in TCoreQuoteService.SymbolInfoLookups.cs is built; its caller (024) passes the page first
         /// <summary>
         /// Returns one page of symbols matching the filter. Symbols not seen before are built from
         /// the engine's reply and added to allSymbolMap for later lookups.
