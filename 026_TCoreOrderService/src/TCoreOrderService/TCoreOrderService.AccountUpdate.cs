@@ -146,7 +146,7 @@ namespace TCoreOrderService
                                     }
                                 }
                                 //Extend & Compare
-                                var extendTradingAccounts = FetchTradingAccount((int)type, accountMask, count, accountItems, false);
+                                var extendTradingAccounts = FetchTradingAccount(type, accountMask, count, accountItems, false);
                                 // Fine decides whether the commands collected here are fed at the
                                 // end. An exception leaves it false, and _accounts keeps whatever
                                 // had been rebuilt before the throw.
@@ -428,7 +428,7 @@ namespace TCoreOrderService
                                 }
 
                                 //Extend & Compare
-                                var extendTradingAccounts = FetchTradingAccount((int)type, accountMask, count, accountItems, true);
+                                var extendTradingAccounts = FetchTradingAccount(type, accountMask, count, accountItems, true);
                                 Fine = UpdateTradingAccount(extendTradingAccounts, _tradeApi, tradingAccounts, true);
                             }
                             catch (Exception e)
@@ -705,7 +705,7 @@ namespace TCoreOrderService
                                 }
 
                                 ADIExerciseStatus iADIExerciseStatus = new ADIExerciseStatus();
-                                _tradeApi.GetAccountData((int)type, i, accountMask, iADIExerciseStatus);
+                                _tradeApi.GetAccountData(type, i, accountMask, iADIExerciseStatus);
 
                                 String ILoginId_LoginID = iADIExerciseStatus.GetItemData("LoginID");
                                 String IUserName_UserName = iADIExerciseStatus.GetItemData("UserName");

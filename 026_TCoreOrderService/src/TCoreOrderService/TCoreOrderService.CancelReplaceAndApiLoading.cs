@@ -344,7 +344,7 @@ namespace TCoreOrderService
                             // The Components folder is added to the DLL search path before
                             // loading, so dependencies next to the loader can be found.
                             SetDllDirectory(WorkFolder.DirectoryName + @"\Components");
-                            var x = (IDispatch)LoadApi(WorkFolder.DirectoryName, "TCTradeAdvAPI.dll");
+                            var x = LoadApi(WorkFolder.DirectoryName, "TCTradeAdvAPI.dll");
                             TradeAdvAPI = (TradeAdvAPI)x;
 
                             _logManager.Debug(string.Format("[{0}] GetTradeAdvAPI use ApiLoader.dll", this._shortID));
@@ -409,7 +409,7 @@ namespace TCoreOrderService
                             {
                                 SetDllDirectory(WorkFolder.DirectoryName + @"\Components");
 
-                                var x = (IDispatch)LoadApi(WorkFolder.DirectoryName, "TCore.TradeRptExecutionReportItem.1");
+                                var x = LoadApi(WorkFolder.DirectoryName, "TCore.TradeRptExecutionReportItem.1");
 
                                 report = (RPTExecutionReport)x;
                             }
@@ -469,7 +469,7 @@ namespace TCoreOrderService
                             {
                                 SetDllDirectory(WorkFolder.DirectoryName + @"\Components");
 
-                                var x = (IDispatch)LoadApi(WorkFolder.DirectoryName, "TCore.TradeDataPositionItem.1");
+                                var x = LoadApi(WorkFolder.DirectoryName, "TCore.TradeDataPositionItem.1");
 
                                 position = (ADIPosition)x;
                             }
@@ -618,7 +618,7 @@ namespace TCoreOrderService
                        {
                            SetDllDirectory(WorkFolder.DirectoryName + @"\Components");
 
-                           var x = (IDispatch)LoadApi(WorkFolder.DirectoryName, "PositionTracker");
+                           var x = LoadApi(WorkFolder.DirectoryName, "PositionTracker");
 
                            positionTracker = (adiPositionTracker)x;
                        }

@@ -574,7 +574,7 @@ namespace TCoreOrderService
         {
             try
             {
-                if (val == (decimal)long.MinValue)
+                if (val == long.MinValue)
                 {
                     return "-";
                 }
@@ -698,7 +698,7 @@ namespace TCoreOrderService
         {
             try
             {
-                if (price == (decimal)long.MinValue)
+                if (price == long.MinValue)
                 {
                     return "-";
                 }

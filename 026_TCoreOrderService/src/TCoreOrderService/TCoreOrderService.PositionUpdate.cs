@@ -591,7 +591,7 @@ namespace TCoreOrderService
                                     // becomes 123 and -12345 becomes -123. long.MinValue is passed
                                     // through unchanged so the converters still see the
                                     // missing-value marker.
-                                    tempV = (tempV == long.MinValue) ? tempV : (tempV / (long)100);
+                                    tempV = (tempV == long.MinValue) ? tempV : (tempV / 100);
                                     position.DSpeed = TCoreConvertToDecimal(position.Symbol, tempV);
                                     position.DSpeedString = ConvertToDollarGreeksString(tempV);
                                 }
@@ -1506,7 +1506,7 @@ namespace TCoreOrderService
                                     {
                                         position.Ori_DSpeed = lastDSpeed;
                                         Int64 tempV = position.Ori_DSpeed;
-                                        tempV = (tempV == long.MinValue) ? tempV : (tempV / (long)100);
+                                        tempV = (tempV == long.MinValue) ? tempV : (tempV / 100);
                                         position.DSpeed = TCoreConvertToDecimal(position.Symbol, tempV);
                                         position.DSpeedString = ConvertToDollarGreeksString(tempV);
                                     }
@@ -1748,7 +1748,7 @@ namespace TCoreOrderService
                                 {
                                     position.Ori_DSpeed = lastDSpeed;
                                     Int64 tempV = position.Ori_DSpeed;
-                                    tempV = (tempV == long.MinValue) ? tempV : (tempV / (long)100);
+                                    tempV = (tempV == long.MinValue) ? tempV : (tempV / 100);
                                     position.DSpeed = TCoreConvertToDecimal(position.Symbol, tempV);
                                     position.DSpeedString = ConvertToDollarGreeksString(tempV);
                                 }

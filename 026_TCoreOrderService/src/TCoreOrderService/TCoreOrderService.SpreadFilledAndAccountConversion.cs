@@ -289,7 +289,7 @@ namespace TCoreOrderService
                             // Falls back to the product show name when no symbol name is found.
                             string symbolName = Util.GetSymbolName(tmpSymbol[1]);
 
-                            if (((string)symbolName).IsNullOrEmpty()) symbolName = Util.GetProductShowName(tmpSymbol[1]);
+                            if (symbolName.IsNullOrEmpty()) symbolName = Util.GetProductShowName(tmpSymbol[1]);
 
                             tmpShowContracts += symbolName;
                         }
@@ -620,7 +620,7 @@ namespace TCoreOrderService
                 report.CumCopies = (int)cumCopies;
                 // Splitting an empty string yields a list holding one empty ID, not an empty list.
                 string[] splistArray =  allSpdReportID.Split(';');
-                report.AllSpdReportID = ((IEnumerable<string>)splistArray).ToList<string>();
+                report.AllSpdReportID = splistArray.ToList<string>();
             }
             catch (Exception ex)
             {
@@ -752,7 +752,7 @@ namespace TCoreOrderService
                 report.Symbol = tcoreReport.Symbol;
                 report.TradeSymbol = tcoreReport.GetItemData("Instrument");
                 report.ProductName = Util.GetSymbolName(tcoreReport.Symbol);
-                if (((string)report.ProductName).IsNullOrEmpty()) report.ProductName = Util.GetProductShowName(tcoreReport.Symbol);
+                if (report.ProductName.IsNullOrEmpty()) report.ProductName = Util.GetProductShowName(tcoreReport.Symbol);
 
                 report.SymbolType = GetSymbolType(tcoreReport.SecurityType);
                 report.IsMultiLegs = IsMultiLegs(tcoreReport.SecurityType);

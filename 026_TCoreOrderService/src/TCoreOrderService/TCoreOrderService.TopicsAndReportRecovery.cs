@@ -344,7 +344,7 @@ namespace TCoreOrderService
             for(int i = 0; i < executionReport.FilledOrdersCount; i++)
             {
                 string cIndex = String.Format("{0}-{1}", executionReport.ReportID, i);
-                TCTradeWrapperAPILib.RptFilledOrder tcFilledReport = (TCTradeWrapperAPILib.RptFilledOrder)new TCTradeWrapperAPILib.RptFilledOrder();
+                TCTradeWrapperAPILib.RptFilledOrder tcFilledReport = new TCTradeWrapperAPILib.RptFilledOrder();
                 if (_tradeApi.GetReportData(0, cIndex, tcFilledReport) == 1)
                 {
                     _logManager.Info(string.Format("[{0}] TCoreOrderService _tradeApi.GetReportData recovering filled[{1}]", _shortID ,cIndex));
@@ -410,7 +410,7 @@ namespace TCoreOrderService
                 {
                     //先取出所有回報次數，依次數CallAPI一次取回回報資料內容                    
                     //先取出
-                    TCTradeWrapperAPILib.RPTReports reports = (TCTradeWrapperAPILib.RPTReports)new TCTradeWrapperAPILib.RPTReports();
+                    TCTradeWrapperAPILib.RPTReports reports = new TCTradeWrapperAPILib.RPTReports();
                     // Mode 3 with an empty key fills the list of report IDs; each ID is then
                     // fetched one by one with mode 0.
                     _tradeApi.GetReportData(3, "", reports);
