@@ -445,7 +445,7 @@ namespace TCoreOrderService
                                     BrokerID = item.BrokerId,
                                     AccountID = item.AccountId,
                                     Exchange = item.OrderExchange,
-                                    PositionType = 1
+                                    PositionType = (int)PositionType.AggrPos
                                 };
                                 RemovePositions(cmd);
                                 var posKey = $"{ item.BrokerId }-{item.AccountId}";

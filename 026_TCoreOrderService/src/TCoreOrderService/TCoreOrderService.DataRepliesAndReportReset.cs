@@ -605,21 +605,21 @@ namespace TCoreOrderService
                         // Update type 33 goes to group-account position subscribers, 34 to
                         // strategy, 35 to simulated positions, and 36 to spread; all other values
                         // go to OnPosition.
-                        if (position.iUpdateType == 33)//#59929修改數量讀值，顯示於監控狀態上
+                        if (position.iUpdateType == (int)I4Define.I4Request.QueryGrpAccPositions)//#59929修改數量讀值，顯示於監控狀態上
                         {
                             if (this.OnGrpAcctPosition != null)
                             {
                                 this.OnGrpAcctPosition.Invoke(position, string.Empty, addAccountPositionCommand.isLast);
                             }
                         }
-                        else if (position.iUpdateType == 34)
+                        else if (position.iUpdateType == (int)I4Define.I4Request.QueryStrategyPosition)
                         {
                             if (this.OnStrategyPosition != null)
                             {
                                 this.OnStrategyPosition.Invoke(position, string.Empty, addAccountPositionCommand.isLast);
                             }
                         }
-                        else if(position.iUpdateType == 35)
+                        else if(position.iUpdateType == (int)I4Define.I4Request.QuerySimPosition)
                         {
                             // Type 35 sends the entry held in _simPositions rather than the
                             // position that was just stored, and sends nothing if the symbol is
@@ -633,7 +633,7 @@ namespace TCoreOrderService
                             }
                             
                         }
-                        else if (position.iUpdateType == 36)//#59929修改數量讀值，顯示於監控狀態上
+                        else if (position.iUpdateType == (int)I4Define.I4Request.QueryPositionSpr)//#59929修改數量讀值，顯示於監控狀態上
                         {
                             if (this.OnSpreadPosition != null)
                             {
@@ -657,7 +657,7 @@ namespace TCoreOrderService
                     RemovePositions(removeAccountPositionCommand);
                     // PositionType 1 is the group-account set, which has its own remove event;
                     // every other type raises the ordinary remove event.
-                    if (removeAccountPositionCommand.PositionType == 1)
+                    if (removeAccountPositionCommand.PositionType == (int)PositionType.AggrPos)
                     {
                         if (this.OnGrpAcctPositionRemove != null)
                         {

@@ -708,7 +708,7 @@ namespace TCoreOrderService
                             // Simulated positions (type 35) use their own RtUptID map. A simulated
                             // row and a real row with the same key therefore do not suppress each
                             // other.
-                            if (type != 35)
+                            if (type != (int)I4Define.I4Request.QuerySimPosition)
                             {
                                 if (_dctPosKeyToRtUpdID.ContainsKey(keyPositionAcct))
                                 {
@@ -1266,7 +1266,7 @@ namespace TCoreOrderService
                                 position.LongAvailable = iLongAvable;
                                 position.ShortAvailable = iShortAvable;
                             }
-                            else if (type == 35) //sim position
+                            else if (type == (int)I4Define.I4Request.QuerySimPosition) //sim position
                             {
                                 // Simulated Greeks dedup uses its own GreeksUptID map. The
                                 // quantity is taken unsigned, unlike types 7 and 8.

@@ -622,16 +622,16 @@ namespace TCoreOrderService
                         // The numeric account part chooses the listener: 33 group account, 34
                         // strategy, 35 position with the flag true, 36 spread. Any other value is
                         // dequeued and dropped.
-                        if( int.Parse(acctkey) == 33 )
+                        if( int.Parse(acctkey) == (int)I4Define.I4Request.QueryGrpAccPositions )
                         {
                             p.OnGrpAcctPositionUpdate(int.Parse(acctkey), symbol, iCost);
-                        } else if (int.Parse(acctkey) == 34)
+                        } else if (int.Parse(acctkey) == (int)I4Define.I4Request.QueryStrategyPosition)
                         {
                             p.OnStrategyPositionUpdate(int.Parse(acctkey), symbol, iCost);
-                        }else if (int.Parse(acctkey) == 35)
+                        }else if (int.Parse(acctkey) == (int)I4Define.I4Request.QuerySimPosition)
                         {
                             p.OnPositionUpdate(int.Parse(acctkey), symbol, iCost, true);
-                        }else if (int.Parse(acctkey) == 36)
+                        }else if (int.Parse(acctkey) == (int)I4Define.I4Request.QueryPositionSpr)
                         {
                             p.OnSpreadPositionUpdate(int.Parse(acctkey), symbol, iCost);
                         }
