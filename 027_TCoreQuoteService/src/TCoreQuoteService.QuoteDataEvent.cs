@@ -471,7 +471,7 @@ namespace TCoreQuoteService
                     {
                         PriceByVolume PriceList = (PriceByVolume)quoteData;
                         //因為ConvertPriceList會convert 0, x(每筆檔數), PriceList.ItemCount, 故此為效能問題, 直接寫大項及小項
-                        PriceByVolumeItem PriceListItem = (PriceByVolumeItem)new PriceByVolumeItemClass();
+                        PriceByVolumeItem PriceListItem = new PriceByVolumeItemClass();
                         // Only item 0 is read. Its ItemCount, not the list's, becomes the count
                         // fed below, and the cache keeps the list together with that item.
                         PriceList.GetItem(0, PriceListItem);

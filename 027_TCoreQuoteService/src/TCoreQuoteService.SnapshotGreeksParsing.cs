@@ -588,7 +588,7 @@ namespace TCoreQuoteService
 							tempGkdata.StraddleStrike = (straddleStrike == long.MinValue) ? long.MinValue : (long)(straddleStrike * 10000000000);
 							// The strike is formatted through the theoretical value conversion, so
 							// it follows the same TheoryVal display rules.
-							tempGkdata.StraddleStrikeString = GreeksConvertToDisplay((int)RootToDisplay.ConvertType.TheoryVal, 0, 0, (decimal)tempGkdata.StraddleStrike);
+							tempGkdata.StraddleStrikeString = GreeksConvertToDisplay((int)RootToDisplay.ConvertType.TheoryVal, 0, 0, tempGkdata.StraddleStrike);
 							break;
 						case "Ask":
 							tempGkdata.Ask = (sot == long.MinValue) ? long.MinValue : (long)(sot * 10000000000);

@@ -79,7 +79,7 @@ namespace TCoreQuoteService
                         // Every strike string must parse as a decimal. decimal.Parse uses the
                         // current culture and throws on bad input, which escapes this method after
                         // the writer lock is released.
-                        strikes.Add(decimal.Parse((string)strikePx));
+                        strikes.Add(decimal.Parse(strikePx));
                     }
                     dctSubQuotePtrRef[symbolKey] = strikes;
                 }
