@@ -14,7 +14,7 @@ namespace TWWatchList
         /// lookup-table handlers and connects. nConnectQuoteAPI is 1 from the start of the
         /// connect (the connected notice may come before Connect returns) and 0 when it fails.
         /// </summary>
-        private void q()
+        private void ConnectQuoteAPI()
         {
             try
             {
@@ -40,7 +40,7 @@ namespace TWWatchList
         /// the account data may come during the connect), wires its command and account handlers
         /// and connects with the program's service key.
         /// </summary>
-        private void u()
+        private void ConnectTradeAPI()
         {
             try
             {

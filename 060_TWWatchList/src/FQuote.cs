@@ -142,8 +142,8 @@ namespace TWWatchList
             this.InitializeComponent();
             if (QuoteAPI == null)
             {
-                // q runs on its own thread. The constructor continues without waiting for it.
-                Thread thread = new Thread(q);
+                // ConnectQuoteAPI runs on its own thread. The constructor continues without waiting for it.
+                Thread thread = new Thread(ConnectQuoteAPI);
                 thread.Start();
 
                 this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>
@@ -157,8 +157,8 @@ namespace TWWatchList
 
             if (TradeAPI == null)
             {
-                // u also runs on its own thread. No order between q and u is kept.
-                Thread thread = new Thread(u);
+                // ConnectTradeAPI also runs on its own thread. No order between the two is kept.
+                Thread thread = new Thread(ConnectTradeAPI);
                 thread.Start();
             }
             myDataGrid.PreviewMouseLeftButtonDown += myDataGrid_PreviewMouseLeftButtonDown; // 因为custom grid header drag and drop, 所以选择DataGrid 特定Column 属性控制不能drag 之机制改为用PreviewMouseLeftButtonDown,IsColumnNeedMouseHitTest,FindVisualParent<OXW.DataGridColumnHeader>
