@@ -63,14 +63,14 @@ namespace WPF.MDI
 
                 // Template parts can be absent from a custom template, so each thumb is
                 // null-checked. Resizing goes back to the state saved in ori_drag_enable.
-                Thumb continue_resizeLeft = (Thumb)this.Template.FindName("ResizeLeft", (MdiChild)this);
-                Thumb continue_resizeTopLeft = (Thumb)this.Template.FindName("ResizeTopLeft", (MdiChild)this);
-                Thumb continue_resizeTop = (Thumb)this.Template.FindName("ResizeTop", (MdiChild)this);
-                Thumb continue_resizeTopRight = (Thumb)this.Template.FindName("ResizeTopRight", (MdiChild)this);
-                Thumb continue_resizeRight = (Thumb)this.Template.FindName("ResizeRight", (MdiChild)this);
-                Thumb continue_resizeBottomRight = (Thumb)this.Template.FindName("ResizeBottomRight", (MdiChild)this);
-                Thumb continue_resizeBottom = (Thumb)this.Template.FindName("ResizeBottom", (MdiChild)this);
-                Thumb continue_resizeBottomLeft = (Thumb)this.Template.FindName("ResizeBottomLeft", (MdiChild)this);
+                Thumb continue_resizeLeft = (Thumb)this.Template.FindName("ResizeLeft", this);
+                Thumb continue_resizeTopLeft = (Thumb)this.Template.FindName("ResizeTopLeft", this);
+                Thumb continue_resizeTop = (Thumb)this.Template.FindName("ResizeTop", this);
+                Thumb continue_resizeTopRight = (Thumb)this.Template.FindName("ResizeTopRight", this);
+                Thumb continue_resizeRight = (Thumb)this.Template.FindName("ResizeRight", this);
+                Thumb continue_resizeBottomRight = (Thumb)this.Template.FindName("ResizeBottomRight", this);
+                Thumb continue_resizeBottom = (Thumb)this.Template.FindName("ResizeBottom", this);
+                Thumb continue_resizeBottomLeft = (Thumb)this.Template.FindName("ResizeBottomLeft", this);
 
                 if (continue_resizeLeft != null)
                 {

@@ -737,7 +737,7 @@ namespace WPF.MDI
                             {
                                 // The (0, hash) pair is published before Dispose, so listeners can
                                 // drop profile data for that instance while it is still alive.
-                                Tuple<int, int> sendcontent = new Tuple<int, int>((int)0, d.GetHashCode());
+                                Tuple<int, int> sendcontent = new Tuple<int, int>(0, d.GetHashCode());
                                 sendProfileDataPlatform.Publish(sendcontent);
                                 d.Dispose();
                                 I4Framework.Func.SystemLogger(LogStatus.DEBUG, this, "[ReleaseTabItem] Dispose " + d.ToString() + " " + d.GetHashCode().ToString());
@@ -748,7 +748,7 @@ namespace WPF.MDI
                             IDisposable content_idisposable = item.DataContext as IDisposable;
                             if (content_idisposable != null)
                             {
-                                Tuple<int, int> sendcontent = new Tuple<int, int>((int)0, content_idisposable.GetHashCode());
+                                Tuple<int, int> sendcontent = new Tuple<int, int>(0, content_idisposable.GetHashCode());
                                 sendProfileDataPlatform.Publish(sendcontent);
                                 content_idisposable.Dispose();
                                 I4Framework.Func.SystemLogger(LogStatus.DEBUG, this, "[ReleaseTabItem] Dispose " + content_idisposable.ToString() + " " + content_idisposable.GetHashCode().ToString());

@@ -651,7 +651,7 @@ namespace WPF.MDI
             {
                 // If ActualHeight cannot be read, the error is logged and snapping falls back to
                 // panel edges and 0.
-                var maxHeight = (double)(Container.ActualHeight) - MenuBarHeight;
+                var maxHeight = Container.ActualHeight - MenuBarHeight;
                 Numbers.Add(maxHeight);
             }
             catch (Exception ex)
@@ -687,7 +687,7 @@ namespace WPF.MDI
             Numbers.Add(0);
             try
             {
-                var maxWidth = (double)(Container.ActualWidth);
+                var maxWidth = Container.ActualWidth;
                 Numbers.Add(maxWidth);
             }
             catch (Exception ex)
