@@ -72,7 +72,7 @@ namespace TWConsecutive
         /// 釋放連線: run on its own thread once the panel has left its host; the strategies go on
         /// running at the core.
         /// </summary>
-        private void al()
+        private void ReleaseConnections()
         {
             try
             {

@@ -468,7 +468,7 @@ namespace TWConsecutive
                     Func.UnRegisterMessage(this, "DockTrader_SetLayoutName");
                     Func.UnRegisterMessage(this, "DockTrader_LayoutChanging");
                     Func.UnRegisterMessage(this, "DockTrader_ChangeSymbolOPT2");
-                    new Thread(al).Start();
+                    new Thread(ReleaseConnections).Start();
 
                     // The grid's children are cleared at ContextIdle so that pending layout and
                     // render work for the closing panel finishes first.
