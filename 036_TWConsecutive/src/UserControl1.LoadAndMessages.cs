@@ -237,7 +237,7 @@ namespace TWConsecutive
                 MenuItem theContentItem = new MenuItem();
                 // This frozen-column item is built but never added to the menu; the next
                 // assignment replaces the reference.
-                theContentItem.Header = Func.GetResource("TWConsecutive.FrozenColumn", (object)"").ToString();
+                theContentItem.Header = Func.GetResource("TWConsecutive.FrozenColumn", "").ToString();
                 theContentItem.Tag = 1;
                 theContentItem.FontSize = dbFontsize;
                 theContentItem.Click += subitem_Click;
@@ -249,7 +249,7 @@ namespace TWConsecutive
 
 
                 theContentItem = new MenuItem();
-                theContentItem.Header = Func.GetResource("TWConsecutive.ColumnSetting", (object)"Column Setting").ToString();
+                theContentItem.Header = Func.GetResource("TWConsecutive.ColumnSetting", "Column Setting").ToString();
                 theContentItem.Tag = 2;
                 theContentItem.FontSize = dbFontsize;
                 theContentItem.Click += subitem_Click;
@@ -449,10 +449,10 @@ namespace TWConsecutive
                             if (dlgInfo.ChkShowNextTime.IsChecked.Value)
                                 break;
                             dlgInfo.Owner = Application.Current.MainWindow;
-                            dlgInfo.tbMsg.Text = Func.GetResource("TWConsecutive.MsgBox.k17", (object)"關閉視窗,洗價功能仍會在背景執行").ToString();
+                            dlgInfo.tbMsg.Text = Func.GetResource("TWConsecutive.MsgBox.k17", "關閉視窗,洗價功能仍會在背景執行").ToString();
                             dlgInfo.ChkShowNextTime.Visibility = Visibility.Visible;
                             dlgInfo.txtShowNextTime.Visibility = Visibility.Visible;
-                            dlgInfo.txtShowNextTime.Text = Func.GetResource("TWConsecutive.MsgBox.k18", (object)"下次不再提示").ToString();
+                            dlgInfo.txtShowNextTime.Text = Func.GetResource("TWConsecutive.MsgBox.k18", "下次不再提示").ToString();
                             dlgInfo.btnOk.Margin = new Thickness(0);
                             dlgInfo.ShowDialog();
                             break;

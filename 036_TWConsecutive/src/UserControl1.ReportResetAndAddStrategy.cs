@@ -20,7 +20,7 @@ namespace TWConsecutive
     {
                 private void TradeAPI_OnReportReset()
         {
-            SystemLogger(LogStatus.DEBUG, (object)this, new string[1]
+            SystemLogger(LogStatus.DEBUG, this, new string[1]
             {
         "[TradeAPI_OnReportReset]"
             });
@@ -43,7 +43,7 @@ namespace TWConsecutive
                     // then fetches one execution report by id, and a return of 1 means it was
                     // filled. Only reports whose Strategy is "TWConsecutive" are used.
                     int reportData1 = TradeAPI.GetReportData(3, "", reportFilterClass);
-                    SystemLogger(LogStatus.DEBUG, (object)this,
+                    SystemLogger(LogStatus.DEBUG, this,
                         "[TradeAPI_OnReportReset] ThreadStart reports.Count = " +
                         reportFilterClass.Count.ToString() + " nRet=" + reportData1.ToString());
                     Application.Current.Dispatcher.Invoke((Action)(() => ConditionList2.Clear()));
@@ -79,7 +79,7 @@ namespace TWConsecutive
                             if (!string.IsNullOrEmpty(str))
                             {
                                 dict_userkey_price[strArray1[0]] = str;
-                                Logger.Debug((object)this,
+                                Logger.Debug(this,
                                     "[TradeAPI_OnReportReset] add price UserKey1=" + strArray1[0] + " Price=" + str);
                             }
 
@@ -144,7 +144,7 @@ namespace TWConsecutive
                                     // qualifying report replaces earlier ones.
                                     dict_userkey_report[strArray1[0]].Clear();
                                     dict_userkey_report[strArray1[0]].Add(reportData2.ReportID);
-                                    Logger.Debug((object)this,
+                                    Logger.Debug(this,
                                         "[TradeAPI_OnReportReset] UserKey1=" + reportData2.UserKey1 +
                                         " TransactTime=" +
                                         reportData2.TransactTime.ToString() + " ContIOCState=" +
@@ -209,7 +209,7 @@ namespace TWConsecutive
                                             }
                                             catch (Exception ex)
                                             {
-                                                Logger.Exception((object)this, ex);
+                                                Logger.Exception(this, ex);
                                             }
                                             // The rebuilt row starts with StartStatus false, zero
                                             // CumQty and LeaveQty, and an empty memo. The other
@@ -248,7 +248,7 @@ namespace TWConsecutive
                         }
                     }
 
-                    Logger.Debug((object)this, "LoadStrategy TradeAPI_OnReportReset");
+                    Logger.Debug(this, "LoadStrategy TradeAPI_OnReportReset");
                     // A request is queued first, then the worker is started once or resumed, so it
                     // always finds work waiting.
                     LoadStrategyQueue.Enqueue("LoadStrategy");
@@ -262,7 +262,7 @@ namespace TWConsecutive
                 }
                 catch (Exception ex)
                 {
-                    this.WriteLog(string.Format("{0}", (object)ex), true, nameof(TradeAPI_OnReportReset));
+                    this.WriteLog(string.Format("{0}", ex), true, nameof(TradeAPI_OnReportReset));
                 }
             })).Start();
         }
@@ -322,14 +322,14 @@ namespace TWConsecutive
                     return;
                 if (this.TradeAPI == null)
                 {
-                    string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k01", (object)"無TCore連線")).ToString();
+                    string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k01", "無TCore連線")).ToString();
                     this.ShowMessageBox(messageBoxText);
                 }
                 else
                 {
                     if (this.selectedAccount == null)
                     {
-                        string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k02", (object)"帳號無法新增")).ToString();
+                        string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k02", "帳號無法新增")).ToString();
                         this.ShowMessageBox(messageBoxText);
                     }
                     else
@@ -345,21 +345,21 @@ namespace TWConsecutive
                             str1 = "";
                         if (string.IsNullOrEmpty(str1))
                         {
-                            string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k02", (object)"帳號無法新增")).ToString();
+                            string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k02", "帳號無法新增")).ToString();
                             this.ShowMessageBox(messageBoxText);
                         }
                         else
                         {
                             if (this.cbStrike1.SelectedItem == null || (this.cbStrike1.SelectedItem as ComboBoxItem).Tag == null || string.IsNullOrEmpty(this.m_symbol1))
                             {
-                                string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k03", (object)"商品1無法新增")).ToString();
+                                string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k03", "商品1無法新增")).ToString();
                                 this.ShowMessageBox(messageBoxText);
                             }
                             else
                             {
                                 if (this.cbStrike2.SelectedItem == null || (this.cbStrike2.SelectedItem as ComboBoxItem).Tag == null || string.IsNullOrEmpty(this.m_symbol2))
                                 {
-                                    string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k04", (object)"商品2無法新增")).ToString();
+                                    string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k04", "商品2無法新增")).ToString();
                                     this.ShowMessageBox(messageBoxText);
                                 }
                                 else
@@ -377,13 +377,13 @@ namespace TWConsecutive
                                         case 0:
                                             if (this.cbStrike1.SelectedItem == null || this.cbStrike2.SelectedItem == null)
                                             {
-                                                string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k05", (object)"履約價無法新增")).ToString();
+                                                string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k05", "履約價無法新增")).ToString();
                                                 this.ShowMessageBox(messageBoxText);
                                                 return;
                                             }
                                             if ((this.cbStrike1.SelectedItem as ComboBoxItem).Content as string == (this.cbStrike2.SelectedItem as ComboBoxItem).Content as string)
                                             {
-                                                string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k06", (object)"請選不同履約價")).ToString();
+                                                string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k06", "請選不同履約價")).ToString();
                                                 this.ShowMessageBox(messageBoxText);
                                                 return;
                                             }
@@ -391,13 +391,13 @@ namespace TWConsecutive
                                         case 1:
                                             if (this.cbMonth1.SelectedItem == null || this.cbMonth2.SelectedItem == null)
                                             {
-                                                string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k07", (object)"無法新增")).ToString();
+                                                string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k07", "無法新增")).ToString();
                                                 this.ShowMessageBox(messageBoxText);
                                                 return;
                                             }
                                             if ((this.cbMonth1.SelectedItem as ComboBoxItem).Content as string == (this.cbMonth2.SelectedItem as ComboBoxItem).Content as string)
                                             {
-                                                string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k08", (object)"請選不同月份")).ToString();
+                                                string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k08", "請選不同月份")).ToString();
                                                 this.ShowMessageBox(messageBoxText);
                                                 return;
                                             }
@@ -405,7 +405,7 @@ namespace TWConsecutive
                                     }
                                     if (this.cbStrategyCondition.Items.Count < 1 || this.cbStrategyCondition.SelectedItem == null)
                                     {
-                                        string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k09", (object)"條件無法新增")).ToString();
+                                        string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k09", "條件無法新增")).ToString();
                                         this.ShowMessageBox(messageBoxText);
                                         return;
                                     }
@@ -414,7 +414,7 @@ namespace TWConsecutive
                                     // values pass.
                                     if (!float.TryParse(this.tBoxPrice.Text, out result1))
                                     {
-                                        string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k10", (object)"價格無法新增")).ToString();
+                                        string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k10", "價格無法新增")).ToString();
                                         this.ShowMessageBox(messageBoxText);
                                         return;
                                     }
@@ -422,7 +422,7 @@ namespace TWConsecutive
                                     // Volume must be a whole number of at least 1.
                                     if (!int.TryParse(this.tBoxVolume.Text, out result2) || result2 < 1)
                                     {
-                                        string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k11", (object)"量無法新增")).ToString();
+                                        string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k11", "量無法新增")).ToString();
                                         this.ShowMessageBox(messageBoxText);
                                         return;
                                     }
@@ -430,7 +430,7 @@ namespace TWConsecutive
                                     // is set. For example, 7 lots at night is rejected.
                                     if (this.chBoxMarket.IsChecked.Value && (result2 > 10 || (this.isNightTime && result2 > 5)))
                                     {
-                                        string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k11", (object)"量無法新增")).ToString();
+                                        string messageBoxText = ((object)Func.GetResource("TWConsecutive.MsgBox.k11", "量無法新增")).ToString();
                                         this.ShowMessageBox(messageBoxText);
                                         return;
                                     }
@@ -537,7 +537,7 @@ namespace TWConsecutive
                                             return;
                                         this.DoSubSymbol(this.m_symbol2);
                                     })).Start();
-                                    this.SystemLogger(LogStatus.DEBUG, (object)this, "[BtnAddStrategy_Click] 條件清單 Add ●[Market]" + this.tBlockPrice.Text + "=" + this.tBlockPrice.Tag?.ToString() + " " + newOrder2ClassP.UserKey2);
+                                    this.SystemLogger(LogStatus.DEBUG, this, "[BtnAddStrategy_Click] 條件清單 Add ●[Market]" + this.tBlockPrice.Text + "=" + this.tBlockPrice.Tag?.ToString() + " " + newOrder2ClassP.UserKey2);
                                     // The settings are written before NewOrder2 is sent, so the
                                     // strategy is saved even when sending fails.
                                     string iniPath = Prop.AppUsersRootPath + "TWConsecutive_" + rowData.LoginID + ".ini";
@@ -573,7 +573,7 @@ namespace TWConsecutive
                                     NOPFutOpt nopFutOpt = newOrder2ClassP;
                                     bool startStatus = rowData.StartStatus;
                                     string msg = "[BtnAddStrategy_Click][NewOrder2] ret=" + num1.ToString() + " ●[BrokerID]" + nopFutOpt.BrokerID + " ●[Account]" + nopFutOpt.Account + " ●[SymbolA]" + nopFutOpt.SymbolA + " ●[SymbolB]" + nopFutOpt.SymbolB + " ●[Price]" + nopFutOpt.Price + " ●[Side1]" + (object)nopFutOpt.Side1 + " ●[Side2]" + (object)nopFutOpt.Side2 + " ●[TimeInForce]" + (object)nopFutOpt.TimeInForce + " ●[OrderType]" + (object)nopFutOpt.OrderType + " ●[TouchPrice]" + nopFutOpt.TouchPrice + " ●[TouchField]" + (object)nopFutOpt.TouchField + " ●[TouchCondition]" + (object)nopFutOpt.TouchCondition + " ●[OrderQty]" + (object)nopFutOpt.OrderQty + " ●[PositionEffect]" + (object)nopFutOpt.PositionEffect + " ●[Synthetic]" + (object)nopFutOpt.Synthetic + " ●[Consecutive]" + (object)nopFutOpt.Consecutive + " ●[NumberOfRetries]" + (object)nopFutOpt.NumberOfRetries + " ●[Strategy]" + nopFutOpt.Strategy + " ●[UserKey1]" + nopFutOpt.UserKey1 + " ●[UserKey2]" + nopFutOpt.UserKey2 + " ●[Market]" + this.tBlockPrice.Text + "=" + this.tBlockPrice.Tag?.ToString() + " StartStatus=" + startStatus.ToString();
-                                    this.SystemLogger(LogStatus.DEBUG, (object)this, msg);
+                                    this.SystemLogger(LogStatus.DEBUG, this, msg);
                                     // A negative return is an error code. The message goes into
                                     // the row's Memo only, because the INI Memo was already
                                     // written empty above.
@@ -581,7 +581,7 @@ namespace TWConsecutive
                                     {
                                         string newOrderErrorMsg = Util.GetNewOrderErrorMsg(num1);
                                         rowData.Memo = newOrderErrorMsg + "(" + num1.ToString() + ")";
-                                        this.SystemLogger(LogStatus.DEBUG, (object)this, "[BtnAddStrategy_Click][New Order] ret=" + num1.ToString() + " error message=" + newOrderErrorMsg);
+                                        this.SystemLogger(LogStatus.DEBUG, this, "[BtnAddStrategy_Click][New Order] ret=" + num1.ToString() + " error message=" + newOrderErrorMsg);
                                     }
                                     // This queues a price update request, then starts the updater
                                     // once or resumes it.
@@ -602,7 +602,7 @@ namespace TWConsecutive
             }
             catch (Exception ex)
             {
-                this.WriteLog(string.Format("{0}", (object)ex), true, nameof(BtnAddStrategy_Click));
+                this.WriteLog(string.Format("{0}", ex), true, nameof(BtnAddStrategy_Click));
             }
         }
     }
