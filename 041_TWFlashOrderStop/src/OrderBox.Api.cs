@@ -14,7 +14,7 @@ namespace TWFlashOrderStop
         /// Connect's quote thread: the panel's own quote client with its handlers, logged in; the
         /// connection message then subscribes the symbol shown (QuoteAPI_OnCommandMsg).
         /// </summary>
-        private void x()
+        private void InitialQuoteAPI()
         {
             try
             {
@@ -31,7 +31,7 @@ namespace TWFlashOrderStop
         /// Connect's trade thread: the panel's own trade client with its handlers, connected (the
         /// account list follows as OnAccountUpdate), then the working orders it already holds.
         /// </summary>
-        private void y()
+        private void InitialTradeAPI()
         {
             try
             {
@@ -45,7 +45,7 @@ namespace TWFlashOrderStop
         }
 
         /// <summary>The unload thread of a panel taken off its layout: both clients disconnected.</summary>
-        private void ad()
+        private void DisconnectAPIs()
         {
             try
             {

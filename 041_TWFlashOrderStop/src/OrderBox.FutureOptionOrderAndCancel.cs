@@ -673,7 +673,7 @@ namespace TWFlashOrderStop
                     bQuoteApi = true;
                     if (this.QuoteAPI == null)
                     {
-                        Thread ThreadInitialQuoteAPI = new Thread(x);
+                        Thread ThreadInitialQuoteAPI = new Thread(InitialQuoteAPI);
                         ThreadInitialQuoteAPI.Start();
                     }
 
@@ -691,7 +691,7 @@ namespace TWFlashOrderStop
                     bTradeApi = true;
                     if (this.TradeAPI == null)
                     {
-                        Thread ThreadInitialTradeAPI = new Thread(y);
+                        Thread ThreadInitialTradeAPI = new Thread(InitialTradeAPI);
                         ThreadInitialTradeAPI.Start();
                     }
                 }

@@ -884,7 +884,7 @@ namespace TWFlashOrderStop
                         if (m_timerCheckOrder.IsEnabled)
                             m_timerCheckOrder.Stop();
 
-                        Thread thr = new Thread(ad);
+                        Thread thr = new Thread(DisconnectAPIs);
                         thr.Start();
                         // Clearing is queued at ContextIdle, below input and render priority, so
                         // it runs after pending work on the dispatcher.
