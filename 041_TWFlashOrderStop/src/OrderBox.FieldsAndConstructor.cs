@@ -611,7 +611,7 @@ namespace TWFlashOrderStop
                     // is.
                     if (orderType == "2" || (btnRODSM.Visibility == Visibility.Hidden) && (btnRODSL.Visibility == Visibility.Hidden))
                     {
-                        BtnRODClick(2, "ROD");
+                        BtnRODClick((int)ProdcutOrder.ROD, "ROD");
                     }
                     else if (orderType == "3")
                     {
@@ -619,11 +619,11 @@ namespace TWFlashOrderStop
                         // to RODSL.
                         if (btnRODSM.Visibility == Visibility.Hidden)
                         {
-                            BtnRODClick(4, "RODSL");
+                            BtnRODClick((int)ProdcutOrder.RODSL, "RODSL");
                         }
                         else
                         {
-                            BtnRODClick(3, "RODSM");
+                            BtnRODClick((int)ProdcutOrder.RODSM, "RODSM");
                         }
                     }
                     else if (orderType == "4")
@@ -632,17 +632,17 @@ namespace TWFlashOrderStop
                         // to plain ROD rather than RODSM.
                         if (btnRODSL.Visibility == Visibility.Hidden)
                         {
-                            BtnRODClick(2, "ROD");
+                            BtnRODClick((int)ProdcutOrder.ROD, "ROD");
                         }
                         else
                         {
-                            BtnRODClick(4, "RODSL");
+                            BtnRODClick((int)ProdcutOrder.RODSL, "RODSL");
                         }
                     }
                     else
                     {
                         // Any other saved value, including an empty one, selects plain ROD.
-                        BtnRODClick(2, "ROD");
+                        BtnRODClick((int)ProdcutOrder.ROD, "ROD");
                     }
                 }
                 #endregion

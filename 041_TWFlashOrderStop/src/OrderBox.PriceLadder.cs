@@ -594,13 +594,13 @@ namespace TWFlashOrderStop
                         }
 
                         //如果ShareMargin 高於成交價棄市
-                        if (Global.RODType == 3 && TCoreAPI.Util.ConvertToTrade(symbol, Listdata[i].Price) < tradingPrice)
+                        if (Global.RODType == (int)ProdcutOrder.RODSM && TCoreAPI.Util.ConvertToTrade(symbol, Listdata[i].Price) < tradingPrice)
                         {
                             Listdata[i].Ask = "SM";
                             bZeroAsk = false;
                         }
                         //如果ShareLimit 高於成交價棄市
-                        else if (Global.RODType == 4 && TCoreAPI.Util.ConvertToTrade(symbol, Listdata[i].Price) < tradingPrice)
+                        else if (Global.RODType == (int)ProdcutOrder.RODSL && TCoreAPI.Util.ConvertToTrade(symbol, Listdata[i].Price) < tradingPrice)
                         {
                             Listdata[i].Ask = "SL";
                             bZeroAsk = false;
@@ -625,13 +625,13 @@ namespace TWFlashOrderStop
                         }
 
                         //如果ShareMargin 高於成交價棄市
-                        if (Global.RODType == 3 && TCoreAPI.Util.ConvertToTrade(symbol, Listdata[i].Price) > tradingPrice)
+                        if (Global.RODType == (int)ProdcutOrder.RODSM && TCoreAPI.Util.ConvertToTrade(symbol, Listdata[i].Price) > tradingPrice)
                         {
                             Listdata[i].Bid = "SM";
                             bZeroBid = false;
                         }
                         //如果ShareLimit 高於成交價棄市
-                        else if (Global.RODType == 4 && TCoreAPI.Util.ConvertToTrade(symbol, Listdata[i].Price) > tradingPrice)
+                        else if (Global.RODType == (int)ProdcutOrder.RODSL && TCoreAPI.Util.ConvertToTrade(symbol, Listdata[i].Price) > tradingPrice)
                         {
                             Listdata[i].Bid = "SL";
                             bZeroBid = false;
