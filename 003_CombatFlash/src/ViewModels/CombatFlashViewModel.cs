@@ -3519,56 +3519,56 @@ namespace CombatFlash.ViewModels
 
             // The result is a list like "TYPE:TIF,TIF;TYPE:TIF". Each non-empty entry must contain
             // ':'. The first time in force listed for a type is the default NewOrder uses.
-            string text = AccountService.GetTimeInForce(SelectTradingAccount.BrokerId, SelectTradingAccount.AccountId, this.Symbol, 0);
-            this.CommonLogs.Debug(this, "[GetOrderTypeMatrix] GetOrderTypeMatrix brokerid=" + this.SelectTradingAccount.BrokerId + " account=" + this.SelectTradingAccount.AccountId + " symbol=" + this.Symbol + " result=" + text);
-            string[] array = text.Split(
+            string matrix = AccountService.GetTimeInForce(SelectTradingAccount.BrokerId, SelectTradingAccount.AccountId, this.Symbol, 0);
+            this.CommonLogs.Debug(this, "[GetOrderTypeMatrix] GetOrderTypeMatrix brokerid=" + this.SelectTradingAccount.BrokerId + " account=" + this.SelectTradingAccount.AccountId + " symbol=" + this.Symbol + " result=" + matrix);
+            string[] entries = matrix.Split(
             new char[]
             {
                 ';'
             });
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < entries.Length; i++)
             {
-                string text2 = array[i];
-                if (text2 != string.Empty)
+                string entry = entries[i];
+                if (entry != string.Empty)
                 {
-                    string[] array2 = text2.Split(
+                    string[] typeAndTifs = entry.Split(
                     new char[]
                     {
                         ':'
                     });
-                    List<string> value = array2[1].Split(
+                    List<string> timesInForce = typeAndTifs[1].Split(
                     new char[]
                     {
                         ','
                     }).ToList<string>();
-                    dict_orderTypeMatrix[array2[0]] = value;
+                    dict_orderTypeMatrix[typeAndTifs[0]] = timesInForce;
                 }
             }
             // Flag 1 asks for the synthetic order types: MIT, LIT, STOP, STPLMT, TSTOP and TSTPLMT
             // for the exits.
-            string text3 = this.AccountService.GetTimeInForce(this.SelectTradingAccount.BrokerId, this.SelectTradingAccount.AccountId, this.Symbol, 1);
-            this.CommonLogs.Debug(this, "[GetOrderTypeMatrix] GetOrderTypeMatrix synthetic=1 brokerid=" + this.SelectTradingAccount.BrokerId + " account=" + this.SelectTradingAccount.AccountId + " symbol=" + this.Symbol + " result=" + text3);
-            array = text3.Split(
+            string syntheticMatrix = this.AccountService.GetTimeInForce(this.SelectTradingAccount.BrokerId, this.SelectTradingAccount.AccountId, this.Symbol, 1);
+            this.CommonLogs.Debug(this, "[GetOrderTypeMatrix] GetOrderTypeMatrix synthetic=1 brokerid=" + this.SelectTradingAccount.BrokerId + " account=" + this.SelectTradingAccount.AccountId + " symbol=" + this.Symbol + " result=" + syntheticMatrix);
+            entries = syntheticMatrix.Split(
             new char[]
             {
                 ';'
             });
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < entries.Length; i++)
             {
-                string text2 = array[i];
-                if (text2 != string.Empty)
+                string entry = entries[i];
+                if (entry != string.Empty)
                 {
-                    string[] array2 = text2.Split(
+                    string[] typeAndTifs = entry.Split(
                     new char[]
                     {
                         ':'
                     });
-                    List<string> value = array2[1].Split(
+                    List<string> timesInForce = typeAndTifs[1].Split(
                     new char[]
                     {
                         ','
                     }).ToList<string>();
-                    dict_orderTypeMatrix_synthetic[array2[0]] = value;
+                    dict_orderTypeMatrix_synthetic[typeAndTifs[0]] = timesInForce;
                 }
             }
         }
