@@ -106,7 +106,7 @@ namespace LanneLio
             // 驅動畫面
             this.Loaded += TitleBarQuote_Loaded;
 
-            new Thread(z).Start();
+            new Thread(TCoreCreateThread).Start();
 
             //轉檔utf-8
             ConvertFileToUtf8();
@@ -133,7 +133,7 @@ namespace LanneLio
         /// The quote client of the strip: quotes, reconnects and the watch-list user settings,
         /// connected to the trading core. It is kept before it connects, as its handlers use it.
         /// </summary>
-        private void z()
+        private void TCoreCreateThread()
         {
             try
             {
