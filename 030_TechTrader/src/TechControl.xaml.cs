@@ -497,7 +497,7 @@ namespace TechTrader
                         //30分綜合數據按鈕
                         if (m_parent.GetType() == typeof(UserControl1))
                         {
-                            UserControl1 uct = m_parent as UserControl1;
+                            UserControl1 uct = m_parent;
                             // The button is hidden first and shown again only for a symbol with
                             // two or more tradable sessions in minute mode.
                             uct.btnDataMode.Visibility = System.Windows.Visibility.Hidden;      //放在這,讓comb不要suside

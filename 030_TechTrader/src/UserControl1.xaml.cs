@@ -1275,7 +1275,7 @@ namespace TechTrader
 		                    defaultDays = mainControl.getDefaultDays(m_type, m_interval);
 		                    // Non-minute types map to the combo entries after the minute list, at
 		                    // minsList.Count + type.
-		                    cboMinsType.SelectedIndex = minsList.Count + (int)m_type;
+		                    cboMinsType.SelectedIndex = minsList.Count + m_type;
 		                }
 		                I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.TRACE, this, "addSymbol:AddTab:"+m_symbol+":type:"+m_type.ToString()+":days:"+defaultDays.ToString());
 	                    isAddTab = false;
@@ -1544,7 +1544,7 @@ namespace TechTrader
                         }
                         else
                         {
-                            cboMinsType.SelectedIndex = minsList.Count +(int)tec.m_type;
+                            cboMinsType.SelectedIndex = minsList.Count + tec.m_type;
                         }
                     }
                 }
@@ -1871,10 +1871,10 @@ namespace TechTrader
 				                    }
 				                    else
 				                    {
-				                        cboMinsType.SelectedIndex = minsList.Count + (int)m_typeCtrl.m_type;
+				                        cboMinsType.SelectedIndex = minsList.Count + m_typeCtrl.m_type;
 				                    }
 				                    tec.ChangePeriod(m_typeCtrl.m_type, m_typeCtrl.m_minute_interval, m_typeCtrl.m_day_count_minK);
-				                    ShowHideDataMode((int)m_typeCtrl.m_type);
+				                    ShowHideDataMode(m_typeCtrl.m_type);
 				                    isAddTab = false;
 			                    }
 			                }
@@ -1905,10 +1905,10 @@ namespace TechTrader
 			                    }
 			                    else
 			                    {
-			                        cboMinsType.SelectedIndex = minsList.Count + (int)m_typeCtrl.m_type;
+			                        cboMinsType.SelectedIndex = minsList.Count + m_typeCtrl.m_type;
 			                    }
 			                    tec.ChangePeriod(m_typeCtrl.m_type, m_typeCtrl.m_minute_interval, m_typeCtrl.m_day_count_minK);
-			                    ShowHideDataMode((int)m_typeCtrl.m_type);
+			                    ShowHideDataMode(m_typeCtrl.m_type);
 			                    isAddTab = false;
 			                }
 		                }
@@ -2045,10 +2045,10 @@ namespace TechTrader
                         }
                         else
                         {
-                            cboMinsType.SelectedIndex = minsList.Count + (int)m_typeCtrl.m_type;
+                            cboMinsType.SelectedIndex = minsList.Count + m_typeCtrl.m_type;
                         }
                         tec.ChangePeriod(m_typeCtrl.m_type, m_typeCtrl.m_minute_interval, m_typeCtrl.m_day_count_minK);
-                        ShowHideDataMode((int)m_typeCtrl.m_type);
+                        ShowHideDataMode(m_typeCtrl.m_type);
                         isAddTab = false;
                 	}
                 	WriteUserSettingFile();
@@ -2073,10 +2073,10 @@ namespace TechTrader
                                 }
                                 else
                                 {
-                                    cboMinsType.SelectedIndex = minsList.Count + (int)m_typeCtrl.m_type;
+                                    cboMinsType.SelectedIndex = minsList.Count + m_typeCtrl.m_type;
                                 }
                                 tec.ChangePeriod(m_typeCtrl.m_type, m_typeCtrl.m_minute_interval, m_typeCtrl.m_day_count_minK);
-                                ShowHideDataMode((int)m_typeCtrl.m_type);
+                                ShowHideDataMode(m_typeCtrl.m_type);
                                 isAddTab = false;
                             }
                             else
@@ -2121,10 +2121,10 @@ namespace TechTrader
 		                                }
 		                                else
 		                                {
-		                                    cboMinsType.SelectedIndex = minsList.Count + (int)m_typeCtrl.m_type;
+		                                    cboMinsType.SelectedIndex = minsList.Count + m_typeCtrl.m_type;
 		                                }
 		                                tec.ChangePeriod(m_typeCtrl.m_type, m_typeCtrl.m_minute_interval, m_typeCtrl.m_day_count_minK);
-		                                ShowHideDataMode((int)m_typeCtrl.m_type);
+		                                ShowHideDataMode(m_typeCtrl.m_type);
 		                                isAddTab = false;
 		                            }
 		                            else
@@ -2173,10 +2173,10 @@ namespace TechTrader
 		                                }
 		                                else
 		                                {
-		                                    cboMinsType.SelectedIndex = minsList.Count + (int)m_typeCtrl.m_type;
+		                                    cboMinsType.SelectedIndex = minsList.Count + m_typeCtrl.m_type;
 		                                }
 		                                tec.ChangePeriod(m_typeCtrl.m_type, m_typeCtrl.m_minute_interval, m_typeCtrl.m_day_count_minK);
-		                                ShowHideDataMode((int)m_typeCtrl.m_type);
+		                                ShowHideDataMode(m_typeCtrl.m_type);
 		                                isAddTab = false;
 		                            }
 	                            }
@@ -2484,9 +2484,9 @@ namespace TechTrader
                 }
                 else
                 {
-                    cboMinsType.SelectedIndex = minsList.Count + (int)t.m_type;
+                    cboMinsType.SelectedIndex = minsList.Count + t.m_type;
                 }
-                ShowHideDataMode((int)t.m_type);
+                ShowHideDataMode(t.m_type);
                 isAddTab = false;
                 if(!string.IsNullOrWhiteSpace(strTechChartUserSettingFilePath))
 			    {
@@ -2975,7 +2975,7 @@ namespace TechTrader
                     }
                     tec.ChangePeriod(type, interval, defaultDays);
                     
-                    ShowHideDataMode((int)type);
+                    ShowHideDataMode(type);
                 }
             }
         }
@@ -3679,7 +3679,7 @@ namespace TechTrader
                         }
                         else
                         {
-                            cboMinsType.SelectedIndex = minsList.Count +(int)tec.m_type;
+                            cboMinsType.SelectedIndex = minsList.Count + tec.m_type;
                         }
                     }
                 }
