@@ -93,7 +93,7 @@ namespace DockWeb
                     Debug.WriteLine("Could not open registry key to set IE11 for browser control");
                     return;
                 }
-                Key.SetValue(appName, unchecked((int)11001), RegistryValueKind.DWord);
+                Key.SetValue(appName, 11001, RegistryValueKind.DWord);
 
                 int value = (int)Key.GetValue(appName);
                 if (value != 11001)

@@ -85,7 +85,7 @@ namespace DockWeb
                     return;
                 }
 
-                Regkey.SetValue(appName, unchecked((int)11001), Microsoft.Win32.RegistryValueKind.DWord);
+                Regkey.SetValue(appName, 11001, Microsoft.Win32.RegistryValueKind.DWord);
                 var value = (int)Regkey.GetValue(appName);
 
                 if (value != 11001)
@@ -282,7 +282,7 @@ namespace DockWeb
                             for (int index = 0; index < itemCount; ++index)
                             {
                                 ADIAccount adiAcc = new ADIAccount();
-                                int rcode = TradeAPI.GetAccountData((int)dataType, index, "", adiAcc);
+                                int rcode = TradeAPI.GetAccountData(dataType, index, "", adiAcc);
 
                                 if (rcode != 1)
                                 {
