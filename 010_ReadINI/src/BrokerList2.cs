@@ -43,9 +43,7 @@ namespace ReadINI
 				string brokerkey = "";
 				foreach (string text in array)
 				{
-					bool flag6 = text.StartsWith("[") && text.Contains("]");
-					bool flag7 = flag6;
-					if (flag7)
+					if (text.StartsWith("[") && text.Contains("]"))
 					{
 						// The first bracket line creates the entry with an empty name, which a
 						// later BrokerName line replaces.
@@ -54,24 +52,18 @@ namespace ReadINI
 					}
 					else
 					{
-						bool flag8 = text.Contains("=");
-						bool flag9 = flag8;
-						if (flag9)
+						if (text.Contains("="))
 						{
 							string[] array2 = text.Split('=');
 							string text2 = array2[0].Trim();
 							string text3 = array2[1].Trim();
-							bool flag10 = text2 == "BrokerName";
-							bool flag11 = flag10;
-							if (flag11)
+							if (text2 == "BrokerName")
 							{
 								dict_BrokerList[brokerkey] = text3;
 							}
 							else
 							{
-								bool flag12 = text2 == "SessionKey";
-								bool flag13 = flag12;
-								if (flag13)
+								if (text2 == "SessionKey")
 								{
 									// Entries are trimmed and empty ones dropped, so "X||Y" yields
 									// two session keys.
@@ -80,9 +72,7 @@ namespace ReadINI
 									string[] array5 = array4;
 									foreach (string text5 in array5)
 									{
-										bool flag14 = text5.Trim() != "";
-										bool flag15 = flag14;
-										if (flag15)
+										if (text5.Trim() != "")
 										{
 											list.Add(text5.Trim());
 										}
@@ -91,18 +81,14 @@ namespace ReadINI
 								}
 								else
 								{
-									bool flag16 = text2 == "SessionName";
-									bool flag17 = flag16;
-									if (flag17)
+									if (text2 == "SessionName")
 									{
 										string[] array6 = text3.Split('|');
 										List<string> list2 = new List<string>();
 										string[] array5 = array6;
 										foreach (string text6 in array5)
 										{
-											bool flag18 = text6.Trim() != "";
-											bool flag19 = flag18;
-											if (flag19)
+											if (text6.Trim() != "")
 											{
 												list2.Add(text6.Trim());
 											}
@@ -111,9 +97,7 @@ namespace ReadINI
 									}
 									else
 									{
-										bool flag20 = text2 == "SessionType";
-										bool flag21 = flag20;
-										if (flag21)
+										if (text2 == "SessionType")
 										{
 											dict_BrokerSessionType[brokerkey] = text3;
 										}

@@ -40,9 +40,7 @@ namespace ReadINI
 					foreach (string text2 in array4)
 					{
 						// Entries are trimmed, as BrokerList compares trimmed values.
-						bool flag = text2.Trim() != "" && !list_sessionType.Contains(text2.Trim());
-						bool flag2 = flag;
-						if (flag2)
+						if (text2.Trim() != "" && !list_sessionType.Contains(text2.Trim()))
 						{
 							list_sessionType.Add(text2.Trim());
 						}
