@@ -173,7 +173,7 @@ namespace RenteTo
             Func.RegisterMessage(this, "OptionTrader_ChangeHeaderEndDate", false);  // 切換switch Status
             Func.RegisterMessage(this, "OptionTrader_TQuoteClassificationsUpdate", false);  // 分類  
             Func.RegisterMessage(this, "OptionTrader_ChangeExchange", false);   //交易所切換
-            // Handled in TQuote.3: the strategy order side marking and unmarking legs, enabling and
+            // Handled in TQuote.Messages.cs: the strategy order side marking and unmarking legs, enabling and
             // disabling the buy/sell boxes, and the style switch.
             Func.RegisterMessage(this, "ChangeStyle", false);
             Func.RegisterMessage(this, "OptionTrader_AddOrderToTQuote", false);
