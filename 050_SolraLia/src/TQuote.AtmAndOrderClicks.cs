@@ -18,7 +18,7 @@ using System.Windows.Threading;
 
 namespace RenteTo
 {
-#if SOLRALIA_TQUOTE_REPEAT // left out: this piece repeats 046's TQuote (TQuote.5.xaml.cs etc.), which is built
+#if SOLRALIA_TQUOTE_REPEAT // left out: this piece repeats 046's TQuote (TQuote.AtmAndOrderClicks.cs etc.), which is built
     public partial class TQuote : UserControl, IDisposable
     {
         public void SetATM()
