@@ -38,18 +38,18 @@ namespace ValleTix.Controller
                 {
                     try
                     {
-                        // num becomes the symbol's position in symbolList. If the symbol is absent it
+                        // symbolIndex becomes the symbol's position in symbolList. If the symbol is absent it
                         // ends equal to Count, and the m_iOpenTimeList / m_iOpenTimeSpeList lookups
                         // below will then throw, which the outer catch logs.
-                        int num = 0;
-                        while (num < this.symbolList.Count)
+                        int symbolIndex = 0;
+                        while (symbolIndex < this.symbolList.Count)
                         {
-                            bool flag = this.symbolList[num] == symbol;
+                            bool flag = this.symbolList[symbolIndex] == symbol;
                             if (flag)
                             {
                                 break;
                             }
-                            num++;
+                            symbolIndex++;
                         }
                         // Work on a clone so the caller's nowData is never changed by the TA overrides
                         // or the RateClose and Time fields set below.
@@ -148,9 +148,9 @@ namespace ValleTix.Controller
                                 this.TC_VolumeMax_All = kData.Volume;
                                 this.TC_VolumeMin_All = kData.Volume;
                             }
-                            int num2 = kData.utcTime;
+                            int openTime = kData.utcTime;
                             DateTime dateTime = UtcToLocal(kData.utcDate, kData.utcTime);
-                            int num3 = (int)dateTime.DayOfWeek;
+                            int dayOfWeek = (int)dateTime.DayOfWeek;
                             // Bar time is the session open time, picked in priority order: the
                             // special-open list, then the weekday-specific list when the new format
                             // applies on that weekday, then the symbol's regular list. If none
@@ -158,25 +158,25 @@ namespace ValleTix.Controller
                             bool flag10 = this.m_iOpenTimeSpe2.Count > 0;
                             if (flag10)
                             {
-                                num2 = this.m_iOpenTimeSpe2.First<int>();
+                                openTime = this.m_iOpenTimeSpe2.First<int>();
                             }
                             else
                             {
-                                bool flag11 = this.m_bNewFormatOCT && num3 == this.m_iNewFormatOCT;
+                                bool flag11 = this.m_bNewFormatOCT && dayOfWeek == this.m_iNewFormatOCT;
                                 if (flag11)
                                 {
-                                    num2 = this.m_iOpenTimeSpeList[num].First<int>();
+                                    openTime = this.m_iOpenTimeSpeList[symbolIndex].First<int>();
                                 }
                                 else
                                 {
-                                    bool flag12 = this.m_iOpenTimeList[num].Count > 0;
+                                    bool flag12 = this.m_iOpenTimeList[symbolIndex].Count > 0;
                                     if (flag12)
                                     {
-                                        num2 = this.m_iOpenTimeList[num].First<int>();
+                                        openTime = this.m_iOpenTimeList[symbolIndex].First<int>();
                                     }
                                 }
                             }
-                            kData.Time = string.Format("{0:HH:mm}", UtcToLocal(kData.utcDate, num2));
+                            kData.Time = string.Format("{0:HH:mm}", UtcToLocal(kData.utcDate, openTime));
                             int type = this.m_type;
                             if (type != 0)
                             {
@@ -186,73 +186,73 @@ namespace ValleTix.Controller
                                 case 2:
                                 case 3:
                                 {
-                                    // num4 is the row of allDataList whose first bar carries this
+                                    // symbolRow is the row of allDataList whose first bar carries this
                                     // symbol. Empty rows are skipped.
-                                    int num4 = 0;
-                                    while (num4 < this.allDataList.Count)
+                                    int symbolRow = 0;
+                                    while (symbolRow < this.allDataList.Count)
                                     {
-                                        bool flag25 = this.allDataList[num4].Count > 0 && this.allDataList[num4][0].symbol == kData.symbol;
+                                        bool flag25 = this.allDataList[symbolRow].Count > 0 && this.allDataList[symbolRow][0].symbol == kData.symbol;
                                         if (flag25)
                                         {
                                             break;
                                         }
-                                        num4++;
+                                        symbolRow++;
                                     }
                                     // The rate base is the first non-zero close in the row, or 100
                                     // when the row has none. For example, a close of 10500 over a base
                                     // of 10000 gives RateClose 105.00.
-                                    long num5 = 100L;
-                                    for (int i = 0; i < this.allDataList[num4].Count; i++)
+                                    long rateBase = 100L;
+                                    for (int i = 0; i < this.allDataList[symbolRow].Count; i++)
                                     {
-                                        bool flag26 = this.allDataList[num4][i].Close != 0L;
+                                        bool flag26 = this.allDataList[symbolRow][i].Close != 0L;
                                         if (flag26)
                                         {
-                                            num5 = this.allDataList[num4][i].Close;
+                                            rateBase = this.allDataList[symbolRow][i].Close;
                                             break;
                                         }
                                     }
-                                    kData.RateClose = Math.Round((double)kData.Close / (double)num5 * 100.0, 2);
-                                    bool flag27 = this.allDataList[num4].Count > 0;
+                                    kData.RateClose = Math.Round((double)kData.Close / (double)rateBase * 100.0, 2);
+                                    bool flag27 = this.allDataList[symbolRow].Count > 0;
                                     if (flag27)
                                     {
-                                        KData kData2 = this.allDataList[num4].Last<KData>();
+                                        KData kData2 = this.allDataList[symbolRow].Last<KData>();
                                         DateTimeFormatInfo currentInfo = DateTimeFormatInfo.CurrentInfo;
                                         System.Globalization.Calendar calendar = currentInfo.Calendar;
-                                        // num8 and num9 are period keys for the last bar and the new
+                                        // lastPeriod and tickPeriod are period keys for the last bar and the new
                                         // tick, built from yyyyMMdd dates. For type 1 the key is the
                                         // week of year, using current-culture rules. For type 2,
                                         // 20240315 / 100 gives 202403. For type 3, 20240315 / 10000
                                         // gives 2024.
-                                        int num8;
-                                        int num9;
+                                        int lastPeriod;
+                                        int tickPeriod;
                                         bool flag28 = this.m_type == 1;
                                         if (flag28)
                                         {
                                             DateTime value = new DateTime(kData2.Date / 10000, kData2.Date / 100 % 100, kData2.Date % 100);
-                                            num8 = calendar.GetWeekOfYear(value, currentInfo.CalendarWeekRule, currentInfo.FirstDayOfWeek);
+                                            lastPeriod = calendar.GetWeekOfYear(value, currentInfo.CalendarWeekRule, currentInfo.FirstDayOfWeek);
                                             value = new DateTime(kData.Date / 10000, kData.Date / 100 % 100, kData.Date % 100);
-                                            num9 = calendar.GetWeekOfYear(value, currentInfo.CalendarWeekRule, currentInfo.FirstDayOfWeek);
+                                            tickPeriod = calendar.GetWeekOfYear(value, currentInfo.CalendarWeekRule, currentInfo.FirstDayOfWeek);
                                         }
                                         else
                                         {
                                             bool flag29 = this.m_type == 2;
                                             if (flag29)
                                             {
-                                                num8 = kData2.Date / 100;
-                                                num9 = kData.Date / 100;
+                                                lastPeriod = kData2.Date / 100;
+                                                tickPeriod = kData.Date / 100;
                                             }
                                             else
                                             {
                                                 bool flag30 = this.m_type == 3;
                                                 if (flag30)
                                                 {
-                                                    num8 = kData2.Date / 10000;
-                                                    num9 = kData.Date / 10000;
+                                                    lastPeriod = kData2.Date / 10000;
+                                                    tickPeriod = kData.Date / 10000;
                                                 }
                                                 else
                                                 {
-                                                    num8 = 0;
-                                                    num9 = 0;
+                                                    lastPeriod = 0;
+                                                    tickPeriod = 0;
                                                 }
                                             }
                                         }
@@ -260,10 +260,10 @@ namespace ValleTix.Controller
                                         // Same period means the tick is merged into the last bar. A
                                         // new period appends only when the tick's date is later, so
                                         // late or out-of-order ticks are dropped.
-                                        bool flag31 = num8 == num9;
+                                        bool flag31 = lastPeriod == tickPeriod;
                                         if (flag31)
                                         {
-                                            kData.Time = string.Format("{0:HH:mm}", UtcToLocal(kData.utcDate, num2));
+                                            kData.Time = string.Format("{0:HH:mm}", UtcToLocal(kData.utcDate, openTime));
                                             bool flag32 = kData.Close > kData2.High;
                                             if (flag32)
                                             {
@@ -298,7 +298,7 @@ namespace ValleTix.Controller
                                                 kData2.PutOI = this.realData.PutOI;
                                                 kData2.PutVol = this.realData.PutVol;
                                             }
-                                            this.allDataList[num4][this.allDataList[num4].Count - 1] = kData2;
+                                            this.allDataList[symbolRow][this.allDataList[symbolRow].Count - 1] = kData2;
                                             // A redraw is requested only when the tick leaves the
                                             // current visible price range. Otherwise the caller can
                                             // repaint just the last bar.
@@ -310,7 +310,7 @@ namespace ValleTix.Controller
                                         }
                                         else
                                         {
-                                            bool flag36 = kData.Date > this.allDataList[num4].Last<KData>().Date;
+                                            bool flag36 = kData.Date > this.allDataList[symbolRow].Last<KData>().Date;
                                             if (flag36)
                                             {
                                                 this.SystemLogger(LogStatus.Detail, this, new string[]
@@ -320,11 +320,11 @@ namespace ValleTix.Controller
                                                         "WeekMonth K Change Date ---> Last Date:",
                                                         kData2.Date,
                                                         " Last Week:",
-                                                        num8,
+                                                        lastPeriod,
                                                         ", Now Date : ",
                                                         kData.Date,
                                                         " Now Week:",
-                                                        num9
+                                                        tickPeriod
                                                     })
                                                 });
                                                 // This string is built and then discarded. The day-bar
@@ -339,16 +339,16 @@ namespace ValleTix.Controller
                                                     kData.Low,
                                                     kData.Close,
                                                     kData.Volume,
-                                                    this.allDataList[num].Last<KData>().todayVolume
+                                                    this.allDataList[symbolIndex].Last<KData>().todayVolume
                                                 });
-                                                this.allDataList[num4].Add(kData.Clone());
+                                                this.allDataList[symbolRow].Add(kData.Clone());
                                                 bRedraw = true;
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        this.allDataList[num4].Add(kData.Clone());
+                                        this.allDataList[symbolRow].Add(kData.Clone());
                                         bRedraw = true;
                                     }
                                     break;
@@ -364,44 +364,44 @@ namespace ValleTix.Controller
                             }
                             else
                             {
-                                int num6 = 0;
-                                while (num6 < this.allDataList.Count)
+                                int symbolRow = 0;
+                                while (symbolRow < this.allDataList.Count)
                                 {
-                                    bool flag13 = this.allDataList[num6].Count > 0 && this.allDataList[num6][0].symbol == kData.symbol;
+                                    bool flag13 = this.allDataList[symbolRow].Count > 0 && this.allDataList[symbolRow][0].symbol == kData.symbol;
                                     if (flag13)
                                     {
                                         break;
                                     }
-                                    num6++;
+                                    symbolRow++;
                                 }
                                 // Daily bars use the same rate base rule as the week, month and year
                                 // path: the first non-zero close, or 100.
-                                long num7 = 100L;
-                                for (int j = 0; j < this.allDataList[num6].Count; j++)
+                                long rateBase = 100L;
+                                for (int j = 0; j < this.allDataList[symbolRow].Count; j++)
                                 {
-                                    bool flag14 = this.allDataList[num6][j].Close != 0L;
+                                    bool flag14 = this.allDataList[symbolRow][j].Close != 0L;
                                     if (flag14)
                                     {
-                                        num7 = this.allDataList[num6][j].Close;
+                                        rateBase = this.allDataList[symbolRow][j].Close;
                                         break;
                                     }
                                 }
-                                kData.RateClose = Math.Round((double)kData.Close / (double)num7 * 100.0, 2);
-                                bool flag15 = this.allDataList[num6].Count > 0;
+                                kData.RateClose = Math.Round((double)kData.Close / (double)rateBase * 100.0, 2);
+                                bool flag15 = this.allDataList[symbolRow].Count > 0;
                                 if (flag15)
                                 {
-                                    KData kData3 = this.allDataList[num6].Last<KData>().Clone();
+                                    KData kData3 = this.allDataList[symbolRow].Last<KData>().Clone();
                                     DateTime localTime = UtcToLocal(kData3.utcDate, kData3.iOpenTime);
                                     // A close time of 240000 or more means the session ends after
                                     // midnight. For example, 260000 is reduced to 020000 and then
                                     // moved to the next day when it is not after the open.
-                                    int num10 = kData3.iCloseTime;
-                                    bool flag16 = num10 >= 240000;
+                                    int closeTime = kData3.iCloseTime;
+                                    bool flag16 = closeTime >= 240000;
                                     if (flag16)
                                     {
-                                        num10 -= 240000;
+                                        closeTime -= 240000;
                                     }
-                                    DateTime dateTime2 = UtcToLocal(kData3.utcDate, num10);
+                                    DateTime dateTime2 = UtcToLocal(kData3.utcDate, closeTime);
                                     bool flag17 = localTime >= dateTime2;
                                     if (flag17)
                                     {
@@ -427,7 +427,7 @@ namespace ValleTix.Controller
                                             {
                                                 kData.Low = kData3.Low;
                                             }
-                                            this.allDataList[num6][this.allDataList[num6].Count - 1] = kData.Clone();
+                                            this.allDataList[symbolRow][this.allDataList[symbolRow].Count - 1] = kData.Clone();
                                             bool flag22 = kData.High > this.TC_PriceMax || kData.Low < this.TC_PriceMin;
                                             if (flag22)
                                             {
@@ -436,7 +436,7 @@ namespace ValleTix.Controller
                                         }
                                         else
                                         {
-                                            bool flag23 = kData.Date > this.allDataList[num6].Last<KData>().Date;
+                                            bool flag23 = kData.Date > this.allDataList[symbolRow].Last<KData>().Date;
                                             if (flag23)
                                             {
                                                 this.SystemLogger(LogStatus.Detail, this, new string[]
@@ -453,7 +453,7 @@ namespace ValleTix.Controller
                                                     kData.Low,
                                                     kData.Close,
                                                     kData.Volume,
-                                                    this.allDataList[num].Last<KData>().todayVolume
+                                                    this.allDataList[symbolIndex].Last<KData>().todayVolume
                                                 });
                                                 this.SystemLogger(LogStatus.Detail, this, new string[]
                                                 {
@@ -476,15 +476,15 @@ namespace ValleTix.Controller
                                                     // dateTime is rebuilt from the new date and time so
                                                     // the next loop test sees the advanced day.
                                                     kData4.dateTime = DateTime.Parse(TC_GetTimeFormat(kData4.Date.ToString(), 1) + " " + kData4.Time);
-                                                    this.allDataList[num6].Add(kData4.Clone());
+                                                    this.allDataList[symbolRow].Add(kData4.Clone());
                                                     kData3 = kData4.Clone();
                                                 }
-                                                this.allDataList[num6].Add(kData.Clone());
+                                                this.allDataList[symbolRow].Add(kData.Clone());
                                                 bRedraw = true;
                                             }
                                             else
                                             {
-                                                this.allDataList[num6][this.allDataList[num6].Count - 1] = kData.Clone();
+                                                this.allDataList[symbolRow][this.allDataList[symbolRow].Count - 1] = kData.Clone();
                                             }
                                         }
                                     }
@@ -505,13 +505,13 @@ namespace ValleTix.Controller
                                         kData.Low,
                                         kData.Close,
                                         kData.Volume,
-                                        this.allDataList[num].Last<KData>().todayVolume
+                                        this.allDataList[symbolIndex].Last<KData>().todayVolume
                                     });
                                     this.SystemLogger(LogStatus.Detail, this, new string[]
                                     {
                                         linelogdata
                                     });
-                                    this.allDataList[num6].Add(kData.Clone());
+                                    this.allDataList[symbolRow].Add(kData.Clone());
                                     bRedraw = true;
                                 }
                             }
@@ -1339,20 +1339,20 @@ namespace ValleTix.Controller
             // A comparison chart sends one symbol's bar count (its symbols share one time axis).
             if (m_bMultiSymbol)
             {
-                int num;
+                int dataCount;
                 bool flag = this.symbolList.Count == 0;
                 if (flag)
                 {
                     // With no symbols, the count sent is the raw KDataList size. Otherwise it is the
                     // per-symbol bar count.
-                    num = this.KDataList.Count;
+                    dataCount = this.KDataList.Count;
                 }
                 else
                 {
-                    num = this.oneSymbolDataCount;
+                    dataCount = this.oneSymbolDataCount;
                 }
                 int viewDays = this.m_viewDays;
-                string param = string.Format("DataCount:{0}:{1}", num, viewDays);
+                string param = string.Format("DataCount:{0}:{1}", dataCount, viewDays);
                 Func.SendMessage(this, MessageType.MessageBox, param, this.M_ChangeSlider);
                 return;
             }
