@@ -88,8 +88,7 @@ namespace ValleTix.Controller
                                 nowList.RemoveAt(0);
                             }
                         }
-                        object obj = this.allDataList;
-                        lock (obj)
+                        lock (this.allDataList)
                         {
                             // For these symbols on the trading date itself, the session open, high and
                             // low override the tick's values. Zero and long.MinValue are treated as
