@@ -14,7 +14,7 @@ namespace RenteTo
 {
 	public partial class TQuote : System.Windows.Controls.UserControl
 	{
-		private void bw()
+		private void FitPriceColumns()
 		{
 			try
 			{
@@ -42,7 +42,7 @@ namespace RenteTo
 			}
 		}
 
-		private void bx(string symbol)
+		private void UnSubSymbolAndGreeks(string symbol)
 		{
 			// Both the quote and the Greeks subscriptions for the symbol are dropped, in that
 			// order.
