@@ -692,7 +692,7 @@ namespace RenteTo
         #endregion
 
         #region
-        private void bg()
+        private void FitPriceColumns()
         {
             try
             {
@@ -726,7 +726,7 @@ namespace RenteTo
         /// <summary>
         /// Unsubscribes one symbol's quote and Greeks, the same pair of calls as UnSubQuote.
         /// </summary>
-        private void bh(string symbol)
+        private void UnSubSymbolAndGreeks(string symbol)
         {
             Quote.UnSubSymbol(globalUserControl.QuoteAPI, 1, symbol);
             Quote.UnSubGreeks(globalUserControl.QuoteAPI, symbol);
