@@ -237,7 +237,7 @@ namespace RenteTo
                 }
                 catch (Exception ex)
                 {
-                    SystemLogger(Define.LogStatus.ERROR, (object)this, new string[] { ex.StackTrace });
+                    SystemLogger(Define.LogStatus.ERROR, this, new string[] { ex.StackTrace });
                 }
             }
             // Loaded marks the end of a layout change, so the flags set by
@@ -274,7 +274,7 @@ namespace RenteTo
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            SystemLogger(Define.LogStatus.INFO, (object)this, new string[] { $"[{this.GetHashCode().ToString()}][UserControl_Unloaded]" });
+            SystemLogger(Define.LogStatus.INFO, this, new string[] { $"[{this.GetHashCode().ToString()}][UserControl_Unloaded]" });
             isLoaded2 = false;
             m_bIsLoadedOver = false;
             // Reset to true so that the next InVisible status seen by doStatus after reloading is
@@ -347,12 +347,12 @@ namespace RenteTo
                         TQuoteControl.tm_UpdateGrid.Dispose();
                         TQuoteControl.tm_UpdateGrid = null;
                     }
-                    SystemLogger(Define.LogStatus.INFO, (object)this, new string[] { $"[UserControl_Unloaded] list_UnLoadSymbol.Count={list_UnLoadSymbol.Count.ToString()}" });
+                    SystemLogger(Define.LogStatus.INFO, this, new string[] { $"[UserControl_Unloaded] list_UnLoadSymbol.Count={list_UnLoadSymbol.Count.ToString()}" });
                 }
             }
             catch (Exception ex)
             {
-                SystemLogger(Define.LogStatus.ERROR, (object)this, new string[] { $"{ex.StackTrace}" });
+                SystemLogger(Define.LogStatus.ERROR, this, new string[] { $"{ex.StackTrace}" });
             }
             if (this.Parent == null)
             {
@@ -508,7 +508,7 @@ namespace RenteTo
                             // Only a loaded, parented panel whose own layout became visible queues
                             // a status. The worker is created on first use and only resumed
                             // afterwards.
-                            if (isLoaded2 && (object)this.Parent != null && sLayoutName == m_sMyLayoutName && bFirst)
+                            if (isLoaded2 && this.Parent != null && sLayoutName == m_sMyLayoutName && bFirst)
                             {
                                 WidgetVisibleStatusQueue.Enqueue("Visible");
                                 if (widget_VisibleStatus == null)
@@ -546,7 +546,7 @@ namespace RenteTo
                         if (!string.IsNullOrWhiteSpace(sLayoutNameInVisible))
                             dictVisibleLayout.Remove(sLayoutNameInVisible);
 
-                        if (isLoaded2 && (object)this.Parent != null && sLayoutNameInVisible == m_sMyLayoutName)
+                        if (isLoaded2 && this.Parent != null && sLayoutNameInVisible == m_sMyLayoutName)
                         {
                             WidgetVisibleStatusQueue.Enqueue("InVisible");
                             if (widget_VisibleStatus == null)
