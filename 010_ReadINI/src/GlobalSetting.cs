@@ -30,29 +30,21 @@ namespace ReadINI
                 foreach (string text in array)
                 {
                     // Headers must match exactly, with no spaces or different casing.
-                    bool flag = text == "[GlobalOrder]";
-                    bool flag2 = flag;
-                    if (flag2)
+                    if (text == "[GlobalOrder]")
                     {
                         num = 1;
                     }
                     else
                     {
-                        bool flag3 = text == "[GlobalFuture]";
-                        bool flag4 = flag3;
-                        if (flag4)
+                        if (text == "[GlobalFuture]")
                         {
                             num = 2;
                         }
                         else
                         {
-                            bool flag5 = num == 1;
-                            bool flag6 = flag5;
-                            if (flag6)
+                            if (num == 1)
                             {
-                                bool flag7 = text.Contains("=") && !text.StartsWith("#");
-                                bool flag8 = flag7;
-                                if (flag8)
+                                if (text.Contains("=") && !text.StartsWith("#"))
                                 {
                                     string[] array2 = text.Split('=');
                                     string key = array2[0].Trim().ToUpper();
@@ -67,13 +59,9 @@ namespace ReadINI
                             }
                             else
                             {
-                                bool flag9 = num == 2;
-                                bool flag10 = flag9;
-                                if (flag10)
+                                if (num == 2)
                                 {
-                                    bool flag11 = text.Contains("=") && !text.StartsWith("#");
-                                    bool flag12 = flag11;
-                                    if (flag12)
+                                    if (text.Contains("=") && !text.StartsWith("#"))
                                     {
                                         string[] array2 = text.Split('=');
                                         string key2 = array2[0].Trim().ToUpper();
@@ -102,18 +90,14 @@ namespace ReadINI
             try
             {
                 symbol = symbol.ToUpper();
-                bool flag = symbol == "";
-                bool flag2 = flag;
                 string result;
-                if (flag2)
+                if (symbol == "")
                 {
                     result = "";
                 }
                 else
                 {
-                    bool flag3 = section == "GlobalOrder";
-                    bool flag4 = flag3;
-                    if (flag4)
+                    if (section == "GlobalOrder")
                     {
                         // Longest prefix first. Example: "A.B.C" tries "A.B.C", "A.B", "A". The
                         // full symbol is also the first candidate, so no separate exact check is
@@ -122,9 +106,7 @@ namespace ReadINI
                         for (int i = array.Length; i > 0; i--)
                         {
                             string text = string.Join(".", array, 0, i);
-                            bool flag5 = this.hash_GlobalOrder.ContainsKey(text);
-                            bool flag6 = flag5;
-                            if (flag6)
+                            if (this.hash_GlobalOrder.ContainsKey(text))
                             {
                                 return this.hash_GlobalOrder[text].ToString();
                             }
@@ -133,15 +115,11 @@ namespace ReadINI
                     }
                     else
                     {
-                        bool flag7 = section == "GlobalFuture";
-                        bool flag8 = flag7;
-                        if (flag8)
+                        if (section == "GlobalFuture")
                         {
                             // The exact match is tried before the prefix loop, which would also
                             // find it first.
-                            bool flag9 = this.hash_GlobalFuture.ContainsKey(symbol);
-                            bool flag10 = flag9;
-                            if (flag10)
+                            if (this.hash_GlobalFuture.ContainsKey(symbol))
                             {
                                 result = this.hash_GlobalFuture[symbol].ToString();
                             }
@@ -151,9 +129,7 @@ namespace ReadINI
                                 for (int j = array2.Length; j > 0; j--)
                                 {
                                     string text2 = string.Join(".", array2, 0, j);
-                                    bool flag11 = this.hash_GlobalFuture.ContainsKey(text2);
-                                    bool flag12 = flag11;
-                                    if (flag12)
+                                    if (this.hash_GlobalFuture.ContainsKey(text2))
                                     {
                                         return this.hash_GlobalFuture[text2].ToString();
                                     }
