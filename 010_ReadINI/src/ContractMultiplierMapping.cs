@@ -43,9 +43,7 @@ namespace ReadINI
                 {
                     // Only lines starting with '#' count as comments. An indented '#' line with
                     // '=' is still parsed.
-                    bool flag = text.Contains("=") && !text.StartsWith("#");
-                    bool flag2 = flag;
-                    if (flag2)
+                    if (text.Contains("=") && !text.StartsWith("#"))
                     {
                         string[] array2 = text.Split('=');
                         string key = array2[0].Trim().ToUpper();
@@ -53,9 +51,7 @@ namespace ReadINI
 
                         // A wildcard key "ABC.*" is stored as "ABC", so the prefix fallback in
                         // GetKeyValue matches it.
-                        bool flag3 = key.EndsWith(".*");
-                        bool flag4 = flag3;
-                        if (flag4)
+                        if (key.EndsWith(".*"))
                         {
                             key = key.Remove(key.Length - 2);
                         }
@@ -77,17 +73,13 @@ namespace ReadINI
             try
             {
                 symbol = symbol.ToUpper();
-                bool flag = symbol == "";
-                bool flag2 = flag;
-                if (flag2)
+                if (symbol == "")
                 {
                     result = "";
                 }
                 else
                 {
-                    bool flag3 = this.hash.ContainsKey(symbol);
-                    bool flag4 = flag3;
-                    if (flag4)
+                    if (this.hash.ContainsKey(symbol))
                     {
                         result = this.hash[symbol].ToString();
                     }
@@ -99,9 +91,7 @@ namespace ReadINI
                         for (int i = array.Length; i > 0; i--)
                         {
                             string text = string.Join(".", array, 0, i);
-                            bool flag5 = this.hash.ContainsKey(text);
-                            bool flag6 = flag5;
-                            if (flag6)
+                            if (this.hash.ContainsKey(text))
                             {
                                 result = this.hash[text].ToString();
                                 return result;

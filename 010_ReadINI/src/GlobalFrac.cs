@@ -36,18 +36,14 @@ namespace ReadINI
                 {
                     // Blank and '#' lines are skipped. Any other line must have at least four '|'
                     // fields, or parsing stops there.
-                    bool flag = text2.Trim().Length != 0 && !text2.StartsWith("#");
-                    bool flag2 = flag;
-                    if (flag2)
+                    if (text2.Trim().Length != 0 && !text2.StartsWith("#"))
                     {
                         string[] array2 = text2.Split('|');
                         // Example: "x|F.US.ZB.*|32|2" stores "F.US.ZB" -> "32,2". The key is not
                         // trimmed or upper-cased.
                         string key = array2[1];
                         string value = array2[2] + "," + array2[3];
-                        bool flag3 = key.EndsWith(".*");
-                        bool flag4 = flag3;
-                        if (flag4)
+                        if (key.EndsWith(".*"))
                         {
                             key = key.Remove(key.Length - 2);
                         }
@@ -68,10 +64,8 @@ namespace ReadINI
         {
             try
             {
-                bool flag = symbol == "";
-                bool flag2 = flag;
                 string result;
-                if (flag2)
+                if (symbol == "")
                 {
                     result = "";
                 }
@@ -84,9 +78,7 @@ namespace ReadINI
                     for (int i = array.Length; i > 0; i--)
                     {
                         string text = string.Join(".", array, 0, i);
-                        bool flag3 = this.hash.ContainsKey(text);
-                        bool flag4 = flag3;
-                        if (flag4)
+                        if (this.hash.ContainsKey(text))
                         {
                             result = this.hash[text].ToString();
                             return result;

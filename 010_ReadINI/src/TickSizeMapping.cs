@@ -37,9 +37,7 @@ namespace ReadINI
                 string[] array = File.ReadAllLines(filepath);
                 foreach (string text in array)
                 {
-                    bool flag = text.Contains("=") && !text.StartsWith("#");
-                    bool flag2 = flag;
-                    if (flag2)
+                    if (text.Contains("=") && !text.StartsWith("#"))
                     {
                         string[] array2 = text.Split('=');
                         // Text after a second '=' is dropped, since only array2[1] is kept.
@@ -47,9 +45,7 @@ namespace ReadINI
                         string keyValue = array2[1].Trim().ToUpper();
                         // A trailing ".*" is stripped so "ABC.*" matches any "ABC.x" through the
                         // prefix walk.
-                        bool flag3 = key.EndsWith(".*");
-                        bool flag4 = flag3;
-                        if (flag4)
+                        if (key.EndsWith(".*"))
                         {
                             key = key.Remove(key.Length - 2);
                         }
@@ -71,17 +67,13 @@ namespace ReadINI
             string result;
             try
             {
-                bool flag = symbol == "";
-                bool flag2 = flag;
-                if (flag2)
+                if (symbol == "")
                 {
                     result = "";
                 }
                 else
                 {
-                    bool flag3 = this.hash.ContainsKey(symbol);
-                    bool flag4 = flag3;
-                    if (flag4)
+                    if (this.hash.ContainsKey(symbol))
                     {
                         result = this.hash[symbol].ToString();
                     }
@@ -96,9 +88,7 @@ namespace ReadINI
                         for (int i = array.Length; i > 0; i--)
                         {
                             string text = string.Join(".", array, 0, i);
-                            bool flag5 = this.hash.ContainsKey(text);
-                            bool flag6 = flag5;
-                            if (flag6)
+                            if (this.hash.ContainsKey(text))
                             {
                                 result = this.hash[text].ToString();
                                 return result;

@@ -38,9 +38,7 @@ namespace ReadINI
                 {
                     // The comment check uses the trimmed line, unlike the other loaders, so
                     // indented '#' lines are skipped.
-                    bool flag = text.Trim().Length != 0 && !text.Trim().StartsWith("#");
-                    bool flag2 = flag;
-                    if (flag2)
+                    if (text.Trim().Length != 0 && !text.Trim().StartsWith("#"))
                     {
                         // The per-line try skips a line without '=' instead of ending the whole
                         // load.
@@ -51,9 +49,7 @@ namespace ReadINI
                             // is kept as written.
                             string key = array2[0].Trim().ToUpper();
                             string value = array2[1];
-                            bool flag3 = key.EndsWith(".*");
-                            bool flag4 = flag3;
-                            if (flag4)
+                            if (key.EndsWith(".*"))
                             {
                                 key = key.Remove(key.Length - 2);
                             }
@@ -78,17 +74,13 @@ namespace ReadINI
                 List<string> list = new List<string>();
                 // An empty symbol returns an empty list. When nothing matches, the result is a
                 // one-element list holding "".
-                bool flag = symbol == "";
-                bool flag2 = flag;
-                if (flag2)
+                if (symbol == "")
                 {
                     result = list;
                 }
                 else
                 {
-                    bool flag3 = this.hash.ContainsKey(symbol);
-                    bool flag4 = flag3;
-                    if (flag4)
+                    if (this.hash.ContainsKey(symbol))
                     {
                         list = new List<string>(this.hash[symbol].ToString().Split(new char[]
                         {
@@ -106,9 +98,7 @@ namespace ReadINI
                         for (int i = array.Length; i > 0; i--)
                         {
                             string text = string.Join(".", array, 0, i);
-                            bool flag5 = this.hash.ContainsKey(text);
-                            bool flag6 = flag5;
-                            if (flag6)
+                            if (this.hash.ContainsKey(text))
                             {
                                 @string = this.hash[text].ToString();
                                 break;
