@@ -21,9 +21,7 @@ namespace ReadINI
 			for (int i = 0; i < files.Length; i++)
 			{
 				string file = files[i];
-				bool flag = new FileInfo(file).Name.StartsWith("ErrCode_");
-				bool flag2 = flag;
-				if (flag2)
+				if (new FileInfo(file).Name.StartsWith("ErrCode_"))
 				{
 					Trace.WriteLine("ErrCode file: " + file);
 					// Each file is parsed on its own thread, so the constructor returns before the
@@ -58,9 +56,7 @@ namespace ReadINI
 				string[] array = File.ReadAllLines(filepath);
 				foreach (string text in array)
 				{
-					bool flag = !text.StartsWith("[") && !text.StartsWith("#") && !(text.Trim() == "") && text.Contains("=");
-					bool flag2 = flag;
-					if (flag2)
+					if (!text.StartsWith("[") && !text.StartsWith("#") && !(text.Trim() == "") && text.Contains("="))
 					{
 						string[] array2 = text.Split(new char[]
 						{

@@ -59,10 +59,8 @@ namespace ReadINI
 		{
 			try
 			{
-				bool flag = hash_tradeName.ContainsKey(id);
-				bool flag2 = flag;
 				string result;
-				if (flag2)
+				if (hash_tradeName.ContainsKey(id))
 				{
 					result = hash_tradeName[id].ToString();
 				}
@@ -85,10 +83,8 @@ namespace ReadINI
 		{
 			try
 			{
-				bool flag = hash_symbol.ContainsKey(symbol);
-				bool flag2 = flag;
 				string result;
-				if (flag2)
+				if (hash_symbol.ContainsKey(symbol))
 				{
 					result = hash_symbol[symbol].ToString();
 				}
