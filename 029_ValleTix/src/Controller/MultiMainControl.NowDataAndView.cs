@@ -44,8 +44,7 @@ namespace ValleTix.Controller
                         int symbolIndex = 0;
                         while (symbolIndex < this.symbolList.Count)
                         {
-                            bool flag = this.symbolList[symbolIndex] == symbol;
-                            if (flag)
+                            if (this.symbolList[symbolIndex] == symbol)
                             {
                                 break;
                             }
@@ -78,12 +77,10 @@ namespace ValleTix.Controller
                         // nowList buffers ticks only until the history is ready. It is capped at 1000
                         // entries by dropping the oldest, so a slow history load cannot grow it
                         // without bound.
-                        bool flag2 = !this.IsKDataReady;
-                        if (flag2)
+                        if (!this.IsKDataReady)
                         {
                             nowList.Add(kData.Clone());
-                            bool flag3 = nowList.Count > 1000;
-                            if (flag3)
+                            if (nowList.Count > 1000)
                             {
                                 nowList.RemoveAt(0);
                             }
@@ -116,26 +113,21 @@ namespace ValleTix.Controller
                             }
                             // With no history yet, the first tick seeds all four global extremes.
                             // Later ticks only widen them.
-                            bool flag5 = oriList.Count > 0;
-                            if (flag5)
+                            if (oriList.Count > 0)
                             {
-                                bool flag6 = kData.High > this.TC_PriceMax_All;
-                                if (flag6)
+                                if (kData.High > this.TC_PriceMax_All)
                                 {
                                     this.TC_PriceMax_All = kData.High;
                                 }
-                                bool flag7 = kData.Low < this.TC_PriceMin_All;
-                                if (flag7)
+                                if (kData.Low < this.TC_PriceMin_All)
                                 {
                                     this.TC_PriceMin_All = kData.Low;
                                 }
-                                bool flag8 = kData.Volume > this.TC_VolumeMax_All;
-                                if (flag8)
+                                if (kData.Volume > this.TC_VolumeMax_All)
                                 {
                                     this.TC_VolumeMax_All = kData.Volume;
                                 }
-                                bool flag9 = kData.Volume < this.TC_VolumeMin_All;
-                                if (flag9)
+                                if (kData.Volume < this.TC_VolumeMin_All)
                                 {
                                     this.TC_VolumeMin_All = kData.Volume;
                                 }
@@ -154,22 +146,19 @@ namespace ValleTix.Controller
                             // special-open list, then the weekday-specific list when the new format
                             // applies on that weekday, then the symbol's regular list. If none
                             // applies, the tick's own utcTime is kept.
-                            bool flag10 = this.m_iOpenTimeSpe2.Count > 0;
-                            if (flag10)
+                            if (this.m_iOpenTimeSpe2.Count > 0)
                             {
                                 openTime = this.m_iOpenTimeSpe2.First<int>();
                             }
                             else
                             {
-                                bool flag11 = this.m_bNewFormatOCT && dayOfWeek == this.m_iNewFormatOCT;
-                                if (flag11)
+                                if (this.m_bNewFormatOCT && dayOfWeek == this.m_iNewFormatOCT)
                                 {
                                     openTime = this.m_iOpenTimeSpeList[symbolIndex].First<int>();
                                 }
                                 else
                                 {
-                                    bool flag12 = this.m_iOpenTimeList[symbolIndex].Count > 0;
-                                    if (flag12)
+                                    if (this.m_iOpenTimeList[symbolIndex].Count > 0)
                                     {
                                         openTime = this.m_iOpenTimeList[symbolIndex].First<int>();
                                     }
@@ -190,8 +179,7 @@ namespace ValleTix.Controller
                                     int symbolRow = 0;
                                     while (symbolRow < this.allDataList.Count)
                                     {
-                                        bool flag25 = this.allDataList[symbolRow].Count > 0 && this.allDataList[symbolRow][0].symbol == kData.symbol;
-                                        if (flag25)
+                                        if (this.allDataList[symbolRow].Count > 0 && this.allDataList[symbolRow][0].symbol == kData.symbol)
                                         {
                                             break;
                                         }
@@ -203,16 +191,14 @@ namespace ValleTix.Controller
                                     long rateBase = 100L;
                                     for (int i = 0; i < this.allDataList[symbolRow].Count; i++)
                                     {
-                                        bool flag26 = this.allDataList[symbolRow][i].Close != 0L;
-                                        if (flag26)
+                                        if (this.allDataList[symbolRow][i].Close != 0L)
                                         {
                                             rateBase = this.allDataList[symbolRow][i].Close;
                                             break;
                                         }
                                     }
                                     kData.RateClose = Math.Round((double)kData.Close / (double)rateBase * 100.0, 2);
-                                    bool flag27 = this.allDataList[symbolRow].Count > 0;
-                                    if (flag27)
+                                    if (this.allDataList[symbolRow].Count > 0)
                                     {
                                         KData kData2 = this.allDataList[symbolRow].Last<KData>();
                                         DateTimeFormatInfo currentInfo = DateTimeFormatInfo.CurrentInfo;
@@ -224,8 +210,7 @@ namespace ValleTix.Controller
                                         // gives 2024.
                                         int lastPeriod;
                                         int tickPeriod;
-                                        bool flag28 = this.m_type == 1;
-                                        if (flag28)
+                                        if (this.m_type == 1)
                                         {
                                             DateTime value = new DateTime(kData2.Date / 10000, kData2.Date / 100 % 100, kData2.Date % 100);
                                             lastPeriod = calendar.GetWeekOfYear(value, currentInfo.CalendarWeekRule, currentInfo.FirstDayOfWeek);
@@ -234,16 +219,14 @@ namespace ValleTix.Controller
                                         }
                                         else
                                         {
-                                            bool flag29 = this.m_type == 2;
-                                            if (flag29)
+                                            if (this.m_type == 2)
                                             {
                                                 lastPeriod = kData2.Date / 100;
                                                 tickPeriod = kData.Date / 100;
                                             }
                                             else
                                             {
-                                                bool flag30 = this.m_type == 3;
-                                                if (flag30)
+                                                if (this.m_type == 3)
                                                 {
                                                     lastPeriod = kData2.Date / 10000;
                                                     tickPeriod = kData.Date / 10000;
@@ -259,17 +242,14 @@ namespace ValleTix.Controller
                                         // Same period means the tick is merged into the last bar. A
                                         // new period appends only when the tick's date is later, so
                                         // late or out-of-order ticks are dropped.
-                                        bool flag31 = lastPeriod == tickPeriod;
-                                        if (flag31)
+                                        if (lastPeriod == tickPeriod)
                                         {
                                             kData.Time = string.Format("{0:HH:mm}", UtcToLocal(kData.utcDate, openTime));
-                                            bool flag32 = kData.Close > kData2.High;
-                                            if (flag32)
+                                            if (kData.Close > kData2.High)
                                             {
                                                 kData2.High = kData.Close;
                                             }
-                                            bool flag33 = kData.Close < kData2.Low;
-                                            if (flag33)
+                                            if (kData.Close < kData2.Low)
                                             {
                                                 kData2.Low = kData.Close;
                                             }
@@ -282,8 +262,7 @@ namespace ValleTix.Controller
                                             kData2.Volume -= kData2.TAVOL;
                                             kData2.Volume += kData.Volume;
                                             kData2.TAVOL = kData.TAVOL;
-                                            bool flag34 = this.realData.ImpVol > 0L;
-                                            if (flag34)
+                                            if (this.realData.ImpVol > 0L)
                                             {
                                                 kData2.ImpVol = this.realData.ImpVol;
                                                 kData2.VIX = this.realData.VIX;
@@ -301,16 +280,14 @@ namespace ValleTix.Controller
                                             // A redraw is requested only when the tick leaves the
                                             // current visible price range. Otherwise the caller can
                                             // repaint just the last bar.
-                                            bool flag35 = kData.High > this.TC_PriceMax || kData.Low < this.TC_PriceMin;
-                                            if (flag35)
+                                            if (kData.High > this.TC_PriceMax || kData.Low < this.TC_PriceMin)
                                             {
                                                 bRedraw = true;
                                             }
                                         }
                                         else
                                         {
-                                            bool flag36 = kData.Date > this.allDataList[symbolRow].Last<KData>().Date;
-                                            if (flag36)
+                                            if (kData.Date > this.allDataList[symbolRow].Last<KData>().Date)
                                             {
                                                 this.SystemLogger(LogStatus.Detail, this, new string[]
                                                 {
@@ -353,8 +330,7 @@ namespace ValleTix.Controller
                                     break;
                                 }
                                 case 4:
-                                    bool flag37 = this.setNowDataToMK(kData, this.allDataList, true);
-                                    if (flag37)
+                                    if (this.setNowDataToMK(kData, this.allDataList, true))
                                     {
                                         bRedraw = true;
                                     }
@@ -366,8 +342,7 @@ namespace ValleTix.Controller
                                 int symbolRow = 0;
                                 while (symbolRow < this.allDataList.Count)
                                 {
-                                    bool flag13 = this.allDataList[symbolRow].Count > 0 && this.allDataList[symbolRow][0].symbol == kData.symbol;
-                                    if (flag13)
+                                    if (this.allDataList[symbolRow].Count > 0 && this.allDataList[symbolRow][0].symbol == kData.symbol)
                                     {
                                         break;
                                     }
@@ -378,16 +353,14 @@ namespace ValleTix.Controller
                                 long rateBase = 100L;
                                 for (int j = 0; j < this.allDataList[symbolRow].Count; j++)
                                 {
-                                    bool flag14 = this.allDataList[symbolRow][j].Close != 0L;
-                                    if (flag14)
+                                    if (this.allDataList[symbolRow][j].Close != 0L)
                                     {
                                         rateBase = this.allDataList[symbolRow][j].Close;
                                         break;
                                     }
                                 }
                                 kData.RateClose = Math.Round((double)kData.Close / (double)rateBase * 100.0, 2);
-                                bool flag15 = this.allDataList[symbolRow].Count > 0;
-                                if (flag15)
+                                if (this.allDataList[symbolRow].Count > 0)
                                 {
                                     KData kData3 = this.allDataList[symbolRow].Last<KData>().Clone();
                                     DateTime localTime = UtcToLocal(kData3.utcDate, kData3.iOpenTime);
@@ -395,20 +368,17 @@ namespace ValleTix.Controller
                                     // midnight. For example, 260000 is reduced to 020000 and then
                                     // moved to the next day when it is not after the open.
                                     int closeTime = kData3.iCloseTime;
-                                    bool flag16 = closeTime >= 240000;
-                                    if (flag16)
+                                    if (closeTime >= 240000)
                                     {
                                         closeTime -= 240000;
                                     }
                                     DateTime dateTime2 = UtcToLocal(kData3.utcDate, closeTime);
-                                    bool flag17 = localTime >= dateTime2;
-                                    if (flag17)
+                                    if (localTime >= dateTime2)
                                     {
                                         dateTime2 = dateTime2.AddDays(1.0);
                                     }
                                     // Ticks dated before the last daily bar are ignored entirely.
-                                    bool flag18 = kData3.Date <= kData.Date;
-                                    if (flag18)
+                                    if (kData3.Date <= kData.Date)
                                     {
                                         bool flag19 = kData3.Date == kData.Date;
                                         // On the same date the tick replaces the last bar, while
@@ -416,27 +386,23 @@ namespace ValleTix.Controller
                                         if (flag19)
                                         {
                                             kData.Date = kData3.Date;
-                                            bool flag20 = kData3.High > kData.High;
-                                            if (flag20)
+                                            if (kData3.High > kData.High)
                                             {
                                                 kData.High = kData3.High;
                                             }
-                                            bool flag21 = kData3.Low < kData.Low;
-                                            if (flag21)
+                                            if (kData3.Low < kData.Low)
                                             {
                                                 kData.Low = kData3.Low;
                                             }
                                             this.allDataList[symbolRow][this.allDataList[symbolRow].Count - 1] = kData.Clone();
-                                            bool flag22 = kData.High > this.TC_PriceMax || kData.Low < this.TC_PriceMin;
-                                            if (flag22)
+                                            if (kData.High > this.TC_PriceMax || kData.Low < this.TC_PriceMin)
                                             {
                                                 bRedraw = true;
                                             }
                                         }
                                         else
                                         {
-                                            bool flag23 = kData.Date > this.allDataList[symbolRow].Last<KData>().Date;
-                                            if (flag23)
+                                            if (kData.Date > this.allDataList[symbolRow].Last<KData>().Date)
                                             {
                                                 this.SystemLogger(LogStatus.Detail, this, new string[]
                                                 {
@@ -915,19 +881,16 @@ namespace ValleTix.Controller
             // A comparison chart counts one symbol's bars; nothing changes when no symbols are loaded.
             if (m_bMultiSymbol)
             {
-                bool flag = this.symbolList.Count == 0;
-                if (!flag)
+                if (!(this.symbolList.Count == 0))
                 {
-                    bool flag2 = this.m_viewDays >= 0;
-                    if (flag2)
+                    if (this.m_viewDays >= 0)
                     {
                         this.m_oldIndex = this.m_index;
                         // The view is the last m_viewDays bars, moved further left by any shift beyond
                         // TC_KbarOffset. For example, with 500 bars, 100 view days, shift 30 and
                         // offset 10, the index is 380. It is clamped at 0.
                         this.m_index = this.oneSymbolDataCount - this.m_viewDays - ((this.m_shift > this.TC_KbarOffset) ? (this.m_shift - this.TC_KbarOffset) : 0);
-                        bool flag3 = this.m_index < 0;
-                        if (flag3)
+                        if (this.m_index < 0)
                         {
                             this.m_index = 0;
                         }
@@ -938,8 +901,7 @@ namespace ValleTix.Controller
                         // A negative m_viewDays shows every bar, and bar width is recomputed only when
                         // the count actually changes.
                         this.m_index = 0;
-                        bool flag4 = this.m_count != this.oneSymbolDataCount;
-                        if (flag4)
+                        if (this.m_count != this.oneSymbolDataCount)
                         {
                             this.m_count = this.oneSymbolDataCount;
                             this.SetBarWidth();
@@ -1141,8 +1103,7 @@ namespace ValleTix.Controller
             {
                 // isDrawChangeView is cleared as soon as the work is queued, so the guard covers only
                 // the scheduling call, not the drawing itself.
-                bool flag = this.isDrawChangeView || this.symbolList.Count == 0;
-                if (!flag)
+                if (!(this.isDrawChangeView || this.symbolList.Count == 0))
                 {
                     this.isDrawChangeView = true;
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(delegate ()
@@ -1279,17 +1240,14 @@ namespace ValleTix.Controller
             {
                 // With no symbols, the row is forced to 0 first. A later value then replaces it only
                 // if it is larger.
-                bool flag = this.symbolList.Count == 0;
-                if (flag)
+                if (this.symbolList.Count == 0)
                 {
                     this.mapScaleMaxList[irow] = 0.0;
                 }
                 // Infinite values are ignored, so an empty range cannot push the scale to infinity.
-                bool flag2 = double.IsInfinity(value);
-                if (!flag2)
+                if (!double.IsInfinity(value))
                 {
-                    bool flag3 = !this.mapScaleMaxList.ContainsKey(irow) || value > this.mapScaleMaxList[irow];
-                    if (flag3)
+                    if (!this.mapScaleMaxList.ContainsKey(irow) || value > this.mapScaleMaxList[irow])
                     {
                         this.mapScaleMaxList[irow] = value;
                     }
@@ -1309,18 +1267,15 @@ namespace ValleTix.Controller
             // A comparison chart with no symbols starts the row at 0; a zero minimum is ignored.
             if (m_bMultiSymbol)
             {
-                bool flag = this.symbolList.Count == 0;
-                if (flag)
+                if (this.symbolList.Count == 0)
                 {
                     this.mapScaleMinList[irow] = 0.0;
                 }
                 // Zero is ignored as a minimum, so a row with no data does not pull the lower limit
                 // down to 0.
-                bool flag2 = value == 0.0;
-                if (!flag2)
+                if (!(value == 0.0))
                 {
-                    bool flag3 = !this.mapScaleMinList.ContainsKey(irow) || value < this.mapScaleMinList[irow];
-                    if (flag3)
+                    if (!this.mapScaleMinList.ContainsKey(irow) || value < this.mapScaleMinList[irow])
                     {
                         this.mapScaleMinList[irow] = value;
                     }
@@ -1339,8 +1294,7 @@ namespace ValleTix.Controller
             if (m_bMultiSymbol)
             {
                 int dataCount;
-                bool flag = this.symbolList.Count == 0;
-                if (flag)
+                if (this.symbolList.Count == 0)
                 {
                     // With no symbols, the count sent is the raw KDataList size. Otherwise it is the
                     // per-symbol bar count.
