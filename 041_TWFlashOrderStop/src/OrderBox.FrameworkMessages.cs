@@ -32,8 +32,7 @@ namespace TWFlashOrderStop
                 // example, broker "B1" and account "123" give the key "B1-123". Both levels must
                 // exist before the indexer on line 38 is used, or it would throw
                 // KeyNotFoundException.
-                bool flag = this.positionbyAccount.ContainsKey(this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account) && this.positionbyAccount[this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account].ContainsKey(this.strSymbol);
-                if (flag)
+                if (this.positionbyAccount.ContainsKey(this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account) && this.positionbyAccount[this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account].ContainsKey(this.strSymbol))
                 {
                     PositionShow p = this.positionbyAccount[this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account][this.strSymbol];
                     // Both quantities are parsed from their string form. If a value does not
@@ -63,8 +62,7 @@ namespace TWFlashOrderStop
                 // Long and short are checked one after the other, not as else-branches. If an
                 // account holds both sides, two order boxes open from this one click, and the same
                 // dataObject is reused with Side and Qty overwritten in between.
-                bool flag2 = num2 > 0;
-                if (flag2)
+                if (num2 > 0)
                 {
                     Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[]
                     {
@@ -81,8 +79,7 @@ namespace TWFlashOrderStop
                     // close the long.
                     MainOrderBoxControl.ShowOrderBox(99, this.strSymbol, Util.GetSymbolName(this.strSymbol), num2, 2, "0", this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account, this, this.m_sMyLayoutName);
                 }
-                bool flag3 = num > 0;
-                if (flag3)
+                if (num > 0)
                 {
                     Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[]
                     {
@@ -111,8 +108,7 @@ namespace TWFlashOrderStop
             {
                 int num = 0;
                 PositionShow value = new PositionShow();
-                bool flag = this.positionbyAccount.ContainsKey(this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account) && this.positionbyAccount[this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account].ContainsKey(this.strSymbol);
-                if (flag)
+                if (this.positionbyAccount.ContainsKey(this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account) && this.positionbyAccount[this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account].ContainsKey(this.strSymbol))
                 {
                     PositionShow p = this.positionbyAccount[this.SelectedAccount.BrokerID + "-" + this.SelectedAccount.Account][this.strSymbol];
                     int.TryParse(p.ShortQty.ToString(), out num);
@@ -137,8 +133,7 @@ namespace TWFlashOrderStop
                 dataObject.StrParam = this.m_sMyLayoutName;
                 // Only a short holding opens a box here. A flat or long-only account does nothing
                 // beyond the debug log written above.
-                bool flag2 = num > 0;
-                if (flag2)
+                if (num > 0)
                 {
                     dataObject.Side = "1";
                     dataObject.Qty = num.ToString();
@@ -171,8 +166,7 @@ namespace TWFlashOrderStop
         {
             try
             {
-                bool flag = this.productSelectorWin == null || !this.productSelectorWin.IsLoaded;
-                if (flag)
+                if (this.productSelectorWin == null || !this.productSelectorWin.IsLoaded)
                 {
                     this.productSelectorWin = new ProductSelector2.MainWindow(true);
                     this.productSelectorWin.Icon = Prop.MainWindow.Icon;
@@ -187,8 +181,7 @@ namespace TWFlashOrderStop
                 // This constant is the smallest positive float value, so the test really means the
                 // window has not been measured yet. A fixed 150-pixel half-size is used to centre
                 // it then.
-                bool flag2 = this.productSelectorWin.ActualWidth < 1.401298464324817E-45;
-                if (flag2)
+                if (this.productSelectorWin.ActualWidth < 1.401298464324817E-45)
                 {
                     this.productSelectorWin.Left = window.Width / 2.0 + window.Left - 150.0;
                     this.productSelectorWin.Top = window.Height / 2.0 + window.Top - 150.0;
@@ -204,15 +197,13 @@ namespace TWFlashOrderStop
                 {
                     string m_symbol = this.productSelectorWin.m_symbol;
                     // A cancelled or empty choice, or a symbol containing "^", is not applied.
-                    bool flag3 = m_symbol == "" || m_symbol.Contains("^");
-                    if (flag3)
+                    if (m_symbol == "" || m_symbol.Contains("^"))
                     {
                         return;
                     }
                     Logger.Debug(this, "[" + this.GetHashCode() + "] [OnFrameworkMessageEx] btnSearch_MouseDown_old " + m_symbol);
                     this.WidgetChangeSymbolQueue.Enqueue(m_symbol);
-                    bool flag4 = this.widget_ChangeSymbol == null;
-                    if (flag4)
+                    if (this.widget_ChangeSymbol == null)
                     {
                         this.widget_ChangeSymbol = new Widget_ChangeSymbol(this);
                         this.widget_ChangeSymbol.Start();
@@ -240,15 +231,13 @@ namespace TWFlashOrderStop
         {
             // The arrow text on the button is the toggle state. "▲" means the quote area is shown,
             // so changing the glyph in XAML would break this test.
-            bool flag = btnShowQuote.Content as string == "▲";
-            if (flag)
+            if (btnShowQuote.Content as string == "▲")
             {
                 this.btnShowQuote.Content = "▼";
                 this.borderQuoteArea.Visibility = Visibility.Collapsed;
                 // Rows 1 and 2 are resized only when they exist, so a grid with fewer rows just
                 // hides the border.
-                bool flag2 = this.AccountGrid.RowDefinitions.Count > 2;
-                if (flag2)
+                if (this.AccountGrid.RowDefinitions.Count > 2)
                 {
                     this.AccountGrid.RowDefinitions[1].Height = new GridLength(0.0);
                     this.AccountGrid.RowDefinitions[2].Height = new GridLength(0.0);
@@ -258,8 +247,7 @@ namespace TWFlashOrderStop
             {
                 this.btnShowQuote.Content = "▲";
                 this.borderQuoteArea.Visibility = Visibility.Visible;
-                bool flag3 = this.AccountGrid.RowDefinitions.Count > 2;
-                if (flag3)
+                if (this.AccountGrid.RowDefinitions.Count > 2)
                 {
                     this.AccountGrid.RowDefinitions[1].Height = GridLength.Auto;
                     this.AccountGrid.RowDefinitions[2].Height = GridLength.Auto;
@@ -277,14 +265,12 @@ namespace TWFlashOrderStop
             {
                 this.Text_Contract_IsFocused = true;
                 AutoCompleteBox autoCompleteBox = sender as AutoCompleteBox;
-                bool flag = autoCompleteBox != null;
-                if (flag)
+                if (autoCompleteBox != null)
                 {
                     // Selecting the inner TextBox's text on focus lets a newly typed contract
                     // replace the old one.
                     TextBox textBox = this.FindVisualChildNamed<TextBox>(autoCompleteBox, "Text");
-                    bool flag2 = textBox != null;
-                    if (flag2)
+                    if (textBox != null)
                     {
                         textBox.SelectAll();
                     }
@@ -302,15 +288,13 @@ namespace TWFlashOrderStop
         public void OnFrameworkMessageEx(object sender, Define.MessageType MsgType, object MsgData, object Group)
         {
             string text = Group as string;
-            bool flag = text == "I4_ChangeSymbol";
-            if (flag)
+            if (text == "I4_ChangeSymbol")
             {
                 try
                 {
                     // A locked panel keeps its symbol and ignores every symbol change that comes
                     // in through this message.
-                    bool flag2 = this.isLocked || MsgData == null;
-                    if (flag2)
+                    if (this.isLocked || MsgData == null)
                     {
                         return;
                     }
@@ -320,8 +304,7 @@ namespace TWFlashOrderStop
                     // Only messages tagged with this panel's layout name are accepted. If
                     // m_sMyLayoutName is still unset, only messages whose StrParam equals that
                     // same unset value get through.
-                    bool flag3 = dataObject.StrParam != this.m_sMyLayoutName;
-                    if (flag3)
+                    if (dataObject.StrParam != this.m_sMyLayoutName)
                     {
                         return;
                     }
@@ -329,8 +312,7 @@ namespace TWFlashOrderStop
                     // Empty symbols, the symbol already shown, and strings containing "^" or a
                     // line break are dropped. The check for the current symbol avoids
                     // resubscribing on the echo of this panel's own sync message.
-                    bool flag4 = symbol == "" || symbol == this.strSymbol || symbol.Contains("^") || symbol.Contains("\n");
-                    if (flag4)
+                    if (symbol == "" || symbol == this.strSymbol || symbol.Contains("^") || symbol.Contains("\n"))
                     {
                         return;
                     }
@@ -339,8 +321,7 @@ namespace TWFlashOrderStop
                     // worker is created on first use and only resumed afterwards, so changes are
                     // applied in order, off this call.
                     this.WidgetChangeSymbolQueue.Enqueue(symbol);
-                    bool flag5 = this.widget_ChangeSymbol == null;
-                    if (flag5)
+                    if (this.widget_ChangeSymbol == null)
                     {
                         this.widget_ChangeSymbol = new Widget_ChangeSymbol(this);
                         this.widget_ChangeSymbol.Start();
@@ -366,26 +347,22 @@ namespace TWFlashOrderStop
                     // The payload is "symbol,?,hashCode". At least three comma-separated fields
                     // are needed, and the third must equal this control's hash code, so only the
                     // panel that opened the finder accepts the result.
-                    bool flag9 = MsgData != null && MsgData is string;
-                    if (flag9)
+                    if (MsgData != null && MsgData is string)
                     {
                         string[] array = (MsgData as string).Split(new char[]
                         {
                             ','
                         });
-                        bool flag10 = array.Length > 2 && array[2] == this.GetHashCode().ToString();
-                        if (flag10)
+                        if (array.Length > 2 && array[2] == this.GetHashCode().ToString())
                         {
                             string text2 = array[0];
-                            bool flag11 = text2 == "" || text2.Contains("^") || text2.Contains("\n");
-                            if (flag11)
+                            if (text2 == "" || text2.Contains("^") || text2.Contains("\n"))
                             {
                                 return;
                             }
                             Logger.Debug(this, "[" + this.GetHashCode() + "] [OnFrameworkMessageEx] DockTrader_OpenFindSymbolResult " + text2);
                             this.WidgetChangeSymbolQueue.Enqueue(text2);
-                            bool flag12 = this.widget_ChangeSymbol == null;
-                            if (flag12)
+                            if (this.widget_ChangeSymbol == null)
                             {
                                 this.widget_ChangeSymbol = new Widget_ChangeSymbol(this);
                                 this.widget_ChangeSymbol.Start();
@@ -405,23 +382,20 @@ namespace TWFlashOrderStop
                         // The registration is removed before any checks run, so the last symbol is
                         // taken at most once per registration, even when the payload is rejected.
                         Func.UnRegisterMessage(this, "DockTrader_LastSymbol");
-                        bool flag13 = this.isLocked || MsgData == null;
-                        if (flag13)
+                        if (this.isLocked || MsgData == null)
                         {
                             return;
                         }
                         // Unlike I4_ChangeSymbol, no layout or same-symbol filter applies here. A
                         // repeat of the current symbol is queued again.
                         string symbol = (MsgData as DataObject).Symbol;
-                        bool flag14 = symbol == "" || symbol.Contains("^") || symbol.Contains("\n");
-                        if (flag14)
+                        if (symbol == "" || symbol.Contains("^") || symbol.Contains("\n"))
                         {
                             return;
                         }
                         Logger.Debug(this, "[" + this.GetHashCode() + "] [OnFrameworkMessageEx] DockTrader_LastSymbol " + symbol);
                         this.WidgetChangeSymbolQueue.Enqueue(symbol);
-                        bool flag15 = this.widget_ChangeSymbol == null;
-                        if (flag15)
+                        if (this.widget_ChangeSymbol == null)
                         {
                             this.widget_ChangeSymbol = new Widget_ChangeSymbol(this);
                             this.widget_ChangeSymbol.Start();
@@ -444,23 +418,20 @@ namespace TWFlashOrderStop
                 {
                     try
                     {
-                        bool flag17 = this.isLocked || MsgData == null;
-                        if (flag17)
+                        if (this.isLocked || MsgData == null)
                         {
                             return;
                         }
                         string symbol2 = (MsgData as DataObject).Symbol;
                         // Flash changes skip the layout check, so every unlocked panel that
                         // receives this message follows the symbol.
-                        bool flag18 = symbol2 == "" || symbol2 == this.strSymbol || symbol2.Contains("^") || symbol2.Contains("\n");
-                        if (flag18)
+                        if (symbol2 == "" || symbol2 == this.strSymbol || symbol2.Contains("^") || symbol2.Contains("\n"))
                         {
                             return;
                         }
                         Logger.Debug(this, "[" + this.GetHashCode() + "] [OnFrameworkMessageEx] ChangeSymbol_Flash " + symbol2);
                         this.WidgetChangeSymbolQueue.Enqueue(symbol2);
-                        bool flag19 = this.widget_ChangeSymbol == null;
-                        if (flag19)
+                        if (this.widget_ChangeSymbol == null)
                         {
                             this.widget_ChangeSymbol = new Widget_ChangeSymbol(this);
                             this.widget_ChangeSymbol.Start();
@@ -481,8 +452,7 @@ namespace TWFlashOrderStop
                 }
                 case "DockTrader_SelectedAccount":
                 {
-                    bool flag16 = MsgData == null;
-                    if (flag16)
+                    if (MsgData == null)
                     {
                         Func.SystemLogger(Define.LogStatus.ERROR, this, new string[]
                         {
@@ -546,8 +516,7 @@ namespace TWFlashOrderStop
                 }
                 case "DockTrader_ChangeAccount":
                 {
-                    bool flag16 = MsgData == null;
-                    if (flag16)
+                    if (MsgData == null)
                     {
                         Func.SystemLogger(Define.LogStatus.ERROR, this, new string[]
                         {
@@ -604,8 +573,7 @@ namespace TWFlashOrderStop
                 }
                 case "TWFlashOrderStop.QtySettingWindow.Changed":
                 {
-                    bool flag41 = MsgData == null;
-                    if (flag41)
+                    if (MsgData == null)
                     {
                         return;
                     }
@@ -625,28 +593,23 @@ namespace TWFlashOrderStop
                             // button's label as it was. If fewer than five fields arrive, indexing
                             // past the end throws, so the buttons before it keep their new labels
                             // and the rest are left unchanged.
-                            bool flag43 = int.TryParse(qtys[0], out qty) && qty > 0;
-                            if (flag43)
+                            if (int.TryParse(qtys[0], out qty) && qty > 0)
                             {
                                 this.btn_1.Content = qtys[0];
                             }
-                            bool flag44 = int.TryParse(qtys[1], out qty) && qty > 0;
-                            if (flag44)
+                            if (int.TryParse(qtys[1], out qty) && qty > 0)
                             {
                                 this.btn_5.Content = qtys[1];
                             }
-                            bool flag45 = int.TryParse(qtys[2], out qty) && qty > 0;
-                            if (flag45)
+                            if (int.TryParse(qtys[2], out qty) && qty > 0)
                             {
                                 this.btn_10.Content = qtys[2];
                             }
-                            bool flag46 = int.TryParse(qtys[3], out qty) && qty > 0;
-                            if (flag46)
+                            if (int.TryParse(qtys[3], out qty) && qty > 0)
                             {
                                 this.btn_15.Content = qtys[3];
                             }
-                            bool flag47 = int.TryParse(qtys[4], out qty) && qty > 0;
-                            if (flag47)
+                            if (int.TryParse(qtys[4], out qty) && qty > 0)
                             {
                                 this.btn_20.Content = qtys[4];
                             }
@@ -663,8 +626,7 @@ namespace TWFlashOrderStop
                 }
                 case "TWFlashOrderStop.HotKey.Changed":
                 {
-                    bool flag48 = MsgData == null;
-                    if (flag48)
+                    if (MsgData == null)
                     {
                         return;
                     }
@@ -679,8 +641,7 @@ namespace TWFlashOrderStop
                         this.HotKeyMap.Clear();
                         for (int i = 0; i < hotKeys.Length; i++)
                         {
-                            bool flag49 = hotKeys[i] != null && !(hotKeys[i] == "");
-                            if (flag49)
+                            if (hotKeys[i] != null && !(hotKeys[i] == ""))
                             {
                                 // Each entry is "key,value,enabled". Only entries whose third
                                 // field is "true", in any letter case, are kept. An entry with
@@ -689,8 +650,7 @@ namespace TWFlashOrderStop
                                 {
                                     ','
                                 });
-                                bool flag50 = fields[2].ToUpper() == "TRUE";
-                                if (flag50)
+                                if (fields[2].ToUpper() == "TRUE")
                                 {
                                     // Assigning through the indexer lets a later entry with the
                                     // same key override an earlier one.
@@ -710,8 +670,7 @@ namespace TWFlashOrderStop
                 }
                 case "DockTrader_SetLayoutName":
                 {
-                    bool flag51 = MsgData == null;
-                    if (flag51)
+                    if (MsgData == null)
                     {
                         return;
                     }
@@ -720,18 +679,15 @@ namespace TWFlashOrderStop
                         // The layout name is set only once, while this control is unnamed and
                         // attached to a parent. The payload "name,hashCode" must carry this
                         // control's hash code as its second field.
-                        bool flag52 = string.IsNullOrWhiteSpace(this.m_sMyLayoutName) && this.Parent != null && MsgData != null && MsgData is string;
-                        if (flag52)
+                        if (string.IsNullOrWhiteSpace(this.m_sMyLayoutName) && this.Parent != null && MsgData != null && MsgData is string)
                         {
                             string[] array3 = (MsgData as string).Split(new char[]
                             {
                                 ','
                             });
-                            bool flag53 = array3.Length > 1;
-                            if (flag53)
+                            if (array3.Length > 1)
                             {
-                                bool flag54 = array3[1] == this.GetHashCode().ToString();
-                                if (flag54)
+                                if (array3[1] == this.GetHashCode().ToString())
                                 {
                                     this.m_sMyLayoutName = array3[0];
                                 }
@@ -749,56 +705,47 @@ namespace TWFlashOrderStop
                 }
                 case "DockTrader_Visible":
                 {
-                    bool flag20 = MsgData == null;
-                    if (flag20)
+                    if (MsgData == null)
                     {
                         return;
                     }
                     try
                     {
-                        bool flag21 = string.IsNullOrWhiteSpace(this.m_sMyLayoutName);
-                        if (flag21)
+                        if (string.IsNullOrWhiteSpace(this.m_sMyLayoutName))
                         {
                             // The layout name is looked up through the docking host: the parent
                             // Grid, that Grid's parent Control, the Grid stored in its Tag, and
                             // the string in that Grid's Tag. If any link is missing, the name is
                             // requested by message instead.
                             Grid grid = this.Parent as Grid;
-                            bool flag22 = grid != null;
-                            if (flag22)
+                            if (grid != null)
                             {
                                 Grid grid2 = (grid.Parent as Control)?.Tag as Grid;
-                                bool flag23 = grid2 != null;
-                                if (flag23)
+                                if (grid2 != null)
                                 {
                                     string text3 = grid2.Tag as string;
-                                    bool flag24 = text3 != null;
-                                    if (flag24)
+                                    if (text3 != null)
                                     {
                                         this.m_sMyLayoutName = text3;
                                     }
                                 }
                             }
-                            bool flag25 = string.IsNullOrWhiteSpace(this.m_sMyLayoutName);
-                            if (flag25)
+                            if (string.IsNullOrWhiteSpace(this.m_sMyLayoutName))
                             {
                                 Func.SendMessage(this, Define.MessageType.MSG_AsyncMessage, null, "DockTrader_GetLayoutName");
                             }
                         }
-                        bool flag26 = MsgData != null && MsgData is string;
-                        if (flag26)
+                        if (MsgData != null && MsgData is string)
                         {
                             string text4 = MsgData as string;
                             this.m_strVisibleLayout = text4;
                             bool isNewLayout = true;
-                            bool flag27 = !string.IsNullOrWhiteSpace(text4);
-                            if (flag27)
+                            if (!string.IsNullOrWhiteSpace(text4))
                             {
                                 // dictVisibleLayout records which layouts are shown right now. A
                                 // layout that is already present is not new, so a repeated Visible
                                 // for it does not queue more work.
-                                bool flag28 = this.dictVisibleLayout.ContainsKey(text4);
-                                if (flag28)
+                                if (this.dictVisibleLayout.ContainsKey(text4))
                                 {
                                     isNewLayout = false;
                                 }
@@ -809,12 +756,10 @@ namespace TWFlashOrderStop
                                 // Visibility work is queued only after the control has loaded,
                                 // while it is attached, when the layout is its own, and only for a
                                 // newly shown layout.
-                                bool flag29 = this.isLoaded2 && this.Parent != null && text4 == this.m_sMyLayoutName && isNewLayout;
-                                if (flag29)
+                                if (this.isLoaded2 && this.Parent != null && text4 == this.m_sMyLayoutName && isNewLayout)
                                 {
                                     this.WidgetVisibleStatusQueue.Enqueue("Visible");
-                                    bool flag30 = this.widget_VisibleStatus == null;
-                                    if (flag30)
+                                    if (this.widget_VisibleStatus == null)
                                     {
                                         this.widget_VisibleStatus = new Widget_VisibleStatus(this);
                                         this.widget_VisibleStatus.Start();
@@ -838,58 +783,48 @@ namespace TWFlashOrderStop
                 }
                 case "DockTrader_Invisible":
                 {
-                    bool flag31 = MsgData == null;
-                    if (flag31)
+                    if (MsgData == null)
                     {
                         return;
                     }
                     try
                     {
-                        bool flag32 = string.IsNullOrWhiteSpace(this.m_sMyLayoutName);
-                        if (flag32)
+                        if (string.IsNullOrWhiteSpace(this.m_sMyLayoutName))
                         {
                             Grid grid3 = this.Parent as Grid;
-                            bool flag33 = grid3 != null;
-                            if (flag33)
+                            if (grid3 != null)
                             {
                                 Grid grid4 = (grid3.Parent as Control)?.Tag as Grid;
-                                bool flag34 = grid4 != null;
-                                if (flag34)
+                                if (grid4 != null)
                                 {
                                     string text5 = grid4.Tag as string;
-                                    bool flag35 = text5 != null;
-                                    if (flag35)
+                                    if (text5 != null)
                                     {
                                         this.m_sMyLayoutName = text5;
                                     }
                                 }
                             }
-                            bool flag36 = string.IsNullOrWhiteSpace(this.m_sMyLayoutName);
-                            if (flag36)
+                            if (string.IsNullOrWhiteSpace(this.m_sMyLayoutName))
                             {
                                 Func.SendMessage(this, Define.MessageType.MSG_AsyncMessage, null, "DockTrader_GetLayoutName");
                             }
                         }
-                        bool flag37 = MsgData != null && MsgData is string;
-                        if (flag37)
+                        if (MsgData != null && MsgData is string)
                         {
                             string text6 = MsgData as string;
                             // The layout is removed from the shown set before the hide is queued.
                             // doStatus checks that absence before it unsubscribes.
-                            bool flag38 = this.dictVisibleLayout.ContainsKey(text6);
-                            if (flag38)
+                            if (this.dictVisibleLayout.ContainsKey(text6))
                             {
                                 string text7 = "";
                                 this.dictVisibleLayout.TryRemove(text6, out text7);
                             }
                             // Unlike Visible, every hide for this panel's layout is queued,
                             // because there is no "new layout" test here.
-                            bool flag39 = this.isLoaded2 && this.Parent != null && text6 == this.m_sMyLayoutName;
-                            if (flag39)
+                            if (this.isLoaded2 && this.Parent != null && text6 == this.m_sMyLayoutName)
                             {
                                 this.WidgetVisibleStatusQueue.Enqueue("InVisible");
-                                bool flag40 = this.widget_VisibleStatus == null;
-                                if (flag40)
+                                if (this.widget_VisibleStatus == null)
                                 {
                                     this.widget_VisibleStatus = new Widget_VisibleStatus(this);
                                     this.widget_VisibleStatus.Start();
@@ -912,27 +847,23 @@ namespace TWFlashOrderStop
                 }
                 case "DockTrader_PopupLayoutBegin":
                 {
-                    bool flag55 = MsgData == null;
-                    if (flag55)
+                    if (MsgData == null)
                     {
                         return;
                     }
                     try
                     {
-                        bool flag56 = string.IsNullOrWhiteSpace(this.m_sMyLayoutName);
-                        if (flag56)
+                        if (string.IsNullOrWhiteSpace(this.m_sMyLayoutName))
                         {
                             Func.SendMessage(this, Define.MessageType.MSG_AsyncMessage, null, "DockTrader_GetLayoutName");
                         }
-                        bool flag61 = MsgData != null && MsgData is string;
-                        if (flag61)
+                        if (MsgData != null && MsgData is string)
                         {
                             string text9 = MsgData as string;
                             // Popup state changes only for this panel's own layout. An empty or
                             // whitespace name never matches, even while m_sMyLayoutName is still
                             // unset.
-                            bool flag62 = !string.IsNullOrWhiteSpace(text9) && text9 == this.m_sMyLayoutName;
-                            if (flag62)
+                            if (!string.IsNullOrWhiteSpace(text9) && text9 == this.m_sMyLayoutName)
                             {
                                 this.IsPopup = true;
                             }
@@ -949,24 +880,20 @@ namespace TWFlashOrderStop
                 }
                 case "DockTrader_PopupLayoutEnd":
                 {
-                    bool flag63 = MsgData == null;
-                    if (flag63)
+                    if (MsgData == null)
                     {
                         return;
                     }
                     try
                     {
-                        bool flag64 = string.IsNullOrWhiteSpace(this.m_sMyLayoutName);
-                        if (flag64)
+                        if (string.IsNullOrWhiteSpace(this.m_sMyLayoutName))
                         {
                             Func.SendMessage(this, Define.MessageType.MSG_AsyncMessage, null, "DockTrader_GetLayoutName");
                         }
-                        bool flag65 = MsgData != null && MsgData is string;
-                        if (flag65)
+                        if (MsgData != null && MsgData is string)
                         {
                             string text10 = MsgData as string;
-                            bool flag66 = !string.IsNullOrWhiteSpace(text10) && text10 == this.m_sMyLayoutName;
-                            if (flag66)
+                            if (!string.IsNullOrWhiteSpace(text10) && text10 == this.m_sMyLayoutName)
                             {
                                 this.IsPopup = false;
                             }
@@ -988,16 +915,13 @@ namespace TWFlashOrderStop
                     // control. It then asks again by message regardless.
                     this.IsDockLayoutChanging = true;
                     Grid grid7 = this.Parent as Grid;
-                    bool flag67 = grid7 != null;
-                    if (flag67)
+                    if (grid7 != null)
                     {
                         Grid grid8 = (grid7.Parent as Control)?.Tag as Grid;
-                        bool flag68 = grid8 != null;
-                        if (flag68)
+                        if (grid8 != null)
                         {
                             string text11 = grid8.Tag as string;
-                            bool flag69 = text11 != null;
-                            if (flag69)
+                            if (text11 != null)
                             {
                                 this.m_sMyLayoutName = text11;
                             }
@@ -1013,8 +937,7 @@ namespace TWFlashOrderStop
         {
             try
             {
-                bool flag = !this.m_bIsLoadedOver;
-                if (flag)
+                if (!this.m_bIsLoadedOver)
                 {
                     // Until loading is over, the worker is resumed again so the queued requests
                     // stay pending and are handled once m_bIsLoadedOver becomes true.
@@ -1027,8 +950,7 @@ namespace TWFlashOrderStop
                     {
                         "[" + this.GetHashCode() + "]" + string.Format("[doStatus] WidgetVisibleStatusQueue：{0}", this.WidgetVisibleStatusQueue.Count)
                     });
-                    bool flag2 = this.WidgetVisibleStatusQueue.Count > 0;
-                    if (flag2)
+                    if (this.WidgetVisibleStatusQueue.Count > 0)
                     {
                         string text2;
                         while (this.WidgetVisibleStatusQueue.TryDequeue(out text2))
@@ -1043,15 +965,13 @@ namespace TWFlashOrderStop
                         // The drained request and the current dictVisibleLayout membership must
                         // agree, and the state must actually change. A repeated "Visible" while
                         // m_bVisibleStatus is already true is ignored.
-                        bool flag3 = !this.m_bVisibleStatus && !string.IsNullOrWhiteSpace(text) && text.Equals("Visible") && this.dictVisibleLayout.ContainsKey(this.m_sMyLayoutName);
-                        if (flag3)
+                        if (!this.m_bVisibleStatus && !string.IsNullOrWhiteSpace(text) && text.Equals("Visible") && this.dictVisibleLayout.ContainsKey(this.m_sMyLayoutName))
                         {
                             this.Widget_Visible();
                         }
                         else
                         {
-                            bool flag4 = this.m_bVisibleStatus && !string.IsNullOrWhiteSpace(text) && text.Equals("InVisible") && !this.dictVisibleLayout.ContainsKey(this.m_sMyLayoutName);
-                            if (flag4)
+                            if (this.m_bVisibleStatus && !string.IsNullOrWhiteSpace(text) && text.Equals("InVisible") && !this.dictVisibleLayout.ContainsKey(this.m_sMyLayoutName))
                             {
                                 this.Widget_InVisible();
                             }
@@ -1078,8 +998,7 @@ namespace TWFlashOrderStop
                 });
                 this.m_bVisibleStatus = true;
                 string msg = null;
-                bool flag = !string.IsNullOrEmpty(this.m_UnloadedSymbol);
-                if (flag)
+                if (!string.IsNullOrEmpty(this.m_UnloadedSymbol))
                 {
                     msg = this.m_UnloadedSymbol;
                     // Clearing the saved symbol makes sure it is restored only once, even if
@@ -1089,8 +1008,7 @@ namespace TWFlashOrderStop
                 // A null entry is enqueued when nothing was unloaded. The change-symbol worker
                 // receives it as its wake-up, so the queue may hold nulls as well as symbols.
                 this.WidgetChangeSymbolQueue.Enqueue(msg);
-                bool flag2 = this.widget_ChangeSymbol == null;
-                if (flag2)
+                if (this.widget_ChangeSymbol == null)
                 {
                     this.widget_ChangeSymbol = new Widget_ChangeSymbol(this);
                     this.widget_ChangeSymbol.Start();
@@ -1118,8 +1036,7 @@ namespace TWFlashOrderStop
                     "[" + this.GetHashCode() + "][DockTrader_InVisible]"
                 });
                 this.m_bVisibleStatus = false;
-                bool flag = !string.IsNullOrEmpty(this.strSymbol);
-                if (flag)
+                if (!string.IsNullOrEmpty(this.strSymbol))
                 {
                     // Hiding releases the quote subscription but remembers the symbol in
                     // m_UnloadedSymbol. Widget_Visible then restores it, and clearing strSymbol
