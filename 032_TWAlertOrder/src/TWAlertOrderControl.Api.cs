@@ -31,7 +31,7 @@ namespace TWAlertOrder
         /// since loading the reports and the alert file subscribes their touch symbols; the advanced
         /// trade client before the trade client, since the report reset reloads the quote alerts.
         /// </summary>
-        private void ad()
+        private void ConnectClients()
         {
             try
             {
@@ -69,7 +69,7 @@ namespace TWAlertOrder
         /// 釋放連線: run on its own thread once the control has left its host; stops the workers and
         /// releases the three clients.
         /// </summary>
-        private void ae()
+        private void DisconnectClients()
         {
             try
             {
@@ -105,7 +105,7 @@ namespace TWAlertOrder
 
         public void Dispose()
         {
-            ae();
+            DisconnectClients();
         }
 
         /// <summary>

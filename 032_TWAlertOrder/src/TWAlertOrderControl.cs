@@ -363,7 +363,7 @@ namespace TWAlertOrder
             I4Framework.Func.SendMessage(this, MessageType.Plugin, null, "DockTrader_RequestSelectedAccount");
 
             // Started on its own thread so the constructor does not wait for it.
-            new Thread(ad).Start();
+            new Thread(ConnectClients).Start();
         }
         #region Option
 
@@ -545,7 +545,7 @@ namespace TWAlertOrder
                     I4Framework.Func.UnRegisterMessage(this, "DockTrader_PopupLayoutEnd");
                     I4Framework.Func.UnRegisterMessage(this, "DockTrader_LayoutChanging");
 
-                    new Thread(ae).Start();
+                    new Thread(DisconnectClients).Start();
 
                     // The maps are cleared at ContextIdle priority, so dispatcher work already
                     // queued at a higher priority runs before the data is gone.
