@@ -132,7 +132,7 @@ namespace NewOrderBox
 		public static int getColorType(int type, long value, long reference, long upper, long lower)
 		{
 			// long.MinValue marks an absent value, so it is never coloured.
-			bool flag = value == -9223372036854775808L;
+			bool flag = value == long.MinValue;
 			int result;
 			if (flag)
 			{
@@ -142,7 +142,7 @@ namespace NewOrderBox
 			{
 				// A zero or absent limit on either side drops to the reference-only comparison, so
 				// a one-sided limit never produces 3 or 4.
-				bool flag2 = upper == 0L || lower == 0L || upper == -9223372036854775808L || lower == -9223372036854775808L;
+				bool flag2 = upper == 0L || lower == 0L || upper == long.MinValue || lower == long.MinValue;
 				if (flag2)
 				{
 					type = 0;
