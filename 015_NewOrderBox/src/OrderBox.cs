@@ -133,7 +133,7 @@ namespace NewOrderBox
                                 // when the side is enabled.
                                 if (((side == 1) && (enableBuy == "1")) && (buyRatio > 0M))
                                 {
-                                    decimal upperLimit = refPrice + ((refPrice * buyRatio) / ((decimal) 100));
+                                    decimal upperLimit = refPrice + ((refPrice * buyRatio) / 100M);
                                     if (price >= upperLimit)
                                     {
                                         Logger.Debug(this, string.Concat(new object[] { "[CheckOrderPriceShift] 1-1... p1=", upperLimit, " price=", price }));
@@ -142,7 +142,7 @@ namespace NewOrderBox
                                 }
                                 else if (((side == 2) && (enableSell == "1")) && (sellRatio > 0M))
                                 {
-                                    decimal lowerLimit = refPrice - ((refPrice * sellRatio) / ((decimal) 100));
+                                    decimal lowerLimit = refPrice - ((refPrice * sellRatio) / 100M);
                                     if (price <= lowerLimit)
                                     {
                                         Logger.Debug(this, string.Concat(new object[] { "[CheckOrderPriceShift] 1-2... p2=", lowerLimit, " price=", price }));

@@ -798,7 +798,7 @@ namespace NewOrderBox
                 // An empty tick box keeps the last m_tick value instead of resetting it to zero.
                 if (intUpDown_tick.Value.HasValue)
                 {
-                    m_tick = (int)intUpDown_tick.Value.Value;
+                    m_tick = intUpDown_tick.Value.Value;
                 }
             }
             catch (Exception ex)
