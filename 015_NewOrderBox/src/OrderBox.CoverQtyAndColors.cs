@@ -22,14 +22,12 @@ namespace NewOrderBox
 				// The shared cover-quantity cache is cleared on every call, even when no query is
 				// sent, so non-Shanghai symbols or a missing account leave it empty.
 				MutilControl.dict_enable_cover_qty.Clear();
-				bool flag = this.m_symbol.Contains(".SSE.") && this.symbol_underlying != "" && !string.IsNullOrEmpty(this.m_brokerid) && !string.IsNullOrEmpty(this.m_account);
-				if (flag)
+				if (this.m_symbol.Contains(".SSE.") && this.symbol_underlying != "" && !string.IsNullOrEmpty(this.m_brokerid) && !string.IsNullOrEmpty(this.m_account))
 				{
 					List<string> list = new List<string>();
 					// An account belonging to a group queries every member of the group; otherwise
 					// only the single broker-account key is queried.
-					bool flag2 = MutilControl.accountGroupDetail.ContainsKey(this.m_brokerid + "-" + this.m_account);
-					if (flag2)
+					if (MutilControl.accountGroupDetail.ContainsKey(this.m_brokerid + "-" + this.m_account))
 					{
 						list = MutilControl.accountGroupDetail[this.m_brokerid + "-" + this.m_account].ToList<string>();
 					}
@@ -41,8 +39,7 @@ namespace NewOrderBox
 					{
 						string param = "SYMBOL=";
 						string text2 = "COVER_QTY";
-						bool flag3 = MutilControl.TradeAPI != null;
-						if (flag3)
+						if (MutilControl.TradeAPI != null)
 						{
 							int returnCode = 0;
 							// The query is fired per account with the same bare "SYMBOL="
@@ -132,9 +129,8 @@ namespace NewOrderBox
 		public static int getColorType(int type, long value, long reference, long upper, long lower)
 		{
 			// long.MinValue marks an absent value, so it is never coloured.
-			bool flag = value == long.MinValue;
 			int result;
-			if (flag)
+			if (value == long.MinValue)
 			{
 				result = 0;
 			}
@@ -142,13 +138,11 @@ namespace NewOrderBox
 			{
 				// A zero or absent limit on either side drops to the reference-only comparison, so
 				// a one-sided limit never produces 3 or 4.
-				bool flag2 = upper == 0L || lower == 0L || upper == long.MinValue || lower == long.MinValue;
-				if (flag2)
+				if (upper == 0L || lower == 0L || upper == long.MinValue || lower == long.MinValue)
 				{
 					type = 0;
 				}
-				bool flag3 = type == 0;
-				if (flag3)
+				if (type == 0)
 				{
 					bool flag4 = value == 0L;
 					if (flag4)
@@ -186,8 +180,7 @@ namespace NewOrderBox
 				}
 				else
 				{
-					bool flag5 = type == 1;
-					if (flag5)
+					if (type == 1)
 					{
 						bool flag6 = value == 0L;
 						if (flag6)
