@@ -704,7 +704,7 @@ namespace Order
         {
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(dep); i++)
             {
-                DependencyObject ele = VisualTreeHelper.GetChild(dep, i) as DependencyObject;
+                DependencyObject ele = VisualTreeHelper.GetChild(dep, i);
                 if (ele != null && ele is DataGrid)
                     return ele as DataGrid;
                 DataGrid grid = GetDataGrid(ele);

@@ -30,7 +30,7 @@ namespace Order
                         TCTradeWrapperAPILib.ADIPosition position = new TCTradeWrapperAPILib.ADIPosition();
                         // The return value 1 means row i was read. Other values skip the row
                         // silently.
-                        int ret = TradeAPI.GetAccountData(dataType, (int)i, AccMask, position);
+                        int ret = TradeAPI.GetAccountData(dataType, i, AccMask, position);
                         if (ret == 1)
                         {
                             // 重写净持分作多、空统计Start

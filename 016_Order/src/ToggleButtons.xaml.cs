@@ -1272,7 +1272,7 @@ namespace Order
                             if (list_doingQueryClosedPosition.Contains(AccMask))
                             {
                                 list_doingQueryClosedPosition.Remove(AccMask);
-                                func.SendMessage(this, MessageType.Receive, (int)12, "OrderManager_ShowQueryClosedPositionFailMsgWindow");
+                                func.SendMessage(this, MessageType.Receive, 12, "OrderManager_ShowQueryClosedPositionFailMsgWindow");
                             }
                         }
                         else if (itemCount == -300)
@@ -1280,7 +1280,7 @@ namespace Order
                             if (list_doingQueryClosedPosition.Contains(AccMask))
                             {
                                 list_doingQueryClosedPosition.Remove(AccMask);
-                                func.SendMessage(this, MessageType.Receive, (int)13 + "," + AccMask, "OrderManager_ShowQueryClosedPositionNotSupportMsgWindow");
+                                func.SendMessage(this, MessageType.Receive, 13 + "," + AccMask, "OrderManager_ShowQueryClosedPositionNotSupportMsgWindow");
                             }
                         }
                         break;

@@ -324,12 +324,12 @@ namespace Order
                 if (greekdata.Symbol != "" && !dict_quoteDataGreeks.ContainsKey(greekdata.Symbol))
                     dict_quoteDataGreeks[greekdata.Symbol] = QuoteData;
 
-                HV20 = greekdata.HV_W4 == long.MinValue ? "0" : String.Format("{0:F" + Common.frac_IV + "}", Math.Round((decimal)greekdata.HV_W4 / 10000000000M, (int)Common.frac_IV));
-                IV = greekdata.ImpVol == long.MinValue ? "0" : String.Format("{0:F" + Common.frac_IV + "}", Math.Round((decimal)greekdata.ImpVol / 10000000000M, (int)Common.frac_IV));
-                BIV = greekdata.BIV == long.MinValue ? "0" : String.Format("{0:F" + Common.frac_IV + "}", Math.Round((decimal)greekdata.BIV / 10000000000M, (int)Common.frac_IV));
-                SIV = greekdata.SIV == long.MinValue ? "0" : String.Format("{0:F" + Common.frac_IV + "}", Math.Round((decimal)greekdata.SIV / 10000000000M, (int)Common.frac_IV));
-                PIV = greekdata.PreImpVol == long.MinValue ? "0" : String.Format("{0:F" + Common.frac_IV + "}", Math.Round((decimal)greekdata.PreImpVol / 10000000000M, (int)Common.frac_IV));
-                Rho = greekdata.Rho == long.MinValue ? "-" : String.Format("{0:F" + Common.frac_Rho + "}", Math.Round((decimal)greekdata.Rho / 10000000000M, (int)Common.frac_Rho));
+                HV20 = greekdata.HV_W4 == long.MinValue ? "0" : String.Format("{0:F" + Common.frac_IV + "}", Math.Round((decimal)greekdata.HV_W4 / 10000000000M, Common.frac_IV));
+                IV = greekdata.ImpVol == long.MinValue ? "0" : String.Format("{0:F" + Common.frac_IV + "}", Math.Round((decimal)greekdata.ImpVol / 10000000000M, Common.frac_IV));
+                BIV = greekdata.BIV == long.MinValue ? "0" : String.Format("{0:F" + Common.frac_IV + "}", Math.Round((decimal)greekdata.BIV / 10000000000M, Common.frac_IV));
+                SIV = greekdata.SIV == long.MinValue ? "0" : String.Format("{0:F" + Common.frac_IV + "}", Math.Round((decimal)greekdata.SIV / 10000000000M, Common.frac_IV));
+                PIV = greekdata.PreImpVol == long.MinValue ? "0" : String.Format("{0:F" + Common.frac_IV + "}", Math.Round((decimal)greekdata.PreImpVol / 10000000000M, Common.frac_IV));
+                Rho = greekdata.Rho == long.MinValue ? "-" : String.Format("{0:F" + Common.frac_Rho + "}", Math.Round((decimal)greekdata.Rho / 10000000000M, Common.frac_Rho));
 
                 // TheoVal is not rounded here. It is rounded to the tick precision below.
                 TheoryPrice = greekdata.TheoVal == long.MinValue ? "-" : ((decimal)greekdata.TheoVal / 10000000000M).ToString();
