@@ -19,7 +19,7 @@ namespace Order
         {
             Style groupItemStyle;
             var group = item as CollectionViewGroup;
-            var itemsControl = abc.GetParentObject(container) as ItemsControl;
+            var itemsControl = ControlExtensions.GetParentObject(container) as ItemsControl;
             // FindResource below needs an instance to search from, so one is created when none is
             // set yet.
             if(UserControl4.self == null)

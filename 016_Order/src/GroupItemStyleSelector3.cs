@@ -15,7 +15,7 @@ namespace Order
             Style headerStyle = null;
 
             System.Windows.Data.CollectionViewGroup group = item as System.Windows.Data.CollectionViewGroup;
-            DependencyObject parent = abc.GetParentObject(container);
+            DependencyObject parent = ControlExtensions.GetParentObject(container);
 
             // FindResource needs an instance of UserControl4_1, so a shared instance is created on
             // first use and reused after that.

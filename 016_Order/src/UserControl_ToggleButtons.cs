@@ -7,7 +7,7 @@ using System.Windows.Controls.Primitives;
 
 namespace Order
 {
-    public static class abc
+    public static class ControlExtensions
     {
         /// <summary>Empties a selector before its items are set again.</summary>
         public static void Clear(this ComboBox comboBox)
