@@ -116,6 +116,19 @@ namespace ValleTix.Components.Base
             // Parameter 수정시마다 Rows가 늘어나지 않도록 기존 Row 제거
             if (Main_Grid.RowDefinitions.Count > 1)
                 Main_Grid.RowDefinitions.RemoveRange(1, Main_Grid.RowDefinitions.Count - 1);
+            // The earlier titles and controls go too, with their bindings, so they do not stay
+            // under the new ones and keep redrawing. The picker's handler goes first, so clearing
+            // its binding sends no colour.
+            for (int c = Main_Grid.Children.Count - 1; c >= 0; c--)
+            {
+                UIElement old = Main_Grid.Children[c];
+                if (old == group_result)
+                    continue;
+                Main_Grid.Children.RemoveAt(c);
+                if (old is ColorPicker)
+                    (old as ColorPicker).SelectedColorChanged -= crPicker_SelectedColorChanged;
+                BindingOperations.ClearAllBindings(old);
+            }
 
             for (int inx = 0; inx < paramList.Count; inx++)
             {
@@ -232,8 +245,9 @@ namespace ValleTix.Components.Base
         }
 
         /// <summary>
-        /// Builds the colour row for one parameter. Row 0 is kept, every later row definition is
-        /// dropped, and a fresh row 1 is inserted. A null parameter leaves the dialog unchanged.
+        /// Builds the colour row for one parameter. Row 0 is kept, every later row definition and
+        /// every earlier title and control is dropped, and a fresh row 1 is inserted. A null
+        /// parameter leaves the dialog unchanged.
         /// </summary>
         public void CreateItems(ParamControl paramControl, string symbol)
         {
@@ -247,6 +261,19 @@ namespace ValleTix.Components.Base
             if (Main_Grid.RowDefinitions.Count > 1)
             {
                 Main_Grid.RowDefinitions.RemoveRange(1, Main_Grid.RowDefinitions.Count - 1);
+            }
+            // The earlier titles and controls go too, with their bindings, so they do not stay
+            // under the new ones and keep redrawing. The picker's handler goes first, so clearing
+            // its binding sends no colour.
+            for (int c = Main_Grid.Children.Count - 1; c >= 0; c--)
+            {
+                UIElement old = Main_Grid.Children[c];
+                if (old == group_result)
+                    continue;
+                Main_Grid.Children.RemoveAt(c);
+                if (old is ColorPicker)
+                    (old as ColorPicker).SelectedColorChanged -= crPicker_SelectedColorChanged;
+                BindingOperations.ClearAllBindings(old);
             }
 
             RowDefinition rd = new RowDefinition();
