@@ -649,6 +649,14 @@ namespace TWBidAskVolDiff
                         if (isQuoteApiConnected && isOnSymbolLookupUpdate)
                         {
                             SystemLogger(LogStatus.NORMAL, this, "OnCommandMsg isQuoteApiConnected:" + isQuoteApiConnected.ToString() + " isOnSymbolLookupUpdate:" + isOnSymbolLookupUpdate.ToString());
+                            // A Visible or layout message that came before the connect found
+                            // DoSub not ready, so a shown panel subscribes now.
+                            if (IsLoadedRun && !string.IsNullOrWhiteSpace(m_sMyLayoutName) && dictVisibleLayout.ContainsKey(m_sMyLayoutName) && listSub.Count < 1)
+                            {
+                                // 檢查開收市時間
+                                UpdateOpenCloseTime();
+                                DoSub();
+                            }
                         }
                         break;
                     case (int)ECommandMessageCode.emServerDisconnected:
@@ -685,6 +693,15 @@ namespace TWBidAskVolDiff
                 if (listSub.Count < 1)
                 {
                     SystemLogger(LogStatus.NORMAL, this, "OnSymbolLookupUpdate isQuoteApiConnected:" + isQuoteApiConnected.ToString() + " isOnSymbolLookupUpdate:" + isOnSymbolLookupUpdate.ToString());
+                    // A Visible or layout message that came before the lookup found DoSub not
+                    // ready, so a shown panel subscribes now.
+                    isOnSymbolLookupUpdate = true;
+                    if (IsLoadedRun && !string.IsNullOrWhiteSpace(m_sMyLayoutName) && dictVisibleLayout.ContainsKey(m_sMyLayoutName))
+                    {
+                        // 檢查開收市時間
+                        UpdateOpenCloseTime();
+                        DoSub();
+                    }
                 }
             }
             isOnSymbolLookupUpdate = true;
