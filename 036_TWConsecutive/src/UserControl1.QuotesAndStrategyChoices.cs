@@ -389,12 +389,12 @@ namespace TWConsecutive
                             if (cbStrike2.SelectedIndex < cbStrike1.SelectedIndex)
                             {
                                 m_nStrategyPriceType = 0;
-                                cbStrategyCondition.SelectedIndex = 0;
+                                cbStrategyCondition.SelectedIndex = 1;
                             }
                             else
                             {
                                 m_nStrategyPriceType = 1;
-                                cbStrategyCondition.SelectedIndex = 1;
+                                cbStrategyCondition.SelectedIndex = 0;
                             }
                         }
                         cbStrategyCondition.Visibility = Visibility.Visible;
