@@ -1282,8 +1282,8 @@ namespace Order
                     }
                 }
 
-                // Cancels are issued concurrently. CancelReport may open a modal dialog from a
-                // worker thread when the API returns an error.
+                // Cancels are issued concurrently. When the API returns an error, CancelReport
+                // shows its modal dialog through the Dispatcher on the UI thread.
                 Parallel.ForEach(list_reportID, (reportID) =>
                 {
                     CancelReport(reportID);
@@ -1451,12 +1451,15 @@ namespace Order
                     string msg = Func.GetResource("OrderError.k" + ret, "").ToString();
                     if (msg != "")
                     {
-                        TCoreAPI.DialogWindow jj = new TCoreAPI.DialogWindow(false);
-                        jj.Owner = Application.Current.MainWindow;
-                        jj.txtBlock1.Text = msg;
-                        jj.btn_no.Visibility = Visibility.Collapsed;
-                        jj.btn_ok.Margin = new Thickness(0);
-                        jj.ShowDialog();
+                        this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>
+                        {
+                            TCoreAPI.DialogWindow jj = new TCoreAPI.DialogWindow(false);
+                            jj.Owner = Application.Current.MainWindow;
+                            jj.txtBlock1.Text = msg;
+                            jj.btn_no.Visibility = Visibility.Collapsed;
+                            jj.btn_ok.Margin = new Thickness(0);
+                            jj.ShowDialog();
+                        }));
                     }
                 }
             }
