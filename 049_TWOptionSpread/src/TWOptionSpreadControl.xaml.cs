@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -790,6 +791,7 @@ namespace TWOptionSpread
 
             dict_GroupToSymbol.Clear();
             dict_SymbolToGroup.Clear();
+            list_Group = new List<string>();
 
             string[] strs = QuoteAPI.GetSymbolClassifications("", "", "", "", "").Split('|');
             foreach (string s in strs)
@@ -957,8 +959,8 @@ namespace TWOptionSpread
         {
             if (BaseGroup != null)
             {
-                // List<T>.Equals compares instances, not contents.
-                if (!m_listGroup.Equals(list_Group))
+                // The tree is cleared and rebuilt only when the group names differ.
+                if (!m_listGroup.SequenceEqual(list_Group))
                 {
                     BaseGroup.ClearData();
                 }
@@ -968,7 +970,7 @@ namespace TWOptionSpread
                 BaseGroup = new SymbolGroup();
             }
 
-            if (!m_listGroup.Equals(list_Group))
+            if (!m_listGroup.SequenceEqual(list_Group))
             {
                 m_listGroup = list_Group;
 
