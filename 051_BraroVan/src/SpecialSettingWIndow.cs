@@ -52,10 +52,12 @@ namespace BraroVan
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // int.Parse throws on empty or non-numeric text, so confirming with a bad field raises
-            // an exception instead of closing.
-            int count1 = int.Parse(this.tbOrderTimes.Text);
-            int count2 = int.Parse(this.tbOrderTimes2.Text);
+            // An empty or non-numeric field is rejected before anything is stored: the window
+            // stays open.
+            int count1, count2, interval, repeat;
+            if (!int.TryParse(this.tbOrderTimes.Text, out count1) || !int.TryParse(this.tbOrderTimes2.Text, out count2)
+                || !int.TryParse(this.tbInterval.Text, out interval) || !int.TryParse(this.tbRepeat.Text, out repeat))
+                return;
             // Mode 0 means both counts are positive, 2 means only the parallel count is, and 1
             // covers every other case, including both at zero or below.
             if(count1 > 0 && count2 > 0)
@@ -78,8 +80,8 @@ namespace BraroVan
             }
             
 
-            this.nInterval = int.Parse(this.tbInterval.Text);
-            this.nRepeat = int.Parse(this.tbRepeat.Text);
+            this.nInterval = interval;
+            this.nRepeat = repeat;
 
             if(Radio_Price.IsChecked == true)
             {
