@@ -490,9 +490,10 @@ namespace APPManager
                             string line = null;
                             while ((line = reader.ReadLine()) != null)
                             {
-                                // Each line's first comma-separated field is the app ID. An empty
-                                // line yields an empty ID, which points to the apps folder itself.
+                                // Each line's first comma-separated field is the app ID. A blank
+                                // ID would point to the apps folder itself, so its line is skipped.
                                 string appid = line.Split(',')[0];
+                                if (appid.Trim() == "") continue;
                                 string appPath = APPManager.MainContent.appPath + appid + "\\";
                                 if (File.Exists(appPath + "AppInfo.xml"))
                                 {
