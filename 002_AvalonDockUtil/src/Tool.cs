@@ -179,8 +179,10 @@ namespace AvalonDockUtil
         {
             // Dock() changes the collections being enumerated, so an enumeration can throw part
             // way through. The outer catch swallows that and this loop starts again over whatever
-            // is still floating. The loop ends only when no floating window remains.
-            while (dm.Layout.FloatingWindows.Count > 0)
+            // is still floating. The loop ends when no floating window remains, or when a pass
+            // empties none (a window holding nothing that docks).
+            int count;
+            while ((count = dm.Layout.FloatingWindows.Count) > 0)
             {
                 try
                 {
@@ -203,6 +205,7 @@ namespace AvalonDockUtil
                 catch (System.Exception)
                 {
                 }
+                if (dm.Layout.FloatingWindows.Count == count) break;
             }
         }
         /// <summary>
@@ -846,7 +849,7 @@ namespace AvalonDockUtil
             if (child is LayoutAnchorablePaneGroup)
             {
                 var lapg = child as LayoutAnchorablePaneGroup;
-                for (int i = 0; i < lapg.Children.Count; i++)
+                for (int i = lapg.Children.Count - 1; i >= 0; i--)
                 {
                     DockLayoutAnchorable(lapg.Children[i]);
                 }
@@ -855,7 +858,7 @@ namespace AvalonDockUtil
             else if (child is LayoutAnchorablePane)
             {
                 var lap = child as LayoutAnchorablePane;
-                for (int i = 0; i < lap.Children.Count; i++)
+                for (int i = lap.Children.Count - 1; i >= 0; i--)
                 {
                     DockLayoutAnchorable(lap.Children[i]);
                 }
