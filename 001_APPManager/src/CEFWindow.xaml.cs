@@ -16,6 +16,7 @@ namespace APPManager
             InitializeComponent();
             this.Closed += CEFWindow_Closed;
             this.DataContext = new MainViewModel();
+            grid.Children.Add(new CefSharp.Wpf.ChromiumWebBrowser { Address = url });
             // The application's main window must already be set, or reading its Icon throws.
             Icon = System.Windows.Application.Current.MainWindow.Icon;
         }
