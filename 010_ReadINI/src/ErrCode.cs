@@ -47,12 +47,6 @@ namespace ReadINI
 				// Example: "ErrCode_XYZ.ini" gives the key "XYZ".
 				string key = new FileInfo(filepath).Name.Replace("ErrCode_", "").Replace(".ini", "");
 				Dictionary<string, string> dictionary = new Dictionary<string, string>();
-				// The empty map is published before the file is read, so readers may see it partly
-				// filled.
-				lock (ErrCode.dict_broker_errCode)
-				{
-					ErrCode.dict_broker_errCode[key] = dictionary;
-				}
 				string[] array = File.ReadAllLines(filepath);
 				foreach (string text in array)
 				{
@@ -66,6 +60,11 @@ namespace ReadINI
 						string value = array2[1].Trim();
 						dictionary[key2] = value;
 					}
+				}
+				// The map is published once the file is read, so readers never see it partly filled.
+				lock (ErrCode.dict_broker_errCode)
+				{
+					ErrCode.dict_broker_errCode[key] = dictionary;
 				}
 			}
 			catch (Exception)

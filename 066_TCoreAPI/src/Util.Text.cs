@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using I4Framework;
@@ -24,7 +25,9 @@ namespace TCoreAPI
         /// <summary>The message of an error code from the brokers' error tables (ReadINI.ErrCode); "" for an unknown code.</summary>
         public static string GetErrorCodeString(string code)
         {
-            foreach (var table in ReadINI.ErrCode.dict_broker_errCode.Values.ToList())
+            List<Dictionary<string, string>> tables;
+            lock (ReadINI.ErrCode.dict_broker_errCode) tables = ReadINI.ErrCode.dict_broker_errCode.Values.ToList();
+            foreach (var table in tables)
             {
                 string msg;
                 if (table.TryGetValue(code ?? "", out msg)) return msg;

@@ -102,6 +102,23 @@ namespace Tests.ReadINI
             Assert.False(ErrCode.dict_broker_errCode.ContainsKey("Other"));
         }
 
+        [Fact]
+        public void ErrCodeShowsABrokersTextsOnlyOnceAllAreRead()
+        {
+            Prop.AppCulture = "zh-CHT";
+            string strings = dir + "zh-CHT\\Strings\\";
+            Directory.CreateDirectory(strings);
+            var lines = new List<string> { "[Err]" };
+            for (int i = 1; i <= 20000; i++) lines.Add("-" + i + "=Error " + i);
+            File.WriteAllLines(Path.Combine(strings, "ErrCode_B2.ini"), lines);
+            lock (ErrCode.dict_broker_errCode) ErrCode.dict_broker_errCode.Remove("B2");
+            new ErrCode();
+            Dictionary<string, string> map = null;
+            for (int i = 0; i < 5000000 && map == null; i++)
+                lock (ErrCode.dict_broker_errCode) ErrCode.dict_broker_errCode.TryGetValue("B2", out map);
+            Assert.Equal(20000, map.Count);
+        }
+
         // 001's trade-account login and broker list group the brokers by this session type.
         [Fact]
         public void BrokerList2KeepsEveryBrokerWithItsSessionType()
