@@ -1017,6 +1017,8 @@ namespace TCoreOrderService
                                             tmpacc.GrpAcctOrdType = GrpAcctOrdTypeType.Homologous;
                                             break;
                                     }
+                                    // The sub-accounts above were built before the type was known.
+                                    tmpacc.SubAccounts.ForEach(s => s.GrpAcctOrdType = tmpacc.GrpAcctOrdType);
                                 }
 
                                 tmpacc.DisplayAccountType = GetAccountDisplayType(account);
