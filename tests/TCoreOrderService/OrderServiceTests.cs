@@ -137,5 +137,14 @@ namespace Tests.TCoreOrderService
                 Assert.NotNull(svc.GetTradingAccount("B", "A", "TWF", SymbolType.Future));
             }
         }
+
+        [Fact]
+        public void AReportWithoutAKeyIsSkippedQuietly()
+        {
+            var svc = NewService();
+            svc.GetType().GetMethod("StoreExecutionReport", Private).Invoke(svc, new object[] { new ExecutionReport() });
+            svc.GetType().GetMethod("StoreSpreadReport", Private).Invoke(svc, new object[] { new SpreadReport() });
+            Assert.Empty((ConcurrentDictionary<string, ExecutionReport>)svc.GetType().GetField("_executionReport_all", Private).GetValue(svc));
+        }
     }
 }

@@ -450,7 +450,7 @@ namespace TCoreOrderService
             }
             finally
             {
-                _ExecReportLock.ReleaseWriterLock();
+                if (_ExecReportLock.IsWriterLockHeld) _ExecReportLock.ReleaseWriterLock();
             }
         }
         private void StoreSpreadReport(SpreadReport spreadReport)
@@ -477,7 +477,7 @@ namespace TCoreOrderService
             }
             finally
             {
-                _SpreadReportLock.ReleaseWriterLock();
+                if (_SpreadReportLock.IsWriterLockHeld) _SpreadReportLock.ReleaseWriterLock();
             }
         }
         private Position StorePosition(Position position)
