@@ -81,15 +81,15 @@ namespace TCoreQuoteService
                     // the remaining keys from being reported.
                     try
                     {
-                        // Order-book keys are comma-separated with the symbol first and a number
-                        // second. A key with fewer than two parts throws here and is skipped.
+                        // Order-book keys are "Symbol,StartTime,EndTime", passed on in that order.
+                        // A key with fewer than three parts throws here and is skipped.
                         string[] stritems = key.Split(',');
 
                         if (OnPriceListData != null)
                         {
                             string symbol = stritems[0];
                             int hogaDecimal = int.Parse(stritems[1]);
-                            int hogaCount = int.Parse(stritems[1]);
+                            int hogaCount = int.Parse(stritems[2]);
 
                             // A trailing 0 is passed for each removed key, which reports that list
                             // as emptied.

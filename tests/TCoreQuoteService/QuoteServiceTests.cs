@@ -149,5 +149,25 @@ namespace Tests.TCoreQuoteService
 
             Assert.Equal(new[] { 23200m, 23000m }, limits["TC.F.TWF.TXF"]);
         }
+
+        [Fact]
+        public void AClearedPriceListIsReportedWithItsStartAndEndTime()
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var lists = (Dictionary<string, Tuple<GarviRex.PriceByVolume, GarviRex.PriceByVolumeItem>>)typeof(global::TCoreQuoteService.TCoreQuoteService).GetField("dict_priceListData", flags).GetValue(service);
+            lock (lists) lists["TC.F.TWF.CLR.202703,845,1345"] = Tuple.Create<GarviRex.PriceByVolume, GarviRex.PriceByVolumeItem>(null, null);
+            var got = new List<Tuple<string, int, int, int>>();
+            Action<string, int, int, int> handler = (s, a, b, c) => got.Add(Tuple.Create(s, a, b, c));
+            service.OnPriceListData += handler;
+            try
+            {
+                typeof(global::TCoreQuoteService.TCoreQuoteService).GetMethod("ClearQuoteObj", flags).Invoke(service, new object[] { "TC.F.TWF.CLR" });
+            }
+            finally
+            {
+                service.OnPriceListData -= handler;
+            }
+            Assert.Equal(new[] { Tuple.Create("TC.F.TWF.CLR.202703", 845, 1345, 0) }, got);
+        }
     }
 }
