@@ -107,18 +107,12 @@ namespace ValleTix.Components.Base
         }
 
         /// <summary>
-        /// Builds one row per parameter: a title in column 0 and a control in column 1 bound to the
-        /// parameter's binding.
+        /// Drops the earlier titles and controls with their bindings, so they do not stay under the
+        /// new ones and keep redrawing. The picker's handler goes first, so clearing its binding
+        /// sends no colour.
         /// </summary>
-        public void CreateItems(List<ParamControl> paramList)
+        private void RemoveOldItems()
         {
-            controlList.Clear();
-            // Parameter 수정시마다 Rows가 늘어나지 않도록 기존 Row 제거
-            if (Main_Grid.RowDefinitions.Count > 1)
-                Main_Grid.RowDefinitions.RemoveRange(1, Main_Grid.RowDefinitions.Count - 1);
-            // The earlier titles and controls go too, with their bindings, so they do not stay
-            // under the new ones and keep redrawing. The picker's handler goes first, so clearing
-            // its binding sends no colour.
             for (int c = Main_Grid.Children.Count - 1; c >= 0; c--)
             {
                 UIElement old = Main_Grid.Children[c];
@@ -129,6 +123,19 @@ namespace ValleTix.Components.Base
                     (old as ColorPicker).SelectedColorChanged -= crPicker_SelectedColorChanged;
                 BindingOperations.ClearAllBindings(old);
             }
+        }
+
+        /// <summary>
+        /// Builds one row per parameter: a title in column 0 and a control in column 1 bound to the
+        /// parameter's binding.
+        /// </summary>
+        public void CreateItems(List<ParamControl> paramList)
+        {
+            controlList.Clear();
+            // Parameter 수정시마다 Rows가 늘어나지 않도록 기존 Row 제거
+            if (Main_Grid.RowDefinitions.Count > 1)
+                Main_Grid.RowDefinitions.RemoveRange(1, Main_Grid.RowDefinitions.Count - 1);
+            RemoveOldItems();
 
             for (int inx = 0; inx < paramList.Count; inx++)
             {
@@ -262,19 +269,7 @@ namespace ValleTix.Components.Base
             {
                 Main_Grid.RowDefinitions.RemoveRange(1, Main_Grid.RowDefinitions.Count - 1);
             }
-            // The earlier titles and controls go too, with their bindings, so they do not stay
-            // under the new ones and keep redrawing. The picker's handler goes first, so clearing
-            // its binding sends no colour.
-            for (int c = Main_Grid.Children.Count - 1; c >= 0; c--)
-            {
-                UIElement old = Main_Grid.Children[c];
-                if (old == group_result)
-                    continue;
-                Main_Grid.Children.RemoveAt(c);
-                if (old is ColorPicker)
-                    (old as ColorPicker).SelectedColorChanged -= crPicker_SelectedColorChanged;
-                BindingOperations.ClearAllBindings(old);
-            }
+            RemoveOldItems();
 
             RowDefinition rd = new RowDefinition();
             rd.Height = GridLength.Auto;
