@@ -2169,9 +2169,9 @@ namespace Order
         {
             get
             {
-                // A net long row shows the Ask here, a short or flat row the Bid. The setter's
-                // stored value is never returned.
-                if (this.SumLongQty > this.SumShortQty)
+                // A net short row shows the Ask here, a long or flat row the Bid (a long closes by
+                // selling). The setter's stored value is never returned.
+                if (this.SumLongQty < this.SumShortQty)
                     return this.Ask;
                 else
                     return this.Bid;
@@ -2887,7 +2887,7 @@ namespace Order
             {
                 // Uses the same side rule as Liquidation, so the value and its colour follow the
                 // same quote.
-                if (this.SumLongQty > this.SumShortQty)
+                if (this.SumLongQty < this.SumShortQty)
                     return this.ColorAsk;
                 else
                     return this.ColorBid;
