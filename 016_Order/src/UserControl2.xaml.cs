@@ -678,11 +678,9 @@ namespace Order
                     this.myDataGrid.ContextMenu = CreateContentMenu();
                     this.myDataGrid.ContextMenuOpening += new ContextMenuEventHandler(myDataGrid_ContextMenuOpening);
 
-                    // Restoring the saved layout must not count as a user reorder, so the handler
-                    // is detached around it.
-                    myDataGrid.ColumnDisplayIndexChanged -= new EventHandler<DataGridColumnEventArgs>(myDataGrid_ColumnDisplayIndexChanged);
+                    // Restoring the saved layout must not count as a user reorder; RestoreColumnSetting
+                    // detaches the handler around it itself.
                     RestoreColumnSetting();
-                    myDataGrid.ColumnDisplayIndexChanged += new EventHandler<DataGridColumnEventArgs>(myDataGrid_ColumnDisplayIndexChanged);
                 }
             }
             catch (Exception ex)
@@ -1158,11 +1156,9 @@ namespace Order
                 else if (Group.ToString() == "OrderManager_ChangeDisplayIndex")
                 {
                     // Another panel changed its column order. Restoring here with the handler
-                    // detached stops this panel from re-saving and re-broadcasting, which would
-                    // echo back and forth.
-                    myDataGrid.ColumnDisplayIndexChanged -= new EventHandler<DataGridColumnEventArgs>(myDataGrid_ColumnDisplayIndexChanged);
+                    // detached (RestoreColumnSetting does it) stops this panel from re-saving and
+                    // re-broadcasting, which would echo back and forth.
                     RestoreColumnSetting();
-                    myDataGrid.ColumnDisplayIndexChanged += new EventHandler<DataGridColumnEventArgs>(myDataGrid_ColumnDisplayIndexChanged);
                 }
                 else if (Group.ToString() == "OrderManager_BindingReportData")
                 {
