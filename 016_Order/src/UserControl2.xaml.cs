@@ -751,11 +751,13 @@ namespace Order
             isExecutionReportQueue.Enqueue(_isExecutionReport);
 
             // Only the outermost call drains the queues. isfilter is cleared only after every
-            // queued request is processed, so a nested call never runs a second loop over
-            // reportDatas.
+            // queued request is processed (or one throws), so a nested call never runs a second
+            // loop over reportDatas.
             if (!isfilter)
             {
                 isfilter = true;
+                try
+                {
                 while (ReportDataQueue.Count != 0)
                 {
                     ReportData _reportData = ReportDataQueue.Dequeue();
@@ -1072,9 +1074,13 @@ namespace Order
                         }
                     }
                 }
-                // Cleared only after all queued requests are drained. An exception thrown inside
-                // the loop leaves it true, and later calls will then only enqueue.
+                }
+                finally
+                {
+                // Cleared after all queued requests are drained, or when one throws, so later
+                // calls drain the queues again.
                 isfilter = false;
+                }
             }
             
             
