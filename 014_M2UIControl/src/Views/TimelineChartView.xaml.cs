@@ -163,6 +163,11 @@ namespace M2UIControl.Views
         private ConcurrentDictionary<string, TechnicalChartViewModel> m_mapTechnicalCharts = new ConcurrentDictionary<string, TechnicalChartViewModel>();
 
         /// <summary>
+        /// Technical chart names in display order, top to bottom.
+        /// </summary>
+        private List<string> m_arrChartOrder = new List<string>();
+
+        /// <summary>
         /// Last chart height.
         /// </summary>
         private double m_dLastChartHeight;
@@ -1271,14 +1276,15 @@ namespace M2UIControl.Views
 
                 // Add dictionary.
                 m_mapTechnicalCharts.TryAdd(strName, tChart);
+                m_arrChartOrder.Add(strName);
 
                 // Add TechnicalChart.
                 TechnicalCharts.Add(tChart);
 
                 // Adjust the height of each source.
                 FitAllChart();
-                // FitAllChart rebuilds TechnicalCharts from the map, so the position comes from
-                // the map's order, and a chart that is not visible is dropped from the list again.
+                // FitAllChart rebuilds TechnicalCharts in the display order, so a new chart goes
+                // last, and a chart that is not visible is dropped from the list again.
                 return true;
             }
             m_objLog.WriteLog("the name has existed");
@@ -1350,6 +1356,7 @@ namespace M2UIControl.Views
 
                 // Remove map.
                 m_mapTechnicalCharts.TryRemove(strName, out TechnicalChartViewModel objTechnicalChart);
+                m_arrChartOrder.Remove(strName);
 
                 // Adjust the height of each source.
                 FitAllChart();
@@ -1868,7 +1875,8 @@ namespace M2UIControl.Views
                 mapTechnicalCharts[objItem.Key] = objItem.Value;
             }
 
-            // Update map.
+            // Update map and display order.
+            m_arrChartOrder = arrChartName.Where(mapTechnicalCharts.ContainsKey).Distinct().Concat(m_arrChartOrder.Except(arrChartName)).ToList();
             m_mapTechnicalCharts = mapTechnicalCharts;
 
             // Adjust the height of each source.
@@ -2224,10 +2232,10 @@ namespace M2UIControl.Views
                     TechnicalCharts.Clear();
 
                     // Add chart in order.
-                    foreach (var tChart in m_mapTechnicalCharts.Values)
+                    foreach (var tChart in m_arrChartOrder.Select(strName => m_mapTechnicalCharts[strName]))
                     {
-                        // Only visible charts enter the displayed list, in the map's enumeration
-                        // order; hidden charts stay in the map.
+                        // Only visible charts enter the displayed list, in the display order;
+                        // hidden charts stay in the map.
                         if (tChart.IsVisible)
                         {
                             // Add user control.
