@@ -30,7 +30,7 @@ namespace NewOrderBox
         /// <summary>
         /// Builds one futures/options order from the panel and sends it. Any rejection or cancelled
         /// confirmation returns early with auto_close_order_window cleared, so the panel stays
-        /// open. Any exception is only logged.
+        /// open. Any exception is logged and shown, and clears the flag too.
         /// </summary>
         private void NewOrderFutureOption(int qty, int side, int PositionEffect, int OrderType, int TimeInForce, int tick, int slicedType, int discloseQty, int Variance = 0)
         {
@@ -1048,9 +1048,15 @@ namespace NewOrderBox
             }
             catch (Exception ex)
             {
-                // Exceptions are only logged, so auto_close_order_window keeps whatever value it
-                // had when the exception occurred.
+                // An exception is logged and shown, and keeps the panel open like a rejection.
                 Func.SystemLogger(LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                this.auto_close_order_window = false;
+                DialogWindow dialog = new DialogWindow(false);
+                dialog.Owner = this.Parent as Window;
+                dialog.txtBlock1.Text = ex.Message;
+                dialog.checkBox.Visibility = System.Windows.Visibility.Hidden;
+                dialog.btn_no.Visibility = System.Windows.Visibility.Hidden;
+                dialog.ShowDialog();
             }
         }
 

@@ -20,8 +20,8 @@ namespace NewOrderBox
         /// <summary>
         /// Builds and submits one stock order from the panel's inputs. Any failed check shows a
         /// dialog, sets auto_close_order_window to false and returns without sending. Returns that
-        /// come from a missing account leave the flag as set at 40. Exceptions are only logged, so
-        /// the caller never sees a failure from this method.
+        /// come from a missing account leave the flag as set at 40. An exception is logged and shown,
+        /// and clears the flag as well.
         /// </summary>
         private void NewOrderStock(int qty, int side, int OrderType, int TimeInForce, int tick, int slicedType, int discloseQty, int Variance = 0)
         {
@@ -827,6 +827,15 @@ namespace NewOrderBox
             catch (Exception ex)
             {
                 I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                auto_close_order_window = false;
+                DialogWindow tmp_DialogWindow = new DialogWindow(false)
+                {
+                    Owner = this.Parent as Window,
+                    txtBlock1 = { Text = ex.Message },
+                    checkBox = { Visibility = Visibility.Collapsed },
+                    btn_no = { Visibility = Visibility.Collapsed },
+                };
+                tmp_DialogWindow.ShowDialog();
             }
         }
     }
