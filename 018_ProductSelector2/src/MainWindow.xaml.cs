@@ -697,14 +697,13 @@ namespace ProductSelector2
             ChangeColumnWidth();
         }
         /// <summary>
-        /// Runs SymbolLookup on a worker thread. The lock makes several lookups started by one
-        /// keystroke finish one after another, so the clearing lookup queues its rows before any
-        /// appending lookup does.
+        /// Runs SymbolLookup on a worker thread. Lookups run one after another in the order they
+        /// are started, so the clearing lookup queues its rows before any appending lookup does.
         /// </summary>
         private void AddQuickSearch(string strKeyword, bool needClear)
         {
             Func.SystemLogger(LogStatus.訊息, this, "[AddQuickSearch] 1 strKeyword=" + strKeyword);
-            new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+            m_taskQuickSearch = m_taskQuickSearch.ContinueWith(task =>
             {
                 lock (lockObject)
                 {
@@ -842,7 +841,7 @@ namespace ProductSelector2
                         I4Framework.Func.SystemLogger(LogStatus.系統, this, ex.Message + Environment.NewLine + ex.StackTrace);
                     }
                 }
-            })).Start();
+            }, System.Threading.Tasks.TaskScheduler.Default);
         }
         /// <summary>
         /// Sets the symbol column width to the widest NAME of the active table plus 50 px. The
@@ -895,6 +894,7 @@ namespace ProductSelector2
         }
 
         object lockObject = new object();
+        System.Threading.Tasks.Task m_taskQuickSearch = System.Threading.Tasks.Task.CompletedTask;
         bool m_bIsdb = true;
         private void TBoxInput_TextChanged(object sender, TextChangedEventArgs e)
         {
