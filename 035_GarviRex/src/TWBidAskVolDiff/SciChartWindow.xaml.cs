@@ -907,7 +907,7 @@ namespace TWBidAskVolDiff
                         lineData1 = lineDataTXF;
                         skipTimes = TXFSkipTimes;
                     }
-                    // Clamped so an empty series still reads item 0 instead of -1.
+                    // Clamped to 0 for an empty series, which the in-place update below skips.
                     if (nCompareEnd < 0)
                     {
                         nCompareEnd = 0;
@@ -915,9 +915,9 @@ namespace TWBidAskVolDiff
                     // The source count has not grown since the last pass, so the newest minute bar
                     // is still forming. The last local point is rewritten in place and nothing is
                     // appended.
-                    if (lineData1 != null && lineData1.Count - skipTimes == analysis.ItemCount)
+                    if (lineData1 != null && lineData1.Count > 0 && lineData1.Count + skipTimes == analysis.ItemCount)
                     {
-                        analysis.GetItem(nCompareEnd, item);
+                        analysis.GetItem(nCompareEnd + skipTimes, item);
                         if (item.Close == long.MinValue)
                         {
                             Func.SystemLogger(LogStatus.NORMAL, this, "1 Strange 1MK, Symbol = " + analysis.Symbol + ", DataTime = " + item.Time + ", DataDate = " + item.Date);
