@@ -390,26 +390,12 @@ namespace TWConsecutive
                             if (s.Length > 0 && s.Last().Contains(","))
                             {
                                 s = s.Last().Split(',');
-                                if (s.Count() > 2)
+                                if (s.Count() > 2 && !string.IsNullOrWhiteSpace(s[2]))
                                 {
-                                    // s[2] was already produced by a comma split, so it holds no
-                                    // comma. s1 then has length 1, and x is sent with its fields
-                                    // unset.
-                                    var s1 = s[2].Split(',');
-                                    TCoreAPI.DataObject x = new TCoreAPI.DataObject();
-
-                                    if (s1.Length > 6)
-                                    {
-                                        x.SecurityType = s1[0];
-                                        x.Symbol = s1[1];
-                                        x.CallPut = s1[2];
-                                        x.StrikePrice = s1[3];
-                                        x.Side = s1[4];
-                                        x.Qty = s1[5];
-                                        x.StrParam = s1[6];
-                                    }
-
-                                    this.OnFrameworkMessageEx(this, MessageType.ExcuteCommand, x, "DockTrader_ChangeSymbolOPT2");
+                                    // s[2] is the saved legs part, "leg1^leg2^side1^side2^qty^layout",
+                                    // restored as UserControl_DataContextChanged restores it (an
+                                    // empty part would come back to this path).
+                                    ShowPositionSymbol(s[2]);
                                 }
                             }
                         }
