@@ -28,7 +28,7 @@ namespace TWFundQuery
         public string strTransferType = "";
         public string strPassword = "";
         public string strCurrencySeq = "";
-        BankAccountData bankAccountData = new BankAccountData();
+        public BankAccountData bankAccountData = new BankAccountData();
         public bool isLocked = false;
 
         UserControl1 parent;

@@ -2535,7 +2535,7 @@ namespace TWFundQuery
                         {
                             foreach (var item in m_mapAcc2ListBankAccountQueryData[strAccount])
                             {
-                                if (item.BankCode + "-" + item.BankAccount == m_FundPreApplyWindow.strBankAccount && item.OB == strOB)
+                                if (item.BankCode + "-" + item.BankAccount == m_FundExchangeWindow.bankAccountData.BankCode + "-" + m_FundExchangeWindow.bankAccountData.BankAccount && item.OB == strOB)
                                 {
                                     strBankAccountOB = item.BankAccount;
                                     strBankCodeOB = item.BankCode;
