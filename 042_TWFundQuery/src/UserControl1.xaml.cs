@@ -2482,7 +2482,7 @@ namespace TWFundQuery
                         }
                         else
                         {
-                            FundApply(brokerID, rocID, m_FundTransferWindow.strPassword, "2", "1", m_FundPreApplyWindow.textblockDateTime.Text, strAccountOut, (strTransferType == "1") ? "1" : "2", strCurrency, m_FundTransferWindow.dMoney, strBankCode, strBankAccount, strAccountIn, strCurrencyIn, "");
+                            FundApply(brokerID, rocID, m_FundTransferWindow.strPassword, "2", "1", m_FundTransferWindow.textblockDateTime.Text, strAccountOut, (strTransferType == "1") ? "1" : "2", strCurrency, m_FundTransferWindow.dMoney, strBankCode, strBankAccount, strAccountIn, strCurrencyIn, "");
                         }
                     }
                     m_FundTransferWindow.strAccountIn = "";
