@@ -124,14 +124,11 @@ namespace MelneTec.ValleTix.Controller {
                                         , m_LastQuote1.Volume, m_LastQuote1.todayVolume);
                                         SystemLogger(I4Framework.Define.LogStatus.Debug, this, msg);
                                         if (m_LastQuote1.Date > 0) {
-                                            // Once the live bar has been applied, the method
-                                            // returns while still inside both locks. That return
-                                            // skips CancelOrder, CombineData, TimerOrderData and
-                                            // the redraw below.
-                                            if (isSetNowData) {
-                                                return;
+                                            // Once the live bar has been applied it is not applied
+                                            // again; the request still finishes below.
+                                            if (!isSetNowData) {
+                                                setNowData(DKData.Symbol, m_LastQuote1, OriDataList, XDataList, todayDataList, ref isAddData, ref bRedraw);
                                             }
-                                            setNowData(DKData.Symbol, m_LastQuote1, OriDataList, XDataList, todayDataList, ref isAddData, ref bRedraw);
                                         }
                                     }
                                 }
