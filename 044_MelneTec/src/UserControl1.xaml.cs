@@ -583,7 +583,7 @@ namespace MelneTec
         /// <summary>
         /// Adds a tab for sName and selects it. isAddTab is held true while the period combo is
         /// set, so cboMinsType_SelectionChanged neither saves the setting nor changes the period of
-        /// the new chart.
+        /// the new chart; the chart is given m_type and m_interval before it loads.
         /// </summary>
         private void addSymbol(string sName)
         {
@@ -593,7 +593,7 @@ namespace MelneTec
 
                 isAddTab = true;
 
-                addTabItem(sName);
+                TechControl tc = addTabItem(sName);
 
                 // Count - 2 is the new tab, which sits just before the "add" tab.
                 TechTab.SelectedIndex = this.TechTab.Items.Count - 2;
@@ -604,18 +604,18 @@ namespace MelneTec
                 // Combo index layout: entries 0–7 are the minute intervals from minsList, and 8, 9
                 // and 10 are day, week and month. For a non-minute m_type the index is
                 // minsList.Count + m_type, so day (0) maps to 8 and month (2) maps to 10. The
-                // minute branch always selects the 1-minute entry (index 0), whatever m_interval
-                // holds.
+                // minute branch selects m_interval's entry (5 minutes is index 3).
                 if (m_type == 4)
                 {
                     days = mainControl.getDefaultDays(m_type, m_interval);
-                    this.cboMinsType.SelectedIndex = minsList.IndexOf(1);
+                    this.cboMinsType.SelectedIndex = minsList.IndexOf(m_interval);
                 }
                 else
                 {
                     days = mainControl.getDefaultDays(m_type, m_interval);
                     this.cboMinsType.SelectedIndex = minsList.Count + m_type;
                 }
+                tc.ChangePeriod(m_type, m_interval, days);
                 Func.SystemLogger(LogStatus.Debug, this, "addSymbol:AddTab:" + sName + ":type:" + m_type + ":days:" + days);
                 isAddTab = false;
 
