@@ -561,6 +561,26 @@ namespace AvalonDockUtil
                                     case "LayoutDocument":
                                         sResult += "<xcad:LayoutAnchorable />";
                                         break;
+                                    // Auto-hidden panels are saved in anchor groups in the
+                                    // root's side elements; empty ones are skipped, as they
+                                    // report no end element.
+                                    case "TopSide":
+                                    case "RightSide":
+                                    case "LeftSide":
+                                    case "BottomSide":
+                                        if (xmlrdr.IsEmptyElement)
+                                        {
+                                            continue;
+                                        }
+                                        sResult += "<xcad:LayoutRoot." + xmlrdr.Name + ">\r\n<xcad:LayoutAnchorSide>\r\n";
+                                        break;
+                                    case "LayoutAnchorGroup":
+                                        if (xmlrdr.IsEmptyElement)
+                                        {
+                                            continue;
+                                        }
+                                        sResult += "<xcad:LayoutAnchorGroup>\r\n";
+                                        break;
                                 }
 
                                 // This adds the attributes and the tag ending for elements whose
@@ -737,8 +757,14 @@ namespace AvalonDockUtil
                                     case "LayoutAnchorableFloatingWindow":
                                         sResult += "</xcad:LayoutAnchorableFloatingWindow>\r\n";
                                         break;
-                                    // LayoutRoot, pane groups, panes and anchorables close under
-                                    // their own name.
+                                    case "TopSide":
+                                    case "RightSide":
+                                    case "LeftSide":
+                                    case "BottomSide":
+                                        sResult += "</xcad:LayoutAnchorSide>\r\n</xcad:LayoutRoot." + xmlrdr.Name + ">\r\n";
+                                        break;
+                                    // LayoutRoot, pane and anchor groups, panes and anchorables
+                                    // close under their own name.
                                     default:
                                         sResult += "</xcad:" + xmlrdr.Name + ">\r\n";
                                         break;
