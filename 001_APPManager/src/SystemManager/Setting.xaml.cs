@@ -757,9 +757,12 @@ namespace APPManager.SystemManager
 
                         // Mode 2 means source and destination share a drive letter, so the run is
                         // a move: the source contents are deleted after copying unless the
-                        // progress dialog set flag_abort_db_move. Mode 1 leaves the source in
-                        // place.
-                        if (mode == 2 && !flag_abort_db_move)
+                        // progress dialog set flag_abort_db_move or the copy stopped on a full
+                        // disk. Mode 1 leaves the source in place. An aborted copy keeps the
+                        // cache path on the source.
+                        bool copied = !flag_abort_db_move && !DirFileMover.is_overload;
+
+                        if (mode == 2 && copied)
                         {
                             if (Directory.Exists(sourceFolder))
                             {
@@ -767,9 +770,13 @@ namespace APPManager.SystemManager
                             }
                         }
 
-                        Func.SetAppCommonProperty("HistoryCachePath", destinationFolder);
-                        MainContent.History_DataPath = destinationFolder;
-                        // The TickDownloader MoveDBFiles stopped runs again on the new folder.
+                        if (copied)
+                        {
+                            Func.SetAppCommonProperty("HistoryCachePath", destinationFolder);
+                            MainContent.History_DataPath = destinationFolder;
+                        }
+                        // The TickDownloader MoveDBFiles stopped runs again on the cache folder
+                        // now in use.
                         StartTickDownloader();
                     }
                     catch (Exception ex)
