@@ -47,16 +47,27 @@ namespace WPF.MDI
                 }
                 #endregion
                 Container.Children.Remove(this);
+                #region call Closing 事件，抓 EventArgs 是否有 Cancel，關閉所有
+                // Raised once the panel has left its container, so it does not reach an enclosing
+                // group panel. If a Closing handler sets Cancel, the panel goes back and nothing
+                // is closed; a detached panel never left its window.
+                ClosingEventArgs closeRoutedArgs = new ClosingEventArgs(ClosingEvent);
+                this.RaiseEvent(closeRoutedArgs);
+                if (closeRoutedArgs.Cancel)
+                {
+                    if (!isDetach) Container.Children.Add(this);
+                    return;
+                }
+                #endregion
 
-                // Only the removal from Container happens at once. Closing the detached copy,
-                // raising Closing and Closed and refreshing group buttons are queued at Background
+                // Only the removal from Container and Closing happen at once. Closing the detached
+                // copy, raising Closed and refreshing group buttons are queued at Background
                 // priority, so they run after the current input and layout work. Any exception
                 // there is logged, not thrown to the caller.
                 Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(() =>
                 {
                     try
                     {
-                        #region call Closing 事件，抓 EventArgs 是否有 Cancel，關閉所有
                         if (isDetach && detach_win != null)
                         {
                             // This is cleared before detach_win.Close() runs, so the flag is
@@ -74,15 +85,6 @@ namespace WPF.MDI
                             }
                             #endregion
                         }
-                        ClosingEventArgs closeRoutedArgs = new ClosingEventArgs(ClosingEvent);
-                        this.RaiseEvent(closeRoutedArgs);
-                        // If a Closing handler sets Cancel, CloseMdiWindow and the Closed event
-                        // are skipped. The panel has already been taken out of Container by then.
-                        if (closeRoutedArgs.Cancel)
-                        {
-                            return;
-                        }
-                        #endregion
                         CloseMdiWindow();
                         #region ＣallClosed 事件
 
