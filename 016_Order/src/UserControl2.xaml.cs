@@ -1234,8 +1234,8 @@ namespace Order
                 }
                 else if (Group.ToString() == "OrderManager_ReportColumnIndex")
                 {
-                    // Same detach/reattach pattern as above, so that applying the shared column
-                    // info is not treated as a user reorder.
+                    // The detach/reattach pattern of RestoreColumnSetting, so that applying the
+                    // shared column info is not treated as a user reorder.
                     myDataGrid.ColumnDisplayIndexChanged -= new EventHandler<DataGridColumnEventArgs>(myDataGrid_ColumnDisplayIndexChanged);
                     Common.RestoreDataGridColumnInfo(myDataGrid, "OrderManager_ReportColumnIndex", this);
                     myDataGrid.ColumnDisplayIndexChanged += new EventHandler<DataGridColumnEventArgs>(myDataGrid_ColumnDisplayIndexChanged);
