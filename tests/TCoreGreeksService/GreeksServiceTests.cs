@@ -66,5 +66,18 @@ namespace Tests.TCoreGreeksService
             Assert.True(gaps[1m].CurrentPNL > gaps[-1m].CurrentPNL);
             Assert.Equal(5, gaps.Values.Select(g => g.Vanna).Distinct().Count());
         }
+
+        [Fact]
+        public async Task PositionAnalysisEndsWhenASymbolHasNoUnderlyingPrice()
+        {
+            IGreeksDataProvider provider = Started.Value.GetGreeksDataProvider(0m, DateTime.UtcNow.ToString("yyyyMMdd"),
+                DateTime.UtcNow.AddDays(7).ToString("yyyyMMdd"), 2, 1m, 0m, 20);
+            provider.AddSymbol("TC.F.TWF.TXF.202703");
+            var analysis = Task.Run(() => provider.GetGreeksAndPnlAsync());
+            Assert.Same(analysis, await Task.WhenAny(analysis, Task.Delay(10000)));
+            provider.Dispose();
+
+            Assert.Empty((await analysis)["TC.F.TWF.TXF.202703"]);
+        }
     }
 }

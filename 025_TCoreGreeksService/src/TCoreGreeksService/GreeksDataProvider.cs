@@ -120,8 +120,9 @@ namespace TCoreGreeksService
                             break;
                         case 8:
                             // A zero underlying price in the first block means the message carries
-                            // no usable data. Returning here leaves m_mapResult without this
-                            // symbol, so the wait in GetGreeksAndPnlAsync keeps going.
+                            // no usable data. The symbol then gets an empty result, unless it has
+                            // one already, so the wait in GetGreeksAndPnlAsync still ends; a later
+                            // message with data replaces it.
                             if (lValue == 0)
                             {
                                 if (iStartIndex != 0)
@@ -130,6 +131,7 @@ namespace TCoreGreeksService
                                 }
                                 else
                                 {
+                                    m_mapResult.TryAdd(objQuote.Symbol, new Dictionary<decimal, PositionAnalyzerData>());
                                     return;
                                 }
                             }
