@@ -464,9 +464,9 @@ namespace TCoreQuoteService
         }
 
         /// <summary>
-        /// Returns null for an empty symbol, or when the quote API has no name for it. A cache miss
-        /// builds a new object each call and never stores it. Its ExchangeInfo and ClassTypeInfo
-        /// carry only the codes.
+        /// Returns null for an empty symbol, when the quote API has no name for it, or for a type
+        /// MakeSymbolInfo builds no object for. A cache miss builds a new object each call and never
+        /// stores it. Its ExchangeInfo and ClassTypeInfo carry only the codes.
         /// </summary>
         public SymbolInfoBase GetSymbolInfo(string symbol)
         {
@@ -495,6 +495,10 @@ namespace TCoreQuoteService
                 }
 
                 var rValue = MakeSymbolInfo(symbol, "", out var exchangeCode, out var classTypeInfoCode);
+                if (rValue == null)
+                {
+                    return null;
+                }
                 rValue.Name = symbolName;
                 rValue.ShortName = TCoreAPI.Util.GetProductShowName3(symbol);
                 rValue.ExchangeInfo = new ExchangeInfo();

@@ -64,6 +64,29 @@ namespace Tests.TCoreQuoteService
             Assert.Contains(service.GetAllExchangeInfos(), e => e.Code == "TWSE");
         }
 
+        const string TwoLegOption = "TC.O2.TWF.TEO.202703.C.1000^TEO.202703.C.1100", NewFuture = "TC.F.TWF.TEF.202703";
+
+        /// <summary>The core's symbol master lists, from now on, a two-leg option and after it a future the service has not loaded.</summary>
+        private static void ListTwoLegOption()
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            Type core = typeof(GarviRex.LormeLinAPIEx).Assembly.GetType("GarviRex.QuoteCore");
+            var master = (Dictionary<string, Dictionary<string, string>>)core.GetField("Instruments", flags).GetValue(null);
+            lock (core.GetField("sync", flags).GetValue(null))
+            {
+                if (master.ContainsKey(TwoLegOption)) return;
+                master[TwoLegOption] = new Dictionary<string, string>(master["TC.F.TWF.TXF.202703"]) { ["Symbol"] = TwoLegOption, ["Name"] = "TEO C1000/C1100", ["HotMonth"] = "", ["Underlying"] = "" };
+                master[NewFuture] = new Dictionary<string, string>(master["TC.F.TWF.TXF.202703"]) { ["Symbol"] = NewFuture, ["Name"] = "TE Futures 2027/03", ["HotMonth"] = "", ["Underlying"] = "" };
+            }
+        }
+
+        [Fact]
+        public void ASymbolOfAKindWithNoSymbolInfoIsNotFound()
+        {
+            ListTwoLegOption();
+            Assert.Null(service.GetSymbolInfo(TwoLegOption));
+        }
+
         [Fact]
         public void SymbolLookupTakesThePageFirst()
         {
