@@ -325,6 +325,10 @@ namespace TCoreQuoteService
                             var name = isVirtaul ? _quoteApi.GetSymbolName(symbol) : info[1];
 
                             SymbolInfoBase symbolInfoBase = this.MakeSymbolInfo(symbol, "", out var exChgCode, out var claTypCode);
+                            if (symbolInfoBase == null)
+                            {
+                                continue;
+                            }
                             symbolInfoBase.Name = info.Length > 0 ? name : symbol;
                             symbolInfoBase.ShortName = Util.GetProductShowName3(symbol);
                             symbolInfoBase.ExchangeInfo = new ExchangeInfo() { Code = exChgCode };

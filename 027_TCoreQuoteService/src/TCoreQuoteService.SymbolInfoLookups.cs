@@ -521,7 +521,8 @@ namespace TCoreQuoteService
         /// Sends "page||count||filter". Row 0 is the total count, and the rows after it are
         /// "symbol,name". An unparsable count throws into the outer catch, so the caller gets
         /// TotalCount 0 and an empty list. At most getCount symbols are returned. Rows without a
-        /// comma and entries with an empty Name are skipped.
+        /// comma, rows of a type MakeSymbolInfo builds no object for and entries with an empty Name
+        /// are skipped.
         /// </summary>
         public SymbolLookupStruct SymbolLookup(int pageIndex, int getCount, string filterString)
         {
@@ -592,6 +593,10 @@ namespace TCoreQuoteService
 
                                 string exchangeCode, classTypeInfoCode;
                                 symbolInfo = this.MakeSymbolInfo(symbol, "", out exchangeCode, out classTypeInfoCode);
+                                if (symbolInfo == null)
+                                {
+                                    continue;
+                                }
                                 symbolInfo.Name = splitArr.Length != 0 ? symbolName : symbol;
                                 symbolInfo.ShortName = TCoreAPI.Util.GetProductShowName3(symbol);
                                 symbolInfo.ExchangeInfo = new ExchangeInfo();

@@ -88,6 +88,13 @@ namespace Tests.TCoreQuoteService
         }
 
         [Fact]
+        public void SymbolLookupSkipsASymbolOfAKindWithNoSymbolInfoAndKeepsTheRest()
+        {
+            ListTwoLegOption();
+            Assert.Equal(new[] { NewFuture }, service.SymbolLookup(0, 5, "TWF.TE").SymbolList.Select(s => s.Symbol));
+        }
+
+        [Fact]
         public void SymbolLookupTakesThePageFirst()
         {
             SymbolLookupStruct first = service.SymbolLookup(0, 3, "TXO");
