@@ -1077,9 +1077,9 @@ namespace Order
                 }
                 finally
                 {
-                // Cleared after all queued requests are drained, or when one throws, so later
-                // calls drain the queues again.
-                isfilter = false;
+                    // Cleared after all queued requests are drained, or when one throws, so later
+                    // calls drain the queues again.
+                    isfilter = false;
                 }
             }
             
