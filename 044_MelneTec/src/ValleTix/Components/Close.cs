@@ -807,6 +807,12 @@ namespace MelneTec.Components
         {
             string tstr = "";
             string allsymbols = string.Empty;
+            // An item the cursor never showed has no Tag yet; it gets the symbol TC_ShowInfo
+            // would give it, from the same position.
+            for (int i = 0; i < addinfoItemList.Count() && i < symbolList.Count; i++)
+            {
+                addinfoItemList[i].text_title.Tag ??= symbolList[i];
+            }
             for (int i = 0; i < addinfoItemList.Count(); i++)
             {
                 if (addinfoItemList[i].text_title.Tag.ToString() == symbol)
@@ -830,8 +836,8 @@ namespace MelneTec.Components
                 }
             }
 
-            // The symbol list is rebuilt from the info items' Tag values, which TC_ShowInfo sets;
-            // an item that was never shown has no Tag.
+            // The symbol list is rebuilt from the info items' Tag values, which TC_ShowInfo or the
+            // loop above sets.
             for (int i = 0; i < addinfoItemList.Count(); i++)
             {
                 if (allsymbols == string.Empty)
